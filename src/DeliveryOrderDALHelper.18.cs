@@ -1,0 +1,11 @@
+using Dapper;
+using MIROVIA.Services.LY.Library;
+using MIROVIA.Services.LY.Model;
+using MIROVIA.Services.LY.Model.BD;
+
+namespace MIROVIA.Services.LY.DAL
+{
+    public partial class DeliveryOrderDALHelper
+    {
+    }
+}

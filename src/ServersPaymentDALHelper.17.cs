@@ -1,0 +1,16 @@
+using Dapper;
+using System.Data.SqlClient;
+using MIROVIA.Services.LY.Model;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Aliyun.Credentials.Utils;
+using MIROVIA.Services.LY.Library;
+using System.Security.Cryptography;
+using Aliyun.OSS;
+using Org.BouncyCastle.Ocsp;
+namespace MIROVIA.Services.LY.DAL
+{
+    public partial class ServersPaymentDALHelper
+    {
+    }
+}

@@ -1,0 +1,50 @@
+using System;
+using System.Web;
+using iTextSharp.text;
+using iTextSharp.text.pdf;
+using MIROVIA.Services.LY.Library;
+using NPOI.HSSF.Util;
+using NPOI.HSSF.UserModel;
+using NPOI.SS.UserModel;
+using NPOI.SS.Util;
+using Font = iTextSharp.text.Font;
+using MIROVIA.Services.LY.Library.Common;
+using Newtonsoft.Json;
+using Aspose.Cells;
+using MIROVIA.Services.LY.DAL.WebDAL;
+
+namespace MIROVIA.Services.LY.DAL.ToolClass
+{
+    /// <summary>
+    /// Values start at 1, so default(ExportType) is 0 and matches no member.
+    /// </summary>
+    public enum ExportType
+    {
+        Word = 1,
+        Excel = 2,
+        HTML = 3,
+        Pdf = 4,
+        JPG = 5
+    }
+
+    public enum CellDataType
+    {
+        Date = 0,
+        Time = 1,
+        DateTime = 2,
+        String = 3
+    }
+    /// <summary>
+    /// Numeric values are fixed and not in declaration order; success is 0, so
+    /// default(ResponseCode) is success.
+    /// </summary>
+    public enum ResponseCode
+    {
+        sad = 5,
+        success = 0,
+        warning = 1,
+        error = 2,
+        question = 3,
+        LockUp = 4
+    }
+}

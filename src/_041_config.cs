@@ -1,0 +1,4 @@
+namespace MIROVIA.Services.LY.DAL
+{
+
+}
