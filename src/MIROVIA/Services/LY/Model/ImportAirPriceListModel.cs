@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace MIROVIA.Services.LY.Model
+{
+    public class ImportAirPriceListModel
+    {
+
+        public string FilePath { get; set; }
+        public long? SchemeId { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace MIROVIA.Services.LY.Model
+{
+    public class ImportDataModel
+    {
+
+        public string FilePath { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace MIROVIA.Services.LY.Model
+{
+    public class V_MarinePriceListModel
+    {
+
+        public string Keywords { get; set; }
+    }
+}
