@@ -1,9 +1,4 @@
-using QRCodeBarCode;
-using ThoughtWorks.QRCode.Codec;
-using MIROVIA.Services.LY.Service;
-using Aliyun.OSS;
 using Dapper;
-using ICSharpCode.SharpZipLib.Zip;
 using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -17,9 +12,6 @@ using System.Linq;
 using MIROVIA.Services.LY.DAL.ToolClass;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.Bill;
-using MIROVIA.Services.LY.Model.Customer;
-using MIROVIA.Services.LY.Model.WayBill;
 using static System.Net.Mime.MediaTypeNames;
 
 namespace MIROVIA.Services.LY.DAL

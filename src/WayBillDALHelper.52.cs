@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using Dapper;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.DAL.ToolHeple;
 using MIROVIA.Services.LY.DAL.ToolClass;
 using System.Security.Cryptography;
 using Newtonsoft.Json;

@@ -12,8 +12,6 @@ using MIROVIA.Services.LY.DAL.ToolClass;
 using log4net;
 using System.Data.Common;
 using System.Transactions;
-using MIROVIA.Services.LY.Model.BD;
-using MIROVIA.Services.LY.Model.Customer;
 using System.Net.Http;
 using System.Web;
 using Newtonsoft.Json.Linq;

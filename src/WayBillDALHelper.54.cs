@@ -11,7 +11,6 @@ namespace MIROVIA.Services.LY.DAL
 {
     public partial class WayBillDALHelper
     {
-        private static readonly log4net.ILog logger = Logger.Instance().logger;
 
         /// <summary>
         /// 运单关联了信用额度的自动清除信用额度的核销记录并更新信用额度使用情况

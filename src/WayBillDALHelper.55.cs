@@ -6,7 +6,6 @@ using System.Linq;
 using MIROVIA.Services.LY.DAL.ToolClass;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.BD;
 using static MIROVIA.Services.LY.DAL.WayBillDALHelper;
 using Dapper;
 

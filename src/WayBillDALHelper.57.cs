@@ -1,5 +1,4 @@
 using Dapper;
-using Microsoft.Build.Framework;
 using MIROVIA.Services.LY.DAL.ToolClass;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
@@ -13,7 +12,7 @@ using static Dapper.SqlMapper;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class WayBillDALHelper
+    public partial class WayBillDALHelper
     {
         /// <summary>
         /// 计算体积重

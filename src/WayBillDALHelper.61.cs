@@ -14,7 +14,7 @@ namespace MIROVIA.Services.LY.DAL
     /// <summary>
     /// 运单
     /// </summary>
-    public class WayBillDALHelper
+    public partial class WayBillDALHelper
     {
         /// <summary>
         /// 查询运单利润

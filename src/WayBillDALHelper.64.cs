@@ -9,8 +9,6 @@ using log4net;
 using Newtonsoft.Json;
 using System;
 using System.Runtime.Caching;
-using Aliyun.OSS;
-using Aliyun.OSS.Util;
 using NPOI.XWPF.UserModel;
 using NPOI.OpenXmlFormats.Dml.WordProcessing;
 
@@ -343,7 +341,7 @@ namespace MIROVIA.Services.LY.DAL
                                          where FISGROUP=1;");
                 // Only channel entries flagged FISGROUP=1 are listed. PortId is the channel's
                 // country.
-                tryFreightResultModels = conn.Query<TryFreightResultModel>(sSql, null, null, true).ToList();
+                tryFreightResultModels = conn.Query<TryFreightResultModel>(sSql, null, null, buffered: true).ToList();
                 //获取对应客户的币别
                  sSql = string.Format(@" select t2.FNAME from T_BD_CUSTOMER t1
                 left join T_BD_CURRENCY t2 on t1.FCURRENCYID = t2.FID

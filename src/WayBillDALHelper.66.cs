@@ -5,15 +5,12 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using Dapper;
 using System.Linq;
-using Aliyun.OSS;
-using log4net;
 using Newtonsoft.Json;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class WayBillDALHelper
+    public partial class WayBillDALHelper
     {
-        private static readonly ILog logger = LogManager.GetLogger(typeof(WayBillDALHelper));
         public static List<GroupModel> QueryGroup(GroupModel groupModel)
         {
             string strSql = "";

@@ -10,7 +10,7 @@ using MIROVIA.Services.LY.Library;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class WayBillDALHelper
+    public partial class WayBillDALHelper
     {
         /// <summary>
         /// 查询运单的底部小票(在那样面条码打印的运单数据)【Post方式】

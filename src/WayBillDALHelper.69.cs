@@ -1,4 +1,3 @@
-using BarcodeLib;
 using Dapper;
 using Microsoft.CSharp.RuntimeBinder;
 using Newtonsoft.Json;
@@ -19,7 +18,7 @@ namespace MIROVIA.Services.LY.DAL
     /// <summary>
     /// 运单相关业务方法
     /// </summary>
-    public class WayBillDALHelper
+    public partial class WayBillDALHelper
     {
         /// <summary>
         /// 查询运单包裹信息列表

@@ -11,7 +11,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using log4net;
 using System.Web.UI.WebControls;
-using AlibabaCloud.OpenApiClient.Models;
 using Newtonsoft.Json.Linq;
 using System.IO.Compression;
 

@@ -5,9 +5,6 @@ using MIROVIA.Services.LY.Library;
 using System.Linq;
 using System.Data.SqlClient;
 using System.Data;
-using static MIROVIA.Services.LY.Model.ExportExcelTempModel;
-using MIROVIA.Services.LY.Model.ShopEntity;
-using LitJson;
 using System.Runtime.Remoting.Contexts;
 
 namespace MIROVIA.Services.LY.DAL
@@ -16,7 +13,7 @@ namespace MIROVIA.Services.LY.DAL
     /// Waybill data-access helpers. Each public method runs all its statements on one connection
     /// inside one transaction, so a failure leaves no partial change.
     /// </summary>
-    public class WayBillDALHelper
+    public partial class WayBillDALHelper
     {
         /// <summary>
         /// 复制 运单体积

@@ -1,4 +1,3 @@
-using Aliyun.OSS;
 using Dapper;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -11,7 +10,6 @@ using System.Linq;
 using System.Transactions;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using static Aliyun.OSS.Model.TagSet;
 using static log4net.Appender.RollingFileAppender;
 
 namespace MIROVIA.Services.LY.DAL
@@ -20,7 +18,7 @@ namespace MIROVIA.Services.LY.DAL
     /// Warehouse status step for group-buying orders: moves their waybills and express parcels one
     /// status forward and reports the orders that were not in the prior status.
     /// </summary>
-    public class WayBillDALHelper
+    public partial class WayBillDALHelper
     {
         public static HttpResponseModel PTScanningPicking(WayBillModel wayBillModel, UserSession userSession)
         {

@@ -9,7 +9,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
-using static MIROVIA.Services.LY.Model.ManuFactureOrderLabelModel;
 using System.Reflection;
 using System.Net.Http;
 

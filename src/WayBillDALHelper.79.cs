@@ -12,7 +12,7 @@ using Newtonsoft.Json;
 namespace MIROVIA.Services.LY.DAL
 {
 
-    public class WayBillDALHelper
+    public partial class WayBillDALHelper
     {
         /// <summary>
         /// 删除运单发票

@@ -7,7 +7,6 @@ using System.Data.SqlClient;
 using log4net;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using MIROVIA.Services.LY.Model.ErrorExceptions;
 using Dapper;
 
 namespace MIROVIA.Services.LY.DAL

@@ -9,7 +9,7 @@ using Newtonsoft.Json;
 using System.Data;
 namespace MIROVIA.Services.LY.DAL
 {
-    public class WayBillDALHelper
+    public partial class WayBillDALHelper
     {
         /// <summary>
         /// Rebuilds one sub-order per parcel for a waybill from its package quantities.

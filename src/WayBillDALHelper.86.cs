@@ -13,7 +13,6 @@ namespace MIROVIA.Services.LY.DAL
 {
     public partial class WayBillDALHelper
     {
-        private static readonly log4net.ILog logger = MIROVIA.Services.LY.Library.LogHelper.GetLogHelper();
        
 
         /// <summary>

@@ -8,7 +8,6 @@ using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.DAL;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using MIROVIA.Services.LY.Model.BD;
 using NPOI.SS.UserModel;
 
 namespace MIROVIA.Services.LY.DAL

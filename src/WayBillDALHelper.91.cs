@@ -1,5 +1,3 @@
-using Aspose.Words;
-using BarcodeLib;
 using Dapper;
 using log4net.Repository.Hierarchy;
 using Microsoft.CSharp.RuntimeBinder;
@@ -14,8 +12,6 @@ using System.Net.NetworkInformation;
 using System.Runtime.CompilerServices;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.ReportDataModel;
-using MIROVIA.Services.LY.Model.托运清单Model;
 
 namespace MIROVIA.Services.LY.DAL
 {

@@ -1,4 +1,3 @@
-using Aliyun.OSS;
 using Dapper;
 using NPOI.HPSF;
 using NPOI.SS.UserModel;

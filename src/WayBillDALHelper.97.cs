@@ -7,11 +7,10 @@ using System.Linq;
 using MIROVIA.Services.LY.DAL.ToolClass;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.WayBill;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class WayBillDALHelper
+    public partial class WayBillDALHelper
     {
         public static bool BatchSynchronousPushData(BatchWaybillModelDatabase waybills)
         {

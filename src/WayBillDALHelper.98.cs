@@ -11,8 +11,6 @@ using System.Linq;
 using MIROVIA.Services.LY.DAL.ToolClass;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.Enum;
-using MIROVIA.Services.LY.Model.WayBill;
 
 namespace MIROVIA.Services.LY.DAL
 {

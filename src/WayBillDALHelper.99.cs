@@ -1,6 +1,3 @@
-using Aliyun.OSS;
-using AlibabaCloud.SDK.Dm20151123;
-using AlibabaCloud.TeaUtil;
 using Dapper;
 using log4net;
 using Newtonsoft.Json;
@@ -56,7 +53,7 @@ namespace MIROVIA.Services.LY.DAL
             WayBillList = QueryWayBillFreight(userSession, new WaybillReceivableModel
             {
                 WaybillIds = string.Join(",", batchReceivables.Receivables.Select(r => r.WayBillId).ToArray())
-            }, out total);
+            }, ref total);
             List<SupportInfoModel> zcgjlist = CommonCache.GetSupportInfoByNumber("ZCGJ");
             List<SupportInfoModel> ydfylx = CommonCache.GetSupportInfoByNumber("YDFYLX");
             // Every row must name a customer before any database work starts, since the tax check

@@ -1,0 +1,6 @@
+namespace MIROVIA.Services.LY.Model
+{
+    public class CustomerFeightCount
+    {
+    }
+}

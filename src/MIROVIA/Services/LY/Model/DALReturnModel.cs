@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace MIROVIA.Services.LY.Model
+{
+    /// <summary>
+    /// 数据层返回结果
+    /// </summary>
+    public class DALReturnModel
+    {
+        public bool result { get; set; }
+    }
+}

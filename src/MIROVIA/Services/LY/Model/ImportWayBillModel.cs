@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+
+namespace MIROVIA.Services.LY.Model
+{
+    /// <summary>
+    /// 导入运单
+    /// </summary>
+    public class ImportWayBillModel
+    {
+        /// <summary>
+        /// 创建人ID
+        /// </summary>
+        public long? CreaterId { get; set; }
+        public string FilePath { get; set; }
+    }
+}

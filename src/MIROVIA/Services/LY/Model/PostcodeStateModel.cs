@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace MIROVIA.Services.LY.Model
+{
+    /// <summary>
+    /// 邮编州属
+    /// </summary>
+    public class PostcodeStateModel
+    {
+        public string PostCode { get; set; }
+    }
+}

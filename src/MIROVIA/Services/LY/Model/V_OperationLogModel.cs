@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+
+namespace MIROVIA.Services.LY.Model
+{
+    /// <summary>
+    /// 操作日志视图
+    /// </summary>
+    public class V_OperationLogModel
+    {
+        /// <summary>
+        /// 主键ID
+        /// </summary>
+        public long? Id { get; set; }
+    }
+}

@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+
+namespace MIROVIA.Services.LY.Model
+{
+    /// <summary>
+    /// 运单应收
+    /// </summary>
+    public class WaybillReceivableModel : BaseModel
+    {
+        public decimal? ActualDeclaredValue { get; set; }
+        public long? CompanyId { get; set; }
+        /// <summary>
+        /// 币别ID
+        /// </summary>
+        public long? CurrencyId { get; set; }
+        public long? CustServiceId { get; set; }
+        /// <summary>
+        /// 客户ID
+        /// </summary>
+        public long? CustomerId { get; set; }
+        /// <summary>
+        /// 客户名称
+        /// </summary>
+        public string CustomerName { get; set; }
+        public string ExpenseTypeNumber { get; set; }
+        /// <summary>
+        /// 品名
+        /// </summary>
+        public string GoodsName { get; set; }
+        public long? GoodsNatureId { get; set; }
+        /// <summary>
+        /// 主键ID
+        /// </summary>
+        public long? Id { get; set; }
+        /// <summary>
+        /// 内部单号
+        /// </summary>
+        public string InsideNO { get; set; }
+        public List<string> ListKeywords { get; set; }
+        /// <summary>
+        /// 单号
+        /// </summary>
+        public string Number { get; set; }
+        public int? PayType { get; set; }
+        /// <summary>
+        /// 港口ID
+        /// </summary>
+        public long? PortId { get; set; }
+        public string PortNumber { get; set; }
+        public string Quality { get; set; }
+        public long? ReceivableId { get; set; }
+        public string ReceivableStatus { get; set; }
+        public long? STOCKID { get; set; }
+        /// <summary>
+        /// 销售员ID
+        /// </summary>
+        public long? SalerId { get; set; }
+        public string SearchType { get; set; }
+        /// <summary>
+        /// 渠道ID
+        /// </summary>
+        public long? ShippingChannelId { get; set; }
+        /// <summary>
+        /// 运输方式ID
+        /// </summary>
+        public long? ShippingMethodId { get; set; }
+        public string StatementIds { get; set; }
+        public string StatementNumber { get; set; }
+        /// <summary>
+        /// 状态
+        /// </summary>
+        public string Status { get; set; }
+        /// <summary>
+        /// 体积
+        /// </summary>
+        public decimal? Volume { get; set; }
+        public string WaybillIds { get; set; }
+        /// <summary>
+        /// 重量
+        /// </summary>
+        public decimal? Weight { get; set; }
+        public string WriteoffStatus { get; set; }
+        public string rowType { get; set; }
+    }
+}
