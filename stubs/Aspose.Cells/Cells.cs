@@ -1,0 +1,429 @@
+// Replacement written for this project (Aspose.Cells is not served): the cell grid of a sheet,
+// handing on to NPOI (values, rows, merges, widths, heights, DataTable import and export).
+using System;
+using System.Collections.Generic;
+using System.Data;
+using NPOI.SS.UserModel;
+using NPOI.SS.Util;
+
+namespace Aspose.Cells
+{
+    public class Cells
+    {
+        internal readonly Worksheet Ws;
+        internal ISheet Sheet => Ws.Sheet;
+
+        internal Cells(Worksheet ws)
+        {
+            Ws = ws;
+            Rows = new RowCollection(this);
+            Columns = new ColumnCollection(this);
+        }
+
+        public Cell this[int row, int column] => new Cell(this, row, column);
+
+        public Cell this[string cellName]
+        {
+            get
+            {
+                var at = new CellReference(cellName);
+                return new Cell(this, at.Row, at.Col);
+            }
+        }
+
+        public RowCollection Rows { get; }
+        public ColumnCollection Columns { get; }
+
+        internal IRow Row(int r, bool create)
+        {
+            var row = Sheet.GetRow(r);
+            if (row == null && create) row = Sheet.CreateRow(r);
+            return row;
+        }
+
+        /// <summary>Index of the last row that holds a value (-1 when none).</summary>
+        public int MaxDataRow
+        {
+            get
+            {
+                for (int r = Sheet.LastRowNum; r >= 0; r--)
+                {
+                    var row = Sheet.GetRow(r);
+                    if (row == null) continue;
+                    foreach (var c in row.Cells)
+                        if (c.CellType != CellType.Blank && !(c.CellType == CellType.String && c.StringCellValue.Length == 0)) return r;
+                }
+                return -1;
+            }
+        }
+
+        /// <summary>Index of the last column that holds a value (-1 when none).</summary>
+        public int MaxDataColumn
+        {
+            get
+            {
+                int max = -1;
+                for (int r = 0; r <= Sheet.LastRowNum; r++)
+                {
+                    var row = Sheet.GetRow(r);
+                    if (row == null) continue;
+                    foreach (var c in row.Cells)
+                        if (c.CellType != CellType.Blank && c.ColumnIndex > max) max = c.ColumnIndex;
+                }
+                return max;
+            }
+        }
+
+        /// <summary>Index of the last row that exists, value or not (-1 when none).</summary>
+        public int MaxRow => Sheet.PhysicalNumberOfRows == 0 ? -1 : Sheet.LastRowNum;
+
+        public int MaxColumn
+        {
+            get
+            {
+                int max = -1;
+                for (int r = 0; r <= Sheet.LastRowNum; r++)
+                {
+                    var row = Sheet.GetRow(r);
+                    if (row != null && row.LastCellNum - 1 > max) max = row.LastCellNum - 1;
+                }
+                return max;
+            }
+        }
+
+        public int ImportDataTable(DataTable dataTable, bool isFieldNameShown, string startCell)
+        {
+            var at = new CellReference(startCell);
+            return ImportDataTable(dataTable, isFieldNameShown, at.Row, at.Col);
+        }
+
+        public int ImportDataTable(DataTable dataTable, bool isFieldNameShown, int firstRow, int firstColumn)
+            => ImportDataTable(dataTable, isFieldNameShown, firstRow, firstColumn, false);
+
+        /// <summary>Writes the table's rows (and its column names first when asked) from a cell on; returns the rows written.</summary>
+        public int ImportDataTable(DataTable dataTable, bool isFieldNameShown, int firstRow, int firstColumn, bool insertRows)
+        {
+            int r = firstRow;
+            int total = dataTable.Rows.Count + (isFieldNameShown ? 1 : 0);
+            if (insertRows && total > 0) InsertRows(firstRow, total);
+            if (isFieldNameShown)
+            {
+                for (int c = 0; c < dataTable.Columns.Count; c++) this[r, firstColumn + c].PutValue(dataTable.Columns[c].ColumnName);
+                r++;
+            }
+            foreach (DataRow dr in dataTable.Rows)
+            {
+                for (int c = 0; c < dataTable.Columns.Count; c++) this[r, firstColumn + c].PutValue(dr[c]);
+                r++;
+            }
+            return total;
+        }
+
+        /// <summary>Reads a block of cells into a DataTable (first row as column names when the options ask).</summary>
+        public DataTable ExportDataTable(int firstRow, int firstColumn, int totalRows, int totalColumns, ExportTableOptions options)
+        {
+            options = options ?? new ExportTableOptions();
+            var table = new DataTable();
+            int r = firstRow;
+            for (int c = 0; c < totalColumns; c++)
+            {
+                string name = options.ExportColumnName ? this[firstRow, firstColumn + c].StringValue : "";
+                if (name.Length == 0) name = "Column" + (c + 1);
+                string unique = name;
+                for (int k = 1; table.Columns.Contains(unique); k++) unique = name + k;
+                table.Columns.Add(unique, options.ExportAsString ? typeof(string) : typeof(object));
+            }
+            if (options.ExportColumnName) r++;
+            for (; r < firstRow + totalRows; r++)
+            {
+                var dr = table.NewRow();
+                bool any = false;
+                for (int c = 0; c < totalColumns; c++)
+                {
+                    var cell = this[r, firstColumn + c];
+                    object v = options.ExportAsString ? cell.StringValue : cell.Value;
+                    if (v is string s && s.Length == 0 && !options.ExportAsString) v = null;
+                    dr[c] = v ?? (options.ExportAsString ? (object)"" : DBNull.Value);
+                    if (v != null && !(v is string t && t.Length == 0)) any = true;
+                }
+                if (any || !options.SkipErrorValue) table.Rows.Add(dr);
+            }
+            return table;
+        }
+
+        public DataTable ExportDataTable(int firstRow, int firstColumn, int totalRows, int totalColumns, bool exportColumnName)
+            => ExportDataTable(firstRow, firstColumn, totalRows, totalColumns, new ExportTableOptions { ExportColumnName = exportColumnName });
+
+        public DataTable ExportDataTableAsString(int firstRow, int firstColumn, int totalRows, int totalColumns, bool exportColumnName)
+            => ExportDataTable(firstRow, firstColumn, totalRows, totalColumns, new ExportTableOptions { ExportColumnName = exportColumnName, ExportAsString = true });
+
+        /// <summary>Merges totalRows x totalColumns cells from (firstRow, firstColumn).</summary>
+        public void Merge(int firstRow, int firstColumn, int totalRows, int totalColumns)
+        {
+            if (totalRows < 1 || totalColumns < 1 || (totalRows == 1 && totalColumns == 1)) return;
+            var area = new CellRangeAddress(firstRow, firstRow + totalRows - 1, firstColumn, firstColumn + totalColumns - 1);
+            for (int i = Sheet.NumMergedRegions - 1; i >= 0; i--)
+                if (Sheet.GetMergedRegion(i).Intersects(area)) Sheet.RemoveMergedRegion(i);
+            Sheet.AddMergedRegion(area);
+        }
+
+        public void UnMerge(int firstRow, int firstColumn, int totalRows, int totalColumns)
+        {
+            var area = new CellRangeAddress(firstRow, firstRow + totalRows - 1, firstColumn, firstColumn + totalColumns - 1);
+            for (int i = Sheet.NumMergedRegions - 1; i >= 0; i--)
+                if (Sheet.GetMergedRegion(i).Intersects(area)) Sheet.RemoveMergedRegion(i);
+        }
+
+        public void DeleteRow(int rowIndex) => DeleteRows(rowIndex, 1);
+
+        /// <summary>Deletes rows and moves the rows below up.</summary>
+        public void DeleteRows(int rowIndex, int totalRows)
+        {
+            if (totalRows < 1) return;
+            int last = rowIndex + totalRows - 1;
+            for (int i = Sheet.NumMergedRegions - 1; i >= 0; i--)
+            {
+                var m = Sheet.GetMergedRegion(i);
+                if (m.FirstRow >= rowIndex && m.LastRow <= last) Sheet.RemoveMergedRegion(i);
+            }
+            for (int r = rowIndex; r <= last; r++)
+            {
+                var row = Sheet.GetRow(r);
+                if (row != null) Sheet.RemoveRow(row);
+            }
+            if (last < Sheet.LastRowNum) Sheet.ShiftRows(last + 1, Sheet.LastRowNum, -totalRows, true, false);
+            Ws.Pictures.ShiftRows(rowIndex, -totalRows);
+        }
+
+        public void InsertRow(int rowIndex) => InsertRows(rowIndex, 1);
+
+        /// <summary>Inserts empty rows and moves the rows from rowIndex down.</summary>
+        public void InsertRows(int rowIndex, int totalRows)
+        {
+            if (totalRows < 1) return;
+            if (rowIndex <= Sheet.LastRowNum && Sheet.PhysicalNumberOfRows > 0)
+                Sheet.ShiftRows(rowIndex, Sheet.LastRowNum, totalRows, true, false);
+            Ws.Pictures.ShiftRows(rowIndex, totalRows);
+        }
+
+        /// <summary>Copies a row (values, formulas, styles, height, merges on that row) over another one.</summary>
+        public void CopyRow(Cells sourceCells, int sourceRowIndex, int destinationRowIndex)
+            => CopyRowFrom(sourceCells.Ws, sourceRowIndex, destinationRowIndex);
+
+        public void CopyRows(Cells sourceCells, int sourceRowIndex, int destinationRowIndex, int rowNumber)
+        {
+            for (int i = 0; i < rowNumber; i++) CopyRowFrom(sourceCells.Ws, sourceRowIndex + i, destinationRowIndex + i);
+        }
+
+        internal void CopyRowFrom(Worksheet source, int srcIndex, int destIndex)
+        {
+            var src = source.Sheet.GetRow(srcIndex);
+            var dest = Row(destIndex, true);
+            for (int c = dest.LastCellNum - 1; c >= 0; c--)
+            {
+                var old = dest.GetCell(c);
+                if (old != null) dest.RemoveCell(old);
+            }
+            if (src == null) return;
+            dest.Height = src.Height;
+            bool sameBook = source.Book == Ws.Book;
+            foreach (var sc in src.Cells)
+            {
+                var dc = dest.CreateCell(sc.ColumnIndex);
+                if (sc.CellStyle != null)
+                {
+                    if (sameBook) dc.CellStyle = sc.CellStyle;
+                    else
+                    {
+                        var st = Ws.Book.Book.CreateCellStyle();
+                        st.CloneStyleFrom(sc.CellStyle);
+                        dc.CellStyle = st;
+                    }
+                }
+                switch (sc.CellType)
+                {
+                    case CellType.String: dc.SetCellValue(sc.StringCellValue); break;
+                    case CellType.Numeric: dc.SetCellValue(sc.NumericCellValue); break;
+                    case CellType.Boolean: dc.SetCellValue(sc.BooleanCellValue); break;
+                    case CellType.Formula:
+                        dc.SetCellFormula(srcIndex == destIndex ? sc.CellFormula : ShiftFormula(sc.CellFormula, srcIndex, destIndex));
+                        break;
+                }
+            }
+            foreach (var m in source.Sheet.MergedRegions)
+            {
+                if (m.FirstRow != srcIndex || m.LastRow != srcIndex) continue;
+                var copy = new CellRangeAddress(destIndex, destIndex, m.FirstColumn, m.LastColumn);
+                bool taken = false;
+                foreach (var e in Sheet.MergedRegions) if (e.Intersects(copy)) taken = true;
+                if (!taken) Sheet.AddMergedRegion(copy);
+            }
+        }
+
+        // moves the relative row numbers of a formula by the distance between two rows (A5 -> A9)
+        static string ShiftFormula(string formula, int from, int to)
+        {
+            return System.Text.RegularExpressions.Regex.Replace(formula, @"(?<![A-Za-z_$])(\$?[A-Z]{1,3})(\$?)(\d+)(?![\d(])", m =>
+                m.Groups[2].Value == "$" ? m.Value : m.Groups[1].Value + (int.Parse(m.Groups[3].Value) + to - from));
+        }
+
+        /// <summary>Sets a column's width in characters.</summary>
+        public void SetColumnWidth(int column, double width)
+            => Sheet.SetColumnWidth(column, (int)Math.Min(255 * 256, Math.Round(width * 256)));
+
+        public double GetColumnWidth(int column) => Sheet.GetColumnWidth(column) / 256.0;
+
+        /// <summary>Sets a row's height in points.</summary>
+        public void SetRowHeight(int row, double height) => Row(row, true).HeightInPoints = (float)height;
+
+        public double GetRowHeight(int row) => Row(row, false)?.HeightInPoints ?? Sheet.DefaultRowHeightInPoints;
+
+        public Range CreateRange(int firstRow, int firstColumn, int totalRows, int totalColumns)
+            => new Range(this, firstRow, firstColumn, totalRows, totalColumns);
+
+        public Range CreateRange(string upperLeftCell, string lowerRightCell)
+        {
+            var a = new CellReference(upperLeftCell);
+            var b = new CellReference(lowerRightCell);
+            return new Range(this, a.Row, a.Col, b.Row - a.Row + 1, b.Col - a.Col + 1);
+        }
+
+        public Range CreateRange(string area)
+        {
+            var parts = area.Split(':');
+            return CreateRange(parts[0], parts.Length > 1 ? parts[1] : parts[0]);
+        }
+    }
+
+    public class ExportTableOptions
+    {
+        public bool ExportColumnName { get; set; }
+        public bool ExportAsString { get; set; }
+        public bool CheckMixedValueType { get; set; }
+        public bool SkipErrorValue { get; set; }
+        public bool IsVertical { get; set; } = true;
+    }
+
+    public class Row
+    {
+        readonly Cells cells;
+        readonly int index;
+        internal Row(Cells cells, int index) { this.cells = cells; this.index = index; }
+
+        public double Height { get => cells.GetRowHeight(index); set => cells.SetRowHeight(index, value); }
+        public bool IsHidden
+        {
+            get => cells.Row(index, false)?.ZeroHeight ?? false;
+            set => cells.Row(index, true).ZeroHeight = value;
+        }
+        public int Index => index;
+    }
+
+    public class RowCollection
+    {
+        readonly Cells cells;
+        internal RowCollection(Cells cells) { this.cells = cells; }
+        public Row this[int index] => new Row(cells, index);
+        public int Count => cells.Sheet.PhysicalNumberOfRows;
+    }
+
+    public class Column
+    {
+        readonly Cells cells;
+        readonly int index;
+        internal Column(Cells cells, int index) { this.cells = cells; this.index = index; }
+
+        public double Width { get => cells.GetColumnWidth(index); set => cells.SetColumnWidth(index, value); }
+        public bool IsHidden { get => cells.Sheet.IsColumnHidden(index); set => cells.Sheet.SetColumnHidden(index, value); }
+        public int Index => index;
+    }
+
+    public class ColumnCollection
+    {
+        readonly Cells cells;
+        internal ColumnCollection(Cells cells) { this.cells = cells; }
+        public Column this[int index] => new Column(cells, index);
+    }
+
+    /// <summary>A block of cells.</summary>
+    public class Range : IEnumerable<Cell>
+    {
+        readonly Cells cells;
+        internal Range(Cells cells, int firstRow, int firstColumn, int rowCount, int columnCount)
+        {
+            this.cells = cells;
+            FirstRow = firstRow;
+            FirstColumn = firstColumn;
+            RowCount = rowCount;
+            ColumnCount = columnCount;
+        }
+
+        public int FirstRow { get; }
+        public int FirstColumn { get; }
+        public int RowCount { get; }
+        public int ColumnCount { get; }
+        public Worksheet Worksheet => cells.Ws;
+
+        public Cell this[int rowOffset, int columnOffset] => cells[FirstRow + rowOffset, FirstColumn + columnOffset];
+
+        public void Merge() => cells.Merge(FirstRow, FirstColumn, RowCount, ColumnCount);
+        public void UnMerge() => cells.UnMerge(FirstRow, FirstColumn, RowCount, ColumnCount);
+
+        public void SetStyle(Style style) => ApplyStyle(style, new StyleFlag { All = true });
+
+        /// <summary>Puts the style's settings that the flag names on every cell of the block.</summary>
+        public void ApplyStyle(Style style, StyleFlag flag)
+        {
+            foreach (var cell in this)
+            {
+                if (flag.All) cell.SetStyle(style);
+                else
+                {
+                    var s = cell.GetStyle();
+                    s.TakeFrom(style, flag);
+                    cell.SetStyle(s);
+                }
+            }
+        }
+
+        /// <summary>Draws a border around the block.</summary>
+        public void SetOutlineBorders(CellBorderType borderStyle, System.Drawing.Color borderColor)
+        {
+            for (int r = 0; r < RowCount; r++)
+                for (int c = 0; c < ColumnCount; c++)
+                {
+                    var cell = this[r, c];
+                    var s = cell.GetStyle();
+                    if (r == 0) s.SetBorder(BorderType.TopBorder, borderStyle, borderColor);
+                    if (r == RowCount - 1) s.SetBorder(BorderType.BottomBorder, borderStyle, borderColor);
+                    if (c == 0) s.SetBorder(BorderType.LeftBorder, borderStyle, borderColor);
+                    if (c == ColumnCount - 1) s.SetBorder(BorderType.RightBorder, borderStyle, borderColor);
+                    cell.SetStyle(s);
+                }
+        }
+
+        public void SetOutlineBorder(BorderType borderEdge, CellBorderType borderStyle, System.Drawing.Color borderColor)
+        {
+            for (int r = 0; r < RowCount; r++)
+                for (int c = 0; c < ColumnCount; c++)
+                {
+                    bool edge = borderEdge == BorderType.TopBorder ? r == 0 : borderEdge == BorderType.BottomBorder ? r == RowCount - 1
+                        : borderEdge == BorderType.LeftBorder ? c == 0 : c == ColumnCount - 1;
+                    if (!edge) continue;
+                    var cell = this[r, c];
+                    var s = cell.GetStyle();
+                    s.SetBorder(borderEdge, borderStyle, borderColor);
+                    cell.SetStyle(s);
+                }
+        }
+
+        public IEnumerator<Cell> GetEnumerator()
+        {
+            for (int r = 0; r < RowCount; r++)
+                for (int c = 0; c < ColumnCount; c++)
+                    yield return this[r, c];
+        }
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+}

@@ -1,0 +1,387 @@
+// Replacement written for this project (Aspose.Cells is not served): cell styles and fonts.
+// A Style records what the caller changes over the style it was taken from; SetStyle hands it to NPOI
+// as an ICellStyle (made once per distinct look and reused, as a workbook holds a limited number).
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Text;
+using NPOI.HSSF.UserModel;
+using NPOI.SS.UserModel;
+using NPOI.XSSF.UserModel;
+
+namespace Aspose.Cells
+{
+    public enum BorderType { TopBorder, BottomBorder, LeftBorder, RightBorder, DiagonalDown, DiagonalUp }
+
+    // same order as NPOI's BorderStyle
+    public enum CellBorderType { None, Thin, Medium, Dashed, Dotted, Thick, Double, Hair, MediumDashed, DashDot, MediumDashDot, DashDotDot, MediumDashDotDot, SlantedDashDot }
+
+    public enum TextAlignmentType { General, Left, Center, Right, Top, Bottom, Justify, Fill, Distributed, CenterAcross }
+
+    public enum BackgroundType { None, Solid, Gray50, Gray75, Gray25, Gray12, Gray6 }
+
+    public enum FontUnderlineType { None, Single, Double, Accounting, DoubleAccounting }
+
+    public class StyleFlag
+    {
+        public bool All { get; set; }
+        public bool Borders { get; set; }
+        public bool TopBorder { get; set; }
+        public bool BottomBorder { get; set; }
+        public bool LeftBorder { get; set; }
+        public bool RightBorder { get; set; }
+        public bool Font { get; set; }
+        public bool FontSize { get; set; }
+        public bool FontBold { get; set; }
+        public bool FontColor { get; set; }
+        public bool FontName { get; set; }
+        public bool HorizontalAlignment { get; set; }
+        public bool VerticalAlignment { get; set; }
+        public bool Alignments { get; set; }
+        public bool WrapText { get; set; }
+        public bool CellShading { get; set; }
+        public bool NumberFormat { get; set; }
+    }
+
+    static class Colors
+    {
+        internal static bool IsSet(Color c) => !c.IsEmpty;
+
+        internal static XSSFColor Xssf(Color c) => new XSSFColor(new[] { c.R, c.G, c.B });
+
+        internal static short Indexed(IWorkbook wb, Color c)
+        {
+            if (wb is HSSFWorkbook h)
+            {
+                var found = h.GetCustomPalette().FindSimilarColor(c.R, c.G, c.B);
+                if (found != null) return found.Indexed;
+            }
+            return IndexedColors.Black.Index;
+        }
+    }
+
+    public class Border
+    {
+        internal CellBorderType? line;
+        internal Color? color;
+        internal Func<CellBorderType> baseLine = () => CellBorderType.None;
+
+        public CellBorderType LineStyle { get => line ?? baseLine(); set => line = value; }
+        public Color Color { get => color ?? Color.Black; set => color = value; }
+    }
+
+    public class BorderCollection
+    {
+        internal readonly Dictionary<BorderType, Border> Items = new Dictionary<BorderType, Border>();
+        internal BorderCollection(ICellStyle b)
+        {
+            foreach (BorderType t in Enum.GetValues(typeof(BorderType))) Items[t] = new Border();
+            if (b == null) return;
+            Items[BorderType.TopBorder].baseLine = () => (CellBorderType)(int)b.BorderTop;
+            Items[BorderType.BottomBorder].baseLine = () => (CellBorderType)(int)b.BorderBottom;
+            Items[BorderType.LeftBorder].baseLine = () => (CellBorderType)(int)b.BorderLeft;
+            Items[BorderType.RightBorder].baseLine = () => (CellBorderType)(int)b.BorderRight;
+        }
+        public Border this[BorderType type] => Items[type];
+    }
+
+    public class Style
+    {
+        readonly Workbook wb;
+        readonly ICellStyle baseStyle;
+        TextAlignmentType? hAlign, vAlign;
+        bool? wrap, shrink;
+        Color? foreground;
+        BackgroundType? pattern;
+        int? number, rotation, indent;
+        string custom;
+
+        internal Style(Workbook wb) : this(wb, null) { }
+
+        internal Style(Workbook wb, ICellStyle baseStyle)
+        {
+            this.wb = wb;
+            this.baseStyle = baseStyle;
+            Font = new Font(wb, baseStyle?.GetFont(wb.Book));
+            Borders = new BorderCollection(baseStyle);
+        }
+
+        public Font Font { get; }
+        public BorderCollection Borders { get; }
+
+        public TextAlignmentType HorizontalAlignment
+        {
+            get => hAlign ?? (baseStyle == null ? TextAlignmentType.General : FromH(baseStyle.Alignment));
+            set => hAlign = value;
+        }
+
+        public TextAlignmentType VerticalAlignment
+        {
+            get => vAlign ?? (baseStyle == null ? TextAlignmentType.Bottom : FromV(baseStyle.VerticalAlignment));
+            set => vAlign = value;
+        }
+
+        public bool IsTextWrapped { get => wrap ?? baseStyle?.WrapText ?? false; set => wrap = value; }
+        public bool ShrinkToFit { get => shrink ?? baseStyle?.ShrinkToFit ?? false; set => shrink = value; }
+        public Color ForegroundColor { get => foreground ?? Color.Empty; set => foreground = value; }
+        public BackgroundType Pattern { get => pattern ?? BackgroundType.None; set => pattern = value; }
+        public int Number { get => number ?? baseStyle?.DataFormat ?? 0; set => number = value; }
+        public string Custom { get => custom ?? baseStyle?.GetDataFormatString() ?? ""; set => custom = value; }
+        public int RotationAngle { get => rotation ?? baseStyle?.Rotation ?? 0; set => rotation = value; }
+        public int IndentLevel { get => indent ?? baseStyle?.Indention ?? 0; set => indent = value; }
+
+        public void SetBorder(BorderType borderEdge, CellBorderType lineStyle, Color color)
+        {
+            Borders[borderEdge].LineStyle = lineStyle;
+            Borders[borderEdge].Color = color;
+        }
+
+        internal void TakeFrom(Style o, StyleFlag f)
+        {
+            foreach (var t in new[] { BorderType.TopBorder, BorderType.BottomBorder, BorderType.LeftBorder, BorderType.RightBorder })
+            {
+                bool on = f.Borders || (t == BorderType.TopBorder && f.TopBorder) || (t == BorderType.BottomBorder && f.BottomBorder)
+                    || (t == BorderType.LeftBorder && f.LeftBorder) || (t == BorderType.RightBorder && f.RightBorder);
+                if (!on) continue;
+                Borders[t].line = o.Borders[t].LineStyle;
+                Borders[t].color = o.Borders[t].color;
+            }
+            if (f.Font || f.FontSize) Font.size = o.Font.Size;
+            if (f.Font || f.FontBold) Font.bold = o.Font.IsBold;
+            if (f.Font || f.FontName) Font.name = o.Font.Name;
+            if ((f.Font || f.FontColor) && o.Font.color.HasValue) Font.color = o.Font.color;
+            if (f.Font) { Font.italic = o.Font.IsItalic; Font.underline = o.Font.Underline; }
+            if (f.HorizontalAlignment || f.Alignments) hAlign = o.HorizontalAlignment;
+            if (f.VerticalAlignment || f.Alignments) vAlign = o.VerticalAlignment;
+            if (f.WrapText) wrap = o.IsTextWrapped;
+            if (f.CellShading) { foreground = o.foreground; pattern = o.pattern; }
+            if (f.NumberFormat) { number = o.number; custom = o.custom; }
+        }
+
+        string Key()
+        {
+            var k = new StringBuilder("s").Append(baseStyle?.Index ?? 0);
+            k.Append('|').Append(hAlign).Append('|').Append(vAlign).Append('|').Append(wrap).Append('|').Append(shrink)
+             .Append('|').Append(foreground?.ToArgb()).Append('|').Append(pattern).Append('|').Append(number).Append('|').Append(custom)
+             .Append('|').Append(rotation).Append('|').Append(indent).Append('|').Append(Font.Key());
+            foreach (var b in Borders.Items) k.Append('|').Append(b.Value.line).Append(',').Append(b.Value.color?.ToArgb());
+            return k.ToString();
+        }
+
+        /// <summary>The NPOI style for this look (made once a workbook).</summary>
+        internal ICellStyle Build()
+        {
+            var book = wb.Book;
+            var key = Key();
+            if (wb.StyleCache.TryGetValue(key, out var made)) return made;
+            var st = book.CreateCellStyle();
+            st.CloneStyleFrom(baseStyle ?? book.GetCellStyleAt(0));
+            if (hAlign.HasValue) st.Alignment = ToH(hAlign.Value);
+            if (vAlign.HasValue) st.VerticalAlignment = ToV(vAlign.Value);
+            if (wrap.HasValue) st.WrapText = wrap.Value;
+            if (shrink.HasValue) st.ShrinkToFit = shrink.Value;
+            if (rotation.HasValue) st.Rotation = (short)rotation.Value;
+            if (indent.HasValue) st.Indention = (short)indent.Value;
+            if (number.HasValue) st.DataFormat = (short)number.Value;
+            if (custom != null) st.DataFormat = book.CreateDataFormat().GetFormat(custom);
+            if (pattern.HasValue) st.FillPattern = pattern.Value == BackgroundType.None ? FillPattern.NoFill : FillPattern.SolidForeground;
+            if (foreground.HasValue && Colors.IsSet(foreground.Value))
+            {
+                if (!pattern.HasValue) st.FillPattern = FillPattern.SolidForeground;
+                if (st is XSSFCellStyle x) x.SetFillForegroundColor(Colors.Xssf(foreground.Value));
+                else st.FillForegroundColor = Colors.Indexed(book, foreground.Value);
+            }
+            foreach (var pair in Borders.Items)
+            {
+                var b = pair.Value;
+                if (b.line.HasValue)
+                {
+                    var line = (BorderStyle)(int)b.line.Value;
+                    switch (pair.Key)
+                    {
+                        case BorderType.TopBorder: st.BorderTop = line; break;
+                        case BorderType.BottomBorder: st.BorderBottom = line; break;
+                        case BorderType.LeftBorder: st.BorderLeft = line; break;
+                        case BorderType.RightBorder: st.BorderRight = line; break;
+                        default: st.BorderDiagonalLineStyle = line; break;
+                    }
+                }
+                if (b.color.HasValue && Colors.IsSet(b.color.Value))
+                {
+                    var c = b.color.Value;
+                    if (st is XSSFCellStyle x)
+                    {
+                        var side = pair.Key == BorderType.TopBorder ? NPOI.XSSF.UserModel.Extensions.BorderSide.TOP
+                            : pair.Key == BorderType.BottomBorder ? NPOI.XSSF.UserModel.Extensions.BorderSide.BOTTOM
+                            : pair.Key == BorderType.LeftBorder ? NPOI.XSSF.UserModel.Extensions.BorderSide.LEFT
+                            : pair.Key == BorderType.RightBorder ? NPOI.XSSF.UserModel.Extensions.BorderSide.RIGHT
+                            : NPOI.XSSF.UserModel.Extensions.BorderSide.DIAGONAL;
+                        x.SetBorderColor(side, Colors.Xssf(c));
+                    }
+                    else
+                    {
+                        short i = Colors.Indexed(book, c);
+                        switch (pair.Key)
+                        {
+                            case BorderType.TopBorder: st.TopBorderColor = i; break;
+                            case BorderType.BottomBorder: st.BottomBorderColor = i; break;
+                            case BorderType.LeftBorder: st.LeftBorderColor = i; break;
+                            case BorderType.RightBorder: st.RightBorderColor = i; break;
+                        }
+                    }
+                }
+            }
+            if (Font.Changed) st.SetFont(book.GetFontAt(Font.Build(baseStyle?.GetFont(book))));
+            wb.StyleCache[key] = st;
+            return st;
+        }
+
+        static HorizontalAlignment ToH(TextAlignmentType t)
+        {
+            switch (t)
+            {
+                case TextAlignmentType.Left: return NPOI.SS.UserModel.HorizontalAlignment.Left;
+                case TextAlignmentType.Center: return NPOI.SS.UserModel.HorizontalAlignment.Center;
+                case TextAlignmentType.Right: return NPOI.SS.UserModel.HorizontalAlignment.Right;
+                case TextAlignmentType.Justify: return NPOI.SS.UserModel.HorizontalAlignment.Justify;
+                case TextAlignmentType.Fill: return NPOI.SS.UserModel.HorizontalAlignment.Fill;
+                case TextAlignmentType.Distributed: return NPOI.SS.UserModel.HorizontalAlignment.Distributed;
+                case TextAlignmentType.CenterAcross: return NPOI.SS.UserModel.HorizontalAlignment.CenterSelection;
+                default: return NPOI.SS.UserModel.HorizontalAlignment.General;
+            }
+        }
+
+        static TextAlignmentType FromH(HorizontalAlignment h)
+        {
+            switch (h)
+            {
+                case NPOI.SS.UserModel.HorizontalAlignment.Left: return TextAlignmentType.Left;
+                case NPOI.SS.UserModel.HorizontalAlignment.Center: return TextAlignmentType.Center;
+                case NPOI.SS.UserModel.HorizontalAlignment.Right: return TextAlignmentType.Right;
+                case NPOI.SS.UserModel.HorizontalAlignment.Justify: return TextAlignmentType.Justify;
+                case NPOI.SS.UserModel.HorizontalAlignment.Fill: return TextAlignmentType.Fill;
+                case NPOI.SS.UserModel.HorizontalAlignment.Distributed: return TextAlignmentType.Distributed;
+                case NPOI.SS.UserModel.HorizontalAlignment.CenterSelection: return TextAlignmentType.CenterAcross;
+                default: return TextAlignmentType.General;
+            }
+        }
+
+        static NPOI.SS.UserModel.VerticalAlignment ToV(TextAlignmentType t)
+        {
+            switch (t)
+            {
+                case TextAlignmentType.Top: return NPOI.SS.UserModel.VerticalAlignment.Top;
+                case TextAlignmentType.Center: return NPOI.SS.UserModel.VerticalAlignment.Center;
+                case TextAlignmentType.Justify: return NPOI.SS.UserModel.VerticalAlignment.Justify;
+                case TextAlignmentType.Distributed: return NPOI.SS.UserModel.VerticalAlignment.Distributed;
+                default: return NPOI.SS.UserModel.VerticalAlignment.Bottom;
+            }
+        }
+
+        static TextAlignmentType FromV(NPOI.SS.UserModel.VerticalAlignment v)
+        {
+            switch (v)
+            {
+                case NPOI.SS.UserModel.VerticalAlignment.Top: return TextAlignmentType.Top;
+                case NPOI.SS.UserModel.VerticalAlignment.Center: return TextAlignmentType.Center;
+                case NPOI.SS.UserModel.VerticalAlignment.Justify: return TextAlignmentType.Justify;
+                case NPOI.SS.UserModel.VerticalAlignment.Distributed: return TextAlignmentType.Distributed;
+                default: return TextAlignmentType.Bottom;
+            }
+        }
+    }
+
+    public class Font
+    {
+        readonly Workbook wb;
+        readonly IFont baseFont;
+        internal string name;
+        internal double? size;
+        internal bool? bold, italic, strike;
+        internal FontUnderlineType? underline;
+        internal Color? color;
+        internal Action<Font> OnChange;
+
+        internal Font(Workbook wb, IFont baseFont)
+        {
+            this.wb = wb;
+            this.baseFont = baseFont;
+        }
+
+        void Changed_() => OnChange?.Invoke(this);
+
+        public string Name { get => name ?? baseFont?.FontName ?? "Calibri"; set { name = value; Changed_(); } }
+        public double Size { get => size ?? baseFont?.FontHeightInPoints ?? 11; set { size = value; Changed_(); } }
+        public bool IsBold { get => bold ?? baseFont?.IsBold ?? false; set { bold = value; Changed_(); } }
+        public bool IsItalic { get => italic ?? baseFont?.IsItalic ?? false; set { italic = value; Changed_(); } }
+        public bool IsStrikeout { get => strike ?? baseFont?.IsStrikeout ?? false; set { strike = value; Changed_(); } }
+        public FontUnderlineType Underline
+        {
+            get => underline ?? (baseFont == null ? FontUnderlineType.None : FromU(baseFont.Underline));
+            set { underline = value; Changed_(); }
+        }
+        public Color Color { get => color ?? Color.Black; set { color = value; Changed_(); } }
+
+        internal bool Changed => name != null || size.HasValue || bold.HasValue || italic.HasValue || strike.HasValue || underline.HasValue || color.HasValue;
+
+        internal string Key() => name + "," + size + "," + bold + "," + italic + "," + strike + "," + underline + "," + color?.ToArgb();
+
+        /// <summary>An NPOI font: the given font with the changes made here; returns its index.</summary>
+        internal short Build(IFont from)
+        {
+            var book = wb.Book;
+            var key = "f" + (from?.Index ?? -1) + "|" + Key();
+            if (wb.FontCache.TryGetValue(key, out var made)) return made;
+            var f = book.CreateFont();
+            if (from != null)
+            {
+                f.FontName = from.FontName;
+                f.FontHeight = from.FontHeight;
+                f.IsBold = from.IsBold;
+                f.IsItalic = from.IsItalic;
+                f.IsStrikeout = from.IsStrikeout;
+                f.Underline = from.Underline;
+                f.Color = from.Color;
+                f.Charset = from.Charset;
+                if (f is XSSFFont xf && from is XSSFFont xfrom && xfrom.GetXSSFColor() != null) xf.SetColor(xfrom.GetXSSFColor());
+            }
+            if (name != null) f.FontName = name;
+            if (size.HasValue) f.FontHeightInPoints = size.Value;
+            if (bold.HasValue) f.IsBold = bold.Value;
+            if (italic.HasValue) f.IsItalic = italic.Value;
+            if (strike.HasValue) f.IsStrikeout = strike.Value;
+            if (underline.HasValue) f.Underline = ToU(underline.Value);
+            if (color.HasValue && Colors.IsSet(color.Value))
+            {
+                if (f is XSSFFont xf) xf.SetColor(Colors.Xssf(color.Value));
+                else f.Color = Colors.Indexed(book, color.Value);
+            }
+            wb.FontCache[key] = f.Index;
+            return f.Index;
+        }
+
+        static FontUnderlineType FromU(NPOI.SS.UserModel.FontUnderlineType u)
+        {
+            switch (u)
+            {
+                case NPOI.SS.UserModel.FontUnderlineType.Single: return FontUnderlineType.Single;
+                case NPOI.SS.UserModel.FontUnderlineType.Double: return FontUnderlineType.Double;
+                case NPOI.SS.UserModel.FontUnderlineType.SingleAccounting: return FontUnderlineType.Accounting;
+                case NPOI.SS.UserModel.FontUnderlineType.DoubleAccounting: return FontUnderlineType.DoubleAccounting;
+                default: return FontUnderlineType.None;
+            }
+        }
+
+        static NPOI.SS.UserModel.FontUnderlineType ToU(FontUnderlineType u)
+        {
+            switch (u)
+            {
+                case FontUnderlineType.Single: return NPOI.SS.UserModel.FontUnderlineType.Single;
+                case FontUnderlineType.Double: return NPOI.SS.UserModel.FontUnderlineType.Double;
+                case FontUnderlineType.Accounting: return NPOI.SS.UserModel.FontUnderlineType.SingleAccounting;
+                case FontUnderlineType.DoubleAccounting: return NPOI.SS.UserModel.FontUnderlineType.DoubleAccounting;
+                default: return NPOI.SS.UserModel.FontUnderlineType.None;
+            }
+        }
+    }
+}

@@ -1,0 +1,192 @@
+// Replacement written for this project (Aspose.Cells is not served): the members the project calls,
+// handing the real work on to NPOI - .xlsx/.xls workbooks are read and written through NPOI.
+// Saving as PDF is rendering: a plain stand-in (see Rendering/PdfStandIn.cs).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using NPOI.HSSF.UserModel;
+using NPOI.SS.UserModel;
+using NPOI.XSSF.UserModel;
+
+namespace Aspose.Cells
+{
+    public enum SaveFormat { Auto, Xlsx, Xls, Excel97To2003, Pdf, Csv }
+
+    public class WorkbookSettings
+    {
+        public bool AutoCompressPictures { get; set; }
+    }
+
+    public class Workbook : IDisposable
+    {
+        internal IWorkbook Book;
+        internal readonly Dictionary<string, ICellStyle> StyleCache = new Dictionary<string, ICellStyle>();
+        internal readonly Dictionary<string, short> FontCache = new Dictionary<string, short>();
+
+        /// <summary>A new workbook with one sheet, Sheet1 (.xlsx).</summary>
+        public Workbook()
+        {
+            Book = new XSSFWorkbook();
+            Book.CreateSheet("Sheet1");
+            Worksheets = new WorksheetCollection(this);
+        }
+
+        /// <summary>Opens an .xlsx or .xls file.</summary>
+        public Workbook(string file)
+        {
+            using (var fs = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                Book = WorkbookFactory.Create(fs);
+            Worksheets = new WorksheetCollection(this);
+        }
+
+        public Workbook(Stream stream)
+        {
+            Book = WorkbookFactory.Create(stream);
+            Worksheets = new WorksheetCollection(this);
+        }
+
+        public WorksheetCollection Worksheets { get; }
+        public WorkbookSettings Settings { get; } = new WorkbookSettings();
+        public bool IsXlsx => Book is XSSFWorkbook;
+
+        public Style CreateStyle() => new Style(this);
+
+        public void Save(string fileName) => Save(fileName, FormatOf(fileName));
+
+        public void Save(string fileName, SaveFormat format)
+        {
+            var dir = Path.GetDirectoryName(Path.GetFullPath(fileName));
+            if (!Directory.Exists(dir)) Directory.CreateDirectory(dir);
+            using (var fs = new FileStream(fileName, FileMode.Create, FileAccess.Write))
+                Save(fs, format);
+        }
+
+        public void Save(string fileName, PdfSaveOptions options) => Save(fileName, SaveFormat.Pdf);
+
+        public void Save(Stream stream, SaveFormat format)
+        {
+            if (format == SaveFormat.Pdf)
+            {
+                Rendering.PdfStandIn.Write(this, stream);
+                return;
+            }
+            if (format == SaveFormat.Csv)
+            {
+                WriteCsv(stream);
+                return;
+            }
+            Prepare();
+            // NPOI keeps the workbook's own format (.xlsx or .xls); it has no converter between the two.
+            var ms = new MemoryStream();
+            Book.Write(ms, true);
+            ms.Position = 0;
+            ms.CopyTo(stream);
+        }
+
+        public void Save(Stream stream, PdfSaveOptions options) => Save(stream, SaveFormat.Pdf);
+
+        internal static SaveFormat FormatOf(string fileName)
+        {
+            switch (Path.GetExtension(fileName ?? "").ToLowerInvariant())
+            {
+                case ".pdf": return SaveFormat.Pdf;
+                case ".xls": return SaveFormat.Excel97To2003;
+                case ".csv": return SaveFormat.Csv;
+                default: return SaveFormat.Xlsx;
+            }
+        }
+
+        void Prepare()
+        {
+            foreach (Worksheet ws in Worksheets) ws.Pictures.Apply();
+        }
+
+        void WriteCsv(Stream stream)
+        {
+            var w = new StreamWriter(stream, new System.Text.UTF8Encoding(true));
+            var cells = Worksheets[Worksheets.ActiveSheetIndex].Cells;
+            for (int r = 0; r <= cells.MaxDataRow; r++)
+            {
+                var vals = new List<string>();
+                for (int c = 0; c <= cells.MaxDataColumn; c++)
+                {
+                    var s = cells[r, c].StringValue;
+                    vals.Add(s.IndexOfAny(new[] { ',', '"', '\n' }) >= 0 ? "\"" + s.Replace("\"", "\"\"") + "\"" : s);
+                }
+                w.WriteLine(string.Join(",", vals));
+            }
+            w.Flush();
+        }
+
+        public void Dispose() => Book?.Close();
+    }
+
+    public class PdfSaveOptions
+    {
+        public bool OnePagePerSheet { get; set; }
+        public bool AllColumnsInOnePagePerSheet { get; set; }
+    }
+
+    public class WorksheetCollection : IEnumerable<Worksheet>
+    {
+        readonly Workbook wb;
+        readonly List<Worksheet> sheets = new List<Worksheet>();
+
+        internal WorksheetCollection(Workbook wb)
+        {
+            this.wb = wb;
+            for (int i = 0; i < wb.Book.NumberOfSheets; i++)
+                sheets.Add(new Worksheet(wb, wb.Book.GetSheetAt(i)));
+        }
+
+        public Worksheet this[int index] => sheets[index];
+
+        public Worksheet this[string name] => sheets.Find(s => s.Name == name);
+
+        public int Count => sheets.Count;
+
+        public int ActiveSheetIndex
+        {
+            get => wb.Book.ActiveSheetIndex;
+            set
+            {
+                wb.Book.SetActiveSheet(value);
+                wb.Book.FirstVisibleTab = value;
+            }
+        }
+
+        public int Add() => Add(null);
+
+        public int Add(string name)
+        {
+            int n = sheets.Count + 1;
+            while (name == null || wb.Book.GetSheet(name) != null) name = "Sheet" + n++;
+            sheets.Add(new Worksheet(wb, wb.Book.CreateSheet(name)));
+            return sheets.Count - 1;
+        }
+
+        /// <summary>Copies a sheet (cells, styles, merges, drawings) to the end; returns the new sheet's index.</summary>
+        public int AddCopy(int sheetIndex)
+        {
+            sheets[sheetIndex].Pictures.Apply();
+            var copy = wb.Book.CloneSheet(sheetIndex);
+            sheets.Add(new Worksheet(wb, copy));
+            return sheets.Count - 1;
+        }
+
+        public int AddCopy(string sheetName) => AddCopy(sheets.IndexOf(this[sheetName]));
+
+        public void RemoveAt(int index)
+        {
+            wb.Book.RemoveSheetAt(index);
+            sheets.RemoveAt(index);
+            if (wb.Book.NumberOfSheets > 0 && wb.Book.ActiveSheetIndex >= wb.Book.NumberOfSheets)
+                wb.Book.SetActiveSheet(0);
+        }
+
+        public void RemoveAt(string name) => RemoveAt(sheets.IndexOf(this[name]));
+
+        public IEnumerator<Worksheet> GetEnumerator() => sheets.GetEnumerator();
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+}
