@@ -1,11 +1,5 @@
 using System;
 using System.Text;
-using System.Data.SqlClient;
-using System.Data.Common;
-using Dapper;
-using MIROVIA.Services.LY.Library;
-using MIROVIA.Services.LY.Model;
-using System.Linq;
 
 namespace MIROVIA.Services.LY.DAL
 {

@@ -1,17 +1,3 @@
-using System;
-using System.Web;
-using iTextSharp.text;
-using iTextSharp.text.pdf;
-using MIROVIA.Services.LY.Library;
-using NPOI.HSSF.Util;
-using NPOI.HSSF.UserModel;
-using NPOI.SS.UserModel;
-using NPOI.SS.Util;
-using Font = iTextSharp.text.Font;
-using MIROVIA.Services.LY.Library.Common;
-using Newtonsoft.Json;
-using Aspose.Cells;
-using MIROVIA.Services.LY.DAL.WebDAL;
 
 namespace MIROVIA.Services.LY.DAL.ToolClass
 {
