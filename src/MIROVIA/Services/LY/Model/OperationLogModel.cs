@@ -1,0 +1,45 @@
+namespace MIROVIA.Services.LY.Model
+{
+    /// <summary>
+    /// 操作日志
+    /// </summary>
+    public class OperationLogModel
+    {
+        /// <summary>
+        /// ID
+        /// </summary>
+        public long? Id { get; set; }
+        /// <summary>
+        /// 操作人ID
+        /// </summary>
+        public long? UserId { get; set; }
+        /// <summary>
+        /// 单据ID
+        /// </summary>
+        public long? BillId { get; set; }
+        /// <summary>
+        /// 单据所在表
+        /// </summary>
+        public string TableName { get; set; }
+        /// <summary>
+        /// 操作时间
+        /// </summary>
+        public string OperateDate { get; set; }
+        /// <summary>
+        /// 操作类型
+        /// </summary>
+        public string OperateType { get; set; }
+        /// <summary>
+        /// 操作内容
+        /// </summary>
+        public string Contents { get; set; }
+        /// <summary>
+        /// 操作数据（Json）
+        /// </summary>
+        public string JsonData { get; set; }
+        /// <summary>
+        /// 备注
+        /// </summary>
+        public string Remarks { get; set; }
+    }
+}
