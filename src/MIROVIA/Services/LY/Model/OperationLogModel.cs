@@ -19,6 +19,7 @@ namespace MIROVIA.Services.LY.Model
         public long? BillId { get; set; }
         /// <summary>
         /// 单据所在表
+        /// 表名
         /// </summary>
         public string TableName { get; set; }
         /// <summary>
@@ -41,5 +42,8 @@ namespace MIROVIA.Services.LY.Model
         /// 备注
         /// </summary>
         public string Remarks { get; set; }
+        /// 单据数据（JSON）
+        /// </summary>
+        public string JsonData { get; set; }
     }
 }
