@@ -1,17 +1,6 @@
 namespace MIROVIA.Services.LY.Model
 {
     /// <summary>
-    /// 接口结果码
-    /// </summary>
-    public static class HttpResponseCode
-    {
-        /// <summary>
-        /// 成功
-        /// </summary>
-        public const int Success = 1;
-        /// <summary>
-        /// 失败
-        /// </summary>
     /// 接口返回码：1 成功，0 失败
     /// </summary>
     public static class HttpResponseCode

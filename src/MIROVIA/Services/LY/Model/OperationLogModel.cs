@@ -6,10 +6,6 @@ namespace MIROVIA.Services.LY.Model
     public class OperationLogModel
     {
         /// <summary>
-        /// ID
-        /// </summary>
-        public long? Id { get; set; }
-        /// <summary>
         /// 操作人ID
         /// </summary>
         public long? UserId { get; set; }
@@ -18,7 +14,6 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public long? BillId { get; set; }
         /// <summary>
-        /// 单据所在表
         /// 表名
         /// </summary>
         public string TableName { get; set; }
@@ -35,15 +30,12 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string Contents { get; set; }
         /// <summary>
-        /// 操作数据（Json）
+        /// 单据数据（JSON）
         /// </summary>
         public string JsonData { get; set; }
         /// <summary>
         /// 备注
         /// </summary>
         public string Remarks { get; set; }
-        /// 单据数据（JSON）
-        /// </summary>
-        public string JsonData { get; set; }
     }
 }
