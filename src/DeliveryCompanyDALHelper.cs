@@ -1886,7 +1886,7 @@ namespace MIROVIA.Services.LY.DAL
                 pustTrack.ActionDateTime = DateTime.Now.ToString();
                 pustTrack.Status = supportInfo.EName;
                 pustTrack.Remarks = supportInfo.Name;
-                HttpResponseModel oHttpResponseModel = DeliveryNoticeDALHelper.PustTrackEvents(pustTrack);
+                HttpResponseModel oHttpResponseModel = DeliveryCompanyDALHelper.PustTrackEvents(pustTrack);
                 if (oHttpResponseModel.code == HttpResponseCode.Success)
                 {
                     result = true;

@@ -13,7 +13,7 @@ namespace MIROVIA.Services.LY.Library
         /// <summary>
         /// 生成主键、查询、插入、更新片段
         /// </summary>
-        public static SearchFormateModel GetSearchFormate<T>(T model)
+        public static SearchFormateModel GetSearchFormate<T>(this T model)
         {
             return Build(model, "");
         }

@@ -34,7 +34,7 @@ namespace MIROVIA.Services.LY.Library
         /// <summary>
         /// 是否有非空白内容
         /// </summary>
-        public static bool HasText(string str)
+        public static bool HasText(this string str)
         {
             return !string.IsNullOrWhiteSpace(str);
         }

@@ -1,15 +1,16 @@
-using System;
 using System.Collections.Generic;
 
 namespace MIROVIA.Services.LY.Model
 {
+    /// <summary>
+    /// 批量操作派送通知
+    /// </summary>
     public class BatchDeliveryNoticeModel
     {
-
-        public string DONOCollection { get; set; }
+        public List<string> IdCollection { get; set; }
+        public List<DeliveryNoticeModel> DONOCollection { get; set; }
+        public string State { get; set; }
         public long? DeliveryCompanyId { get; set; }
         public long? DriverId { get; set; }
-        public string IdCollection { get; set; }
-        public int? State { get; set; }
     }
 }

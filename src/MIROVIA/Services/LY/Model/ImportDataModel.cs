@@ -1,11 +1,10 @@
-using System;
-using System.Collections.Generic;
-
 namespace MIROVIA.Services.LY.Model
 {
+    /// <summary>
+    /// 导入文件
+    /// </summary>
     public class ImportDataModel
     {
-
         public string FilePath { get; set; }
     }
 }

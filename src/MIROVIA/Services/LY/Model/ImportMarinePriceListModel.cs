@@ -1,12 +1,11 @@
-using System;
-using System.Collections.Generic;
-
 namespace MIROVIA.Services.LY.Model
 {
+    /// <summary>
+    /// 海运价目表导入
+    /// </summary>
     public class ImportMarinePriceListModel
     {
-
-        public string FilePath { get; set; }
         public long? SchemeId { get; set; }
+        public string FilePath { get; set; }
     }
 }

@@ -1,15 +1,13 @@
-using System;
-using System.Collections.Generic;
-
 namespace MIROVIA.Services.LY.Model
 {
-    public class MarkAreaModel
+    /// <summary>
+    /// 唛头区域
+    /// </summary>
+    public class MarkAreaModel : BaseModel
     {
-
-        public string Area { get; set; }
         public long? Id { get; set; }
-        public string Keywords { get; set; }
         public string Mark { get; set; }
         public string Marks { get; set; }
+        public string Area { get; set; }
     }
 }

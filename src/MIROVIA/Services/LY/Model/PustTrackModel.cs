@@ -1,17 +1,16 @@
-using System;
-using System.Collections.Generic;
-
 namespace MIROVIA.Services.LY.Model
 {
+    /// <summary>
+    /// 推送的轨迹事件
+    /// </summary>
     public class PustTrackModel
     {
-
-        public int? AWBNum { get; set; }
-        public DateTime? ActionDateTime { get; set; }
+        public string AWBNum { get; set; }
+        public string container_num { get; set; }
+        public string Status { get; set; }
         public string Location { get; set; }
+        public string ActionDateTime { get; set; }
         public string ReceivedBy { get; set; }
         public string Remarks { get; set; }
-        public int? Status { get; set; }
-        public int? container_num { get; set; }
     }
 }

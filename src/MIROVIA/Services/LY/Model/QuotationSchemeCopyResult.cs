@@ -1,14 +1,13 @@
-using System;
-using System.Collections.Generic;
-
 namespace MIROVIA.Services.LY.Model
 {
+    /// <summary>
+    /// 报价方案复制结果
+    /// </summary>
     public class QuotationSchemeCopyResult
     {
-
-        public string ConfirmationMessage { get; set; }
-        public long? NewSchemeId { get; set; }
+        public bool RequiresConfirmation { get; set; }
         public long? OldSchemeId { get; set; }
-        public string RequiresConfirmation { get; set; }
+        public long? NewSchemeId { get; set; }
+        public string ConfirmationMessage { get; set; }
     }
 }

@@ -1,11 +1,12 @@
-using System;
-using System.Collections.Generic;
-
 namespace MIROVIA.Services.LY.Model
 {
+    /// <summary>
+    /// 业务员栏目位置
+    /// </summary>
     public class StaffColumnIndex
     {
-
-        public int? ColumnIndex { get; set; }
+        public long? StaffId { get; set; }
+        public string ColumnIndex { get; set; }
+        public string TableNumber { get; set; }
     }
 }

@@ -1,16 +1,15 @@
-using System;
-using System.Collections.Generic;
-
 namespace MIROVIA.Services.LY.Model
 {
+    /// <summary>
+    /// 派送通知状态汇总
+    /// </summary>
     public class SummaryDeliveryNotieModel
     {
-
-        public string All { get; set; }
-        public string CheckIn { get; set; }
-        public string CheckOut { get; set; }
-        public string Delivered { get; set; }
-        public string Incoming { get; set; }
-        public string OutForDelivery { get; set; }
+        public int All { get; set; }
+        public int Incoming { get; set; }
+        public int CheckIn { get; set; }
+        public int CheckOut { get; set; }
+        public int OutForDelivery { get; set; }
+        public int Delivered { get; set; }
     }
 }

@@ -1,19 +1,22 @@
-using System;
-using System.Collections.Generic;
-
 namespace MIROVIA.Services.LY.Model
 {
-    public class WarehouseModel
+    /// <summary>
+    /// 仓库
+    /// </summary>
+    public class WarehouseModel : BaseModel
     {
-
+        public long? Id { get; set; }
+        public string Number { get; set; }
+        public string Name { get; set; }
+        public string EName { get; set; }
+        public string Remark { get; set; }
+        public string ForbidStatus { get; set; }
+        public string CreateDate { get; set; }
+        public string NCompany { get; set; }
+        public string NCompanyName { get; set; }
+        public int? Seq { get; set; }
         public long? CompanyId { get; set; }
         public long? CustomerId { get; set; }
-        public int? ForbidStatus { get; set; }
-        public string FormNO { get; set; }
-        public long? Id { get; set; }
-        public string Keywords { get; set; }
-        public string NCompany { get; set; }
-        public string Name { get; set; }
         public long? StaffId { get; set; }
     }
 }
