@@ -9,8 +9,6 @@ using System.Data.SqlClient;
 using System.Dynamic;
 using System.Linq;
 using System.Net.Http;
-using static MIROVIA.Services.LY.Model.StringConstant;
-using static MIROVIA.Services.LY.Model.QueryFilterModel;
 using System.Security.Policy;
 
 namespace MIROVIA.Services.LY.DAL

@@ -1,8 +1,6 @@
 using Dapper;
-using LitJson;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using NPOI.SS.Formula.Functions;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -12,9 +10,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using static System.Net.Mime.MediaTypeNames;
-using static MIROVIA.Services.LY.Model.OCRTicketModel;
-using static MIROVIA.Services.LY.Model.XhccModel;
 
 namespace MIROVIA.Services.LY.DAL
 {

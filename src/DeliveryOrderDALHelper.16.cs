@@ -3,8 +3,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.Business;
-using MIROVIA.Services.LY.Model.SAL;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -14,7 +12,6 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Aspose.Cells;
-using static MIROVIA.Services.LY.Model.EnumType;
 
 namespace MIROVIA.Services.LY.DAL
 {

@@ -8,11 +8,7 @@ using System.Linq;
 using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.Library;
 using log4net;
-using MIROVIA.Services.LY.DAL.DoubleAlipay.NetImageHelper;
-using Aliyun.OSS.Model;
 using System.Data.Common;
-using System.Web.UI.WebControls;
-using System.Media;
 
 namespace MIROVIA.Services.LY.DAL
 {

@@ -1,7 +1,5 @@
 using Dapper;
-using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json;
-using Org.BouncyCastle.Crypto;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -9,16 +7,13 @@ using System.Data.SqlClient;
 using System.Linq;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.BD;
 
 namespace MIROVIA.Services.LY.DAL
 {/// <summary>
  /// 运输单表
  /// </summary>
-    public class DeliveryOrderDALHelper
+    public partial class DeliveryOrderDALHelper
     {
-        private static log4net.ILog logger =
-log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         /// <summary>
         /// 通过运单号查询派送单
         /// </summary>

@@ -10,9 +10,6 @@ using MIROVIA.Services.LY.Model;
 using Newtonsoft.Json;
 using System.Security.Cryptography;
 using System.Net.Http;
-using MIROVIA.Services.LY.Library.Book;
-using MIROVIA.Services.LY.Model.OrderModel;
-using MIROVIA.Services.LY.Model.DeclareContainerModel;
 
 namespace MIROVIA.Services.LY.DAL
 {

@@ -1,20 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Aliyun.OSS;
 using Dapper;
-using MIROVIA.Services.LY.WEBLibrary;
 using MIROVIA.Services.LY.Library;
 using System.Data.SqlClient;
 using System.Data;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.API.MapHelper;
-using Org.BouncyCastle.Asn1.Tsp;
 using log4net;
 using System.Net.NetworkInformation;
 using log4net.Repository.Hierarchy;
 using System.Runtime.CompilerServices;
-using MIROVIA.Services.LY.WECHAT.Helper;
 
 namespace MIROVIA.Services.LY.DAL
 {

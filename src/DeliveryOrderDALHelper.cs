@@ -12,9 +12,8 @@ using System.Linq;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class DeliveryOrderDALHelper
+    public partial class DeliveryOrderDALHelper
     {
-        private static readonly ILog logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
         /// <summary>
         /// 新增派送单单信息

@@ -6,9 +6,7 @@ using Dapper;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.DAL.ToolClass;
-using Aliyun.OSS;
 using System.Reflection;
-using static System.Net.Mime.MediaTypeNames;
 
 namespace MIROVIA.Services.LY.DAL
 {
@@ -17,7 +15,6 @@ namespace MIROVIA.Services.LY.DAL
     /// </summary>
     public partial class ExpressDALHelper
     {
-        static readonly log4net.ILog logger = log4net.LogManager.GetLogger(Reflection.MethodInfo.GetCurrentClassName());
 
         
         /// <summary>

@@ -13,7 +13,7 @@ namespace MIROVIA.Services.LY.DAL
     /// <summary>
     /// 快递Helper
     /// </summary>
-    public class ExpressDALHelper
+    public partial class ExpressDALHelper
     {
 
         /// <summary>

@@ -8,7 +8,7 @@ using MIROVIA.Services.LY.Model;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class ExpressDALHelper
+    public partial class ExpressDALHelper
     {
         #region 快件入库查询
         /// <summary>

@@ -8,24 +8,14 @@ using Newtonsoft.Json;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 using System.Runtime.Caching;
-using Quartz.Impl.AdoJobStore;
-using Quartz;
-using Quartz.Impl.Matchers;
-using Quartz.Impl.Triggers;
 using System.Security.Cryptography;
 using System.Transactions;
-using Microsoft.Win32;
-using Aliyun.OSS;
 using log4net;
-using Aspose.Cells;
-using Font = Aspose.Cells.Font;
-using static System.Net.Mime.MediaTypeNames;
-using Application = System.Windows.Forms.Application;
 using System.Net.NetworkInformation;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class ExpressDALHelper
+    public partial class ExpressDALHelper
     {
         public static List<ExpressModel> QueryGroupExpress(ExpressModel expressModel, UserSession userSession = null)
         {

@@ -12,7 +12,7 @@ namespace MIROVIA.Services.LY.DAL
     /// <summary>
     /// Database helper for parcel operations that are triggered from the handheld scanner.
     /// </summary>
-    public  class ExpressDALHelper
+    public partial class ExpressDALHelper
     {
         #region 快递批量下架（PDA）
 

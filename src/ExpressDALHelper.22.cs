@@ -7,10 +7,7 @@ using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.DAL.ToolClass;
 using MIROVIA.Services.LY.Library;
 using System.Linq;
-using MIROVIA.Services.LY.DAL.ThirdPartyServiceLink.Model;
-using MIROVIA.Services.LY.DAL.ThirdPartyServiceLink;
 using Newtonsoft.Json;
-using MIROVIA.Services.LY.DAL.ThirdPartyServiceLink.Model.YM;
 
 namespace MIROVIA.Services.LY.DAL
 {

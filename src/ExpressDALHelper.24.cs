@@ -6,10 +6,7 @@ using Dapper;
 using System.Data;
 using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.Library;
-using MIROVIA.Services.LY.DAL.Base;
-using MIROVIA.Services.LY.Model.Print;
 using System.Data.SqlClient;
-using MIROVIA.Services.LY.DAL.Service;
 using log4net;
 
 namespace MIROVIA.Services.LY.DAL

@@ -8,8 +8,6 @@ using System.Linq;
 using MIROVIA.Services.LY.DAL.ToolClass;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.ELEModel;
-using static Dapper.SqlMapper;
 
 namespace MIROVIA.Services.LY.DAL
 {

@@ -10,7 +10,6 @@ using MIROVIA.Services.LY.Library;
 using System.Collections.Concurrent;
 using Dapper;
 using Newtonsoft.Json.Linq;
-using MIROVIA.Services.LY.Library.AlIInvoke;
 using MIROVIA.Services.LY.DAL.ToolClass;
 
 namespace MIROVIA.Services.LY.DAL

@@ -13,7 +13,6 @@ namespace MIROVIA.Services.LY.DAL
 {
     public partial class ExpressDALHelper
     {
-        private static readonly log4net.ILog logger = log4net.LogManager.GetLogger("RollingLogFileAppender", MethodBase.GetCurrentMethod().DeclaringType);
 
         #region 接单方法
 

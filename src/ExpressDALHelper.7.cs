@@ -1,7 +1,4 @@
-using Aliyun.OSS;
 using Dapper;
-using DingDingRpa;
-using EfulogisticsService;
 using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -13,7 +10,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Web;
-using MIROVIA.Services.LY.DAL.JYWMS;
 using MIROVIA.Services.LY.DAL.ToolClass;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;

@@ -10,8 +10,6 @@ using System.Data.SqlClient;
 using log4net;
 using Dapper;
 using Newtonsoft.Json;
-using LitJson;
-using Microsoft.SqlServer.Server;
 
 namespace MIROVIA.Services.LY.DAL
 {

@@ -12,7 +12,7 @@ using MIROVIA.Services.LY.Library;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class ExpressDALHelper
+    public partial class ExpressDALHelper
     {
         public static bool DeleteExpress(UserSession userSession, ExpressModel expressModel)
         {

@@ -5,8 +5,6 @@ using System.Data.SqlClient;
 using System.Drawing;
 using System.Linq;
 using MIROVIA.Services.LY.DAL.ToolClass;
-using MIROVIA.Services.LY.DAL.SELTERO;
-using MIROVIA.Services.LY.DAL.DRANEVIK;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 using Dapper;
