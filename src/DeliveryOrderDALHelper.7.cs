@@ -96,7 +96,7 @@ namespace MIROVIA.Services.LY.DAL
         /// 派送单安排路线
         /// </summary>
         /// <returns></returns>
-        public static bool DeliveryArrangeLine(UserSession userSession,V_deliveryLineModelType V_deliveryLineModel)
+        public static bool DeliveryArrangeLine(UserSession userSession,V_DeliveryLineModel V_deliveryLineModel)
         {
             return false;
         }

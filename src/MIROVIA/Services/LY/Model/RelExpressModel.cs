@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+
+namespace MIROVIA.Services.LY.Model
+{
+    /// <summary>
+    /// 唛头关联快递
+    /// </summary>
+    public class RelExpressModel
+    {
+        public List<string> ExpressCollection { get; set; }
+        public string ShippingMarksNO { get; set; }
+    }
+}

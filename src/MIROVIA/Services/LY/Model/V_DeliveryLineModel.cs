@@ -1,0 +1,30 @@
+using System;
+using System.Collections.Generic;
+
+namespace MIROVIA.Services.LY.Model
+{
+    /// <summary>
+    /// 派送路线视图
+    /// </summary>
+    public class V_DeliveryLineModel : BaseModel
+    {
+        public decimal? AdvanceCharge { get; set; }
+        public string BegEndDate { get; set; }
+        public long? DeliveryId { get; set; }
+        public string DeliveryIds { get; set; }
+        public long? DriverId { get; set; }
+        public long? Id { get; set; }
+        public string Keywords { get; set; }
+        public string LineNumber { get; set; }
+        public string Number { get; set; }
+        public string OrderType { get; set; }
+        public decimal? OtherExpenses { get; set; }
+        public long? SalerId { get; set; }
+        public string Status { get; set; }
+        public string Token { get; set; }
+        public decimal? TotalExpenses { get; set; }
+        public decimal? UnitPrice { get; set; }
+        public long? VehicleId { get; set; }
+        public List<V_DeliveryOrderModel> deliveryOrders { get; set; }
+    }
+}

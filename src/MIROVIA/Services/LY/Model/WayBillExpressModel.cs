@@ -1,0 +1,21 @@
+using System;
+using System.Collections.Generic;
+
+namespace MIROVIA.Services.LY.Model
+{
+    /// <summary>
+    /// 运单快递
+    /// </summary>
+    public class WayBillExpressModel
+    {
+        public long? CustomerId { get; set; }
+        public string CustomerName { get; set; }
+        public string CustomerNumber { get; set; }
+        public long? ExpressId { get; set; }
+        public string ExpressNO { get; set; }
+        public long? GroupId { get; set; }
+        public string PostStationNumber { get; set; }
+        public string ShelfNO { get; set; }
+        public List<ExpressPhotoModel> expressPhotoModels { get; set; }
+    }
+}
