@@ -98,8 +98,8 @@ namespace MIROVIA.Services.LY.DAL
                             string imgUri = imageLists[i];
                             var objImage = new
                             {
-                                ExpressId = expressSplitModel.ExpressNO,
-                                ExpressNO = newId,
+                                ExpressId = newId,
+                                ExpressNO = expressSplitModel.ExpressNO,
                                 ImageUri = imgUri.Trim()
                             };
                             objImages.Add(objImage);

@@ -8,7 +8,7 @@ namespace MIROVIA.Services.LY.Model
     /// </summary>
     public class BatchExpressModel
     {
-        public long? CompanyId { get; set; }
+        public string CompanyId { get; set; }
         public long? CustomerId { get; set; }
         public List<string> ExpressCollection { get; set; }
         public string ExpressCompany { get; set; }
@@ -16,11 +16,11 @@ namespace MIROVIA.Services.LY.Model
         public long? GoodsNatureId { get; set; }
         public decimal? GoodsValue { get; set; }
         public long? GroupId { get; set; }
-        public string IsOpen { get; set; }
+        public int? IsOpen { get; set; }
         public decimal? PCS { get; set; }
         public List<ExpressPModel> ProductCollection { get; set; }
         public string Remarks { get; set; }
-        public long? StockId { get; set; }
+        public string StockId { get; set; }
         public string Type { get; set; }
         public List<BatchForecastExpressModel> batchtExpressCollection { get; set; }
     }

@@ -12,7 +12,7 @@ namespace MIROVIA.Services.LY.Model
         public long? DriverId { get; set; }
         public long? Id { get; set; }
         public long? ModifierId { get; set; }
-        public DateTime? ModifyDate { get; set; }
+        public string ModifyDate { get; set; }
         public string Number { get; set; }
         public decimal? OtherExpenses { get; set; }
         public string PickUpTime { get; set; }

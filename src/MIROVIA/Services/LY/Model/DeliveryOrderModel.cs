@@ -8,7 +8,6 @@ namespace MIROVIA.Services.LY.Model
     /// </summary>
     public class DeliveryOrderModel : BaseModel
     {
-        public string BegEndDate { get; set; }
         public long? CompanyId { get; set; }
         public long? ContainerId { get; set; }
         public string ContainerNo { get; set; }
@@ -29,10 +28,9 @@ namespace MIROVIA.Services.LY.Model
         public string IsDeduction { get; set; }
         public string IsSelfPickup { get; set; }
         public string IsShowAddress { get; set; }
-        public string Keywords { get; set; }
         public string Marks { get; set; }
         public long? ModifierId { get; set; }
-        public DateTime? ModifyDate { get; set; }
+        public string ModifyDate { get; set; }
         public string Note { get; set; }
         public string Number { get; set; }
         public string OrderType { get; set; }

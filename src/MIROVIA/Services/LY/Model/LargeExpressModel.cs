@@ -8,7 +8,7 @@ namespace MIROVIA.Services.LY.Model
     /// </summary>
     public class LargeExpressModel : BaseModel
     {
-        public List<string> ExpressCollection { get; set; }
+        public List<LargeExpressEntryModel> ExpressCollection { get; set; }
         public string ShippingMarksNO { get; set; }
     }
 }

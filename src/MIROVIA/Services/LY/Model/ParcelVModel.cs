@@ -8,12 +8,10 @@ namespace MIROVIA.Services.LY.Model
     /// </summary>
     public class ParcelVModel : BaseModel
     {
-        public string BegEndDate { get; set; }
         public long? CreaterId { get; set; }
         public decimal? Height { get; set; }
         public long? Id { get; set; }
         public List<string> IdCollection { get; set; }
-        public string Keywords { get; set; }
         public decimal? Length { get; set; }
         public long? ModifierId { get; set; }
         public string ParcelNO { get; set; }

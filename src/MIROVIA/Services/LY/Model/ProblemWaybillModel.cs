@@ -8,9 +8,7 @@ namespace MIROVIA.Services.LY.Model
     /// </summary>
     public class ProblemWaybillModel : BaseModel
     {
-        public string BegEndDate { get; set; }
         public long? Id { get; set; }
-        public string Keywords { get; set; }
         public string Number { get; set; }
         public List<ProblemWaybillPhotoModel> problemWaybillPhotos { get; set; }
     }

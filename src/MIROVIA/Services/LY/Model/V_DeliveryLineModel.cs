@@ -9,12 +9,10 @@ namespace MIROVIA.Services.LY.Model
     public class V_DeliveryLineModel : BaseModel
     {
         public decimal? AdvanceCharge { get; set; }
-        public string BegEndDate { get; set; }
         public long? DeliveryId { get; set; }
         public string DeliveryIds { get; set; }
         public long? DriverId { get; set; }
         public long? Id { get; set; }
-        public string Keywords { get; set; }
         public string LineNumber { get; set; }
         public string Number { get; set; }
         public string OrderType { get; set; }
