@@ -4,7 +4,7 @@ using MIROVIA.Services.LY.Model;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class WxPushRpaTemplate_YC : WxPushRpaTemplateBase
+    public partial class WxPushRpaTemplate_YC : WxPushRpaTemplateBase
     {
         /// <summary>
         /// The base class skips the business types in this set, so the parcel-arrival notice is not
