@@ -8,8 +8,6 @@ using System.Security.Cryptography;
 using System.Text;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using Aliyun.Acs.Core;
-using Aliyun.Acs.Core.Profile;
 using System.Configuration;
 using log4net;
 using System.Net.Mail;

@@ -3,7 +3,6 @@ using Dapper;
 using MIROVIA.Services.LY.DAL.ToolClass;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.ApiModel.CaiNiao;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -12,17 +11,9 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Web;
-using Aliyun.OSS;
 using System.Net;
 using log4net;
-using Quartz.Util;
-using BarcodeLib;
 using System.Drawing.Imaging;
-using MIROVIA.Services.LY.Model.ApiModel.TradePlatform;
-using Aliyun.OSS.Model;
-using Aliyun.OSS.Util;
-using ThoughtWorks.QRCode.Codec;
-using MIROVIA.Services.LY.Model.ApiModel.CommonApi;
 
 
 

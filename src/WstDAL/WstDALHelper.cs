@@ -575,7 +575,7 @@ namespace MIROVIA.Services.LY.DAL.WstDAL
                 request.box_id = new List<string>() { x.ShelfNO };//货架号
                 request.customer_marking = new List<string>() { x.CustomerNumber };//客户编码
                 request.product_name = new List<string>() { x.GoodsName };//货物名称
-                request.currency_code = new List<string>() { x.CurrencyNumber };//货币单位
+                request.currency_code = new List<string>() { x.SysmBOL };//货币单位
                 request.total = new List<decimal>() { x.ActualDeclaredValue ?? 0 };//实际申报价值
                 request.quantity = new List<int>() { 0 };//数量
                 request.product_type_id = new List<string>() { "0" };//产品ID

@@ -1,0 +1,18 @@
+namespace MIROVIA.Services.LY.Model
+{
+    /// <summary>
+    /// 会员卡
+    /// </summary>
+    public class MemberCardInfoModel : BaseModel
+    {
+        public long? Id { get; set; }
+        /// <summary>
+        /// 编码
+        /// </summary>
+        public string Number { get; set; }
+        /// <summary>
+        /// 禁用状态
+        /// </summary>
+        public string ForbidStatus { get; set; }
+    }
+}

@@ -1,0 +1,26 @@
+namespace MIROVIA.Services.LY.Model
+{
+    /// <summary>
+    /// 基础资料（T_BD_SUPPORTINFO）
+    /// </summary>
+    public class SupportInfoModel : BaseModel
+    {
+        public long? Id { get; set; }
+        /// <summary>
+        /// 编码
+        /// </summary>
+        public string Number { get; set; }
+        /// <summary>
+        /// 名称
+        /// </summary>
+        public string Name { get; set; }
+        /// <summary>
+        /// 基础资料类型编码
+        /// </summary>
+        public string SupporInfoTypeNumber { get; set; }
+        /// <summary>
+        /// 禁用状态
+        /// </summary>
+        public string ForbidStatus { get; set; }
+    }
+}

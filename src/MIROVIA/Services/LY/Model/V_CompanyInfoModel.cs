@@ -1,0 +1,18 @@
+namespace MIROVIA.Services.LY.Model
+{
+    /// <summary>
+    /// 公司信息
+    /// </summary>
+    public class V_CompanyInfoModel : BaseModel
+    {
+        public long? Id { get; set; }
+        /// <summary>
+        /// 简称
+        /// </summary>
+        public string ShortName { get; set; }
+        /// <summary>
+        /// 公司类型
+        /// </summary>
+        public string CompanyType { get; set; }
+    }
+}
