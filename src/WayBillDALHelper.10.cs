@@ -12,18 +12,12 @@ using MIROVIA.Services.LY.Library;
 using Dapper;
 using System.Collections.Generic;
 using System.Data.Common;
-using ICSharpCode.SharpZipLib.Zip;
-using BarcodeLib;
 using System.Linq.Expressions;
-using ThoughtWorks.QRCode.Codec;
 using System.Security.Cryptography;
-using Aliyun.Credentials;
-using AlibabaCloud.SDK.Dm20151123;
-using AlibabaCloud.SDK.Dm20151123.Models;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class WayBillDALHelper
+    public partial class WayBillDALHelper
     {
 
         #region 唛头

@@ -7,8 +7,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.Library;
-using MIROVIA.Services.LY.Model.DTO.Sale.WayBill;
-using MIROVIA.Services.LY.Model.DTO.Sale.WayBill.GoodsStatus;
 using System.Net.Http;
 
 namespace MIROVIA.Services.LY.DAL

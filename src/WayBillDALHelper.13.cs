@@ -5,22 +5,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using Dapper;
 using MIROVIA.Services.LY.Library;
-using MIROVIA.Services.LY.Library.ExterApi;
-using MIROVIA.Services.LY.Library.ExterApi.DM;
-using MIROVIA.Services.LY.Library.model.JD;
-using MIROVIA.Services.LY.Library.model.Requst;
-using MIROVIA.Services.LY.Library.model.Respons;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.Credis;
-using MIROVIA.Services.LY.Model.DM;
-using MIROVIA.Services.LY.Model.JD.Response;
-using MIROVIA.Services.LY.Model.Kyexpress.V1;
-using MIROVIA.Services.LY.Model.Kyexpress.V1.Request;
-using MIROVIA.Services.LY.Model.Kyexpress.V1.Response;
-using MIROVIA.Services.LY.Model.TCloude;
-using MIROVIA.Services.LY.Model.WayAll;
-using MIROVIA.Services.LY.Model.WayBill;
-using MIROVIA.Services.LY.Model.Yinhe;
 
 namespace MIROVIA.Services.LY.DAL
 {

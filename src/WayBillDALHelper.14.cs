@@ -1,6 +1,4 @@
 using Dapper;
-using NPOI.OpenXmlFormats.Dml;
-using NPOI.SS.Formula.Functions;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -12,7 +12,6 @@ namespace MIROVIA.Services.LY.DAL
 {
     public partial class WayBillDALHelper
     {
-        private static readonly log4net.ILog logger = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         public static bool ImportWayBill_DGJ(UserSession userSession, ImportWayBillModel importWayBill)
         {
             bool isSuccessed = false;

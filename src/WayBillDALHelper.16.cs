@@ -5,15 +5,10 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using Dapper;
-using ICSharpCode.SharpZipLib.Zip;
 using Microsoft.CSharp.RuntimeBinder;
-using ThoughtWorks.QRCode.Codec;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.DAL.ToolClass.MenthodInterface;
 using MIROVIA.Services.LY.DAL.ToolClass;
-using MIROVIA.Services.LY.DAL.ToolClass.QuerySql;
-using MIROVIA.Services.LY.DAL.ToolClass.Interface;
 namespace MIROVIA.Services.LY.DAL
 {
     public partial class WayBillDALHelper
@@ -315,17 +310,6 @@ namespace MIROVIA.Services.LY.DAL
             return result;
         }
 
-        private static bool IsInsideImportFolder(string baseFolder, string filePath)
-        {
-            // An empty base folder resolves against the current directory. A trailing separator is
-            // added so that a sibling folder sharing the same name prefix does not count as
-            // inside.
-            var fullBase = Path.GetFullPath(string.IsNullOrEmpty(baseFolder) ? "." : baseFolder);
-            if (!fullBase.EndsWith(Path.DirectorySeparatorChar.ToString()) && !fullBase.EndsWith(Path.AltDirectorySeparatorChar.ToString()))
-                fullBase += Path.DirectorySeparatorChar;
-            // The comparison ignores case, matching Windows path rules.
-            return Path.GetFullPath(filePath).StartsWith(fullBase, StringComparison.OrdinalIgnoreCase);
-        }
 
 
         #endregion

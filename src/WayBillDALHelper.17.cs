@@ -1,4 +1,3 @@
-using Aliyun.Credentials.Models;
 using Dapper;
 using log4net;
 using Newtonsoft.Json;

@@ -1,7 +1,6 @@
 using Dapper;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using LitJson;
 using log4net;
 using log4net.Util;
 using Newtonsoft.Json;
@@ -14,7 +13,6 @@ using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Web.Caching;
-using MIROVIA.Services.LY.Model.AliOss;
 
 namespace MIROVIA.Services.LY.DAL
 {
@@ -401,20 +399,5 @@ namespace MIROVIA.Services.LY.DAL
             return b;
         }
 
-        /// <summary>
-        /// Checks whether a path resolves to a location under the given folder. Both paths are made
-        /// absolute, and the comparison ignores case.
-        /// </summary>
-        private static bool IsPathInImportFolder(string folder, string path)
-        {
-            // An empty folder setting resolves against the current directory.
-            string root = Path.GetFullPath(string.IsNullOrEmpty(folder) ? "." : folder);
-            // A separator is put back on the end of the root only when the folder is empty or was
-            // given with a trailing separator. This stops a sibling folder that shares the same
-            // prefix from matching.
-            if (string.IsNullOrEmpty(folder) || folder.EndsWith("\\") || folder.EndsWith("/"))
-                root = root.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            return Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);
-        }
     }
 }

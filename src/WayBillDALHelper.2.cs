@@ -5,7 +5,6 @@ using MIROVIA.Services.LY.Model;
 using System.Data;
 using System.Data.SqlClient;
 using MIROVIA.Services.LY.Library;
-using BarcodeLib;
 
 namespace MIROVIA.Services.LY.DAL
 {

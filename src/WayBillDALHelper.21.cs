@@ -251,12 +251,6 @@ namespace MIROVIA.Services.LY.DAL
             return result;
         }
 
-        private static bool IsInsideImportFolder(string importFolder, string file)
-        {
-            string root = Path.GetFullPath(string.IsNullOrEmpty(importFolder) ? "." : importFolder)
-                .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            return Path.GetFullPath(file).StartsWith(root, StringComparison.OrdinalIgnoreCase);
-        }
         #endregion
     }
 }

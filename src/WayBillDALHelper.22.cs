@@ -8,7 +8,6 @@ using System.Data.SqlClient;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using MIROVIA.Services.LY.DAL.CacheHelper;
 using MIROVIA.Services.LY.DAL.ToolClass;
 using Newtonsoft.Json;
 

@@ -1,10 +1,8 @@
-using Aliyun.OSS;
 using Dapper;
 using log4net;
 using Newtonsoft.Json;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using LitJson;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -14,7 +12,7 @@ using static Dapper.SqlMapper;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class WayBillDALHelper
+    public partial class WayBillDALHelper
     {
         public static string UpdateWaybillNumberSql(long Id, UserSession userSession, SqlConnection oDapper = null, IDbTransaction oDbTransaction = null, WayBillModel model = null)
         {

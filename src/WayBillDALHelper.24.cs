@@ -4,25 +4,19 @@ using System.Linq;
 using MIROVIA.Services.LY.Model;
 using System.Data;
 using System.Data.SqlClient;
-using MIROVIA.Services.LY.Model.ConOut;
-using MIROVIA.Services.LY.Model.WayBill;
 using Dapper;
 using static System.Net.WebRequestMethods;
-using static iTextSharp.text.pdf.XfaForm;
 using System.IO;
-using Aspose.Cells;
 using MIROVIA.Services.LY.DAL.ToolClass;
 using MIROVIA.Services.LY.Library;
 using log4net;
 using Newtonsoft.Json;
 using System.Collections;
-using MIROVIA.Services.LY.DAL.Caches;
 
 namespace MIROVIA.Services.LY.DAL
 {
     public partial class WayBillDALHelper
     {
-        private static readonly ILog logger = LogManager.GetLogger(System.Environment.CurrentDirectory + "\\Config\\log4net.config", "ApiLogger");
 
         /// <summary>
         /// Validates an API waybill, then in one transaction inserts the waybill, its fee, one

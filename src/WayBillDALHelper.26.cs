@@ -12,7 +12,6 @@ namespace MIROVIA.Services.LY.DAL
 {
     public partial class WayBillDALHelper
     {
-        private static readonly log4net.ILog logger = log4net.LogManager.GetLogger(typeof(WaybillDAL));
         /// <summary>
         /// API新增运单
         /// </summary>

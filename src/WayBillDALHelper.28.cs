@@ -5,7 +5,6 @@ using System.Web;
 using System.Data.SqlClient;
 using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.Library;
-using MIROVIA.Services.LY.DAL.DRANEVIK;
 using System.Drawing;
 using Dapper;
 using System.Data;
@@ -13,7 +12,6 @@ using Newtonsoft.Json.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using log4net;
-using Aspose.Cells;
 
 namespace MIROVIA.Services.LY.DAL
 {

@@ -9,7 +9,7 @@ using System.Data;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class WayBillDALHelper
+    public partial class WayBillDALHelper
     {
         /// <summary>
         /// Returns at least one row or throws. An empty or null selection and an empty result both

@@ -1,7 +1,6 @@
 using Dapper;
 using log4net;
 using Newtonsoft.Json;
-using NPOI.Util;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,29 +1,23 @@
 using Dapper;
 using Newtonsoft.Json;
-using NPOI.Util;
-using Numerator;
 using MIROVIA.Services.LY.DAL.ToolClass;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.ShareClasses;
-using MIROVIA.Services.LY.Model.StaticClass;
 using Quartz.Util;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using Quartz.Impl.Triggers;
-using Microsoft.Build.Framework;
 using System.Linq;
 using System.Web.UI.WebControls.WebParts;
 using System.Data.SqlClient;
 using Newtonsoft.Json.Linq;
-using QueryFilter = Numerator.QueryFilter;
 using System.Text;
 using System.CodeDom.Compiler;
 
 namespace MIROVIA.Services.LY.DAL
 {
-	public class WayBillDALHelper
+	public partial class WayBillDALHelper
 	{
 		#region 反核销
 		/// <summary>

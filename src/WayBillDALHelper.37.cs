@@ -7,14 +7,13 @@ using System.Linq;
 using System.Data.SqlClient;
 using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.Library;
-using Aliyun.OSS;
 
 namespace MIROVIA.Services.LY.DAL {
     /// <summary>
     /// Static data-access helper that assembles one waybill together with every detail list shown
     /// on its detail view.
     /// </summary>
-    public class WayBillDALHelper {
+    public partial class WayBillDALHelper {
 
         /// <summary>
         /// 根据运单ID，查询运单详细信息

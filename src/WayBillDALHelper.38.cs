@@ -13,7 +13,7 @@ namespace MIROVIA.Services.LY.DAL
     /// <summary>
     /// 订舱申请订单数据操作类
     /// </summary>
-    public class WayBillDALHelper
+    public partial class WayBillDALHelper
     {
         /// <summary>
         /// 根据订舱申请订单ID，查询订舱申请订单明细

@@ -7,7 +7,6 @@ using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.DAL.ToolClass;
 using System.Data;
 using System.Data.SqlClient;
-using static MIROVIA.Services.LY.Model.Constant;
 
 
 namespace MIROVIA.Services.LY.DAL

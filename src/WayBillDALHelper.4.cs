@@ -8,7 +8,7 @@ using System.Data.SqlClient;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class WayBillDALHelper
+    public partial class WayBillDALHelper
     {
         /// <summary>
         /// Copies fee rows for one waybill onto its charge fields. Rows are matched by Id; a type

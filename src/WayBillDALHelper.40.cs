@@ -5,12 +5,9 @@ using System.Data.SqlClient;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 using System.Text.RegularExpressions;
-using MIROVIA.Services.LY.Model.Approval;
-using System.Text.Json.Nodes;
 using Dapper;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using MIROVIA.Services.LY.Model.Spot;
 
 namespace MIROVIA.Services.LY.DAL
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using Dapper;
 using System.Data;
 using MIROVIA.Services.LY.Library;
-using MIROVIA.Services.LY.DAL.BASE;
 using MIROVIA.Services.LY.Model;
 
 namespace MIROVIA.Services.LY.DAL

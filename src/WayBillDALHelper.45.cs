@@ -1,10 +1,7 @@
 using Dapper;
 using log4net;
-using Model.Response;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using NPOI.OpenXmlFormats.Dml.WordProcessing;
-using NPOI.SS.Formula.Functions;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -19,9 +16,8 @@ namespace MIROVIA.Services.LY.DAL
     /// <summary>
     /// 运单业务类
     /// </summary>
-    public class WayBillDALHelper
+    public partial class WayBillDALHelper
     {
-        private static readonly ILog logger = LogManager.GetLogger("LOGGER", System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
         /// <summary>
         /// 追加快递

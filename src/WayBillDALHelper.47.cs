@@ -10,7 +10,7 @@ using MIROVIA.Services.LY.Model;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class WayBillDALHelper
+    public partial class WayBillDALHelper
     {
         /// <summary>
         /// 批量包裹打印标签

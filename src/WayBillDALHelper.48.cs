@@ -1,7 +1,6 @@
 namespace MIROVIA.Services.LY.DAL
 {
     using Dapper;
-    using LitJson;
     using Newtonsoft.Json.Linq;
     using System;
     using System.Collections.Generic;

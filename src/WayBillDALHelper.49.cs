@@ -7,7 +7,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.OrderList;
 
 namespace MIROVIA.Services.LY.DAL
 {

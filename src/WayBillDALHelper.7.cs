@@ -8,19 +8,8 @@ using Dapper;
 using System.Data;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.DAL.MiviRoInfo;
-using MIROVIA.Services.LY.Model.JYWMS;
-using MIROVIA.Services.LY.Model.Common;
-using MIROVIA.Services.LY.Model.ResponseEntityAPIModel;
-using MIROVIA.Services.LY.Model.ExpressTrack;
-using MIROVIA.Services.LY.DAL.XZYInfo;
 using Newtonsoft.Json;
 using MIROVIA.Services.LY.DAL.ToolClass;
-using MIROVIA.Services.LY.DAL.JYWMS;
-using MIROVIA.Services.LY.DAL.JHYInfo;
-using MIROVIA.Services.LY.DAL.QYInfo;
-using MIROVIA.Services.LY.Model.CNB;
-using MIROVIA.Services.LY.Model.TracksResponse;
 
 namespace MIROVIA.Services.LY.DAL
 {

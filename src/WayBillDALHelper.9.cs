@@ -9,10 +9,8 @@ using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 using System.Net.Http.Headers;
 using System.Data.SqlTypes;
-using System.Text.Json;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using BarcodeLib;
 using Dapper;
 using log4net;
 
