@@ -18,9 +18,9 @@ namespace MIROVIA.Services.LY.DAL
         {
             if (userSession != null && userSession.LoginCompany == "客户甲")
             {
-                // The freight from CalFreight replaces the amounts on the existing fee row; a
+                // The freight from CalWaybillBillingValue replaces the amounts on the existing fee row; a
                 // missing, zero or negative result stops the save.
-                var freightVM = CalFreight(wayBillModel, 3, userSession);
+                var freightVM = CalWaybillBillingValue(wayBillModel, 3, userSession);
                 if (freightVM == null || freightVM.Freight == null || freightVM.Freight <= 0) throw new Exception("运费计算失败");
 
                 WayBillFeeDetailsModel waybillFeeModel = new WayBillFeeDetailsModel();

@@ -5,6 +5,7 @@ using System.Web;
 using System.Data.SqlClient;
 using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.Library;
+using MIROVIA.Services.LY.DAL.JYWMS;
 using System.Drawing;
 using Dapper;
 using System.Data;

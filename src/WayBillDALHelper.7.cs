@@ -10,6 +10,7 @@ using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 using Newtonsoft.Json;
 using MIROVIA.Services.LY.DAL.ToolClass;
+using MIROVIA.Services.LY.DAL.JYWMS;
 
 namespace MIROVIA.Services.LY.DAL
 {
