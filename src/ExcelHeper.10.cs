@@ -10,9 +10,6 @@ using NPOI.SS.Formula;
 using NPOI.SS.Formula.Functions;
 using NPOI.SS.UserModel;
 using NPOI.XWPF.UserModel;
-using NPOI.XWPF.UserModel.Model;
-using NPOI.XWPF.UserModel.OmmlTags;
-using NPOI.XWPF.UserModel.Properties;
 using Org.BouncyCastle.Tls;
 
 using System;
@@ -28,12 +25,7 @@ using System.Windows;
 using MIROVIA.Services.LY.DAL.ToolDAL;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.BD;
-using MIROVIA.Services.LY.Model.BD.V1;
-using MIROVIA.Services.LY.Model.OPT;
-using MIROVIA.Services.LY.Model.OPT.V1;
 using static System.Net.Mime.MediaTypeNames;
-using static MIROVIA.Services.LY.DAL.ToolClass;
 
 namespace MIROVIA.Services.LY.DAL
 {

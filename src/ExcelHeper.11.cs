@@ -1,7 +1,6 @@
 using Aspose.Cells;
 using log4net;
 using log4net.Filter;
-using Microsoft.Build.Framework;
 using Newtonsoft.Json;
 using Quartz.Util;
 using System;

@@ -12,7 +12,6 @@ namespace MIROVIA.Services.LY.DAL
 {
     public partial class ExcelHeper
     {
-        private static readonly log4net.ILog logger = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         /// <summary>
         /// 导出派送单
         /// </summary>

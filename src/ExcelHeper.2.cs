@@ -16,7 +16,7 @@ namespace MIROVIA.Services.LY.DAL
     /// plate, container and seal banner, and container photos, then saves the workbook and returns
     /// only the file name.
     /// </summary>
-    public class ExcelHeper
+    public partial class ExcelHeper
     {
         /// <summary>
         /// 清关单导出 -泰国柜子

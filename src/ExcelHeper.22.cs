@@ -11,9 +11,8 @@ using MIROVIA.Services.LY.Library;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class ExcelHeper
+    public partial class ExcelHeper
     {
-        private static readonly ILog logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         /// <summary>
         /// 打印柜单
         /// </summary>

@@ -11,9 +11,8 @@ using System.IO;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class ExcelHeper
+    public partial class ExcelHeper
     {
-        private static readonly log4net.ILog logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         /// <summary>
         /// 打印装柜清单
         /// </summary>

@@ -15,14 +15,12 @@ using MIROVIA.Services.LY.DAL.ToolClass;
 using Aspose.Cells;
 using Newtonsoft.Json;
 using MIROVIA.Services.LY.Library;
-using static MIROVIA.Services.LY.DAL.CarrierManagemenserice;
 using System.Drawing;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class ExcelHeper
+    public partial class ExcelHeper
     {
-        static readonly log4net.ILog logger = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
         /// <summary>
         ///  打印装柜单

@@ -10,7 +10,7 @@ using static MIROVIA.Services.LY.DAL.ToolClass.Transformation;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class ExcelHeper
+    public partial class ExcelHeper
     {
         #region 备货列表导出
 

@@ -23,7 +23,7 @@ namespace MIROVIA.Services.LY.DAL
     /// <summary>
     /// Both exports fill the first sheet of a template with the same 14 visible columns.
     /// </summary>
-    public class ExcelHeper
+    public partial class ExcelHeper
     {
         /// <summary>
         /// 打印柜内件清单

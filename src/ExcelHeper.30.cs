@@ -11,7 +11,7 @@ using MIROVIA.Services.LY.Library;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class ExcelHeper
+    public partial class ExcelHeper
     {
         #region 井程运单打印模板 +string PrintPackingList_JC(UserSession userSession, string TemplatePath, string ExportPath, List<JCWayBillModel> wayBillModel)
         /// <summary>

@@ -12,9 +12,8 @@ using MIROVIA.Services.LY.Library;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class ExcelHeper
+    public partial class ExcelHeper
     {
-        private static readonly ILog logger = LogManager.GetLogger("ExcelHeper");
         /// <summary>
         /// Builds a two-sheet packing list from the template. Sheet 1 holds one row per express
         /// item plus a 合计 row. Sheet 2 holds one row per entry of ToatlExpress plus a TOTAL row,

@@ -13,7 +13,7 @@ using MIROVIA.Services.LY.Library;
 
 namespace MIROVIA.Services.LY.DAL
 {
-	public class ExcelHeper
+	public partial class ExcelHeper
 	{
 		public static void ExportAccountStatement_Midedor(UserSession userSession, string TemplatePath, string ExportPath, AccountStatementModel accountStatementModel, List<object> lstAllReceivable)
 		{

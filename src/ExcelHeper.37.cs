@@ -17,7 +17,7 @@ namespace MIROVIA.Services.LY.DAL
     /// <summary>
     /// Excel辅助类
     /// </summary>
-    public class ExcelHeper
+    public partial class ExcelHeper
     {
         /// <summary>
         /// 账单导出

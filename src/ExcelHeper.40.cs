@@ -9,7 +9,7 @@ using MIROVIA.Services.LY.Model;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class ExcelHeper
+    public partial class ExcelHeper
     {
         public static void ExportAccountStatement_WD(UserSession userSession, string TemplatePath, string ExportPath, AccountStatementModel accountStatementModel)
         {

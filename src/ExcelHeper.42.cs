@@ -3,20 +3,15 @@ using System.Collections.Generic;
 using System.Data;
 using System.Web;
 using Aspose.Cells;
-using MIROVIA.Services.LY.Library.CommonClass;
 using log4net;
-using MIROVIA.Services.LY.Library.WebRequestClass;
 using MIROVIA.Services.LY.Model;
 using System.IO;
 using MIROVIA.Services.LY.DAL.ToolClass;
 using Newtonsoft.Json;
 using System.Security.Cryptography;
-using MIROVIA.Services.LY.Library.SystemAdapter;
-using MIROVIA.Services.LY.Library.Model.CustomServicesRoutes;
-using MIROVIA.Services.LY.Library.Standard;
 namespace MIROVIA.Services.LY.DAL
 {
-    public class ExcelHeper
+    public partial class ExcelHeper
     {
         #region 账单
         public static void ExportAccountStatement_MF_KY(UserSession userSession, string TemplatePath, string ExportPath, AccountStatement_MF_KY statement_MF_KY)

@@ -12,7 +12,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Transactions;
-using MIROVIA.Services.LY.Model.ClientModel.Response;
 using static Dapper.SqlMapper;
 
 namespace MIROVIA.Services.LY.DAL
@@ -21,7 +20,7 @@ namespace MIROVIA.Services.LY.DAL
     /// Fills Aspose templates for statements, volume reports and delivery notes. Each method opens
     /// its own template and saves next to the export path with the extension swapped.
     /// </summary>
-    public class ExcelHeper
+    public partial class ExcelHeper
     {
         /// <summary>
         /// 导出对账单

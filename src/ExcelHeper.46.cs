@@ -11,7 +11,6 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Text;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.ApiModel;
 using MIROVIA.Services.LY.DAL.ToolClass;
 
 namespace MIROVIA.Services.LY.DAL

@@ -4,7 +4,6 @@ using System.Linq;
 using System.IO;
 using System.Data;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Common;
 using Newtonsoft.Json;
 using log4net;
 using iTextSharp.text;

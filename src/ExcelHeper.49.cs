@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.Container;
 using Aspose.Cells;
 using System.Data.SqlClient;
 using System.IO;

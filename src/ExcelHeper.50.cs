@@ -9,7 +9,6 @@ using System.IO;
 using System.Linq;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.BD;
 
 namespace MIROVIA.Services.LY.DAL
 {

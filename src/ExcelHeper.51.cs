@@ -15,7 +15,7 @@ using System.Linq;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class ExcelHeper
+    public partial class ExcelHeper
     {
         public static bool ExportAccountStatementDetails_ZG_V2(UserSession userSession,string TemplatePath, string ExportPath, V_WayBillModel v_WayBillModel, CustomerModel customerModel, List<BankAccountModel> bankModels, List<dynamic> lstResult)
         {

@@ -9,7 +9,7 @@ using System.Linq;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class ExcelHeper
+    public partial class ExcelHeper
     {
 
         #region

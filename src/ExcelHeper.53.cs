@@ -1,14 +1,12 @@
 using Aspose.Cells;
 using Aspose.Cells.Drawing;
 using log4net;
-using Microsoft.Build.Framework;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
-using MIROVIA.CommonUtility;
 using MIROVIA.Services.LY.DAL;
 using MIROVIA.Services.LY.Model;
 

@@ -18,7 +18,6 @@ using static Dapper.SqlMapper;
 using MIROVIA.Services.LY.DAL.ToolClass;
 using MIROVIA.Services.LY.DAL.ToolDAL;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.BD;
 namespace MIROVIA.Services.LY.DAL
 {
     public partial class ExcelHeper

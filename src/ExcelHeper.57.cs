@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Net;
-using MIROVIA.Services.LY.Library.Extensions.String;
 using MIROVIA.Services.LY.Model;
 
 namespace MIROVIA.Services.LY.DAL

@@ -14,7 +14,6 @@ using System.Net.Http;
 using MIROVIA.Services.LY.DAL.ToolClass;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.BD;
 
 namespace MIROVIA.Services.LY.DAL
 {

@@ -1,0 +1,61 @@
+using System;
+using System.Collections.Generic;
+
+namespace MIROVIA.Services.LY.Model
+{
+    /// <summary>
+    /// 柜子视图模型
+    /// </summary>
+    public class V_ContainerModel
+    {
+        /// <summary>
+        /// 船名航次
+        /// </summary>
+        public string CMHC { get; set; }
+
+        /// <summary>
+        /// CabinetTypeName
+        /// </summary>
+        public string CabinetTypeName { get; set; }
+
+        /// <summary>
+        /// 目的港
+        /// </summary>
+        public string EndPortName { get; set; }
+
+        /// <summary>
+        /// 汇率
+        /// </summary>
+        public decimal? ExchangeRate { get; set; }
+
+        /// <summary>
+        /// 外部柜号
+        /// </summary>
+        public string ExternalNO { get; set; }
+
+        /// <summary>
+        /// FeeCollection
+        /// </summary>
+        public List<object> FeeCollection { get; set; }
+
+        /// <summary>
+        /// 起运港
+        /// </summary>
+        public string FromPortName { get; set; }
+
+        /// <summary>
+        /// 装柜日期
+        /// </summary>
+        public DateTime? LoadingDate { get; set; }
+
+        /// <summary>
+        /// 开船日期
+        /// </summary>
+        public DateTime? StartDate { get; set; }
+
+        /// <summary>
+        /// WayBillCollection
+        /// </summary>
+        public List<object> WayBillCollection { get; set; }
+    }
+}
