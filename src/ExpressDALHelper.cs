@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Drawing;
 using System.Linq;
+using MIROVIA.Services.LY.DAL.JYWMS;
 using MIROVIA.Services.LY.DAL.ToolClass;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
@@ -396,7 +397,7 @@ isnull(CAST(b.FLENGTH as int ),0) FLENGTH,isnull(CAST(b.FWIDTH as int),0) FWIDTH
                     {
                         foreach (var item in batchExpressModel.batchtExpressCollection)
                         {
-                            BelriDexDALHelper.CreateDeliveryPackage(new Model.ExpressModel { ExpressNO = UpdateExpressNO(item.ExpressNO,userSession), ProductCollection = batchExpressModel.ProductCollection });
+                            GouZoonDALHelper.CreateDeliveryPackage(new Model.ExpressModel { ExpressNO = UpdateExpressNO(item.ExpressNO,userSession), ProductCollection = batchExpressModel.ProductCollection });
                         }
                     }
 

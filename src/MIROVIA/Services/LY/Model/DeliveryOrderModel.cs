@@ -8,7 +8,7 @@ namespace MIROVIA.Services.LY.Model
     /// </summary>
     public class DeliveryOrderModel : BaseModel
     {
-        public long? CompanyId { get; set; }
+        public string CompanyId { get; set; }
         public long? ContainerId { get; set; }
         public string ContainerNo { get; set; }
         public DateTime? CreateDate { get; set; }

@@ -14,7 +14,7 @@ namespace MIROVIA.Services.LY.Model
         public decimal? Height { get; set; }
         public long? Id { get; set; }
         public decimal? Length { get; set; }
-        public decimal? QTY { get; set; }
+        public int? QTY { get; set; }
         public decimal? UnitWeight { get; set; }
         public decimal? Volume { get; set; }
         public decimal? Weight { get; set; }

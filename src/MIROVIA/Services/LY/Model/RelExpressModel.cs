@@ -8,7 +8,7 @@ namespace MIROVIA.Services.LY.Model
     /// </summary>
     public class RelExpressModel
     {
-        public List<string> ExpressCollection { get; set; }
+        public List<ExpressModel> ExpressCollection { get; set; }
         public string ShippingMarksNO { get; set; }
     }
 }

@@ -33,7 +33,7 @@ namespace MIROVIA.Services.LY.Model
         public long? LineId { get; set; }
         public string Marks { get; set; }
         public long? ModifierId { get; set; }
-        public DateTime? ModifyDate { get; set; }
+        public string ModifyDate { get; set; }
         public string Note { get; set; }
         public string Number { get; set; }
         public string OperationType { get; set; }

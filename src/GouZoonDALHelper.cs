@@ -1,0 +1,62 @@
+using System.Collections.Generic;
+using System.Linq;
+using log4net;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using MIROVIA.Services.LY.Library;
+using MIROVIA.Services.LY.Model;
+
+namespace MIROVIA.Services.LY.DAL
+{
+    /// <summary>
+    /// GouZoon 派送包裹接口（EMS 账套）：快递预报/入库后创建派送包裹，改单号后更新派送包裹。
+    /// 地址取 appSettings GouZoonUrl（为空时不推送），令牌取 GouZoonToken。
+    /// </summary>
+    public static partial class GouZoonDALHelper
+    {
+        private static readonly ILog logger = LogManager.GetLogger("logger");
+
+        /// <summary>
+        /// 创建派送包裹
+        /// </summary>
+        public static bool CreateDeliveryPackage(ExpressModel expressModel)
+        {
+            return PostPackage("/deliveryPackage/create", expressModel);
+        }
+
+        /// <summary>
+        /// 更新派送包裹
+        /// </summary>
+        public static bool UpdateDeliveryPackage(ExpressModel expressModel)
+        {
+            return PostPackage("/deliveryPackage/update", expressModel);
+        }
+
+        private static bool PostPackage(string path, ExpressModel expressModel)
+        {
+            string url = ConfigHelper.GetConfigValue("GouZoonUrl");
+            if (string.IsNullOrWhiteSpace(url))
+            {
+                logger.Info("GouZoon未配置地址，不推送派送包裹：" + expressModel.ExpressNO);
+                return false;
+            }
+            var package = new
+            {
+                packageNo = expressModel.ExpressNO,
+                customerNumber = expressModel.CustomerNumber,
+                weight = expressModel.Weight,
+                volume = expressModel.Volume,
+                qty = expressModel.QTY,
+                remarks = expressModel.Remarks,
+                products = (expressModel.ProductCollection ?? new List<ExpressPModel>())
+                    .Select(p => new { name = p.ProductName, qty = p.QTY, unitPrice = p.UnitPrice }).ToList()
+            };
+            var headers = new Dictionary<string, string> { { "token", ConfigHelper.GetConfigValue("GouZoonToken") } };
+            string result = CommonFun.HttpPostData(url.TrimEnd('/') + path, JsonConvert.SerializeObject(package), headers: headers);
+            logger.Info("GouZoon派送包裹" + path + "：" + expressModel.ExpressNO + "，返回：" + result);
+            JObject json = JObject.Parse(result);
+            string code = (string)json["code"];
+            return code == "0" || code == "200";
+        }
+    }
+}
