@@ -13,5 +13,10 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public long? CreaterId { get; set; }
         public string FilePath { get; set; }
+    
+        /// <summary>
+        /// 是否按客户初始化业务员
+        /// </summary>
+        public bool? IsInitSalerId { get; set; }
     }
 }

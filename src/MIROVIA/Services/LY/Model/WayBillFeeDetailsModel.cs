@@ -54,5 +54,34 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public long? WayBillId { get; set; }
         public decimal? WriteOffAmount { get; set; }
+    
+        /// <summary>
+        /// 公司ID
+        /// </summary>
+        public long? CompanyId { get; set; }
+        /// <summary>
+        /// 客户ID
+        /// </summary>
+        public long? CustomerId { get; set; }
+        /// <summary>
+        /// 客户类型
+        /// </summary>
+        public string CustomerType { get; set; }
+        /// <summary>
+        /// 创建人ID
+        /// </summary>
+        public long? CreaterId { get; set; }
+        /// <summary>
+        /// 创建时间
+        /// </summary>
+        public string CreateDate { get; set; }
+        /// <summary>
+        /// 是否已付（Y/N）
+        /// </summary>
+        public string IsPay { get; set; }
+        /// <summary>
+        /// 付款日期
+        /// </summary>
+        public DateTime? PaymentDate { get; set; }
     }
 }

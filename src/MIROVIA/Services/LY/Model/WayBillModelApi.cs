@@ -88,5 +88,14 @@ namespace MIROVIA.Services.LY.Model
         /// 重量
         /// </summary>
         public decimal? Weight { get; set; }
+    
+        /// <summary>
+        /// 客户单号
+        /// </summary>
+        public string CustNumer { get; set; }
+        /// <summary>
+        /// 面单PDF
+        /// </summary>
+        public string PDF { get; set; }
     }
 }
