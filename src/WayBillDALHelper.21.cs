@@ -34,7 +34,7 @@ namespace MIROVIA.Services.LY.DAL
                     throw new Exception("文件内容为空!");
 
                 IDbTransaction dbTran = null;
-                using (IDbConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
+                using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
                     if (conn.State == ConnectionState.Closed) conn.Open();
                     dbTran = conn.BeginTransaction();

@@ -715,7 +715,7 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         // Runs before the count, so iCount is not assigned when nothing matches
                         // and the method returns early. The caller's value is left as it was.
-                        var wayIdLiList = connection.Query<long>(wayBillIds, null, null, true).ToList();
+                        var wayIdLiList = connection.Query<long>(wayBillIds, null, (IDbTransaction)null, true).ToList();
                         if (wayIdLiList != null && wayIdLiList.Count > 0)
                         {
                             // Matching IDs are written as a literal IN list of longs, so no

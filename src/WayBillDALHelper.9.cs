@@ -317,7 +317,7 @@ namespace MIROVIA.Services.LY.DAL
             }
             return wayBillModel;
         }
-        public static long QueryStockId(UserSession userSession, long StockId)
+        public static long QueryStockId(UserSession userSession, long StockId = 0)
         {
             try
             {
@@ -327,7 +327,7 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     string sqlStr = string.Format(@"Select FID from T_BD_WAREHOUSE where {0} order by FSeq;", term);
 
-                    var stockIdList = conn.Query<long>(sqlStr, null, null, true).ToList();
+                    var stockIdList = conn.Query<long>(sqlStr, null, (IDbTransaction)null, true).ToList();
 
                     if (stockIdList != null && stockIdList.Count > 0)
                     {

@@ -231,7 +231,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ReceivableInfos
         /// </summary>
-        public List<object> ReceivableInfos { get; set; }
+        public List<V_ReceivableInfoModel> ReceivableInfos { get; set; }
 
         /// <summary>
         /// 备注
