@@ -10,7 +10,7 @@ namespace MIROVIA.Services.LY.Library
         /// <summary>
         /// 对象转Json字符串（日志用），null 为空字符串
         /// </summary>
-        public static string JsonToString(object obj)
+        public static string JsonToString(this object obj)
         {
             if (obj == null) return "";
             try

@@ -53,7 +53,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 费用
         /// </summary>
-        public string Freight { get; set; }
+        public decimal? Freight { get; set; }
         /// <summary>
         /// 备注
         /// </summary>

@@ -14,5 +14,17 @@ namespace MIROVIA.Services.LY.Model
         /// 禁用状态
         /// </summary>
         public string ForbidStatus { get; set; }
+        /// <summary>
+        /// 名称
+        /// </summary>
+        public string Name { get; set; }
+        /// <summary>
+        /// 消费金额门槛
+        /// </summary>
+        public decimal? Amount { get; set; }
+        /// <summary>
+        /// 折扣
+        /// </summary>
+        public decimal? Discount { get; set; }
     }
 }

@@ -14,5 +14,13 @@ namespace MIROVIA.Services.LY.Model
         /// 公司类型
         /// </summary>
         public string CompanyType { get; set; }
+        /// <summary>
+        /// 公众号AppID
+        /// </summary>
+        public string GzhAppid { get; set; }
+        /// <summary>
+        /// 公众号密钥
+        /// </summary>
+        public string GzhAppKey { get; set; }
     }
 }

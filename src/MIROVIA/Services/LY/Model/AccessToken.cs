@@ -1,0 +1,17 @@
+namespace MIROVIA.Services.LY.Model
+{
+    /// <summary>
+    /// 微信接口调用凭证
+    /// </summary>
+    public class AccessToken
+    {
+        /// <summary>
+        /// 凭证
+        /// </summary>
+        public string Access_token { get; set; }
+        /// <summary>
+        /// 有效秒数
+        /// </summary>
+        public int Expires_in { get; set; }
+    }
+}
