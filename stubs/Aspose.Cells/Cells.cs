@@ -267,6 +267,60 @@ namespace Aspose.Cells
                 m.Groups[2].Value == "$" ? m.Value : m.Groups[1].Value + (int.Parse(m.Groups[3].Value) + to - from));
         }
 
+        public void DeleteColumn(int columnIndex) => ShiftColumns(columnIndex + 1, -1);
+
+        public void InsertColumn(int columnIndex) => ShiftColumns(columnIndex, 1);
+
+        // moves the cells from a column on by 'by' columns (left when negative; the column left of them is dropped)
+        void ShiftColumns(int from, int by)
+        {
+            int last = MaxColumn;
+            for (int r = 0; r <= Sheet.LastRowNum; r++)
+            {
+                var row = Sheet.GetRow(r);
+                if (row == null) continue;
+                if (by < 0)
+                {
+                    var gone = row.GetCell(from + by);
+                    if (gone != null) row.RemoveCell(gone);
+                    for (int c = from; c <= last; c++) MoveCell(row, c, c + by);
+                }
+                else
+                    for (int c = last; c >= from; c--) MoveCell(row, c, c + by);
+            }
+            if (by < 0) for (int c = from; c <= last; c++) Sheet.SetColumnWidth(c + by, Sheet.GetColumnWidth(c));
+            else for (int c = last; c >= from; c--) Sheet.SetColumnWidth(c + by, Sheet.GetColumnWidth(c));
+            int at = by < 0 ? from - 1 : from; // the column deleted, or where one is inserted
+            for (int i = Sheet.NumMergedRegions - 1; i >= 0; i--)
+            {
+                var m = Sheet.GetMergedRegion(i);
+                if (m.LastColumn < at) continue;
+                int first = m.FirstColumn > at || (by > 0 && m.FirstColumn == at) ? m.FirstColumn + by : m.FirstColumn;
+                int lastCol = m.LastColumn + by;
+                Sheet.RemoveMergedRegion(i);
+                if (lastCol >= first && (lastCol > first || m.LastRow > m.FirstRow))
+                    Sheet.AddMergedRegionUnsafe(new CellRangeAddress(m.FirstRow, m.LastRow, first, lastCol));
+            }
+        }
+
+        static void MoveCell(IRow row, int from, int to)
+        {
+            var src = row.GetCell(from);
+            var old = row.GetCell(to);
+            if (old != null) row.RemoveCell(old);
+            if (src == null) return;
+            var dst = row.CreateCell(to);
+            dst.CellStyle = src.CellStyle;
+            switch (src.CellType)
+            {
+                case CellType.String: dst.SetCellValue(src.RichStringCellValue); break;
+                case CellType.Numeric: dst.SetCellValue(src.NumericCellValue); break;
+                case CellType.Boolean: dst.SetCellValue(src.BooleanCellValue); break;
+                case CellType.Formula: dst.SetCellFormula(src.CellFormula); break;
+            }
+            row.RemoveCell(src);
+        }
+
         /// <summary>Sets a column's width in characters.</summary>
         public void SetColumnWidth(int column, double width)
             => Sheet.SetColumnWidth(column, (int)Math.Min(255 * 256, Math.Round(width * 256)));
@@ -374,6 +428,9 @@ namespace Aspose.Cells
         /// <summary>Puts the style's settings that the flag names on every cell of the block.</summary>
         public void ApplyStyle(Style style, StyleFlag flag)
         {
+            var h = style.Borders[BorderType.HorizontalBorder];
+            var v = style.Borders[BorderType.VerticalBorder];
+            bool inner = (flag.All || flag.Borders) && (h.line.HasValue || v.line.HasValue);
             foreach (var cell in this)
             {
                 if (flag.All) cell.SetStyle(style);
@@ -383,6 +440,15 @@ namespace Aspose.Cells
                     s.TakeFrom(style, flag);
                     cell.SetStyle(s);
                 }
+                if (!inner) continue;
+                // lines between the block's cells
+                var t = cell.GetStyle();
+                int r = cell.Row - FirstRow, c = cell.Column - FirstColumn;
+                if (h.line.HasValue && r > 0) t.SetBorder(BorderType.TopBorder, h.line.Value, h.Color);
+                if (h.line.HasValue && r < RowCount - 1) t.SetBorder(BorderType.BottomBorder, h.line.Value, h.Color);
+                if (v.line.HasValue && c > 0) t.SetBorder(BorderType.LeftBorder, v.line.Value, v.Color);
+                if (v.line.HasValue && c < ColumnCount - 1) t.SetBorder(BorderType.RightBorder, v.line.Value, v.Color);
+                cell.SetStyle(t);
             }
         }
 

@@ -17,8 +17,8 @@ namespace Aspose.Cells.Drawing
     {
         readonly Worksheet ws;
         internal IPicture Native;
-        int row, col;
-        double offX, offY, width, height; // pixels
+        internal int row, col;
+        internal double offX, offY, width, height; // pixels
 
         internal Picture(Worksheet ws, IPicture native)
         {
@@ -96,7 +96,22 @@ namespace Aspose.Cells.Drawing
             catch (Exception) { return new Size(64, 64); }
         }
 
-        public byte[] Data => Native.PictureData.Data;
+        /// <summary>The image's bytes; setting them shows another image in the same place.</summary>
+        public byte[] Data
+        {
+            get => Native.PictureData.Data;
+            set
+            {
+                // a new picture in the same place (the old image may be shared with copies of the sheet)
+                var place = new Picture(ws, Native) { offX = offX, offY = offY, width = width, height = height, row = row, col = col };
+                var type = Placement;
+                ws.Pictures.Detach(Native);
+                Native = ws.Pictures.Create(value);
+                CopyPlaceFrom(place);
+                Placement = type;
+                Border();
+            }
+        }
         public int UpperLeftRow { get => row; set { row = value; offY = 0; Place(); } }
         public int UpperLeftColumn { get => col; set { col = value; offX = 0; Place(); } }
         public int LowerRightRow
@@ -277,18 +292,41 @@ namespace Aspose.Cells.Drawing
         int Add(int row, int col, byte[] data)
         {
             var all = All;
-            var book = ws.Book.Book;
-            int idx = book.AddPicture(data, TypeOf(data));
-            var anchor = book.GetCreationHelper().CreateClientAnchor();
-            anchor.Row1 = row; anchor.Col1 = col; anchor.Row2 = row + 1; anchor.Col2 = col + 1;
-            var native = Patriarch.CreatePicture(anchor, idx);
-            var p = new Picture(ws, native);
+            var p = new Picture(ws, Create(data));
             p.Init(row, col);
             all.Add(p);
             return all.Count - 1;
         }
 
-        static PictureType TypeOf(byte[] d)
+        public void RemoveAt(int index)
+        {
+            Detach(All[index].Native);
+            All.RemoveAt(index);
+        }
+
+        internal void Detach(IPicture native)
+        {
+            if (native is XSSFPicture xp)
+            {
+                var ct = ((XSSFDrawing)xp.GetDrawing()).GetCTDrawing();
+                ct.CellAnchors.RemoveAll(a => a is NPOI.OpenXmlFormats.Dml.Spreadsheet.CT_TwoCellAnchor t && t.picture == xp.GetCTPicture()
+                    || a is NPOI.OpenXmlFormats.Dml.Spreadsheet.CT_OneCellAnchor o && o.picture == xp.GetCTPicture());
+            }
+            else if (native is HSSFPicture hp && ws.Sheet.DrawingPatriarch is HSSFPatriarch h)
+                h.RemoveShape(hp);
+        }
+
+        internal IPicture Create(byte[] data)
+        {
+            var book = ws.Book.Book;
+            int idx = book.AddPicture(data, TypeOf(data));
+            var anchor = book.GetCreationHelper().CreateClientAnchor();
+            anchor.Col2 = 1; anchor.Row2 = 1;
+            return Patriarch.CreatePicture(anchor, idx);
+        }
+
+
+        internal static PictureType TypeOf(byte[] d)
         {
             if (d.Length > 3 && d[0] == 0xFF && d[1] == 0xD8) return PictureType.JPEG;
             if (d.Length > 3 && d[0] == 'G' && d[1] == 'I' && d[2] == 'F') return PictureType.GIF;
@@ -305,6 +343,115 @@ namespace Aspose.Cells.Drawing
         internal void Apply() { }
 
         public IEnumerator<Picture> GetEnumerator() => All.GetEnumerator();
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    /// <summary>A drawn shape of a template (a text box): its name, text, font and wrapping.</summary>
+    public class Shape
+    {
+        internal readonly XSSFSimpleShape Native;
+        internal Shape(XSSFSimpleShape native)
+        {
+            Native = native;
+            Font = new ShapeFont(this);
+            TextFrame = new TextFrame(this);
+        }
+
+        public string Name => Native.Name;
+        public ShapeFont Font { get; }
+        public TextFrame TextFrame { get; }
+
+        public string Text
+        {
+            get => Native.Text;
+            set
+            {
+                Native.SetText(value ?? "");
+                Font.Apply();
+            }
+        }
+
+        public bool IsTextWrapped { get => Native.WordWrap; set => Native.WordWrap = value; }
+
+        /// <summary>Width in pixels; setting it moves the right edge.</summary>
+        public int Width
+        {
+            get
+            {
+                var a = Native.GetAnchor() as XSSFClientAnchor;
+                if (a == null) return 0;
+                double px = (a.Dx2 - a.Dx1) / 9525.0;
+                for (int c = a.Col1; c < a.Col2; c++) px += Sheet.GetColumnWidthInPixels(c);
+                return (int)px;
+            }
+            set
+            {
+                var a = Native.GetAnchor() as XSSFClientAnchor;
+                if (a == null) return;
+                double px = a.Dx1 / 9525.0 + value;
+                int c = a.Col1;
+                while (px >= Sheet.GetColumnWidthInPixels(c)) px -= Sheet.GetColumnWidthInPixels(c++);
+                a.Col2 = c;
+                a.Dx2 = (int)(px * 9525);
+            }
+        }
+
+        NPOI.SS.UserModel.ISheet Sheet => (NPOI.SS.UserModel.ISheet)Native.GetDrawing().GetParent();
+    }
+
+    /// <summary>The font of a shape's text (all its runs).</summary>
+    public class ShapeFont
+    {
+        readonly Shape shape;
+        double? size;
+        bool? bold;
+        internal ShapeFont(Shape shape) { this.shape = shape; }
+
+        public double Size { get => size ?? 11; set { size = value; Apply(); } }
+        public bool IsBold { get => bold ?? false; set { bold = value; Apply(); } }
+
+        internal void Apply()
+        {
+            foreach (var p in shape.Native.TextParagraphs)
+                foreach (var r in p.TextRuns)
+                {
+                    if (size.HasValue) r.FontSize = size.Value;
+                    if (bold.HasValue) r.IsBold = bold.Value;
+                }
+        }
+    }
+
+    public class TextFrame
+    {
+        readonly Shape shape;
+        internal TextFrame(Shape shape) { this.shape = shape; }
+
+        public bool AutoSize
+        {
+            get => shape.Native.TextAutofit == NPOI.XSSF.UserModel.TextAutofit.SHAPE;
+            set => shape.Native.TextAutofit = value ? NPOI.XSSF.UserModel.TextAutofit.SHAPE : NPOI.XSSF.UserModel.TextAutofit.NONE;
+        }
+    }
+
+    public class ShapeCollection : CollectionBase<Shape>
+    {
+        internal ShapeCollection(Worksheet ws)
+        {
+            if (ws.Sheet.DrawingPatriarch is XSSFDrawing d)
+                foreach (var s in d.GetShapes())
+                    if (s is XSSFSimpleShape simple) InnerList.Add(new Shape(simple));
+        }
+    }
+}
+
+namespace Aspose.Cells
+{
+    public class CollectionBase<T> : IEnumerable<T>
+    {
+        protected readonly List<T> InnerList = new List<T>();
+        public int Count => InnerList.Count;
+        public T this[int index] => InnerList[index];
+        public IEnumerator<T> GetEnumerator() => InnerList.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }

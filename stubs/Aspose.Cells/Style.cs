@@ -11,7 +11,8 @@ using NPOI.XSSF.UserModel;
 
 namespace Aspose.Cells
 {
-    public enum BorderType { TopBorder, BottomBorder, LeftBorder, RightBorder, DiagonalDown, DiagonalUp }
+    // HorizontalBorder / VerticalBorder: the lines between the cells of a range (Range.ApplyStyle)
+    public enum BorderType { TopBorder, BottomBorder, LeftBorder, RightBorder, DiagonalDown, DiagonalUp, HorizontalBorder, VerticalBorder }
 
     // same order as NPOI's BorderStyle
     public enum CellBorderType { None, Thin, Medium, Dashed, Dotted, Thick, Double, Hair, MediumDashed, DashDot, MediumDashDot, DashDotDot, MediumDashDotDot, SlantedDashDot }
@@ -203,10 +204,11 @@ namespace Aspose.Cells
                         case BorderType.BottomBorder: st.BorderBottom = line; break;
                         case BorderType.LeftBorder: st.BorderLeft = line; break;
                         case BorderType.RightBorder: st.BorderRight = line; break;
-                        default: st.BorderDiagonalLineStyle = line; break;
+                        case BorderType.DiagonalDown:
+                        case BorderType.DiagonalUp: st.BorderDiagonalLineStyle = line; break;
                     }
                 }
-                if (b.color.HasValue && Colors.IsSet(b.color.Value))
+                if (b.color.HasValue && Colors.IsSet(b.color.Value) && pair.Key != BorderType.HorizontalBorder && pair.Key != BorderType.VerticalBorder)
                 {
                     var c = b.color.Value;
                     if (st is XSSFCellStyle x)

@@ -29,6 +29,7 @@ namespace Aspose.Cells
             Book = new XSSFWorkbook();
             Book.CreateSheet("Sheet1");
             Worksheets = new WorksheetCollection(this);
+            Styles = new StyleCollection(this);
         }
 
         /// <summary>Opens an .xlsx or .xls file.</summary>
@@ -37,15 +38,47 @@ namespace Aspose.Cells
             using (var fs = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 Book = WorkbookFactory.Create(fs);
             Worksheets = new WorksheetCollection(this);
+            Styles = new StyleCollection(this);
         }
 
         public Workbook(Stream stream)
         {
             Book = WorkbookFactory.Create(stream);
             Worksheets = new WorksheetCollection(this);
+            Styles = new StyleCollection(this);
         }
 
-        public WorksheetCollection Worksheets { get; }
+        public WorksheetCollection Worksheets { get; private set; }
+        public StyleCollection Styles { get; }
+
+        /// <summary>Loads a file into this workbook, in place of what it held.</summary>
+        public void Open(string file)
+        {
+            using (var fs = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                Book = WorkbookFactory.Create(fs);
+            StyleCache.Clear();
+            FontCache.Clear();
+            Worksheets = new WorksheetCollection(this);
+        }
+
+        /// <summary>Appends copies of another workbook's sheets.</summary>
+        public void Combine(Workbook source)
+        {
+            foreach (var sheet in source.Worksheets)
+            {
+                var name = sheet.Name;
+                for (int k = 2; Book.GetSheet(name) != null; k++) name = sheet.Name + " (" + k + ")";
+                Worksheets.Add(name).Copy(sheet);
+            }
+        }
+
+        /// <summary>Makes this workbook a copy of another one (its sheets).</summary>
+        public void Copy(Workbook source)
+        {
+            Worksheets.Clear();
+            foreach (var sheet in source.Worksheets) Worksheets.Add(sheet.Name).Copy(sheet);
+            if (source.Worksheets.Count > 0) Worksheets.ActiveSheetIndex = source.Worksheets.ActiveSheetIndex;
+        }
         public WorkbookSettings Settings { get; } = new WorkbookSettings();
         public bool IsXlsx => Book is XSSFWorkbook;
 
@@ -125,6 +158,7 @@ namespace Aspose.Cells
     {
         public bool OnePagePerSheet { get; set; }
         public bool AllColumnsInOnePagePerSheet { get; set; }
+        public bool EmbedStandardWindowsFonts { get; set; }
     }
 
     public class WorksheetCollection : IEnumerable<Worksheet>
@@ -155,14 +189,26 @@ namespace Aspose.Cells
             }
         }
 
-        public int Add() => Add(null);
-
-        public int Add(string name)
+        public int Add()
         {
             int n = sheets.Count + 1;
+            string name = null;
             while (name == null || wb.Book.GetSheet(name) != null) name = "Sheet" + n++;
-            sheets.Add(new Worksheet(wb, wb.Book.CreateSheet(name)));
+            Add(name);
             return sheets.Count - 1;
+        }
+
+        public Worksheet Add(string name)
+        {
+            var ws = new Worksheet(wb, wb.Book.CreateSheet(name));
+            sheets.Add(ws);
+            return ws;
+        }
+
+        public void Clear()
+        {
+            for (int i = sheets.Count - 1; i >= 0; i--) wb.Book.RemoveSheetAt(i);
+            sheets.Clear();
         }
 
         /// <summary>Copies a sheet (cells, styles, merges, drawings) to the end; returns the new sheet's index.</summary>
@@ -188,5 +234,22 @@ namespace Aspose.Cells
 
         public IEnumerator<Worksheet> GetEnumerator() => sheets.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    /// <summary>Styles made for the workbook, to be set on cells.</summary>
+    public class StyleCollection
+    {
+        readonly Workbook wb;
+        readonly List<Style> styles = new List<Style>();
+        internal StyleCollection(Workbook wb) { this.wb = wb; }
+
+        public int Add()
+        {
+            styles.Add(wb.CreateStyle());
+            return styles.Count - 1;
+        }
+
+        public Style this[int index] => styles[index];
+        public int Count => styles.Count;
     }
 }

@@ -84,7 +84,34 @@ namespace Aspose.Cells
             for (int c = 0; c <= Cells.MaxDataColumn; c++) Sheet.AutoSizeColumn(c);
         }
 
-        public void AutoFitRows() { }
+        public void AutoFitColumn(int columnIndex) => Sheet.AutoSizeColumn(columnIndex);
+
+        /// <summary>Gives the row back its automatic height (Excel sizes it to the text).</summary>
+        public void AutoFitRow(int rowIndex)
+        {
+            var row = Sheet.GetRow(rowIndex);
+            if (row != null) row.Height = -1;
+        }
+
+        public void AutoFitRows()
+        {
+            for (int r = 0; r <= Sheet.LastRowNum; r++) AutoFitRow(r);
+        }
+
+        /// <summary>Freezes the rows above and the columns left of (row, column).</summary>
+        public void FreezePanes(int row, int column, int freezedRows, int freezedColumns)
+            => Sheet.CreateFreezePane(freezedColumns, freezedRows, column, row);
+
+        public System.Drawing.Color TabColor
+        {
+            get => System.Drawing.Color.Empty;
+            set
+            {
+                if (Sheet is NPOI.XSSF.UserModel.XSSFSheet x) x.TabColor = new NPOI.XSSF.UserModel.XSSFColor(new[] { value.R, value.G, value.B });
+            }
+        }
+
+        public ShapeCollection Shapes => new ShapeCollection(this);
     }
 
     public enum PageOrientationType { Portrait, Landscape }
