@@ -11,7 +11,7 @@ using MIROVIA.Services.LY.Library;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class ContainerDALHelper
+    public partial class ContainerDALHelper
     {
         /// <summary>
         /// 派送导出唛头出货清单派送单

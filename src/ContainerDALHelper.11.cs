@@ -17,7 +17,7 @@ namespace MIROVIA.Services.LY.DAL
     /// <summary>
     /// 容器数据访问层助手类
     /// </summary>
-    public class ContainerDALHelper
+    public partial class ContainerDALHelper
     {
         /// <summary>
         /// The logger is named after this class. It records the template and company chosen for

@@ -10,7 +10,7 @@ using Newtonsoft.Json;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class ContainerDALHelper
+    public partial class ContainerDALHelper
     {
         public static string ExportSendListToMarks_ZT(UserSession userSession, ContainerModel containerModel)
         {

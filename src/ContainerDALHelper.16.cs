@@ -13,7 +13,7 @@ namespace MIROVIA.Services.LY.DAL
     /// Builds the delivery-note Excel exports for one or more containers. Each exported row is one
     /// group of waybills that share a shipping mark, address, contact and customer.
     /// </summary>
-    public class ContainerDALHelper
+    public partial class ContainerDALHelper
     {
         /// <summary>
         /// 导出派送单

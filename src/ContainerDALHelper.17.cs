@@ -9,7 +9,7 @@ using Dapper;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class ContainerDALHelper
+    public partial class ContainerDALHelper
     {
 
         /// <summary>

@@ -16,7 +16,7 @@ using MIROVIA.Services.LY.Model;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class ContainerDALHelper
+    public partial class ContainerDALHelper
     {
 
         #region 派送清单

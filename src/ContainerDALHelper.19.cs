@@ -14,7 +14,7 @@ namespace MIROVIA.Services.LY.DAL
     /// <summary>
     /// 柜管理DALHelper类
     /// </summary>
-    public class ContainerDALHelper
+    public partial class ContainerDALHelper
     {
         /// <summary>
         /// 打印ETA清单类型

@@ -10,7 +10,7 @@ using MIROVIA.Services.LY.Model;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public  class ContainerDALHelper
+    public partial class ContainerDALHelper
     {
 
         /// <summary>

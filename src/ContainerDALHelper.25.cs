@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class ContainerDALHelper
+    public partial class ContainerDALHelper
     {
         /// <summary>
         /// Layout for one client. It takes the parcel-level rows, a per-customer summary and the

@@ -15,7 +15,6 @@ namespace MIROVIA.Services.LY.DAL
 {
     public partial class ContainerDALHelper
     {
-        private static log4net.ILog logger = log4net.LogManager.GetLogger(Common.LogName.Content);
         /// <summary>
         /// 查询待装柜的运单体积信息
         /// </summary>

@@ -13,7 +13,7 @@ using MIROVIA.Services.LY.Model.Container;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class ContainerDALHelper
+    public partial class ContainerDALHelper
     {
         public static string ExportInvoice_Pelvolin(UserSession userSession, List<V_WayBillModel> wayBillModelList, bool IsDiscount = false)
         {
