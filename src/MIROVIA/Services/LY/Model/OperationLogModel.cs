@@ -33,5 +33,9 @@ namespace MIROVIA.Services.LY.Model
         /// 单据数据（JSON）
         /// </summary>
         public string JsonData { get; set; }
+        /// <summary>
+        /// 备注
+        /// </summary>
+        public string Remarks { get; set; }
     }
 }
