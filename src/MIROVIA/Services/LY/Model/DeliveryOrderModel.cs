@@ -49,7 +49,7 @@ namespace MIROVIA.Services.LY.Model
         public string ShipToTel { get; set; }
         public string SourceNumber { get; set; }
         public string Status { get; set; }
-        public DateTime? StorageDate { get; set; }
+        public string StorageDate { get; set; }
         public string TrackNo { get; set; }
         public DateTime? TransferDeliveryDate { get; set; }
         public DateTime? UnloadingDate { get; set; }
