@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+
+namespace MIROVIA.Services.LY.Model
+{
+    /// <summary>
+    /// 大管家面单运单
+    /// </summary>
+    public class DGJPrintFaceSheetWaybillModel
+    {
+        /// <summary>
+        /// WayBillNumbers
+        /// </summary>
+        public string WayBillNumbers { get; set; }
+    }
+}

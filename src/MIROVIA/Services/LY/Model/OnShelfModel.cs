@@ -1,0 +1,24 @@
+using System;
+using System.Collections.Generic;
+
+namespace MIROVIA.Services.LY.Model
+{
+    /// <summary>
+    /// 上架
+    /// </summary>
+    public class OnShelfModel
+    {
+        /// <summary>
+        /// JOBNO
+        /// </summary>
+        public string JOBNO { get; set; }
+        /// <summary>
+        /// lstDONO
+        /// </summary>
+        public List<string> lstDONO { get; set; }
+        /// <summary>
+        /// ShelfNO
+        /// </summary>
+        public string ShelfNO { get; set; }
+    }
+}

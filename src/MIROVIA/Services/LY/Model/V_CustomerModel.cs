@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+
+namespace MIROVIA.Services.LY.Model
+{
+    /// <summary>
+    /// 客户（视图）
+    /// </summary>
+    public class V_CustomerModel : BaseModel
+    {
+        /// <summary>
+        /// 公司
+        /// </summary>
+        public string Company { get; set; }
+        /// <summary>
+        /// 公司ID
+        /// </summary>
+        public string CompanyId { get; set; }
+        /// <summary>
+        /// Country
+        /// </summary>
+        public string Country { get; set; }
+        /// <summary>
+        /// 创建日期
+        /// </summary>
+        public string CreateDate { get; set; }
+        /// <summary>
+        /// 币别ID
+        /// </summary>
+        public long? CurrencyId { get; set; }
+        /// <summary>
+        /// ID
+        /// </summary>
+        public long? Id { get; set; }
+        /// <summary>
+        /// ID集合，逗号分隔
+        /// </summary>
+        public List<string> Ids { get; set; }
+        /// <summary>
+        /// IsBindWxGroup
+        /// </summary>
+        public int? IsBindWxGroup { get; set; }
+        /// <summary>
+        /// IsIntegral
+        /// </summary>
+        public int? IsIntegral { get; set; }
+        /// <summary>
+        /// 名称
+        /// </summary>
+        public string Name { get; set; }
+        /// <summary>
+        /// 编号
+        /// </summary>
+        public string Number { get; set; }
+        /// <summary>
+        /// SaleerId
+        /// </summary>
+        public long? SaleerId { get; set; }
+        /// <summary>
+        /// WxGroupId
+        /// </summary>
+        public long? WxGroupId { get; set; }
+        /// <summary>
+        /// WxGroupName
+        /// </summary>
+        public string WxGroupName { get; set; }
+    }
+}
