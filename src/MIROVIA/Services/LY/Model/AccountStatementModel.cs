@@ -23,6 +23,6 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// v_WayBillModels
         /// </summary>
-        public List<string> v_WayBillModels { get; set; }
+        public List<V_WayBillModel> v_WayBillModels { get; set; }
     }
 }

@@ -11,6 +11,6 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// IdList
         /// </summary>
-        public List<string> IdList { get; set; }
+        public List<long> IdList { get; set; }
     }
 }

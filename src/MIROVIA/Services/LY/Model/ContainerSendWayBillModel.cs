@@ -259,7 +259,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// WayBillCollection
         /// </summary>
-        public List<string> WayBillCollection { get; set; }
+        public List<ContainerWaybillModel> WayBillCollection { get; set; }
         /// <summary>
         /// WaybillDate
         /// </summary>
@@ -267,7 +267,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// WayBillVolumeCollection
         /// </summary>
-        public List<string> WayBillVolumeCollection { get; set; }
+        public List<ContainerWayBillVolumeModel> WayBillVolumeCollection { get; set; }
         /// <summary>
         /// 重量
         /// </summary>

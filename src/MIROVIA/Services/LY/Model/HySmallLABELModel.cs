@@ -19,7 +19,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ExpressModels
         /// </summary>
-        public List<string> ExpressModels { get; set; }
+        public List<ExpressModel> ExpressModels { get; set; }
         /// <summary>
         /// NumberChannel
         /// </summary>
@@ -75,7 +75,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// WayBillNumber
         /// </summary>
-        public List<string> WayBillNumber { get; set; }
+        public string WayBillNumber { get; set; }
         /// <summary>
         /// wayBillSubOrders
         /// </summary>

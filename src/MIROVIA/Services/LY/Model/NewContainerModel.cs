@@ -71,7 +71,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// PhotoCollection
         /// </summary>
-        public List<string> PhotoCollection { get; set; }
+        public List<CabinetPhotoModel> PhotoCollection { get; set; }
         /// <summary>
         /// PicUrl
         /// </summary>
@@ -107,6 +107,6 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// WayBillCollection
         /// </summary>
-        public List<string> WayBillCollection { get; set; }
+        public List<ContainerWaybillModel> WayBillCollection { get; set; }
     }
 }

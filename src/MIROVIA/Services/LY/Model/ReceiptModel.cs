@@ -91,7 +91,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ReceivableWaterList
         /// </summary>
-        public List<string> ReceivableWaterList { get; set; }
+        public List<ReceivableWaterListModel> ReceivableWaterList { get; set; }
         /// <summary>
         /// RechargeAmount
         /// </summary>

@@ -35,7 +35,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ID集合，逗号分隔
         /// </summary>
-        public List<string> Ids { get; set; }
+        public List<long> Ids { get; set; }
         /// <summary>
         /// IsBindWxGroup
         /// </summary>

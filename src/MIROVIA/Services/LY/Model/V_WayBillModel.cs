@@ -407,7 +407,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ReceivableList
         /// </summary>
-        public List<string> ReceivableList { get; set; }
+        public List<ReceivableInfoModel> ReceivableList { get; set; }
         /// <summary>
         /// ReceveCompany
         /// </summary>
@@ -531,7 +531,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// SupportTrackCollection
         /// </summary>
-        public List<string> SupportTrackCollection { get; set; }
+        public List<V_SupportTrackModel> SupportTrackCollection { get; set; }
         /// <summary>
         /// TailMileNo
         /// </summary>

@@ -27,7 +27,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// BatchWaybillImageCollection
         /// </summary>
-        public List<string> BatchWaybillImageCollection { get; set; }
+        public List<BatchWaybillImage> BatchWaybillImageCollection { get; set; }
         /// <summary>
         /// BillRemarks
         /// </summary>
@@ -131,7 +131,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// CustomsClearanceCollection
         /// </summary>
-        public List<string> CustomsClearanceCollection { get; set; }
+        public List<CustomsClearanceModel> CustomsClearanceCollection { get; set; }
         /// <summary>
         /// CustomsClearanceFee
         /// </summary>
@@ -147,7 +147,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// DeclareCollection
         /// </summary>
-        public List<string> DeclareCollection { get; set; }
+        public List<WayBillDeclareModel> DeclareCollection { get; set; }
         /// <summary>
         /// DeliveryCharge
         /// </summary>
@@ -219,7 +219,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// IdList
         /// </summary>
-        public List<string> IdList { get; set; }
+        public List<long> IdList { get; set; }
         /// <summary>
         /// ids
         /// </summary>
@@ -327,7 +327,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// PhotoCollection
         /// </summary>
-        public List<string> PhotoCollection { get; set; }
+        public List<WaybillPhotoModel> PhotoCollection { get; set; }
         /// <summary>
         /// 目的港ID
         /// </summary>
@@ -395,7 +395,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// SignForCollection
         /// </summary>
-        public List<string> SignForCollection { get; set; }
+        public List<WaybillPhotoModel> SignForCollection { get; set; }
         /// <summary>
         /// SpecialOperationFee
         /// </summary>
