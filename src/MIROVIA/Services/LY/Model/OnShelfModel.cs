@@ -9,6 +9,21 @@ namespace MIROVIA.Services.LY.Model
     public class OnShelfModel
     {
         public List<ExpressModel> ExpressCollection { get; set; }
+    /// 上架
+    /// </summary>
+    public class OnShelfModel
+    {
+        /// <summary>
+        /// JOBNO
+        /// </summary>
+        public string JOBNO { get; set; }
+        /// <summary>
+        /// lstDONO
+        /// </summary>
+        public List<string> lstDONO { get; set; }
+        /// <summary>
+        /// ShelfNO
+        /// </summary>
         public string ShelfNO { get; set; }
     }
 }
