@@ -95,12 +95,12 @@ namespace MIROVIA.Services.LY.DAL
 
                 IDbTransaction tran = null;
                 var lstLog = new List<OperationLogModel>();
-                var lstPost = new List<Model.BD.PostcodeStateModel>();
+                var lstPost = new List<PostcodeStateModel>();
                 // The postcode/state table is loaded only for the ENT company. For other companies
                 // the list stays empty, and PostCodeArea gets no table to look up in.
                 if (userSession.LoginCompany == "ENT")
                 {
-                    lstPost = WayBillDALHelper.QueryPostcodeState(new Model.BD.PostcodeStateModel());
+                    lstPost = WayBillDALHelper.QueryPostcodeState(new PostcodeStateModel());
                 }
                 // 调用去除空行和无效行的函数
                 if (dt.Rows.Count > 0)

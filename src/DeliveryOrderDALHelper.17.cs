@@ -14,7 +14,6 @@ namespace MIROVIA.Services.LY.DAL
 {
     public partial class DeliveryOrderDALHelper
     {
-        private static ILog logger = LogManager.GetLogger("logger");
 
 
 		public static string DeliveryOrderWarehousing(UserSession userSession, InsideNOCollectionModel insideNOCollectionModel)

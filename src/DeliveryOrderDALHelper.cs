@@ -14,6 +14,7 @@ namespace MIROVIA.Services.LY.DAL
 {
     public partial class DeliveryOrderDALHelper
     {
+        private static readonly ILog logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
         /// <summary>
         /// 新增派送单单信息

@@ -210,9 +210,7 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     throw new Exception($"{"请输入包裹单号 "}");
                 }
-                // Length and Width are checked, but Height is not. A null Height makes the decimal
-                // cast below throw an InvalidOperationException.
-                if (parcelVModel.Length == null || parcelVModel.Length <= 0 || parcelVModel.Width == null || parcelVModel.Width <= 0 || parcelVModel.Length == null || parcelVModel.Length <= 0)
+                if (parcelVModel.Length == null || parcelVModel.Length <= 0 || parcelVModel.Width == null || parcelVModel.Width <= 0 || parcelVModel.Height == null || parcelVModel.Height <= 0)
                 {
                     throw new Exception($"{ "长宽高不可为空 "}");
                 }

@@ -17,7 +17,6 @@ namespace MIROVIA.Services.LY.DAL
 {
     public partial class ExpressDALHelper
     {
-		private static readonly ILog logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
 		/// <summary>
 		/// 添加快递

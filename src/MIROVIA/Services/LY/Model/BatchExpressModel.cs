@@ -23,5 +23,7 @@ namespace MIROVIA.Services.LY.Model
         public string StockId { get; set; }
         public string Type { get; set; }
         public List<BatchForecastExpressModel> batchtExpressCollection { get; set; }
+        public string IsNowDelivery { get; set; }
+        public WayBillModel NowDeliveryOrder { get; set; }
     }
 }

@@ -276,5 +276,17 @@ namespace MIROVIA.Services.LY.Model
         /// WriteOffStatus
         /// </summary>
         public string WriteOffStatus { get; set; }
+        /// <summary>
+        /// 订单类型
+        /// </summary>
+        public string OrderType { get; set; }
+        /// <summary>
+        /// 来源单号
+        /// </summary>
+        public string SourceNumber { get; set; }
+        /// <summary>
+        /// YH公司ID
+        /// </summary>
+        public long? YHCompanyId { get; set; }
     }
 }

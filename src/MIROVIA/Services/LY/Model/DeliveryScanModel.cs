@@ -14,5 +14,6 @@ namespace MIROVIA.Services.LY.Model
         public decimal? Qty { get; set; }
         public decimal? ScanQty { get; set; }
         public long? WaybillId { get; set; }
+        public decimal? PickUpScanQty { get; set; }
     }
 }

@@ -127,7 +127,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// IsLike
         /// </summary>
-        public string IsLike { get; set; }
+        public int? IsLike { get; set; }
         /// <summary>
         /// IsOrder
         /// </summary>
@@ -159,11 +159,11 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// OnCustomsClearanceFee
         /// </summary>
-        public decimal? OnCustomsClearanceFee { get; set; }
+        public string OnCustomsClearanceFee { get; set; }
         /// <summary>
         /// OnDeliveryAmount
         /// </summary>
-        public decimal? OnDeliveryAmount { get; set; }
+        public string OnDeliveryAmount { get; set; }
         /// <summary>
         /// OrderNumber
         /// </summary>
@@ -187,7 +187,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// PCS
         /// </summary>
-        public decimal? PCS { get; set; }
+        public int? PCS { get; set; }
         /// <summary>
         /// PDF
         /// </summary>
@@ -195,7 +195,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// PhotoCollection
         /// </summary>
-        public string PhotoCollection { get; set; }
+        public List<ExpressPhotoModel> PhotoCollection { get; set; }
         /// <summary>
         /// platform
         /// </summary>
@@ -283,10 +283,18 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 重量
         /// </summary>
-        public string Weight { get; set; }
+        public decimal? Weight { get; set; }
         /// <summary>
         /// 宽
         /// </summary>
         public decimal? Width { get; set; }
+        /// <summary>
+        /// accesstoken
+        /// </summary>
+        public string Token { get; set; }
+        /// <summary>
+        /// 入库人ID
+        /// </summary>
+        public int? StorageID { get; set; }
     }
 }

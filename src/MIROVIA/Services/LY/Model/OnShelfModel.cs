@@ -4,15 +4,14 @@ using System.Collections.Generic;
 namespace MIROVIA.Services.LY.Model
 {
     /// <summary>
-    /// 快递上架
-    /// </summary>
-    public class OnShelfModel
-    {
-        public List<ExpressModel> ExpressCollection { get; set; }
     /// 上架
     /// </summary>
     public class OnShelfModel
     {
+        /// <summary>
+        /// 上架的快递
+        /// </summary>
+        public List<ExpressModel> ExpressCollection { get; set; }
         /// <summary>
         /// JOBNO
         /// </summary>

@@ -22,5 +22,9 @@ namespace MIROVIA.Services.LY.Model
         /// 禁用状态
         /// </summary>
         public string ForbidStatus { get; set; }
+        /// <summary>
+        /// 是否默认（1是）
+        /// </summary>
+        public string IsDefault { get; set; }
     }
 }

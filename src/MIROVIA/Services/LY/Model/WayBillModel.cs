@@ -496,5 +496,9 @@ namespace MIROVIA.Services.LY.Model
         /// ZoneId
         /// </summary>
         public long? ZoneId { get; set; }
+        /// <summary>
+        /// 是否直发订单（1是）
+        /// </summary>
+        public string IsNowDelivery { get; set; }
     }
 }

@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using MIROVIA.Services.LY.DAL;
+using MIROVIA.Services.LY.DAL.ToolClass;
+using MIROVIA.Services.LY.Model;
+using Xunit;
+
+namespace Backend.Tests
+{
+    /// <summary>
+    /// Inbound parcels and delivery orders, up to the database (none listens here).
+    /// </summary>
+    public class ParcelsDeliveryTests
+    {
+        private static readonly UserSession Session = new UserSession { UserId = 1, Company = 1, LoginCompany = "TEST" };
+
+        [Fact]
+        public void DeliveryOrderJobsReachTheDatabase()
+        {
+            Assert.Throws<SqlException>(() => DeliveryOrderDALHelper.AddDeliveryOrder(new DeliveryOrderModel { Number = "D1" }, Session));
+            Assert.Throws<SqlException>(() => DeliveryOrderDALHelper.ModifyDeliveryLine(new DeliveryLineModel { Id = 1, Number = "L1", UnitPrice = 12.5m, Volume = 3.2m }, Session));
+        }
+
+        [Fact]
+        public void ParcelDeleteRefusesAnIdThatIsNoNumberBeforeTheDatabase()
+        {
+            Assert.Throws<ArgumentException>(() => ExpressDALHelper.BachDeleteExpress(Session, new Conditions { ids = "1,x" }));
+            Assert.Throws<SqlException>(() => ExpressDALHelper.BachDeleteExpress(Session, new Conditions { ids = "1,2" }));
+        }
+
+        [Fact]
+        public void OffShelfWithoutRemarkIsRefused()
+        {
+            HttpResponseModel res = ExpressDALHelper.ExpressOffShelf(new BatchExpressModel { ExpressCollection = new List<string> { "E1" }, Remarks = "" }, Session);
+            Assert.Equal(1, res.code);
+            Assert.Equal("快递号或者备注信息为空", res.msg);
+        }
+
+        [Theory]
+        [InlineData(null)]
+        [InlineData(0)]
+        public void ParcelVolumeNeedsAHeight(int? height)
+        {
+            var parcel = new ParcelVModel { ParcelNO = "P1", Length = 10, Width = 10, Height = height, QTY = 1 };
+            var ex = Assert.Throws<Exception>(() => ExpressDALHelper.AddParcelVolume(Session, parcel));
+            Assert.Contains("长宽高不可为空", ex.Message);
+        }
+
+        [Fact]
+        public void SplitAndTurnGroupCheckTheirInputFirst()
+        {
+            Assert.Equal("快递单号接收失败！", Assert.Throws<Exception>(() => ExpressDALHelper.ExpressSplitting(new ExpressSplitModel(), Session)).Message);
+            Assert.Throws<Exception>(() => ExpressDALHelper.BatchTurnGroup(Session, new ExpressIdModel { ExpressIds = new List<long>() }));
+            Assert.Throws<SqlException>(() => ExpressDALHelper.ExpressSplitting(new ExpressSplitModel { ExpressNO = "E1", PrimaryId = 1 }, Session));
+        }
+    }
+}
