@@ -66,7 +66,7 @@ namespace Aspose.Cells.Rendering
         }
     }
 
-    static class PdfStandIn
+    internal static class PdfStandIn
     {
         /// <summary>A one-page PDF with the active sheet's rows as lines of text (non-ASCII shown as '?').</summary>
         internal static void Write(Workbook wb, Stream stream)
