@@ -197,7 +197,7 @@ namespace MIROVIA.Services.LY.DAL
                         }
                         else
                         {
-                             oWayBillFeeModel = CalFreight(feeModel, Accuracy, oUserSession);
+                             oWayBillFeeModel = CalWaybillBillingValue(feeModel, Accuracy, oUserSession);
                         }
                        
                     }

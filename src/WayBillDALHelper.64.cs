@@ -366,7 +366,7 @@ namespace MIROVIA.Services.LY.DAL
 
                         // Estimation errors are swallowed per channel, so one channel that cannot
                         // be priced does not abort the loop.
-                        var oFeight = CalFreight(wayBillModel1, 3, oUserSession);
+                        var oFeight = CalWaybillBillingValue(wayBillModel1, 3, oUserSession);
                         if (!oFeight.Freight.HasValue)
                         {
                             // A missing freight is treated as 0 before .Value is read.

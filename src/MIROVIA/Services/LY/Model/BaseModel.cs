@@ -25,5 +25,13 @@ namespace MIROVIA.Services.LY.Model
         /// 每页条数
         /// </summary>
         public int limit { get; set; }
+        /// <summary>
+        /// 接口令牌
+        /// </summary>
+        public string Token { get; set; }
+        /// <summary>
+        /// 所属公司
+        /// </summary>
+        public string Company { get; set; }
     }
 }

@@ -1,6 +1,3 @@
-using System;
-using System.Collections.Generic;
-
 namespace MIROVIA.Services.LY.Model
 {
     /// <summary>
@@ -9,5 +6,7 @@ namespace MIROVIA.Services.LY.Model
     public class DALReturnModel
     {
         public bool result { get; set; }
+        public int? failCount { get; set; }
+        public string failMsg { get; set; }
     }
 }

@@ -1,6 +1,3 @@
-using System;
-using System.Collections.Generic;
-
 namespace MIROVIA.Services.LY.Model
 {
     /// <summary>
@@ -17,7 +14,7 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string AuditStatus { get; set; }
         public decimal? ChargeQuantity { get; set; }
-        public string ChargeUnit { get; set; }
+        public long? ChargeUnit { get; set; }
         /// <summary>
         /// 创建人ID
         /// </summary>

@@ -1,6 +1,3 @@
-using System;
-using System.Collections.Generic;
-
 namespace MIROVIA.Services.LY.Model
 {
     /// <summary>
@@ -26,5 +23,29 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string Number { get; set; }
         public string WayBillNumber { get; set; }
+        /// <summary>
+        /// 金额
+        /// </summary>
+        public decimal? Amount { get; set; }
+        public string CalculateType { get; set; }
+        public int? ChargeQuantity { get; set; }
+        public string ChargeUnit { get; set; }
+        public string ChargeUnitName { get; set; }
+        /// <summary>
+        /// 创建时间
+        /// </summary>
+        public string CreateDate { get; set; }
+        /// <summary>
+        /// 币别ID
+        /// </summary>
+        public long? CurrencyId { get; set; }
+        public string CurrencyName { get; set; }
+        public decimal? ExchangeRate { get; set; }
+        public long? ExpenseTypeId { get; set; }
+        public string ExpenseTypeName { get; set; }
+        /// <summary>
+        /// 单价
+        /// </summary>
+        public decimal? UnitPrice { get; set; }
     }
 }

@@ -1,6 +1,3 @@
-using System;
-using System.Collections.Generic;
-
 namespace MIROVIA.Services.LY.Model
 {
     /// <summary>
@@ -54,5 +51,15 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public long? WayBillId { get; set; }
         public decimal? WriteOffAmount { get; set; }
+        public string CalRadio { get; set; }
+        public decimal? CostFreight { get; set; }
+        public decimal? ForkliftFee { get; set; }
+        public string IsForbidMembership { get; set; }
+        public decimal? MembershipAmount { get; set; }
+        public int? MembershipDiscount { get; set; }
+        public decimal? OverweightCount { get; set; }
+        public decimal? OverweightPrice { get; set; }
+        public string SetFreightTime { get; set; }
+        public decimal? VolumeWeight { get; set; }
     }
 }

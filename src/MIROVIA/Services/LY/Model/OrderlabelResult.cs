@@ -1,0 +1,21 @@
+namespace MIROVIA.Services.LY.Model
+{
+    /// <summary>
+    /// 面单接口返回结果
+    /// </summary>
+    public class OrderlabelResult
+    {
+        /// <summary>
+        /// 是否成功，1为成功
+        /// </summary>
+        public int? success { get; set; }
+        /// <summary>
+        /// 返回信息
+        /// </summary>
+        public string cnmessage { get; set; }
+        /// <summary>
+        /// 返回数据
+        /// </summary>
+        public object data { get; set; }
+    }
+}
