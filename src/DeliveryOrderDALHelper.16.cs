@@ -3,8 +3,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.Business;
-using MIROVIA.Services.LY.Model.SAL;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -14,7 +12,6 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Aspose.Cells;
-using static MIROVIA.Services.LY.Model.EnumType;
 
 namespace MIROVIA.Services.LY.DAL
 {
@@ -98,12 +95,12 @@ namespace MIROVIA.Services.LY.DAL
 
                 IDbTransaction tran = null;
                 var lstLog = new List<OperationLogModel>();
-                var lstPost = new List<Model.BD.PostcodeStateModel>();
+                var lstPost = new List<PostcodeStateModel>();
                 // The postcode/state table is loaded only for the ENT company. For other companies
                 // the list stays empty, and PostCodeArea gets no table to look up in.
                 if (userSession.LoginCompany == "ENT")
                 {
-                    lstPost = WayBillDALHelper.QueryPostcodeState(new Model.BD.PostcodeStateModel());
+                    lstPost = WayBillDALHelper.QueryPostcodeState(new PostcodeStateModel());
                 }
                 // 调用去除空行和无效行的函数
                 if (dt.Rows.Count > 0)

@@ -12,7 +12,7 @@ using System.Linq;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class DeliveryOrderDALHelper
+    public partial class DeliveryOrderDALHelper
     {
         private static readonly ILog logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 

@@ -1,7 +1,4 @@
-using Aliyun.OSS;
 using Dapper;
-using DingDingRpa;
-using EfulogisticsService;
 using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

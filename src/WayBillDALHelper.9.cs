@@ -9,10 +9,8 @@ using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 using System.Net.Http.Headers;
 using System.Data.SqlTypes;
-using System.Text.Json;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using BarcodeLib;
 using Dapper;
 using log4net;
 
@@ -319,7 +317,7 @@ namespace MIROVIA.Services.LY.DAL
             }
             return wayBillModel;
         }
-        public static long QueryStockId(UserSession userSession, long StockId)
+        public static long QueryStockId(UserSession userSession, long StockId = 0)
         {
             try
             {
@@ -329,7 +327,7 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     string sqlStr = string.Format(@"Select FID from T_BD_WAREHOUSE where {0} order by FSeq;", term);
 
-                    var stockIdList = conn.Query<long>(sqlStr, null, null, true).ToList();
+                    var stockIdList = conn.Query<long>(sqlStr, null, (IDbTransaction)null, true).ToList();
 
                     if (stockIdList != null && stockIdList.Count > 0)
                     {

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 
 namespace MIROVIA.Services.LY.Model
 {
@@ -54,5 +53,44 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public long? WayBillId { get; set; }
         public decimal? WriteOffAmount { get; set; }
+        public string CalRadio { get; set; }
+        public decimal? CostFreight { get; set; }
+        public decimal? ForkliftFee { get; set; }
+        public string IsForbidMembership { get; set; }
+        public decimal? MembershipAmount { get; set; }
+        public int? MembershipDiscount { get; set; }
+        public decimal? OverweightCount { get; set; }
+        public decimal? OverweightPrice { get; set; }
+        public string SetFreightTime { get; set; }
+        public decimal? VolumeWeight { get; set; }
+    
+        /// <summary>
+        /// 公司ID
+        /// </summary>
+        public long? CompanyId { get; set; }
+        /// <summary>
+        /// 客户ID
+        /// </summary>
+        public long? CustomerId { get; set; }
+        /// <summary>
+        /// 客户类型
+        /// </summary>
+        public string CustomerType { get; set; }
+        /// <summary>
+        /// 创建人ID
+        /// </summary>
+        public long? CreaterId { get; set; }
+        /// <summary>
+        /// 创建时间
+        /// </summary>
+        public string CreateDate { get; set; }
+        /// <summary>
+        /// 是否已付（Y/N）
+        /// </summary>
+        public string IsPay { get; set; }
+        /// <summary>
+        /// 付款日期
+        /// </summary>
+        public DateTime? PaymentDate { get; set; }
     }
 }
