@@ -8,7 +8,6 @@ using System.Data.SqlClient;
 using Dapper;
 using System.Data;
 using Newtonsoft.Json;
-using Aspose.Cells;
 
 namespace MIROVIA.Services.LY.DAL
 {

@@ -1,4 +1,3 @@
-using Aspose.Words;
 using Dapper;
 using Newtonsoft.Json;
 using System;
@@ -12,14 +11,9 @@ using System.Data;
 using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.Library;
 using System.IO;
-using BarcodeLib;
 using System.Net.Http;
-using ThoughtWorks.QRCode.Codec;
 using System.Net.Http.Headers;
-using AlibabaCloud.OpenApiClient.Models;
-using AlibabaCloud.TeaUtil;
 using Console = System.Console;
-using Aliyun.Acs.Core;
 
 namespace MIROVIA.Services.LY.DAL
 {

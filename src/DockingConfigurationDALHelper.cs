@@ -1,5 +1,4 @@
 using Aliyun.OSS;
-using Aspose.Cells;
 using Dapper;
 using Newtonsoft.Json;
 using System;
@@ -8,17 +7,12 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Web;
-using LitJson;
 using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.Library;
-using iTextSharp.text.pdf;
 using System.Xml.Serialization;
-using ThoughtWorks.QRCode;
-using BarcodeLib;
 using System.Web.UI.WebControls;
 using log4net;
 using System.Data.Common;
-using ThoughtWorks.QRCode.Codec;
 
 namespace MIROVIA.Services.LY.DAL
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.Library;
-using MIROVIA.Services.LY.Model.BD;
 using System.Data.SqlClient;
 
 namespace MIROVIA.Services.LY.DAL

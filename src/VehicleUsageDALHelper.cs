@@ -1,6 +1,5 @@
 using Dapper;
 using Newtonsoft.Json;
-using Org.BouncyCastle.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -8,7 +7,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.BD;
 using static Dapper.SqlMapper;
 
 namespace MIROVIA.Services.LY.DAL

@@ -7,24 +7,16 @@ using System.Web.Script.Serialization;
 using MIROVIA.Services.LY.Model;
 using Dapper;
 using MIROVIA.Services.LY.DAL.ToolClass;
-using MIROVIA.Services.LY.DAL.CommonDAL;
-using LitJson;
 using System.Data.SqlClient;
-using Aliyun.Acs.Core;
-using Aliyun.Acs.Core.Http;
-using Aliyun.Acs.Core.Profile;
 using System.Linq.Expressions;
 using System.Collections.Concurrent;
 using System.Web;
 using MIROVIA.Services.LY.Library;
 using System.Data;
 using System.Net.Http;
-using TencentCloud.Common;
-using TencentCloud.Common.Profile;
 using System.Net.Http.Headers;
 using System.Data.Odbc;
 using System.IO.Compression;
-using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json;
 
 namespace MIROVIA.Services.LY.DAL

@@ -1,5 +1,4 @@
 using Aliyun.OSS;
-using Aliyun.OSS.Util;
 using log4net;
 using Newtonsoft.Json;
 using System;
