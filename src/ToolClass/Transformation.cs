@@ -102,7 +102,7 @@ namespace MIROVIA.Services.LY.DAL.ToolClass
         /// <summary>
         /// 四舍五入到 digits 位小数
         /// </summary>
-        public static decimal RoundUp(decimal value, int digits)
+        public static decimal RoundUp(this decimal value, int digits)
         {
             return Math.Round(value, digits, MidpointRounding.AwayFromZero);
         }
@@ -110,15 +110,23 @@ namespace MIROVIA.Services.LY.DAL.ToolClass
         /// <summary>
         /// 空值按0，四舍五入到 digits 位小数（默认2位）
         /// </summary>
-        public static decimal SafeRoundUp(decimal? value, int digits = 2)
+        public static decimal SafeRoundUp(this decimal? value, int digits = 2)
         {
             return RoundUp(value ?? 0m, digits);
         }
 
         /// <summary>
+        /// 四舍五入到 digits 位小数（默认2位）
+        /// </summary>
+        public static decimal SafeRoundUp(this decimal value, int digits = 2)
+        {
+            return RoundUp(value, digits);
+        }
+
+        /// <summary>
         /// 现金舍入：四舍五入到最近的 0.05
         /// </summary>
-        public static decimal RoundToNearestCash(decimal value)
+        public static decimal RoundToNearestCash(this decimal value)
         {
             return Math.Round(value * 20m, 0, MidpointRounding.AwayFromZero) / 20m;
         }

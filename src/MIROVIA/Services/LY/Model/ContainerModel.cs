@@ -63,7 +63,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ExtendInfo
         /// </summary>
-        public string ExtendInfo { get; set; }
+        public ContainerExtendInfoModel ExtendInfo { get; set; }
         /// <summary>
         /// ExternalNO
         /// </summary>
@@ -99,7 +99,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 修改日期
         /// </summary>
-        public string ModifyDate { get; set; }
+        public DateTime? ModifyDate { get; set; }
         /// <summary>
         /// NewTrack
         /// </summary>

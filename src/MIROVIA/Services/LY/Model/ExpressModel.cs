@@ -43,7 +43,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// CustomsClearanceFee
         /// </summary>
-        public string CustomsClearanceFee { get; set; }
+        public decimal? CustomsClearanceFee { get; set; }
         /// <summary>
         /// DecimalPlace
         /// </summary>
@@ -203,7 +203,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// PLT
         /// </summary>
-        public int? PLT { get; set; }
+        public string PLT { get; set; }
         /// <summary>
         /// PrimaryId
         /// </summary>
@@ -219,7 +219,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 件数
         /// </summary>
-        public decimal? QTY { get; set; }
+        public int? QTY { get; set; }
         /// <summary>
         /// RemarkList
         /// </summary>

@@ -15,11 +15,11 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 公司ID
         /// </summary>
-        public string CompanyId { get; set; }
+        public long? CompanyId { get; set; }
         /// <summary>
         /// Country
         /// </summary>
-        public string Country { get; set; }
+        public long? Country { get; set; }
         /// <summary>
         /// 创建日期
         /// </summary>

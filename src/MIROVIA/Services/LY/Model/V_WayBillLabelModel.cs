@@ -19,7 +19,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// Data
         /// </summary>
-        public string Data { get; set; }
+        public dynamic Data { get; set; }
         /// <summary>
         /// 唛头
         /// </summary>

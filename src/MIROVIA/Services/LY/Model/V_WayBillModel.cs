@@ -43,7 +43,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// BillId
         /// </summary>
-        public string BillId { get; set; }
+        public long? BillId { get; set; }
         /// <summary>
         /// BillRemarks
         /// </summary>
@@ -75,7 +75,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ChargeVolume
         /// </summary>
-        public string ChargeVolume { get; set; }
+        public decimal? ChargeVolume { get; set; }
         /// <summary>
         /// 城市
         /// </summary>
@@ -143,7 +143,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 客户ID
         /// </summary>
-        public string CustomerId { get; set; }
+        public long? CustomerId { get; set; }
         /// <summary>
         /// 客户名称
         /// </summary>
@@ -159,7 +159,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// CustomerVolume
         /// </summary>
-        public string CustomerVolume { get; set; }
+        public decimal? CustomerVolume { get; set; }
         /// <summary>
         /// CustomsClearanceFee
         /// </summary>
@@ -171,7 +171,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// CVolumeCollection
         /// </summary>
-        public decimal? CVolumeCollection { get; set; }
+        public List<WayBillVolumeModel> CVolumeCollection { get; set; }
         /// <summary>
         /// DeclareCollection
         /// </summary>
@@ -203,7 +203,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// EstimatedArrivalDate
         /// </summary>
-        public DateTime? EstimatedArrivalDate { get; set; }
+        public string EstimatedArrivalDate { get; set; }
         /// <summary>
         /// ExportType
         /// </summary>
@@ -215,7 +215,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ExpressDetailsCollection
         /// </summary>
-        public string ExpressDetailsCollection { get; set; }
+        public List<ExpressModel> ExpressDetailsCollection { get; set; }
         /// <summary>
         /// ExpressNo
         /// </summary>
@@ -379,7 +379,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 目的港ID
         /// </summary>
-        public string PortId { get; set; }
+        public long? PortId { get; set; }
         /// <summary>
         /// 目的港
         /// </summary>
@@ -403,7 +403,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 件数
         /// </summary>
-        public decimal? QTY { get; set; }
+        public int? QTY { get; set; }
         /// <summary>
         /// ReceivableList
         /// </summary>
@@ -447,7 +447,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 渠道ID
         /// </summary>
-        public string ShippingChannelId { get; set; }
+        public long? ShippingChannelId { get; set; }
         /// <summary>
         /// 渠道
         /// </summary>
@@ -487,7 +487,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// SST
         /// </summary>
-        public string SST { get; set; }
+        public decimal? SST { get; set; }
         /// <summary>
         /// StartDate
         /// </summary>
@@ -519,7 +519,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// SubOrderCollection
         /// </summary>
-        public string SubOrderCollection { get; set; }
+        public List<WayBillSubOrderModel> SubOrderCollection { get; set; }
         /// <summary>
         /// Supplier
         /// </summary>
@@ -587,7 +587,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 体积
         /// </summary>
-        public string Volume { get; set; }
+        public decimal? Volume { get; set; }
         /// <summary>
         /// VolumeCollection
         /// </summary>

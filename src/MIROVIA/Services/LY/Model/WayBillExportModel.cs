@@ -59,7 +59,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// OrderDate
         /// </summary>
-        public string OrderDate { get; set; }
+        public DateTime? OrderDate { get; set; }
         /// <summary>
         /// OrderState
         /// </summary>
@@ -67,7 +67,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// PackageDate
         /// </summary>
-        public string PackageDate { get; set; }
+        public DateTime? PackageDate { get; set; }
         /// <summary>
         /// PayState
         /// </summary>
@@ -87,7 +87,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 件数
         /// </summary>
-        public decimal? QTY { get; set; }
+        public int? QTY { get; set; }
         /// <summary>
         /// Shipper
         /// </summary>

@@ -15,7 +15,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ActualPayment
         /// </summary>
-        public string ActualPayment { get; set; }
+        public decimal? ActualPayment { get; set; }
         /// <summary>
         /// 地址
         /// </summary>
@@ -47,7 +47,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ChannelAccount
         /// </summary>
-        public int? ChannelAccount { get; set; }
+        public string ChannelAccount { get; set; }
         /// <summary>
         /// ChannelRemark
         /// </summary>
@@ -75,7 +75,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 公司ID
         /// </summary>
-        public string CompanyId { get; set; }
+        public long? CompanyId { get; set; }
         /// <summary>
         /// CompanyName
         /// </summary>
@@ -99,11 +99,11 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// Coupon
         /// </summary>
-        public int? Coupon { get; set; }
+        public string Coupon { get; set; }
         /// <summary>
         /// 创建日期
         /// </summary>
-        public string CreateDate { get; set; }
+        public DateTime? CreateDate { get; set; }
         /// <summary>
         /// 创建人ID
         /// </summary>
@@ -163,7 +163,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ExpressCollection
         /// </summary>
-        public List<WayBillExpressModel> ExpressCollection { get; set; }
+        public List<string> ExpressCollection { get; set; }
         /// <summary>
         /// EXTRALONGFEE
         /// </summary>
@@ -183,7 +183,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ForkliftFee
         /// </summary>
-        public decimal? ForkliftFee { get; set; }
+        public long? ForkliftFee { get; set; }
         /// <summary>
         /// 运费
         /// </summary>
@@ -195,7 +195,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// Girth
         /// </summary>
-        public string Girth { get; set; }
+        public decimal? Girth { get; set; }
         /// <summary>
         /// GoodsEnName
         /// </summary>
@@ -207,7 +207,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// GoodsNatureId
         /// </summary>
-        public string GoodsNatureId { get; set; }
+        public long? GoodsNatureId { get; set; }
         /// <summary>
         /// GroupId
         /// </summary>
@@ -219,7 +219,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// IdList
         /// </summary>
-        public List<long> IdList { get; set; }
+        public List<long?> IdList { get; set; }
         /// <summary>
         /// ids
         /// </summary>
@@ -259,7 +259,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// IsTax
         /// </summary>
-        public decimal? IsTax { get; set; }
+        public string IsTax { get; set; }
         /// <summary>
         /// 唛头
         /// </summary>
@@ -275,7 +275,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// MembershipDiscount
         /// </summary>
-        public decimal? MembershipDiscount { get; set; }
+        public int? MembershipDiscount { get; set; }
         /// <summary>
         /// 修改人ID
         /// </summary>
@@ -283,7 +283,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 修改日期
         /// </summary>
-        public string ModifyDate { get; set; }
+        public DateTime? ModifyDate { get; set; }
         /// <summary>
         /// 编号
         /// </summary>
@@ -351,7 +351,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 件数
         /// </summary>
-        public decimal? QTY { get; set; }
+        public int? QTY { get; set; }
         /// <summary>
         /// ReceveCompany
         /// </summary>
@@ -371,7 +371,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// SEQ
         /// </summary>
-        public string SEQ { get; set; }
+        public int? SEQ { get; set; }
         /// <summary>
         /// ShippingChannelEName
         /// </summary>
@@ -407,7 +407,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// SpecialOperationUnit
         /// </summary>
-        public decimal? SpecialOperationUnit { get; set; }
+        public string SpecialOperationUnit { get; set; }
         /// <summary>
         /// SplitWaybillId
         /// </summary>
@@ -483,7 +483,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// VolumeCollection
         /// </summary>
-        public List<WayBillVolumeModel> VolumeCollection { get; set; }
+        public List<string> VolumeCollection { get; set; }
         /// <summary>
         /// VolumeWeight
         /// </summary>

@@ -19,7 +19,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// Cartons
         /// </summary>
-        public int? Cartons { get; set; }
+        public string Cartons { get; set; }
         /// <summary>
         /// CompanyName
         /// </summary>
@@ -39,7 +39,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ExpressBag
         /// </summary>
-        public int? ExpressBag { get; set; }
+        public string ExpressBag { get; set; }
         /// <summary>
         /// ExpressCollection
         /// </summary>
@@ -59,7 +59,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// IsInsurance
         /// </summary>
-        public int? IsInsurance { get; set; }
+        public string IsInsurance { get; set; }
         /// <summary>
         /// 唛头
         /// </summary>
@@ -91,7 +91,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ValueAddedServices
         /// </summary>
-        public int? ValueAddedServices { get; set; }
+        public string ValueAddedServices { get; set; }
         /// <summary>
         /// 重量
         /// </summary>
@@ -99,6 +99,6 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// WovenBags
         /// </summary>
-        public int? WovenBags { get; set; }
+        public string WovenBags { get; set; }
     }
 }
