@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using Newtonsoft.Json;
 using Dapper;
-using System.Web.UI;
 using System.Data.SqlClient;
 using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.Library;

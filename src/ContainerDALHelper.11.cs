@@ -3,13 +3,10 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Collections.Generic;
 using Dapper;
-using Newtonsoft.Json;
 using log4net;
 using MIROVIA.Services.LY.Model;
-using static System.Net.Mime.MediaTypeNames;
 using MIROVIA.Services.LY.Library;
 using System.Linq;
-using SqlParameter = System.Data.SqlClient.SqlParameter;
 
 
 namespace MIROVIA.Services.LY.DAL

@@ -1,5 +1,4 @@
 using Dapper;
-using Newtonsoft.Json;
 using NPOI.HSSF.Util;
 using NPOI.POIFS.Crypt;
 using NPOI.SS.Formula.Functions;

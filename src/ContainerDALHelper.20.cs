@@ -1,25 +1,10 @@
-using Aliyun.OSS;
-using Aliyun.OSS.Common;
-using AlibabaCloud.SDK.Dm20151123;
-using AlibabaCloud.TeaUtil.Models;
-using log4net;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using System.Drawing;
-using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Web;
-using System.Web.UI.WebControls;
-using TT = MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 using Dapper;
-using static System.Net.WebRequestMethods;
-using File = System.IO.File;
 
 namespace MIROVIA.Services.LY.DAL
 {

@@ -6,7 +6,6 @@ using MIROVIA.Services.LY.Model;
 using System.Text.RegularExpressions;
 using MIROVIA.Services.LY.DAL.ToolClass;
 using Dapper;
-using MIROVIA.Services.LY.DAL;
 using System.Data;
 using System.Data.SqlClient;
 

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using System.Web;
 
 using Dapper;
 using MIROVIA.Services.LY.Library;
@@ -12,7 +11,6 @@ using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.DAL.ToolClass;
 using Newtonsoft.Json;
 using System.Data.SqlClient;
-using System.Data.SqlTypes;
 using System.Net.Http;
 #endregion
 namespace MIROVIA.Services.LY.DAL

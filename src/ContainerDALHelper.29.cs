@@ -1,9 +1,7 @@
 using Dapper;
 using System;
-using log4net;
 using System.Linq;
 using System.Data;
-using Newtonsoft.Json;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Collections.Generic;

@@ -7,10 +7,6 @@ using System.Collections.Generic;
 using MIROVIA.Services.LY.Library;
 using static Dapper.SqlMapper;
 using System.Data.SqlClient;
-using System.Transactions;
-using static MIROVIA.Services.LY.Library.CSPrinter;
-using System.ComponentModel.DataAnnotations;
-using static System.Net.WebRequestMethods;
 
 namespace MIROVIA.Services.LY.DAL
 {

@@ -1,15 +1,12 @@
 using Dapper;
 using Newtonsoft.Json;
-using Quartz.Util;
 using System;
 using System.Collections.Generic;
-using System.ComponentModel.Design;
 using System.Data;
 using System.Data.SqlClient;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Text;
 using System.Web;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;

@@ -6,10 +6,6 @@ using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.Library;
 using Dapper;
 using System.Linq;
-using RSA;
-using MIROVIA.Services.LY.Model.Job;
-using MIROVIA.Services.LY.Model.BD;
-using MIROVIA.Services.LY.Model.Report;
 
 namespace MIROVIA.Services.LY.DAL
 {

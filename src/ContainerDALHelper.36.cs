@@ -6,13 +6,6 @@ using System.Linq;
 using System.Data.SqlClient;
 using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.Library;
-using System.Web.Script.Serialization;
-using System.Web;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
-using System.Runtime.InteropServices.ComTypes;
-using BarcodeLib;
-using Newtonsoft.Json.Converters;
 
 namespace MIROVIA.Services.LY.DAL
 {

@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
-using MIROVIA.Services.LY.DAL.ToolClass.Aliyun;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 using Dapper;

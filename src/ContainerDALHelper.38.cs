@@ -1,7 +1,6 @@
 using Dapper;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using log4net;
 using System;
 using System.Collections.Generic;
 using System.Data;

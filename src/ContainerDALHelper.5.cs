@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
-using log4net;
 
 namespace MIROVIA.Services.LY.DAL
 {

@@ -8,17 +8,7 @@ using MIROVIA.Services.LY.Library;
 using System.Data.SqlClient;
 using Dapper;
 
-using System.Runtime.Remoting.Contexts;
 
-using log4net;
-using iTextSharp.text;
-using Newtonsoft.Json;
-using BarcodeLib;
-using System.Drawing.Imaging;
-using System.Drawing.Drawing2D;
-using ThoughtWorks.QRCode;
-using iTextSharp.text.pdf;
-using System.Web.UI.WebControls;
 
 namespace MIROVIA.Services.LY.DAL
 {

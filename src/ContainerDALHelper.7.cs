@@ -1,5 +1,4 @@
 using Dapper;
-using log4net;
 using MIROVIA.Services.LY.DAL.ToolClass;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
