@@ -3,7 +3,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Collections.Generic;
 using Dapper;
-using log4net;
 using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.Library;
 using System.Linq;
@@ -16,11 +15,6 @@ namespace MIROVIA.Services.LY.DAL
     /// </summary>
     public partial class ContainerDALHelper
     {
-        /// <summary>
-        /// The logger is named after this class. It records the template and company chosen for
-        /// each export.
-        /// </summary>
-        static ILog logger = LogManager.GetLogger(System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType);
 
 
 

@@ -2,8 +2,6 @@ using Dapper;
 using System;
 using System.Linq;
 using System.Data;
-using System.Text.Json;
-using System.Text.Json.Serialization;
 using System.Collections.Generic;
 using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.Library;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using Dapper;
 using System.Data;
-using MIROVIA.Services.LY.Model.Container;
 using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.Library;
 using System.Data.SqlClient;

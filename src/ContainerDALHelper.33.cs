@@ -10,7 +10,6 @@ using System.Linq;
 using System.Web;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.Container;
 
 namespace MIROVIA.Services.LY.DAL
 {

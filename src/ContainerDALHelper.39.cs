@@ -9,7 +9,6 @@ using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.Model.BD;
 using Newtonsoft.Json;
-using MIROVIA.Services.LY.Model.Container;
 
 namespace MIROVIA.Services.LY.DAL
 {

@@ -2,7 +2,6 @@ using Dapper;
 using MIROVIA.Services.LY.DAL.ToolClass;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.Container;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -68,7 +67,7 @@ namespace MIROVIA.Services.LY.DAL
                 }
                 // The container detail is loaded once. Every later check compares against its
                 // warehouse, destination port and shipping method.
-                MIROVIA.Services.LY.Model.Container.V_ContainerModel v_Container = ContainerDALHelper.QueryContainerDetail(containerModel.Id.ToString(), "");
+                V_ContainerModel v_Container = ContainerDALHelper.QueryContainerDetail(containerModel.Id.ToString(), "");
                 for (int index = 0; index < list2.Count; ++index)
                 {
                     long? stockid2 = v_Container.STOCKID;

@@ -33,5 +33,8 @@ namespace MIROVIA.Services.LY.Model
         /// 所属公司
         /// </summary>
         public string Company { get; set; }
+        /// 运输方式名称
+        /// </summary>
+        public string MethodTypeName { get; set; }
     }
 }

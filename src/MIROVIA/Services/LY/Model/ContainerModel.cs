@@ -63,7 +63,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ExtendInfo
         /// </summary>
-        public string ExtendInfo { get; set; }
+        public ContainerExtendModel ExtendInfo { get; set; }
         /// <summary>
         /// ExternalNO
         /// </summary>
@@ -160,5 +160,13 @@ namespace MIROVIA.Services.LY.Model
         /// WayBillCollection
         /// </summary>
         public List<ContainerWaybillModel> WayBillCollection { get; set; }
+        /// <summary>
+        /// 访问令牌
+        /// </summary>
+        public string Token { get; set; }
+        /// <summary>
+        /// 派送商
+        /// </summary>
+        public string Deliver { get; set; }
     }
 }

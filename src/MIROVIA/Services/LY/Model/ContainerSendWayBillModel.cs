@@ -203,7 +203,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 业务员ID
         /// </summary>
-        public string SalerId { get; set; }
+        public long? SalerId { get; set; }
         /// <summary>
         /// SerialNumber
         /// </summary>
@@ -259,7 +259,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// WayBillCollection
         /// </summary>
-        public List<ContainerWaybillModel> WayBillCollection { get; set; }
+        public List<WayBillModel> WayBillCollection { get; set; }
         /// <summary>
         /// WaybillDate
         /// </summary>

@@ -38,7 +38,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 件数
         /// </summary>
-        public int? QTY { get; set; }
+        public decimal? QTY { get; set; }
 
         /// <summary>
         /// 重量

@@ -80,5 +80,13 @@ namespace MIROVIA.Services.LY.Model
         /// 重量
         /// </summary>
         public string Weight { get; set; }
+        /// <summary>
+        /// 运单ID
+        /// </summary>
+        public long? Id { get; set; }
+        /// <summary>
+        /// 柜号
+        /// </summary>
+        public string ExternalNO { get; set; }
     }
 }

@@ -486,7 +486,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// VolumeInfos
         /// </summary>
-        public List<object> VolumeInfos { get; set; }
+        public List<WayBillVolumeModel> VolumeInfos { get; set; }
 
         /// <summary>
         /// WayBillRemarks

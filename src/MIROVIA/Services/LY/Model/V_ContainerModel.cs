@@ -57,5 +57,33 @@ namespace MIROVIA.Services.LY.Model
         /// WayBillCollection
         /// </summary>
         public List<object> WayBillCollection { get; set; }
+        /// <summary>
+        /// 柜子ID
+        /// </summary>
+        public long? Id { get; set; }
+        /// <summary>
+        /// 自编名称
+        /// </summary>
+        public string InsideNO { get; set; }
+        /// <summary>
+        /// 目的港ID
+        /// </summary>
+        public long? EndPortId { get; set; }
+        /// <summary>
+        /// 运输方式ID
+        /// </summary>
+        public long? ShippingMethodId { get; set; }
+        /// <summary>
+        /// 仓库ID
+        /// </summary>
+        public long? STOCKID { get; set; }
+        /// <summary>
+        /// 柜子照片
+        /// </summary>
+        public List<CabinetPhotoModel> CabinetPhotoModelCollection { get; set; }
+        /// <summary>
+        /// 柜子附件
+        /// </summary>
+        public List<CabinetPhotoModel> FileCollection { get; set; }
     }
 }

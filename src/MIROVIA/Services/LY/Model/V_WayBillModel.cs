@@ -379,7 +379,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 目的港ID
         /// </summary>
-        public string PortId { get; set; }
+        public long? PortId { get; set; }
         /// <summary>
         /// 目的港
         /// </summary>
@@ -503,7 +503,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 仓库ID
         /// </summary>
-        public long? STOCKID { get; set; }
+        public int? STOCKID { get; set; }
         /// <summary>
         /// 仓库
         /// </summary>
@@ -587,7 +587,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 体积
         /// </summary>
-        public string Volume { get; set; }
+        public decimal? Volume { get; set; }
         /// <summary>
         /// VolumeCollection
         /// </summary>

@@ -496,5 +496,17 @@ namespace MIROVIA.Services.LY.Model
         /// ZoneId
         /// </summary>
         public long? ZoneId { get; set; }
+        /// <summary>
+        /// JOB NO
+        /// </summary>
+        public string JobNo { get; set; }
+        /// <summary>
+        /// 申报名称
+        /// </summary>
+        public string DeclareName { get; set; }
+        /// <summary>
+        /// 快递单号
+        /// </summary>
+        public string ExpressNo { get; set; }
     }
 }

@@ -1,0 +1,57 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using MIROVIA.Services.LY.DAL;
+using MIROVIA.Services.LY.Model;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Containers: each job run through ContainerDALHelper up to the database, which does not run
+    // here, so a query ends in SqlException; the checks before it end in their own messages.
+    public class ContainersTests
+    {
+        private static readonly UserSession Session = new UserSession { UserId = 1, UserName = "t", LoginCompany = "T", AllCompany = "1" };
+
+        [Fact]
+        public void Creating_a_container_goes_to_the_database()
+        {
+            Assert.Throws<SqlException>(() => ContainerDALHelper.AddContainer(new ContainerModel { InsideNO = "C1", EstimatedArrivalDate = " " }));
+            Assert.Throws<SqlException>(() => ContainerDALHelper.AddNewContainer(new NewContainerModel { InsideNO = "C1" }, Session));
+        }
+
+        [Theory]
+        [InlineData(null, "W1", "柜子不能为空！")]
+        [InlineData(5L, null, "运单号不能为空！")]
+        public void Loading_scan_needs_a_container_and_a_waybill(long? id, string number, string message)
+        {
+            var e = Assert.Throws<Exception>(() => ContainerDALHelper.ContainerLoadingScan(new ContainerLoadingModel { Id = id, WayBillNumber = number }, Session));
+            Assert.Equal(message, e.Message);
+            Assert.Throws<SqlException>(() => ContainerDALHelper.ContainerLoadingScan(new ContainerLoadingModel { Id = 5, WayBillNumber = "W1" }, Session));
+        }
+
+        [Fact]
+        public void Resetting_IV_DO_numbers_checks_its_input_first()
+        {
+            Assert.Equal("柜子Id未传入", Assert.Throws<Exception>(() => ContainerDALHelper.RemoveNo(new RemoveNoModel { NoType = "DO" }, Session)).Message);
+            Assert.Equal("No类型未传入", Assert.Throws<Exception>(() => ContainerDALHelper.RemoveNo(new RemoveNoModel { ContianerId = 3 }, Session)).Message);
+            Assert.Equal("运单Id未传入", Assert.Throws<Exception>(() => ContainerDALHelper.RemoveIODO(new RemoveIODOModel { ContainerId = 3, WaybillIds = new List<long?>() }, Session)).Message);
+            Assert.Throws<SqlException>(() => ContainerDALHelper.RemoveNo(new RemoveNoModel { ContianerId = 3, NoType = "DO" }, Session));
+        }
+
+        [Fact]
+        public void Cancelling_a_finished_loading_needs_the_container_id()
+        {
+            Assert.Equal("Id不允许为空！", Assert.Throws<Exception>(() => ContainerDALHelper.CancelLoading(Session, " ", null)).Message);
+            Assert.Throws<SqlException>(() => ContainerDALHelper.CancelLoading(Session, "7", null));
+        }
+
+        [Fact]
+        public void Container_list_queries_go_to_the_database()
+        {
+            int count = 0;
+            Assert.Throws<SqlException>(() => ContainerDALHelper.QueryContainer(new ContainerModel { page = 1, limit = 10, Keywords = "C1" }, ref count, Session));
+            Assert.Throws<SqlException>(() => ContainerDALHelper.QueryContainerDetail("7", ""));
+        }
+    }
+}
