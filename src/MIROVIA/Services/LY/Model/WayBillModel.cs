@@ -508,5 +508,8 @@ namespace MIROVIA.Services.LY.Model
         /// 快递单号
         /// </summary>
         public string ExpressNo { get; set; }
+        /// 是否直发订单（1是）
+        /// </summary>
+        public string IsNowDelivery { get; set; }
     }
 }
