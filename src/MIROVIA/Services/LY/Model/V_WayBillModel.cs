@@ -503,7 +503,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 仓库ID
         /// </summary>
-        public long? STOCKID { get; set; }
+        public int? STOCKID { get; set; }
         /// <summary>
         /// 仓库
         /// </summary>

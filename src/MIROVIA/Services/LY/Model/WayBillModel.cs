@@ -497,6 +497,17 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public long? ZoneId { get; set; }
         /// <summary>
+        /// JOB NO
+        /// </summary>
+        public string JobNo { get; set; }
+        /// <summary>
+        /// 申报名称
+        /// </summary>
+        public string DeclareName { get; set; }
+        /// <summary>
+        /// 快递单号
+        /// </summary>
+        public string ExpressNo { get; set; }
         /// 是否直发订单（1是）
         /// </summary>
         public string IsNowDelivery { get; set; }
