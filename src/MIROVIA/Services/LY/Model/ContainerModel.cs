@@ -63,7 +63,6 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ExtendInfo
         /// </summary>
-        public ContainerExtendInfoModel ExtendInfo { get; set; }
         public ContainerExtendModel ExtendInfo { get; set; }
         /// <summary>
         /// ExternalNO
@@ -100,7 +99,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 修改日期
         /// </summary>
-        public DateTime? ModifyDate { get; set; }
+        public string ModifyDate { get; set; }
         /// <summary>
         /// NewTrack
         /// </summary>

@@ -39,7 +39,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ExtendInfo
         /// </summary>
-        public ContainerExtendInfoModel ExtendInfo { get; set; }
+        public ContainerExtendModel ExtendInfo { get; set; }
         /// <summary>
         /// ID
         /// </summary>
@@ -63,7 +63,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 修改日期
         /// </summary>
-        public DateTime? ModifyDate { get; set; }
+        public string ModifyDate { get; set; }
         /// <summary>
         /// OrderType
         /// </summary>
