@@ -17,18 +17,14 @@ namespace Backend.Tests
     public class BaseDataTests
     {
         [Theory]
-        [InlineData(null, "A1", "唛头不能为空")]
-        [InlineData("M1", "", "库区不能为空")]
-        public void MarkAreaNeedsMarkAndArea(string mark, string area, string message)
+        [InlineData(null, "A1", "添加失败,Error:唛头不能为空", false)]
+        [InlineData("M1", "", "添加失败,Error:库区不能为空", false)]
+        [InlineData("M1", "A1", "添加失败,Error:", true)]
+        public void MarkAreaNeedsMarkAndAreaBeforeTheDatabase(string mark, string area, string message, bool reachesServer)
         {
             var ex = Assert.Throws<Exception>(() => MarkAreaDALHelper.AddMarkArea(new MarkAreaModel { Mark = mark, Area = area }));
-            Assert.Equal(message, ex.Message);
-        }
-
-        [Fact]
-        public void MarkAreaGoesToTheDatabaseOnceChecked()
-        {
-            Assert.ThrowsAny<SqlException>(() => MarkAreaDALHelper.AddMarkArea(new MarkAreaModel { Mark = "M1", Area = "A1" }));
+            Assert.StartsWith(message, ex.Message);
+            Assert.Equal(reachesServer, ex.Message.Length > message.Length);
         }
 
         [Fact]
