@@ -38,9 +38,7 @@ namespace Aliyun.OSS
             return Path.Combine(root, bucketName, key.Replace('/', Path.DirectorySeparatorChar));
         }
 
-        public PutObjectResult PutObject(string bucketName, string key, Stream content) => PutObject(bucketName, key, content, null);
-
-        public PutObjectResult PutObject(string bucketName, string key, Stream content, ObjectMetadata metadata)
+        public PutObjectResult PutObject(string bucketName, string key, Stream content)
         {
             var file = PathOf(bucketName, key);
             Directory.CreateDirectory(Path.GetDirectoryName(file));
@@ -61,28 +59,8 @@ namespace Aliyun.OSS
             var file = PathOf(request.BucketName, request.Key);
             if (!File.Exists(file)) throw new OssException("NoSuchKey", "The specified key does not exist: " + request.Key);
             var bytes = File.ReadAllBytes(file);
-            return new OssObject
-            {
-                BucketName = request.BucketName,
-                Key = request.Key,
-                Content = new MemoryStream(bytes, false),
-                ContentLength = bytes.Length,
-                ETag = ETagOf(file),
-            };
+            return new OssObject { Content = new MemoryStream(bytes, false) };
         }
-
-        public bool DoesObjectExist(string bucketName, string key) => File.Exists(PathOf(bucketName, key));
-
-        public void DeleteObject(string bucketName, string key)
-        {
-            var file = PathOf(bucketName, key);
-            if (File.Exists(file)) File.Delete(file);
-        }
-
-        /// <summary>An address of the object: here, its file.</summary>
-        public Uri GeneratePresignedUri(string bucketName, string key, DateTime expiration) => new Uri(PathOf(bucketName, key));
-
-        public Uri GeneratePresignedUri(string bucketName, string key) => GeneratePresignedUri(bucketName, key, DateTime.Now.AddMinutes(15));
 
         static string ETagOf(string file)
         {
@@ -111,18 +89,8 @@ namespace Aliyun.OSS
 
     public class OssObject : IDisposable
     {
-        public string BucketName { get; set; }
-        public string Key { get; set; }
         public Stream Content { get; set; }
-        public long ContentLength { get; set; }
-        public string ETag { get; set; }
         public void Dispose() => Content?.Dispose();
-    }
-
-    public class ObjectMetadata
-    {
-        public string ContentType { get; set; }
-        public long ContentLength { get; set; }
     }
 }
 

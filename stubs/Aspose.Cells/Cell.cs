@@ -20,8 +20,7 @@ namespace Aspose.Cells
 
         public int Row { get; }
         public int Column { get; }
-        public string Name => new CellReference(Row, Column).FormatAsString();
-        public Worksheet Worksheet => cells.Ws;
+        internal Worksheet Worksheet => cells.Ws;
 
         internal ICell Native(bool create)
         {
@@ -80,20 +79,6 @@ namespace Aspose.Cells
             }
         }
 
-        /// <summary>Puts a text; when isConverted, a text that reads as a number, date or bool is put as that.</summary>
-        public void PutValue(string value, bool isConverted)
-        {
-            if (isConverted && value != null)
-            {
-                if (double.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out var n)) { PutValue(n); return; }
-                if (bool.TryParse(value, out var b)) { PutValue(b); return; }
-                if (DateTime.TryParse(value, out var d)) { PutValue(d); return; }
-            }
-            PutValue(value);
-        }
-
-        public void PutValue(string value, bool isConverted, bool setStyle) => PutValue(value, isConverted);
-
         /// <summary>The value: string, double, bool, DateTime (date-formatted numbers) or null.</summary>
         public object Value
         {
@@ -134,26 +119,6 @@ namespace Aspose.Cells
             }
         }
 
-        public int IntValue => Convert.ToInt32(DoubleValue);
-        public double DoubleValue
-        {
-            get
-            {
-                var v = Value;
-                return v is double d ? d : v is DateTime t ? DateUtil.GetExcelDate(t) : v == null ? 0 : Convert.ToDouble(v, CultureInfo.InvariantCulture);
-            }
-        }
-        public decimal DecimalValue => Convert.ToDecimal(DoubleValue);
-        public bool BoolValue => Value is bool b ? b : Convert.ToBoolean(Value);
-        public DateTime DateTimeValue
-        {
-            get
-            {
-                var v = Value;
-                return v is DateTime d ? d : v is double n ? DateUtil.GetJavaDate(n) : Convert.ToDateTime(v);
-            }
-        }
-
         public string Formula
         {
             get
@@ -164,35 +129,10 @@ namespace Aspose.Cells
             set => Native(true).SetCellFormula(value == null ? null : value.TrimStart('='));
         }
 
-        public bool IsMerged
-        {
-            get
-            {
-                foreach (var m in cells.Sheet.MergedRegions) if (m.IsInRange(Row, Column)) return true;
-                return false;
-            }
-        }
-
-        public Range GetMergedRange()
-        {
-            foreach (var m in cells.Sheet.MergedRegions)
-                if (m.IsInRange(Row, Column))
-                    return new Range(cells, m.FirstRow, m.FirstColumn, m.LastRow - m.FirstRow + 1, m.LastColumn - m.FirstColumn + 1);
-            return null;
-        }
-
         /// <summary>A copy of the cell's style; change it and hand it to SetStyle.</summary>
         public Style GetStyle() => new Style(cells.Ws.Book, Native(false)?.CellStyle);
 
         public void SetStyle(Style style) => Native(true).CellStyle = style.Build();
-
-        public void SetStyle(Style style, StyleFlag flag)
-        {
-            if (flag == null || flag.All) { SetStyle(style); return; }
-            var s = GetStyle();
-            s.TakeFrom(style, flag);
-            SetStyle(s);
-        }
 
         /// <summary>Characters from a position of a text cell, whose font can be set apart.</summary>
         public FontSetting Characters(int startIndex, int length) => new FontSetting(this, startIndex, length);

@@ -16,8 +16,6 @@ namespace Aspose.Cells
         internal Cells(Worksheet ws)
         {
             Ws = ws;
-            Rows = new RowCollection(this);
-            Columns = new ColumnCollection(this);
         }
 
         public Cell this[int row, int column] => new Cell(this, row, column);
@@ -30,9 +28,6 @@ namespace Aspose.Cells
                 return new Cell(this, at.Row, at.Col);
             }
         }
-
-        public RowCollection Rows { get; }
-        public ColumnCollection Columns { get; }
 
         internal IRow Row(int r, bool create)
         {
@@ -137,25 +132,17 @@ namespace Aspose.Cells
             for (; r < firstRow + totalRows; r++)
             {
                 var dr = table.NewRow();
-                bool any = false;
                 for (int c = 0; c < totalColumns; c++)
                 {
                     var cell = this[r, firstColumn + c];
                     object v = options.ExportAsString ? cell.StringValue : cell.Value;
                     if (v is string s && s.Length == 0 && !options.ExportAsString) v = null;
                     dr[c] = v ?? (options.ExportAsString ? (object)"" : DBNull.Value);
-                    if (v != null && !(v is string t && t.Length == 0)) any = true;
                 }
-                if (any || !options.SkipErrorValue) table.Rows.Add(dr);
+                table.Rows.Add(dr);
             }
             return table;
         }
-
-        public DataTable ExportDataTable(int firstRow, int firstColumn, int totalRows, int totalColumns, bool exportColumnName)
-            => ExportDataTable(firstRow, firstColumn, totalRows, totalColumns, new ExportTableOptions { ExportColumnName = exportColumnName });
-
-        public DataTable ExportDataTableAsString(int firstRow, int firstColumn, int totalRows, int totalColumns, bool exportColumnName)
-            => ExportDataTable(firstRow, firstColumn, totalRows, totalColumns, new ExportTableOptions { ExportColumnName = exportColumnName, ExportAsString = true });
 
         /// <summary>Merges totalRows x totalColumns cells from (firstRow, firstColumn).</summary>
         public void Merge(int firstRow, int firstColumn, int totalRows, int totalColumns)
@@ -165,13 +152,6 @@ namespace Aspose.Cells
             for (int i = Sheet.NumMergedRegions - 1; i >= 0; i--)
                 if (Sheet.GetMergedRegion(i).Intersects(area)) Sheet.RemoveMergedRegion(i);
             Sheet.AddMergedRegion(area);
-        }
-
-        public void UnMerge(int firstRow, int firstColumn, int totalRows, int totalColumns)
-        {
-            var area = new CellRangeAddress(firstRow, firstRow + totalRows - 1, firstColumn, firstColumn + totalColumns - 1);
-            for (int i = Sheet.NumMergedRegions - 1; i >= 0; i--)
-                if (Sheet.GetMergedRegion(i).Intersects(area)) Sheet.RemoveMergedRegion(i);
         }
 
         public void DeleteRow(int rowIndex) => DeleteRows(rowIndex, 1);
@@ -209,11 +189,6 @@ namespace Aspose.Cells
         /// <summary>Copies a row (values, formulas, styles, height, merges on that row) over another one.</summary>
         public void CopyRow(Cells sourceCells, int sourceRowIndex, int destinationRowIndex)
             => CopyRowFrom(sourceCells.Ws, sourceRowIndex, destinationRowIndex);
-
-        public void CopyRows(Cells sourceCells, int sourceRowIndex, int destinationRowIndex, int rowNumber)
-        {
-            for (int i = 0; i < rowNumber; i++) CopyRowFrom(sourceCells.Ws, sourceRowIndex + i, destinationRowIndex + i);
-        }
 
         internal void CopyRowFrom(Worksheet source, int srcIndex, int destIndex)
         {
@@ -325,8 +300,6 @@ namespace Aspose.Cells
         public void SetColumnWidth(int column, double width)
             => Sheet.SetColumnWidth(column, (int)Math.Min(255 * 256, Math.Round(width * 256)));
 
-        public double GetColumnWidth(int column) => Sheet.GetColumnWidth(column) / 256.0;
-
         /// <summary>Sets a row's height in points.</summary>
         public void SetRowHeight(int row, double height) => Row(row, true).HeightInPoints = (float)height;
 
@@ -342,61 +315,12 @@ namespace Aspose.Cells
             return new Range(this, a.Row, a.Col, b.Row - a.Row + 1, b.Col - a.Col + 1);
         }
 
-        public Range CreateRange(string area)
-        {
-            var parts = area.Split(':');
-            return CreateRange(parts[0], parts.Length > 1 ? parts[1] : parts[0]);
-        }
     }
 
     public class ExportTableOptions
     {
         public bool ExportColumnName { get; set; }
         public bool ExportAsString { get; set; }
-        public bool CheckMixedValueType { get; set; }
-        public bool SkipErrorValue { get; set; }
-        public bool IsVertical { get; set; } = true;
-    }
-
-    public class Row
-    {
-        readonly Cells cells;
-        readonly int index;
-        internal Row(Cells cells, int index) { this.cells = cells; this.index = index; }
-
-        public double Height { get => cells.GetRowHeight(index); set => cells.SetRowHeight(index, value); }
-        public bool IsHidden
-        {
-            get => cells.Row(index, false)?.ZeroHeight ?? false;
-            set => cells.Row(index, true).ZeroHeight = value;
-        }
-        public int Index => index;
-    }
-
-    public class RowCollection
-    {
-        readonly Cells cells;
-        internal RowCollection(Cells cells) { this.cells = cells; }
-        public Row this[int index] => new Row(cells, index);
-        public int Count => cells.Sheet.PhysicalNumberOfRows;
-    }
-
-    public class Column
-    {
-        readonly Cells cells;
-        readonly int index;
-        internal Column(Cells cells, int index) { this.cells = cells; this.index = index; }
-
-        public double Width { get => cells.GetColumnWidth(index); set => cells.SetColumnWidth(index, value); }
-        public bool IsHidden { get => cells.Sheet.IsColumnHidden(index); set => cells.Sheet.SetColumnHidden(index, value); }
-        public int Index => index;
-    }
-
-    public class ColumnCollection
-    {
-        readonly Cells cells;
-        internal ColumnCollection(Cells cells) { this.cells = cells; }
-        public Column this[int index] => new Column(cells, index);
     }
 
     /// <summary>A block of cells.</summary>
@@ -412,18 +336,12 @@ namespace Aspose.Cells
             ColumnCount = columnCount;
         }
 
-        public int FirstRow { get; }
-        public int FirstColumn { get; }
-        public int RowCount { get; }
-        public int ColumnCount { get; }
-        public Worksheet Worksheet => cells.Ws;
-
-        public Cell this[int rowOffset, int columnOffset] => cells[FirstRow + rowOffset, FirstColumn + columnOffset];
+        internal int FirstRow { get; }
+        internal int FirstColumn { get; }
+        internal int RowCount { get; }
+        internal int ColumnCount { get; }
 
         public void Merge() => cells.Merge(FirstRow, FirstColumn, RowCount, ColumnCount);
-        public void UnMerge() => cells.UnMerge(FirstRow, FirstColumn, RowCount, ColumnCount);
-
-        public void SetStyle(Style style) => ApplyStyle(style, new StyleFlag { All = true });
 
         /// <summary>Puts the style's settings that the flag names on every cell of the block.</summary>
         public void ApplyStyle(Style style, StyleFlag flag)
@@ -452,42 +370,11 @@ namespace Aspose.Cells
             }
         }
 
-        /// <summary>Draws a border around the block.</summary>
-        public void SetOutlineBorders(CellBorderType borderStyle, System.Drawing.Color borderColor)
-        {
-            for (int r = 0; r < RowCount; r++)
-                for (int c = 0; c < ColumnCount; c++)
-                {
-                    var cell = this[r, c];
-                    var s = cell.GetStyle();
-                    if (r == 0) s.SetBorder(BorderType.TopBorder, borderStyle, borderColor);
-                    if (r == RowCount - 1) s.SetBorder(BorderType.BottomBorder, borderStyle, borderColor);
-                    if (c == 0) s.SetBorder(BorderType.LeftBorder, borderStyle, borderColor);
-                    if (c == ColumnCount - 1) s.SetBorder(BorderType.RightBorder, borderStyle, borderColor);
-                    cell.SetStyle(s);
-                }
-        }
-
-        public void SetOutlineBorder(BorderType borderEdge, CellBorderType borderStyle, System.Drawing.Color borderColor)
-        {
-            for (int r = 0; r < RowCount; r++)
-                for (int c = 0; c < ColumnCount; c++)
-                {
-                    bool edge = borderEdge == BorderType.TopBorder ? r == 0 : borderEdge == BorderType.BottomBorder ? r == RowCount - 1
-                        : borderEdge == BorderType.LeftBorder ? c == 0 : c == ColumnCount - 1;
-                    if (!edge) continue;
-                    var cell = this[r, c];
-                    var s = cell.GetStyle();
-                    s.SetBorder(borderEdge, borderStyle, borderColor);
-                    cell.SetStyle(s);
-                }
-        }
-
         public IEnumerator<Cell> GetEnumerator()
         {
             for (int r = 0; r < RowCount; r++)
                 for (int c = 0; c < ColumnCount; c++)
-                    yield return this[r, c];
+                    yield return cells[FirstRow + r, FirstColumn + c];
         }
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();

@@ -112,8 +112,6 @@ namespace Aspose.Cells.Drawing
                 Border();
             }
         }
-        public int UpperLeftRow { get => row; set { row = value; offY = 0; Place(); } }
-        public int UpperLeftColumn { get => col; set { col = value; offX = 0; Place(); } }
         public int LowerRightRow
         {
             get => Native.ClientAnchor.Row2;
@@ -132,8 +130,6 @@ namespace Aspose.Cells.Drawing
         /// <summary>Offset from the upper-left cell, in centimetres.</summary>
         public double LeftCM { get => offX * 2.54 / 96; set { offX = value / 2.54 * 96; Place(); } }
         public double TopCM { get => offY * 2.54 / 96; set { offY = value / 2.54 * 96; Place(); } }
-        public int Left { get => (int)offX; set { offX = value; Place(); } }
-        public int Top { get => (int)offY; set { offY = value; Place(); } }
 
         public PlacementType Placement
         {

@@ -21,27 +21,10 @@ namespace Aspose.Cells
 
     public enum BackgroundType { None, Solid, Gray50, Gray75, Gray25, Gray12, Gray6 }
 
-    public enum FontUnderlineType { None, Single, Double, Accounting, DoubleAccounting }
-
     public class StyleFlag
     {
         public bool All { get; set; }
         public bool Borders { get; set; }
-        public bool TopBorder { get; set; }
-        public bool BottomBorder { get; set; }
-        public bool LeftBorder { get; set; }
-        public bool RightBorder { get; set; }
-        public bool Font { get; set; }
-        public bool FontSize { get; set; }
-        public bool FontBold { get; set; }
-        public bool FontColor { get; set; }
-        public bool FontName { get; set; }
-        public bool HorizontalAlignment { get; set; }
-        public bool VerticalAlignment { get; set; }
-        public bool Alignments { get; set; }
-        public bool WrapText { get; set; }
-        public bool CellShading { get; set; }
-        public bool NumberFormat { get; set; }
     }
 
     static class Colors
@@ -91,11 +74,9 @@ namespace Aspose.Cells
         readonly Workbook wb;
         readonly ICellStyle baseStyle;
         TextAlignmentType? hAlign, vAlign;
-        bool? wrap, shrink;
+        bool? wrap;
         Color? foreground;
         BackgroundType? pattern;
-        int? number, rotation, indent;
-        string custom;
 
         internal Style(Workbook wb) : this(wb, null) { }
 
@@ -123,13 +104,8 @@ namespace Aspose.Cells
         }
 
         public bool IsTextWrapped { get => wrap ?? baseStyle?.WrapText ?? false; set => wrap = value; }
-        public bool ShrinkToFit { get => shrink ?? baseStyle?.ShrinkToFit ?? false; set => shrink = value; }
         public Color ForegroundColor { get => foreground ?? Color.Empty; set => foreground = value; }
         public BackgroundType Pattern { get => pattern ?? BackgroundType.None; set => pattern = value; }
-        public int Number { get => number ?? baseStyle?.DataFormat ?? 0; set => number = value; }
-        public string Custom { get => custom ?? baseStyle?.GetDataFormatString() ?? ""; set => custom = value; }
-        public int RotationAngle { get => rotation ?? baseStyle?.Rotation ?? 0; set => rotation = value; }
-        public int IndentLevel { get => indent ?? baseStyle?.Indention ?? 0; set => indent = value; }
 
         public void SetBorder(BorderType borderEdge, CellBorderType lineStyle, Color color)
         {
@@ -137,34 +113,23 @@ namespace Aspose.Cells
             Borders[borderEdge].Color = color;
         }
 
+        /// <summary>Takes the other style's settings that the flag names (the callers use Borders).</summary>
         internal void TakeFrom(Style o, StyleFlag f)
         {
+            if (!f.Borders) return;
             foreach (var t in new[] { BorderType.TopBorder, BorderType.BottomBorder, BorderType.LeftBorder, BorderType.RightBorder })
             {
-                bool on = f.Borders || (t == BorderType.TopBorder && f.TopBorder) || (t == BorderType.BottomBorder && f.BottomBorder)
-                    || (t == BorderType.LeftBorder && f.LeftBorder) || (t == BorderType.RightBorder && f.RightBorder);
-                if (!on) continue;
+                if (!o.Borders[t].line.HasValue && !o.Borders[t].color.HasValue) continue;
                 Borders[t].line = o.Borders[t].LineStyle;
                 Borders[t].color = o.Borders[t].color;
             }
-            if (f.Font || f.FontSize) Font.size = o.Font.Size;
-            if (f.Font || f.FontBold) Font.bold = o.Font.IsBold;
-            if (f.Font || f.FontName) Font.name = o.Font.Name;
-            if ((f.Font || f.FontColor) && o.Font.color.HasValue) Font.color = o.Font.color;
-            if (f.Font) { Font.italic = o.Font.IsItalic; Font.underline = o.Font.Underline; }
-            if (f.HorizontalAlignment || f.Alignments) hAlign = o.HorizontalAlignment;
-            if (f.VerticalAlignment || f.Alignments) vAlign = o.VerticalAlignment;
-            if (f.WrapText) wrap = o.IsTextWrapped;
-            if (f.CellShading) { foreground = o.foreground; pattern = o.pattern; }
-            if (f.NumberFormat) { number = o.number; custom = o.custom; }
         }
 
         string Key()
         {
             var k = new StringBuilder("s").Append(baseStyle?.Index ?? 0);
-            k.Append('|').Append(hAlign).Append('|').Append(vAlign).Append('|').Append(wrap).Append('|').Append(shrink)
-             .Append('|').Append(foreground?.ToArgb()).Append('|').Append(pattern).Append('|').Append(number).Append('|').Append(custom)
-             .Append('|').Append(rotation).Append('|').Append(indent).Append('|').Append(Font.Key());
+            k.Append('|').Append(hAlign).Append('|').Append(vAlign).Append('|').Append(wrap)
+             .Append('|').Append(foreground?.ToArgb()).Append('|').Append(pattern).Append('|').Append(Font.Key());
             foreach (var b in Borders.Items) k.Append('|').Append(b.Value.line).Append(',').Append(b.Value.color?.ToArgb());
             return k.ToString();
         }
@@ -180,11 +145,6 @@ namespace Aspose.Cells
             if (hAlign.HasValue) st.Alignment = ToH(hAlign.Value);
             if (vAlign.HasValue) st.VerticalAlignment = ToV(vAlign.Value);
             if (wrap.HasValue) st.WrapText = wrap.Value;
-            if (shrink.HasValue) st.ShrinkToFit = shrink.Value;
-            if (rotation.HasValue) st.Rotation = (short)rotation.Value;
-            if (indent.HasValue) st.Indention = (short)indent.Value;
-            if (number.HasValue) st.DataFormat = (short)number.Value;
-            if (custom != null) st.DataFormat = book.CreateDataFormat().GetFormat(custom);
             if (pattern.HasValue) st.FillPattern = pattern.Value == BackgroundType.None ? FillPattern.NoFill : FillPattern.SolidForeground;
             if (foreground.HasValue && Colors.IsSet(foreground.Value))
             {
@@ -299,8 +259,7 @@ namespace Aspose.Cells
         readonly IFont baseFont;
         internal string name;
         internal double? size;
-        internal bool? bold, italic, strike;
-        internal FontUnderlineType? underline;
+        internal bool? bold;
         internal Color? color;
         internal Action<Font> OnChange;
 
@@ -315,18 +274,11 @@ namespace Aspose.Cells
         public string Name { get => name ?? baseFont?.FontName ?? "Calibri"; set { name = value; Changed_(); } }
         public double Size { get => size ?? baseFont?.FontHeightInPoints ?? 11; set { size = value; Changed_(); } }
         public bool IsBold { get => bold ?? baseFont?.IsBold ?? false; set { bold = value; Changed_(); } }
-        public bool IsItalic { get => italic ?? baseFont?.IsItalic ?? false; set { italic = value; Changed_(); } }
-        public bool IsStrikeout { get => strike ?? baseFont?.IsStrikeout ?? false; set { strike = value; Changed_(); } }
-        public FontUnderlineType Underline
-        {
-            get => underline ?? (baseFont == null ? FontUnderlineType.None : FromU(baseFont.Underline));
-            set { underline = value; Changed_(); }
-        }
         public Color Color { get => color ?? Color.Black; set { color = value; Changed_(); } }
 
-        internal bool Changed => name != null || size.HasValue || bold.HasValue || italic.HasValue || strike.HasValue || underline.HasValue || color.HasValue;
+        internal bool Changed => name != null || size.HasValue || bold.HasValue || color.HasValue;
 
-        internal string Key() => name + "," + size + "," + bold + "," + italic + "," + strike + "," + underline + "," + color?.ToArgb();
+        internal string Key() => name + "," + size + "," + bold + "," + color?.ToArgb();
 
         /// <summary>An NPOI font: the given font with the changes made here; returns its index.</summary>
         internal short Build(IFont from)
@@ -350,9 +302,6 @@ namespace Aspose.Cells
             if (name != null) f.FontName = name;
             if (size.HasValue) f.FontHeightInPoints = size.Value;
             if (bold.HasValue) f.IsBold = bold.Value;
-            if (italic.HasValue) f.IsItalic = italic.Value;
-            if (strike.HasValue) f.IsStrikeout = strike.Value;
-            if (underline.HasValue) f.Underline = ToU(underline.Value);
             if (color.HasValue && Colors.IsSet(color.Value))
             {
                 if (f is XSSFFont xf) xf.SetColor(Colors.Xssf(color.Value));
@@ -360,30 +309,6 @@ namespace Aspose.Cells
             }
             wb.FontCache[key] = f.Index;
             return f.Index;
-        }
-
-        static FontUnderlineType FromU(NPOI.SS.UserModel.FontUnderlineType u)
-        {
-            switch (u)
-            {
-                case NPOI.SS.UserModel.FontUnderlineType.Single: return FontUnderlineType.Single;
-                case NPOI.SS.UserModel.FontUnderlineType.Double: return FontUnderlineType.Double;
-                case NPOI.SS.UserModel.FontUnderlineType.SingleAccounting: return FontUnderlineType.Accounting;
-                case NPOI.SS.UserModel.FontUnderlineType.DoubleAccounting: return FontUnderlineType.DoubleAccounting;
-                default: return FontUnderlineType.None;
-            }
-        }
-
-        static NPOI.SS.UserModel.FontUnderlineType ToU(FontUnderlineType u)
-        {
-            switch (u)
-            {
-                case FontUnderlineType.Single: return NPOI.SS.UserModel.FontUnderlineType.Single;
-                case FontUnderlineType.Double: return NPOI.SS.UserModel.FontUnderlineType.Double;
-                case FontUnderlineType.Accounting: return NPOI.SS.UserModel.FontUnderlineType.SingleAccounting;
-                case FontUnderlineType.DoubleAccounting: return NPOI.SS.UserModel.FontUnderlineType.DoubleAccounting;
-                default: return NPOI.SS.UserModel.FontUnderlineType.None;
-            }
         }
     }
 }

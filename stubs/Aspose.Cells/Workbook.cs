@@ -10,7 +10,7 @@ using NPOI.XSSF.UserModel;
 
 namespace Aspose.Cells
 {
-    public enum SaveFormat { Auto, Xlsx, Xls, Excel97To2003, Pdf, Csv }
+    public enum SaveFormat { Xlsx, Excel97To2003, Pdf }
 
     public class WorkbookSettings
     {
@@ -37,13 +37,6 @@ namespace Aspose.Cells
         {
             using (var fs = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 Book = WorkbookFactory.Create(fs);
-            Worksheets = new WorksheetCollection(this);
-            Styles = new StyleCollection(this);
-        }
-
-        public Workbook(Stream stream)
-        {
-            Book = WorkbookFactory.Create(stream);
             Worksheets = new WorksheetCollection(this);
             Styles = new StyleCollection(this);
         }
@@ -80,7 +73,7 @@ namespace Aspose.Cells
             if (source.Worksheets.Count > 0) Worksheets.ActiveSheetIndex = source.Worksheets.ActiveSheetIndex;
         }
         public WorkbookSettings Settings { get; } = new WorkbookSettings();
-        public bool IsXlsx => Book is XSSFWorkbook;
+        internal bool IsXlsx => Book is XSSFWorkbook;
 
         public Style CreateStyle() => new Style(this);
 
@@ -96,16 +89,11 @@ namespace Aspose.Cells
 
         public void Save(string fileName, PdfSaveOptions options) => Save(fileName, SaveFormat.Pdf);
 
-        public void Save(Stream stream, SaveFormat format)
+        void Save(Stream stream, SaveFormat format)
         {
             if (format == SaveFormat.Pdf)
             {
                 Rendering.PdfStandIn.Write(this, stream);
-                return;
-            }
-            if (format == SaveFormat.Csv)
-            {
-                WriteCsv(stream);
                 return;
             }
             Prepare();
@@ -116,15 +104,12 @@ namespace Aspose.Cells
             ms.CopyTo(stream);
         }
 
-        public void Save(Stream stream, PdfSaveOptions options) => Save(stream, SaveFormat.Pdf);
-
         internal static SaveFormat FormatOf(string fileName)
         {
             switch (Path.GetExtension(fileName ?? "").ToLowerInvariant())
             {
                 case ".pdf": return SaveFormat.Pdf;
                 case ".xls": return SaveFormat.Excel97To2003;
-                case ".csv": return SaveFormat.Csv;
                 default: return SaveFormat.Xlsx;
             }
         }
@@ -132,23 +117,6 @@ namespace Aspose.Cells
         void Prepare()
         {
             foreach (Worksheet ws in Worksheets) ws.Pictures.Apply();
-        }
-
-        void WriteCsv(Stream stream)
-        {
-            var w = new StreamWriter(stream, new System.Text.UTF8Encoding(true));
-            var cells = Worksheets[Worksheets.ActiveSheetIndex].Cells;
-            for (int r = 0; r <= cells.MaxDataRow; r++)
-            {
-                var vals = new List<string>();
-                for (int c = 0; c <= cells.MaxDataColumn; c++)
-                {
-                    var s = cells[r, c].StringValue;
-                    vals.Add(s.IndexOfAny(new[] { ',', '"', '\n' }) >= 0 ? "\"" + s.Replace("\"", "\"\"") + "\"" : s);
-                }
-                w.WriteLine(string.Join(",", vals));
-            }
-            w.Flush();
         }
 
         public void Dispose() => Book?.Close();
@@ -174,8 +142,6 @@ namespace Aspose.Cells
         }
 
         public Worksheet this[int index] => sheets[index];
-
-        public Worksheet this[string name] => sheets.Find(s => s.Name == name);
 
         public int Count => sheets.Count;
 
@@ -220,8 +186,6 @@ namespace Aspose.Cells
             return sheets.Count - 1;
         }
 
-        public int AddCopy(string sheetName) => AddCopy(sheets.IndexOf(this[sheetName]));
-
         public void RemoveAt(int index)
         {
             wb.Book.RemoveSheetAt(index);
@@ -229,8 +193,6 @@ namespace Aspose.Cells
             if (wb.Book.NumberOfSheets > 0 && wb.Book.ActiveSheetIndex >= wb.Book.NumberOfSheets)
                 wb.Book.SetActiveSheet(0);
         }
-
-        public void RemoveAt(string name) => RemoveAt(sheets.IndexOf(this[name]));
 
         public IEnumerator<Worksheet> GetEnumerator() => sheets.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
@@ -250,6 +212,5 @@ namespace Aspose.Cells
         }
 
         public Style this[int index] => styles[index];
-        public int Count => styles.Count;
     }
 }

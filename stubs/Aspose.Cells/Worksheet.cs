@@ -26,7 +26,7 @@ namespace Aspose.Cells
         public PictureCollection Pictures { get; }
         public PageSetup PageSetup { get; }
         public HyperlinkCollection Hyperlinks { get; }
-        public int Index => Book.Book.GetSheetIndex(Sheet);
+        internal int Index => Book.Book.GetSheetIndex(Sheet);
 
         public string Name
         {
@@ -38,12 +38,6 @@ namespace Aspose.Cells
         {
             get => Sheet.IsSelected;
             set => Sheet.IsSelected = value;
-        }
-
-        public bool IsVisible
-        {
-            get => !Book.Book.IsSheetHidden(Index);
-            set => Book.Book.SetSheetHidden(Index, value ? SheetState.Visible : SheetState.Hidden);
         }
 
         /// <summary>Makes this sheet a copy of another one: cells, styles, widths, heights, merges and pictures.</summary>
@@ -74,14 +68,9 @@ namespace Aspose.Cells
             source.Pictures.Apply();
             foreach (var p in source.Pictures.All)
             {
-                int i = Pictures.Add(p.UpperLeftRow, p.UpperLeftColumn, new System.IO.MemoryStream(p.Data));
+                int i = Pictures.Add(p.row, p.col, new System.IO.MemoryStream(p.Data));
                 Pictures[i].CopyPlaceFrom(p);
             }
-        }
-
-        public void AutoFitColumns()
-        {
-            for (int c = 0; c <= Cells.MaxDataColumn; c++) Sheet.AutoSizeColumn(c);
         }
 
         public void AutoFitColumn(int columnIndex) => Sheet.AutoSizeColumn(columnIndex);
@@ -91,11 +80,6 @@ namespace Aspose.Cells
         {
             var row = Sheet.GetRow(rowIndex);
             if (row != null) row.Height = -1;
-        }
-
-        public void AutoFitRows()
-        {
-            for (int r = 0; r <= Sheet.LastRowNum; r++) AutoFitRow(r);
         }
 
         /// <summary>Freezes the rows above and the columns left of (row, column).</summary>
@@ -154,9 +138,6 @@ namespace Aspose.Cells
             set { ws.Sheet.FitToPage = true; Print.FitHeight = (short)value; }
         }
 
-        public bool CenterHorizontally { get => ws.Sheet.HorizontallyCenter; set => ws.Sheet.HorizontallyCenter = value; }
-        public bool CenterVertically { get => ws.Sheet.VerticallyCenter; set => ws.Sheet.VerticallyCenter = value; }
-
         // margins in centimetres, as the callers give them; NPOI keeps inches
         public double LeftMargin { get => ws.Sheet.GetMargin(MarginType.LeftMargin) * 2.54; set => ws.Sheet.SetMargin(MarginType.LeftMargin, value / 2.54); }
         public double RightMargin { get => ws.Sheet.GetMargin(MarginType.RightMargin) * 2.54; set => ws.Sheet.SetMargin(MarginType.RightMargin, value / 2.54); }
@@ -192,13 +173,7 @@ namespace Aspose.Cells
         public Hyperlink this[int index] => links[index];
         public int Count => links.Count;
 
-        /// <summary>Adds a link on a cell ("A1"), a cell area's size, an address; returns its index.</summary>
-        public int Add(string cellName, int totalRows, int totalColumns, string address)
-        {
-            var at = new CellReference(cellName);
-            return Add(at.Row, at.Col, totalRows, totalColumns, address);
-        }
-
+        /// <summary>Adds a link over a block of cells; returns its index.</summary>
         public int Add(int firstRow, int firstColumn, int totalRows, int totalColumns, string address)
         {
             var type = address != null && address.Contains("@") && !address.Contains("/") ? HyperlinkType.Email

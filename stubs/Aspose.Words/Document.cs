@@ -169,7 +169,7 @@ namespace Aspose.Words
                 Current.GetCTP().ItemsElementName.Insert(itemIndex, ParagraphItemsChoiceType.r);
                 itemIndex++;
             }
-            var run = new XWPFRun(ctr, Current);
+            var run = new XWPFRun(ctr, (IRunBody)Current);
             run.IsBold = Font.Bold;
             if (Font.Italic) run.IsItalic = true;
             if (Font.Size > 0) run.FontSize = Font.Size;
