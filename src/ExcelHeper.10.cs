@@ -23,6 +23,7 @@ using System.Net.Mail;
 using System.Web;
 using System.Windows;
 using MIROVIA.Services.LY.DAL.ToolDAL;
+using MIROVIA.Services.LY.DAL.ToolClass;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 using static System.Net.Mime.MediaTypeNames;

@@ -228,7 +228,7 @@ namespace MIROVIA.Services.LY.DAL
                                 Font = null
                             };
                         }
-                        iTextSharp.text.Image image128 = code128.CreateImageWithBarcode(wri.DirectContent, BaseColor.BLACK, BaseColor.BLACK);
+                        iTextSharp.text.Image image128 = code128.CreateImageWithBarcode(wri.DirectContent, BaseColor.Black, BaseColor.Black);
                         image128.SetAbsolutePosition(31f, 50.5375f);
                         document.Add(image128);
                         string code2555 = "";
@@ -351,7 +351,7 @@ namespace MIROVIA.Services.LY.DAL
                             Size = 11f,
                             Font = null
                         };
-                        iTextSharp.text.Image image128 = code128.CreateImageWithBarcode(wri.DirectContent, BaseColor.BLACK, BaseColor.BLACK);
+                        iTextSharp.text.Image image128 = code128.CreateImageWithBarcode(wri.DirectContent, BaseColor.Black, BaseColor.Black);
                         image128.SetAbsolutePosition(36f, 204.5375f);
                         document.Add(image128);
                         string code2555 = "";

@@ -63,7 +63,7 @@ namespace MIROVIA.Services.LY.DAL
                     // margins. Example: a 100-point barcode starts at x = 20.865.
                     float x = (141.73F - barcodeWidth) / 2;
 
-                    iTextSharp.text.Image img = barcode128Mshp.CreateImageWithBarcode(writer.DirectContent, iTextSharp.text.BaseColor.BLACK, iTextSharp.text.BaseColor.BLACK);
+                    iTextSharp.text.Image img = barcode128Mshp.CreateImageWithBarcode(writer.DirectContent, iTextSharp.text.BaseColor.Black, iTextSharp.text.BaseColor.Black);
 
                     img.SetAbsolutePosition(x, 20); //设置PDF中图片的位置
                     doc.Add(img);

@@ -97,7 +97,7 @@ namespace MIROVIA.Services.LY.DAL
 
                 float way_Row0_X = 141.73f;
                 float way_Row0_Y = 230f;
-                iTextSharp.text.Image wayBarcodeImage = wayCode.CreateImageWithBarcode(cb, BaseColor.BLACK, BaseColor.BLACK);
+                iTextSharp.text.Image wayBarcodeImage = wayCode.CreateImageWithBarcode(cb, BaseColor.Black, BaseColor.Black);
                 // The x works out to 240.12 − 141.73 = 98.39pt, with y 230pt placing the barcode
                 // in the top band next to the logo.
                 wayBarcodeImage.SetAbsolutePosition(240.12f - way_Row0_X, way_Row0_Y);

@@ -125,5 +125,14 @@ namespace MIROVIA.Services.LY.Model
         /// 运单ID
         /// </summary>
         public long? WayBillId { get; set; }
+        /// <summary>
+        /// 币种编码
+        /// </summary>
+        public string CurrencyNumber { get; set; }
+
+        /// <summary>
+        /// 唛头
+        /// </summary>
+        public string Marks { get; set; }
     }
 }

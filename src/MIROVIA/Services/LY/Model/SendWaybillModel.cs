@@ -91,7 +91,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// DeclareCollection
         /// </summary>
-        public List<object> DeclareCollection { get; set; }
+        public List<WayBillDeclareModel> DeclareCollection { get; set; }
 
         /// <summary>
         /// 申报品名
@@ -231,7 +231,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ReceivableInfos
         /// </summary>
-        public List<object> ReceivableInfos { get; set; }
+        public List<ReceivableInfoModel> ReceivableInfos { get; set; }
 
         /// <summary>
         /// 备注
@@ -486,7 +486,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// VolumeInfos
         /// </summary>
-        public List<object> VolumeInfos { get; set; }
+        public List<WayBillVolumeModel> VolumeInfos { get; set; }
 
         /// <summary>
         /// WayBillRemarks

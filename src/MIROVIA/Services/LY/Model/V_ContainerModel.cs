@@ -36,7 +36,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// FeeCollection
         /// </summary>
-        public List<object> FeeCollection { get; set; }
+        public List<ContainerFeeModel> FeeCollection { get; set; }
 
         /// <summary>
         /// 起运港
@@ -56,6 +56,6 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// WayBillCollection
         /// </summary>
-        public List<object> WayBillCollection { get; set; }
+        public List<ContainerWayBillVolumeModel> WayBillCollection { get; set; }
     }
 }
