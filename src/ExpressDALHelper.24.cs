@@ -6,10 +6,7 @@ using Dapper;
 using System.Data;
 using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.Library;
-using MIROVIA.Services.LY.DAL.Base;
-using MIROVIA.Services.LY.Model.Print;
 using System.Data.SqlClient;
-using MIROVIA.Services.LY.DAL.Service;
 using log4net;
 
 namespace MIROVIA.Services.LY.DAL
@@ -101,8 +98,8 @@ namespace MIROVIA.Services.LY.DAL
                             string imgUri = imageLists[i];
                             var objImage = new
                             {
-                                ExpressId = expressSplitModel.ExpressNO,
-                                ExpressNO = newId,
+                                ExpressId = newId,
+                                ExpressNO = expressSplitModel.ExpressNO,
                                 ImageUri = imgUri.Trim()
                             };
                             objImages.Add(objImage);

@@ -34,7 +34,7 @@ namespace MIROVIA.Services.LY.DAL
                     throw new Exception("文件内容为空!");
 
                 IDbTransaction dbTran = null;
-                using (IDbConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
+                using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
                     if (conn.State == ConnectionState.Closed) conn.Open();
                     dbTran = conn.BeginTransaction();
@@ -251,12 +251,6 @@ namespace MIROVIA.Services.LY.DAL
             return result;
         }
 
-        private static bool IsInsideImportFolder(string importFolder, string file)
-        {
-            string root = Path.GetFullPath(string.IsNullOrEmpty(importFolder) ? "." : importFolder)
-                .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            return Path.GetFullPath(file).StartsWith(root, StringComparison.OrdinalIgnoreCase);
-        }
         #endregion
     }
 }

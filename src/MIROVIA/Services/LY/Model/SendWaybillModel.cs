@@ -232,6 +232,7 @@ namespace MIROVIA.Services.LY.Model
         /// ReceivableInfos
         /// </summary>
         public List<ReceivableInfoModel> ReceivableInfos { get; set; }
+        public List<V_ReceivableInfoModel> ReceivableInfos { get; set; }
 
         /// <summary>
         /// 备注

@@ -31,6 +31,7 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string DeclareEnName { get; set; }
 
+    
         /// <summary>
         /// 申报品名
         /// </summary>
@@ -42,6 +43,14 @@ namespace MIROVIA.Services.LY.Model
         public int? OutQTY { get; set; }
 
         /// <summary>
+        /// 申报英文品名
+        /// </summary>
+        public string DeclareEnName { get; set; }
+        /// <summary>
+        /// 数量
+        /// </summary>
+        public decimal? QTY { get; set; }
+        /// <summary>
         /// 单价
         /// </summary>
         public decimal? Price { get; set; }
@@ -50,5 +59,21 @@ namespace MIROVIA.Services.LY.Model
         /// 件数
         /// </summary>
         public int? QTY { get; set; }
+        /// <summary>
+        /// 金额
+        /// </summary>
+        public decimal? Amount { get; set; }
+        /// <summary>
+        /// 币种ID
+        /// </summary>
+        public long? CurrencyId { get; set; }
+        /// <summary>
+        /// 汇率
+        /// </summary>
+        public decimal? ExchangeRate { get; set; }
+        /// <summary>
+        /// 出货数量
+        /// </summary>
+        public decimal? OutQTY { get; set; }
     }
 }

@@ -1,0 +1,26 @@
+namespace MIROVIA.Services.LY.Model
+{
+    /// <summary>
+    /// 公司信息
+    /// </summary>
+    public class V_CompanyInfoModel : BaseModel
+    {
+        public long? Id { get; set; }
+        /// <summary>
+        /// 简称
+        /// </summary>
+        public string ShortName { get; set; }
+        /// <summary>
+        /// 公司类型
+        /// </summary>
+        public string CompanyType { get; set; }
+        /// <summary>
+        /// 公众号AppID
+        /// </summary>
+        public string GzhAppid { get; set; }
+        /// <summary>
+        /// 公众号密钥
+        /// </summary>
+        public string GzhAppKey { get; set; }
+    }
+}
