@@ -26,28 +26,5 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string Number { get; set; }
         public string WayBillNumber { get; set; }
-        /// <summary>
-        /// ExpenseTypeName
-        /// </summary>
-        public string ExpenseTypeName { get; set; }
-
-        /// <summary>
-        /// ExpenseTypeNumber
-        /// </summary>
-        public string ExpenseTypeNumber { get; set; }
-
-        /// <summary>
-        /// 单价
-        /// </summary>
-        public decimal? UnitPrice { get; set; }
-        /// <summary>
-        /// 金额
-        /// </summary>
-        public decimal? Amount { get; set; }
-
-        /// <summary>
-        /// ChargeQuantity
-        /// </summary>
-        public string ChargeQuantity { get; set; }
     }
 }

@@ -231,7 +231,6 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ReceivableInfos
         /// </summary>
-        public List<ReceivableInfoModel> ReceivableInfos { get; set; }
         public List<V_ReceivableInfoModel> ReceivableInfos { get; set; }
 
         /// <summary>

@@ -16,10 +16,6 @@ namespace MIROVIA.Services.LY.Model
         /// 运单ID
         /// </summary>
         public long? WayBillId { get; set; }
-        /// <summary>
-        /// 金额
-        /// </summary>
-        public decimal? Amount { get; set; }
 
         /// <summary>
         /// 币种名称
@@ -27,20 +23,9 @@ namespace MIROVIA.Services.LY.Model
         public string CurrencyName { get; set; }
 
         /// <summary>
-        /// DeclareEnName
-        /// </summary>
-        public string DeclareEnName { get; set; }
-
-    
-        /// <summary>
         /// 申报品名
         /// </summary>
         public string DeclareName { get; set; }
-
-        /// <summary>
-        /// OutQTY
-        /// </summary>
-        public int? OutQTY { get; set; }
 
         /// <summary>
         /// 申报英文品名
@@ -55,10 +40,6 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public decimal? Price { get; set; }
 
-        /// <summary>
-        /// 件数
-        /// </summary>
-        public int? QTY { get; set; }
         /// <summary>
         /// 金额
         /// </summary>
