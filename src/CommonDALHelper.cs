@@ -81,5 +81,20 @@ namespace MIROVIA.Services.LY.DAL
             }
         }
         #endregion
+
+        #region 数字格式
+        /// <summary>
+        /// 体积、计费数量保留的小数位数
+        /// </summary>
+        public const int DecimalDigitLength = 3;
+
+        /// <summary>
+        /// 按 DecimalDigitLength 位小数生成的数字格式串（如 "0.000"）
+        /// </summary>
+        public static string GetDecimalDigitString()
+        {
+            return DecimalDigitLength > 0 ? "0." + new string('0', DecimalDigitLength) : "0";
+        }
+        #endregion
     }
 }

@@ -6,7 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Web;
 using MIROVIA.Services.LY.Model;
-using static MIROVIA.Services.LY.DAL.ToolClass.Transformation;
+using MIROVIA.Services.LY.DAL.ToolClass;
 
 namespace MIROVIA.Services.LY.DAL
 {
@@ -294,7 +294,7 @@ namespace MIROVIA.Services.LY.DAL
                 oWorksheet.Cells[index, 6].PutValue(item.ConfirmVolume);//确认体积
                 // The weight is rounded to 2 places before both display and summing, so the total
                 // is a sum of rounded values.
-                oWorksheet.Cells[index, 7].PutValue(ToDecimal(StringHelper.ToDecimall(item.TotalWeight), 2)); //批次实际重量
+                oWorksheet.Cells[index, 7].PutValue(Transformation.ToDecimal(StringHelper.ToDecimall(item.TotalWeight), 2)); //批次实际重量
                 oWorksheet.Cells[index, 8].PutValue(item.GoodsName);//品名
                 oWorksheet.Cells[index, 9].PutValue(item.StorageDate.Substring(0, 10));//入库日期
                 oWorksheet.Cells[index, 10].PutValue(item.Remarks); //入库备注
@@ -303,8 +303,8 @@ namespace MIROVIA.Services.LY.DAL
                 oWorksheet.Cells[index, 13].PutValue(item.ShippingMethodName);
                 oWorksheet.Cells[index, 14].PutValue(item.ExpressNo);
                 oWorksheet.Cells[index, 15].PutValue(item.CustomerName);
-                allqty += ToInt(item.TotalQty);
-                allWeight += ToDecimal(StringHelper.ToDecimall(item.TotalWeight), 2);
+                allqty += Transformation.ToInt(item.TotalQty);
+                allWeight += Transformation.ToDecimal(StringHelper.ToDecimall(item.TotalWeight), 2);
                 allVolume += StringHelper.ToDecimall(item.TotalVolume);
                 allConfirmVolume += StringHelper.ToDecimall(item.ConfirmVolume);
                 if (item.VolumeCollection != null && item.VolumeCollection.Count > 0)
@@ -329,7 +329,7 @@ namespace MIROVIA.Services.LY.DAL
             oWorksheet.Cells[index, 4].PutValue(allqty);//件数
             oWorksheet.Cells[index, 5].PutValue(allVolume);//体积
             oWorksheet.Cells[index, 6].PutValue(allConfirmVolume);//确认体积
-            oWorksheet.Cells[index, 7].PutValue(ToDecimal(allWeight, 2)); //批次实际重量
+            oWorksheet.Cells[index, 7].PutValue(Transformation.ToDecimal(allWeight, 2)); //批次实际重量
         }
 
         /// <summary>
@@ -346,7 +346,7 @@ namespace MIROVIA.Services.LY.DAL
             HashSet<string> exitNumberList = new HashSet<string>();
             foreach (var item in lstWaybill)
             {
-                int totalqty = ToInt(item.TotalQty);
+                int totalqty = Transformation.ToInt(item.TotalQty);
                 string prenumber = item.Number ?? "";
                 // When TotalQty converts to 0 or less, no row is written and the item adds nothing
                 // to any total.
@@ -366,13 +366,13 @@ namespace MIROVIA.Services.LY.DAL
                     oWorksheet.Cells[index, 9].PutValue(1);//件数
                     oWorksheet.Cells[index, 10].PutValue(item.TotalVolume);//提货体积
                     oWorksheet.Cells[index, 11].PutValue(item.ConfirmVolume);//确认体积
-                    oWorksheet.Cells[index, 12].PutValue(ToDecimal(StringHelper.ToDecimall(item.TotalWeight), 2)); //批次实际重量
+                    oWorksheet.Cells[index, 12].PutValue(Transformation.ToDecimal(StringHelper.ToDecimall(item.TotalWeight), 2)); //批次实际重量
                     oWorksheet.Cells[index, 13].PutValue(item.ExpressNo);//运单号码
                     oWorksheet.Cells[index, 14].PutValue(item.Remarks);//备注
                     allqty += 1;
                     if (!exitNumberList.Contains(prenumber))
                     {
-                        allWeight += ToDecimal(StringHelper.ToDecimall(item.TotalWeight), 2);
+                        allWeight += Transformation.ToDecimal(StringHelper.ToDecimall(item.TotalWeight), 2);
                         allVolume += StringHelper.ToDecimall(item.TotalVolume);
                         allConfirmVolume += StringHelper.ToDecimall(item.ConfirmVolume);
                         exitNumberList.Add(prenumber);
@@ -384,7 +384,7 @@ namespace MIROVIA.Services.LY.DAL
             oWorksheet.Cells[index, 9].PutValue(allqty);//件数
             oWorksheet.Cells[index, 10].PutValue(allVolume);//体积
             oWorksheet.Cells[index, 11].PutValue(allConfirmVolume);//确认体积
-            oWorksheet.Cells[index, 12].PutValue(ToDecimal(allWeight, 2)); //批次实际重量
+            oWorksheet.Cells[index, 12].PutValue(Transformation.ToDecimal(allWeight, 2)); //批次实际重量
         }
 
         public static string ExportWayBill(UserSession userSession, string TemplatePath, string ExportPath, List<V_WayBillModel> lstWaybill, BatchOperateById batchOperateById)
@@ -443,13 +443,13 @@ namespace MIROVIA.Services.LY.DAL
                     }
                     dr["GoodsName"] = item.GoodsName; //品名
                     dr["Volume"] = item.TotalVolume; //体积
-                    dr["Weight"] = ToDecimal(StringHelper.ToDecimall(item.TotalWeight), 2); //重量
+                    dr["Weight"] = Transformation.ToDecimal(StringHelper.ToDecimall(item.TotalWeight), 2); //重量
                     dr["QTY"] = item.TotalQty;//总件数
                     dr["ExpressNo"] = item.ExpressNo;
                     dr["Remarks"] = item.Remarks;
                     // index here is the running package total, not a row position.
-                    index += ToInt(item.TotalQty);
-                    weight += ToDecimal(StringHelper.ToDecimall(item.TotalWeight), 2);
+                    index += Transformation.ToInt(item.TotalQty);
+                    weight += Transformation.ToDecimal(StringHelper.ToDecimall(item.TotalWeight), 2);
                     volume += StringHelper.ToDecimall(item.TotalVolume);
                     // Size is only written when it has a value; otherwise the cell stays empty.
                     if (!string.IsNullOrEmpty(item.Size))
@@ -520,12 +520,12 @@ namespace MIROVIA.Services.LY.DAL
 
                     dr["GoodsName"] = item.GoodsName; //品名
                     dr["Volume"] = item.TotalVolume; //体积
-                    dr["Weight"] = ToDecimal(StringHelper.ToDecimall(item.TotalWeight), 2); //重量
+                    dr["Weight"] = Transformation.ToDecimal(StringHelper.ToDecimall(item.TotalWeight), 2); //重量
                     dr["QTY"] = item.TotalQty;//总件数
                     dr["ExpressNo"] = item.ExpressNo;
                     dr["Remarks"] = item.Remarks;
-                    index += ToInt(item.TotalQty);
-                    weight += ToDecimal(StringHelper.ToDecimall(item.TotalWeight), 2);
+                    index += Transformation.ToInt(item.TotalQty);
+                    weight += Transformation.ToDecimal(StringHelper.ToDecimall(item.TotalWeight), 2);
                     volume += StringHelper.ToDecimall(item.TotalVolume);
                     if (!string.IsNullOrEmpty(item.Size))
                     {

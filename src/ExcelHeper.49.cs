@@ -11,6 +11,7 @@ using System.IO.Compression;
 using MIROVIA.Services.LY.Library;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
+using Cell = Aspose.Cells.Cell;
 
 namespace MIROVIA.Services.LY.DAL
 {

@@ -1,6 +1,7 @@
 using Aspose.Cells;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
+using Cell = Aspose.Cells.Cell;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -386,7 +386,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ExStorageDate
         /// </summary>
-        public DateTime? ExStorageDate { get; set; }
+        public string ExStorageDate { get; set; }
 
         /// <summary>
         /// 快递单号
@@ -476,7 +476,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 入库日期
         /// </summary>
-        public DateTime? StorageDate { get; set; }
+        public string StorageDate { get; set; }
 
         /// <summary>
         /// Unit
