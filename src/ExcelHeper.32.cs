@@ -9,8 +9,6 @@ using System.Drawing;
 using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.Library;
 using Newtonsoft.Json;
-using TencentCloud.Common.Profile;
-using TencentCloud.Common;
 
 namespace MIROVIA.Services.LY.DAL
 {

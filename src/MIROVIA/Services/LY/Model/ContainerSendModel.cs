@@ -21,7 +21,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 预计开船日期
         /// </summary>
-        public DateTime? ExpectedDeliveryDate { get; set; }
+        public string ExpectedDeliveryDate { get; set; }
 
         /// <summary>
         /// 外部柜号
@@ -36,7 +36,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 装柜日期
         /// </summary>
-        public DateTime? LoadingDate { get; set; }
+        public string LoadingDate { get; set; }
 
         /// <summary>
         /// PhotoCollection

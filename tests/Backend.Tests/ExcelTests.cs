@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using MIROVIA.Services.LY.DAL;
+using MIROVIA.Services.LY.Model;
+using NPOI.XSSF.UserModel;
+using Xunit;
+
+namespace Backend.Tests
+{
+    /// <summary>
+    /// The excel part: ExcelHeper exports run on rows made here, from the templates shipped in src/ExportFile.
+    /// </summary>
+    public class ExcelTests
+    {
+        private static string Template(string name)
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "Backend.sln"))) dir = dir.Parent;
+            return Path.Combine(dir.FullName, "src", "ExportFile", "Template", name);
+        }
+
+        private static string NewExportPath(string fileName)
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "excel-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return Path.Combine(dir, fileName);
+        }
+
+        [Fact]
+        public void UnloadingListExportWritesTheWaybillRowsAndTotals()
+        {
+            var container = new ContainerSendModel
+            {
+                InsideNO = "IN001", LoadingDate = "2026-12-01", ExternalNO = "CNTR9", TitleNO = "SEAL7",
+                SendWayBillCollection = new List<SendWaybillModel>
+                {
+                    new SendWaybillModel { Number = "WB1", ShippingMarksNumber = "M-1", Volume = 1.25m, QTY = 3, GoodsName = "Shoes",
+                        Weight = 10.5m, StorageDate = "2026-11-30 10:00:00", Consignees = "Ali", Tel = "0123", Address = "Kuala Lumpur" },
+                    new SendWaybillModel { Number = "WB2", ShippingMarksNumber = "M-2", Volume = 0.75m, QTY = 2, GoodsName = "Bags",
+                        Weight = 4m, StorageDate = "2026-11-29", Consignees = "Siti", Tel = "0456", Address = "Penang" },
+                }
+            };
+
+            string saved = ExcelHeper.PrintUnloadingList_MF(null, Template("UnloadingListTemplate.xlsx"), NewExportPath("unloading.xls"), container);
+
+            Assert.EndsWith("unloading.xlsx", saved);
+            using (var fs = File.OpenRead(saved))
+            {
+                var sheet = new XSSFWorkbook(fs).GetSheetAt(0);
+                string Cell(int r, int c) => sheet.GetRow(r)?.GetCell(c)?.ToString();
+                Assert.Equal("No:IN001    2026-12-01装柜    柜号：CNTR9    封号：SEAL7", Cell(0, 0));
+                Assert.Equal(new[] { "1", "WB1", "M-1", "1.25", "3", "Shoes", "10.5", "2026-11-30", "Ali", "0123", "Kuala Lumpur" },
+                    new[] { Cell(2, 0), Cell(2, 1), Cell(2, 2), Cell(2, 3), Cell(2, 4), Cell(2, 5), Cell(2, 6), Cell(2, 8), Cell(2, 9), Cell(2, 10), Cell(2, 11) });
+                Assert.Equal("WB2", Cell(3, 1));
+                Assert.Equal("2", Cell(3, 4));
+                Assert.Equal("5", Cell(5, 4));
+                Assert.Equal("2", Cell(5, 3));
+                Assert.Equal("14.5", Cell(5, 6));
+            }
+        }
+    }
+}
