@@ -57,7 +57,6 @@ namespace MIROVIA.Services.LY.Model
         /// WayBillCollection
         /// </summary>
         public List<ContainerWayBillVolumeModel> WayBillCollection { get; set; }
-        public List<object> WayBillCollection { get; set; }
         /// <summary>
         /// 柜子ID
         /// </summary>
