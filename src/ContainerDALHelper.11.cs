@@ -3,13 +3,9 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Collections.Generic;
 using Dapper;
-using Newtonsoft.Json;
-using log4net;
 using MIROVIA.Services.LY.Model;
-using static System.Net.Mime.MediaTypeNames;
 using MIROVIA.Services.LY.Library;
 using System.Linq;
-using SqlParameter = System.Data.SqlClient.SqlParameter;
 
 
 namespace MIROVIA.Services.LY.DAL
@@ -19,11 +15,6 @@ namespace MIROVIA.Services.LY.DAL
     /// </summary>
     public partial class ContainerDALHelper
     {
-        /// <summary>
-        /// The logger is named after this class. It records the template and company chosen for
-        /// each export.
-        /// </summary>
-        static ILog logger = LogManager.GetLogger(System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType);
 
 
 

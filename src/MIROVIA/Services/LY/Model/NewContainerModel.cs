@@ -6,7 +6,7 @@ namespace MIROVIA.Services.LY.Model
     /// <summary>
     /// 柜子（新）
     /// </summary>
-    public class NewContainerModel : BaseModel
+    public class NewContainerModel : ContainerModel
     {
         /// <summary>
         /// ClearanceCompany
@@ -39,7 +39,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ExtendInfo
         /// </summary>
-        public string ExtendInfo { get; set; }
+        public ContainerExtendModel ExtendInfo { get; set; }
         /// <summary>
         /// ID
         /// </summary>
@@ -81,32 +81,12 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string Plant { get; set; }
         /// <summary>
-        /// RentFreeDate
-        /// </summary>
-        public DateTime? RentFreeDate { get; set; }
-        /// <summary>
         /// Shipments
         /// </summary>
         public string Shipments { get; set; }
         /// <summary>
-        /// 运输方式ID
-        /// </summary>
-        public long? ShippingMethodId { get; set; }
-        /// <summary>
-        /// StartDate
-        /// </summary>
-        public string StartDate { get; set; }
-        /// <summary>
-        /// 状态
-        /// </summary>
-        public string Status { get; set; }
-        /// <summary>
         /// Trailer
         /// </summary>
         public string Trailer { get; set; }
-        /// <summary>
-        /// WayBillCollection
-        /// </summary>
-        public List<ContainerWaybillModel> WayBillCollection { get; set; }
     }
 }
