@@ -1,6 +1,7 @@
 using Aspose.Cells;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
+using Cell = Aspose.Cells.Cell;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -97,7 +98,7 @@ namespace MIROVIA.Services.LY.DAL
 
                 float way_Row0_X = 141.73f;
                 float way_Row0_Y = 230f;
-                iTextSharp.text.Image wayBarcodeImage = wayCode.CreateImageWithBarcode(cb, BaseColor.BLACK, BaseColor.BLACK);
+                iTextSharp.text.Image wayBarcodeImage = wayCode.CreateImageWithBarcode(cb, BaseColor.Black, BaseColor.Black);
                 // The x works out to 240.12 − 141.73 = 98.39pt, with y 230pt placing the barcode
                 // in the top band next to the logo.
                 wayBarcodeImage.SetAbsolutePosition(240.12f - way_Row0_X, way_Row0_Y);
