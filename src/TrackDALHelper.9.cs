@@ -3,7 +3,6 @@ using System.ComponentModel.Design;
 using System.Runtime.Remoting;
 using System.Collections.Generic;
 using MIROVIA.Services.LY.Library;
-using MIROVIA.Services.LY.Library.Constant;
 using MIROVIA.Services.LY.Model;
 using System.Data;
 using System.Data.SqlClient;
@@ -12,7 +11,6 @@ using System.Net.Http;
 using log4net;
 using Dapper;
 using System.Transactions;
-using MIROVIA.Services.LY.Library.Aliyun;
 using Newtonsoft.Json.Serialization;
 
 namespace MIROVIA.Services.LY.DAL

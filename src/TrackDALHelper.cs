@@ -12,10 +12,8 @@ using Dapper;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class TrackDALHelper
+    public partial class TrackDALHelper
     {
-        private static readonly ILog logger = LogManager.GetLogger(System.Environment.CurrentDirectory + "/",  //指定记录详细日志配置文件  
-        Assembly.GetExecutingAssembly().GetName().Name);  //获取所有当前执行的程序集  
 
         /// <summary>
         /// 添加运单轨迹

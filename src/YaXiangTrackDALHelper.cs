@@ -15,7 +15,7 @@ namespace MIROVIA.Services.LY.DAL
     {
         private static readonly log4net.ILog logger = log4net.LogManager.GetLogger("logger");
         private static readonly string customerCode = ConfigHelper.GetConfigValue("YaXiang_customerCode");
-        private static readonly string api = "http://203.0.113.10:729/";
+        private static readonly string api = string.IsNullOrEmpty(ConfigHelper.GetConfigValue("YaXiang_Api")) ? "http://203.0.113.10:729/" : ConfigHelper.GetConfigValue("YaXiang_Api");
         private static readonly string query_track_api = ConfigHelper.GetConfigValue("YaXiang_QueryTrack");
         private static readonly string key = ConfigHelper.GetConfigValue("YaXiang_key");
         public static List<V_SupportTrackModel> GetTrack_YaXiang(Model.WayBillModel wayBillModel)
@@ -55,7 +55,7 @@ namespace MIROVIA.Services.LY.DAL
                         trackModel.InsideNO = wayBillModel.CombineNO;
                         trackModel.Number = wayBillModel.Number;
                         trackModel.TrackNo = wayBillModel.TrackNO;
-                        trackModel.CreateDate = track_item.Date.ToString("yyyy-MM-dd hh:mm:ss");
+                        trackModel.CreateDate = track_item.Date.ToString("yyyy-MM-dd HH:mm:ss");
                         trackModel.TrackName = track_item.Content;
                         trackModel.TrackEnName = track_item.Position;
 

@@ -107,7 +107,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ImageId
         /// </summary>
-        public long? ImageId { get; set; }
+        public string ImageId { get; set; }
         /// <summary>
         /// 图片地址
         /// </summary>

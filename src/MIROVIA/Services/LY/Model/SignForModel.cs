@@ -1,0 +1,13 @@
+namespace MIROVIA.Services.LY.Model
+{
+    /// <summary>
+    /// 签收照片
+    /// </summary>
+    public class SignForModel
+    {
+        public long? WayBillId { get; set; }
+        public string Imageuri { get; set; }
+        public long? CreaterId { get; set; }
+        public long? ModifierId { get; set; }
+    }
+}

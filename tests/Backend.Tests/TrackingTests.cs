@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Threading.Tasks;
+using MIROVIA.Services.LY.DAL;
+using MIROVIA.Services.LY.Model;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Backend.Tests
+{
+    /// <summary>
+    /// Tracking: live data, track queries and the YaXiang track pull (its service answered here
+    /// by a listener on this machine, in the format the code reads).
+    /// </summary>
+    public class TrackingTests
+    {
+        [Theory]
+        [InlineData(null, 1L, "事业部不能为空！")]
+        [InlineData(1L, 0L, "渠道不能为空！")]
+        public void LiveDataNeedsDepartmentAndChannel(long? departmentId, long? channelId, string message)
+        {
+            var ex = Assert.Throws<Exception>(() => LiveDataDALHelper.AddLiveData(new LiveDataModel { DepartmentId = departmentId, ChannelId = channelId }));
+            Assert.Equal(message, ex.Message);
+        }
+
+        [Fact]
+        public void LiveDataAndTrackQueriesGoToTheDatabase()
+        {
+            Assert.ThrowsAny<SqlException>(() => LiveDataDALHelper.AddLiveData(new LiveDataModel { DepartmentId = 1, ChannelId = 2 }));
+            Assert.ThrowsAny<SqlException>(() => TrackDALHelper.QueryTrackByLatest(new V_SupportTrackModel { TrackKeywords = "N1", SearchType = (int)TrackType.运单号 }));
+        }
+
+        [Theory]
+        [InlineData("", "1234", "请传入运单号")]
+        [InlineData("N1", null, "请传入手机号后四位")]
+        public void RecipientLookupNeedsNumberAndPhone(string number, string tel, string message)
+        {
+            var ex = Assert.Throws<Exception>(() => TrackDALHelper.QueryRecipientInfo(new RecipientInfo { Number = number, Tel = tel }));
+            Assert.Equal(message, ex.Message);
+        }
+
+        [Fact]
+        public void YaXiangTracksAreSignedAndReadIntoTrackRows()
+        {
+            string body = null;
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:18729/");
+            listener.Start();
+            var serve = Task.Run(() =>
+            {
+                var ctx = listener.GetContext();
+                body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
+                var objJson = "[{\"orderNo\":\"T1\",\"status\":\"1\",\"trackResponses\":[{\"Date\":\"2026-01-02T15:04:05\",\"Position\":\"Shenzhen\",\"Content\":\"已揽收\"}]}]";
+                var entity = new JObject { ["Obj_Json"] = objJson }.ToString();
+                var reply = Encoding.UTF8.GetBytes(new JObject { ["IsSucceed"] = true, ["Entity"] = entity }.ToString());
+                ctx.Response.OutputStream.Write(reply, 0, reply.Length);
+                ctx.Response.Close();
+            });
+            try
+            {
+                var tracks = YaXiangTrackDALHelper.GetTrack_YaXiang(new WayBillModel { TrackNO = " T1 ", Number = "N1" });
+                serve.Wait(5000);
+                var sent = JObject.Parse(body);
+                Assert.Equal("C001", (string)sent["customerCode"]);
+                Assert.Equal(YaXiangTrackDALHelper.ComputeMD5Hash("[\"T1\"]C001k"), (string)sent["signMsg"]);
+                var track = Assert.Single(tracks);
+                Assert.Equal(" T1 ", track.TrackNo);
+                Assert.Equal("已揽收", track.TrackName);
+                Assert.Equal("Shenzhen", track.TrackEnName);
+                Assert.Equal("2026-01-02 15:04:05", track.CreateDate);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+    }
+}
