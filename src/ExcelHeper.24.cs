@@ -469,10 +469,10 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     // This row is created but never added to the table.
                     DataRow dr = dt.NewRow();
-                    if (signfor.Imageuri != null)
+                    if (signfor.ImageUri != null)
                     {
-                        string fileUrl = signfor.Imageuri;
-                        string fileName = signfor.Imageuri.Split('/')[signfor.Imageuri.Split('/').Length - 1].ToString();
+                        string fileUrl = signfor.ImageUri;
+                        string fileName = signfor.ImageUri.Split('/')[signfor.ImageUri.Split('/').Length - 1].ToString();
                         int hindex = ws.Hyperlinks.Add(SignFor_row, SignFor_col, 1, 1, fileUrl);
                         Hyperlink hyperlink = ws.Hyperlinks[hindex];
                         hyperlink.ScreenTip = string.Format("提示：这是第{0}行，第24列", SignFor_row);
@@ -512,7 +512,7 @@ namespace MIROVIA.Services.LY.DAL
                                 logger.Info("完成导出图片" + StringUtils.JsonToString(ex));
                             }
                         }
-                        // The column advances only for photos with an Imageuri, even if the
+                        // The column advances only for photos with an ImageUri, even if the
                         // download failed, so the pictures that are placed have no gaps between
                         // them.
                         SignFor_col++;
