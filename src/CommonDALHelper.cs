@@ -110,7 +110,7 @@ namespace MIROVIA.Services.LY.DAL
         /// <summary>
         /// 按实体已赋值的字段查询：select 字段 from (源) a where 条件
         /// </summary>
-        private static List<T> QueryByModel<T>(string source, T model, string extraWhere = "", object extraParam = null, string orderBy = "")
+        internal static List<T> QueryByModel<T>(string source, T model, string extraWhere = "", object extraParam = null, string orderBy = "")
         {
             SearchFormateModel formate = CommonFunctionHelper.GetSearchFormate(model);
             string where = " 1=1 ";
