@@ -9,7 +9,6 @@ namespace MIROVIA.Services.LY.DAL
 {
     public partial class WayBillDALHelper
     {
-        private static readonly log4net.ILog logger = log4net.LogManager.GetLogger("logger");
         public static string DGJPrintWayBillFaceSheetByExpressNO(DGJPrintFaceSheetWaybillModel printFaceSheetWaybillModel)
         {
             string UrlFileName = "";

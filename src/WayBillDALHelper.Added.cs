@@ -12,6 +12,9 @@ namespace MIROVIA.Services.LY.DAL
 {
     public partial class WayBillDALHelper
     {
+        // The one logger of the class (.15, .24, .25, .26 and .45 each declared it).
+        private static readonly log4net.ILog logger = log4net.LogManager.GetLogger("logger");
+
         /// <summary>
         /// 文本转数字，空为0，按位数四舍五入
         /// </summary>
