@@ -297,7 +297,7 @@ namespace MIROVIA.Services.LY.DAL
                 #region 入仓单号是否已存在校验
                 if (userSession.LoginCompany == "德羽" || userSession.LoginCompany == "弘丰马来" || userSession.LoginCompany == "八通")
                 {
-                    WayBillModel wayBillModel1 = QueryWayBillDetailByNumber(wayBillModel.Number, null);
+                    V_WayBillModel wayBillModel1 = QueryWayBillDetailByNumber(wayBillModel.Number, null);
                     if (wayBillModel1 != null)
                     {
                         throw new Exception("入仓单号已存在");

@@ -11,6 +11,6 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// WayBillNumbers
         /// </summary>
-        public string WayBillNumbers { get; set; }
+        public List<string> WayBillNumbers { get; set; }
     }
 }

@@ -283,7 +283,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 重量
         /// </summary>
-        public string Weight { get; set; }
+        public decimal? Weight { get; set; }
         /// <summary>
         /// 宽
         /// </summary>

@@ -15,7 +15,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// DeclarationInformation
         /// </summary>
-        public decimal? DeclarationInformation { get; set; }
+        public List<DeclarationInformation> DeclarationInformation { get; set; }
         /// <summary>
         /// ExpressModels
         /// </summary>
@@ -71,7 +71,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// WayBill_V_S
         /// </summary>
-        public string WayBill_V_S { get; set; }
+        public List<WAYBILL_V> WayBill_V_S { get; set; }
         /// <summary>
         /// WayBillNumber
         /// </summary>
@@ -79,7 +79,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// wayBillSubOrders
         /// </summary>
-        public string wayBillSubOrders { get; set; }
+        public List<WayBillSubOrderModel> wayBillSubOrders { get; set; }
         /// <summary>
         /// 重量
         /// </summary>

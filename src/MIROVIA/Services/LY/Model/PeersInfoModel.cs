@@ -10,7 +10,7 @@ namespace MIROVIA.Services.LY.Model
     {
         public string CompanyLogo { get; set; }
         public string CompanyName { get; set; }
-        public long? CustomerId { get; set; }
+        public string CustomerId { get; set; }
         public long? Id { get; set; }
         public string IsShow { get; set; }
         public string Remarks { get; set; }

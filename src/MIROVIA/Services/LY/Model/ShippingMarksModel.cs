@@ -96,5 +96,37 @@ namespace MIROVIA.Services.LY.Model
         /// 访问令牌
         /// </summary>
         public string Token { get; set; }
+        /// <summary>
+        /// 客户名称
+        /// </summary>
+        public string CustomerName { get; set; }
+        /// <summary>
+        /// 收货国家
+        /// </summary>
+        public string ShipToCountryName { get; set; }
+        /// <summary>
+        /// 收货区域
+        /// </summary>
+        public string ShipToArea { get; set; }
+        /// <summary>
+        /// 街道
+        /// </summary>
+        public string Street { get; set; }
+        /// <summary>
+        /// 业务员
+        /// </summary>
+        public string SalesMan { get; set; }
+        /// <summary>
+        /// 收货公司
+        /// </summary>
+        public string ReceveCompany { get; set; }
+        /// <summary>
+        /// 助记码
+        /// </summary>
+        public string MnemonicCode { get; set; }
+        /// <summary>
+        /// 备注
+        /// </summary>
+        public string Remarks { get; set; }
     }
 }

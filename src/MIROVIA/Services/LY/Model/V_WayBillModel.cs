@@ -171,7 +171,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// CVolumeCollection
         /// </summary>
-        public decimal? CVolumeCollection { get; set; }
+        public List<WayBillVolumeModel> CVolumeCollection { get; set; }
         /// <summary>
         /// DeclareCollection
         /// </summary>
@@ -379,7 +379,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 目的港ID
         /// </summary>
-        public string PortId { get; set; }
+        public long? PortId { get; set; }
         /// <summary>
         /// 目的港
         /// </summary>
@@ -519,7 +519,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// SubOrderCollection
         /// </summary>
-        public string SubOrderCollection { get; set; }
+        public List<WayBillSubOrderModel> SubOrderCollection { get; set; }
         /// <summary>
         /// Supplier
         /// </summary>
@@ -587,7 +587,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 体积
         /// </summary>
-        public string Volume { get; set; }
+        public decimal? Volume { get; set; }
         /// <summary>
         /// VolumeCollection
         /// </summary>

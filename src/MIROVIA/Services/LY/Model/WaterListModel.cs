@@ -19,7 +19,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// Coupon
         /// </summary>
-        public string Coupon { get; set; }
+        public decimal? Coupon { get; set; }
         /// <summary>
         /// 编号
         /// </summary>

@@ -15,7 +15,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ActualPayment
         /// </summary>
-        public string ActualPayment { get; set; }
+        public decimal? ActualPayment { get; set; }
         /// <summary>
         /// 地址
         /// </summary>
@@ -75,7 +75,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 公司ID
         /// </summary>
-        public string CompanyId { get; set; }
+        public long? CompanyId { get; set; }
         /// <summary>
         /// CompanyName
         /// </summary>
@@ -207,7 +207,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// GoodsNatureId
         /// </summary>
-        public string GoodsNatureId { get; set; }
+        public long? GoodsNatureId { get; set; }
         /// <summary>
         /// GroupId
         /// </summary>

@@ -71,7 +71,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// PCS
         /// </summary>
-        public string PCS { get; set; }
+        public int? PCS { get; set; }
         /// <summary>
         /// Picture
         /// </summary>
@@ -79,7 +79,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 件数
         /// </summary>
-        public string QTY { get; set; }
+        public decimal? QTY { get; set; }
         /// <summary>
         /// 备注
         /// </summary>

@@ -1,0 +1,45 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using MIROVIA.Services.LY.DAL;
+using MIROVIA.Services.LY.Model;
+using Xunit;
+
+namespace Backend.Tests
+{
+    /// <summary>
+    /// Waybills, first half: the checks before the query, then the query up to the database (none listens here).
+    /// </summary>
+    public class Waybills1Tests
+    {
+        [Fact]
+        public void ShippingMarksEditNeedsTheKeyThenGoesToTheDatabase()
+        {
+            var ex = Assert.Throws<Exception>(() => WayBillDALHelper.ModifyShippingMarks(new ShippingMarksModel { Number = "m1" }));
+            Assert.Contains("主键", ex.Message);
+            Assert.Throws<SqlException>(() => WayBillDALHelper.ModifyShippingMarks(new ShippingMarksModel { Id = 3, Number = "m1" }));
+        }
+
+        [Fact]
+        public void ShippingMarksDeleteAndForbidNeedIds()
+        {
+            Assert.Contains("ID", Assert.Throws<Exception>(() => WayBillDALHelper.DeleteShippingMarks(new ShippingMarksModel { Id = 0 }, new UserSession())).Message);
+            Assert.Contains("Id", Assert.Throws<Exception>(() => WayBillDALHelper.ForbiddenShippingMarks(new UserSession(), new ForbiddenModel { IdCollection = new List<long>() })).Message);
+        }
+
+        [Fact]
+        public void WaybillListsAndDetailsAreReadFromTheDatabase()
+        {
+            Assert.Throws<SqlException>(() => WayBillDALHelper.QueryShippingMarks(new ShippingMarksModel { Keywords = "A1" }));
+            Assert.Throws<SqlException>(() => WayBillDALHelper.QueryWayBillPayment(new V_WayBillModel { Marks = "A1" }));
+            Assert.Throws<SqlException>(() => WayBillDALHelper.CheckWayBillMarksComplete(new UserSession(), new WayBillModel { Marks = "A1" }));
+        }
+
+        [Fact]
+        public void InvoiceAndDetailQueriesRejectAnEmptySelection()
+        {
+            Assert.Contains("请先选择数据", Assert.Throws<Exception>(() => WayBillDALHelper.QueryWaybillInvoice_Exteam(new UserSession(), new List<V_WayBillModel>())).Message);
+            Assert.Contains("请传入运单号", Assert.Throws<Exception>(() => WayBillDALHelper.QueryGroupWayBillDetailById_dy(" ")).Message);
+        }
+    }
+}
