@@ -53,5 +53,14 @@ namespace Backend.Tests
             Assert.Throws<SqlException>(() => ContainerDALHelper.QueryContainer(new ContainerModel { page = 1, limit = 10, Keywords = "C1" }, ref count, Session));
             Assert.Throws<SqlException>(() => ContainerDALHelper.QueryContainerDetail("7", ""));
         }
+
+        [Fact]
+        public void Pre_loading_by_volume_checks_the_container_and_its_waybills()
+        {
+            Assert.Equal("柜号不允许为空，请选择柜子信息！", Assert.Throws<Exception>(() => ContainerDALHelper.EstimatedContainerToVolume(new ContainerModel { Id = 0 }, Session)).Message);
+            Assert.Equal("运单信息不能为空！", Assert.Throws<Exception>(() => ContainerDALHelper.EstimatedContainerToVolume(new ContainerModel { Id = 7, WayBillCollection = new List<ContainerWaybillModel>() }, Session)).Message);
+            var load = new ContainerModel { Id = 7, WayBillCollection = new List<ContainerWaybillModel> { new ContainerWaybillModel { Id = 1, VolumeId = 2 } } };
+            Assert.Throws<SqlException>(() => ContainerDALHelper.EstimatedContainerToVolume(load, Session));
+        }
     }
 }

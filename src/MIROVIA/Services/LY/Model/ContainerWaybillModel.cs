@@ -94,5 +94,10 @@ namespace MIROVIA.Services.LY.Model
         /// 是否显示地址
         /// </summary>
         public string IsShowAddress { get; set; }
+
+        /// <summary>
+        /// 运单体积ID
+        /// </summary>
+        public long? VolumeId { get; set; }
     }
 }
