@@ -159,7 +159,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 装柜日期
         /// </summary>
-        public string LoadingDate { get; set; }
+        public DateTime? LoadingDate { get; set; }
         /// <summary>
         /// 唛头
         /// </summary>
@@ -191,7 +191,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 件数
         /// </summary>
-        public decimal? QTY { get; set; }
+        public int? QTY { get; set; }
         /// <summary>
         /// ReceveCompany
         /// </summary>
@@ -235,7 +235,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 入仓日期
         /// </summary>
-        public DateTime? StorageDate { get; set; }
+        public string StorageDate { get; set; }
         /// <summary>
         /// 税费
         /// </summary>
