@@ -9,6 +9,10 @@ namespace MIROVIA.Services.LY.Model
     public class OnShelfModel
     {
         /// <summary>
+        /// 上架的快递
+        /// </summary>
+        public List<ExpressModel> ExpressCollection { get; set; }
+        /// <summary>
         /// JOBNO
         /// </summary>
         public string JOBNO { get; set; }

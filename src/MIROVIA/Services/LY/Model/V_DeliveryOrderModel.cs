@@ -33,7 +33,7 @@ namespace MIROVIA.Services.LY.Model
         public long? LineId { get; set; }
         public string Marks { get; set; }
         public long? ModifierId { get; set; }
-        public DateTime? ModifyDate { get; set; }
+        public string ModifyDate { get; set; }
         public string Note { get; set; }
         public string Number { get; set; }
         public string OperationType { get; set; }
@@ -53,7 +53,7 @@ namespace MIROVIA.Services.LY.Model
         public string ShipToState { get; set; }
         public string ShipToTel { get; set; }
         public string Status { get; set; }
-        public DateTime? StorageDate { get; set; }
+        public string StorageDate { get; set; }
         public string TrackNo { get; set; }
         public DateTime? TransferDeliveryDate { get; set; }
         public DateTime? UnloadingDate { get; set; }

@@ -13,11 +13,17 @@ namespace MIROVIA.Services.LY.Model
         /// 运单ID
         /// </summary>
         public long? WayBillId { get; set; }
-    
+
+        /// <summary>
+        /// 币种名称
+        /// </summary>
+        public string CurrencyName { get; set; }
+
         /// <summary>
         /// 申报品名
         /// </summary>
         public string DeclareName { get; set; }
+
         /// <summary>
         /// 申报英文品名
         /// </summary>
@@ -30,6 +36,7 @@ namespace MIROVIA.Services.LY.Model
         /// 单价
         /// </summary>
         public decimal? Price { get; set; }
+
         /// <summary>
         /// 金额
         /// </summary>
