@@ -78,7 +78,7 @@ namespace MIROVIA.Services.LY.DAL
         /// </summary>
         public static List<ContainerSendWayBillModel> QueryWayBill_XML(UserSession userSession, V_WayBillModel v_WayBillModel)
         {
-            List<long> ids = (v_WayBillModel?.BillId ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
+            List<long> ids = Convert.ToString(v_WayBillModel?.BillId).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(s => long.Parse(s.Trim())).ToList();
             if (ids.Count == 0) return new List<ContainerSendWayBillModel>();
             string sql = @"select sw.FID Id, sw.FCUSTOMERID CustomerId, cus.FNAME CustomerName, sw.FMARKS Marks, scw.FDELIVERYNO DeliveryNo,
