@@ -12,6 +12,9 @@ namespace MIROVIA.Services.LY.DAL
 {
     public partial class WayBillDALHelper
     {
+        // The one logger of the class (.15, .24, .25, .26 and .45 each declared it).
+        private static readonly log4net.ILog logger = log4net.LogManager.GetLogger("logger");
+
         /// <summary>
         /// 文本转数字，空为0，按位数四舍五入
         /// </summary>
@@ -75,7 +78,7 @@ namespace MIROVIA.Services.LY.DAL
         /// </summary>
         public static List<ContainerSendWayBillModel> QueryWayBill_XML(UserSession userSession, V_WayBillModel v_WayBillModel)
         {
-            List<long> ids = (v_WayBillModel?.BillId ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
+            List<long> ids = Convert.ToString(v_WayBillModel?.BillId).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(s => long.Parse(s.Trim())).ToList();
             if (ids.Count == 0) return new List<ContainerSendWayBillModel>();
             string sql = @"select sw.FID Id, sw.FCUSTOMERID CustomerId, cus.FNAME CustomerName, sw.FMARKS Marks, scw.FDELIVERYNO DeliveryNo,
