@@ -143,6 +143,9 @@ namespace Aspose.Cells
 
         public Worksheet this[int index] => sheets[index];
 
+        /// <summary>The sheet with this name, or null when none has it.</summary>
+        public Worksheet this[string name] => sheets.Find(s => s.Name == name);
+
         public int Count => sheets.Count;
 
         public int ActiveSheetIndex
