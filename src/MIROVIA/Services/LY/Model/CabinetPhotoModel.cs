@@ -28,5 +28,9 @@ namespace MIROVIA.Services.LY.Model
         /// 柜号（内部编号）
         /// </summary>
         public string InsideNO { get; set; }
+        /// <summary>
+        /// Imageuri
+        /// </summary>
+        public string Imageuri { get; set; }
     }
 }

@@ -31,5 +31,9 @@ namespace MIROVIA.Services.LY.Model
         /// 禁用状态
         /// </summary>
         public string ForbidStatus { get; set; }
+        /// <summary>
+        /// ChannelName
+        /// </summary>
+        public string ChannelName { get; set; }
     }
 }

@@ -168,5 +168,21 @@ namespace MIROVIA.Services.LY.Model
         /// 派送商
         /// </summary>
         public string Deliver { get; set; }
+        /// <summary>
+        /// CreateDate
+        /// </summary>
+        public string CreateDate { get; set; }
+        /// <summary>
+        /// LadingNo
+        /// </summary>
+        public string LadingNo { get; set; }
+        /// <summary>
+        /// ReceivableId
+        /// </summary>
+        public long? ReceivableId { get; set; }
+        /// <summary>
+        /// ShipCompanyName
+        /// </summary>
+        public string ShipCompanyName { get; set; }
     }
 }

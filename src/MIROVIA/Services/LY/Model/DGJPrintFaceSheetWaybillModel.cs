@@ -12,5 +12,9 @@ namespace MIROVIA.Services.LY.Model
         /// WayBillNumbers
         /// </summary>
         public List<string> WayBillNumbers { get; set; }
+        /// <summary>
+        /// ExpressNO
+        /// </summary>
+        public List<string> ExpressNO { get; set; }
     }
 }

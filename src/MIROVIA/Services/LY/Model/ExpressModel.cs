@@ -296,5 +296,17 @@ namespace MIROVIA.Services.LY.Model
         /// 入库人ID
         /// </summary>
         public int? StorageID { get; set; }
+        /// <summary>
+        /// GoodsEnName
+        /// </summary>
+        public string GoodsEnName { get; set; }
+        /// <summary>
+        /// PackagType
+        /// </summary>
+        public string PackagType { get; set; }
+        /// <summary>
+        /// Size
+        /// </summary>
+        public string Size { get; set; }
     }
 }

@@ -17,5 +17,9 @@ namespace MIROVIA.Services.LY.Model
         /// 返回数据
         /// </summary>
         public object data { get; set; }
+        /// <summary>
+        /// 数据条数
+        /// </summary>
+        public int count { get; set; }
     }
 }

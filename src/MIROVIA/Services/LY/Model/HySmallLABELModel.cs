@@ -84,5 +84,9 @@ namespace MIROVIA.Services.LY.Model
         /// 重量
         /// </summary>
         public decimal? Weight { get; set; }
+        /// <summary>
+        /// WayBillId
+        /// </summary>
+        public long? WayBillId { get; set; }
     }
 }

@@ -25,5 +25,13 @@ namespace MIROVIA.Services.LY.Model
         /// 禁用状态
         /// </summary>
         public string ForbidStatus { get; set; }
+        /// <summary>
+        /// CurrencyId
+        /// </summary>
+        public long? CurrencyId { get; set; }
+        /// <summary>
+        /// ExchangeCurrencyId
+        /// </summary>
+        public long? ExchangeCurrencyId { get; set; }
     }
 }

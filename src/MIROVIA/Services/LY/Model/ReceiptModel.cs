@@ -119,10 +119,29 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// WaterList
         /// </summary>
-        public List<string> WaterList { get; set; }
+        public List<WaterListModel> WaterList { get; set; }
         /// <summary>
         /// WaybillNumber
         /// </summary>
         public string WaybillNumber { get; set; }
+        /// <summary>
+        /// ExchangeRate
+        /// </summary>
+        public decimal? ExchangeRate { get; set; }
+        /// <summary>
+        /// FileName
+        /// </summary>
+        public string FileName { get; set; }
+        /// <summary>
+        /// Number
+        /// </summary>
+        public string Number { get; set; }
+        /// <summary>
+        /// 浅复制一条收款记录
+        /// </summary>
+        public ReceiptModel Copy()
+        {
+            return (ReceiptModel)MemberwiseClone();
+        }
     }
 }

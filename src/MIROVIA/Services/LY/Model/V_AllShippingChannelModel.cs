@@ -85,5 +85,9 @@ namespace MIROVIA.Services.LY.Model
         /// 国家ID
         /// </summary>
         public long? CountryId { get; set; }
+        /// <summary>
+        /// Id
+        /// </summary>
+        public long? Id { get; set; }
     }
 }

@@ -31,5 +31,37 @@ namespace MIROVIA.Services.LY.Model
         /// Logo 图片内容
         /// </summary>
         public byte[] LogoByte { get; set; }
+        /// <summary>
+        /// Address
+        /// </summary>
+        public string Address { get; set; }
+        /// <summary>
+        /// COMPANYWEBSITE
+        /// </summary>
+        public string COMPANYWEBSITE { get; set; }
+        /// <summary>
+        /// CompanyName
+        /// </summary>
+        public string CompanyName { get; set; }
+        /// <summary>
+        /// CompanyShortName
+        /// </summary>
+        public string CompanyShortName { get; set; }
+        /// <summary>
+        /// Email
+        /// </summary>
+        public string Email { get; set; }
+        /// <summary>
+        /// Phone
+        /// </summary>
+        public string Phone { get; set; }
+        /// <summary>
+        /// RegistNo
+        /// </summary>
+        public string RegistNo { get; set; }
+        /// <summary>
+        /// SSTNo
+        /// </summary>
+        public string SSTNo { get; set; }
     }
 }

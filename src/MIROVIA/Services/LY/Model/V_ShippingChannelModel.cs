@@ -33,5 +33,9 @@ namespace MIROVIA.Services.LY.Model
         /// 禁用状态
         /// </summary>
         public string ForbidStatus { get; set; }
+        /// <summary>
+        /// GoodsNatureIds
+        /// </summary>
+        public string GoodsNatureIds { get; set; }
     }
 }

@@ -163,7 +163,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ExpressCollection
         /// </summary>
-        public List<string> ExpressCollection { get; set; }
+        public List<WayBillExpressModel> ExpressCollection { get; set; }
         /// <summary>
         /// EXTRALONGFEE
         /// </summary>
@@ -283,7 +283,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 修改日期
         /// </summary>
-        public DateTime? ModifyDate { get; set; }
+        public string ModifyDate { get; set; }
         /// <summary>
         /// 编号
         /// </summary>
@@ -483,7 +483,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// VolumeCollection
         /// </summary>
-        public List<string> VolumeCollection { get; set; }
+        public List<WayBillVolumeModel> VolumeCollection { get; set; }
         /// <summary>
         /// VolumeWeight
         /// </summary>
@@ -511,5 +511,29 @@ namespace MIROVIA.Services.LY.Model
         /// 是否直发订单（1是）
         /// </summary>
         public string IsNowDelivery { get; set; }
+        /// <summary>
+        /// DELIVERYEXPRESSCOMPANY
+        /// </summary>
+        public string DELIVERYEXPRESSCOMPANY { get; set; }
+        /// <summary>
+        /// LUTESTOCKName
+        /// </summary>
+        public string LUTESTOCKName { get; set; }
+        /// <summary>
+        /// MATERIALQUALITYID
+        /// </summary>
+        public long? MATERIALQUALITYID { get; set; }
+        /// <summary>
+        /// PACKAGINGTYPEID
+        /// </summary>
+        public long? PACKAGINGTYPEID { get; set; }
+        /// <summary>
+        /// SerialNumber
+        /// </summary>
+        public decimal? SerialNumber { get; set; }
+        /// <summary>
+        /// ShelfNO
+        /// </summary>
+        public string ShelfNO { get; set; }
     }
 }

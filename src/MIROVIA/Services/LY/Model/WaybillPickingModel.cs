@@ -100,5 +100,9 @@ namespace MIROVIA.Services.LY.Model
         /// WovenBags
         /// </summary>
         public string WovenBags { get; set; }
+        /// <summary>
+        /// Id
+        /// </summary>
+        public long? Id { get; set; }
     }
 }

@@ -16,5 +16,25 @@ namespace MIROVIA.Services.LY.Model
         /// WriteOffAmount
         /// </summary>
         public decimal? WriteOffAmount { get; set; }
+        /// <summary>
+        /// Coupon
+        /// </summary>
+        public decimal? Coupon { get; set; }
+        /// <summary>
+        /// CouponId
+        /// </summary>
+        public long? CouponId { get; set; }
+        /// <summary>
+        /// CustomerCouponId
+        /// </summary>
+        public long? CustomerCouponId { get; set; }
+        /// <summary>
+        /// PointsAmount
+        /// </summary>
+        public decimal? PointsAmount { get; set; }
+        /// <summary>
+        /// UserIntegral
+        /// </summary>
+        public string UserIntegral { get; set; }
     }
 }
