@@ -129,13 +129,13 @@ namespace MIROVIA.Services.LY.DAL
         /// <summary>
         /// 推荐上架区域：客户唛头（客户编码）所在的区域（T_SAL_MARKAREA）
         /// </summary>
-        public static List<V_WarehouseCapacityModel> QueryRecommendWarehouseCapacity(long? customerId)
+        public static List<V_WarehouseCapacityModel> QueryRecommendWarehouseCapacity(string customerId)
         {
             using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
             {
                 return conn.Query<V_WarehouseCapacityModel>(@"select a.FID as Id,a.FAREA as Name,a.FMARK as Mark
                                                               from T_SAL_MARKAREA a inner join T_BD_CUSTOMER c on a.FMARK=c.FNUMBER
-                                                              where c.FID=@CustomerId order by a.FID", new { CustomerId = customerId ?? 0 }).ToList();
+                                                              where convert(varchar(50),c.FID)=@CustomerId or c.FNUMBER=@CustomerId order by a.FID", new { CustomerId = customerId ?? "" }).ToList();
             }
         }
     }

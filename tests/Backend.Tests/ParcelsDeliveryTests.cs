@@ -54,5 +54,13 @@ namespace Backend.Tests
             Assert.Throws<Exception>(() => ExpressDALHelper.BatchTurnGroup(Session, new ExpressIdModel { ExpressIds = new List<long>() }));
             Assert.Throws<SqlException>(() => ExpressDALHelper.ExpressSplitting(new ExpressSplitModel { ExpressNO = "E1", PrimaryId = 1 }, Session));
         }
+
+        [Fact]
+        public void ShelvingAndTrackBatchCheckTheirInputThenReachTheDatabase()
+        {
+            Assert.Throws<Exception>(() => ExpressDALHelper.PutOnShelf(Session, new OnShelfModel { ShelfNO = "A1" }));
+            Assert.Throws<SqlException>(() => ExpressDALHelper.PutOnShelf(Session, new OnShelfModel { ShelfNO = "A1", ExpressCollection = new List<ExpressModel> { new ExpressModel { ExpressNO = "e1" } } }));
+            Assert.Throws<Exception>(() => DeliveryOrderDALHelper.BatchAddWaybillTrackByNumber(Session, new BatchDeliveryOrder()));
+        }
     }
 }

@@ -203,7 +203,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// PLT
         /// </summary>
-        public string PLT { get; set; }
+        public int? PLT { get; set; }
         /// <summary>
         /// PrimaryId
         /// </summary>
