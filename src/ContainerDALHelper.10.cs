@@ -246,17 +246,17 @@ namespace MIROVIA.Services.LY.DAL
                         // "<InsideNO>_3M.xlsx".
                         if (!string.IsNullOrWhiteSpace(oReturn[0].Marks))
                         {
-                            sMarks = oReturn[0].Marks.RemoveSpecialCharacter("-");
+                            sMarks = ExcelHeper.RemoveSpecialCharacter(oReturn[0].Marks, "-");
                         }
                         // The check is for a non-null waybill list only, so an empty list also
                         // takes this branch and leaves out the group count.
                         if (containerModel.WayBillCollection != null)
                         {
-                            fileName = $"{InsideNO.RemoveSpecialCharacter("-")}_{string.Format("{0}.xlsx", sMarks)}";
+                            fileName = $"{ExcelHeper.RemoveSpecialCharacter(InsideNO, "-")}_{string.Format("{0}.xlsx", sMarks)}";
                         }
                         else
                         {
-                            fileName = $"{InsideNO.RemoveSpecialCharacter("-")}_{string.Format("{0}.xlsx", oReturn.Count.ToString() + sMarks)}";
+                            fileName = $"{ExcelHeper.RemoveSpecialCharacter(InsideNO, "-")}_{string.Format("{0}.xlsx", oReturn.Count.ToString() + sMarks)}";
                         }
                         string id = "";
                         // The workbook is filled from the template. Only the file name is
@@ -397,17 +397,17 @@ namespace MIROVIA.Services.LY.DAL
                         string sMarks = "";
                         if (!string.IsNullOrWhiteSpace(oReturn[0].Marks))
                         {
-                            sMarks = oReturn[0].Marks.RemoveSpecialCharacter("-");
+                            sMarks = ExcelHeper.RemoveSpecialCharacter(oReturn[0].Marks, "-");
                         }
                         // The file is named the same way as the other export, with the group count
                         // added when no waybill list was passed.
                         if (containerModel.WayBillCollection != null)
                         {
-                            fileName = $"{InsideNO.RemoveSpecialCharacter("-")}_{string.Format("{0}.xlsx", sMarks)}";
+                            fileName = $"{ExcelHeper.RemoveSpecialCharacter(InsideNO, "-")}_{string.Format("{0}.xlsx", sMarks)}";
                         }
                         else
                         {
-                            fileName = $"{InsideNO.RemoveSpecialCharacter("-")}_{string.Format("{0}.xlsx", oReturn.Count.ToString() + sMarks)}";
+                            fileName = $"{ExcelHeper.RemoveSpecialCharacter(InsideNO, "-")}_{string.Format("{0}.xlsx", oReturn.Count.ToString() + sMarks)}";
                         }
 
                         string id = "";

@@ -352,7 +352,7 @@ namespace MIROVIA.Services.LY.DAL
                                     var size = "";
                                     if (sizeList != null && sizeList.Count > 0)
                                     {
-                                        var sizes = sizeList.Select(v => v.Length.MyConvert() + "*" + v.Width.MyConvert() + "*" + v.Height.MyConvert());
+                                        var sizes = sizeList.Select(v => FormatDecimal(v.Length) + "*" + FormatDecimal(v.Width) + "*" + FormatDecimal(v.Height));
                                         item.Size = string.Join(",", sizes);
                                     }
                                 }

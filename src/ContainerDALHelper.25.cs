@@ -106,7 +106,7 @@ namespace MIROVIA.Services.LY.DAL
                         FileHelper.DeleteSpecialDirectoryData(exportFilePath, 5);
                         // The file name carries a timestamp down to the second, so two exports of
                         // the same containers in the same second get the same name.
-                        exportPackingList = $"{InsideNOs.RemoveSpecialCharacter("-")}_报关清单_" + $"{DateTime.Now.ToString("yyyyMMddHHmmss")}.xlsx";
+                        exportPackingList = $"{ExcelHeper.RemoveSpecialCharacter(InsideNOs, "-")}_报关清单_" + $"{DateTime.Now.ToString("yyyyMMddHHmmss")}.xlsx";
                         string sheetName = "";
                         sheetName = ExcelHeper.PrintPackingList_CALNENOR(userSession, templateFilePath, $"{exportFilePath}\\{exportPackingList}", expressModelList, SendWaybillModelgroupList, containerModel);
                     }
@@ -192,7 +192,7 @@ namespace MIROVIA.Services.LY.DAL
                         string templateFilePath = $@"{ExportPath}\{@"Template\IxmeVia_PrintPackingListTemplate.xlsx"}";
                         //导出前先删除临时文件夹内五分钟中之前生成的文件
                         FileHelper.DeleteSpecialDirectoryData(exportFilePath, 5);
-                        exportPackingList = $"{InsideNOs.RemoveSpecialCharacter("-")}_报关清单_" + $"{DateTime.Now.ToString("yyyyMMddHHmmss")}.xlsx";
+                        exportPackingList = $"{ExcelHeper.RemoveSpecialCharacter(InsideNOs, "-")}_报关清单_" + $"{DateTime.Now.ToString("yyyyMMddHHmmss")}.xlsx";
 
                         string sheetName = "";
                         sheetName = ExcelHeper.PrintPackingList_LX(userSession, templateFilePath, $"{exportFilePath}\\{exportPackingList}", writeOffDetailmodelList);
@@ -342,7 +342,7 @@ namespace MIROVIA.Services.LY.DAL
                         string templateFilePath = $@"{ExportPath}\{ExportFilePath.PrintPackingListTemplate}";
                         //导出前先删除临时文件夹内五分钟中之前生成的文件
                         FileHelper.DeleteSpecialDirectoryData(exportFilePath, 5);
-                        exportPackingList = $"{InsideNOs.RemoveSpecialCharacter("-")}_报关清单_" + $"{DateTime.Now.ToString("yyyyMMddHHmmss")}.xlsx";
+                        exportPackingList = $"{ExcelHeper.RemoveSpecialCharacter(InsideNOs, "-")}_报关清单_" + $"{DateTime.Now.ToString("yyyyMMddHHmmss")}.xlsx";
                         string sheetName = "";
                         sheetName = ExcelHeper.PrintPackingList(userSession, templateFilePath, $"{exportFilePath}\\{exportPackingList}", writeOffDetailmodelList);
                     }

@@ -9,5 +9,15 @@ namespace MIROVIA.Services.LY.Model
     public class BatchReceiveDeliveryOrder
     {
         public List<DeliveryOrderModel> deliveryOrders { get; set; }
+
+        /// <summary>
+        /// 柜号（逗号分隔）
+        /// </summary>
+        public string ContainerNo { get; set; }
+
+        /// <summary>
+        /// 访问令牌
+        /// </summary>
+        public string Token { get; set; }
     }
 }

@@ -57,5 +57,10 @@ namespace MIROVIA.Services.LY.Model
         /// 提单号
         /// </summary>
         public string TitleNO { get; set; }
+
+        /// <summary>
+        /// 柜子ID
+        /// </summary>
+        public long? Id { get; set; }
     }
 }
