@@ -347,8 +347,7 @@ namespace MIROVIA.Services.LY.DAL
                                                from T_SAL_CONTAINER c  
 							                                              inner join T_SAL_CONTAINER_W b on c.FID=b.FCONTAINERID
                                             inner join T_SAL_WAYBILL a  on b.FWaybillId=a.FId where FSALERId = (select FId from T_BD_STAFF where FCODE='YH') and c.FId=@ContainerId";
-                            // This passes the transaction object after it has been committed.
-                            List<ContainerWaybillModel> wbs = con.Query<ContainerWaybillModel>(sql, new { ContainerId }, transaction, true).ToList();
+                            List<ContainerWaybillModel> wbs = con.Query<ContainerWaybillModel>(sql, new { ContainerId }, null, true).ToList();
                             logger.Info(sql);
                             if (wbs != null && wbs.Count > 0)
                             {

@@ -423,9 +423,6 @@ namespace MIROVIA.Services.LY.DAL
                     #endregion
 
                     #region 添加装柜日志
-                    // The log is written with a null transaction while the connection has an open
-                    // one. SqlClient rejects a command on such a connection when it has no
-                    // transaction assigned.
                     CommonDALHelper.WriteOperateLog(new OperationLogModel()
                     {
                         UserId = userSession.UserId,
@@ -435,7 +432,7 @@ namespace MIROVIA.Services.LY.DAL
                         OperateType = "修改派送信息",
                         Contents = string.Format("运单{0}的装柜派送体积", string.Join(",", numberList)),
                         JsonData = JsonConvert.SerializeObject(deliverContainer)
-                    }, conn, null);
+                    }, conn, trans);
                     #endregion
 
 
