@@ -62,5 +62,29 @@ namespace Backend.Tests
             var load = new ContainerModel { Id = 7, WayBillCollection = new List<ContainerWaybillModel> { new ContainerWaybillModel { Id = 1, VolumeId = 2 } } };
             Assert.Throws<SqlException>(() => ContainerDALHelper.EstimatedContainerToVolume(load, Session));
         }
+
+        [Fact]
+        public void Partner_container_sync_checks_before_the_database()
+        {
+            var push = new ContainerModels { Container = new ContainerModel { InsideNO = "C1", WayBillCollection = new List<ContainerWaybillModel>() } };
+            Assert.Equal("推送柜子的目的国家没有", Assert.Throws<Exception>(() => ContainerDALHelper.AddContainerToYH(push)).Message);
+            Assert.Equal("删除内容不能为空！", Assert.Throws<Exception>(() => ContainerDALHelper.DeleteContainerToYH(new ContainerModels { Container = new ContainerModel() })).Message);
+            Assert.Throws<SqlException>(() => ContainerDALHelper.DeleteContainerToYH(push));
+        }
+
+        [Fact]
+        public void Unloading_a_delivery_checks_number_and_quantity()
+        {
+            var unload = new InsideNOCollectionModel { InsideNOCollection = new List<string> { "C1" }, WayBillNumber = "W1", UnloadQty = 0 };
+            Assert.Equal("卸载件数不可以小于等于0", Assert.Throws<Exception>(() => ContainerDALHelper.YDCabinetUnloadingSige(Session, unload)).Message);
+            unload.UnloadQty = 2;
+            Assert.Throws<SqlException>(() => ContainerDALHelper.YDCabinetUnloadingSige(Session, unload));
+        }
+
+        [Fact]
+        public void Waybills_waiting_for_shipment_are_queried_from_the_database()
+        {
+            Assert.Throws<SqlException>(() => ContainerDALHelper.QueryWaitShipWayBill(new V_WayBillModel { page = 1, limit = 10, BatchMarks = "M1\nM2" }, Session));
+        }
     }
 }
