@@ -267,7 +267,8 @@ namespace MIROVIA.Services.LY.DAL
         public static List<CurrencyModel> QueryALLCurrencyExchangeRate(CurrencyModel currencyModel)
         {
             currencyModel = currencyModel ?? new CurrencyModel();
-            string dateWhere = currencyModel.CurrencyDate.HasValue ? " and r.FCREATEDATE<=@CurrencyDate" : "";
+            bool hasDate = DateTime.TryParse(currencyModel.CurrencyDate, out DateTime currencyDate);
+            string dateWhere = hasDate ? " and r.FCREATEDATE<=@CurrencyDate" : "";
             string sql = $@"select a.FID as Id,a.FNUMBER as Number,a.FNAME as Name,a.FFORBIDSTATUS as ForbidStatus,
                                    case when a.FID=2 then 1 else (select top 1 r.FEXCHANGERATE from T_BD_RATE r
                                         where r.FCURRENCYID=a.FID and r.FEXCHANGECURRENCYID=2 {dateWhere} order by r.FID desc) end as ExchangeRate
@@ -275,7 +276,7 @@ namespace MIROVIA.Services.LY.DAL
                             where (@ForbidStatus is null or a.FFORBIDSTATUS=@ForbidStatus)";
             using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
             {
-                return conn.Query<CurrencyModel>(sql, new { currencyModel.ForbidStatus, CurrencyDate = currencyModel.CurrencyDate.GetValueOrDefault(DateTime.Now).Date.AddDays(1) }).ToList();
+                return conn.Query<CurrencyModel>(sql, new { currencyModel.ForbidStatus, CurrencyDate = (hasDate ? currencyDate : DateTime.Now).Date.AddDays(1) }).ToList();
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using Dapper;
@@ -15,7 +16,7 @@ namespace MIROVIA.Services.LY.DAL
         /// <summary>
         /// 检查运单是否被锁定：运单的应收已核销（部分或全部）时不可再改动应收，抛出异常
         /// </summary>
-        public static void CheckWayBillIsLock(string wayBillId, SqlConnection connection, SqlTransaction transaction = null)
+        public static void CheckWayBillIsLock(string wayBillId, SqlConnection connection, IDbTransaction transaction = null)
         {
             if (!long.TryParse(wayBillId, out long id) || id <= 0)
             {
@@ -23,7 +24,7 @@ namespace MIROVIA.Services.LY.DAL
             }
             string number = connection.QueryFirstOrDefault<string>(@"select top 1 w.FNUMBER from T_SAL_WAYBILL w
                 inner join T_AR_RECEIVABLE r on r.FWAYBILLID = w.FID
-                where w.FID = @Id and isnull(r.FWriteoffStatus, '未核销') <> '未核销'", new { Id = id }, transaction);
+                where w.FID = @Id and isnull(r.FWriteoffStatus, @NotWrittenOff) <> @NotWrittenOff", new { Id = id, WriteOffStatus.NotWrittenOff }, transaction);
             if (number != null)
             {
                 throw new Exception($"运单{number}的应收已核销，已锁定，不可修改");

@@ -25,5 +25,20 @@ namespace Backend.Tests
         {
             Assert.Throws<SqlException>(() => WayBillDALHelper.QueryWayBillInvoice(new WayBillDeclareModel { WayBillId = 7 }));
         }
+
+        [Fact]
+        public void WayBillUploadFileChecksItsInputBeforeTheDatabase()
+        {
+            Assert.Contains("运单Id或运单号", Assert.Throws<Exception>(() => WayBillDALHelper.WayBillUploadFile(new UserSession(), new WaybillPhotoModel())).Message);
+            Assert.Contains("请传入文件", Assert.Throws<Exception>(() => WayBillDALHelper.WayBillUploadFile(new UserSession(), new WaybillPhotoModel { WaybillId = 1 })).Message);
+            // delete-only mode needs no files and goes on to the waybill look-up
+            Assert.Throws<SqlException>(() => WayBillDALHelper.WayBillUploadFile(new UserSession(), new WaybillPhotoModel { WaybillNumber = "W1", FormNO = "删除" }));
+        }
+
+        [Fact]
+        public void SetWaybillMoneyWritesTheFeeRow()
+        {
+            Assert.Throws<SqlException>(() => WayBillDALHelper.SetWaybillMoney(new SetWayBillMoneyModel { Type = "实际成本", Money = 10m, WayBillId = 3 }, new UserSession()));
+        }
     }
 }

@@ -110,5 +110,7 @@ namespace MIROVIA.Services.LY.Model
         /// 密码
         /// </summary>
         public string Pwd { get; set; }
+        public string Title { get; set; }
+        public string Boby { get; set; }
     }
 }

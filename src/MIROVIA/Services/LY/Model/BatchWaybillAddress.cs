@@ -7,7 +7,7 @@ namespace MIROVIA.Services.LY.Model
     /// </summary>
     public class BatchWaybillAddress
     {
-        public List<WayBillModel> WayBills { get; set; }
+        public WayBillModel WayBills { get; set; }
         public List<long> WaybillIds { get; set; }
     }
 }

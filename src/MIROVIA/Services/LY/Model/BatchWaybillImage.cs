@@ -14,5 +14,6 @@ namespace MIROVIA.Services.LY.Model
         /// row
         /// </summary>
         public int row { get; set; }
+        public string AlternativeWaybillImagePath { get; set; }
     }
 }

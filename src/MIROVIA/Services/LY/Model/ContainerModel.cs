@@ -160,5 +160,7 @@ namespace MIROVIA.Services.LY.Model
         /// WayBillCollection
         /// </summary>
         public List<ContainerWaybillModel> WayBillCollection { get; set; }
+        public long? ReceivableId { get; set; }
+        public string CreateDate { get; set; }
     }
 }

@@ -9,7 +9,7 @@ namespace MIROVIA.Services.LY.Model
     public class CurrencyModel
     {
         public string CalculateType { get; set; }
-        public DateTime? CurrencyDate { get; set; }
+        public string CurrencyDate { get; set; }
         public decimal? ExchangeRate { get; set; }
         public string ForbidStatus { get; set; }
         /// <summary>
@@ -21,5 +21,6 @@ namespace MIROVIA.Services.LY.Model
         /// 单号
         /// </summary>
         public string Number { get; set; }
+        public string SysMBOL { get; set; }
     }
 }

@@ -195,7 +195,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// PhotoCollection
         /// </summary>
-        public string PhotoCollection { get; set; }
+        public List<ExpressPhotoModel> PhotoCollection { get; set; }
         /// <summary>
         /// platform
         /// </summary>

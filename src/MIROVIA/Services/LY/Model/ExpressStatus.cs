@@ -8,5 +8,9 @@ namespace MIROVIA.Services.LY.Model
         public const string Waitstock = "待入库";
         public const string Instock = "已入库";
         public const string FinishPacking = "已拣货";
+        /// <summary>
+        /// 已申请出货（FISORDER）
+        /// </summary>
+        public const string ApplyforShipment = "已下单";
     }
 }

@@ -28,7 +28,7 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public decimal? Amount { get; set; }
         public string CalculateType { get; set; }
-        public int? ChargeQuantity { get; set; }
+        public decimal? ChargeQuantity { get; set; }
         public string ChargeUnit { get; set; }
         public string ChargeUnitName { get; set; }
         /// <summary>

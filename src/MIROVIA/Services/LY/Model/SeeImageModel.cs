@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 namespace MIROVIA.Services.LY.Model
 {
     /// <summary>
@@ -6,7 +7,7 @@ namespace MIROVIA.Services.LY.Model
     public class SeeImageModel
     {
         public string Content { get; set; }
-        public string Images { get; set; }
+        public List<string> Images { get; set; }
         public string Sign { get; set; }
         /// <summary>
         /// 运单号

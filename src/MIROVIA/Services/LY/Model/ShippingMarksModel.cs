@@ -96,5 +96,6 @@ namespace MIROVIA.Services.LY.Model
         /// 访问令牌
         /// </summary>
         public string Token { get; set; }
+        public string CustomerName { get; set; }
     }
 }

@@ -22,5 +22,7 @@ namespace MIROVIA.Services.LY.Model
         /// 禁用状态
         /// </summary>
         public string ForbidStatus { get; set; }
+        public string Code { get; set; }
+        public string SupportInfoName { get; set; }
     }
 }

@@ -47,7 +47,7 @@ namespace MIROVIA.Services.LY.Model
         public string ShippingMethodName { get; set; }
         public string Sysmbol { get; set; }
         public decimal? Tax { get; set; }
-        public DateTime? Timeliness { get; set; }
+        public string Timeliness { get; set; }
         /// <summary>
         /// 总金额
         /// </summary>

@@ -33,5 +33,6 @@ namespace MIROVIA.Services.LY.Model
         /// 禁用状态
         /// </summary>
         public string ForbidStatus { get; set; }
+        public string GoodsNatureIds { get; set; }
     }
 }

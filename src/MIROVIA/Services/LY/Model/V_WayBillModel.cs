@@ -215,7 +215,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ExpressDetailsCollection
         /// </summary>
-        public string ExpressDetailsCollection { get; set; }
+        public List<ExpressModel> ExpressDetailsCollection { get; set; }
         /// <summary>
         /// ExpressNo
         /// </summary>
@@ -379,7 +379,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 目的港ID
         /// </summary>
-        public string PortId { get; set; }
+        public long? PortId { get; set; }
         /// <summary>
         /// 目的港
         /// </summary>
@@ -447,7 +447,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 渠道ID
         /// </summary>
-        public string ShippingChannelId { get; set; }
+        public long? ShippingChannelId { get; set; }
         /// <summary>
         /// 渠道
         /// </summary>
@@ -587,7 +587,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 体积
         /// </summary>
-        public string Volume { get; set; }
+        public decimal? Volume { get; set; }
         /// <summary>
         /// VolumeCollection
         /// </summary>

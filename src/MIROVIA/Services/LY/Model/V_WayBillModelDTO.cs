@@ -20,7 +20,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 创建时间
         /// </summary>
-        public DateTime? CreateDate { get; set; }
+        public string CreateDate { get; set; }
         public string CustRemarks { get; set; }
         /// <summary>
         /// 客户名称
@@ -43,7 +43,7 @@ namespace MIROVIA.Services.LY.Model
         /// 内部单号
         /// </summary>
         public string InsideNO { get; set; }
-        public DateTime? LoadingDate { get; set; }
+        public string LoadingDate { get; set; }
         /// <summary>
         /// 单号
         /// </summary>
@@ -62,7 +62,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 件数
         /// </summary>
-        public int? QTY { get; set; }
+        public decimal? QTY { get; set; }
         /// <summary>
         /// 渠道ID
         /// </summary>
@@ -82,7 +82,7 @@ namespace MIROVIA.Services.LY.Model
         /// 状态
         /// </summary>
         public string Status { get; set; }
-        public DateTime? StorageDate { get; set; }
+        public string StorageDate { get; set; }
         /// <summary>
         /// 电话
         /// </summary>
@@ -96,9 +96,9 @@ namespace MIROVIA.Services.LY.Model
         /// 重量
         /// </summary>
         public decimal? Weight { get; set; }
-        public long? customerid { get; set; }
+        public string customerid { get; set; }
         public List<WayBillExpressModel> expresscollection { get; set; }
-        public decimal? feecollection { get; set; }
-        public decimal? volumecollection { get; set; }
+        public List<WayBillExpenseDetailsModel> feecollection { get; set; }
+        public List<WayBillVolumeModel> volumecollection { get; set; }
     }
 }

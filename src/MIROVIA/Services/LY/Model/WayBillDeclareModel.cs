@@ -46,5 +46,6 @@ namespace MIROVIA.Services.LY.Model
         /// 出货数量
         /// </summary>
         public decimal? OutQTY { get; set; }
+        public string CurrencyNumber { get; set; }
     }
 }

@@ -17,5 +17,10 @@ namespace MIROVIA.Services.LY.Model
         public string PostStationNumber { get; set; }
         public string ShelfNO { get; set; }
         public List<ExpressPhotoModel> expressPhotoModels { get; set; }
+        public decimal? Length { get; set; }
+        public decimal? Width { get; set; }
+        public decimal? Height { get; set; }
+        public decimal? Weight { get; set; }
+        public long? WayBillId { get; set; }
     }
 }

@@ -38,7 +38,7 @@ namespace MIROVIA.Services.LY.Model
         public decimal? SURCHARGE { get; set; }
         public decimal? SpecialOperationFee { get; set; }
         public decimal? SpecialOperationPrice { get; set; }
-        public string SpecialOperationUnit { get; set; }
+        public decimal? SpecialOperationUnit { get; set; }
         public decimal? Tax { get; set; }
         /// <summary>
         /// 总金额
@@ -53,12 +53,12 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public long? WayBillId { get; set; }
         public decimal? WriteOffAmount { get; set; }
-        public string CalRadio { get; set; }
+        public decimal? CalRadio { get; set; }
         public decimal? CostFreight { get; set; }
         public decimal? ForkliftFee { get; set; }
         public string IsForbidMembership { get; set; }
         public decimal? MembershipAmount { get; set; }
-        public int? MembershipDiscount { get; set; }
+        public decimal? MembershipDiscount { get; set; }
         public decimal? OverweightCount { get; set; }
         public decimal? OverweightPrice { get; set; }
         public string SetFreightTime { get; set; }

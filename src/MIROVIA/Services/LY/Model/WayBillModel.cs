@@ -15,7 +15,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ActualPayment
         /// </summary>
-        public string ActualPayment { get; set; }
+        public decimal? ActualPayment { get; set; }
         /// <summary>
         /// 地址
         /// </summary>
@@ -75,7 +75,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 公司ID
         /// </summary>
-        public string CompanyId { get; set; }
+        public long? CompanyId { get; set; }
         /// <summary>
         /// CompanyName
         /// </summary>
@@ -195,7 +195,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// Girth
         /// </summary>
-        public string Girth { get; set; }
+        public decimal? Girth { get; set; }
         /// <summary>
         /// GoodsEnName
         /// </summary>
@@ -207,7 +207,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// GoodsNatureId
         /// </summary>
-        public string GoodsNatureId { get; set; }
+        public long? GoodsNatureId { get; set; }
         /// <summary>
         /// GroupId
         /// </summary>
@@ -219,7 +219,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// IdList
         /// </summary>
-        public List<long> IdList { get; set; }
+        public List<long?> IdList { get; set; }
         /// <summary>
         /// ids
         /// </summary>
@@ -259,7 +259,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// IsTax
         /// </summary>
-        public decimal? IsTax { get; set; }
+        public string IsTax { get; set; }
         /// <summary>
         /// 唛头
         /// </summary>
