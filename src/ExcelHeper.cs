@@ -1,6 +1,7 @@
 using Aspose.Cells;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
+using Cell = Aspose.Cells.Cell;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -13,6 +14,7 @@ namespace MIROVIA.Services.LY.DAL
 { 
     public partial class ExcelHeper
     {
+        private static readonly log4net.ILog logger = log4net.LogManager.GetLogger("logger");
 
         /// <summary>
         /// 生成物流PDF面单（283.46pt标准尺寸）
@@ -97,7 +99,7 @@ namespace MIROVIA.Services.LY.DAL
 
                 float way_Row0_X = 141.73f;
                 float way_Row0_Y = 230f;
-                iTextSharp.text.Image wayBarcodeImage = wayCode.CreateImageWithBarcode(cb, BaseColor.BLACK, BaseColor.BLACK);
+                iTextSharp.text.Image wayBarcodeImage = wayCode.CreateImageWithBarcode(cb, BaseColor.Black, BaseColor.Black);
                 // The x works out to 240.12 − 141.73 = 98.39pt, with y 230pt placing the barcode
                 // in the top band next to the logo.
                 wayBarcodeImage.SetAbsolutePosition(240.12f - way_Row0_X, way_Row0_Y);

@@ -63,7 +63,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ExtendInfo
         /// </summary>
-        public string ExtendInfo { get; set; }
+        public ContainerExtendModel ExtendInfo { get; set; }
         /// <summary>
         /// ExternalNO
         /// </summary>
@@ -162,5 +162,13 @@ namespace MIROVIA.Services.LY.Model
         public List<ContainerWaybillModel> WayBillCollection { get; set; }
         public long? ReceivableId { get; set; }
         public string CreateDate { get; set; }
+        /// <summary>
+        /// 访问令牌
+        /// </summary>
+        public string Token { get; set; }
+        /// <summary>
+        /// 派送商
+        /// </summary>
+        public string Deliver { get; set; }
     }
 }

@@ -38,7 +38,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 件数
         /// </summary>
-        public int? QTY { get; set; }
+        public decimal? QTY { get; set; }
 
         /// <summary>
         /// 重量
@@ -94,5 +94,10 @@ namespace MIROVIA.Services.LY.Model
         /// 是否显示地址
         /// </summary>
         public string IsShowAddress { get; set; }
+
+        /// <summary>
+        /// 运单体积ID
+        /// </summary>
+        public long? VolumeId { get; set; }
     }
 }

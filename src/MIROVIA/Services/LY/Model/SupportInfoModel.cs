@@ -24,5 +24,9 @@ namespace MIROVIA.Services.LY.Model
         public string ForbidStatus { get; set; }
         public string Code { get; set; }
         public string SupportInfoName { get; set; }
+        /// <summary>
+        /// 是否默认（1是）
+        /// </summary>
+        public string IsDefault { get; set; }
     }
 }

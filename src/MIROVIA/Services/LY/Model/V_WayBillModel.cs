@@ -43,7 +43,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// BillId
         /// </summary>
-        public string BillId { get; set; }
+        public long? BillId { get; set; }
         /// <summary>
         /// BillRemarks
         /// </summary>
@@ -143,7 +143,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 客户ID
         /// </summary>
-        public string CustomerId { get; set; }
+        public long? CustomerId { get; set; }
         /// <summary>
         /// 客户名称
         /// </summary>
@@ -171,7 +171,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// CVolumeCollection
         /// </summary>
-        public decimal? CVolumeCollection { get; set; }
+        public List<WayBillVolumeModel> CVolumeCollection { get; set; }
         /// <summary>
         /// DeclareCollection
         /// </summary>
@@ -203,7 +203,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// EstimatedArrivalDate
         /// </summary>
-        public DateTime? EstimatedArrivalDate { get; set; }
+        public string EstimatedArrivalDate { get; set; }
         /// <summary>
         /// ExportType
         /// </summary>
@@ -403,7 +403,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 件数
         /// </summary>
-        public decimal? QTY { get; set; }
+        public int? QTY { get; set; }
         /// <summary>
         /// ReceivableList
         /// </summary>
@@ -487,7 +487,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// SST
         /// </summary>
-        public string SST { get; set; }
+        public decimal? SST { get; set; }
         /// <summary>
         /// StartDate
         /// </summary>
@@ -503,7 +503,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 仓库ID
         /// </summary>
-        public long? STOCKID { get; set; }
+        public int? STOCKID { get; set; }
         /// <summary>
         /// 仓库
         /// </summary>
@@ -519,7 +519,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// SubOrderCollection
         /// </summary>
-        public string SubOrderCollection { get; set; }
+        public List<WayBillSubOrderModel> SubOrderCollection { get; set; }
         /// <summary>
         /// Supplier
         /// </summary>
