@@ -100,5 +100,6 @@ namespace MIROVIA.Services.LY.Model
         /// WovenBags
         /// </summary>
         public string WovenBags { get; set; }
+        public long? Id { get; set; }
     }
 }
