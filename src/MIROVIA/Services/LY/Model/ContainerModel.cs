@@ -160,6 +160,8 @@ namespace MIROVIA.Services.LY.Model
         /// WayBillCollection
         /// </summary>
         public List<ContainerWaybillModel> WayBillCollection { get; set; }
+        public long? ReceivableId { get; set; }
+        public string CreateDate { get; set; }
         /// <summary>
         /// 访问令牌
         /// </summary>

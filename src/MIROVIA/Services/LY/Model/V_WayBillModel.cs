@@ -75,7 +75,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ChargeVolume
         /// </summary>
-        public decimal? ChargeVolume { get; set; }
+        public string ChargeVolume { get; set; }
         /// <summary>
         /// 城市
         /// </summary>
@@ -159,7 +159,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// CustomerVolume
         /// </summary>
-        public decimal? CustomerVolume { get; set; }
+        public string CustomerVolume { get; set; }
         /// <summary>
         /// CustomsClearanceFee
         /// </summary>
