@@ -135,7 +135,7 @@ namespace MIROVIA.Services.LY.DAL
             {
                 return conn.Query<V_WarehouseCapacityModel>(@"select a.FID as Id,a.FAREA as Name,a.FMARK as Mark
                                                               from T_SAL_MARKAREA a inner join T_BD_CUSTOMER c on a.FMARK=c.FNUMBER
-                                                              where c.FID=@CustomerId order by a.FID", new { CustomerId = customerId.ToLong() }).ToList();
+                                                              where convert(varchar(50),c.FID)=@CustomerId or c.FNUMBER=@CustomerId order by a.FID", new { CustomerId = customerId ?? "" }).ToList();
             }
         }
     }

@@ -159,7 +159,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// CustomerVolume
         /// </summary>
-        public decimal? CustomerVolume { get; set; }
+        public string CustomerVolume { get; set; }
         /// <summary>
         /// CustomsClearanceFee
         /// </summary>
