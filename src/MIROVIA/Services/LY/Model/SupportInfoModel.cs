@@ -22,6 +22,8 @@ namespace MIROVIA.Services.LY.Model
         /// 禁用状态
         /// </summary>
         public string ForbidStatus { get; set; }
+        public string Code { get; set; }
+        public string SupportInfoName { get; set; }
         /// <summary>
         /// 是否默认（1是）
         /// </summary>
