@@ -11,6 +11,10 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// WayBillNumbers
         /// </summary>
-        public string WayBillNumbers { get; set; }
+        public List<string> WayBillNumbers { get; set; }
+        /// <summary>
+        /// ExpressNO
+        /// </summary>
+        public List<string> ExpressNO { get; set; }
     }
 }
