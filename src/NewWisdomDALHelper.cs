@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using MIROVIA.Services.LY.Model.NewWisdomModel;
 using MIROVIA.Services.LY.DAL;
 using MIROVIA.Services.LY.Model;
 using Newtonsoft.Json;

@@ -11,7 +11,6 @@ using System.Security.Cryptography;
 
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.TdbomsModel;
 using System.Data;
 
  

@@ -8,7 +8,6 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Text;
-using MIROVIA.Services.LY.DAL.Remt;
 using MIROVIA.Services.LY.DAL.ToolDAL;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;

@@ -14,10 +14,8 @@ using System.Web;
 using System.Web.Security;
 using MIROVIA.Services.LY.DAL;
 using MIROVIA.Services.LY.DAL.ToolClass;
-using MIROVIA.Services.LY.DAL.Utility;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.Commom;
 
 namespace MIROVIA.Services.LY.DAL.SF
 {

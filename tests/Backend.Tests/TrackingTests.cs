@@ -57,6 +57,7 @@ namespace Backend.Tests
                 var objJson = "[{\"orderNo\":\"T1\",\"status\":\"1\",\"trackResponses\":[{\"Date\":\"2026-01-02T15:04:05\",\"Position\":\"Shenzhen\",\"Content\":\"已揽收\"}]}]";
                 var entity = new JObject { ["Obj_Json"] = objJson }.ToString();
                 var reply = Encoding.UTF8.GetBytes(new JObject { ["IsSucceed"] = true, ["Entity"] = entity }.ToString());
+                ctx.Response.ContentLength64 = reply.Length;
                 ctx.Response.OutputStream.Write(reply, 0, reply.Length);
                 ctx.Response.Close();
             });

@@ -30,6 +30,7 @@ using Universal_cashier_demo.Utils;
 
 using Universal_cashier_demo.Utils.EncryptUtils;
 
+
 using Universal_cashier_demo.vo.request;
 
 using MIROVIA.Services.LY.Library;

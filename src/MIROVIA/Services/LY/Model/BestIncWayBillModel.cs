@@ -1,0 +1,28 @@
+using System;
+using System.Collections.Generic;
+
+namespace MIROVIA.Services.LY.Model
+{
+    public class BestIncWayBillModel : BaseModel
+    {
+        public string Address { get; set; }
+        public string Area { get; set; }
+        public string City { get; set; }
+        public long? CompanyId { get; set; }
+        public string Consignees { get; set; }
+        public string GoodsName { get; set; }
+        public long? Id { get; set; }
+        public long? ModifierId { get; set; }
+        public string Number { get; set; }
+        public string PortNumber { get; set; }
+        public string Postcode { get; set; }
+        public decimal? QTY { get; set; }
+        public string Remarks { get; set; }
+        public long? SalerId { get; set; }
+        public string State { get; set; }
+        public string Status { get; set; }
+        public string Tel { get; set; }
+        public string TrackNo { get; set; }
+        public List<WayBillVolumeModel> VolumeCollection { get; set; }
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+using System.Collections.Generic;
+
+namespace MIROVIA.Services.LY.Model
+{
+    public class FBWayBillData
+    {
+        public string acceptCounty { get; set; }
+        public string acceptCountyCode { get; set; }
+        public string acceptMan { get; set; }
+        public string acceptManAddress { get; set; }
+        public string acceptManPhone { get; set; }
+        public string acceptZipCode { get; set; }
+        public string billCode { get; set; }
+        public decimal? billWeight { get; set; }
+        public string cargoType { get; set; }
+        public string channelCode { get; set; }
+        public string channelName { get; set; }
+        public List<GoodsItem> goods { get; set; }
+        public string orderId { get; set; }
+        public int? pieceNumber { get; set; }
+    }
+}

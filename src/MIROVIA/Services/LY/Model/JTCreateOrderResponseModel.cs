@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace MIROVIA.Services.LY.Model
+{
+    public class JTCreateOrderResponseModel
+    {
+        public string details { get; set; }
+        public string success { get; set; }
+    }
+}

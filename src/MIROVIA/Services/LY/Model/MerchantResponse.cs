@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace MIROVIA.Services.LY.Model
+{
+    public class MerchantResponse
+    {
+        public string outTradeNo { get; set; }
+        public string pno { get; set; }
+    }
+}

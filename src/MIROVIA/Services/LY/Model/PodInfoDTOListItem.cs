@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace MIROVIA.Services.LY.Model
+{
+    public class PodInfoDTOListItem
+    {
+        public string remark { get; set; }
+        public string scanStation { get; set; }
+        public DateTime? scanTime { get; set; }
+    }
+}

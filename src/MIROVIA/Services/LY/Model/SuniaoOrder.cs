@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace MIROVIA.Services.LY.Model
+{
+    public class SuniaoOrder
+    {
+        public string orderDesc { get; set; }
+        public string successFlag { get; set; }
+        public string uniqueCodeReq { get; set; }
+        public string wayBillNo { get; set; }
+    }
+}

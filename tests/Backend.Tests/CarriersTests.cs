@@ -1,0 +1,78 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using MIROVIA.Services.LY.DAL;
+using MIROVIA.Services.LY.Model;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Backend.Tests
+{
+    /// <summary>
+    /// Carrier integrations: each call goes to a listener on this machine that answers with a
+    /// response written by hand in the carrier's format.
+    /// </summary>
+    public class CarriersTests
+    {
+        /// <summary>Serves one request with the given body; returns the base address and the request seen.</summary>
+        private static (string url, Task<(string pathAndQuery, string body)> request) Serve(string response)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            listener.Start();
+            var seen = Task.Run(() =>
+            {
+                try
+                {
+                    var ctx = listener.GetContext();
+                    var body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
+                    var bytes = Encoding.UTF8.GetBytes(response);
+                    ctx.Response.ContentLength64 = bytes.Length;
+                    ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    ctx.Response.Close();
+                    return (ctx.Request.Url.PathAndQuery, body);
+                }
+                finally
+                {
+                    listener.Stop();
+                }
+            });
+            return ($"http://127.0.0.1:{port}", seen);
+        }
+
+        [Fact]
+        public void HuaLeiTrackIsReadFromItsTrackDetails()
+        {
+            var (url, request) = Serve("[{\"ack\":\"true\",\"data\":[{\"trackDetails\":[{\"track_content\":\"派送中\",\"track_location\":\"Bangkok\",\"track_date\":\"2026-01-02 10:00:00\"}]}]}]");
+            var tracks = YellowDuckDALHelper.HuaLeiGetTrack(url, "HL1");
+            Assert.Equal("/selectTrack.htm?documentCode=HL1", request.Result.pathAndQuery);
+            var track = Assert.Single(tracks);
+            Assert.Equal("派送中 ", track.TrackName);
+            Assert.Equal("Bangkok", track.Location);
+            Assert.Equal("2026-01-02 10:00:00", track.CreateDate);
+        }
+
+        [Fact]
+        public void YuTengTrackUsesTheDockingCredentials()
+        {
+            var (url, request) = Serve("{\"code\":1,\"data\":{\"details\":[{\"guiji\":\"Delivered\",\"zztm\":\"2026-01-03 08:00:00\"}]}}");
+            var docking = new DockingConfigurationModel { QueryTrackUrl = url + "/", OtherKey = "F1", AppKey = "S1", AppSecret = "P1", AppToken = "K1" };
+            var tracks = YuTengDALHelper.QueryYuTengTrack("YT1", docking);
+            Assert.Equal("/api/v1/common/tracking", request.Result.pathAndQuery);
+            var sent = JObject.Parse(request.Result.body);
+            Assert.Equal("F1", (string)sent["factno"]);
+            Assert.Equal("K1", (string)sent["appkey"]);
+            Assert.Equal("YT1", (string)sent["mailno_list"][0]);
+            var track = Assert.Single(tracks);
+            Assert.Equal("Delivered ", track.TrackName);
+            Assert.Equal("2026-01-03 08:00:00", track.CreateDate);
+        }
+    }
+}
