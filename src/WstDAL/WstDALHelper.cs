@@ -295,7 +295,7 @@ namespace MIROVIA.Services.LY.DAL.WstDAL
                 try
                 {
                     string requestJson = JsonConvert.SerializeObject(request);
-                    string url = ConfigHelper.GetConfigValue(WstConstKey.WstSeaStockInApiUrl);
+                    string url = ConfigHelper.GetConfigValue(WstConstKey.WstStockInApiUrl);
                     var wstResult = WstHttpRequest<object>(requestJson, url, token);
                     if (!wstResult.Success)
                     {

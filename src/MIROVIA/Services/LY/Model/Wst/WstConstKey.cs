@@ -7,6 +7,7 @@ namespace MIROVIA.Services.LY.Model.Wst
     {
         public const string WstGetTokenApiUrl = "WstGetTokenApiUrl";
         public const string WstSeaStockInApiUrl = "WstSeaStockInApiUrl";
+        public const string WstStockInApiUrl = "WstStockInApiUrl";
         public const string WstCreatCustomerApiUrl = "WstCreatCustomerApiUrl";
         public const string WstUser = "WstUser";
         public const string WstPwd = "WstPwd";
