@@ -71,7 +71,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// UTCDate
         /// </summary>
-        public DateTime? UTCDate { get; set; }
+        public string UTCDate { get; set; }
         /// <summary>
         /// 运单ID
         /// </summary>

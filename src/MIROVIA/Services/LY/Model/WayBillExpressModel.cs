@@ -16,6 +16,8 @@ namespace MIROVIA.Services.LY.Model
         public long? GroupId { get; set; }
         public string PostStationNumber { get; set; }
         public string ShelfNO { get; set; }
+        public string GoodsName { get; set; }
+        public decimal? QTY { get; set; }
         public List<ExpressPhotoModel> expressPhotoModels { get; set; }
     }
 }

@@ -75,7 +75,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 公司ID
         /// </summary>
-        public string CompanyId { get; set; }
+        public long? CompanyId { get; set; }
         /// <summary>
         /// CompanyName
         /// </summary>
