@@ -1,0 +1,10 @@
+namespace MIROVIA.Services.LY.Model
+{
+    /// <summary>
+    /// 导入文件
+    /// </summary>
+    public class ImportDataModel
+    {
+        public string FilePath { get; set; }
+    }
+}
