@@ -79,7 +79,6 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 件数
         /// </summary>
-        public decimal? QTY { get; set; }
         public int? QTY { get; set; }
         /// <summary>
         /// 备注
