@@ -103,7 +103,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 创建日期
         /// </summary>
-        public DateTime? CreateDate { get; set; }
+        public string CreateDate { get; set; }
         /// <summary>
         /// 创建人ID
         /// </summary>
@@ -163,7 +163,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ExpressCollection
         /// </summary>
-        public List<string> ExpressCollection { get; set; }
+        public List<WayBillExpressModel> ExpressCollection { get; set; }
         /// <summary>
         /// EXTRALONGFEE
         /// </summary>
