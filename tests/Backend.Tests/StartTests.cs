@@ -1,14 +1,101 @@
+using System;
+using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
 using MIROVIA.Services.LY.DAL;
+using MIROVIA.Services.LY.DAL.Job;
+using MIROVIA.Services.LY.DAL.WstDAL;
+using MIROVIA.Services.LY.Model.Wst;
+using Quartz;
+using Quartz.Impl;
+using Quartz.Impl.Matchers;
 using Xunit;
 
 namespace Backend.Tests
 {
     /// <summary>
-    /// The start part: the scheduler's push jobs up to the database (none listens here).
+    /// The start part: which jobs each config schedules, the RPA queue's checks, and the push jobs
+    /// up to the database (none listens here).
     /// </summary>
+    [Collection("scheduler")]
     public class StartTests
     {
+        private const string Server = "Data Source=127.0.0.1,1433;User ID=sa;Password=;Connect Timeout=2;Initial Catalog=";
+
+        /// <summary>ConnectString is read once into these static fields; the test sets them as the config would.</summary>
+        private static void UseConnectString(string value)
+        {
+            foreach (Type type in new[] { typeof(ScheduleManage), typeof(WxPushRpaHelper) })
+                type.GetField("ConnectString", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
+        }
+
+        [Theory]
+        [InlineData("Backend", "17track注册自动追踪,RPA租约回收")]
+        [InlineData("RENTALOR", "17track注册自动追踪,RPA每日轨迹拉取任务,RPA租约回收")]
+        [InlineData("DORVOVIA", "17track注册自动追踪,EvmedorYCJob扬城推送,EvmedorYCJob扬城新推送")]
+        [InlineData("PELVOLIN", "17track注册自动追踪,东马Gmail推送,东马推送用户,东马推送运单")]
+        [InlineData("ELROTIA", "17track注册自动追踪,Evmedor作业推送")]
+        [InlineData("ZQZN", "17track注册自动追踪,悟空作业推送")]
+        [InlineData("SELTAREL", "17track注册自动追踪,易境通推送")]
+        public void StartersScheduleWhatTheConfigSelects(string catalog, string expected)
+        {
+            string before = WxPushRpaHelper.IsEnabled();
+            UseConnectString(Server + catalog);
+            try
+            {
+                ScheduleManage.Show();
+                ScheduleManage.WxPushRpaReaper();
+                ScheduleManage.TrackPullTask();
+                ScheduleManage.WuKongWork();
+                ScheduleManage.YiJingTongWork();
+                ScheduleManage.EvmedorWork();
+                ScheduleManage.EvmedorWork_YC();
+                ScheduleManage.EvmedorWork_YC_New();
+                ScheduleManage.PelvoLinPush_Customer();
+                ScheduleManage.PelvoLinPush_Waybill();
+                ScheduleManage.PelvoLinSendEmail();
+                IScheduler scheduler = StdSchedulerFactory.GetDefaultScheduler().Result;
+                string jobs = "";
+                for (int i = 0; i < 50 && jobs != expected; i++, Thread.Sleep(100))
+                    jobs = string.Join(",", scheduler.GetJobKeys(GroupMatcher<JobKey>.AnyGroup()).Result.Select(k => k.Name).OrderBy(n => n, StringComparer.Ordinal));
+                Assert.Equal(expected, jobs);
+                Assert.True(scheduler.IsStarted);
+            }
+            finally
+            {
+                ScheduleManage.ShutdownAll();
+                UseConnectString(Server + "Backend");
+            }
+            Assert.True(StdSchedulerFactory.GetDefaultScheduler().Result.GetJobKeys(GroupMatcher<JobKey>.AnyGroup()).Result.Count == 0);
+        }
+
+        [Fact]
+        public void RpaQueueChecksItsInputBeforeTheDatabase()
+        {
+            Assert.Equal("Backend", WxPushRpaHelper.IsEnabled());
+            Assert.Equal(-1, WxPushRpaHelper.CreateTask("", "W1", RpaBusinessTaskType.WaybillImport, 1));
+            Assert.Equal(-1, WxPushRpaHelper.CreateTask("{}", "W1", RpaBusinessTaskType.WaybillImport, null));
+            Assert.Throws<ArgumentException>(() => WxPushRpaHelper.GetTrackPullWaybills(new[] { " " }));
+            var result = WxPushRpaHelper.ImportWaybillTracksBatch(new[]
+            {
+                new TrackPullImportItem { clientKey = 1, waybillId = 0, supplierCode = "SF" },
+                new TrackPullImportItem { clientKey = 2, waybillId = 5, supplierCode = "" },
+            });
+            Assert.Equal(new[] { "运单ID必须大于0！", "供应商代码不能为空且不能超过50个字符！" }, result.items.Select(r => r.error));
+            Assert.All(result.items, r => Assert.False(r.accepted));
+            Assert.Throws<ArgumentException>(() => WxPushRpaHelper.ImportWaybillTracksBatch(new TrackPullImportItem[0]));
+        }
+
+        [Fact]
+        public void RpaQueueLeaseWorkGoesToTheDatabase()
+        {
+            Assert.Throws<SqlException>(() => WxPushRpaHelper.ReapExpiredTasks());
+            Assert.Throws<SqlException>(() => WxPushRpaHelper.ClaimTaskBatch(RpaTaskType.WX_SEND, 500));
+            Assert.Throws<SqlException>(() => WxPushRpaHelper.CreateDailyTrackPullTask(DateTime.Today));
+        }
+
         [Fact]
         public void WuKongQueueWriteReportsZeroWhenTheDatabaseIsDown()
         {
@@ -19,8 +106,30 @@ namespace Backend.Tests
         [Fact]
         public void PushJobsReadTheirQueueFromTheDatabase()
         {
+            Assert.Throws<SqlException>(() => SeventeenTrackDALHelper.QueryToBeTrackWaybill());
             Assert.Throws<SqlException>(() => WuKongDALHelper.WuKongPush());
             Assert.Throws<SqlException>(() => DiPaiOrderDALHelper.PushDiPaiOrderTrackToYiJingTong());
+            Assert.Throws<SqlException>(() => EvmedorDALHelper.EvmedorPush());
+            Assert.Throws<SqlException>(() => EvmedorDALHelper.EvmedorPush_YC_New());
+            Assert.Throws<SqlException>(() => WstDALHelper.PushCustomerToWst(new WstCustomerPushModel(), "Asax"));
+            Assert.Throws<SqlException>(() => WstDALHelper.PushWayBillToWst(new WstWayBillPushModel(), "Asax"));
+        }
+
+        [Theory]
+        [InlineData(typeof(GrabExchangeRate))]
+        [InlineData(typeof(WxPushRpaReaperJob))]
+        [InlineData(typeof(TrackPullTaskJob))]
+        [InlineData(typeof(WuKongJob))]
+        [InlineData(typeof(YiJingTongJob))]
+        [InlineData(typeof(EvmedorJob))]
+        [InlineData(typeof(EvmedorYCJob))]
+        [InlineData(typeof(PelvoLinPushJob))]
+        [InlineData(typeof(PelvoLinPushJob_Waybill))]
+        [InlineData(typeof(PelvoLinSendEmailJob))]
+        public void JobsLogFailuresAndKeepTheirTrigger(Type jobType)
+        {
+            // a run that fails at the database ends normally, so the scheduler keeps the trigger
+            ((IJob)Activator.CreateInstance(jobType)).Execute(null).Wait();
         }
     }
 }
