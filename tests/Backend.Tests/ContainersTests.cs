@@ -86,5 +86,29 @@ namespace Backend.Tests
         {
             Assert.Throws<SqlException>(() => ContainerDALHelper.QueryWaitShipWayBill(new V_WayBillModel { page = 1, limit = 10, BatchMarks = "M1\nM2" }, Session));
         }
+
+        [Fact]
+        public void Send_list_exports_check_the_container_then_query()
+        {
+            Assert.Equal("柜号不允许为空，请选择柜子信息！", Assert.Throws<Exception>(() => ContainerDALHelper.ExportSendListToMarks_ZY(Session, new ContainerModel { Id = 0 })).Message);
+            Assert.Equal("查询内部柜号不能为空！", Assert.Throws<Exception>(() => ContainerDALHelper.ExportSendListToMarks_ZY(Session, new ContainerModel { Id = 7 })).Message);
+            Assert.Throws<SqlException>(() => ContainerDALHelper.ExportSendListToMarks_GALDEVEL(Session, new ContainerModel { Id = 7, InsideNO = "C1" }));
+        }
+
+        [Fact]
+        public void Customs_declaration_list_needs_a_container()
+        {
+            Assert.Equal("请至少选择一个柜子！", Assert.Throws<Exception>(() => ContainerDALHelper.PrintCustomsDeclarationList(Session, new InsideNOCollectionModel { InsideNOCollection = new List<string>() })).Message);
+            Assert.Throws<SqlException>(() => ContainerDALHelper.PrintCustomsDeclarationList_JAJA(Session, new InsideNOCollectionModel { InsideNOCollection = new List<string> { "C1" } }));
+        }
+
+        [Fact]
+        public void Delivery_info_and_container_tracks_check_their_input()
+        {
+            Assert.Equal("运单信息不能为空！", Assert.Throws<Exception>(() => ContainerDALHelper.ModifyDeliverInfo(new DeliverContainerModel { Id = 7 }, Session)).Message);
+            var deliver = new DeliverContainerModel { Id = 7, WayBillCollection = new List<ContainerWaybillModel> { new ContainerWaybillModel { Id = 1, Number = "W1", DeliverVolume = 1.5m } } };
+            Assert.Throws<SqlException>(() => ContainerDALHelper.ModifyDeliverInfo(deliver, Session));
+            Assert.Equal("传入的参数不对，柜号不可为空! ", Assert.Throws<Exception>(() => ContainerDALHelper.BatchAddContainerTrackByInsideNO(Session, new InsideNOCollectionModel())).Message);
+        }
     }
 }
