@@ -573,7 +573,7 @@ namespace MIROVIA.Services.LY.DAL
                             con.Query<V_WayBillModel>(wxContainerInfo, new { ContainerId }).ToList();
 
                         //发送RPA任务集合
-                        var rpaList = wxContainerInfoList.Where(item => !String.IsNullOrWhiteSpace(item.WxGroupName) && item.CustomerId != null).ToList();
+                        var rpaList = wxContainerInfoList.Where(item => !String.IsNullOrWhiteSpace(item.WxGroupName) && !String.IsNullOrWhiteSpace(item.CustomerId)).ToList();
                             // Only waybills with both a chat group name and a customer are sent.
                             // One task is created per customer, with all of that customer's
                             // waybill numbers joined by commas.

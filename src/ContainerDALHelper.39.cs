@@ -7,7 +7,6 @@ using Dapper;
 using MIROVIA.Services.LY.DAL.ToolClass;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.BD;
 using Newtonsoft.Json;
 
 namespace MIROVIA.Services.LY.DAL
@@ -424,7 +423,7 @@ left join (select sum(FQTY* FChargeableValue) ChargeableValue,FUNITPRICE UnitPri
                 if (cusModel != null)
                 {
                     //查客户对应的公司前缀
-                    V_CompanyExtendModel cExModel = BaseDataDALHelper.QueryCompanyExtend(new Model.BD.V_CompanyExtendModel() { CompanyId = StringHelper.ToLong(cusModel.Company) });
+                    V_CompanyExtendModel cExModel = BaseDataDALHelper.QueryCompanyExtend(new V_CompanyExtendModel() { CompanyId = StringHelper.ToLong(cusModel.Company) });
                     if (cExModel != null)
                     {
                         ivPrefix = cExModel.IVPrefix;

@@ -469,10 +469,10 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     // This row is created but never added to the table.
                     DataRow dr = dt.NewRow();
-                    if (signfor.ImageUri != null)
+                    if (signfor.Imageuri != null)
                     {
-                        string fileUrl = signfor.ImageUri;
-                        string fileName = signfor.ImageUri.Split('/')[signfor.ImageUri.Split('/').Length - 1].ToString();
+                        string fileUrl = signfor.Imageuri;
+                        string fileName = signfor.Imageuri.Split('/')[signfor.Imageuri.Split('/').Length - 1].ToString();
                         int hindex = ws.Hyperlinks.Add(SignFor_row, SignFor_col, 1, 1, fileUrl);
                         Hyperlink hyperlink = ws.Hyperlinks[hindex];
                         hyperlink.ScreenTip = string.Format("提示：这是第{0}行，第24列", SignFor_row);

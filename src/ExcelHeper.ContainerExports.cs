@@ -94,7 +94,7 @@ namespace MIROVIA.Services.LY.DAL
         public static string PrintPackingList_LX(UserSession userSession, string TemplatePath, string ExportPath, List<SendWaybillModel> wayBills)
             => WriteTables(TemplatePath, ExportPath, Table(wayBills));
 
-        public static string PrintPackingList(UserSession userSession, string TemplatePath, string ExportPath, List<SendWaybillModel> wayBills)
+        public static string PrintPackingList(UserSession userSession, string TemplatePath, string ExportPath, List<WayBillVolumeModel> wayBills)
             => WriteTables(TemplatePath, ExportPath, Table(wayBills));
     }
 }

@@ -110,5 +110,12 @@ namespace Backend.Tests
             Assert.Throws<SqlException>(() => ContainerDALHelper.ModifyDeliverInfo(deliver, Session));
             Assert.Equal("传入的参数不对，柜号不可为空! ", Assert.Throws<Exception>(() => ContainerDALHelper.BatchAddContainerTrackByInsideNO(Session, new InsideNOCollectionModel())).Message);
         }
+
+        [Fact]
+        public void Stock_and_cabinet_lists_need_a_selection()
+        {
+            Assert.Equal("请至少选择一个柜子！", Assert.Throws<Exception>(() => ContainerDALHelper.PrintCabinetList_DY(Session, new InsideNOCollectionModel { InsideNOCollection = new List<string>() })).Message);
+            Assert.Throws<SqlException>(() => ContainerDALHelper.PrintCabinetList_DY(Session, new InsideNOCollectionModel { InsideNOCollection = new List<string> { "C1" } }));
+        }
     }
 }

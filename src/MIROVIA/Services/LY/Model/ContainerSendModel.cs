@@ -41,7 +41,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// PhotoCollection
         /// </summary>
-        public List<CabinetPhotoModel> PhotoCollection { get; set; }
+        public List<SignForModel> PhotoCollection { get; set; }
 
         /// <summary>
         /// 备注

@@ -429,6 +429,16 @@ namespace MIROVIA.Services.LY.Model
         /// Not selected by QueryCustomerNumber, so that query leaves it null.
         /// </summary>
         public string ServerCode { get; set; }
+
+        /// <summary>
+        /// 是否生成DO号（1是）
+        /// </summary>
+        public int? IsHandleDO { get; set; }
+
+        /// <summary>
+        /// 是否生成发票号（1是）
+        /// </summary>
+        public int? IsHandleInvoice { get; set; }
     }
 
     /// <summary>

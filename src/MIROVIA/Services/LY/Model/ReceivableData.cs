@@ -55,5 +55,15 @@ namespace MIROVIA.Services.LY.Model
         /// 运单ID
         /// </summary>
         public long? WayBillId { get; set; }
+
+        /// <summary>
+        /// 柜子ID
+        /// </summary>
+        public long? ContainerId { get; set; }
+
+        /// <summary>
+        /// 运单体积ID
+        /// </summary>
+        public string VolumeId { get; set; }
     }
 }

@@ -47,5 +47,15 @@ namespace MIROVIA.Services.LY.Model
         /// 单价
         /// </summary>
         public decimal? UnitPrice { get; set; }
+
+        /// <summary>
+        /// 客户币别ID
+        /// </summary>
+        public long? CustomerCurrencyId { get; set; }
+
+        /// <summary>
+        /// 客户币别
+        /// </summary>
+        public string CustomerCurrencyName { get; set; }
     }
 }

@@ -135,5 +135,20 @@ namespace MIROVIA.Services.LY.Model
         /// Unit
         /// </summary>
         public string Unit { get; set; }
+
+        /// <summary>
+        /// 运单号
+        /// </summary>
+        public string Number { get; set; }
+
+        /// <summary>
+        /// 重量
+        /// </summary>
+        public decimal? Weight { get; set; }
+
+        /// <summary>
+        /// 重量单价
+        /// </summary>
+        public decimal? WeightPrice { get; set; }
     }
 }

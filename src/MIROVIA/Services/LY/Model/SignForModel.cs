@@ -9,5 +9,10 @@ namespace MIROVIA.Services.LY.Model
         public string Imageuri { get; set; }
         public long? CreaterId { get; set; }
         public long? ModifierId { get; set; }
+
+        /// <summary>
+        /// 附件类型
+        /// </summary>
+        public string Type { get; set; }
     }
 }
