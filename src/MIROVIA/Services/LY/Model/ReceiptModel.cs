@@ -79,7 +79,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// PaidDate
         /// </summary>
-        public DateTime? PaidDate { get; set; }
+        public string PaidDate { get; set; }
         /// <summary>
         /// PayType
         /// </summary>
@@ -119,7 +119,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// WaterList
         /// </summary>
-        public List<string> WaterList { get; set; }
+        public List<WaterListModel> WaterList { get; set; }
         /// <summary>
         /// WaybillNumber
         /// </summary>

@@ -43,7 +43,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// BillId
         /// </summary>
-        public long? BillId { get; set; }
+        public string BillId { get; set; }
         /// <summary>
         /// BillRemarks
         /// </summary>
@@ -75,7 +75,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ChargeVolume
         /// </summary>
-        public decimal? ChargeVolume { get; set; }
+        public string ChargeVolume { get; set; }
         /// <summary>
         /// 城市
         /// </summary>
@@ -143,7 +143,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 客户ID
         /// </summary>
-        public long? CustomerId { get; set; }
+        public string CustomerId { get; set; }
         /// <summary>
         /// 客户名称
         /// </summary>

@@ -103,7 +103,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 创建日期
         /// </summary>
-        public DateTime? CreateDate { get; set; }
+        public string CreateDate { get; set; }
         /// <summary>
         /// 创建人ID
         /// </summary>
@@ -163,7 +163,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ExpressCollection
         /// </summary>
-        public List<string> ExpressCollection { get; set; }
+        public List<WayBillExpressModel> ExpressCollection { get; set; }
         /// <summary>
         /// EXTRALONGFEE
         /// </summary>
@@ -283,7 +283,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 修改日期
         /// </summary>
-        public DateTime? ModifyDate { get; set; }
+        public string ModifyDate { get; set; }
         /// <summary>
         /// 编号
         /// </summary>
@@ -483,7 +483,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// VolumeCollection
         /// </summary>
-        public List<string> VolumeCollection { get; set; }
+        public List<WayBillVolumeModel> VolumeCollection { get; set; }
         /// <summary>
         /// VolumeWeight
         /// </summary>
