@@ -80,7 +80,7 @@ namespace MIROVIA.Services.LY.DAL
                         throw new Exception("柜子的仓库和运单" + list2[index].Number + "不一致，不能预装！");
                     // For one login company, this customer's waybills must be marked complete
                     // ("1") before they can be pre-loaded.
-                    if (userSession.LoginCompany == "集豹" && list2[index].CustomerId == 75006 && list2[index].IsComplete == "0")
+                    if (userSession.LoginCompany == "集豹" && list2[index].CustomerId == "75006" && list2[index].IsComplete == "0")
                         throw new Exception("客户[" + list2[index].CustomerName + "]在柜子的运单[" + list2[index].Number + "]未截单，不能预装！");
                 }
                 // These are the ids the caller sent that the waiting-for-loading query did not

@@ -51,7 +51,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// Qty
         /// </summary>
-        public decimal? Qty { get; set; }
+        public int? Qty { get; set; }
         /// <summary>
         /// 备注
         /// </summary>

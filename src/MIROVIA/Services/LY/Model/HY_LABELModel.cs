@@ -23,7 +23,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// Qty
         /// </summary>
-        public decimal? Qty { get; set; }
+        public int? Qty { get; set; }
         /// <summary>
         /// ShipToAddress
         /// </summary>

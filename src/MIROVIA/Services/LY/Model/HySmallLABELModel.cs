@@ -39,7 +39,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// Qty
         /// </summary>
-        public decimal? Qty { get; set; }
+        public int? Qty { get; set; }
         /// <summary>
         /// SendToAddress
         /// </summary>

@@ -11,7 +11,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// Amount
         /// </summary>
-        public decimal? Amount { get; set; }
+        public string Amount { get; set; }
         /// <summary>
         /// CMHC
         /// </summary>

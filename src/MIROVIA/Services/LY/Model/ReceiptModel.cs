@@ -79,7 +79,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// PaidDate
         /// </summary>
-        public DateTime? PaidDate { get; set; }
+        public string PaidDate { get; set; }
         /// <summary>
         /// PayType
         /// </summary>

@@ -1,3 +1,5 @@
+using System;
+
 namespace MIROVIA.Services.LY.Model
 {
     /// <summary>
@@ -44,7 +46,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 登录时间
         /// </summary>
-        public string LoginDate { get; set; }
+        public DateTime? LoginDate { get; set; }
         /// <summary>
         /// 语言编码，如 en
         /// </summary>

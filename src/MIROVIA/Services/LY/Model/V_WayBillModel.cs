@@ -43,7 +43,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// BillId
         /// </summary>
-        public long? BillId { get; set; }
+        public string BillId { get; set; }
         /// <summary>
         /// BillRemarks
         /// </summary>
@@ -708,5 +708,9 @@ namespace MIROVIA.Services.LY.Model
         /// TotalDeclaredValue
         /// </summary>
         public decimal? TotalDeclaredValue { get; set; }
+        /// <summary>
+        /// 出口日期
+        /// </summary>
+        public string ExportIoDate { get; set; }
     }
 }

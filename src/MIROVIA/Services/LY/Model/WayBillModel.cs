@@ -99,7 +99,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// Coupon
         /// </summary>
-        public string Coupon { get; set; }
+        public decimal? Coupon { get; set; }
         /// <summary>
         /// 创建日期
         /// </summary>
