@@ -62,5 +62,15 @@ namespace Backend.Tests
             Assert.Throws<SqlException>(() => ExpressDALHelper.PutOnShelf(Session, new OnShelfModel { ShelfNO = "A1", ExpressCollection = new List<ExpressModel> { new ExpressModel { ExpressNO = "e1" } } }));
             Assert.Throws<Exception>(() => DeliveryOrderDALHelper.BatchAddWaybillTrackByNumber(Session, new BatchDeliveryOrder()));
         }
+
+        [Fact]
+        public void ForecastRefusesTheSameNumberTwiceAfterNormalising()
+        {
+            var batch = new BatchExpressModel { CustomerId = 1, ExpressCollection = new List<string> { "yt1", " YT1 " } };
+            var ex = Assert.Throws<Exception>(() => ExpressDALHelper.BatchAddExpress(Session, batch));
+            Assert.Contains("YT1", ex.Message);
+            batch.ExpressCollection = new List<string> { "yt1" };
+            Assert.Throws<SqlException>(() => ExpressDALHelper.BatchAddExpress(Session, batch));
+        }
     }
 }
