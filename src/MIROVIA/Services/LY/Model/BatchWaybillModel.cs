@@ -9,5 +9,29 @@ namespace MIROVIA.Services.LY.Model
     {
         public string SortField { get; set; }
         public List<string> WaybillIds { get; set; }
+        /// <summary>
+        /// Copies
+        /// </summary>
+        public int? Copies { get; set; }
+
+        /// <summary>
+        /// HY_LABELList
+        /// </summary>
+        public List<HY_LABELModel2> HY_LABELList { get; set; }
+
+        /// <summary>
+        /// PaperSize
+        /// </summary>
+        public string PaperSize { get; set; }
+
+        /// <summary>
+        /// QTYS
+        /// </summary>
+        public List<int> QTYS { get; set; }
+
+        /// <summary>
+        /// 件数
+        /// </summary>
+        public int? Qty { get; set; }
     }
 }

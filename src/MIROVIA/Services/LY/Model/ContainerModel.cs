@@ -168,5 +168,14 @@ namespace MIROVIA.Services.LY.Model
         /// 派送商
         /// </summary>
         public string Deliver { get; set; }
+        /// <summary>
+        /// LadingNo
+        /// </summary>
+        public string LadingNo { get; set; }
+
+        /// <summary>
+        /// ShipCompanyName
+        /// </summary>
+        public string ShipCompanyName { get; set; }
     }
 }

@@ -159,7 +159,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 装柜日期
         /// </summary>
-        public DateTime? LoadingDate { get; set; }
+        public string LoadingDate { get; set; }
         /// <summary>
         /// 唛头
         /// </summary>

@@ -279,7 +279,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// WaybillID
         /// </summary>
-        public long? WaybillID { get; set; }
+        public string WaybillID { get; set; }
         /// <summary>
         /// 重量
         /// </summary>
@@ -296,5 +296,19 @@ namespace MIROVIA.Services.LY.Model
         /// 入库人ID
         /// </summary>
         public int? StorageID { get; set; }
+        /// <summary>
+        /// 英文品名
+        /// </summary>
+        public string GoodsEnName { get; set; }
+
+        /// <summary>
+        /// PackagType
+        /// </summary>
+        public string PackagType { get; set; }
+
+        /// <summary>
+        /// Size
+        /// </summary>
+        public string Size { get; set; }
     }
 }

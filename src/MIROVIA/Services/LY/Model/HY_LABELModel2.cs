@@ -59,7 +59,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 件数
         /// </summary>
-        public decimal? Qty { get; set; }
+        public int? Qty { get; set; }
         /// <summary>
         /// 预报件数
         /// </summary>

@@ -83,6 +83,6 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 重量
         /// </summary>
-        public decimal? Weight { get; set; }
+        public decimal Weight { get; set; }
     }
 }

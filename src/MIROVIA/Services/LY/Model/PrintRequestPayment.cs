@@ -32,5 +32,24 @@ namespace MIROVIA.Services.LY.Model
         /// pContainerFee
         /// </summary>
         public List<PContainerFee> pContainerFee { get; set; }
+        /// <summary>
+        /// FCREATEDATE
+        /// </summary>
+        public string FCREATEDATE { get; set; }
+
+        /// <summary>
+        /// FREMAKE
+        /// </summary>
+        public string FREMAKE { get; set; }
+
+        /// <summary>
+        /// SERVIECEREMARKS
+        /// </summary>
+        public string SERVIECEREMARKS { get; set; }
+
+        /// <summary>
+        /// STAFFName
+        /// </summary>
+        public string STAFFName { get; set; }
     }
 }

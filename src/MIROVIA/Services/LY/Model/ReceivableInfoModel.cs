@@ -47,5 +47,19 @@ namespace MIROVIA.Services.LY.Model
         /// 单价
         /// </summary>
         public decimal? UnitPrice { get; set; }
+        /// <summary>
+        /// BillRemarks
+        /// </summary>
+        public string BillRemarks { get; set; }
+
+        /// <summary>
+        /// 币种编码
+        /// </summary>
+        public string CurrencyNumber { get; set; }
+
+        /// <summary>
+        /// WriteOffAmount
+        /// </summary>
+        public decimal? WriteOffAmount { get; set; }
     }
 }

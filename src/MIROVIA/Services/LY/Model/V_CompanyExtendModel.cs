@@ -31,5 +31,44 @@ namespace MIROVIA.Services.LY.Model
         /// Logo 图片内容
         /// </summary>
         public byte[] LogoByte { get; set; }
+        /// <summary>
+        /// 地址
+        /// </summary>
+        public string Address { get; set; }
+
+        /// <summary>
+        /// COMPANYWEBSITE
+        /// </summary>
+        public string COMPANYWEBSITE { get; set; }
+
+        /// <summary>
+        /// 公司名称
+        /// </summary>
+        public string CompanyName { get; set; }
+
+        /// <summary>
+        /// CompanyShortName
+        /// </summary>
+        public string CompanyShortName { get; set; }
+
+        /// <summary>
+        /// Email
+        /// </summary>
+        public string Email { get; set; }
+
+        /// <summary>
+        /// Phone
+        /// </summary>
+        public string Phone { get; set; }
+
+        /// <summary>
+        /// RegistNo
+        /// </summary>
+        public string RegistNo { get; set; }
+
+        /// <summary>
+        /// SSTNo
+        /// </summary>
+        public string SSTNo { get; set; }
     }
 }

@@ -22,5 +22,29 @@ namespace MIROVIA.Services.LY.Model
         /// 公众号密钥
         /// </summary>
         public string GzhAppKey { get; set; }
+        /// <summary>
+        /// COMPANYWEBSITE
+        /// </summary>
+        public string COMPANYWEBSITE { get; set; }
+
+        /// <summary>
+        /// 公司名称
+        /// </summary>
+        public string CompanyName { get; set; }
+
+        /// <summary>
+        /// Phone
+        /// </summary>
+        public string Phone { get; set; }
+
+        /// <summary>
+        /// 备注
+        /// </summary>
+        public string Remarks { get; set; }
+
+        /// <summary>
+        /// Street
+        /// </summary>
+        public string Street { get; set; }
     }
 }

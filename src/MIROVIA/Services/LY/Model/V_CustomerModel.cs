@@ -64,5 +64,69 @@ namespace MIROVIA.Services.LY.Model
         /// WxGroupName
         /// </summary>
         public string WxGroupName { get; set; }
+        /// <summary>
+        /// 地址
+        /// </summary>
+        public string Address { get; set; }
+
+        /// <summary>
+        /// 收件人
+        /// </summary>
+        public string Consignees { get; set; }
+
+        /// <summary>
+        /// CorporateName
+        /// </summary>
+        public string CorporateName { get; set; }
+
+        /// <summary>
+        /// CountryName
+        /// </summary>
+        public string CountryName { get; set; }
+
+        /// <summary>
+        /// 币种名称
+        /// </summary>
+        public string CurrencyName { get; set; }
+
+        /// <summary>
+        /// Email
+        /// </summary>
+        public string Email { get; set; }
+
+        /// <summary>
+        /// MgVolUnitPrice
+        /// </summary>
+        public decimal? MgVolUnitPrice { get; set; }
+
+        /// <summary>
+        /// SaleerName
+        /// </summary>
+        public string SaleerName { get; set; }
+
+        /// <summary>
+        /// ShortCompanyName
+        /// </summary>
+        public string ShortCompanyName { get; set; }
+
+        /// <summary>
+        /// 电话
+        /// </summary>
+        public string Tel { get; set; }
+
+        /// <summary>
+        /// TotalVolPrice
+        /// </summary>
+        public decimal? TotalVolPrice { get; set; }
+
+        /// <summary>
+        /// VolUnitPrice
+        /// </summary>
+        public decimal? VolUnitPrice { get; set; }
+
+        /// <summary>
+        /// WeightPrice
+        /// </summary>
+        public decimal? WeightPrice { get; set; }
     }
 }

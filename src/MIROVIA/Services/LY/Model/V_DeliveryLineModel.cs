@@ -24,5 +24,34 @@ namespace MIROVIA.Services.LY.Model
         public decimal? UnitPrice { get; set; }
         public long? VehicleId { get; set; }
         public List<V_DeliveryOrderModel> deliveryOrders { get; set; }
+        /// <summary>
+        /// 区域
+        /// </summary>
+        public string Area { get; set; }
+
+        /// <summary>
+        /// DeliveryDateInfo
+        /// </summary>
+        public string DeliveryDateInfo { get; set; }
+
+        /// <summary>
+        /// DriverIC
+        /// </summary>
+        public string DriverIC { get; set; }
+
+        /// <summary>
+        /// DriverName
+        /// </summary>
+        public string DriverName { get; set; }
+
+        /// <summary>
+        /// DriverTel
+        /// </summary>
+        public string DriverTel { get; set; }
+
+        /// <summary>
+        /// PickUpTime
+        /// </summary>
+        public DateTime? PickUpTime { get; set; }
     }
 }

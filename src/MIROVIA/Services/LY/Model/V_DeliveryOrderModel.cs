@@ -59,5 +59,24 @@ namespace MIROVIA.Services.LY.Model
         public DateTime? UnloadingDate { get; set; }
         public long? WaybillId { get; set; }
         public decimal? Weight { get; set; }
+        /// <summary>
+        /// PickUpSiteAddress
+        /// </summary>
+        public string PickUpSiteAddress { get; set; }
+
+        /// <summary>
+        /// PickUpSiteName
+        /// </summary>
+        public string PickUpSiteName { get; set; }
+
+        /// <summary>
+        /// PickUpTel
+        /// </summary>
+        public string PickUpTel { get; set; }
+
+        /// <summary>
+        /// UpdateRemarks
+        /// </summary>
+        public string UpdateRemarks { get; set; }
     }
 }

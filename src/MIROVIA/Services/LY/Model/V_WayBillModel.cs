@@ -75,7 +75,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ChargeVolume
         /// </summary>
-        public decimal? ChargeVolume { get; set; }
+        public string ChargeVolume { get; set; }
         /// <summary>
         /// 城市
         /// </summary>
@@ -624,5 +624,89 @@ namespace MIROVIA.Services.LY.Model
         /// WxGroupName
         /// </summary>
         public string WxGroupName { get; set; }
+        /// <summary>
+        /// BillingMethod
+        /// </summary>
+        public string BillingMethod { get; set; }
+
+        /// <summary>
+        /// COMPANYADDRESS
+        /// </summary>
+        public string COMPANYADDRESS { get; set; }
+
+        /// <summary>
+        /// COMPANYWEBSITE
+        /// </summary>
+        public string COMPANYWEBSITE { get; set; }
+
+        /// <summary>
+        /// CompanyRemarks
+        /// </summary>
+        public string CompanyRemarks { get; set; }
+
+        /// <summary>
+        /// Difference
+        /// </summary>
+        public string Difference { get; set; }
+
+        /// <summary>
+        /// ExpenseAmount
+        /// </summary>
+        public decimal? ExpenseAmount { get; set; }
+
+        /// <summary>
+        /// ExpenseTypeName
+        /// </summary>
+        public string ExpenseTypeName { get; set; }
+
+        /// <summary>
+        /// FeeTotal
+        /// </summary>
+        public decimal? FeeTotal { get; set; }
+
+        /// <summary>
+        /// 发票号
+        /// </summary>
+        public string InvoiceNo { get; set; }
+
+        /// <summary>
+        /// PreferentialAmount
+        /// </summary>
+        public decimal? PreferentialAmount { get; set; }
+
+        /// <summary>
+        /// PsRemarks
+        /// </summary>
+        public string PsRemarks { get; set; }
+
+        /// <summary>
+        /// SalesTal
+        /// </summary>
+        public string SalesTal { get; set; }
+
+        /// <summary>
+        /// ShipmentPortName
+        /// </summary>
+        public string ShipmentPortName { get; set; }
+
+        /// <summary>
+        /// SysmBOL
+        /// </summary>
+        public string SysmBOL { get; set; }
+
+        /// <summary>
+        /// TVolume
+        /// </summary>
+        public decimal? TVolume { get; set; }
+
+        /// <summary>
+        /// TWeight
+        /// </summary>
+        public decimal? TWeight { get; set; }
+
+        /// <summary>
+        /// TotalDeclaredValue
+        /// </summary>
+        public decimal? TotalDeclaredValue { get; set; }
     }
 }

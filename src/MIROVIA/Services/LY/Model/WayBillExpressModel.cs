@@ -17,5 +17,24 @@ namespace MIROVIA.Services.LY.Model
         public string PostStationNumber { get; set; }
         public string ShelfNO { get; set; }
         public List<ExpressPhotoModel> expressPhotoModels { get; set; }
+        /// <summary>
+        /// 唛头
+        /// </summary>
+        public string Marks { get; set; }
+
+        /// <summary>
+        /// 件数
+        /// </summary>
+        public int? QTY { get; set; }
+
+        /// <summary>
+        /// 体积
+        /// </summary>
+        public decimal? Volume { get; set; }
+
+        /// <summary>
+        /// 重量
+        /// </summary>
+        public decimal? Weight { get; set; }
     }
 }

@@ -483,7 +483,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// VolumeCollection
         /// </summary>
-        public List<string> VolumeCollection { get; set; }
+        public List<WayBillVolumeModel> VolumeCollection { get; set; }
         /// <summary>
         /// VolumeWeight
         /// </summary>
@@ -511,5 +511,14 @@ namespace MIROVIA.Services.LY.Model
         /// 是否直发订单（1是）
         /// </summary>
         public string IsNowDelivery { get; set; }
+        /// <summary>
+        /// LUTESTOCKName
+        /// </summary>
+        public string LUTESTOCKName { get; set; }
+
+        /// <summary>
+        /// 序号
+        /// </summary>
+        public string SerialNumber { get; set; }
     }
 }

@@ -59,7 +59,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// IsInsurance
         /// </summary>
-        public string IsInsurance { get; set; }
+        public int? IsInsurance { get; set; }
         /// <summary>
         /// 唛头
         /// </summary>

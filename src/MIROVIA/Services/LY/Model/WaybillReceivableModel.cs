@@ -81,5 +81,24 @@ namespace MIROVIA.Services.LY.Model
         public decimal? Weight { get; set; }
         public string WriteoffStatus { get; set; }
         public string rowType { get; set; }
+        /// <summary>
+        /// 金额
+        /// </summary>
+        public decimal? Amount { get; set; }
+
+        /// <summary>
+        /// 币种编码
+        /// </summary>
+        public string CurrencyNumber { get; set; }
+
+        /// <summary>
+        /// 客户编码
+        /// </summary>
+        public string CustomerNumber { get; set; }
+
+        /// <summary>
+        /// ReceivableIdName
+        /// </summary>
+        public string ReceivableIdName { get; set; }
     }
 }
