@@ -2,7 +2,6 @@ using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 using Aspose.Cells;
 using Aspose.Words;
-using Aspose.Words.Fields;
 using Dapper;
 using System;
 using System.Collections.Generic;
