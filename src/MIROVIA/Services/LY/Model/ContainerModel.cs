@@ -173,6 +173,17 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string LadingNo { get; set; }
 
+        /// CreateDate
+        /// </summary>
+        public string CreateDate { get; set; }
+        /// <summary>
+        /// LadingNo
+        /// </summary>
+        public string LadingNo { get; set; }
+        /// <summary>
+        /// ReceivableId
+        /// </summary>
+        public long? ReceivableId { get; set; }
         /// <summary>
         /// ShipCompanyName
         /// </summary>

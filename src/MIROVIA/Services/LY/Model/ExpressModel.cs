@@ -107,7 +107,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ImageId
         /// </summary>
-        public long? ImageId { get; set; }
+        public string ImageId { get; set; }
         /// <summary>
         /// 图片地址
         /// </summary>
@@ -203,7 +203,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// PLT
         /// </summary>
-        public string PLT { get; set; }
+        public int? PLT { get; set; }
         /// <summary>
         /// PrimaryId
         /// </summary>
@@ -301,6 +301,9 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string GoodsEnName { get; set; }
 
+        /// GoodsEnName
+        /// </summary>
+        public string GoodsEnName { get; set; }
         /// <summary>
         /// PackagType
         /// </summary>

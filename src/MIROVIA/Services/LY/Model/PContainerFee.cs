@@ -18,6 +18,13 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string CMHC { get; set; }
 
+        /// Amount
+        /// </summary>
+        public decimal? Amount { get; set; }
+        /// <summary>
+        /// CMHC
+        /// </summary>
+        public string CMHC { get; set; }
         /// <summary>
         /// CabinetTypeName
         /// </summary>
@@ -28,6 +35,10 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string CurrencyName { get; set; }
 
+        /// <summary>
+        /// CurrencyName
+        /// </summary>
+        public string CurrencyName { get; set; }
         /// <summary>
         /// DisVolume
         /// </summary>
@@ -44,6 +55,14 @@ namespace MIROVIA.Services.LY.Model
         public string EstimatedArrivalDate { get; set; }
 
         /// <summary>
+        /// EndPortName
+        /// </summary>
+        public string EndPortName { get; set; }
+        /// <summary>
+        /// EstimatedArrivalDate
+        /// </summary>
+        public string EstimatedArrivalDate { get; set; }
+        /// <summary>
         /// FeeAmount
         /// </summary>
         public string FeeAmount { get; set; }
@@ -58,6 +77,10 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string FromPortName { get; set; }
 
+        /// <summary>
+        /// FromPortName
+        /// </summary>
+        public string FromPortName { get; set; }
         /// <summary>
         /// LadingNo
         /// </summary>
@@ -78,6 +101,14 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string StartDate { get; set; }
 
+        /// <summary>
+        /// Remarks
+        /// </summary>
+        public string Remarks { get; set; }
+        /// <summary>
+        /// StartDate
+        /// </summary>
+        public string StartDate { get; set; }
         /// <summary>
         /// TotalVolume
         /// </summary>

@@ -36,6 +36,9 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string Address { get; set; }
 
+        /// Address
+        /// </summary>
+        public string Address { get; set; }
         /// <summary>
         /// COMPANYWEBSITE
         /// </summary>
@@ -46,6 +49,10 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string CompanyName { get; set; }
 
+        /// <summary>
+        /// CompanyName
+        /// </summary>
+        public string CompanyName { get; set; }
         /// <summary>
         /// CompanyShortName
         /// </summary>

@@ -74,6 +74,13 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string Consignees { get; set; }
 
+        /// Address
+        /// </summary>
+        public string Address { get; set; }
+        /// <summary>
+        /// Consignees
+        /// </summary>
+        public string Consignees { get; set; }
         /// <summary>
         /// CorporateName
         /// </summary>
@@ -89,6 +96,10 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string CurrencyName { get; set; }
 
+        /// <summary>
+        /// CurrencyName
+        /// </summary>
+        public string CurrencyName { get; set; }
         /// <summary>
         /// Email
         /// </summary>
@@ -114,6 +125,10 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string Tel { get; set; }
 
+        /// <summary>
+        /// Tel
+        /// </summary>
+        public string Tel { get; set; }
         /// <summary>
         /// TotalVolPrice
         /// </summary>

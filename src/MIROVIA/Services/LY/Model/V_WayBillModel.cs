@@ -143,7 +143,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 客户ID
         /// </summary>
-        public long? CustomerId { get; set; }
+        public string CustomerId { get; set; }
         /// <summary>
         /// 客户名称
         /// </summary>
@@ -159,7 +159,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// CustomerVolume
         /// </summary>
-        public decimal? CustomerVolume { get; set; }
+        public string CustomerVolume { get; set; }
         /// <summary>
         /// CustomsClearanceFee
         /// </summary>
@@ -645,6 +645,10 @@ namespace MIROVIA.Services.LY.Model
         public string CompanyRemarks { get; set; }
 
         /// <summary>
+        /// CustServiceId
+        /// </summary>
+        public long? CustServiceId { get; set; }
+        /// <summary>
         /// Difference
         /// </summary>
         public string Difference { get; set; }
@@ -660,6 +664,10 @@ namespace MIROVIA.Services.LY.Model
         public string ExpenseTypeName { get; set; }
 
         /// <summary>
+        /// ExpressNoFindWillWay
+        /// </summary>
+        public string ExpressNoFindWillWay { get; set; }
+        /// <summary>
         /// FeeTotal
         /// </summary>
         public decimal? FeeTotal { get; set; }
@@ -669,6 +677,14 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string InvoiceNo { get; set; }
 
+        /// <summary>
+        /// InvoiceNo
+        /// </summary>
+        public string InvoiceNo { get; set; }
+        /// <summary>
+        /// Omnipotent
+        /// </summary>
+        public string Omnipotent { get; set; }
         /// <summary>
         /// PreferentialAmount
         /// </summary>
@@ -684,6 +700,10 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string SalesTal { get; set; }
 
+        /// <summary>
+        /// ShelfNO
+        /// </summary>
+        public string ShelfNO { get; set; }
         /// <summary>
         /// ShipmentPortName
         /// </summary>

@@ -36,5 +36,10 @@ namespace MIROVIA.Services.LY.Model
         /// 重量
         /// </summary>
         public decimal? Weight { get; set; }
+        public decimal? Length { get; set; }
+        public decimal? Width { get; set; }
+        public decimal? Height { get; set; }
+        public decimal? Weight { get; set; }
+        public long? WayBillId { get; set; }
     }
 }
