@@ -177,10 +177,6 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string CreateDate { get; set; }
         /// <summary>
-        /// LadingNo
-        /// </summary>
-        public string LadingNo { get; set; }
-        /// <summary>
         /// ReceivableId
         /// </summary>
         public long? ReceivableId { get; set; }

@@ -301,9 +301,6 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string GoodsEnName { get; set; }
 
-        /// GoodsEnName
-        /// </summary>
-        public string GoodsEnName { get; set; }
         /// <summary>
         /// PackagType
         /// </summary>

@@ -84,7 +84,6 @@ namespace MIROVIA.Services.LY.Model
         /// 重量
         /// </summary>
         public decimal Weight { get; set; }
-        public decimal? Weight { get; set; }
         /// <summary>
         /// WayBillId
         /// </summary>

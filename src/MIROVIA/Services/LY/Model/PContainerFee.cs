@@ -18,13 +18,6 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string CMHC { get; set; }
 
-        /// Amount
-        /// </summary>
-        public decimal? Amount { get; set; }
-        /// <summary>
-        /// CMHC
-        /// </summary>
-        public string CMHC { get; set; }
         /// <summary>
         /// CabinetTypeName
         /// </summary>
@@ -35,10 +28,6 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string CurrencyName { get; set; }
 
-        /// <summary>
-        /// CurrencyName
-        /// </summary>
-        public string CurrencyName { get; set; }
         /// <summary>
         /// DisVolume
         /// </summary>
@@ -55,14 +44,6 @@ namespace MIROVIA.Services.LY.Model
         public string EstimatedArrivalDate { get; set; }
 
         /// <summary>
-        /// EndPortName
-        /// </summary>
-        public string EndPortName { get; set; }
-        /// <summary>
-        /// EstimatedArrivalDate
-        /// </summary>
-        public string EstimatedArrivalDate { get; set; }
-        /// <summary>
         /// FeeAmount
         /// </summary>
         public string FeeAmount { get; set; }
@@ -77,10 +58,6 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string FromPortName { get; set; }
 
-        /// <summary>
-        /// FromPortName
-        /// </summary>
-        public string FromPortName { get; set; }
         /// <summary>
         /// LadingNo
         /// </summary>
@@ -101,14 +78,6 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string StartDate { get; set; }
 
-        /// <summary>
-        /// Remarks
-        /// </summary>
-        public string Remarks { get; set; }
-        /// <summary>
-        /// StartDate
-        /// </summary>
-        public string StartDate { get; set; }
         /// <summary>
         /// TotalVolume
         /// </summary>

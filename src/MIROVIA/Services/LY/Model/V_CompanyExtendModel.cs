@@ -36,9 +36,6 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string Address { get; set; }
 
-        /// Address
-        /// </summary>
-        public string Address { get; set; }
         /// <summary>
         /// COMPANYWEBSITE
         /// </summary>
@@ -49,10 +46,6 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string CompanyName { get; set; }
 
-        /// <summary>
-        /// CompanyName
-        /// </summary>
-        public string CompanyName { get; set; }
         /// <summary>
         /// CompanyShortName
         /// </summary>

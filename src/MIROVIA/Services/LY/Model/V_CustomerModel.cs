@@ -74,13 +74,6 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string Consignees { get; set; }
 
-        /// Address
-        /// </summary>
-        public string Address { get; set; }
-        /// <summary>
-        /// Consignees
-        /// </summary>
-        public string Consignees { get; set; }
         /// <summary>
         /// CorporateName
         /// </summary>
@@ -96,10 +89,6 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string CurrencyName { get; set; }
 
-        /// <summary>
-        /// CurrencyName
-        /// </summary>
-        public string CurrencyName { get; set; }
         /// <summary>
         /// Email
         /// </summary>
@@ -125,10 +114,6 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string Tel { get; set; }
 
-        /// <summary>
-        /// Tel
-        /// </summary>
-        public string Tel { get; set; }
         /// <summary>
         /// TotalVolPrice
         /// </summary>

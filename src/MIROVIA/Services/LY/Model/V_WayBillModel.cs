@@ -678,10 +678,6 @@ namespace MIROVIA.Services.LY.Model
         public string InvoiceNo { get; set; }
 
         /// <summary>
-        /// InvoiceNo
-        /// </summary>
-        public string InvoiceNo { get; set; }
-        /// <summary>
         /// Omnipotent
         /// </summary>
         public string Omnipotent { get; set; }

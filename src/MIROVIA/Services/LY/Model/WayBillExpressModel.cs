@@ -39,7 +39,6 @@ namespace MIROVIA.Services.LY.Model
         public decimal? Length { get; set; }
         public decimal? Width { get; set; }
         public decimal? Height { get; set; }
-        public decimal? Weight { get; set; }
         public long? WayBillId { get; set; }
     }
 }

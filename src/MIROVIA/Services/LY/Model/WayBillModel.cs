@@ -524,10 +524,6 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string DELIVERYEXPRESSCOMPANY { get; set; }
         /// <summary>
-        /// LUTESTOCKName
-        /// </summary>
-        public string LUTESTOCKName { get; set; }
-        /// <summary>
         /// MATERIALQUALITYID
         /// </summary>
         public long? MATERIALQUALITYID { get; set; }
@@ -535,10 +531,6 @@ namespace MIROVIA.Services.LY.Model
         /// PACKAGINGTYPEID
         /// </summary>
         public long? PACKAGINGTYPEID { get; set; }
-        /// <summary>
-        /// SerialNumber
-        /// </summary>
-        public decimal? SerialNumber { get; set; }
         /// <summary>
         /// ShelfNO
         /// </summary>
