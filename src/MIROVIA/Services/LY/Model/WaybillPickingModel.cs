@@ -59,7 +59,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// IsInsurance
         /// </summary>
-        public string IsInsurance { get; set; }
+        public int? IsInsurance { get; set; }
         /// <summary>
         /// 唛头
         /// </summary>
@@ -100,6 +100,9 @@ namespace MIROVIA.Services.LY.Model
         /// WovenBags
         /// </summary>
         public string WovenBags { get; set; }
+        /// <summary>
+        /// Id
+        /// </summary>
         public long? Id { get; set; }
     }
 }
