@@ -83,7 +83,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 重量
         /// </summary>
-        public decimal? Weight { get; set; }
+        public decimal Weight { get; set; }
         /// <summary>
         /// WayBillId
         /// </summary>
