@@ -169,13 +169,13 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string Deliver { get; set; }
         /// <summary>
-        /// CreateDate
-        /// </summary>
-        public string CreateDate { get; set; }
-        /// <summary>
         /// LadingNo
         /// </summary>
         public string LadingNo { get; set; }
+
+        /// CreateDate
+        /// </summary>
+        public string CreateDate { get; set; }
         /// <summary>
         /// ReceivableId
         /// </summary>

@@ -99,7 +99,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// Coupon
         /// </summary>
-        public string Coupon { get; set; }
+        public decimal? Coupon { get; set; }
         /// <summary>
         /// 创建日期
         /// </summary>
@@ -512,13 +512,17 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string IsNowDelivery { get; set; }
         /// <summary>
-        /// DELIVERYEXPRESSCOMPANY
-        /// </summary>
-        public string DELIVERYEXPRESSCOMPANY { get; set; }
-        /// <summary>
         /// LUTESTOCKName
         /// </summary>
         public string LUTESTOCKName { get; set; }
+
+        /// <summary>
+        /// 序号
+        /// </summary>
+        public string SerialNumber { get; set; }
+        /// DELIVERYEXPRESSCOMPANY
+        /// </summary>
+        public string DELIVERYEXPRESSCOMPANY { get; set; }
         /// <summary>
         /// MATERIALQUALITYID
         /// </summary>
@@ -527,10 +531,6 @@ namespace MIROVIA.Services.LY.Model
         /// PACKAGINGTYPEID
         /// </summary>
         public long? PACKAGINGTYPEID { get; set; }
-        /// <summary>
-        /// SerialNumber
-        /// </summary>
-        public decimal? SerialNumber { get; set; }
         /// <summary>
         /// ShelfNO
         /// </summary>
