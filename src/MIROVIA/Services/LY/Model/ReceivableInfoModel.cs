@@ -28,7 +28,7 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public decimal? Amount { get; set; }
         public string CalculateType { get; set; }
-        public int? ChargeQuantity { get; set; }
+        public decimal? ChargeQuantity { get; set; }
         public string ChargeUnit { get; set; }
         public string ChargeUnitName { get; set; }
         /// <summary>
@@ -47,5 +47,19 @@ namespace MIROVIA.Services.LY.Model
         /// 单价
         /// </summary>
         public decimal? UnitPrice { get; set; }
+        /// <summary>
+        /// BillRemarks
+        /// </summary>
+        public string BillRemarks { get; set; }
+
+        /// <summary>
+        /// 币种编码
+        /// </summary>
+        public string CurrencyNumber { get; set; }
+
+        /// <summary>
+        /// WriteOffAmount
+        /// </summary>
+        public decimal? WriteOffAmount { get; set; }
     }
 }

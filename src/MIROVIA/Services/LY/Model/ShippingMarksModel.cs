@@ -96,10 +96,10 @@ namespace MIROVIA.Services.LY.Model
         /// 访问令牌
         /// </summary>
         public string Token { get; set; }
+        public string CustomerName { get; set; }
         /// <summary>
         /// 客户名称
         /// </summary>
-        public string CustomerName { get; set; }
         /// <summary>
         /// 收货国家
         /// </summary>

@@ -99,7 +99,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// Coupon
         /// </summary>
-        public string Coupon { get; set; }
+        public decimal? Coupon { get; set; }
         /// <summary>
         /// 创建日期
         /// </summary>
@@ -511,5 +511,29 @@ namespace MIROVIA.Services.LY.Model
         /// 是否直发订单（1是）
         /// </summary>
         public string IsNowDelivery { get; set; }
+        /// <summary>
+        /// LUTESTOCKName
+        /// </summary>
+        public string LUTESTOCKName { get; set; }
+
+        /// <summary>
+        /// 序号
+        /// </summary>
+        public string SerialNumber { get; set; }
+        /// DELIVERYEXPRESSCOMPANY
+        /// </summary>
+        public string DELIVERYEXPRESSCOMPANY { get; set; }
+        /// <summary>
+        /// MATERIALQUALITYID
+        /// </summary>
+        public long? MATERIALQUALITYID { get; set; }
+        /// <summary>
+        /// PACKAGINGTYPEID
+        /// </summary>
+        public long? PACKAGINGTYPEID { get; set; }
+        /// <summary>
+        /// ShelfNO
+        /// </summary>
+        public string ShelfNO { get; set; }
     }
 }
