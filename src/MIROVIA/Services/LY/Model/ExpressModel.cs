@@ -279,7 +279,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// WaybillID
         /// </summary>
-        public long? WaybillID { get; set; }
+        public string WaybillID { get; set; }
         /// <summary>
         /// 重量
         /// </summary>
@@ -297,13 +297,15 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public int? StorageID { get; set; }
         /// <summary>
-        /// GoodsEnName
+        /// 英文品名
         /// </summary>
         public string GoodsEnName { get; set; }
+
         /// <summary>
         /// PackagType
         /// </summary>
         public string PackagType { get; set; }
+
         /// <summary>
         /// Size
         /// </summary>

@@ -9,65 +9,80 @@ namespace MIROVIA.Services.LY.Model
     public class PContainerFee
     {
         /// <summary>
-        /// Amount
+        /// 金额
         /// </summary>
-        public decimal? Amount { get; set; }
+        public string Amount { get; set; }
+
         /// <summary>
-        /// CMHC
+        /// 船名航次
         /// </summary>
         public string CMHC { get; set; }
+
         /// <summary>
         /// CabinetTypeName
         /// </summary>
         public string CabinetTypeName { get; set; }
+
         /// <summary>
-        /// CurrencyName
+        /// 币种名称
         /// </summary>
         public string CurrencyName { get; set; }
+
         /// <summary>
         /// DisVolume
         /// </summary>
         public decimal? DisVolume { get; set; }
+
         /// <summary>
-        /// EndPortName
+        /// 目的港
         /// </summary>
         public string EndPortName { get; set; }
+
         /// <summary>
-        /// EstimatedArrivalDate
+        /// 预计到港日期
         /// </summary>
         public string EstimatedArrivalDate { get; set; }
+
         /// <summary>
         /// FeeAmount
         /// </summary>
         public string FeeAmount { get; set; }
+
         /// <summary>
         /// FeeTypeName
         /// </summary>
         public string FeeTypeName { get; set; }
+
         /// <summary>
-        /// FromPortName
+        /// 起运港
         /// </summary>
         public string FromPortName { get; set; }
+
         /// <summary>
         /// LadingNo
         /// </summary>
         public string LadingNo { get; set; }
+
         /// <summary>
         /// Proportion
         /// </summary>
         public string Proportion { get; set; }
+
         /// <summary>
-        /// Remarks
+        /// 备注
         /// </summary>
         public string Remarks { get; set; }
+
         /// <summary>
-        /// StartDate
+        /// 开船日期
         /// </summary>
         public string StartDate { get; set; }
+
         /// <summary>
         /// TotalVolume
         /// </summary>
         public decimal? TotalVolume { get; set; }
+
         /// <summary>
         /// WayBillNumber
         /// </summary>

@@ -57,5 +57,19 @@ namespace MIROVIA.Services.LY.Model
         /// 客户币别
         /// </summary>
         public string CustomerCurrencyName { get; set; }
+        /// <summary>
+        /// BillRemarks
+        /// </summary>
+        public string BillRemarks { get; set; }
+
+        /// <summary>
+        /// 币种编码
+        /// </summary>
+        public string CurrencyNumber { get; set; }
+
+        /// <summary>
+        /// WriteOffAmount
+        /// </summary>
+        public decimal? WriteOffAmount { get; set; }
     }
 }

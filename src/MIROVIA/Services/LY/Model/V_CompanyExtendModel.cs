@@ -32,33 +32,40 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public byte[] LogoByte { get; set; }
         /// <summary>
-        /// Address
+        /// 地址
         /// </summary>
         public string Address { get; set; }
+
         /// <summary>
         /// COMPANYWEBSITE
         /// </summary>
         public string COMPANYWEBSITE { get; set; }
+
         /// <summary>
-        /// CompanyName
+        /// 公司名称
         /// </summary>
         public string CompanyName { get; set; }
+
         /// <summary>
         /// CompanyShortName
         /// </summary>
         public string CompanyShortName { get; set; }
+
         /// <summary>
         /// Email
         /// </summary>
         public string Email { get; set; }
+
         /// <summary>
         /// Phone
         /// </summary>
         public string Phone { get; set; }
+
         /// <summary>
         /// RegistNo
         /// </summary>
         public string RegistNo { get; set; }
+
         /// <summary>
         /// SSTNo
         /// </summary>

@@ -43,7 +43,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// BillId
         /// </summary>
-        public long? BillId { get; set; }
+        public string BillId { get; set; }
         /// <summary>
         /// BillRemarks
         /// </summary>
@@ -628,18 +628,22 @@ namespace MIROVIA.Services.LY.Model
         /// BillingMethod
         /// </summary>
         public string BillingMethod { get; set; }
+
         /// <summary>
         /// COMPANYADDRESS
         /// </summary>
         public string COMPANYADDRESS { get; set; }
+
         /// <summary>
         /// COMPANYWEBSITE
         /// </summary>
         public string COMPANYWEBSITE { get; set; }
+
         /// <summary>
         /// CompanyRemarks
         /// </summary>
         public string CompanyRemarks { get; set; }
+
         /// <summary>
         /// CustServiceId
         /// </summary>
@@ -648,14 +652,17 @@ namespace MIROVIA.Services.LY.Model
         /// Difference
         /// </summary>
         public string Difference { get; set; }
+
         /// <summary>
         /// ExpenseAmount
         /// </summary>
         public decimal? ExpenseAmount { get; set; }
+
         /// <summary>
         /// ExpenseTypeName
         /// </summary>
         public string ExpenseTypeName { get; set; }
+
         /// <summary>
         /// ExpressNoFindWillWay
         /// </summary>
@@ -664,10 +671,12 @@ namespace MIROVIA.Services.LY.Model
         /// FeeTotal
         /// </summary>
         public decimal? FeeTotal { get; set; }
+
         /// <summary>
-        /// InvoiceNo
+        /// 发票号
         /// </summary>
         public string InvoiceNo { get; set; }
+
         /// <summary>
         /// Omnipotent
         /// </summary>
@@ -676,14 +685,17 @@ namespace MIROVIA.Services.LY.Model
         /// PreferentialAmount
         /// </summary>
         public decimal? PreferentialAmount { get; set; }
+
         /// <summary>
         /// PsRemarks
         /// </summary>
         public string PsRemarks { get; set; }
+
         /// <summary>
         /// SalesTal
         /// </summary>
         public string SalesTal { get; set; }
+
         /// <summary>
         /// ShelfNO
         /// </summary>
@@ -692,21 +704,29 @@ namespace MIROVIA.Services.LY.Model
         /// ShipmentPortName
         /// </summary>
         public string ShipmentPortName { get; set; }
+
         /// <summary>
         /// SysmBOL
         /// </summary>
         public string SysmBOL { get; set; }
+
         /// <summary>
         /// TVolume
         /// </summary>
         public decimal? TVolume { get; set; }
+
         /// <summary>
         /// TWeight
         /// </summary>
         public decimal? TWeight { get; set; }
+
         /// <summary>
         /// TotalDeclaredValue
         /// </summary>
         public decimal? TotalDeclaredValue { get; set; }
+        /// <summary>
+        /// 出口日期
+        /// </summary>
+        public string ExportIoDate { get; set; }
     }
 }
