@@ -62,5 +62,60 @@ namespace Backend.Tests
             var load = new ContainerModel { Id = 7, WayBillCollection = new List<ContainerWaybillModel> { new ContainerWaybillModel { Id = 1, VolumeId = 2 } } };
             Assert.Throws<SqlException>(() => ContainerDALHelper.EstimatedContainerToVolume(load, Session));
         }
+
+        [Fact]
+        public void Partner_container_sync_checks_before_the_database()
+        {
+            var push = new ContainerModels { Container = new ContainerModel { InsideNO = "C1", WayBillCollection = new List<ContainerWaybillModel>() } };
+            Assert.Equal("推送柜子的目的国家没有", Assert.Throws<Exception>(() => ContainerDALHelper.AddContainerToYH(push)).Message);
+            Assert.Equal("删除内容不能为空！", Assert.Throws<Exception>(() => ContainerDALHelper.DeleteContainerToYH(new ContainerModels { Container = new ContainerModel() })).Message);
+            Assert.Throws<SqlException>(() => ContainerDALHelper.DeleteContainerToYH(push));
+        }
+
+        [Fact]
+        public void Unloading_a_delivery_checks_number_and_quantity()
+        {
+            var unload = new InsideNOCollectionModel { InsideNOCollection = new List<string> { "C1" }, WayBillNumber = "W1", UnloadQty = 0 };
+            Assert.Equal("卸载件数不可以小于等于0", Assert.Throws<Exception>(() => ContainerDALHelper.YDCabinetUnloadingSige(Session, unload)).Message);
+            unload.UnloadQty = 2;
+            Assert.Throws<SqlException>(() => ContainerDALHelper.YDCabinetUnloadingSige(Session, unload));
+        }
+
+        [Fact]
+        public void Waybills_waiting_for_shipment_are_queried_from_the_database()
+        {
+            Assert.Throws<SqlException>(() => ContainerDALHelper.QueryWaitShipWayBill(new V_WayBillModel { page = 1, limit = 10, BatchMarks = "M1\nM2" }, Session));
+        }
+
+        [Fact]
+        public void Send_list_exports_check_the_container_then_query()
+        {
+            Assert.Equal("柜号不允许为空，请选择柜子信息！", Assert.Throws<Exception>(() => ContainerDALHelper.ExportSendListToMarks_ZY(Session, new ContainerModel { Id = 0 })).Message);
+            Assert.Equal("查询内部柜号不能为空！", Assert.Throws<Exception>(() => ContainerDALHelper.ExportSendListToMarks_ZY(Session, new ContainerModel { Id = 7 })).Message);
+            Assert.Throws<SqlException>(() => ContainerDALHelper.ExportSendListToMarks_GALDEVEL(Session, new ContainerModel { Id = 7, InsideNO = "C1" }));
+        }
+
+        [Fact]
+        public void Customs_declaration_list_needs_a_container()
+        {
+            Assert.Equal("请至少选择一个柜子！", Assert.Throws<Exception>(() => ContainerDALHelper.PrintCustomsDeclarationList(Session, new InsideNOCollectionModel { InsideNOCollection = new List<string>() })).Message);
+            Assert.Throws<SqlException>(() => ContainerDALHelper.PrintCustomsDeclarationList_JAJA(Session, new InsideNOCollectionModel { InsideNOCollection = new List<string> { "C1" } }));
+        }
+
+        [Fact]
+        public void Delivery_info_and_container_tracks_check_their_input()
+        {
+            Assert.Equal("运单信息不能为空！", Assert.Throws<Exception>(() => ContainerDALHelper.ModifyDeliverInfo(new DeliverContainerModel { Id = 7 }, Session)).Message);
+            var deliver = new DeliverContainerModel { Id = 7, WayBillCollection = new List<ContainerWaybillModel> { new ContainerWaybillModel { Id = 1, Number = "W1", DeliverVolume = 1.5m } } };
+            Assert.Throws<SqlException>(() => ContainerDALHelper.ModifyDeliverInfo(deliver, Session));
+            Assert.Equal("传入的参数不对，柜号不可为空! ", Assert.Throws<Exception>(() => ContainerDALHelper.BatchAddContainerTrackByInsideNO(Session, new InsideNOCollectionModel())).Message);
+        }
+
+        [Fact]
+        public void Stock_and_cabinet_lists_need_a_selection()
+        {
+            Assert.Equal("请至少选择一个柜子！", Assert.Throws<Exception>(() => ContainerDALHelper.PrintCabinetList_DY(Session, new InsideNOCollectionModel { InsideNOCollection = new List<string>() })).Message);
+            Assert.Throws<SqlException>(() => ContainerDALHelper.PrintCabinetList_DY(Session, new InsideNOCollectionModel { InsideNOCollection = new List<string> { "C1" } }));
+        }
     }
 }

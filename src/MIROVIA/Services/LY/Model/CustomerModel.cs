@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Microsoft.AspNetCore.Http;
 
 namespace MIROVIA.Services.LY.Model
 {
@@ -428,6 +429,16 @@ namespace MIROVIA.Services.LY.Model
         /// Not selected by QueryCustomerNumber, so that query leaves it null.
         /// </summary>
         public string ServerCode { get; set; }
+
+        /// <summary>
+        /// 是否生成DO号（1是）
+        /// </summary>
+        public int? IsHandleDO { get; set; }
+
+        /// <summary>
+        /// 是否生成发票号（1是）
+        /// </summary>
+        public int? IsHandleInvoice { get; set; }
     }
 
     /// <summary>
