@@ -8,6 +8,7 @@ using MIROVIA.Services.LY.DAL;
 using MIROVIA.Services.LY.DAL.Job;
 using MIROVIA.Services.LY.DAL.WstDAL;
 using MIROVIA.Services.LY.Model.Wst;
+using Newtonsoft.Json;
 using Quartz;
 using Quartz.Impl;
 using Quartz.Impl.Matchers;
@@ -86,6 +87,23 @@ namespace Backend.Tests
             Assert.Equal(new[] { "运单ID必须大于0！", "供应商代码不能为空且不能超过50个字符！" }, result.items.Select(r => r.error));
             Assert.All(result.items, r => Assert.False(r.accepted));
             Assert.Throws<ArgumentException>(() => WxPushRpaHelper.ImportWaybillTracksBatch(new TrackPullImportItem[0]));
+        }
+
+        [Fact]
+        public void ExternalTrackNoticeListsNamedEventsOldestFirst()
+        {
+            string json = new WxPushRpaTemplate_QS().ExternalTrackTemplatePush(
+                new ExternalTrackPushWaybill { Contact = "G1", Marks = " M1 ", ExpressQTY = 3 },
+                new[]
+                {
+                    new ExternalTrackPushEvent { CreateDate = new DateTime(2024, 5, 2, 9, 0, 0), TrackName = "已到港", Location = "Lagos" },
+                    new ExternalTrackPushEvent { CreateDate = new DateTime(2024, 5, 1, 10, 0, 0), TrackName = "已开船" },
+                    new ExternalTrackPushEvent { CreateDate = new DateTime(2024, 5, 3), TrackName = " " },
+                });
+            TaskPayload payload = JsonConvert.DeserializeObject<TaskPayload>(json);
+            Assert.Equal("G1", payload.Contact);
+            Assert.Equal("运单状态更新通知✨\nM1 3 件\n\n2024-05-01 10:00 已开船\n2024-05-02 09:00 已到港（Lagos）\n",
+                payload.Message.Replace("\r\n", "\n"));
         }
 
         [Fact]
