@@ -3,8 +3,6 @@ using MIROVIA.Services.LY.Model;
 using Dapper;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
-using log4net;
-using log4net.Plugin;
 using Microsoft.CSharp;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -35,7 +33,6 @@ namespace MIROVIA.Services.LY.DAL
 {
     public partial class WayBillDALHelper
     {
-        private static readonly ILog logger = LogManager.GetLogger("logger");
         private static string PartitionCompany = "公司甲,公司乙,公司丙,公司丁,公司戊,公司己,公司庚";
         public static string WebApiUrl = ConfigHelper.GetConfigValue(ConfigKey.YAMEIWebApiUrl);
         public static string YAMEIappKey = ConfigHelper.GetConfigValue(ConfigKey.YAMEIappKey);
@@ -79,7 +76,7 @@ namespace MIROVIA.Services.LY.DAL
                 var serialNumber = 1;
 
                 //重新创建
-                var wayBillModels2 = QueryWaybillInvoice_Exteam(null, wayBillModels);
+                var wayBillModels2 = QueryWaybillInvoice_Exteam(null, wayBillModels).Cast<dynamic>().ToList();
 
 
 

@@ -9,7 +9,6 @@ using System.Data;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.DAL.ToolClass;
-using log4net;
 using System.Data.Common;
 using System.Transactions;
 using System.Net.Http;

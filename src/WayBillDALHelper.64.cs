@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using log4net;
 using Newtonsoft.Json;
 using System;
 using System.Runtime.Caching;

@@ -5,7 +5,6 @@ using System.Linq;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 using Newtonsoft.Json;
-using log4net;
 using System.Data;
 using System.Data.SqlClient;
 

@@ -9,7 +9,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using log4net;
 using System.Web.UI.WebControls;
 using Newtonsoft.Json.Linq;
 using System.IO.Compression;

@@ -10,7 +10,6 @@ using MIROVIA.Services.LY.Model;
 using Dapper;
 using MIROVIA.Services.LY.DAL;
 using Newtonsoft.Json;
-using log4net;
 
 namespace MIROVIA.Services.LY.DAL
 {

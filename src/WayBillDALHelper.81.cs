@@ -1,5 +1,4 @@
 using Dapper;
-using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

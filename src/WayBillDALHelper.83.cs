@@ -4,7 +4,6 @@ using System.Linq;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 using System.Data.SqlClient;
-using log4net;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using Dapper;

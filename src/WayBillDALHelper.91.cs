@@ -1,5 +1,4 @@
 using Dapper;
-using log4net.Repository.Hierarchy;
 using Microsoft.CSharp.RuntimeBinder;
 using Newtonsoft.Json.Linq;
 using System;

@@ -2,7 +2,6 @@ using Dapper;
 using NPOI.HPSF;
 using NPOI.SS.UserModel;
 using Newtonsoft.Json;
-using log4net;
 using System;
 using System.Data;
 using System.Data.SqlClient;

@@ -1,5 +1,4 @@
 using Dapper;
-using log4net;
 using Newtonsoft.Json;
 using System;
 using System.Collections;

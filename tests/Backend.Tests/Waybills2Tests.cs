@@ -40,5 +40,24 @@ namespace Backend.Tests
         {
             Assert.Throws<SqlException>(() => WayBillDALHelper.SetWaybillMoney(new SetWayBillMoneyModel { Type = "实际成本", Money = 10m, WayBillId = 3 }, new UserSession()));
         }
+
+        [Theory]
+        [InlineData(100.40, true)]
+        [InlineData(102.10, false)]
+        public void TotalAmountMustMatchTheFeesWithinOne(double freight, bool accepted)
+        {
+            // fees: freight + tax 5 - preferential 4 = freight + 1, stored total 101
+            var waybill = new WayBillModel { Freight = (decimal)freight - 1m, Tax = 5m, PreferentialAmount = 4m, TotalAmount = 101m };
+            var ex = Record.Exception(() => WayBillDALHelper.CalculationTotalAmount(waybill));
+            Assert.Equal(accepted, ex == null);
+        }
+
+        [Fact]
+        public void StatementNeedsReceivablesAndABankAccount()
+        {
+            Assert.Contains("请选择应收单", Assert.Throws<Exception>(() => WayBillDALHelper.GenerateStatementInfo(new BatchReceivable(), new UserSession())).Message);
+            Assert.Contains("银行账户", Assert.Throws<Exception>(() => WayBillDALHelper.GenerateStatementInfo(new BatchReceivable { ReceivableIds = "1,2" }, new UserSession())).Message);
+            Assert.Throws<SqlException>(() => WayBillDALHelper.GenerateStatementInfo(new BatchReceivable { ReceivableIds = "1,2", BankAccount = "3" }, new UserSession()));
+        }
     }
 }

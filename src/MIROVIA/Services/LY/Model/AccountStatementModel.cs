@@ -19,7 +19,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// v_ReceivableModels
         /// </summary>
-        public List<string> v_ReceivableModels { get; set; }
+        public List<WaybillReceivableModel> v_ReceivableModels { get; set; }
         /// <summary>
         /// v_WayBillModels
         /// </summary>

@@ -17,5 +17,6 @@ namespace MIROVIA.Services.LY.Model
         public long? CreaterId { get; set; }
         public long? ModifierId { get; set; }
         public DateTime? ModifyDate { get; set; }
+        public string Remarks { get; set; }
     }
 }

@@ -24,5 +24,6 @@ namespace MIROVIA.Services.LY.Model
         public long? CreaterId { get; set; }
         public long? ModifierId { get; set; }
         public DateTime? ModifyDate { get; set; }
+        public decimal? Discount { get; set; }
     }
 }

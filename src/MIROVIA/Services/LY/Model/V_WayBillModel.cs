@@ -143,7 +143,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 客户ID
         /// </summary>
-        public long? CustomerId { get; set; }
+        public string CustomerId { get; set; }
         /// <summary>
         /// 客户名称
         /// </summary>

@@ -28,7 +28,7 @@ namespace MIROVIA.Services.LY.Model
         public string CustomerName { get; set; }
         public string CustomerNumber { get; set; }
         public long? EndDeliveryId { get; set; }
-        public DateTime? EstimatedArrivalDate { get; set; }
+        public string EstimatedArrivalDate { get; set; }
         /// <summary>
         /// 品名
         /// </summary>

@@ -59,7 +59,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// OrderDate
         /// </summary>
-        public DateTime? OrderDate { get; set; }
+        public string OrderDate { get; set; }
         /// <summary>
         /// OrderState
         /// </summary>
@@ -67,7 +67,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// PackageDate
         /// </summary>
-        public DateTime? PackageDate { get; set; }
+        public string PackageDate { get; set; }
         /// <summary>
         /// PayState
         /// </summary>

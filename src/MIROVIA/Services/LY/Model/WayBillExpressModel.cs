@@ -22,5 +22,9 @@ namespace MIROVIA.Services.LY.Model
         public decimal? Height { get; set; }
         public decimal? Weight { get; set; }
         public long? WayBillId { get; set; }
+        public string StorageDate { get; set; }
+        public string GoodsName { get; set; }
+        public decimal? GoodsValue { get; set; }
+        public int? QTY { get; set; }
     }
 }

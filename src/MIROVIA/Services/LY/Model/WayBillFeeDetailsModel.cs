@@ -38,7 +38,7 @@ namespace MIROVIA.Services.LY.Model
         public decimal? SURCHARGE { get; set; }
         public decimal? SpecialOperationFee { get; set; }
         public decimal? SpecialOperationPrice { get; set; }
-        public decimal? SpecialOperationUnit { get; set; }
+        public string SpecialOperationUnit { get; set; }
         public decimal? Tax { get; set; }
         /// <summary>
         /// 总金额

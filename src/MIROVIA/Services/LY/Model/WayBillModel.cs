@@ -99,11 +99,11 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// Coupon
         /// </summary>
-        public string Coupon { get; set; }
+        public decimal? Coupon { get; set; }
         /// <summary>
         /// 创建日期
         /// </summary>
-        public DateTime? CreateDate { get; set; }
+        public string CreateDate { get; set; }
         /// <summary>
         /// 创建人ID
         /// </summary>
@@ -163,7 +163,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ExpressCollection
         /// </summary>
-        public List<string> ExpressCollection { get; set; }
+        public List<WayBillExpressModel> ExpressCollection { get; set; }
         /// <summary>
         /// EXTRALONGFEE
         /// </summary>
@@ -283,7 +283,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 修改日期
         /// </summary>
-        public DateTime? ModifyDate { get; set; }
+        public string ModifyDate { get; set; }
         /// <summary>
         /// 编号
         /// </summary>
@@ -371,7 +371,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// SEQ
         /// </summary>
-        public int? SEQ { get; set; }
+        public string SEQ { get; set; }
         /// <summary>
         /// ShippingChannelEName
         /// </summary>
@@ -483,7 +483,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// VolumeCollection
         /// </summary>
-        public List<string> VolumeCollection { get; set; }
+        public List<WayBillVolumeModel> VolumeCollection { get; set; }
         /// <summary>
         /// VolumeWeight
         /// </summary>

@@ -43,7 +43,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ExpressCollection
         /// </summary>
-        public List<ExpressModel> ExpressCollection { get; set; }
+        public List<WayBillExpressModel> ExpressCollection { get; set; }
         /// <summary>
         /// GroupId
         /// </summary>
