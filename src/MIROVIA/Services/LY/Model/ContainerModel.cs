@@ -160,8 +160,6 @@ namespace MIROVIA.Services.LY.Model
         /// WayBillCollection
         /// </summary>
         public List<ContainerWaybillModel> WayBillCollection { get; set; }
-        public long? ReceivableId { get; set; }
-        public string CreateDate { get; set; }
         /// <summary>
         /// 访问令牌
         /// </summary>
@@ -170,5 +168,21 @@ namespace MIROVIA.Services.LY.Model
         /// 派送商
         /// </summary>
         public string Deliver { get; set; }
+        /// <summary>
+        /// LadingNo
+        /// </summary>
+        public string LadingNo { get; set; }
+
+        /// CreateDate
+        /// </summary>
+        public string CreateDate { get; set; }
+        /// <summary>
+        /// ReceivableId
+        /// </summary>
+        public long? ReceivableId { get; set; }
+        /// <summary>
+        /// ShipCompanyName
+        /// </summary>
+        public string ShipCompanyName { get; set; }
     }
 }

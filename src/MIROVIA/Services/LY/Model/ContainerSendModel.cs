@@ -41,7 +41,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// PhotoCollection
         /// </summary>
-        public List<CabinetPhotoModel> PhotoCollection { get; set; }
+        public List<SignForModel> PhotoCollection { get; set; }
 
         /// <summary>
         /// 备注
@@ -57,5 +57,10 @@ namespace MIROVIA.Services.LY.Model
         /// 提单号
         /// </summary>
         public string TitleNO { get; set; }
+
+        /// <summary>
+        /// 柜子ID
+        /// </summary>
+        public long? Id { get; set; }
     }
 }

@@ -39,7 +39,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// Qty
         /// </summary>
-        public decimal? Qty { get; set; }
+        public int? Qty { get; set; }
         /// <summary>
         /// SendToAddress
         /// </summary>
@@ -83,6 +83,10 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 重量
         /// </summary>
-        public decimal? Weight { get; set; }
+        public decimal Weight { get; set; }
+        /// <summary>
+        /// WayBillId
+        /// </summary>
+        public long? WayBillId { get; set; }
     }
 }

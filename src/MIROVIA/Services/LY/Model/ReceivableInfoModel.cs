@@ -47,5 +47,29 @@ namespace MIROVIA.Services.LY.Model
         /// 单价
         /// </summary>
         public decimal? UnitPrice { get; set; }
+
+        /// <summary>
+        /// 客户币别ID
+        /// </summary>
+        public long? CustomerCurrencyId { get; set; }
+
+        /// <summary>
+        /// 客户币别
+        /// </summary>
+        public string CustomerCurrencyName { get; set; }
+        /// <summary>
+        /// BillRemarks
+        /// </summary>
+        public string BillRemarks { get; set; }
+
+        /// <summary>
+        /// 币种编码
+        /// </summary>
+        public string CurrencyNumber { get; set; }
+
+        /// <summary>
+        /// WriteOffAmount
+        /// </summary>
+        public decimal? WriteOffAmount { get; set; }
     }
 }
