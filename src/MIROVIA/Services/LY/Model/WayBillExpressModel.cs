@@ -42,8 +42,6 @@ namespace MIROVIA.Services.LY.Model
         public decimal? Height { get; set; }
         public long? WayBillId { get; set; }
         public string StorageDate { get; set; }
-        public string GoodsName { get; set; }
         public decimal? GoodsValue { get; set; }
-        public int? QTY { get; set; }
     }
 }
