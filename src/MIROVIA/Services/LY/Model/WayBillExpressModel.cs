@@ -41,5 +41,7 @@ namespace MIROVIA.Services.LY.Model
         public decimal? Width { get; set; }
         public decimal? Height { get; set; }
         public long? WayBillId { get; set; }
+        public string StorageDate { get; set; }
+        public decimal? GoodsValue { get; set; }
     }
 }

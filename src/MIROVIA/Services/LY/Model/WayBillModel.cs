@@ -371,7 +371,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// SEQ
         /// </summary>
-        public int? SEQ { get; set; }
+        public string SEQ { get; set; }
         /// <summary>
         /// ShippingChannelEName
         /// </summary>
