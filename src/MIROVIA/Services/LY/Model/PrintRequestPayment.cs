@@ -36,14 +36,17 @@ namespace MIROVIA.Services.LY.Model
         /// FCREATEDATE
         /// </summary>
         public string FCREATEDATE { get; set; }
+
         /// <summary>
         /// FREMAKE
         /// </summary>
         public string FREMAKE { get; set; }
+
         /// <summary>
         /// SERVIECEREMARKS
         /// </summary>
         public string SERVIECEREMARKS { get; set; }
+
         /// <summary>
         /// STAFFName
         /// </summary>

@@ -65,53 +65,65 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string WxGroupName { get; set; }
         /// <summary>
-        /// Address
+        /// 地址
         /// </summary>
         public string Address { get; set; }
+
         /// <summary>
-        /// Consignees
+        /// 收件人
         /// </summary>
         public string Consignees { get; set; }
+
         /// <summary>
         /// CorporateName
         /// </summary>
         public string CorporateName { get; set; }
+
         /// <summary>
         /// CountryName
         /// </summary>
         public string CountryName { get; set; }
+
         /// <summary>
-        /// CurrencyName
+        /// 币种名称
         /// </summary>
         public string CurrencyName { get; set; }
+
         /// <summary>
         /// Email
         /// </summary>
         public string Email { get; set; }
+
         /// <summary>
         /// MgVolUnitPrice
         /// </summary>
         public decimal? MgVolUnitPrice { get; set; }
+
         /// <summary>
         /// SaleerName
         /// </summary>
         public string SaleerName { get; set; }
+
         /// <summary>
         /// ShortCompanyName
         /// </summary>
         public string ShortCompanyName { get; set; }
+
         /// <summary>
-        /// Tel
+        /// 电话
         /// </summary>
         public string Tel { get; set; }
+
         /// <summary>
         /// TotalVolPrice
         /// </summary>
         public decimal? TotalVolPrice { get; set; }
+
         /// <summary>
         /// VolUnitPrice
         /// </summary>
         public decimal? VolUnitPrice { get; set; }
+
         /// <summary>
         /// WeightPrice
         /// </summary>

@@ -16,11 +16,32 @@ namespace MIROVIA.Services.LY.Model
         public long? GroupId { get; set; }
         public string PostStationNumber { get; set; }
         public string ShelfNO { get; set; }
+        public string GoodsName { get; set; }
         public List<ExpressPhotoModel> expressPhotoModels { get; set; }
+        /// <summary>
+        /// 唛头
+        /// </summary>
+        public string Marks { get; set; }
+
+        /// <summary>
+        /// 件数
+        /// </summary>
+        public int? QTY { get; set; }
+
+        /// <summary>
+        /// 体积
+        /// </summary>
+        public decimal? Volume { get; set; }
+
+        /// <summary>
+        /// 重量
+        /// </summary>
+        public decimal? Weight { get; set; }
         public decimal? Length { get; set; }
         public decimal? Width { get; set; }
         public decimal? Height { get; set; }
-        public decimal? Weight { get; set; }
         public long? WayBillId { get; set; }
+        public string StorageDate { get; set; }
+        public decimal? GoodsValue { get; set; }
     }
 }
