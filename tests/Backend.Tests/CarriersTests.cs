@@ -35,6 +35,7 @@ namespace Backend.Tests
                     var body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
                     var bytes = Encoding.UTF8.GetBytes(response);
                     ctx.Response.ContentLength64 = bytes.Length;
+                    ctx.Response.KeepAlive = false;
                     ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
                     ctx.Response.Close();
                     return (ctx.Request.Url.PathAndQuery, body);

@@ -69,7 +69,9 @@ namespace Backend.Tests
                 ScheduleManage.ShutdownAll();
                 UseConnectString(Server + "Backend");
             }
-            Assert.True(StdSchedulerFactory.GetDefaultScheduler().Result.GetJobKeys(GroupMatcher<JobKey>.AnyGroup()).Result.Count == 0);
+            IScheduler after = StdSchedulerFactory.GetDefaultScheduler().Result;
+            Assert.True(after.GetJobKeys(GroupMatcher<JobKey>.AnyGroup()).Result.Count == 0);
+            after.Shutdown().Wait();
         }
 
         [Fact]

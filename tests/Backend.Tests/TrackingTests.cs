@@ -58,6 +58,7 @@ namespace Backend.Tests
                 var entity = new JObject { ["Obj_Json"] = objJson }.ToString();
                 var reply = Encoding.UTF8.GetBytes(new JObject { ["IsSucceed"] = true, ["Entity"] = entity }.ToString());
                 ctx.Response.ContentLength64 = reply.Length;
+                ctx.Response.KeepAlive = false;
                 ctx.Response.OutputStream.Write(reply, 0, reply.Length);
                 ctx.Response.Close();
             });
