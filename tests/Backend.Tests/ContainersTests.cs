@@ -117,5 +117,14 @@ namespace Backend.Tests
             Assert.Equal("请至少选择一个柜子！", Assert.Throws<Exception>(() => ContainerDALHelper.PrintCabinetList_DY(Session, new InsideNOCollectionModel { InsideNOCollection = new List<string>() })).Message);
             Assert.Throws<SqlException>(() => ContainerDALHelper.PrintCabinetList_DY(Session, new InsideNOCollectionModel { InsideNOCollection = new List<string> { "C1" } }));
         }
+
+        [Fact]
+        public void Handover_list_and_payment_request_check_before_querying()
+        {
+            Assert.Equal("请至少选择一个柜子！", Assert.Throws<Exception>(() => ContainerDALHelper.PrintHandoverList(Session, new InsideNOCollectionModel { InsideNOCollection = new List<string>() })).Message);
+            Assert.Throws<SqlException>(() => ContainerDALHelper.PrintHandoverList(Session, new InsideNOCollectionModel { InsideNOCollection = new List<string> { "C1" } }));
+            Assert.Equal("请至少选择一个请款单！", Assert.Throws<Exception>(() => ContainerDALHelper.PrintPaymentRequest(Session, new PrintRequestPayment { FID = 0 })).Message);
+            Assert.Throws<SqlException>(() => ContainerDALHelper.PrintPaymentRequest(Session, new PrintRequestPayment { FID = 3 }));
+        }
     }
 }
