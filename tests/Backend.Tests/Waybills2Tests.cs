@@ -1,5 +1,6 @@
 using System;
 using System.Data.SqlClient;
+using System.IO;
 using MIROVIA.Services.LY.DAL;
 using MIROVIA.Services.LY.Model;
 using Xunit;
@@ -58,6 +59,23 @@ namespace Backend.Tests
             Assert.Contains("请选择应收单", Assert.Throws<Exception>(() => WayBillDALHelper.GenerateStatementInfo(new BatchReceivable(), new UserSession())).Message);
             Assert.Contains("银行账户", Assert.Throws<Exception>(() => WayBillDALHelper.GenerateStatementInfo(new BatchReceivable { ReceivableIds = "1,2" }, new UserSession())).Message);
             Assert.Throws<SqlException>(() => WayBillDALHelper.GenerateStatementInfo(new BatchReceivable { ReceivableIds = "1,2", BankAccount = "3" }, new UserSession()));
+        }
+
+        [Fact]
+        public void AddressImportReadsTheSheetThenGoesToTheDatabase()
+        {
+            // the import folder setting is empty here, so the file is looked for under the working folder
+            var book = new NPOI.XSSF.UserModel.XSSFWorkbook();
+            var sheet = book.CreateSheet("Sheet1");
+            string[] head = { "收货单号", "收货人", "电话", "省", "市", "邮编", "地址" };
+            for (int i = 0; i < head.Length; i++)
+            {
+                (sheet.GetRow(0) ?? sheet.CreateRow(0)).CreateCell(i).SetCellValue(head[i]);
+                (sheet.GetRow(1) ?? sheet.CreateRow(1)).CreateCell(i).SetCellValue(i == 0 ? "W001" : "v" + i);
+            }
+            using (var file = File.Create("wb2-address.xlsx")) book.Write(file);
+            Assert.Contains("找不到上传文件", Assert.Throws<Exception>(() => ImportTool.ImportWayBill_Address(new UserSession(), new ImportWayBillModel { FilePath = "missing.xlsx" })).Message);
+            Assert.Throws<SqlException>(() => ImportTool.ImportWayBill_Address(new UserSession(), new ImportWayBillModel { FilePath = "wb2-address.xlsx" }));
         }
     }
 }

@@ -29,7 +29,7 @@ namespace MIROVIA.Services.LY.Model
         public decimal? Amount { get; set; }
         public string CalculateType { get; set; }
         public decimal? ChargeQuantity { get; set; }
-        public string ChargeUnit { get; set; }
+        public long? ChargeUnit { get; set; }
         public string ChargeUnitName { get; set; }
         /// <summary>
         /// 创建时间
