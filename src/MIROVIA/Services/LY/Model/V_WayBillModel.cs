@@ -724,5 +724,9 @@ namespace MIROVIA.Services.LY.Model
         /// TotalDeclaredValue
         /// </summary>
         public decimal? TotalDeclaredValue { get; set; }
+        /// <summary>
+        /// ExportIoDate
+        /// </summary>
+        public DateTime? ExportIoDate { get; set; }
     }
 }

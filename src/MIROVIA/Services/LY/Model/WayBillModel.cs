@@ -519,7 +519,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 序号
         /// </summary>
-        public string SerialNumber { get; set; }
+        public decimal? SerialNumber { get; set; }
         /// DELIVERYEXPRESSCOMPANY
         /// </summary>
         public string DELIVERYEXPRESSCOMPANY { get; set; }

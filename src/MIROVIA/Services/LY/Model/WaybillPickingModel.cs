@@ -19,7 +19,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// Cartons
         /// </summary>
-        public string Cartons { get; set; }
+        public int? Cartons { get; set; }
         /// <summary>
         /// CompanyName
         /// </summary>
@@ -39,7 +39,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ExpressBag
         /// </summary>
-        public string ExpressBag { get; set; }
+        public int? ExpressBag { get; set; }
         /// <summary>
         /// ExpressCollection
         /// </summary>
@@ -91,7 +91,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// ValueAddedServices
         /// </summary>
-        public string ValueAddedServices { get; set; }
+        public int? ValueAddedServices { get; set; }
         /// <summary>
         /// 重量
         /// </summary>
@@ -99,7 +99,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// WovenBags
         /// </summary>
-        public string WovenBags { get; set; }
+        public int? WovenBags { get; set; }
         /// <summary>
         /// Id
         /// </summary>

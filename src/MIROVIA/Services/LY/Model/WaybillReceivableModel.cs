@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace MIROVIA.Services.LY.Model
@@ -100,5 +101,39 @@ namespace MIROVIA.Services.LY.Model
         /// ReceivableIdName
         /// </summary>
         public string ReceivableIdName { get; set; }
+        /// <summary>
+        /// ExpenseTypeName
+        /// </summary>
+        public string ExpenseTypeName { get; set; }
+
+        /// <summary>
+        /// 唛头
+        /// </summary>
+        public string Marks { get; set; }
+
+        /// <summary>
+        /// 港口
+        /// </summary>
+        public string PortName { get; set; }
+
+        /// <summary>
+        /// 件数
+        /// </summary>
+        public int? QTY { get; set; }
+
+        /// <summary>
+        /// ShippingChannelName
+        /// </summary>
+        public string ShippingChannelName { get; set; }
+
+        /// <summary>
+        /// 入库日期
+        /// </summary>
+        public string StorageDate { get; set; }
+
+        /// <summary>
+        /// 单价
+        /// </summary>
+        public decimal? UnitPrice { get; set; }
     }
 }
