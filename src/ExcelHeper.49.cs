@@ -563,13 +563,13 @@ namespace MIROVIA.Services.LY.DAL
 
                 var FileFullPath = string.Format(@"{0}\{1}", importPath, ExportFilePath.PeersPath);
 
-                var postcodeStates = new List<Model.BD.PostcodeStateModel>();
+                var postcodeStates = new List<PostcodeStateModel>();
 
                 // Postcode states are loaded only for these companies. For others, PostCodeArea
                 // gets an empty list.
                 if (userSession.LoginCompany == "ENT" || userSession.LoginCompany == "鑫宏" || userSession.LoginCompany == "鑫成")
                 {
-                    postcodeStates = WayBillDALHelper.QueryPostcodeState(new Model.BD.PostcodeStateModel());
+                    postcodeStates = WayBillDALHelper.QueryPostcodeState(new PostcodeStateModel());
                 }
 
                 Worksheet worksheet = workbook.Worksheets[0];

@@ -33,12 +33,12 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// KGS
         /// </summary>
-        public string KGS { get; set; }
+        public decimal? KGS { get; set; }
 
         /// <summary>
         /// M3
         /// </summary>
-        public string M3 { get; set; }
+        public decimal? M3 { get; set; }
 
         /// <summary>
         /// PC

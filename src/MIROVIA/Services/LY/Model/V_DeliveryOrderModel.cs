@@ -6,7 +6,7 @@ namespace MIROVIA.Services.LY.Model
     /// <summary>
     /// 派送单视图
     /// </summary>
-    public class V_DeliveryOrderModel : BaseModel
+    public class V_DeliveryOrderModel : DeliveryOrderModel
     {
         public string CompanyId { get; set; }
         public string ContainerNo { get; set; }
