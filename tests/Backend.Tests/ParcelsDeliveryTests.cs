@@ -72,5 +72,12 @@ namespace Backend.Tests
             batch.ExpressCollection = new List<string> { "yt1" };
             Assert.Throws<SqlException>(() => ExpressDALHelper.BatchAddExpress(Session, batch));
         }
+
+        [Fact]
+        public void SelfPickupNeedsANumberOrIdsThenReachesTheDatabase()
+        {
+            Assert.Equal("请输入运单号", Assert.Throws<Exception>(() => DeliveryOrderDALHelper.SaveDeliveryOrderSelfPickup(Session, new BatchDeliveryOrder())).Message);
+            Assert.Throws<SqlException>(() => DeliveryOrderDALHelper.SaveDeliveryOrderSelfPickup(Session, new BatchDeliveryOrder { Ids = "1, 2,,3" }));
+        }
     }
 }
