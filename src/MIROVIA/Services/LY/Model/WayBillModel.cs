@@ -99,11 +99,11 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// Coupon
         /// </summary>
-        public string Coupon { get; set; }
+        public decimal? Coupon { get; set; }
         /// <summary>
         /// 创建日期
         /// </summary>
-        public DateTime? CreateDate { get; set; }
+        public string CreateDate { get; set; }
         /// <summary>
         /// 创建人ID
         /// </summary>
@@ -371,7 +371,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// SEQ
         /// </summary>
-        public int? SEQ { get; set; }
+        public string SEQ { get; set; }
         /// <summary>
         /// ShippingChannelEName
         /// </summary>
