@@ -43,7 +43,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// BillId
         /// </summary>
-        public long? BillId { get; set; }
+        public string BillId { get; set; }
         /// <summary>
         /// BillRemarks
         /// </summary>
@@ -728,5 +728,8 @@ namespace MIROVIA.Services.LY.Model
         /// ExportIoDate
         /// </summary>
         public DateTime? ExportIoDate { get; set; }
+        /// 出口日期
+        /// </summary>
+        public string ExportIoDate { get; set; }
     }
 }
