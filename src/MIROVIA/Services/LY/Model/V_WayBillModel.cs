@@ -728,8 +728,5 @@ namespace MIROVIA.Services.LY.Model
         /// ExportIoDate
         /// </summary>
         public DateTime? ExportIoDate { get; set; }
-        /// 出口日期
-        /// </summary>
-        public string ExportIoDate { get; set; }
     }
 }

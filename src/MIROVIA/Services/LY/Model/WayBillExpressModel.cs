@@ -43,5 +43,19 @@ namespace MIROVIA.Services.LY.Model
         public long? WayBillId { get; set; }
         public string StorageDate { get; set; }
         public decimal? GoodsValue { get; set; }
+        /// <summary>
+        /// 件数
+        /// </summary>
+        public int? PCS { get; set; }
+
+        /// <summary>
+        /// 备注
+        /// </summary>
+        public string Remarks { get; set; }
+
+        /// <summary>
+        /// Size
+        /// </summary>
+        public string Size { get; set; }
     }
 }
