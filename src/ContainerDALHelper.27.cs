@@ -515,7 +515,7 @@ namespace MIROVIA.Services.LY.DAL
                                 {
                                     item.Status = WayBillStatus.Shipped;
                                 }
-                                CompanyInfoModel companyModel = CommonCache.GetCompanyInfo(item.CompanyName);
+                                V_CompanyInfoModel companyModel = CommonCache.GetCompanyInfo(item.CompanyName);
                                 // Uses the company short name. Messages for "ST" are skipped.
                                 item.CompanyName = companyModel.ShortName;
                                 if (companyModel.ShortName != "ST")

@@ -126,5 +126,21 @@ namespace Backend.Tests
             Assert.Equal("请至少选择一个请款单！", Assert.Throws<Exception>(() => ContainerDALHelper.PrintPaymentRequest(Session, new PrintRequestPayment { FID = 0 })).Message);
             Assert.Throws<SqlException>(() => ContainerDALHelper.PrintPaymentRequest(Session, new PrintRequestPayment { FID = 3 }));
         }
+
+        [Fact]
+        public void Finishing_and_unloading_a_container_check_before_the_database()
+        {
+            Assert.Equal("Id不允许为空！", Assert.Throws<Exception>(() => ContainerDALHelper.FinishContainer(Session, " ", null)).Message);
+            Assert.Throws<SqlException>(() => ContainerDALHelper.FinishContainer(Session, "7", null));
+            Assert.Equal("传入的参数不对，请选择需要同步的柜子! ", Assert.Throws<Exception>(() => ContainerDALHelper.CabinetUnloading(Session, new InsideNOCollectionModel())).Message);
+        }
+
+        [Fact]
+        public void Container_timing_and_cabinet_type_check_their_input()
+        {
+            Assert.Equal("柜子Id不能为空！", Assert.Throws<Exception>(() => ContainerDALHelper.ModifyTimeStatistics(new TimeStatisticsModel(), Session)).Message);
+            Assert.Throws<SqlException>(() => ContainerDALHelper.ModifyTimeStatistics(new TimeStatisticsModel { ContainerId = 7, WczgSubtractYkc = 3 }, Session));
+            Assert.Equal("传入的参数不对，柜型必须选择! ", Assert.Throws<Exception>(() => ContainerDALHelper.BatchModifyCabinetType(Session, new BatchCabinetType { Ids = "1" })).Message);
+        }
     }
 }

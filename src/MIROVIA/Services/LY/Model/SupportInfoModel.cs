@@ -28,5 +28,10 @@ namespace MIROVIA.Services.LY.Model
         /// 是否默认（1是）
         /// </summary>
         public string IsDefault { get; set; }
+
+        /// <summary>
+        /// 英文名称
+        /// </summary>
+        public string EName { get; set; }
     }
 }
