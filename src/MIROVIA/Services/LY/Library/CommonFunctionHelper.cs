@@ -54,7 +54,10 @@ namespace MIROVIA.Services.LY.Library
                 insertFields.Add("F" + p.Name);
                 insertValues.Add("@" + p.Name);
                 update.Add("F" + p.Name + "=@" + p.Name);
-                if (!(value is string s) || !string.IsNullOrWhiteSpace(s)) query.Add(alias + p.Name + "=@" + p.Name);
+                // 空字符串与非可空值类型的默认值（如 int 的 0）不作为查询条件
+                bool unset = value is string s ? string.IsNullOrWhiteSpace(s)
+                    : p.PropertyType.IsValueType && Nullable.GetUnderlyingType(p.PropertyType) == null && value.Equals(Activator.CreateInstance(p.PropertyType));
+                if (!unset) query.Add(alias + p.Name + "=@" + p.Name);
             }
             result.QueryField = string.Join(" and ", query);
             if (insertFields.Count > 0)
