@@ -16,6 +16,7 @@ namespace MIROVIA.Services.LY.Model
         public long? GroupId { get; set; }
         public string PostStationNumber { get; set; }
         public string ShelfNO { get; set; }
+        public string GoodsName { get; set; }
         public List<ExpressPhotoModel> expressPhotoModels { get; set; }
         /// <summary>
         /// 唛头
@@ -40,5 +41,21 @@ namespace MIROVIA.Services.LY.Model
         public decimal? Width { get; set; }
         public decimal? Height { get; set; }
         public long? WayBillId { get; set; }
+        public string StorageDate { get; set; }
+        public decimal? GoodsValue { get; set; }
+        /// <summary>
+        /// 件数
+        /// </summary>
+        public int? PCS { get; set; }
+
+        /// <summary>
+        /// 备注
+        /// </summary>
+        public string Remarks { get; set; }
+
+        /// <summary>
+        /// Size
+        /// </summary>
+        public string Size { get; set; }
     }
 }
