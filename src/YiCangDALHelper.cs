@@ -115,8 +115,8 @@ namespace MIROVIA.Services.LY.DAL
                                                 ,SupplierCode ,Account,PrintCount,PortName";
             string tables = " V_SAL_WayBill a left join V_BD_Channel_supplier b on a.ChannelSupplierId=b.Id ";
             where += @"   and supplierCode='YiCang' and a.PaymentStatus='已付款' ";
-            DataTable table = ToolDAL.CurrencyDALHelper.GetPageList(fileds, tables, where, out count, page: YiCangModel.page, pageSize: YiCangModel.limit,
-                order: "  a.id desc");
+            DataTable table = ToolDAL.CurrencyDALHelper.GetPageList(fileds, tables, where, out count, page: YiCangModel.page, limit: YiCangModel.limit,
+                sidx: "  a.id desc");
             return table;
         }
 

@@ -50,5 +50,22 @@ namespace MIROVIA.Services.LY.Library
             stream?.Dispose();
             stream = null;
         }
+
+        /// <summary>
+        /// 面单 PDF 存到 ExportFilePath\ShippingLable\{fileName}.pdf：input 为 http(s) 地址时下载，否则按 Base64 解码；返回文件名
+        /// </summary>
+        public static string DownloadPDF(string input, string fileName)
+        {
+            string folder = string.Format("{0}\\{1}", ConfigHelper.GetConfigValue(Model.ConfigKey.ExportFilePath), "ShippingLable");
+            Directory.CreateDirectory(folder);
+            string name = fileName + ".pdf";
+            byte[] data;
+            if (input.StartsWith("http://") || input.StartsWith("https://"))
+                using (var client = new System.Net.WebClient()) data = client.DownloadData(input);
+            else
+                data = System.Convert.FromBase64String(input);
+            File.WriteAllBytes(string.Format("{0}\\{1}", folder, name), data);
+            return name;
+        }
     }
 }

@@ -17,7 +17,7 @@ namespace MIROVIA.Services.LY.Model
         public string CustomerName { get; set; }
         public string Email { get; set; }
         public DateTime? EstimatedArrivalDate { get; set; }
-        public string ExpressCollection { get; set; }
+        public List<WayBillExpressModel> ExpressCollection { get; set; }
         public string GoodsEnName { get; set; }
         public string GoodsName { get; set; }
         public long? Id { get; set; }
@@ -36,7 +36,7 @@ namespace MIROVIA.Services.LY.Model
         public string Tel { get; set; }
         public string TrackNo { get; set; }
         public decimal? Volume { get; set; }
-        public string VolumeCollection { get; set; }
+        public List<WayBillVolumeModel> VolumeCollection { get; set; }
         public decimal? Weight { get; set; }
     }
 }

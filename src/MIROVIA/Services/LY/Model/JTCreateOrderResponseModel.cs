@@ -5,7 +5,7 @@ namespace MIROVIA.Services.LY.Model
 {
     public class JTCreateOrderResponseModel
     {
-        public string details { get; set; }
+        public List<JTCreateOrderDetailResponseModel> details { get; set; }
         public string success { get; set; }
     }
 }

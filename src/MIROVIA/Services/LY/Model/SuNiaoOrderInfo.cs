@@ -11,7 +11,7 @@ namespace MIROVIA.Services.LY.Model
         public string destinationCountry { get; set; }
         public string fullAddress { get; set; }
         public string oldShipNo { get; set; }
-        public string orderGoodsList { get; set; }
+        public List<orderGoodsList> orderGoodsList { get; set; }
         public List<orderPackList> orderPackList { get; set; }
         public string poaNumber { get; set; }
         public string postCode { get; set; }

@@ -5,8 +5,8 @@ namespace MIROVIA.Services.LY.Model
 {
     public class SuNiaoReturnModel
     {
-        public string data { get; set; }
+        public List<SuniaoOrder> data { get; set; }
         public string retMsg { get; set; }
-        public string success { get; set; }
+        public bool success { get; set; }
     }
 }

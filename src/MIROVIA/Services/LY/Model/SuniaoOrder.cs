@@ -6,7 +6,7 @@ namespace MIROVIA.Services.LY.Model
     public class SuniaoOrder
     {
         public string orderDesc { get; set; }
-        public string successFlag { get; set; }
+        public bool successFlag { get; set; }
         public string uniqueCodeReq { get; set; }
         public string wayBillNo { get; set; }
     }

@@ -46,5 +46,29 @@ namespace MIROVIA.Services.LY.Model
         /// Street
         /// </summary>
         public string Street { get; set; }
+        /// <summary>
+        /// 联系人
+        /// </summary>
+        public string ContactName { get; set; }
+        /// <summary>
+        /// 国家编码
+        /// </summary>
+        public string CountryNumber { get; set; }
+        /// <summary>
+        /// 国家名
+        /// </summary>
+        public string CountryName { get; set; }
+        /// <summary>
+        /// 省/州
+        /// </summary>
+        public string State { get; set; }
+        /// <summary>
+        /// 城市
+        /// </summary>
+        public string City { get; set; }
+        /// <summary>
+        /// 邮编
+        /// </summary>
+        public string PostCode { get; set; }
     }
 }
