@@ -142,5 +142,29 @@ namespace Backend.Tests
             Assert.Throws<SqlException>(() => ContainerDALHelper.ModifyTimeStatistics(new TimeStatisticsModel { ContainerId = 7, WczgSubtractYkc = 3 }, Session));
             Assert.Equal("传入的参数不对，柜型必须选择! ", Assert.Throws<Exception>(() => ContainerDALHelper.BatchModifyCabinetType(Session, new BatchCabinetType { Ids = "1" })).Message);
         }
+
+        [Theory]
+        [InlineData(null, "AB123-07", "柜子不能为空！")]
+        [InlineData("C1", " ", "运单号不能为空！")]
+        public void Unloading_scan_needs_container_and_waybill(string container, string dono, string message)
+        {
+            Assert.Equal(message, Assert.Throws<Exception>(() => ContainerDALHelper.ContainerUnLoading(new CabinetWaybillModel { ContainerNo = container, DONO = dono }, Session)).Message);
+            Assert.Throws<SqlException>(() => ContainerDALHelper.ContainerUnLoading(new CabinetWaybillModel { ContainerNo = "C1", DONO = "AB123-07" }, Session));
+        }
+
+        [Fact]
+        public void Warehousing_and_sign_for_check_their_input()
+        {
+            Assert.Equal("请输入需要进仓的运单号", Assert.Throws<Exception>(() => ContainerDALHelper.ContainerWaybillWarehousing(Session, new OnShelfModel { lstDONO = new List<string>() })).Message);
+            Assert.Equal("请传入签收图片", Assert.Throws<Exception>(() => ContainerDALHelper.ContainerWaybillSignFor(Session, new WaybillPhotoModel { WaybillNumber = "AB123" })).Message);
+            Assert.Throws<SqlException>(() => ContainerDALHelper.ContainerWaybillWarehousing(Session, new OnShelfModel { lstDONO = new List<string> { "AB123" }, ShelfNO = "S1" }));
+        }
+
+        [Fact]
+        public void Fee_distribution_needs_a_fee()
+        {
+            Assert.Equal("请至少选择一条数据！", Assert.Throws<Exception>(() => ContainerDALHelper.QueryDistributionList(Session, new DistributionModel { FeeId = 0 })).Message);
+            Assert.Throws<SqlException>(() => ContainerDALHelper.QueryDistributionList(Session, new DistributionModel { FeeId = 4, FtStatus = "未分摊" }));
+        }
     }
 }
