@@ -77,5 +77,12 @@ namespace Backend.Tests
             Assert.Contains("找不到上传文件", Assert.Throws<Exception>(() => ImportTool.ImportWayBill_Address(new UserSession(), new ImportWayBillModel { FilePath = "missing.xlsx" })).Message);
             Assert.Throws<SqlException>(() => ImportTool.ImportWayBill_Address(new UserSession(), new ImportWayBillModel { FilePath = "wb2-address.xlsx" }));
         }
+
+        [Fact]
+        public void GroupsAreReadFromTheDatabase()
+        {
+            // a blank status is no filter
+            Assert.Throws<SqlException>(() => WayBillDALHelper.QueryGroup(new GroupModel { Status = "" }));
+        }
     }
 }
