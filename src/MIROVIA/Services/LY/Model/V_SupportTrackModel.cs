@@ -63,7 +63,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 件数
         /// </summary>
-        public int? QTY { get; set; }
+        public string QTY { get; set; }
         /// <summary>
         /// 备注
         /// </summary>
