@@ -439,6 +439,14 @@ namespace MIROVIA.Services.LY.Model
         /// 是否生成发票号（1是）
         /// </summary>
         public int? IsHandleInvoice { get; set; }
+        /// <summary>
+        /// 微信openid
+        /// </summary>
+        public string OpenId { get; set; }
+        /// <summary>
+        /// 个推ClientId
+        /// </summary>
+        public string ClientId { get; set; }
     }
 
     /// <summary>
