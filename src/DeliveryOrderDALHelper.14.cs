@@ -395,8 +395,8 @@ namespace MIROVIA.Services.LY.DAL
                     // The name has second-level precision, so two exports in the same second share
                     // a name.
                     exportfileName = "DriverDeliveryOrder_" + $"{DateTime.Now.ToString("yyyyMMddHHmmss")}.xlsx";
-                    string exportName = ExcelHeper.ExportDriverDeliveryOrder(userSession, exportTemplate, $@"{exportFileDirectory}\{exportfileName}",
-                        new List<V_DeliveryLineModel> { vDeliveryLineModel });
+                    string exportName = ExcelHeper.ExportDriverDeliveryOrder2(userSession, exportTemplate, $@"{exportFileDirectory}\{exportfileName}",
+                        vDeliveryLineModel);
                     logger.Info("司机派送清单" + StringUtils.JsonToString(vDeliveryLineModel));
                 }
 
