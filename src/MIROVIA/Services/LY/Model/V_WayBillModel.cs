@@ -725,8 +725,8 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public decimal? TotalDeclaredValue { get; set; }
         /// <summary>
-        /// 出口日期
+        /// ExportIoDate
         /// </summary>
-        public string ExportIoDate { get; set; }
+        public DateTime? ExportIoDate { get; set; }
     }
 }
