@@ -9,10 +9,6 @@ namespace MIROVIA.Services.LY.Model
     public class ExpressModel : BaseModel
     {
         /// <summary>
-        /// 公司
-        /// </summary>
-        public string Company { get; set; }
-        /// <summary>
         /// 公司ID
         /// </summary>
         public long? CompanyId { get; set; }
@@ -288,10 +284,6 @@ namespace MIROVIA.Services.LY.Model
         /// 宽
         /// </summary>
         public decimal? Width { get; set; }
-        /// <summary>
-        /// accesstoken
-        /// </summary>
-        public string Token { get; set; }
         /// <summary>
         /// 入库人ID
         /// </summary>

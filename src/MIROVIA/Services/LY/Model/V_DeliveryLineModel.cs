@@ -19,7 +19,6 @@ namespace MIROVIA.Services.LY.Model
         public decimal? OtherExpenses { get; set; }
         public long? SalerId { get; set; }
         public string Status { get; set; }
-        public string Token { get; set; }
         public decimal? TotalExpenses { get; set; }
         public decimal? UnitPrice { get; set; }
         public long? VehicleId { get; set; }
