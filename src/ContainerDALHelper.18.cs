@@ -1,5 +1,4 @@
 using Dapper;
-using NPOI.HSSF.Util;
 using NPOI.POIFS.Crypt;
 using NPOI.SS.Formula.Functions;
 using NPOI.SS.UserModel;
@@ -9,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
-using MIROVIA.Services.LY.DAL.ToolClass;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
-using System.Text.RegularExpressions;
 
 using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.Library;

@@ -4,7 +4,6 @@ using System.Linq;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 using System.Text.RegularExpressions;
-using MIROVIA.Services.LY.DAL.ToolClass;
 using Dapper;
 using System.Data;
 using System.Data.SqlClient;

@@ -11,7 +11,6 @@ using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.DAL.ToolClass;
 using Newtonsoft.Json;
 using System.Data.SqlClient;
-using System.Net.Http;
 #endregion
 namespace MIROVIA.Services.LY.DAL
 {

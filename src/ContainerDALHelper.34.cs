@@ -5,7 +5,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
-using MIROVIA.Services.LY.DAL;
 using MIROVIA.Services.LY.DAL.ToolClass;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;

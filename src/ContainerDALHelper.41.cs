@@ -1,5 +1,4 @@
 using Dapper;
-using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Data;
