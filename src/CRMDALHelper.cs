@@ -1,4 +1,3 @@
-using MIROVIA.Services.LY.Model.BD;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using System.Security.Policy;
 using MIROVIA.Services.LY.DAL.ToolClass;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.BD;
 using Dapper;
 
 namespace MIROVIA.Services.LY.DAL

@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 
 
 using log4net;
-using System.Reflection;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 using System.Data.SqlClient;
@@ -17,8 +16,6 @@ namespace MIROVIA.Services.LY.DAL
 {
     public partial class CustomerDALHelper
     {
-
-        private static ILog logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
 
         public static CustomerModel QueryCustomer_StaffLogin(CustomerModel customerModel, UserSession userSession = null)

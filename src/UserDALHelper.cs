@@ -12,7 +12,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.BD;
 
 namespace MIROVIA.Services.LY.DAL
 {

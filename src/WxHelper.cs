@@ -119,7 +119,7 @@ namespace MIROVIA.Services.LY.DAL
                         }
                         // QueryFirst throws if no T_BD_COMPANY row has this short name. The follow
                         // then stops before any customer linking.
-                        var model = sqlConnection.QueryFirst<CompanyInfoModel>("select FGZHAPPID as GzhAppid, FGZHAPPKEY as GzhAppKey from T_BD_COMPANY where FSHORTNAME = @ShortName", new { ShortName = shortName });
+                        var model = sqlConnection.QueryFirst<V_CompanyInfoModel>("select FGZHAPPID as GzhAppid, FGZHAPPKEY as GzhAppKey from T_BD_COMPANY where FSHORTNAME = @ShortName", new { ShortName = shortName });
                         appId = model.GzhAppid;
                         appKey = model.GzhAppKey;
 
@@ -160,7 +160,7 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         // Unlike subscribe, this lookup uses LoginCompany as it stands, without
                         // the "正奇欧美" or "quamerix" remapping.
-                        var model = sqlConnection.QueryFirst<CompanyInfoModel>("select FGZHAPPID as GzhAppid, FGZHAPPKEY as GzhAppKey from T_BD_COMPANY where FSHORTNAME = @ShortName", new { ShortName = userSession.LoginCompany });
+                        var model = sqlConnection.QueryFirst<V_CompanyInfoModel>("select FGZHAPPID as GzhAppid, FGZHAPPKEY as GzhAppKey from T_BD_COMPANY where FSHORTNAME = @ShortName", new { ShortName = userSession.LoginCompany });
                         appId = model.GzhAppid;
                         appKey = model.GzhAppKey;
                     }
@@ -589,7 +589,7 @@ namespace MIROVIA.Services.LY.DAL
             string appId = "", appKey = "";
             using (SqlConnection sqlConnection = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
             {
-                var model = sqlConnection.QueryFirst<CompanyInfoModel>("select FGZHAPPID as GzhAppid, FGZHAPPKEY as GzhAppKey from T_BD_COMPANY where FSHORTNAME = @ShortName", new { ShortName = companyName });
+                var model = sqlConnection.QueryFirst<V_CompanyInfoModel>("select FGZHAPPID as GzhAppid, FGZHAPPKEY as GzhAppKey from T_BD_COMPANY where FSHORTNAME = @ShortName", new { ShortName = companyName });
                 appId = model.GzhAppid;
                 appKey = model.GzhAppKey;
             }

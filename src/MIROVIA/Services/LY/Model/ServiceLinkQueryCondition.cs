@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+
+namespace MIROVIA.Services.LY.Model
+{
+    /// <summary>
+    /// 服务链接查询条件
+    /// </summary>
+    public class ServiceLinkQueryCondition
+    {
+        public List<string> BizTypes { get; set; }
+    }
+}
