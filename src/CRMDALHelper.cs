@@ -561,7 +561,7 @@ namespace MIROVIA.Services.LY.DAL
                     using (SqlConnection oDapperSql = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                     {
                         customerModel.Number = CommonDALHelper.GetCustomerNumber(Convert.ToInt64(customerModel.SaleerId));
-                        customerModel.SchemeId = supportInfo.Id;
+                        customerModel.SchemeId = supportInfo.Id?.ToString();
                         var sqlSql = String.Format("update a set a.FNUMBER = @Number,FSchemeId=@SchemeId from T_BD_CUSTOMER a where a.FID = @Id;");
                         oDapperSql.QueryFirstOrDefault<int>(sqlSql, customerModel);
                     }

@@ -56,9 +56,9 @@ namespace MIROVIA.Services.LY.DAL
                         if (customerModel.CurrencyId == null)
                             customerModel.CurrencyId = oCompany.CurrencyId;
                         //默认跟公司价目表
-                        if (customerModel.SchemeId == null || customerModel.SchemeId == 0)
+                        if (string.IsNullOrWhiteSpace(customerModel.SchemeId) || customerModel.SchemeId == "0")
                             customerModel.SchemeId = oCompany.SchemeId;
-                        customerModel.ISSHOWVLOUNM = oCompany.ISSHOWVLOUNM;
+                        customerModel.IsSHOWVLOUNM = oCompany.ISSHOWVLOUNM;
                     }
                     else
                     {
@@ -96,13 +96,13 @@ namespace MIROVIA.Services.LY.DAL
                     sPicUrl = customerModel.PicUrl;
                     customerModel.PicUrl = null;
                 }
-                if (customerModel.SchemeId == null || customerModel.SchemeId <= 0)
+                if (string.IsNullOrWhiteSpace(customerModel.SchemeId) || customerModel.SchemeId == "0")
                 {
                     //设置客户价目表为默认价目表
                     SupportInfoModel defaultScheme = CommonDALHelper.QuerySupportInfo(new SupportInfoModel() { CompanyId = customerModel.Company, IsDefault = "是" }).FirstOrDefault();
                     if (defaultScheme != null)
                     {
-                        customerModel.SchemeId = defaultScheme.Id;
+                        customerModel.SchemeId = defaultScheme.Id?.ToString();
                     }
                 }
 
@@ -169,9 +169,9 @@ namespace MIROVIA.Services.LY.DAL
                     iResult = Convert.ToInt32(customerModel.Id);
 
                     #region 优惠码
-                    if (!string.IsNullOrWhiteSpace(customerModel.CustomerId))
+                    if (customerModel.CustomerId != null)
                     {
-                        CouponInfoDALHelper.NewcomerInvitation(customerModel.CustomerId, customerModel.Id);
+                        CouponInfoDALHelper.NewcomerInvitation(customerModel.CustomerId.ToString(), customerModel.Id);
                     }
                     #endregion
 
@@ -480,7 +480,7 @@ namespace MIROVIA.Services.LY.DAL
             bool blnResult = false;
             try
             {
-                if (customerModel == null || customerModel.Number == "" || customerModel.SchemeId == null || customerModel.SchemeId < 1) throw new Exception("更新参数不对，请检查！");
+                if (customerModel == null || customerModel.Number == "" || string.IsNullOrWhiteSpace(customerModel.SchemeId) || customerModel.SchemeId == "0") throw new Exception("更新参数不对，请检查！");
 
                 using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {

@@ -85,14 +85,14 @@ namespace MIROVIA.Services.LY.DAL
             bool bReturn = false;
             try
             {
-                if (customerModel == null || customerModel.Number == "" || customerModel.CustomerId == null || long.Parse(customerModel.CustomerId) < 0)
+                if (customerModel == null || customerModel.Number == "" || customerModel.CustomerId == null || customerModel.CustomerId < 0)
                     throw new Exception("更新参数不对，请检查！");
                 // The referrer must exist and must not be forbidden (ForbidStatus "0"). The stored
                 // ID is taken from the query result, not from the text the caller sent in.
-                CustomerModel targetCustomer = QueryCustomer(new CustomerModel() { Id = long.Parse(customerModel.CustomerId), ForbidStatus = "0" }).FirstOrDefault();
+                V_CustomerModel targetCustomer = QueryCustomer(new CustomerModel() { Id = customerModel.CustomerId, ForbidStatus = "0" }).FirstOrDefault();
                 if (targetCustomer != null && targetCustomer.Id > 0)
                 {
-                    customerModel.CustomerId = targetCustomer.Id.ToString();
+                    customerModel.CustomerId = targetCustomer.Id;
                 }
                 else
                 {
@@ -137,14 +137,14 @@ namespace MIROVIA.Services.LY.DAL
             bool bReturn = false;
             try
             {
-                if (customerModel == null || customerModel.Number == "" || customerModel.CustomerId == null || long.Parse(customerModel.CustomerId) < 0)
+                if (customerModel == null || customerModel.Number == "" || customerModel.CustomerId == null || customerModel.CustomerId < 0)
                     throw new Exception("更新参数不对，请检查！");
                 // The same rule applies here: the target must exist and not be forbidden. The
                 // column written is FCUSTOMERID, as in ModifyCustomerReferrer.
-                CustomerModel targetCustomer = QueryCustomer(new CustomerModel() { Id = long.Parse(customerModel.CustomerId), ForbidStatus = "0" }).FirstOrDefault();
+                V_CustomerModel targetCustomer = QueryCustomer(new CustomerModel() { Id = customerModel.CustomerId, ForbidStatus = "0" }).FirstOrDefault();
                 if (targetCustomer != null && targetCustomer.Id > 0)
                 {
-                    customerModel.CustomerId = targetCustomer.Id.ToString();
+                    customerModel.CustomerId = targetCustomer.Id;
                 }
                 else
                 {
@@ -446,16 +446,16 @@ namespace MIROVIA.Services.LY.DAL
 
                 }
                 string createDate = "";
-                if (!string.IsNullOrWhiteSpace(customerModel.CreateDate))
+                if (customerModel.CreateDate != null)
                 {
-                    createDate = customerModel.CreateDate;
+                    createDate = customerModel.CreateDate.Value.ToString("yyyy-MM-dd");
                     customerModel.CreateDate = null;
 
                 }
                 string kol = "";
-                if (!string.IsNullOrWhiteSpace(customerModel.KOL))
+                if (customerModel.KOL != null)
                 {
-                    kol = customerModel.KOL;
+                    kol = customerModel.KOL.ToString();
                     customerModel.KOL = null;
                 }
                 string number = "";

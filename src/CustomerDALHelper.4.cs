@@ -37,7 +37,7 @@ namespace MIROVIA.Services.LY.DAL
                 }
                 #region 查询条件
                 //客户ID
-                if (!string.IsNullOrWhiteSpace(customerModel.CustomerId))
+                if (customerModel.CustomerId != null)
                 {
                     // CustomerId is moved into Id and then cleared, so the filter binds to the
                     // primary key (and Id=@Id below) rather than to a CustomerId column.

@@ -310,7 +310,7 @@ namespace MIROVIA.Services.LY.DAL
                     customerModel.IsBindWxGroup = null;
                 }
 
-                var search = CommonFunctionHelper.GetSearchFormate<CustomerModel>(customerModel);
+                var search = CommonFunctionHelper.GetSearchFormate(customerModel);
                 if (!string.IsNullOrWhiteSpace(number))
                 {
                     number = number.Replace("'", "''").Replace(",", "','").Replace("，", "','");

@@ -61,16 +61,16 @@ namespace MIROVIA.Services.LY.DAL
                 }
 
                 string createDate = "";
-                if (!string.IsNullOrWhiteSpace(customerModel.CreateDate))
+                if (customerModel.CreateDate != null)
                 {
-                    createDate = customerModel.CreateDate;
+                    createDate = customerModel.CreateDate.Value.ToString("yyyy-MM-dd");
                     customerModel.CreateDate = null;
                 }
 
                 string kol = "";
-                if (!string.IsNullOrWhiteSpace(customerModel.KOL))
+                if (customerModel.KOL != null)
                 {
-                    kol = customerModel.KOL;
+                    kol = customerModel.KOL.ToString();
                     customerModel.KOL = null;
                 }
 
@@ -199,11 +199,11 @@ namespace MIROVIA.Services.LY.DAL
                             customerModel.CurrencyId = queryModel.CurrencyId;
 
                         }
-                        if (customerModel.SchemeId == null || customerModel.SchemeId == 0)
+                        if (string.IsNullOrWhiteSpace(customerModel.SchemeId) || customerModel.SchemeId == "0")
                         {
                             customerModel.SchemeId = queryModel.SchemeId;
                         }
-                        customerModel.ISSHOWVLOUNM = queryModel.ISSHOWVLOUNM;
+                        customerModel.IsSHOWVLOUNM = queryModel.ISSHOWVLOUNM;
                     }
                     else
                     {
@@ -240,13 +240,13 @@ namespace MIROVIA.Services.LY.DAL
                     customerModel.PicUrl = null;
                 }
 
-                if (customerModel.SchemeId == null || customerModel.SchemeId <= 0)
+                if (string.IsNullOrWhiteSpace(customerModel.SchemeId) || customerModel.SchemeId == "0")
                 {
 
                     var supportInfoModel = CommonDALHelper.QuerySupportInfo(new SupportInfoModel() { CompanyId = customerModel.Company, IsDefault = "是" }).FirstOrDefault();
                     if (supportInfoModel != null)
                     {
-                        customerModel.SchemeId = supportInfoModel.Id;
+                        customerModel.SchemeId = supportInfoModel.Id?.ToString();
                     }
                 }
 

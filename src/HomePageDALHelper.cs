@@ -81,7 +81,7 @@ namespace MIROVIA.Services.LY.DAL
             {
                 using (SqlConnection sqlConnection = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
-                    if (customerModel.Id == null && customerModel.Id < 0)
+                    if (customerModel.Id == null || customerModel.Id < 0)
                     {
                         throw new Exception("请传入客户ID");
                     }

@@ -180,7 +180,7 @@ namespace MIROVIA.Services.LY.DAL
                         where a.Id={0}", CustomerId);
                     CustomerModel customerModel = sqlConnection.QueryFirstOrDefault<CustomerModel>(strSQL);
 
-                    if (string.IsNullOrEmpty(customerModel.CustomerId))
+                    if (customerModel.CustomerId == null)
                     {
                         customerModel.MemberDiscount = 100;
                     }

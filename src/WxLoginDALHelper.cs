@@ -138,7 +138,7 @@ namespace MIROVIA.Services.LY.DAL
                     bool bIsSuccess = false;
                     if (!string.IsNullOrWhiteSpace(wxAccessTokenModel.CustomerId))
                     {
-                        customerModel.CustomerId = wxAccessTokenModel.CustomerId;
+                        customerModel.CustomerId = Convert.ToInt64(wxAccessTokenModel.CustomerId);
                     }
                     try
                     {
@@ -342,7 +342,7 @@ namespace MIROVIA.Services.LY.DAL
                             var SaleerModel = new CustomerModel();
                             if (!string.IsNullOrWhiteSpace(wxAccessTokenModel.CustomerId))
                             {
-                                customerModel.CustomerId = wxAccessTokenModel.CustomerId;
+                                customerModel.CustomerId = Convert.ToInt64(wxAccessTokenModel.CustomerId);
                                 sqlCustomerId = string.Format(@"select a.FSALEERID as SaleerId,a.FCOMPANY as Company,a.FREFERENCEPROGRAMME REFERENCEPROGRAMME,a.FFORREFERRERDISCOUNT FORREFERRERDISCOUNT,b.fReturnId ReturnId from T_BD_CUSTOMER a left join T_BD_COMPANY b on a.FCOMPANY=b.FID where a.FID=@CustomerId");
                                 SaleerModel = con.Query<CustomerModel>(sqlCustomerId, new
                                 {
@@ -393,7 +393,7 @@ namespace MIROVIA.Services.LY.DAL
                                 var companyInfoModel = CommonCache.GetCompanyInfo(customerModel.Company);
                                 customerModel.SchemeId = companyInfoModel.SchemeId;
                                 customerModel.CurrencyId = companyInfoModel.CurrencyId;
-                                customerModel.ISSHOWVLOUNM = companyInfoModel.ISSHOWVLOUNM;
+                                customerModel.IsSHOWVLOUNM = companyInfoModel.ISSHOWVLOUNM;
                                 customerModel.ReturnId = companyInfoModel.ReturnId;
                             }
                             else
@@ -999,7 +999,7 @@ namespace MIROVIA.Services.LY.DAL
                         bool IsSuccess = false;
                         if (!string.IsNullOrWhiteSpace(wxAccessTokenModel.CustomerId))
                         {
-                            customerModel.CustomerId = wxAccessTokenModel.CustomerId;
+                            customerModel.CustomerId = Convert.ToInt64(wxAccessTokenModel.CustomerId);
                         }
                         try
                         {
@@ -1008,7 +1008,7 @@ namespace MIROVIA.Services.LY.DAL
                             //公司
                             customerModel.Company = wxAccessTokenModel.Company;
                             customerModel.Remarks = "微信扫码用户";
-                            if (!string.IsNullOrWhiteSpace(wxAccessTokenModel.CustomerId)) customerModel.CustomerId = wxAccessTokenModel.CustomerId;
+                            if (!string.IsNullOrWhiteSpace(wxAccessTokenModel.CustomerId)) customerModel.CustomerId = Convert.ToInt64(wxAccessTokenModel.CustomerId);
                             #region 案例处理
                             //1、判断是否传入了业务员，如果没有，根据系统指定信息，注册进去。
                             if ((customerModel.SaleerId == null || customerModel.SaleerId <= 0))
@@ -1039,10 +1039,10 @@ namespace MIROVIA.Services.LY.DAL
                                 customerModel.CurrencyId = companyInfoModel.CurrencyId;
                             }
 
-                            if (customerModel.SchemeId == null || customerModel.SchemeId <= 0)
+                            if (string.IsNullOrWhiteSpace(customerModel.SchemeId) || customerModel.SchemeId == "0")
                             {
                                 var support = CommonDALHelper.QuerySupportInfo(new SupportInfoModel() { Number = "VIP1" }).FirstOrDefault(); ;
-                                customerModel.SchemeId = support.Id;
+                                customerModel.SchemeId = support.Id?.ToString();
                             }
                             #region 按照客户规则编码
                             var serverModel = CommonCache.GetSessionCompanyServer();

@@ -52,5 +52,64 @@ namespace Backend.Tests
             Assert.Throws<SqlException>(() => StasticsDALHelper.QueryDoubleExpress(new DoubleExpress()));
             Assert.Throws<SqlException>(() => new CouponService());
         }
+
+        [Theory]
+        [InlineData(null)]
+        [InlineData("0")]
+        public void Customer_price_list_change_needs_a_price_list(string schemeId)
+        {
+            Assert.Equal("更新参数不对，请检查！", Assert.Throws<Exception>(() => CustomerDALHelper.ModifyCustomerPrice(new CustomerModel { Number = "C1", SchemeId = schemeId }, Session)).Message);
+        }
+
+        [Fact]
+        public void Customer_changes_check_their_input_then_go_to_the_database()
+        {
+            Assert.Throws<SqlException>(() => CustomerDALHelper.ModifyCustomerPrice(new CustomerModel { Number = "C1", SchemeId = "5" }, Session));
+            Assert.Equal("更新参数不对，请检查！", Assert.Throws<Exception>(() => CustomerDALHelper.ModifyCustomerReferrer(new CustomerModel { Number = "C1" }, Session)).Message);
+            Assert.Throws<SqlException>(() => CustomerDALHelper.ModifyCustomerReferrer(new CustomerModel { Number = "C1", CustomerId = 7 }, Session));
+            Assert.Throws<SqlException>(() => CustomerDALHelper.QueryCustomer(new CustomerModel { KOL = 1, CreateDate = DateTime.Today, SchemeId = "5" }, Session));
+        }
+
+        [Theory]
+        [InlineData("", "请填入月份区间")]
+        [InlineData("2024/01", "日期格式不正确")]
+        [InlineData("2024/03 - 2024/01", "日期区间不正确")]
+        public void Unpaid_customers_need_a_month_range(string range, string message)
+        {
+            int count = 0;
+            Assert.Equal(message, Assert.Throws<Exception>(() => CustomerDALHelper.QueryCustomerUnpaid(new CustomerUnpaidModel { MonthRange = range }, Session, ref count)).Message);
+        }
+
+        [Fact]
+        public void Potential_customers_report_a_database_fault_in_the_message()
+        {
+            Assert.False(CRMDALHelper.AddPotentialInfo(new PotentialModel { CustomerName = "P", Marks = "M" }, Session, out string msg));
+            Assert.StartsWith("Failed to add data.", msg);
+            Assert.Throws<SqlException>(() => CRMDALHelper.ToExaminePotentialInfo(new PotentialModel { Id = 2, ExamineStatus = PotentialExamineStatus.Approved }, Session));
+        }
+
+        [Fact]
+        public void Staff_password_change_needs_an_id_and_an_MD5_password()
+        {
+            Assert.Equal("员工Id不能为空", Assert.Throws<Exception>(() => UserDALHelper.ModifyStaffPassword(new StaffModel { Pwd = "x" })).Message);
+            Assert.Equal("密码必须经过MD5加密后提交", Assert.Throws<Exception>(() => UserDALHelper.ModifyStaffPassword(new StaffModel { Id = 3, Pwd = "123456" })).Message);
+            Assert.Throws<SqlException>(() => UserDALHelper.ModifyStaffPassword(new StaffModel { Id = 3, Pwd = "E10ADC3949BA59ABBE56E057F20F883E" }));
+        }
+
+        [Fact]
+        public void Coupons_are_checked_before_they_are_stored()
+        {
+            Assert.Equal("错误信息：优惠券的面值不可小于等于零！", Assert.Throws<Exception>(() => CouponInfoDALHelper.AddCoupon(new CouponInfoModel { CouponAmount = 0, Number = "5" })).Message);
+            Assert.Equal("错误信息：请选择领取限制！", Assert.Throws<Exception>(() => CouponInfoDALHelper.AddCoupon(new CouponInfoModel { CouponAmount = 10, Number = "5" })).Message);
+            Assert.StartsWith("错误信息：", Assert.Throws<Exception>(() => CouponInfoDALHelper.AddCoupon(new CouponInfoModel { CouponAmount = 10, Number = "5", ClaimantLimit = ClaimantLimit.CustomerSpecified, UseTimeLimit = UseTimeLimit.UsefulLife, UsefulLife = 7 })).Message);
+        }
+
+        [Fact]
+        public void Home_page_counts_need_a_customer_and_sales_data_a_period()
+        {
+            Assert.Equal("请传入客户ID", Assert.Throws<Exception>(() => HomePageDALHelper.QueryHomepageCount(new CustomerModel())).Message);
+            Assert.Throws<SqlException>(() => HomePageDALHelper.QueryHomepageCount(new CustomerModel { Id = 9 }));
+            Assert.Equal("请选择日期段", Assert.Throws<Exception>(() => HomePageDALHelper.QueryStatisticsSaleData(Session, new StatisticsSaleDataModel())).Message);
+        }
     }
 }

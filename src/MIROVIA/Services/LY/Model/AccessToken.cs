@@ -13,5 +13,13 @@ namespace MIROVIA.Services.LY.Model
         /// 有效秒数
         /// </summary>
         public int Expires_in { get; set; }
+        /// <summary>
+        /// 网页授权用户的 openid
+        /// </summary>
+        public string openid { get; set; }
+        /// <summary>
+        /// 网页授权用户的 unionid
+        /// </summary>
+        public string unionid { get; set; }
     }
 }

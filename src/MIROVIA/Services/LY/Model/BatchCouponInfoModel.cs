@@ -1,8 +1,10 @@
-using System;
 using System.Collections.Generic;
 
 namespace MIROVIA.Services.LY.Model
 {
+    /// <summary>
+    /// 批量删除优惠券
+    /// </summary>
     public class BatchCouponInfoModel
     {
         public List<long> CouponIds { get; set; }

@@ -1,8 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace MIROVIA.Services.LY.Model
 {
+    /// <summary>
+    /// 优惠券
+    /// </summary>
     public class CouponInfoModel : BaseModel
     {
         public long? AuditStatus { get; set; }
@@ -31,5 +31,6 @@ namespace MIROVIA.Services.LY.Model
         public string UseTimeLimit { get; set; }
         public long? UsefulLife { get; set; }
         public long? Version { get; set; }
+        public int? UsedCount { get; set; }
     }
 }

@@ -1,8 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace MIROVIA.Services.LY.Model
 {
+    /// <summary>
+    /// 客户收货地址
+    /// </summary>
     public class CustomerAddressModel
     {
         public string Address { get; set; }
@@ -20,10 +20,10 @@ namespace MIROVIA.Services.LY.Model
         public string PostCode { get; set; }
         public string ReceveCompany { get; set; }
         public long? SELFPICKUPPOINTID { get; set; }
-        public int? State { get; set; }
+        public string State { get; set; }
         public string Street { get; set; }
         public string Tag { get; set; }
         public string Ticket { get; set; }
-        public int? type { get; set; }
+        public string type { get; set; }
     }
 }

@@ -1,8 +1,10 @@
 using System;
-using System.Collections.Generic;
 
 namespace MIROVIA.Services.LY.Model
 {
+    /// <summary>
+    /// 客户优惠券明细
+    /// </summary>
     public class CustomerCouponDetailsModel
     {
         public string ChannelIds { get; set; }
@@ -14,5 +16,18 @@ namespace MIROVIA.Services.LY.Model
         public string Status { get; set; }
         public long? WaybillId { get; set; }
         public string platform { get; set; }
+        public DateTime? BegDate { get; set; }
+        public string ChannelNames { get; set; }
+        public int? ClaimantLimit { get; set; }
+        public long? CompanyId { get; set; }
+        public long? CouponId { get; set; }
+        public string CouponName { get; set; }
+        public string CouponNumber { get; set; }
+        public int? CouponType { get; set; }
+        public DateTime? EndDate { get; set; }
+        public long? Id { get; set; }
+        public string UseRestriction { get; set; }
+        public int? UseTimeLimit { get; set; }
+        public string UsefulLife { get; set; }
     }
 }

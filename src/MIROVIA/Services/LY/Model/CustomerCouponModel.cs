@@ -1,8 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace MIROVIA.Services.LY.Model
 {
+    /// <summary>
+    /// 客户领取的优惠券（T_BD_CUSTOMER_COUPON）
+    /// </summary>
     public class CustomerCouponModel
     {
         public string BegDate { get; set; }

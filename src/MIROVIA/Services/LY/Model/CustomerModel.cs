@@ -53,7 +53,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 是否KOL 1是 0否
         /// </summary>
-        public int KOL { get; set; }
+        public int? KOL { get; set; }
         /// <summary>
         /// 域账号登录密码
         /// </summary>
@@ -429,6 +429,150 @@ namespace MIROVIA.Services.LY.Model
         /// Not selected by QueryCustomerNumber, so that query leaves it null.
         /// </summary>
         public string ServerCode { get; set; }
+        /// <summary>
+        /// 登录密码（MD5）
+        /// </summary>
+        public string Pwd { get; set; }
+
+        /// <summary>
+        /// 公司ID（查询条件，逗号分隔）
+        /// </summary>
+        public string CompanyId { get; set; }
+
+        /// <summary>
+        /// 国家ID
+        /// </summary>
+        public long? Country { get; set; }
+
+        /// <summary>
+        /// 公众号 openid
+        /// </summary>
+        public string OpenId { get; set; }
+
+        /// <summary>
+        /// 小程序 openid
+        /// </summary>
+        public string APPOPENID { get; set; }
+
+        /// <summary>
+        /// PC 网站应用 openid
+        /// </summary>
+        public string PcOpenId { get; set; }
+
+        /// <summary>
+        /// 微信 unionid
+        /// </summary>
+        public string UnionId { get; set; }
+
+        /// <summary>
+        /// 小程序会话密钥
+        /// </summary>
+        public string SessionKey { get; set; }
+
+        /// <summary>
+        /// 登录方式
+        /// </summary>
+        public string LoginType { get; set; }
+
+        /// <summary>
+        /// 是否首次登录
+        /// </summary>
+        public string IsFirst { get; set; }
+
+        /// <summary>
+        /// 是否需要补全资料（1是）
+        /// </summary>
+        public string IsUpdate { get; set; }
+
+        /// <summary>
+        /// 是否积分客户（1是）
+        /// </summary>
+        public int? IsIntegral { get; set; }
+
+        /// <summary>
+        /// 是否推送消息
+        /// </summary>
+        public bool? IsPush { get; set; }
+
+        /// <summary>
+        /// 是否含税（是/否）
+        /// </summary>
+        public string IsTax { get; set; }
+
+        /// <summary>
+        /// 推荐人带来的价格方案
+        /// </summary>
+        public long? REFERENCEPROGRAMME { get; set; }
+
+        /// <summary>
+        /// 给被推荐客户的价格方案
+        /// </summary>
+        public long? FORREFERRERDISCOUNT { get; set; }
+
+        /// <summary>
+        /// 会员折扣
+        /// </summary>
+        public decimal? MemberDiscount { get; set; }
+
+        /// <summary>
+        /// 重量返佣
+        /// </summary>
+        public decimal? WeightRebate { get; set; }
+
+        /// <summary>
+        /// 体积返佣
+        /// </summary>
+        public decimal? VolumeRebate { get; set; }
+
+        /// <summary>
+        /// 总体积价
+        /// </summary>
+        public decimal? TotalVolPrice { get; set; }
+
+        /// <summary>
+        /// 体积单价
+        /// </summary>
+        public decimal? VolUnitPrice { get; set; }
+
+        /// <summary>
+        /// MG 体积单价
+        /// </summary>
+        public decimal? MgVolUnitPrice { get; set; }
+
+        /// <summary>
+        /// 重量单价
+        /// </summary>
+        public decimal? WeightPrice { get; set; }
+
+        /// <summary>
+        /// 修改人ID
+        /// </summary>
+        public long? ModifierId { get; set; }
+
+        /// <summary>
+        /// 头像
+        /// </summary>
+        public string PicUrl { get; set; }
+
+        /// <summary>
+        /// 公众号二维码图片
+        /// </summary>
+        public string publicImg { get; set; }
+
+        /// <summary>
+        /// 运输方式
+        /// </summary>
+        public string ShippingMethodName { get; set; }
+
+        /// <summary>
+        /// 公司营业执照
+        /// </summary>
+        public string 公司营业执照 { get; set; }
+
+        /// <summary>
+        /// 身份证号
+        /// </summary>
+        public string 身份证号 { get; set; }
     }
 
     /// <summary>

@@ -1,8 +1,10 @@
 using System;
-using System.Collections.Generic;
 
 namespace MIROVIA.Services.LY.Model
 {
+    /// <summary>
+    /// 潜在客户、服务记录的跟进状态
+    /// </summary>
     public class DateStatusModel
     {
         public long? CreaterId { get; set; }
@@ -10,5 +12,11 @@ namespace MIROVIA.Services.LY.Model
         public string DateType { get; set; }
         public long? Id { get; set; }
         public long? ServiceId { get; set; }
+        public long? PotentialId { get; set; }
+        public DateTime? CreateDate { get; set; }
+        public string Reason { get; set; }
+        public long? ReasonId { get; set; }
+        public string Remark { get; set; }
+        public DateTime? StatusDate { get; set; }
     }
 }

@@ -26,5 +26,13 @@ namespace MIROVIA.Services.LY.Model
         /// 折扣
         /// </summary>
         public decimal? Discount { get; set; }
+            /// <summary>
+        /// 是否免费卡（1是）
+        /// </summary>
+        public int? Forfree { get; set; }
+        /// <summary>
+        /// 适用公司ID
+        /// </summary>
+        public int? CompanyId { get; set; }
     }
 }

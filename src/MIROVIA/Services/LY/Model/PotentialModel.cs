@@ -3,6 +3,9 @@ using System.Collections.Generic;
 
 namespace MIROVIA.Services.LY.Model
 {
+    /// <summary>
+    /// 潜在客户
+    /// </summary>
     public class PotentialModel : BaseModel
     {
         public string Address { get; set; }
@@ -27,6 +30,11 @@ namespace MIROVIA.Services.LY.Model
         public string Tel { get; set; }
         public string Term { get; set; }
         public long? TransportId { get; set; }
-        public string dateStatusCollection { get; set; }
+        public List<DateStatusModel> dateStatusCollection { get; set; }
+        public DateTime? CreateDate { get; set; }
+        public DateTime? StatusDate { get; set; }
+        public string StatusRemark { get; set; }
+        public string TransportEName { get; set; }
+        public string TransportName { get; set; }
     }
 }

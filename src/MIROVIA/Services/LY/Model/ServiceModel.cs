@@ -3,6 +3,9 @@ using System.Collections.Generic;
 
 namespace MIROVIA.Services.LY.Model
 {
+    /// <summary>
+    /// 客户服务记录
+    /// </summary>
     public class ServiceModel : BaseModel
     {
         public string Address { get; set; }
@@ -26,6 +29,14 @@ namespace MIROVIA.Services.LY.Model
         public string Term { get; set; }
         public long? TransportId { get; set; }
         public string WalkInDate { get; set; }
-        public string dateStatusCollection { get; set; }
+        public List<DateStatusModel> dateStatusCollection { get; set; }
+        public string CallerName { get; set; }
+        public string Consignees { get; set; }
+        public DateTime? CreateDate { get; set; }
+        public long? CreateId { get; set; }
+        public string Reason { get; set; }
+        public string StatusRemark { get; set; }
+        public string TransportEName { get; set; }
+        public string TransportName { get; set; }
     }
 }

@@ -1,8 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace MIROVIA.Services.LY.Model
 {
+    /// <summary>
+    /// 员工所属公司信息
+    /// </summary>
     public class StaffCompanyInfoModel
     {
         public string DomainName { get; set; }
@@ -10,5 +10,9 @@ namespace MIROVIA.Services.LY.Model
         public string PostName { get; set; }
         public string SalerName { get; set; }
         public string Website { get; set; }
+        public string Code { get; set; }
+        public string CompanyName { get; set; }
+        public long? Id { get; set; }
+        public long? SalerId { get; set; }
     }
 }

@@ -28,5 +28,9 @@ namespace MIROVIA.Services.LY.Model
         /// 是否默认（1是）
         /// </summary>
         public string IsDefault { get; set; }
+        /// <summary>
+        /// 适用公司ID（逗号分隔）
+        /// </summary>
+        public string CompanyId { get; set; }
     }
 }

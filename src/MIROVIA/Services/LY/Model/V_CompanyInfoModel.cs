@@ -46,5 +46,33 @@ namespace MIROVIA.Services.LY.Model
         /// Street
         /// </summary>
         public string Street { get; set; }
+        /// <summary>
+        /// 币别ID
+        /// </summary>
+        public long? CurrencyId { get; set; }
+        /// <summary>
+        /// 小程序域名
+        /// </summary>
+        public string DomainName { get; set; }
+        /// <summary>
+        /// 是否显示体积
+        /// </summary>
+        public int? ISSHOWVLOUNM { get; set; }
+        /// <summary>
+        /// 返佣人ID
+        /// </summary>
+        public long? ReturnId { get; set; }
+        /// <summary>
+        /// 业务员ID
+        /// </summary>
+        public long? SalerId { get; set; }
+        /// <summary>
+        /// 默认价格方案ID
+        /// </summary>
+        public string SchemeId { get; set; }
+        /// <summary>
+        /// 网站
+        /// </summary>
+        public string Website { get; set; }
     }
 }

@@ -1,11 +1,11 @@
-using System;
-using System.Collections.Generic;
-
 namespace MIROVIA.Services.LY.Model
 {
+    /// <summary>
+    /// 微信登录参数
+    /// </summary>
     public class WeiXinAccessTokenModel
     {
-        public long? APPOPENID { get; set; }
+        public string APPOPENID { get; set; }
         public string Appid { get; set; }
         public string Code { get; set; }
         public string Company { get; set; }
@@ -21,7 +21,7 @@ namespace MIROVIA.Services.LY.Model
         public string avatarUrl { get; set; }
         public string nickName { get; set; }
         public string openid { get; set; }
-        public int? type { get; set; }
+        public string type { get; set; }
         public string unionid { get; set; }
     }
 }
