@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using MIROVIA.Services.LY.DAL;
 using MIROVIA.Services.LY.Model;
@@ -58,6 +59,29 @@ namespace Backend.Tests
                 Assert.Equal("2", Cell(5, 3));
                 Assert.Equal("14.5", Cell(5, 6));
             }
+        }
+
+        [Fact]
+        public void AddressSheetReadSkipsEmptyRowsAndNumbersTheRest()
+        {
+            string path = NewExportPath("address.xlsx");
+            var book = new XSSFWorkbook();
+            var sheet = book.CreateSheet("Sheet1");
+            sheet.CreateRow(0).CreateCell(0).SetCellValue("收货地址导入");
+            string[][] rows = { new[] { "收货单号", "地址" }, new[] { "R1", "Jalan 1" }, new[] { "", "" }, new[] { "R2", "Jalan 2" } };
+            for (int r = 0; r < rows.Length; r++)
+            {
+                var row = sheet.CreateRow(3 + r);
+                for (int c = 0; c < 2; c++) if (rows[r][c] != "") row.CreateCell(c).SetCellValue(rows[r][c]);
+            }
+            using (var fs = File.Create(path)) book.Write(fs);
+
+            DataTable table = null;
+            ExcelHeper.ReadExcel_Address(path, ref table, 3, 2);
+
+            Assert.Equal(2, table.Rows.Count);
+            Assert.Equal(new[] { "R1", "Jalan 1", "0" }, new[] { table.Rows[0]["收货单号"], table.Rows[0]["地址"], table.Rows[0]["rowId"] });
+            Assert.Equal(new[] { "R2", "Jalan 2", "1" }, new[] { table.Rows[1]["收货单号"], table.Rows[1]["地址"], table.Rows[1]["rowId"] });
         }
     }
 }
