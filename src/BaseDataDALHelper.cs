@@ -47,11 +47,11 @@ namespace MIROVIA.Services.LY.DAL
         /// <summary>
         /// 系统参数值（T_BD_ALLOCATION）
         /// </summary>
-        public static string QueryAllocation(string parameterKey)
+        public static dynamic QueryAllocation(string parameterKey)
         {
             using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
             {
-                return conn.QueryFirstOrDefault<string>("select FPARAMETERVALUE from T_BD_ALLOCATION where FPARAMETERKEY=@Key", new { Key = parameterKey });
+                return conn.QueryFirstOrDefault("select FPARAMETERVALUE from T_BD_ALLOCATION where FPARAMETERKEY=@Key", new { Key = parameterKey });
             }
         }
 

@@ -217,7 +217,7 @@ namespace MIROVIA.Services.LY.DAL
                             InsertWayBillStatistics(iResult);
 
                             #region//插入货物领取信息
-                            long dic = CommonCache.GetSupportInfoBySupportInfoNumber("YDRK").Id;
+                            var dic = CommonCache.GetSupportInfoBySupportInfoNumber("YDRK").Id;
                             sql = string.Format($@"insert T_SAL_WAYBILL_T (FWAYBILLID,FTRACKID,FCREATERID,FCREATEDATE)
                                                                 values (@WayBillId,@TrackId,@CreaterID,getdate());SELECT SCOPE_IDENTITY();");
                             var trackId = conn.QueryFirstOrDefault<int>(sql, new { WayBillId = iResult, TrackId = dic, CreaterID = importWayBill.CreaterId }, dbTran);//记录ID

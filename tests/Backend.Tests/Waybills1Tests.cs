@@ -41,5 +41,15 @@ namespace Backend.Tests
             Assert.Contains("请先选择数据", Assert.Throws<Exception>(() => WayBillDALHelper.QueryWaybillInvoice_Exteam(new UserSession(), new List<V_WayBillModel>())).Message);
             Assert.Contains("请传入运单号", Assert.Throws<Exception>(() => WayBillDALHelper.QueryGroupWayBillDetailById_dy(" ")).Message);
         }
+
+        [Fact]
+        public void WaybillFeeRowReportsFalseWhenTheDatabaseIsDown()
+        {
+            // the create flows check the result and stop the save; a failed fee insert must not throw into them
+            using (var conn = new SqlConnection(System.Configuration.ConfigurationManager.AppSettings["ConnectString"]))
+            {
+                Assert.False(WayBillDALHelper.AddWaybillFee(new WayBillModel { Id = 9, CustomerId = 2, CompanyId = 1, CreaterId = 4 }, null, conn, new UserSession()));
+            }
+        }
     }
 }

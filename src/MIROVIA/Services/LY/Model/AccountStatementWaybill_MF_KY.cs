@@ -75,5 +75,9 @@ namespace MIROVIA.Services.LY.Model
         /// 宽
         /// </summary>
         public decimal? Width { get; set; }
+        /// <summary>
+        /// 运单ID
+        /// </summary>
+        public long? WayBillId { get; set; }
     }
 }

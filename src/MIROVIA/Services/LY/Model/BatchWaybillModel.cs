@@ -33,5 +33,9 @@ namespace MIROVIA.Services.LY.Model
         /// 件数
         /// </summary>
         public int? Qty { get; set; }
+        /// <summary>
+        /// 语言（EN等）
+        /// </summary>
+        public string LanguageNumber { get; set; }
     }
 }

@@ -10,5 +10,9 @@ namespace MIROVIA.Services.LY.Model
     {
         public long? CreaterId { get; set; }
         public string FilePath { get; set; }
+        /// <summary>
+        /// 客户ID
+        /// </summary>
+        public long? CustomerId { get; set; }
     }
 }

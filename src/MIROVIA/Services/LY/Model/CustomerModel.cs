@@ -15,6 +15,10 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public long? CustomerId { get; set; }
         /// <summary>
+        /// 客服ID
+        /// </summary>
+        public long? CustServiceId { get; set; }
+        /// <summary>
         /// accesstoken
         /// </summary>
         public string Token { get; set; }

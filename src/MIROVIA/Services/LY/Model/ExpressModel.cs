@@ -310,5 +310,9 @@ namespace MIROVIA.Services.LY.Model
         /// Size
         /// </summary>
         public string Size { get; set; }
+        /// <summary>
+        /// 外部GUID
+        /// </summary>
+        public string GUID_WXW { get; set; }
     }
 }

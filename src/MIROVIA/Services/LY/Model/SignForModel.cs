@@ -9,5 +9,9 @@ namespace MIROVIA.Services.LY.Model
         public string Imageuri { get; set; }
         public long? CreaterId { get; set; }
         public long? ModifierId { get; set; }
+        /// <summary>
+        /// 类型
+        /// </summary>
+        public string Type { get; set; }
     }
 }

@@ -28,5 +28,9 @@ namespace MIROVIA.Services.LY.Model
         /// 是否默认（1是）
         /// </summary>
         public string IsDefault { get; set; }
+        /// <summary>
+        /// 辅助资料类型ID
+        /// </summary>
+        public long? SupportInfoTypeId { get; set; }
     }
 }

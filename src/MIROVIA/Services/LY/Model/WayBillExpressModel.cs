@@ -40,5 +40,13 @@ namespace MIROVIA.Services.LY.Model
         public decimal? Width { get; set; }
         public decimal? Height { get; set; }
         public long? WayBillId { get; set; }
+        /// <summary>
+        /// 主键ID
+        /// </summary>
+        public long? Id { get; set; }
+        /// <summary>
+        /// 快递状态
+        /// </summary>
+        public string Status { get; set; }
     }
 }

@@ -535,5 +535,13 @@ namespace MIROVIA.Services.LY.Model
         /// ShelfNO
         /// </summary>
         public string ShelfNO { get; set; }
+        /// <summary>
+        /// 快递项号
+        /// </summary>
+        public string ExpressItemNumber { get; set; }
+        /// <summary>
+        /// 材质
+        /// </summary>
+        public string Quality { get; set; }
     }
 }

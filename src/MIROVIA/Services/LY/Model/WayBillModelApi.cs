@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 namespace MIROVIA.Services.LY.Model
 {
     /// <summary>
@@ -94,5 +95,9 @@ namespace MIROVIA.Services.LY.Model
         /// 面单PDF
         /// </summary>
         public string PDF { get; set; }
+        /// <summary>
+        /// 快递
+        /// </summary>
+        public List<ExpressModel> ExpressModels { get; set; }
     }
 }

@@ -30,5 +30,9 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string WaybillNumber { get; set; }
         public List<WayBillVolumeModel> wayBillVolumes { get; set; }
+        /// <summary>
+        /// 图片地址
+        /// </summary>
+        public string fileUrl { get; set; }
     }
 }

@@ -100,5 +100,17 @@ namespace MIROVIA.Services.LY.Model
         /// ReceivableIdName
         /// </summary>
         public string ReceivableIdName { get; set; }
+        /// <summary>
+        /// 费用类型名称
+        /// </summary>
+        public string ExpenseTypeName { get; set; }
+        /// <summary>
+        /// 费用类型英文名
+        /// </summary>
+        public string ExpenseTypeEnName { get; set; }
+        /// <summary>
+        /// 单价
+        /// </summary>
+        public decimal? UnitPrice { get; set; }
     }
 }
