@@ -433,6 +433,24 @@ namespace MIROVIA.Services.LY.Model
         /// Not selected by QueryCustomerNumber, so that query leaves it null.
         /// </summary>
         public string ServerCode { get; set; }
+
+        /// <summary>
+        /// 是否生成DO号（1是）
+        /// </summary>
+        public int? IsHandleDO { get; set; }
+
+        /// <summary>
+        /// 是否生成发票号（1是）
+        /// </summary>
+        public int? IsHandleInvoice { get; set; }
+        /// <summary>
+        /// 微信openid
+        /// </summary>
+        public string OpenId { get; set; }
+        /// <summary>
+        /// 个推ClientId
+        /// </summary>
+        public string ClientId { get; set; }
     }
 
     /// <summary>

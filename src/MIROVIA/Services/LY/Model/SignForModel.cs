@@ -11,6 +11,9 @@ namespace MIROVIA.Services.LY.Model
         public long? ModifierId { get; set; }
         /// <summary>
         /// 类型
+
+        /// <summary>
+        /// 附件类型
         /// </summary>
         public string Type { get; set; }
     }

@@ -32,5 +32,10 @@ namespace MIROVIA.Services.LY.Model
         /// 辅助资料类型ID
         /// </summary>
         public long? SupportInfoTypeId { get; set; }
+
+        /// <summary>
+        /// 英文名称
+        /// </summary>
+        public string EName { get; set; }
     }
 }
