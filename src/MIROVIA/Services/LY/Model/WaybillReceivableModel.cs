@@ -109,9 +109,6 @@ namespace MIROVIA.Services.LY.Model
         /// 费用类型英文名
         /// </summary>
         public string ExpenseTypeEnName { get; set; }
-        /// ExpenseTypeName
-        /// </summary>
-        public string ExpenseTypeName { get; set; }
 
         /// <summary>
         /// 唛头
