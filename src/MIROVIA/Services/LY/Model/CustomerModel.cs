@@ -15,6 +15,10 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public long? CustomerId { get; set; }
         /// <summary>
+        /// 客服ID
+        /// </summary>
+        public long? CustServiceId { get; set; }
+        /// <summary>
         /// accesstoken
         /// </summary>
         public string Token { get; set; }
@@ -573,6 +577,24 @@ namespace MIROVIA.Services.LY.Model
         /// 身份证号
         /// </summary>
         public string 身份证号 { get; set; }
+
+        /// <summary>
+        /// 是否生成DO号（1是）
+        /// </summary>
+        public int? IsHandleDO { get; set; }
+
+        /// <summary>
+        /// 是否生成发票号（1是）
+        /// </summary>
+        public int? IsHandleInvoice { get; set; }
+        /// <summary>
+        /// 微信openid
+        /// </summary>
+        public string OpenId { get; set; }
+        /// <summary>
+        /// 个推ClientId
+        /// </summary>
+        public string ClientId { get; set; }
     }
 
     /// <summary>

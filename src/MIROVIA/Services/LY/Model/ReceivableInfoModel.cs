@@ -29,7 +29,7 @@ namespace MIROVIA.Services.LY.Model
         public decimal? Amount { get; set; }
         public string CalculateType { get; set; }
         public decimal? ChargeQuantity { get; set; }
-        public string ChargeUnit { get; set; }
+        public long? ChargeUnit { get; set; }
         public string ChargeUnitName { get; set; }
         /// <summary>
         /// 创建时间
@@ -47,6 +47,16 @@ namespace MIROVIA.Services.LY.Model
         /// 单价
         /// </summary>
         public decimal? UnitPrice { get; set; }
+
+        /// <summary>
+        /// 客户币别ID
+        /// </summary>
+        public long? CustomerCurrencyId { get; set; }
+
+        /// <summary>
+        /// 客户币别
+        /// </summary>
+        public string CustomerCurrencyName { get; set; }
         /// <summary>
         /// BillRemarks
         /// </summary>

@@ -371,7 +371,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// SEQ
         /// </summary>
-        public int? SEQ { get; set; }
+        public string SEQ { get; set; }
         /// <summary>
         /// ShippingChannelEName
         /// </summary>
@@ -519,7 +519,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 序号
         /// </summary>
-        public string SerialNumber { get; set; }
+        public decimal? SerialNumber { get; set; }
         /// DELIVERYEXPRESSCOMPANY
         /// </summary>
         public string DELIVERYEXPRESSCOMPANY { get; set; }
@@ -535,5 +535,13 @@ namespace MIROVIA.Services.LY.Model
         /// ShelfNO
         /// </summary>
         public string ShelfNO { get; set; }
+        /// <summary>
+        /// 快递项号
+        /// </summary>
+        public string ExpressItemNumber { get; set; }
+        /// <summary>
+        /// 材质
+        /// </summary>
+        public string Quality { get; set; }
     }
 }
