@@ -1,6 +1,5 @@
 using LitJson;
 using Newtonsoft.Json;
-using Tea.Utils;
 using System;
 using System.Collections.Generic;
 using System.Data;
