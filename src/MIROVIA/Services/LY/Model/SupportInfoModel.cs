@@ -29,6 +29,9 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string IsDefault { get; set; }
         /// <summary>
+        /// 适用公司ID（逗号分隔）
+        /// </summary>
+        public string CompanyId { get; set; }
         /// 辅助资料类型ID
         /// </summary>
         public long? SupportInfoTypeId { get; set; }
