@@ -588,10 +588,6 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public int? IsHandleInvoice { get; set; }
         /// <summary>
-        /// 微信openid
-        /// </summary>
-        public string OpenId { get; set; }
-        /// <summary>
         /// 个推ClientId
         /// </summary>
         public string ClientId { get; set; }
