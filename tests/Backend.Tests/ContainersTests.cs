@@ -117,5 +117,54 @@ namespace Backend.Tests
             Assert.Equal("请至少选择一个柜子！", Assert.Throws<Exception>(() => ContainerDALHelper.PrintCabinetList_DY(Session, new InsideNOCollectionModel { InsideNOCollection = new List<string>() })).Message);
             Assert.Throws<SqlException>(() => ContainerDALHelper.PrintCabinetList_DY(Session, new InsideNOCollectionModel { InsideNOCollection = new List<string> { "C1" } }));
         }
+
+        [Fact]
+        public void Handover_list_and_payment_request_check_before_querying()
+        {
+            Assert.Equal("请至少选择一个柜子！", Assert.Throws<Exception>(() => ContainerDALHelper.PrintHandoverList(Session, new InsideNOCollectionModel { InsideNOCollection = new List<string>() })).Message);
+            Assert.Throws<SqlException>(() => ContainerDALHelper.PrintHandoverList(Session, new InsideNOCollectionModel { InsideNOCollection = new List<string> { "C1" } }));
+            Assert.Equal("请至少选择一个请款单！", Assert.Throws<Exception>(() => ContainerDALHelper.PrintPaymentRequest(Session, new PrintRequestPayment { FID = 0 })).Message);
+            Assert.Throws<SqlException>(() => ContainerDALHelper.PrintPaymentRequest(Session, new PrintRequestPayment { FID = 3 }));
+        }
+
+        [Fact]
+        public void Finishing_and_unloading_a_container_check_before_the_database()
+        {
+            Assert.Equal("Id不允许为空！", Assert.Throws<Exception>(() => ContainerDALHelper.FinishContainer(Session, " ", null)).Message);
+            Assert.Throws<SqlException>(() => ContainerDALHelper.FinishContainer(Session, "7", null));
+            Assert.Equal("传入的参数不对，请选择需要同步的柜子! ", Assert.Throws<Exception>(() => ContainerDALHelper.CabinetUnloading(Session, new InsideNOCollectionModel())).Message);
+        }
+
+        [Fact]
+        public void Container_timing_and_cabinet_type_check_their_input()
+        {
+            Assert.Equal("柜子Id不能为空！", Assert.Throws<Exception>(() => ContainerDALHelper.ModifyTimeStatistics(new TimeStatisticsModel(), Session)).Message);
+            Assert.Throws<SqlException>(() => ContainerDALHelper.ModifyTimeStatistics(new TimeStatisticsModel { ContainerId = 7, WczgSubtractYkc = 3 }, Session));
+            Assert.Equal("传入的参数不对，柜型必须选择! ", Assert.Throws<Exception>(() => ContainerDALHelper.BatchModifyCabinetType(Session, new BatchCabinetType { Ids = "1" })).Message);
+        }
+
+        [Theory]
+        [InlineData(null, "AB123-07", "柜子不能为空！")]
+        [InlineData("C1", " ", "运单号不能为空！")]
+        public void Unloading_scan_needs_container_and_waybill(string container, string dono, string message)
+        {
+            Assert.Equal(message, Assert.Throws<Exception>(() => ContainerDALHelper.ContainerUnLoading(new CabinetWaybillModel { ContainerNo = container, DONO = dono }, Session)).Message);
+            Assert.Throws<SqlException>(() => ContainerDALHelper.ContainerUnLoading(new CabinetWaybillModel { ContainerNo = "C1", DONO = "AB123-07" }, Session));
+        }
+
+        [Fact]
+        public void Warehousing_and_sign_for_check_their_input()
+        {
+            Assert.Equal("请输入需要进仓的运单号", Assert.Throws<Exception>(() => ContainerDALHelper.ContainerWaybillWarehousing(Session, new OnShelfModel { lstDONO = new List<string>() })).Message);
+            Assert.Equal("请传入签收图片", Assert.Throws<Exception>(() => ContainerDALHelper.ContainerWaybillSignFor(Session, new WaybillPhotoModel { WaybillNumber = "AB123" })).Message);
+            Assert.Throws<SqlException>(() => ContainerDALHelper.ContainerWaybillWarehousing(Session, new OnShelfModel { lstDONO = new List<string> { "AB123" }, ShelfNO = "S1" }));
+        }
+
+        [Fact]
+        public void Fee_distribution_needs_a_fee()
+        {
+            Assert.Equal("请至少选择一条数据！", Assert.Throws<Exception>(() => ContainerDALHelper.QueryDistributionList(Session, new DistributionModel { FeeId = 0 })).Message);
+            Assert.Throws<SqlException>(() => ContainerDALHelper.QueryDistributionList(Session, new DistributionModel { FeeId = 4, FtStatus = "未分摊" }));
+        }
     }
 }
