@@ -9,10 +9,6 @@ namespace MIROVIA.Services.LY.Model
     public class ExpressModel : BaseModel
     {
         /// <summary>
-        /// 公司
-        /// </summary>
-        public string Company { get; set; }
-        /// <summary>
         /// 公司ID
         /// </summary>
         public long? CompanyId { get; set; }
@@ -289,10 +285,6 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public decimal? Width { get; set; }
         /// <summary>
-        /// accesstoken
-        /// </summary>
-        public string Token { get; set; }
-        /// <summary>
         /// 入库人ID
         /// </summary>
         public int? StorageID { get; set; }
@@ -310,5 +302,9 @@ namespace MIROVIA.Services.LY.Model
         /// Size
         /// </summary>
         public string Size { get; set; }
+        /// <summary>
+        /// 外部GUID
+        /// </summary>
+        public string GUID_WXW { get; set; }
     }
 }
