@@ -80,5 +80,22 @@ namespace Backend.Tests
                 listener.Stop();
             }
         }
+        [Fact]
+        public void SignForReportsFailureWhenTheDatabaseIsDown()
+        {
+            var model = new V_WayBillModel_SignFor { Ids = "C001_M1", ImageUri = new List<string> { "a.jpg" } };
+            var response = SigForDALHelpr.InsertSignForMsg(model, new UserSession { UserId = 1 });
+            Assert.Equal(1, response.code);
+            Assert.Equal("签收信息添加失败", response.msg);
+            Assert.Equal("C001", model.InsideNO);
+            Assert.Equal("M1", model.Marks);
+        }
+
+        [Fact]
+        public void CourierTracksNeedRowsBeforeTheDatabase()
+        {
+            Assert.Equal("插入的数据不可为空", Assert.Throws<Exception>(() => TrackDALHelper.AddLineclearTrack(new List<ConsignmentTrack>())).Message);
+            Assert.ThrowsAny<SqlException>(() => TrackDALHelper.AddLineclearTrack(new List<ConsignmentTrack> { new ConsignmentTrack { DOCKNO = "D1" } }));
+        }
     }
 }
