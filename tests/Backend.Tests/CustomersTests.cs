@@ -111,5 +111,26 @@ namespace Backend.Tests
             Assert.Throws<SqlException>(() => HomePageDALHelper.QueryHomepageCount(new CustomerModel { Id = 9 }));
             Assert.Equal("请选择日期段", Assert.Throws<Exception>(() => HomePageDALHelper.QueryStatisticsSaleData(Session, new StatisticsSaleDataModel())).Message);
         }
+
+        [Fact]
+        public void Offline_message_update_needs_the_customer_openid()
+        {
+            Assert.Equal("服务器信息异常请联系管理员请传入客户会话的OpenId", Assert.Throws<Exception>(() => OfflinePushMessageDALHelper.ModifyOfflinePushMessage(new OfflinePushMessageModel { Status = "1" })).Message);
+            Assert.StartsWith("服务器信息异常请联系管理员", Assert.Throws<Exception>(() => OfflinePushMessageDALHelper.AddOfflinePushMessage(new OfflinePushMessageModel { OpenId = "5", Content = "c" }, Session)).Message);
+        }
+
+        [Fact]
+        public void Customer_addresses_need_a_key_to_change_and_go_to_the_database()
+        {
+            Assert.Equal("更新时不能没有主键！", Assert.Throws<Exception>(() => CustomerDALHelper.ModifyCustomerAddress(new CustomerAddressModel { City = "KL" })).Message);
+            Assert.Throws<SqlException>(() => CustomerDALHelper.AddCustomerAddress(new CustomerAddressModel { CustomerId = 3, CustomerNumber = "C3", City = "KL", IsDefault = "是", SELFPICKUPPOINTID = 2 }));
+        }
+
+        [Fact]
+        public void WeChat_PC_login_without_a_code_is_refused_before_any_call()
+        {
+            Assert.Equal("微信授权登录失败！请重新授权！", Assert.Throws<Exception>(() => WxLoginDALHelper.WxPcLogin(new WeiXinAccessTokenModel())).Message);
+            Assert.Throws<SqlException>(() => WxLoginDALHelper.QueryCustomerbyId(new WeiXinAccessTokenModel { CustomerId = "5" }));
+        }
     }
 }

@@ -128,5 +128,13 @@ namespace MIROVIA.Services.LY.Model
         /// 备注
         /// </summary>
         public string Remarks { get; set; }
+        /// <summary>
+        /// 是否默认地址
+        /// </summary>
+        public string IsDefault { get; set; }
+        /// <summary>
+        /// 自提点ID
+        /// </summary>
+        public long? SELFPICKUPPOINTID { get; set; }
     }
 }
