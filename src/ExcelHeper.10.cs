@@ -1,7 +1,6 @@
 using Aspose.Cells;
 using Aspose.Cells.Drawing;
 using Aspose.Words;
-using Aspose.Words.Tables;
 using ICSharpCode.SharpZipLib.Zip;
 using iTextSharp.text;
 using iTextSharp.text.pdf;

@@ -6,7 +6,7 @@ namespace MIROVIA.Services.LY.Model
     /// <summary>
     /// 客户（视图）
     /// </summary>
-    public class V_CustomerModel : BaseModel
+    public class V_CustomerModel : CustomerModel
     {
         /// <summary>
         /// 公司
