@@ -7,7 +7,13 @@ namespace MIROVIA.Services.LY.Model
     /// </summary>
     public class AuditCouponModel
     {
+        /// <summary>
+        /// 审核状态（1启用）
+        /// </summary>
         public int? AuditStatus { get; set; }
+        /// <summary>
+        /// ID集合
+        /// </summary>
         public List<long> IdCollection { get; set; }
     }
 }

@@ -7,6 +7,9 @@ namespace MIROVIA.Services.LY.Model
     /// </summary>
     public class BatchCouponInfoModel
     {
+        /// <summary>
+        /// 优惠券ID
+        /// </summary>
         public List<long> CouponIds { get; set; }
     }
 }

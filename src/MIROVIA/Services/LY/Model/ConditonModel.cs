@@ -6,7 +6,13 @@ namespace MIROVIA.Services.LY.Model
     public class ConditonModel
     {
 
+        /// <summary>
+        /// ID
+        /// </summary>
         public long? Id { get; set; }
+        /// <summary>
+        /// 名称
+        /// </summary>
         public string Name { get; set; }
     }
 }

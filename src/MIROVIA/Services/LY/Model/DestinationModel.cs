@@ -6,8 +6,17 @@ namespace MIROVIA.Services.LY.Model
     public class DestinationModel
     {
 
+        /// <summary>
+        /// 名称
+        /// </summary>
         public string name { get; set; }
+        /// <summary>
+        /// 上级
+        /// </summary>
         public string parent { get; set; }
+        /// <summary>
+        /// 值
+        /// </summary>
         public string value { get; set; }
     }
 }

@@ -5,6 +5,9 @@ namespace MIROVIA.Services.LY.Model
     /// </summary>
     public class DoubleExpress
     {
+        /// <summary>
+        /// 快递单号
+        /// </summary>
         public string ExpressNO { get; set; }
     }
 }

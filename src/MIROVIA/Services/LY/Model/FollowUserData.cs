@@ -7,6 +7,9 @@ namespace MIROVIA.Services.LY.Model
     /// </summary>
     public class FollowUserData
     {
+        /// <summary>
+        /// openid
+        /// </summary>
         public List<string> openid { get; set; }
     }
 }

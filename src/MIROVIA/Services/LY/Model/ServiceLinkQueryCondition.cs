@@ -7,6 +7,9 @@ namespace MIROVIA.Services.LY.Model
     /// </summary>
     public class ServiceLinkQueryCondition
     {
+        /// <summary>
+        /// 业务类型
+        /// </summary>
         public List<string> BizTypes { get; set; }
     }
 }

@@ -5,7 +5,13 @@ namespace MIROVIA.Services.LY.Model
     /// </summary>
     public class StaffCompanyModel
     {
+        /// <summary>
+        /// 员工ID
+        /// </summary>
         public long? StaffId { get; set; }
+        /// <summary>
+        /// 公司ID
+        /// </summary>
         public long? CompanyId { get; set; }
     }
 }

@@ -8,11 +8,29 @@ namespace MIROVIA.Services.LY.Model
     public class StatisticalReportModel
     {
 
+        /// <summary>
+        /// 创建日期
+        /// </summary>
         public DateTime? CreateDate { get; set; }
+        /// <summary>
+        /// 派送运单数
+        /// </summary>
         public string DeliveryWaybill { get; set; }
+        /// <summary>
+        /// 新增客户数
+        /// </summary>
         public string NewCustomer { get; set; }
+        /// <summary>
+        /// 新增预报数
+        /// </summary>
         public string NewForecast { get; set; }
+        /// <summary>
+        /// 新入库包裹数
+        /// </summary>
         public string NewWarehousingExpress { get; set; }
+        /// <summary>
+        /// 新增运单数
+        /// </summary>
         public string NewWaybill { get; set; }
     }
 }

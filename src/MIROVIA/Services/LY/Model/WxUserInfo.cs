@@ -5,9 +5,21 @@ namespace MIROVIA.Services.LY.Model
     /// </summary>
     public class WxUserInfo
     {
+        /// <summary>
+        /// openid
+        /// </summary>
         public string openid { get; set; }
+        /// <summary>
+        /// unionid
+        /// </summary>
         public string unionid { get; set; }
+        /// <summary>
+        /// 昵称
+        /// </summary>
         public string nickName { get; set; }
+        /// <summary>
+        /// 头像
+        /// </summary>
         public string headimgurl { get; set; }
     }
 }

@@ -5,7 +5,13 @@ namespace MIROVIA.Services.LY.Model.BD.WhatsAppPushModel
     /// </summary>
     public class WhatsAppPushFailModel
     {
+        /// <summary>
+        /// ID
+        /// </summary>
         public long? Id { get; set; }
+        /// <summary>
+        /// 失败原因
+        /// </summary>
         public string FailReason { get; set; }
     }
 }

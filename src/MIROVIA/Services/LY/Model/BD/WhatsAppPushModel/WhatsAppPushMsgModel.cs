@@ -5,8 +5,17 @@ namespace MIROVIA.Services.LY.Model.BD.WhatsAppPushModel
     /// </summary>
     public class WhatsAppPushMsgModel
     {
+        /// <summary>
+        /// ID
+        /// </summary>
         public long? Id { get; set; }
+        /// <summary>
+        /// 消息内容
+        /// </summary>
         public string Message { get; set; }
+        /// <summary>
+        /// 推送号码
+        /// </summary>
         public string PushPhone { get; set; }
     }
 }
