@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.IO;
 using MIROVIA.Services.LY.DAL;
@@ -83,6 +84,21 @@ namespace Backend.Tests
         {
             // a blank status is no filter
             Assert.Throws<SqlException>(() => WayBillDALHelper.QueryGroup(new GroupModel { Status = "" }));
+        }
+
+        [Fact]
+        public void ReceivableBatchNeedsRowsThenReadsTheWaybillsFreight()
+        {
+            Assert.Equal("请传入要添加的费用信息", WayBillDALHelper.BatchModifyReceivableInfo(new BatchReceivables(), new UserSession()).msg);
+            var rows = new BatchReceivables { Receivables = new List<ReceivableData> { new ReceivableData { WayBillId = 4, CustomerId = 2 } } };
+            Assert.Throws<SqlException>(() => WayBillDALHelper.BatchModifyReceivableInfo(rows, new UserSession()));
+        }
+
+        [Fact]
+        public void InvoiceXmlExportReportsAFailureThroughItsMessage()
+        {
+            WayBillDALHelper.GenerateXml_WayBillInvoice(new UserSession(), new List<V_WayBillModel> { new V_WayBillModel { BillId = "9" } }, out string msg);
+            Assert.False(string.IsNullOrEmpty(msg));
         }
     }
 }
