@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 
 
 using log4net;
-using System.Reflection;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 using System.Data.SqlClient;
@@ -17,8 +16,6 @@ namespace MIROVIA.Services.LY.DAL
 {
     public partial class CustomerDALHelper
     {
-
-        private static ILog logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
 
         public static CustomerModel QueryCustomer_StaffLogin(CustomerModel customerModel, UserSession userSession = null)
@@ -64,16 +61,16 @@ namespace MIROVIA.Services.LY.DAL
                 }
 
                 string createDate = "";
-                if (!string.IsNullOrWhiteSpace(customerModel.CreateDate))
+                if (customerModel.CreateDate != null)
                 {
-                    createDate = customerModel.CreateDate;
+                    createDate = customerModel.CreateDate.Value.ToString("yyyy-MM-dd");
                     customerModel.CreateDate = null;
                 }
 
                 string kol = "";
-                if (!string.IsNullOrWhiteSpace(customerModel.KOL))
+                if (customerModel.KOL != null)
                 {
-                    kol = customerModel.KOL;
+                    kol = customerModel.KOL.ToString();
                     customerModel.KOL = null;
                 }
 
@@ -202,11 +199,11 @@ namespace MIROVIA.Services.LY.DAL
                             customerModel.CurrencyId = queryModel.CurrencyId;
 
                         }
-                        if (customerModel.SchemeId == null || customerModel.SchemeId == 0)
+                        if (string.IsNullOrWhiteSpace(customerModel.SchemeId) || customerModel.SchemeId == "0")
                         {
                             customerModel.SchemeId = queryModel.SchemeId;
                         }
-                        customerModel.ISSHOWVLOUNM = queryModel.ISSHOWVLOUNM;
+                        customerModel.IsSHOWVLOUNM = queryModel.ISSHOWVLOUNM;
                     }
                     else
                     {
@@ -243,13 +240,13 @@ namespace MIROVIA.Services.LY.DAL
                     customerModel.PicUrl = null;
                 }
 
-                if (customerModel.SchemeId == null || customerModel.SchemeId <= 0)
+                if (string.IsNullOrWhiteSpace(customerModel.SchemeId) || customerModel.SchemeId == "0")
                 {
 
                     var supportInfoModel = CommonDALHelper.QuerySupportInfo(new SupportInfoModel() { CompanyId = customerModel.Company, IsDefault = "是" }).FirstOrDefault();
                     if (supportInfoModel != null)
                     {
-                        customerModel.SchemeId = supportInfoModel.Id;
+                        customerModel.SchemeId = supportInfoModel.Id?.ToString();
                     }
                 }
 

@@ -9,6 +9,8 @@ namespace MIROVIA.Services.LY.Model
         public string Imageuri { get; set; }
         public long? CreaterId { get; set; }
         public long? ModifierId { get; set; }
+        /// <summary>
+        /// 类型
 
         /// <summary>
         /// 附件类型
