@@ -414,7 +414,7 @@ left join (select sum(FQTY* FChargeableValue) ChargeableValue,FUNITPRICE UnitPri
 
             string ivPrefix = "IV-";
             string doPrefix = "DO-";
-            CustomerModel cusModel = null;
+            V_CustomerModel cusModel = null;
             if (customerId.HasValue && customerId.Value > 0)
             {
                 // Only an active customer (ForbidStatus "0") is looked up. An inactive or unknown

@@ -1,5 +1,4 @@
 using Aspose.Cells;
-using BarcodeLib;
 using NPOI.HSSF.UserModel;
 using NPOI.HSSF.Util;
 using NPOI.SS.UserModel;
@@ -7,10 +6,8 @@ using ThoughtWorks.QRCode.Codec;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
-using System.Web;
 using MIROVIA.Services.LY.Model;
 
 namespace MIROVIA.Services.LY.DAL

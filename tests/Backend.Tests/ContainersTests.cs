@@ -166,5 +166,12 @@ namespace Backend.Tests
             Assert.Equal("请至少选择一条数据！", Assert.Throws<Exception>(() => ContainerDALHelper.QueryDistributionList(Session, new DistributionModel { FeeId = 0 })).Message);
             Assert.Throws<SqlException>(() => ContainerDALHelper.QueryDistributionList(Session, new DistributionModel { FeeId = 4, FtStatus = "未分摊" }));
         }
+
+        [Fact]
+        public void Pre_loading_and_IV_DO_numbers_go_to_the_database()
+        {
+            Assert.Equal("运单信息不能为空！", Assert.Throws<Exception>(() => ContainerDALHelper.EstimatedContainer(new ContainerModel { Id = 7 }, Session)).Message);
+            Assert.Throws<SqlException>(() => ContainerDALHelper.GenerateIVDONumber(new DateTime(2026, 12, 1), "1,2", 7, Session, 5));
+        }
     }
 }

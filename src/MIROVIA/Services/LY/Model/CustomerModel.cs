@@ -577,16 +577,6 @@ namespace MIROVIA.Services.LY.Model
         /// 身份证号
         /// </summary>
         public string 身份证号 { get; set; }
-
-        /// <summary>
-        /// 是否生成DO号（1是）
-        /// </summary>
-        public int? IsHandleDO { get; set; }
-
-        /// <summary>
-        /// 是否生成发票号（1是）
-        /// </summary>
-        public int? IsHandleInvoice { get; set; }
         /// <summary>
         /// 个推ClientId
         /// </summary>

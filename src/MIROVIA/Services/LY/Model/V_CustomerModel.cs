@@ -128,5 +128,15 @@ namespace MIROVIA.Services.LY.Model
         /// WeightPrice
         /// </summary>
         public decimal? WeightPrice { get; set; }
+
+        /// <summary>
+        /// 是否生成DO号（1是）
+        /// </summary>
+        public int? IsHandleDO { get; set; }
+
+        /// <summary>
+        /// 是否生成发票号（1是）
+        /// </summary>
+        public int? IsHandleInvoice { get; set; }
     }
 }
