@@ -83,7 +83,7 @@ namespace MIROVIA.Services.LY.DAL
                     throw new Exception("找不到上传文件!");
                 }
                 DataTable dt = new DataTable();
-                ExcelHeper.ReadExcelFileFromRow(fileName, ref dt);
+                ExcelHeper.ReadExcelFileFromRow(fileName, ref dt, 0, 0);
                 // A sheet with a header row but no data rows is refused here, before any database
                 // work.
                 if (dt == null ||dt.Rows.Count == 0) throw new Exception("文件内容为空!");
@@ -275,7 +275,7 @@ namespace MIROVIA.Services.LY.DAL
                     throw new Exception("找不到上传文件!");
                 }
                 DataTable dt = new DataTable();
-                ExcelHeper.ReadExcelFileFromRow(fileName, ref dt);
+                ExcelHeper.ReadExcelFileFromRow(fileName, ref dt, 0, 0);
                 if (dt == null || dt.Rows.Count == 0) throw new Exception("文件内容为空!");
 
                 List<string> excelColumnList = new List<string>();

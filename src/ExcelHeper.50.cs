@@ -1,5 +1,4 @@
 using Aspose.Cells;
-using Aspose.Cells.Charts;
 using log4net;
 using System;
 using System.Collections.Generic;

@@ -79,5 +79,14 @@ namespace Backend.Tests
             Assert.Equal("请输入运单号", Assert.Throws<Exception>(() => DeliveryOrderDALHelper.SaveDeliveryOrderSelfPickup(Session, new BatchDeliveryOrder())).Message);
             Assert.Throws<SqlException>(() => DeliveryOrderDALHelper.SaveDeliveryOrderSelfPickup(Session, new BatchDeliveryOrder { Ids = "1, 2,,3" }));
         }
+
+        [Fact]
+        public void SignForAndDriverArrangingCheckTheirInputThenReachTheDatabase()
+        {
+            Assert.Equal("请输入需要签收的单号", Assert.Throws<Exception>(() => DeliveryOrderDALHelper.DeliveryOrderSignFor(Session, new BatchDeliveryOrder())).Message);
+            Assert.Throws<SqlException>(() => DeliveryOrderDALHelper.DeliveryOrderSignFor(Session, new BatchDeliveryOrder { Number = "D1", ImageList = new List<string> { "a.jpg" } }));
+            Assert.Contains("司机必须选择", Assert.Throws<Exception>(() => DeliveryOrderDALHelper.LineArrangeDriver(Session, new V_DeliveryLineModel { Id = 1, VehicleId = 1 })).Message);
+            Assert.Throws<SqlException>(() => DeliveryOrderDALHelper.LineArrangeDriver(Session, new V_DeliveryLineModel { Id = 1, DriverId = 1, VehicleId = 1 }));
+        }
     }
 }
