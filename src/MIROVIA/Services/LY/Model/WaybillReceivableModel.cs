@@ -102,9 +102,13 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string ReceivableIdName { get; set; }
         /// <summary>
-        /// ExpenseTypeName
+        /// 费用类型名称
         /// </summary>
         public string ExpenseTypeName { get; set; }
+        /// <summary>
+        /// 费用类型英文名
+        /// </summary>
+        public string ExpenseTypeEnName { get; set; }
 
         /// <summary>
         /// 唛头
