@@ -68,6 +68,8 @@ namespace Backend.Tests
             Assert.Equal("更新参数不对，请检查！", Assert.Throws<Exception>(() => CustomerDALHelper.ModifyCustomerReferrer(new CustomerModel { Number = "C1" }, Session)).Message);
             Assert.Throws<SqlException>(() => CustomerDALHelper.ModifyCustomerReferrer(new CustomerModel { Number = "C1", CustomerId = 7 }, Session));
             Assert.Throws<SqlException>(() => CustomerDALHelper.QueryCustomer(new CustomerModel { KOL = 1, CreateDate = DateTime.Today, SchemeId = "5" }, Session));
+            Assert.Equal("查询余额必须传入客户Id", Assert.Throws<Exception>(() => CustomerDALHelper.QueryCustomerBalanceV2(null)).Message);
+            Assert.Throws<SqlException>(() => CustomerDALHelper.QueryCustomerBalanceV2(new V_CustomerBalanceModel { Id = "3" }));
         }
 
         [Theory]
