@@ -51,5 +51,28 @@ namespace Backend.Tests
                 Assert.False(WayBillDALHelper.AddWaybillFee(new WayBillModel { Id = 9, CustomerId = 2, CompanyId = 1, CreaterId = 4 }, null, conn, new UserSession()));
             }
         }
+
+        [Theory]
+        [InlineData(null, "E1", "Id")]
+        [InlineData("7", " ", "快递单号")]
+        public void PickingNeedsTheWaybillAndTheParcel(string id, string expressNo, string field)
+        {
+            var ex = Assert.Throws<Exception>(() => WayBillDALHelper.CompletePicking(new UserSession(), new BatchSearchById { Id = id, ExpressNO = expressNo }));
+            Assert.Contains(field, ex.Message);
+            Assert.Throws<SqlException>(() => WayBillDALHelper.CompletePicking(new UserSession(), new BatchSearchById { Id = "7", ExpressNO = "E1" }));
+        }
+
+        [Fact]
+        public void StatementExportNeedsACustomer()
+        {
+            Assert.Contains("客户", Assert.Throws<Exception>(() => WayBillDALHelper.ExportAccountStatementByContainer_MF(new UserSession(), new V_WayBillModel())).Message);
+            Assert.Contains("客户", Assert.Throws<Exception>(() => WayBillDALHelper.ExportAccountStatement_LuTe(new UserSession(), new V_WayBillModel())).Message);
+        }
+
+        [Fact]
+        public void WaybillTotalsAreRecomputedInTheDatabase()
+        {
+            Assert.Throws<SqlException>(() => WayBillDALHelper.UpdateWayBillStatistics(5));
+        }
     }
 }
