@@ -6,7 +6,7 @@ namespace MIROVIA.Services.LY.Model
     /// <summary>
     /// 客户（视图）
     /// </summary>
-    public class V_CustomerModel : BaseModel
+    public class V_CustomerModel : CustomerModel
     {
         /// <summary>
         /// 公司
@@ -15,7 +15,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 公司ID
         /// </summary>
-        public long? CompanyId { get; set; }
+        public string CompanyId { get; set; }
         /// <summary>
         /// Country
         /// </summary>
@@ -128,5 +128,15 @@ namespace MIROVIA.Services.LY.Model
         /// WeightPrice
         /// </summary>
         public decimal? WeightPrice { get; set; }
+
+        /// <summary>
+        /// 是否生成DO号（1是）
+        /// </summary>
+        public int? IsHandleDO { get; set; }
+
+        /// <summary>
+        /// 是否生成发票号（1是）
+        /// </summary>
+        public int? IsHandleInvoice { get; set; }
     }
 }
