@@ -68,6 +68,8 @@ namespace Backend.Tests
             Assert.Equal("更新参数不对，请检查！", Assert.Throws<Exception>(() => CustomerDALHelper.ModifyCustomerReferrer(new CustomerModel { Number = "C1" }, Session)).Message);
             Assert.Throws<SqlException>(() => CustomerDALHelper.ModifyCustomerReferrer(new CustomerModel { Number = "C1", CustomerId = 7 }, Session));
             Assert.Throws<SqlException>(() => CustomerDALHelper.QueryCustomer(new CustomerModel { KOL = 1, CreateDate = DateTime.Today, SchemeId = "5" }, Session));
+            Assert.Equal("查询余额必须传入客户Id", Assert.Throws<Exception>(() => CustomerDALHelper.QueryCustomerBalanceV2(null)).Message);
+            Assert.Throws<SqlException>(() => CustomerDALHelper.QueryCustomerBalanceV2(new V_CustomerBalanceModel { Id = "3" }));
         }
 
         [Theory]
@@ -110,6 +112,27 @@ namespace Backend.Tests
             Assert.Equal("请传入客户ID", Assert.Throws<Exception>(() => HomePageDALHelper.QueryHomepageCount(new CustomerModel())).Message);
             Assert.Throws<SqlException>(() => HomePageDALHelper.QueryHomepageCount(new CustomerModel { Id = 9 }));
             Assert.Equal("请选择日期段", Assert.Throws<Exception>(() => HomePageDALHelper.QueryStatisticsSaleData(Session, new StatisticsSaleDataModel())).Message);
+        }
+
+        [Fact]
+        public void Offline_message_update_needs_the_customer_openid()
+        {
+            Assert.Equal("服务器信息异常请联系管理员请传入客户会话的OpenId", Assert.Throws<Exception>(() => OfflinePushMessageDALHelper.ModifyOfflinePushMessage(new OfflinePushMessageModel { Status = "1" })).Message);
+            Assert.StartsWith("服务器信息异常请联系管理员", Assert.Throws<Exception>(() => OfflinePushMessageDALHelper.AddOfflinePushMessage(new OfflinePushMessageModel { OpenId = "5", Content = "c" }, Session)).Message);
+        }
+
+        [Fact]
+        public void Customer_addresses_need_a_key_to_change_and_go_to_the_database()
+        {
+            Assert.Equal("更新时不能没有主键！", Assert.Throws<Exception>(() => CustomerDALHelper.ModifyCustomerAddress(new CustomerAddressModel { City = "KL" })).Message);
+            Assert.Throws<SqlException>(() => CustomerDALHelper.AddCustomerAddress(new CustomerAddressModel { CustomerId = 3, CustomerNumber = "C3", City = "KL", IsDefault = "是", SELFPICKUPPOINTID = 2 }));
+        }
+
+        [Fact]
+        public void WeChat_PC_login_without_a_code_is_refused_before_any_call()
+        {
+            Assert.Equal("微信授权登录失败！请重新授权！", Assert.Throws<Exception>(() => WxLoginDALHelper.WxPcLogin(new WeiXinAccessTokenModel())).Message);
+            Assert.Throws<SqlException>(() => WxLoginDALHelper.QueryCustomerbyId(new WeiXinAccessTokenModel { CustomerId = "5" }));
         }
     }
 }
