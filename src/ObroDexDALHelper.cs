@@ -2,7 +2,6 @@ namespace MIROVIA.Services.LY.DAL
 {
     using Dapper;
     using MIROVIA.Services.LY.Model;
-    using MIROVIA.Services.LY.Model.WayBill;
     using MIROVIA.Services.LY.Library;
     using System;
     using System.Collections.Generic;

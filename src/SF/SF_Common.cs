@@ -80,7 +80,7 @@ namespace MIROVIA.Services.LY.DAL.SF
     public class DecryptMsgResult
     {
         public string msg { get; set; }        
-        public object data { get; set; }
+        public dynamic data { get; set; }
         public bool success { get; set; }
     }
 

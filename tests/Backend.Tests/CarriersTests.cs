@@ -75,5 +75,32 @@ namespace Backend.Tests
             Assert.Equal("Delivered ", track.TrackName);
             Assert.Equal("2026-01-03 08:00:00", track.CreateDate);
         }
+
+        [Fact]
+        public void JygjexpTrackTakesThePodImagesOnTheLastEvent()
+        {
+            var (trackUrl, track) = Serve("{\"code\":1,\"message\":\"success\",\"data\":[{\"fromDetail\":[{\"pathInfo\":\"Picked up\",\"pathTime\":\"2026-01-04 08:00:00\"},{\"pathInfo\":\"Delivered\",\"pathTime\":\"2026-01-05 09:00:00\"}]}]}");
+            var (podUrl, pod) = Serve("{\"code\":1,\"message\":\"success\",\"data\":{\"images\":[\"http://127.0.0.1/p1.jpg\"]}}");
+            string saved = JygjexpDALHelper.OrderUrl;
+            JygjexpDALHelper.OrderUrl = podUrl + "/";
+            try
+            {
+                var tracks = JygjexpDALHelper.QueryJygjexpTrack(new JygjexpWayBillModel { TrackNo = "JY 1" },
+                    new JygjexpWayBill { code = "C1", key = "K1" }, new DockingConfigurationModel { QueryTrackUrl = trackUrl + "/track" });
+                Assert.Equal("[\"JY1\"]", track.Result.body);
+                Assert.Equal("/outerApi/findPod", pod.Result.pathAndQuery);
+                Assert.Equal(2, tracks.Count);
+                Assert.Null(tracks[0].SignForPhoto);
+                Assert.Equal("Delivered", tracks[1].TrackName);
+                Assert.Equal("http://127.0.0.1/p1.jpg", Assert.Single(tracks[1].SignForPhoto).ImageUri);
+            }
+            finally { JygjexpDALHelper.OrderUrl = saved; }
+        }
+
+        [Fact]
+        public void NinjavanTrackReceiveReturnsFalseWhenTheDatabaseFails()
+        {
+            Assert.False(NinjavanDALHelper.Ninjavan_TrackReceive(new Track_ReceiveModel { shipper_order_ref_no = "W1-2", status = "Delivered", timestamp = "2026-01-05 09:00:00" }));
+        }
     }
 }

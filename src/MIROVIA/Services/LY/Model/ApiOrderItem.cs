@@ -12,13 +12,13 @@ namespace MIROVIA.Services.LY.Model
         public string hsCode { get; set; }
         public string imageUrl { get; set; }
         public string material { get; set; }
-        public decimal? price { get; set; }
+        public double? price { get; set; }
         public string productUrl { get; set; }
         public decimal? quantity { get; set; }
         public string sku { get; set; }
         public string specifications { get; set; }
         public string unitCode { get; set; }
         public string used { get; set; }
-        public decimal? weight { get; set; }
+        public double? weight { get; set; }
     }
 }

@@ -6,7 +6,7 @@ namespace MIROVIA.Services.LY.Model
     /// <summary>
     /// 大管家面单运单
     /// </summary>
-    public class DGJPrintFaceSheetWaybillModel
+    public class DGJPrintFaceSheetWaybillModel : PRINELORPrintFaceSheetWaybillModel
     {
         /// <summary>
         /// WayBillNumbers

@@ -5,6 +5,6 @@ namespace MIROVIA.Services.LY.Model
 {
     public class JygjexpFindPod
     {
-        public string images { get; set; }
+        public List<string> images { get; set; }
     }
 }

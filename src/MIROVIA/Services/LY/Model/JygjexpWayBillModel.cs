@@ -12,7 +12,7 @@ namespace MIROVIA.Services.LY.Model
         public string Company { get; set; }
         public string Consignees { get; set; }
         public string CustomerName { get; set; }
-        public string DeclareCollection { get; set; }
+        public List<WayBillDeclareModel> DeclareCollection { get; set; }
         public string Email { get; set; }
         public List<WayBillExpressModel> ExpressCollection { get; set; }
         public long? Id { get; set; }

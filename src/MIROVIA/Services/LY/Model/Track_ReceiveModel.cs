@@ -7,7 +7,7 @@ namespace MIROVIA.Services.LY.Model
     {
         public long? shipper_id { get; set; }
         public string shipper_order_ref_no { get; set; }
-        public int? status { get; set; }
+        public string status { get; set; }
         public string timestamp { get; set; }
     }
 }
