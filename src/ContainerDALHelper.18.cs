@@ -1,9 +1,4 @@
 using Dapper;
-using NPOI.POIFS.Crypt;
-using NPOI.SS.Formula.Functions;
-using NPOI.SS.UserModel;
-using NPOI.XSSF.UserModel;
-using Quartz.Impl.AdoJobStore;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

@@ -5,8 +5,6 @@ using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 using System.Linq;
 using Dapper;
-using System.Net.Http.Headers;
-using System.Web;
 
 namespace MIROVIA.Services.LY.DAL
 {

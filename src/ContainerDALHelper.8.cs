@@ -2,8 +2,6 @@ using Dapper;
 using MIROVIA.Services.LY.DAL.ToolClass;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Data;

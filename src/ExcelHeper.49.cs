@@ -5,7 +5,6 @@ using System.Linq;
 using MIROVIA.Services.LY.Model;
 using Aspose.Cells;
 using System.IO;
-using System.IO.Compression;
 using MIROVIA.Services.LY.Library;
 using iTextSharp.text;
 using iTextSharp.text.pdf;

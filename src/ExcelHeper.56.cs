@@ -1,8 +1,4 @@
 using Aspose.Cells;
-using NPOI.HSSF.UserModel;
-using NPOI.HSSF.Util;
-using NPOI.SS.UserModel;
-using ThoughtWorks.QRCode.Codec;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,6 +1,5 @@
 using Aspose.Cells;
 using Aspose.Cells.Drawing;
-using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Data;
