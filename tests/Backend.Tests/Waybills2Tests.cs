@@ -100,5 +100,13 @@ namespace Backend.Tests
             WayBillDALHelper.GenerateXml_WayBillInvoice(new UserSession(), new List<V_WayBillModel> { new V_WayBillModel { BillId = "9" } }, out string msg);
             Assert.False(string.IsNullOrEmpty(msg));
         }
+
+        [Fact]
+        public void CarrierTrackQueryReportsAnUnreachableService()
+        {
+            var response = WayBillDALHelper.GetWayBillTrack(new V_WayBillModel { TrackNo = "T1", SupplierCode = "YAMEI" });
+            Assert.Equal(1, response.code);
+            Assert.Equal("请求接口时出现错误", response.msg);
+        }
     }
 }
