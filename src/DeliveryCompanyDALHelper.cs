@@ -950,7 +950,8 @@ namespace MIROVIA.Services.LY.DAL
             {
                 throw new System.Exception("请选择派送公司");
             }
-            var wayBillInfo = WayBillDALHelper.QueryWayBillUpdateFreight(userSession, new V_WayBillModel() { Id = Convert.ToInt32(WaybillId) }).FirstOrDefault();
+            int iCount = 0;
+            var wayBillInfo = WayBillDALHelper.QueryWayBillUpdateFreight(userSession, new V_WayBillModel() { Id = Convert.ToInt32(WaybillId) }, ref iCount).FirstOrDefault();
             if (wayBillInfo == null) //不存在
             {
 

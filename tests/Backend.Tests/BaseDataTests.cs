@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.IO;
+using System.Net;
 using System.Text;
 using MIROVIA.Services.LY.DAL;
 using MIROVIA.Services.LY.DAL.ToolDAL;
@@ -73,6 +74,40 @@ namespace Backend.Tests
             Assert.True(CustomsOssHelper.PutObject(key, new MemoryStream(data)));
             Assert.Equal(data, CustomsOssHelper.GetObjectByte(key));
             Assert.Equal(Convert.ToBase64String(data), CustomsOssHelper.GetObjectBase64(key));
+        }
+        [Fact]
+        public void PriceListsNeedEntriesAndAnId()
+        {
+            Assert.Equal("价目表明细不能为空！", Assert.Throws<Exception>(() => PriceListDALHelper.AddMarinePriceList(new MarinePriceListModel { Name = "M" })).Message);
+            Assert.Equal("传入参数不对，请核查！", Assert.Throws<Exception>(() => PriceListDALHelper.QueryMarinePriceListDetail("")).Message);
+        }
+
+        [Fact]
+        public void DeliveryNoticeImportNeedsItsFile()
+        {
+            var ex = Assert.Throws<Exception>(() => DeliveryCompanyDALHelper.ImportData(new UserSession { UserId = 1 }, new ImportDataModel()));
+            Assert.Equal("The file path cannot be empty!", ex.Message);
+        }
+
+        [Fact]
+        public void DeliveryTrackEventIsPushedWithTheApiKey()
+        {
+            var request = LocalService.Serve("http://127.0.0.1:18730/", "{\"Response\":{\"Error\":\"0\",\"Message\":\"Accepted\"}}");
+            var response = DeliveryCompanyDALHelper.PustTrackEvents(new PustTrackModel { AWBNum = "DO1", Status = "Delivered", Location = "KL" });
+            Assert.Equal(HttpResponseCode.Success, response.code);
+            Assert.Equal("Accepted", response.msg);
+            Assert.Equal("K-TEST", request.Result.headers["API-Key"]);
+            Assert.Contains("\"AWBNum\":\"DO1\"", request.Result.body);
+        }
+
+        [Fact]
+        public void YdkTrackEventsAreReadIntoTrackRows()
+        {
+            var request = LocalService.Serve("http://127.0.0.1:18731/", "{\"success\":1,\"data\":[{\"details\":[{\"track_occur_date\":\"2026-01-02 10:00\",\"track_location\":\"KL\",\"track_description\":\"到达\",\"track_description_en\":\"Arrived\"}]}]}");
+            var tracks = InterfaceDockingDALHelper.YDKTrack(new V_WayBillModel { Id = 5, TrackNo = "Y1", Marks = "M1" }, new List<V_SupportTrackModel>());
+            Assert.Contains("\"tracking_number\":\"Y1\"", WebUtility.UrlDecode(request.Result.body));
+            var track = Assert.Single(tracks);
+            Assert.Equal(new[] { "5", "M1", "KL 到达", "KL Arrived", "2026-01-02 10:00" }, new[] { track.Number, track.Marks, track.TrackName, track.TrackEnName, track.CreateDate });
         }
     }
 }

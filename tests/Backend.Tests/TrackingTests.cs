@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using System.IO;
-using System.Net;
-using System.Text;
-using System.Threading.Tasks;
 using MIROVIA.Services.LY.DAL;
 using MIROVIA.Services.LY.Model;
 using Newtonsoft.Json.Linq;
@@ -46,40 +42,20 @@ namespace Backend.Tests
         [Fact]
         public void YaXiangTracksAreSignedAndReadIntoTrackRows()
         {
-            string body = null;
-            var listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:18729/");
-            listener.Start();
-            var serve = Task.Run(() =>
-            {
-                var ctx = listener.GetContext();
-                body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
-                var objJson = "[{\"orderNo\":\"T1\",\"status\":\"1\",\"trackResponses\":[{\"Date\":\"2026-01-02T15:04:05\",\"Position\":\"Shenzhen\",\"Content\":\"已揽收\"}]}]";
-                var entity = new JObject { ["Obj_Json"] = objJson }.ToString();
-                var reply = Encoding.UTF8.GetBytes(new JObject { ["IsSucceed"] = true, ["Entity"] = entity }.ToString());
-                ctx.Response.ContentLength64 = reply.Length;
-                ctx.Response.KeepAlive = false;
-                ctx.Response.OutputStream.Write(reply, 0, reply.Length);
-                ctx.Response.Close();
-            });
-            try
-            {
-                var tracks = YaXiangTrackDALHelper.GetTrack_YaXiang(new WayBillModel { TrackNO = " T1 ", Number = "N1" });
-                serve.Wait(5000);
-                var sent = JObject.Parse(body);
-                Assert.Equal("C001", (string)sent["customerCode"]);
-                Assert.Equal(YaXiangTrackDALHelper.ComputeMD5Hash("[\"T1\"]C001k"), (string)sent["signMsg"]);
-                var track = Assert.Single(tracks);
-                Assert.Equal(" T1 ", track.TrackNo);
-                Assert.Equal("已揽收", track.TrackName);
-                Assert.Equal("Shenzhen", track.TrackEnName);
-                Assert.Equal("2026-01-02 15:04:05", track.CreateDate);
-            }
-            finally
-            {
-                listener.Stop();
-            }
+            var objJson = "[{\"orderNo\":\"T1\",\"status\":\"1\",\"trackResponses\":[{\"Date\":\"2026-01-02T15:04:05\",\"Position\":\"Shenzhen\",\"Content\":\"已揽收\"}]}]";
+            var entity = new JObject { ["Obj_Json"] = objJson }.ToString();
+            var request = LocalService.Serve("http://127.0.0.1:18729/", new JObject { ["IsSucceed"] = true, ["Entity"] = entity }.ToString());
+            var tracks = YaXiangTrackDALHelper.GetTrack_YaXiang(new WayBillModel { TrackNO = " T1 ", Number = "N1" });
+            var sent = JObject.Parse(request.Result.body);
+            Assert.Equal("C001", (string)sent["customerCode"]);
+            Assert.Equal(YaXiangTrackDALHelper.ComputeMD5Hash("[\"T1\"]C001k"), (string)sent["signMsg"]);
+            var track = Assert.Single(tracks);
+            Assert.Equal(" T1 ", track.TrackNo);
+            Assert.Equal("已揽收", track.TrackName);
+            Assert.Equal("Shenzhen", track.TrackEnName);
+            Assert.Equal("2026-01-02 15:04:05", track.CreateDate);
         }
+
         [Fact]
         public void SignForReportsFailureWhenTheDatabaseIsDown()
         {

@@ -1,3 +1,4 @@
+using System;
 namespace MIROVIA.Services.LY.Model
 {
     /// <summary>
@@ -40,5 +41,17 @@ namespace MIROVIA.Services.LY.Model
         /// 英文名称
         /// </summary>
         public string EName { get; set; }
+        /// <summary>
+        /// 生效时间
+        /// </summary>
+        public DateTime? StartTime { get; set; }
+        /// <summary>
+        /// 失效时间
+        /// </summary>
+        public DateTime? EndTime { get; set; }
+        /// <summary>
+        /// 确认替换已生效的方案
+        /// </summary>
+        public bool? ConfirmReplace { get; set; }
     }
 }
