@@ -108,5 +108,14 @@ namespace Backend.Tests
             Assert.Equal(1, response.code);
             Assert.Equal("请求接口时出现错误", response.msg);
         }
+
+        [Theory]
+        [InlineData("0", 0.12)]
+        [InlineData("1", 0.06)]
+        public void VolumeCountsThePiecesUnlessTheLineIsFullVolume(string fullVolume, double volume)
+        {
+            var line = WayBillDALHelper.CalculateVolume(new WayBillVolumeModel { Length = 50, Width = 40, Height = 30, QTY = 2, IsFullVolume = fullVolume });
+            Assert.Equal((decimal)volume, line.Volume);
+        }
     }
 }
