@@ -88,5 +88,12 @@ namespace Backend.Tests
             Assert.Contains("司机必须选择", Assert.Throws<Exception>(() => DeliveryOrderDALHelper.LineArrangeDriver(Session, new V_DeliveryLineModel { Id = 1, VehicleId = 1 })).Message);
             Assert.Throws<SqlException>(() => DeliveryOrderDALHelper.LineArrangeDriver(Session, new V_DeliveryLineModel { Id = 1, DriverId = 1, VehicleId = 1 }));
         }
+
+        [Fact]
+        public void WarehousingNeedsANumberThenReachesTheDatabase()
+        {
+            Assert.Throws<Exception>(() => DeliveryOrderDALHelper.DeliveryOrderWarehousing(Session, new InsideNOCollectionModel()));
+            Assert.Throws<SqlException>(() => DeliveryOrderDALHelper.DeliveryOrderWarehousing(Session, new InsideNOCollectionModel { WayBillNumber = "D1" }));
+        }
     }
 }
