@@ -65,11 +65,12 @@ namespace MIROVIA.Services.LY.DAL
         /// <summary>
         /// 追加单据默认的流程状态条件
         /// </summary>
-        public static void GetDefaultProcessStatus(string formNumber, ref string where)
+        public static string GetDefaultProcessStatus(string formNumber, ref string where)
         {
             SearchConditionModel condition = GetSearchCondition(formNumber);
-            if (condition == null || string.IsNullOrWhiteSpace(condition.DefaultProcessStatus)) return;
+            if (condition == null || string.IsNullOrWhiteSpace(condition.DefaultProcessStatus)) return null;
             where += " and (" + condition.DefaultProcessStatus + ")";
+            return condition.DefaultProcessStatus;
         }
         #endregion
 

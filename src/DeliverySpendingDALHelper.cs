@@ -5,7 +5,6 @@ using System.Data;
 using System.Linq;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.BD;
 
 namespace MIROVIA.Services.LY.DAL
 {

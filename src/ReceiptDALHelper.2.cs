@@ -9,8 +9,6 @@ using Dapper;
 using System.Data;
 using BarcodeLib;
 using MIROVIA.Services.LY.DAL.ToolClass;
-using MIROVIA.Services.LY.Model.TMSQuery;
-using Tea.Exceptions;
 
 namespace MIROVIA.Services.LY.DAL
 {

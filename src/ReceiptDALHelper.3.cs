@@ -56,7 +56,7 @@ namespace MIROVIA.Services.LY.DAL
                         {
                            // QueryWaterList is also called without conn or dbTransaction, so it
                            // reads outside the transaction opened above.
-                           List<WaterListModel> waterListModel=QueryWaterList(id, "skjl");
+                           List<WaterListModel> waterListModel=QueryWaterList(id.ToString(), "skjl");
                             foreach (var item in waterListModel)
                             {
                                 if(item.PointsAmount > 0)

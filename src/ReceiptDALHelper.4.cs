@@ -1,4 +1,3 @@
-using Aliyun.OSS.Util;
 using Dapper;
 using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json;

@@ -10,8 +10,6 @@ using static MIROVIA.Services.LY.Library.CommonFunctionHelper;
 using System.Data.Common;
 using Newtonsoft.Json;
 using MIROVIA.Services.LY.DAL.WriteOff;
-using MIROVIA.Services.LY.Model.JsonModels;
-using static MIROVIA.Services.LY.Model.EntityParamsClass;
 
 namespace MIROVIA.Services.LY.DAL
 {

@@ -1,14 +1,8 @@
 using BarcodeLib;
 using Dapper;
 using Newtonsoft.Json;
-using ZQLib;
-using MIROVIA.Services.LY.DAL.Mapper;
-using MIROVIA.Services.LY.IDAL;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.Serv;
-using MIROVIA.Services.LY.Model.AceViewModels.Api;
-using MIROVIA.Services.LY.Model.Api;
 using MIROVIA.Services.LY.Model.Payment;
 using NPOI.HSSF.Util;
 using NPOI.HSSF.UserModel;
@@ -19,8 +13,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
-using MIROVIA.Services.LY.Model.Client;
-using MIROVIA.Services.LY.Model.Api.Client;
 using System.IO.Compression;
 namespace MIROVIA.Services.LY.DAL
 {

@@ -14,7 +14,7 @@ namespace MIROVIA.Services.LY.DAL
     /// Data access for the profit-by-marks report; the only member is the static query method
     /// below.
     /// </summary>
-    public class ServersPaymentDALHelper
+    public partial class ServersPaymentDALHelper
     {
 
         /// <summary>

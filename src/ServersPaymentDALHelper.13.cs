@@ -8,12 +8,11 @@ using System.Linq;
 using System.Web;
 using MIROVIA.Services.LY.DAL.ToolClass;
 using MIROVIA.Services.LY.Library;
-using MIROVIA.Services.LY.Library.Tools;
 using MIROVIA.Services.LY.Model;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class ServersPaymentDALHelper
+    public partial class ServersPaymentDALHelper
     {
         /// <summary>
         /// 获取运单单据利润

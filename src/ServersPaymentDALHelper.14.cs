@@ -10,7 +10,7 @@ using MIROVIA.Services.LY.Library;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class ServersPaymentDALHelper
+    public partial class ServersPaymentDALHelper
     {
 		public static List<ProfitAnalysisReportModel> WaybillProfitAnalysisReport(UserSession userSession, ProfitAnalysisReportModel model, ref int count, bool isExport = false)
 		{

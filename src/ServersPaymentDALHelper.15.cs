@@ -8,7 +8,7 @@ using MIROVIA.Services.LY.Model;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class ServersPaymentDALHelper
+    public partial class ServersPaymentDALHelper
     {
         #region 业绩分析/利润分析报表
 

@@ -7,7 +7,6 @@ using System.Data;
 using Dapper;
 using MIROVIA.Services.LY.Model.Payment;
 using MIROVIA.Services.LY.Library;
-using static MIROVIA.Services.LY.Model.ServersEnum;
 
 namespace MIROVIA.Services.LY.DAL
 {

@@ -3,7 +3,6 @@ using System.Data.SqlClient;
 using MIROVIA.Services.LY.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Aliyun.Credentials.Utils;
 using MIROVIA.Services.LY.Library;
 using System.Security.Cryptography;
 using Aliyun.OSS;

@@ -5,7 +5,6 @@ using MIROVIA.Services.LY.DAL.WriteOff;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.Model.Payment;
-using MIROVIA.Services.LY.Model.WayBill;
 using log4net;
 using Newtonsoft.Json;
 using System;
@@ -13,7 +12,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Transactions;
-using MIROVIA.Services.LY.Model.BasicData;
 
 namespace MIROVIA.Services.LY.DAL
 {

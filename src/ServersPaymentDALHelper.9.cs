@@ -1,10 +1,7 @@
-using Aliyun.OSS.Model;
-using AlibabaCloud.SDK.Dm20151123.Models;
 using Dapper;
+using Newtonsoft.Json;
 using ICSharpCode.SharpZipLib.Zip;
 using log4net;
-using Microsoft.Build.Framework;
-using Newtonsoft.Json;
 using Quartz.Impl.AdoJobStore;
 using System;
 using System.Collections.Generic;
@@ -16,35 +13,7 @@ using System.Security.Policy;
 using System.Web.UI.WebControls;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.Customer;
-using MIROVIA.Services.LY.Model.Customer.BD;
-using MIROVIA.Services.LY.Model.Customer.Financial;
-using MIROVIA.Services.LY.Model.CustomerFileModel;
-using MIROVIA.Services.LY.Model.Operation.BD.CurrencyExchangeModel;
-using MIROVIA.Services.LY.Model.Operation.BD.CustomerModel;
-using MIROVIA.Services.LY.Model.Operation.BD.DataDictionaryModel;
-using MIROVIA.Services.LY.Model.Operation.BD.ExpressCompanyModel;
-using MIROVIA.Services.LY.Model.Operation.BD.ForeignWarehouseDetailModel;
-using MIROVIA.Services.LY.Model.Operation.BD.ForeignWarehouseModel;
-using MIROVIA.Services.LY.Model.Operation.BD.PartnerModel;
-using MIROVIA.Services.LY.Model.Operation.BD.PortModel;
-using MIROVIA.Services.LY.Model.Operation.BD.SupportInfoModel;
-using MIROVIA.Services.LY.Model.Operation.BD.VIP.BranchLine;
-using MIROVIA.Services.LY.Model.Operation.BD.VIP.ForeignExchange;
-using MIROVIA.Services.LY.Model.Operation.BD.VIP.HighPraisevrl;
-using MIROVIA.Services.LY.Model.Operation.BD.VIP.Inspection;
-using MIROVIA.Services.LY.Model.Operation.BD.VIP.VipChargeClass;
-using MIROVIA.Services.LY.Model.Operation.BD.VIP.Warehouse;
-using MIROVIA.Services.LY.Model.Operation.BD.WarehouseModel;
-using MIROVIA.Services.LY.Model.Operation.Financial;
 using MIROVIA.Services.LY.Model.Payment;
-using MIROVIA.Services.LY.Model.RateCardModel;
-using MIROVIA.Services.LY.Model.SalesOrderModel;
-using MIROVIA.Services.LY.Model.SupplierModel;
-using MIROVIA.Services.LY.Model.SysManageModel;
-using MIROVIA.Services.LY.Model.SystemSettings;
-using MIROVIA.Services.LY.Model.Trade;
-using MIROVIA.Services.LY.Model.WayBill;
 
 namespace MIROVIA.Services.LY.DAL
 {

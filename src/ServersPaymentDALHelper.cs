@@ -14,7 +14,7 @@ namespace MIROVIA.Services.LY.DAL
     /// These are data-access helpers for service-provider settlement statements. The SQL is built
     /// as text, so user-supplied strings are either quote-doubled or passed as parameters.
     /// </summary>
-    public class ServersPaymentDALHelper
+    public partial class ServersPaymentDALHelper
     {
         /// <summary>
         /// 对账单——提单

@@ -124,7 +124,7 @@ namespace MIROVIA.Services.LY.DAL
         /// Only public serializable state survives the JSON round trip. A null input returns
         /// default(T).
         /// </summary>
-        public static T DeepCopyJson<T>(T obj)
+        public static T DeepCopyJson<T>(this T obj)
         {
             var str = JsonConvert.SerializeObject(obj);
             return JsonConvert.DeserializeObject<T>(str);

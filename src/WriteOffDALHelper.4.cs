@@ -9,8 +9,6 @@ using MIROVIA.Services.LY.Model;
 using Dapper;
 using Newtonsoft.Json;
 using Aspose.Cells;
-using Microsoft.Build.Framework;
-using MIROVIA.Services.LY.DAL.DataHelper;
 
 namespace MIROVIA.Services.LY.DAL
 {

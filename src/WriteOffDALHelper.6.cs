@@ -6,7 +6,6 @@ using System.Web;
 using System.Security.Policy;
 using Aspose.Words;
 using MIROVIA.Services.LY.DAL.ToolClass;
-using Microsoft.Build.Framework;
 using System.Web.UI.WebControls;
 using Dapper;
 using MIROVIA.Services.LY.Library;

@@ -10,9 +10,8 @@ using MIROVIA.Services.LY.Model;
 
 namespace MIROVIA.Services.LY.DAL
 {
-    public class WriteOffDALHelper
+    public partial class WriteOffDALHelper
     {
-        private static readonly log4net.ILog logger = log4net.LogManager.GetLogger(System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType);
         #region 客户授信额度
         /// <summary>
         /// 添加客户授信额度

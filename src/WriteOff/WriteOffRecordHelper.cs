@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data.SqlClient;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.WriteOff;
 using Dapper;
 using System.Data;
 using MIROVIA.Services.LY.Library;

@@ -23,7 +23,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 公司ID
         /// </summary>
-        public long? CompanyId { get; set; }
+        public string CompanyId { get; set; }
         /// <summary>
         /// CompanyIds
         /// </summary>

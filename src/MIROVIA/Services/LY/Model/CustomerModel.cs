@@ -375,9 +375,13 @@ namespace MIROVIA.Services.LY.Model
         public string IsBillingPaid { get; set; } = null;
 
         /// <summary>
-        /// 代理客户 1 是 0或null 否
+        /// 代理客户 是/否
         /// </summary>
-        public int? IsAgent { get; set; }
+        public string IsAgent { get; set; }
+        /// <summary>
+        /// 是否积分客户
+        /// </summary>
+        public int? IsIntegral { get; set; }
 
         /// <summary>
         /// 其它币种换RMB汇率

@@ -7,6 +7,18 @@ namespace MIROVIA.Services.LY.Model
     {
         public long? Id { get; set; }
         /// <summary>
+        /// 类型
+        /// </summary>
+        public string TYPE { get; set; }
+        /// <summary>
+        /// 备注
+        /// </summary>
+        public string Remarks { get; set; }
+        /// <summary>
+        /// 公司（逗号分隔）
+        /// </summary>
+        public string CompanyId { get; set; }
+        /// <summary>
         /// 编码
         /// </summary>
         public string Number { get; set; }

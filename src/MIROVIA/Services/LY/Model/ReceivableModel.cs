@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+namespace MIROVIA.Services.LY.Model
+{
+    /// <summary>
+    /// 应收账单
+    /// </summary>
+    public class ReceivableModel
+    {
+        public List<ReceivableEntryModel> EntityCollection { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace MIROVIA.Services.LY.Model
+{
+    /// <summary>
+    /// 服务商
+    /// </summary>
+    public class ServersModel : BaseModel
+    {
+    }
+}
