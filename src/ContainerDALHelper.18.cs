@@ -1,15 +1,8 @@
 using Dapper;
-using NPOI.HSSF.Util;
-using NPOI.POIFS.Crypt;
-using NPOI.SS.Formula.Functions;
-using NPOI.SS.UserModel;
-using NPOI.XSSF.UserModel;
-using Quartz.Impl.AdoJobStore;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
-using MIROVIA.Services.LY.DAL.ToolClass;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 

@@ -12,7 +12,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.BD;
 
 namespace MIROVIA.Services.LY.DAL
 {
@@ -181,7 +180,7 @@ namespace MIROVIA.Services.LY.DAL
                         where a.Id={0}", CustomerId);
                     CustomerModel customerModel = sqlConnection.QueryFirstOrDefault<CustomerModel>(strSQL);
 
-                    if (string.IsNullOrEmpty(customerModel.CustomerId))
+                    if (customerModel.CustomerId == null)
                     {
                         customerModel.MemberDiscount = 100;
                     }
