@@ -165,7 +165,7 @@ namespace MIROVIA.Services.LY.DAL
                                   AND isnull( t16.FAMOUNT, 0 ) - isnull( t19.FWRITEOFFAMOUNT, 0 ) <> 0 
                                 {0}", receivableWhere);
 
-                    List<WaybillReceivableModel> sourceWaybillreceivableList = oDapper.Query<WaybillReceivableModel>(selectSql, null, null, true).ToList();
+                    List<WaybillReceivableModel> sourceWaybillreceivableList = oDapper.Query<WaybillReceivableModel>(selectSql, buffered: true).ToList();
                     if (sourceWaybillreceivableList == null || sourceWaybillreceivableList.Count == 0 ||
                         sourceWaybillreceivableList.Count(r => r.CurrencyId == receiptModel.CurrencyId) == 0)
                     {

@@ -35,7 +35,7 @@ namespace MIROVIA.Services.LY.DAL
                 }
                 // The receipt is re-read by Id and FormNO so the checks below use stored values,
                 // not what the caller sent.
-                PaymentReceiptModel entity = QueryReceipt(userSession, new PaymentReceiptModel() { Id = receiptModel.Id, FormNO = receiptModel.FormNO }).FirstOrDefault();
+                PaymentReceiptModel entity = QueryReceiptPayment(userSession, new PaymentReceiptModel() { Id = receiptModel.Id, FormNO = receiptModel.FormNO }).FirstOrDefault();
                 if (entity == null)
                 {
                     throw new Exception("所选充值记录已经不存在！");

@@ -148,7 +148,7 @@ namespace MIROVIA.Services.LY.DAL
 												  left join (select FPAYMENTID, STUFF((select ','+CONVERT(varchar,FID) from dbo.T_AR_PAYMENT_R b where a.FPAYMENTID = b.FPAYMENTID  for xml path('')),1,1,'') as ReceiptIds
 				                                from  T_AR_PAYMENT_R a group by a.FPAYMENTID) t11 on t1.Fid=t11.FPAYMENTID 
                                                 where t7.FStatementId={0} ", result.StatementId);
-                        result.PaymentList = connection.Query<PaymentInfoModel>(sql, null, null, true).ToList();
+                        result.PaymentList = connection.Query<PaymentInfoModel>(sql, buffered: true).ToList();
 
                         result.BankAccountList = new List<BankAccountModel>();
 
@@ -168,7 +168,7 @@ namespace MIROVIA.Services.LY.DAL
                                                   T_BD_BANKACCOUNT a
                                                   LEFT JOIN T_BD_CURRENCY t5 ON a.FCURRENCYID= t5.FID
                                                   LEFT JOIN T_AR_SERVICE_STATEMENT_BANK asb ON asb.FACCOUNTID= a.FId where asb.FStatementId={0} ", result.StatementId);
-                        result.BankAccountList = connection.Query<BankAccountModel>(sql, null, null, true).ToList();
+                        result.BankAccountList = connection.Query<BankAccountModel>(sql, buffered: true).ToList();
                     }
                 }
             }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using MIROVIA.Services.LY.DAL;
 using MIROVIA.Services.LY.Model;
+using MIROVIA.Services.LY.Model.Payment;
 using Xunit;
 
 namespace Backend.Tests
@@ -65,6 +66,22 @@ namespace Backend.Tests
             var ex = Assert.Throws<Exception>(() => DeliverySpendingDALHelper.AddDeliverySpending(model));
             Assert.StartsWith("添加失败,错误：", ex.Message);
             Assert.NotEqual("添加失败,错误：数据不能为空", ex.Message);
+        }
+        [Theory]
+        [InlineData(false, "请传入参数")]
+        [InlineData(true, "请传入要添加的费用信息")]
+        public void ContainerPaymentBatchNeedsFees(bool withBatch, string message)
+        {
+            var batch = withBatch ? new BatchPayments { Payments = new List<PaymentInfoModel>() } : null;
+            var response = ServersPaymentDALHelper.BatchModifyContainerPaymentInfo(batch, Session);
+            Assert.Equal(HttpResponseCode.Fail, response.code);
+            Assert.Equal(message, response.msg);
+        }
+
+        [Fact]
+        public void PaymentDeAuditRereadsTheStoredReceiptFromTheServer()
+        {
+            Assert.ThrowsAny<SqlException>(() => ServersPaymentDALHelper.DeAuditReceiptPayment(Session, new PaymentReceiptModel { Id = 5, FormNO = "fkjl" }));
         }
     }
 }

@@ -1,3 +1,5 @@
+using System;
+
 namespace MIROVIA.Services.LY.Model
 {
     /// <summary>
@@ -24,5 +26,26 @@ namespace MIROVIA.Services.LY.Model
         /// 工厂
         /// </summary>
         public string Plant { get; set; }
+        public decimal? BusinessCost { get; set; }
+        public string ClearanceNote { get; set; }
+        public string ConsigneeAddress { get; set; }
+        public string Consignees { get; set; }
+        public string ConsigneesPhone { get; set; }
+        public string ContainerLoadingAddress { get; set; }
+        public string DeclareInfo { get; set; }
+        public DateTime? DeliveryDate { get; set; }
+        public string DeliveryMethod { get; set; }
+        public string DeliveryNote { get; set; }
+        public string DismantlingCompany { get; set; }
+        public string FT { get; set; }
+        public string FeCompanyAndExpenses { get; set; }
+        public string FilesNote { get; set; }
+        public string GoodsName { get; set; }
+        public decimal? GoodsQty { get; set; }
+        public decimal? GoodsVolume { get; set; }
+        public decimal? GoodsWeight { get; set; }
+        public string InsuranceCompaniesAndFees { get; set; }
+        public string SONumber { get; set; }
+        public string Trailer { get; set; }
     }
 }

@@ -56,7 +56,7 @@ namespace MIROVIA.Services.LY.Model
         /// 销售员ID
         /// </summary>
         public long? SalerId { get; set; }
-        public string SearchType { get; set; }
+        public int? SearchType { get; set; }
         /// <summary>
         /// 渠道ID
         /// </summary>

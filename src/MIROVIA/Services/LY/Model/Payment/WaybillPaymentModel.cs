@@ -25,5 +25,7 @@ namespace MIROVIA.Services.LY.Model.Payment
         public string Status { get; set; }
         public string WriteoffStatus { get; set; }
         public string rowType { get; set; }
+        public string PaymentNo { get; set; }
+        public decimal? UnverifiedAmount { get; set; }
     }
 }
