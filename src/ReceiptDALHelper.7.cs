@@ -28,7 +28,7 @@ namespace MIROVIA.Services.LY.DAL
             IDbTransaction tran = null;
             try
             {
-                SearchFormateModel searchModel = GetSearchFormate<ReceiptModel>(receiptModel);
+                SearchFormateModel searchModel = CommonFunctionHelper.GetSearchFormate<ReceiptModel>(receiptModel);
                 if (searchModel == null) throw new Exception("反审核内容不能为空！");
                 if (string.IsNullOrWhiteSpace(searchModel.PKField)) throw new Exception("反审核时不能没有主键！");
                 var receiptOldModel = QueryReceipt(userSession, new ReceiptModel { Id = receiptModel.Id,FormNO="skjlv2" }).FirstOrDefault();

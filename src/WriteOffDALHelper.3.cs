@@ -262,7 +262,7 @@ namespace MIROVIA.Services.LY.DAL
                                 CompanyId = realReceiptModel.CompanyId,
                                 CurrencyId = realReceiptModel.CurrencyId,
                                 CreaterId = realReceiptModel.CreaterId == null ? userSession.UserId : realReceiptModel.CreaterId,
-                                CreateDate = DateTime.Now.ToString(),
+                                CreateDate = DateTime.Now,
                                 PaidDate = DateTime.Now.ToString(),
                                 Status = receiptModel.Status,
                                 AuditStatus = "1",

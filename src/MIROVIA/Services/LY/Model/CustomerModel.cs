@@ -382,10 +382,6 @@ namespace MIROVIA.Services.LY.Model
         /// 代理客户 是/否
         /// </summary>
         public string IsAgent { get; set; }
-        /// <summary>
-        /// 是否积分客户
-        /// </summary>
-        public int? IsIntegral { get; set; }
 
         /// <summary>
         /// 其它币种换RMB汇率

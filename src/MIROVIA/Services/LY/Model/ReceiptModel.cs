@@ -17,6 +17,10 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public decimal? Amount { get; set; }
         /// <summary>
+        /// 对冲的收款记录Id
+        /// </summary>
+        public long? OffsetId { get; set; }
+        /// <summary>
         /// AmountRange
         /// </summary>
         public string AmountRange { get; set; }

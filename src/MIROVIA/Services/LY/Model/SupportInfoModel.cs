@@ -15,10 +15,6 @@ namespace MIROVIA.Services.LY.Model
         /// </summary>
         public string Remarks { get; set; }
         /// <summary>
-        /// 公司（逗号分隔）
-        /// </summary>
-        public string CompanyId { get; set; }
-        /// <summary>
         /// 编码
         /// </summary>
         public string Number { get; set; }

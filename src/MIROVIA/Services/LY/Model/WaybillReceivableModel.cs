@@ -56,6 +56,14 @@ namespace MIROVIA.Services.LY.Model
         /// 销售员ID
         /// </summary>
         public long? SalerId { get; set; }
+        /// <summary>
+        /// 应收单号
+        /// </summary>
+        public string ReceivableNo { get; set; }
+        /// <summary>
+        /// 未核销金额
+        /// </summary>
+        public decimal? UnverifiedAmount { get; set; }
         public int? SearchType { get; set; }
         /// <summary>
         /// 渠道ID
