@@ -1,16 +1,9 @@
 using Aspose.Cells;
-using BarcodeLib;
-using NPOI.HSSF.UserModel;
-using NPOI.HSSF.Util;
-using NPOI.SS.UserModel;
-using ThoughtWorks.QRCode.Codec;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
-using System.Web;
 using MIROVIA.Services.LY.Model;
 
 namespace MIROVIA.Services.LY.DAL

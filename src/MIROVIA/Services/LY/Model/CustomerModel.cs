@@ -379,9 +379,9 @@ namespace MIROVIA.Services.LY.Model
         public string IsBillingPaid { get; set; } = null;
 
         /// <summary>
-        /// 代理客户 1 是 0或null 否
+        /// 代理客户 是/否
         /// </summary>
-        public int? IsAgent { get; set; }
+        public string IsAgent { get; set; }
 
         /// <summary>
         /// 其它币种换RMB汇率
@@ -577,16 +577,6 @@ namespace MIROVIA.Services.LY.Model
         /// 身份证号
         /// </summary>
         public string 身份证号 { get; set; }
-
-        /// <summary>
-        /// 是否生成DO号（1是）
-        /// </summary>
-        public int? IsHandleDO { get; set; }
-
-        /// <summary>
-        /// 是否生成发票号（1是）
-        /// </summary>
-        public int? IsHandleInvoice { get; set; }
         /// <summary>
         /// 个推ClientId
         /// </summary>
