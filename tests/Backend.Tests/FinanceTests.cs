@@ -83,5 +83,15 @@ namespace Backend.Tests
         {
             Assert.ThrowsAny<SqlException>(() => ServersPaymentDALHelper.DeAuditReceiptPayment(Session, new PaymentReceiptModel { Id = 5, FormNO = "fkjl" }));
         }
+        [Fact]
+        public void ReceiptCountIsBuiltWithTheStatusesAsLiterals()
+        {
+            var result = ReceiptDALHelper.QueryReceiptReceivable(Session, new ReceiptModel { platform = "count", CancelStatus = "0", AuditStatus = "it's" });
+            string sql = Assert.Single(result).platform;
+            Assert.Contains("count(1) as CountStatus from V_AR_Receipt", sql);
+            Assert.Contains("N'0'", sql);
+            Assert.Contains("N'it''s'", sql);
+            Assert.DoesNotContain("@CancelStatus", sql);
+        }
     }
 }
