@@ -5,7 +5,13 @@ namespace MIROVIA.Services.LY.Model
     /// </summary>
     public class CustomerCredit
     {
+        /// <summary>
+        /// 客户Id
+        /// </summary>
         public long? CustomerId { get; set; }
+        /// <summary>
+        /// Id
+        /// </summary>
         public long? Id { get; set; }
     }
 }

@@ -6,7 +6,13 @@ namespace MIROVIA.Services.LY.Model
     /// </summary>
     public class DeliverySpendingModel
     {
+        /// <summary>
+        /// Id
+        /// </summary>
         public long? Id { get; set; }
+        /// <summary>
+        /// 支出照片
+        /// </summary>
         public List<DeliverySpendingPhotoModel> SpendingPhotoCollection { get; set; }
     }
 }

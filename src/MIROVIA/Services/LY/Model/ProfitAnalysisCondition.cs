@@ -5,8 +5,17 @@ namespace MIROVIA.Services.LY.Model
     /// </summary>
     public class ProfitAnalysisCondition : BaseModel
     {
+        /// <summary>
+        /// 柜号
+        /// </summary>
         public string InsideNo { get; set; }
+        /// <summary>
+        /// 唛头
+        /// </summary>
         public string Marks { get; set; }
+        /// <summary>
+        /// 销售员
+        /// </summary>
         public long? SaleerId { get; set; }
     }
 }

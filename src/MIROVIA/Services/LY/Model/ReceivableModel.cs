@@ -6,6 +6,9 @@ namespace MIROVIA.Services.LY.Model
     /// </summary>
     public class ReceivableModel
     {
+        /// <summary>
+        /// 明细
+        /// </summary>
         public List<ReceivableEntryModel> EntityCollection { get; set; }
     }
 }

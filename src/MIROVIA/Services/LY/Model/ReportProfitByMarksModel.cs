@@ -5,7 +5,13 @@ namespace MIROVIA.Services.LY.Model
     /// </summary>
     public class ReportProfitByMarksModel
     {
+        /// <summary>
+        /// 利润合计
+        /// </summary>
         public decimal? ProfitTotal { get; set; }
+        /// <summary>
+        /// 体积单价
+        /// </summary>
         public decimal? VolumeUnitPrice { get; set; }
     }
 }

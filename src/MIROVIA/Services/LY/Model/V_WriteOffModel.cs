@@ -5,7 +5,13 @@ namespace MIROVIA.Services.LY.Model
     /// </summary>
     public class V_WriteOffModel
     {
+        /// <summary>
+        /// 可用余额
+        /// </summary>
         public decimal? BalanceAmount { get; set; }
+        /// <summary>
+        /// 币别
+        /// </summary>
         public long? CurrencyId { get; set; }
     }
 }

@@ -6,7 +6,13 @@ namespace MIROVIA.Services.LY.Model
     /// </summary>
     public class WaybillAgencyCollectionModel
     {
+        /// <summary>
+        /// 客户Id
+        /// </summary>
         public long? CustomerId { get; set; }
+        /// <summary>
+        /// 运单Id
+        /// </summary>
         public List<string> WaybillIds { get; set; }
     }
 }
