@@ -366,21 +366,6 @@ namespace MIROVIA.Services.LY.DAL
         }
 
         /// <summary>
-        /// The root is normalised to end with a separator, so a sibling folder whose name merely
-        /// starts with the root name does not count as inside it. An empty folder setting means the
-        /// current directory.
-        /// </summary>
-        private static bool IsInsideImportFolder(string folder, string path)
-        {
-            string root = Path.GetFullPath(string.IsNullOrEmpty(folder) ? "." : folder);
-            if (!root.EndsWith(Path.DirectorySeparatorChar.ToString()))
-            {
-                root += Path.DirectorySeparatorChar;
-            }
-            // The comparison ignores case, matching Windows path semantics.
-            return Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);
-        }
-        /// <summary>
         /// 打印收货单  运单海运信息UpdateSeaInfo_V2方法生成
         /// </summary>
         /// <returns></returns>

@@ -34,7 +34,7 @@ namespace MIROVIA.Services.LY.DAL
                     throw new Exception("快递单号DELIVERYEXPRESSNO必传");
                 // If a customer record is found for the mark, its stored mark replaces the
                 // incoming one. Every later lookup uses the replaced value.
-                var checkMarksIsChina = CustomerDALHelper.QueryCustomerCountry(new CustomerModel() { Number = wayBillModel.Marks }, userSession);
+                dynamic checkMarksIsChina = CustomerDALHelper.QueryCustomerCountry(new CustomerModel() { Number = wayBillModel.Marks }, userSession);
                 if (checkMarksIsChina != null && checkMarksIsChina.Marks != null && checkMarksIsChina.Marks.ToString() != "")
                     wayBillModel.Marks = checkMarksIsChina.Marks;
                 long waybillid = 0;

@@ -74,5 +74,15 @@ namespace Backend.Tests
         {
             Assert.Throws<SqlException>(() => WayBillDALHelper.UpdateWayBillStatistics(5));
         }
+
+        [Theory]
+        [InlineData("", "文件路径不能为空")]
+        [InlineData("../../outside.xlsx", "找不到上传文件")]
+        public void WaybillImportChecksTheFileBeforeReadingIt(string filePath, string message)
+        {
+            var ex = Assert.Throws<Exception>(() => WayBillDALHelper.ImportWayBill_IxmeVia(new UserSession(), new ImportWayBillModel { FilePath = filePath, CreaterId = 1 }));
+            Assert.Contains(message, ex.Message);
+            Assert.Contains(message, Assert.Throws<Exception>(() => WayBillDALHelper.ImportWayBill_DGJ(new UserSession(), new ImportWayBillModel { FilePath = filePath, CreaterId = 1 })).Message);
+        }
     }
 }

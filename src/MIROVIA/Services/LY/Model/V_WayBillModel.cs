@@ -471,7 +471,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// SignForCollection
         /// </summary>
-        public string SignForCollection { get; set; }
+        public List<SignForModel> SignForCollection { get; set; }
         /// <summary>
         /// Size
         /// </summary>
