@@ -102,5 +102,29 @@ namespace Backend.Tests
         {
             Assert.False(NinjavanDALHelper.Ninjavan_TrackReceive(new Track_ReceiveModel { shipper_order_ref_no = "W1-2", status = "Delivered", timestamp = "2026-01-05 09:00:00" }));
         }
+
+        [Fact]
+        public void XzhTrackReadsTheShipmentTraces()
+        {
+            var (url, request) = Serve("{\"data\":{\"shipment\":{\"traces\":[{\"info\":\"Arrived\",\"time\":\"2026-01-06 07:30:00\"}]}}}");
+            var tracks = XZHDALHelper.NewWisdomTrack("XZ1", "M1", url + "/", "T1");
+            Assert.Equal("/api/v5/shipment/get_tracking", request.Result.pathAndQuery);
+            Assert.Equal("XZ1", (string)JObject.Parse(request.Result.body)["shipment"]["shipment_id"]);
+            var track = Assert.Single(tracks);
+            Assert.Equal("Arrived", track.TrackName);
+            Assert.Equal("2026-01-06 07:30:00", track.CreateDate);
+            Assert.Equal("M1", track.Marks);
+        }
+
+        [Fact]
+        public void FlashExpressRoutesAreReadOnlyWhenTheCodeIsOne()
+        {
+            var request = LocalService.Serve("http://127.0.0.1:18733/", "{\"code\":1,\"message\":\"success\",\"data\":[{}]}");
+            Assert.Single(FlashExpressDALHelper.QueryRoutesBatch("P1"));
+            Assert.Equal("/open/v1/orders/routesBatch", request.Result.pathAndQuery);
+            Assert.Contains("pnos=P1", request.Result.body);
+            request = LocalService.Serve("http://127.0.0.1:18733/", "{\"code\":1002,\"message\":\"sign error\"}");
+            Assert.Null(FlashExpressDALHelper.QueryRoutesBatch("P1"));
+        }
     }
 }
