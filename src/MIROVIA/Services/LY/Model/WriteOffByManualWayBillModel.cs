@@ -35,6 +35,6 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// UserIntegral
         /// </summary>
-        public string UserIntegral { get; set; }
+        public int? UserIntegral { get; set; }
     }
 }
