@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Text;
+using iTextSharp.text.pdf;
 using MIROVIA.Services.LY.DAL;
 using MIROVIA.Services.LY.Model;
+using Newtonsoft.Json.Linq;
 using NPOI.XSSF.UserModel;
 using Xunit;
 
@@ -82,6 +85,25 @@ namespace Backend.Tests
             Assert.Equal(2, table.Rows.Count);
             Assert.Equal(new[] { "R1", "Jalan 1", "0" }, new[] { table.Rows[0]["收货单号"], table.Rows[0]["地址"], table.Rows[0]["rowId"] });
             Assert.Equal(new[] { "R2", "Jalan 2", "1" }, new[] { table.Rows[1]["收货单号"], table.Rows[1]["地址"], table.Rows[1]["rowId"] });
+        }
+
+        [Fact]
+        public void DhlLabelPdfCarriesTheShipmentFromTheResponse()
+        {
+            string path = NewExportPath("dhl.pdf");
+            var model = new V_WayBillLabelModel
+            {
+                WaybillNumber = "WB9", Marks = "MK", TrackNo = "JD0146", Weight = 2.5m, AssignedBranch = "KUL", PrimarySortingCode = "P1", SecondarySortingCode = "S2",
+                Data = JObject.Parse("{\"pickupAddress\":{\"name\":\"Sender Co\"},\"shipmentItems\":[{\"productCode\":\"PDO\"}]}")
+            };
+
+            ExcelHeper.PrintWayBillFaceSheet_DHL(new UserSession { UserName = "tester" }, path, model);
+
+            var reader = new PdfReader(path);
+            string content = Encoding.GetEncoding(1252).GetString(reader.GetPageContent(1));
+            Assert.Equal(1, reader.NumberOfPages);
+            Assert.Contains("(Sender Co)", content);
+            Assert.Contains("PDO", content);
         }
     }
 }
