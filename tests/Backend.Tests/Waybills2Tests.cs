@@ -117,5 +117,11 @@ namespace Backend.Tests
             var line = WayBillDALHelper.CalculateVolume(new WayBillVolumeModel { Length = 50, Width = 40, Height = 30, QTY = 2, IsFullVolume = fullVolume });
             Assert.Equal((decimal)volume, line.Volume);
         }
+
+        [Fact]
+        public void SettingFeesChecksTheWaybillInTheDatabase()
+        {
+            Assert.Throws<SqlException>(() => WayBillDALHelper.SetWayBillExpenses(new WayBillModel { Id = 5, Freight = 10m, TotalAmount = 10m }, new UserSession()));
+        }
     }
 }
