@@ -7,7 +7,6 @@ using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 using Dapper;
 using System.Data;
-using BarcodeLib;
 using MIROVIA.Services.LY.DAL.ToolClass;
 
 namespace MIROVIA.Services.LY.DAL

@@ -1,12 +1,10 @@
 using Dapper;
-using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text.RegularExpressions;
-using MIROVIA.Services.LY.DAL;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 

@@ -2,7 +2,6 @@ using Dapper;
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using System.Linq;
 using MIROVIA.Services.LY.DAL.WriteOff;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;

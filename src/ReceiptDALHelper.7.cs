@@ -6,7 +6,6 @@ using Dapper;
 using System.Data.SqlClient;
 using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.Library;
-using static MIROVIA.Services.LY.Library.CommonFunctionHelper;
 using System.Data.Common;
 using Newtonsoft.Json;
 using MIROVIA.Services.LY.DAL.WriteOff;

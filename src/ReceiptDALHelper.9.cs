@@ -1,4 +1,3 @@
-using Dapper;
 using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.Library;
 using System.Data.SqlClient;

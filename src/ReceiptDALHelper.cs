@@ -1,12 +1,10 @@
 using Dapper;
-using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Globalization;
 using System.Linq;
-using System.Linq.Expressions;
 using System.Security.Cryptography;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;

@@ -1,9 +1,7 @@
-using BarcodeLib;
 using Dapper;
 using Newtonsoft.Json;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.Payment;
 using NPOI.HSSF.Util;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
@@ -13,7 +11,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
-using System.IO.Compression;
 namespace MIROVIA.Services.LY.DAL
 {
     public partial class ServersPaymentDALHelper

@@ -1,15 +1,12 @@
-using Aliyun.OSS.Common;
 using Dapper;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using MIROVIA.Services.LY.DAL.ToolClass;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.Payment;
 
 namespace MIROVIA.Services.LY.DAL
 {

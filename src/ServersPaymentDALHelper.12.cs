@@ -6,7 +6,6 @@ using System.Linq;
 using Dapper;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using MIROVIA.Services.LY.Model.Payment;
 
 namespace MIROVIA.Services.LY.DAL
 {

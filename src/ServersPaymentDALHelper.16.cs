@@ -5,7 +5,6 @@ using System.Linq;
 using MIROVIA.Services.LY.Model;
 using System.Data;
 using Dapper;
-using MIROVIA.Services.LY.Model.Payment;
 using MIROVIA.Services.LY.Library;
 
 namespace MIROVIA.Services.LY.DAL

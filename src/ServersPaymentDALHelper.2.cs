@@ -5,7 +5,6 @@ using Dapper;
 using System.Data.SqlClient;
 using System.Data;
 using MIROVIA.Services.LY.Model;
-using Model = MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.DAL.WriteOff;
 using MIROVIA.Services.LY.Model.Payment;

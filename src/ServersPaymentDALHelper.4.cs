@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
-using System.Linq.Expressions;
 using MIROVIA.Services.LY.DAL.WriteOff;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;

@@ -1,17 +1,14 @@
 using Dapper;
-using NPOI.Util;
 using MIROVIA.Services.LY.DAL.ToolClass;
 using MIROVIA.Services.LY.DAL.WriteOff;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.Model.Payment;
-using log4net;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
-using System.Transactions;
 
 namespace MIROVIA.Services.LY.DAL
 {

@@ -1,6 +1,4 @@
-using Aliyun.OSS;
 using Dapper;
-using Org.BouncyCastle.Asn1.X509;
 using Quartz.Impl.Triggers;
 using System;
 using System.Collections.Generic;
@@ -11,7 +9,6 @@ using MIROVIA.Services.LY.DAL.ToolClass;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.Model.Payment;
-using CommandType = System.Data.CommandType;
 using Transformation = MIROVIA.Services.LY.DAL.ToolClass.Transformation;
 namespace MIROVIA.Services.LY.DAL
 {

@@ -1,5 +1,4 @@
 using Dapper;
-using Newtonsoft.Json;
 using ICSharpCode.SharpZipLib.Zip;
 using log4net;
 using Quartz.Impl.AdoJobStore;
@@ -8,7 +7,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
-using System.Net.Http;
 using System.Security.Policy;
 using System.Web.UI.WebControls;
 using MIROVIA.Services.LY.Library;

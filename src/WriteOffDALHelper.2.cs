@@ -1,8 +1,6 @@
 using Dapper;
-using log4net;
 using Newtonsoft.Json;
 using System;
-using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;

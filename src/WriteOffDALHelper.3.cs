@@ -6,9 +6,7 @@ using MIROVIA.Services.LY.Library;
 using System.Data.SqlClient;
 using Dapper;
 using System.Data;
-using System.Configuration;
 using Newtonsoft.Json;
-using MIROVIA.Services.LY.DAL;
 using System.Linq.Expressions;
 using MIROVIA.Services.LY.DAL.ToolClass;
 namespace MIROVIA.Services.LY.DAL

@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
-using System.Web;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 using Dapper;
 using Newtonsoft.Json;
-using Aspose.Cells;
 
 namespace MIROVIA.Services.LY.DAL
 {

@@ -6,7 +6,6 @@ using System.Data.SqlClient;
 using MIROVIA.Services.LY.DAL.ToolClass;
 using System.Data;
 using Newtonsoft.Json;
-using log4net;
 using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.Library;
 

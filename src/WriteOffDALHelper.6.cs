@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
-using System.Web;
 using System.Security.Policy;
 using Aspose.Words;
 using MIROVIA.Services.LY.DAL.ToolClass;
@@ -12,7 +11,6 @@ using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 using System.Data;
 using Newtonsoft.Json;
-using log4net;
 using NPOI.SS.Formula.Eval;
 
 namespace MIROVIA.Services.LY.DAL

@@ -4,10 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using System.Data.SqlClient;
-using System.IO;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
-using System.Runtime.Caching;
 using HttpCache = System.Web.HttpContext;
 using Newtonsoft.Json;
 

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
-using MIROVIA.Services.LY.DAL;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 
