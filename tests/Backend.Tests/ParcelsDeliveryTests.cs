@@ -95,5 +95,13 @@ namespace Backend.Tests
             Assert.Throws<Exception>(() => DeliveryOrderDALHelper.DeliveryOrderWarehousing(Session, new InsideNOCollectionModel()));
             Assert.Throws<SqlException>(() => DeliveryOrderDALHelper.DeliveryOrderWarehousing(Session, new InsideNOCollectionModel { WayBillNumber = "D1" }));
         }
+
+        [Fact]
+        public void ParcelDeleteAndRecycleReachTheDatabase()
+        {
+            Assert.Throws<Exception>(() => ExpressDALHelper.DeleteExpress(Session, null));
+            Assert.Throws<SqlException>(() => ExpressDALHelper.DeleteExpress(Session, new ExpressModel { Id = 1 }));
+            Assert.Throws<SqlException>(() => ExpressDALHelper.MoveExpressToRecycleBin(Session, new ExpressModel { Id = 1 }));
+        }
     }
 }
