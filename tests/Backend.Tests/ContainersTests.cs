@@ -14,6 +14,14 @@ namespace Backend.Tests
         private static readonly UserSession Session = new UserSession { UserId = 1, UserName = "t", LoginCompany = "T", AllCompany = "1" };
 
         [Fact]
+        public void Container_receivables_are_checked_before_the_database()
+        {
+            Assert.Equal("请传入柜子Id", Assert.Throws<Exception>(() => ContainerDALHelper.QueryContainerReceivableById(Session, "")).Message);
+            Assert.Equal("请传入参数", ContainerDALHelper.BatchModifyReceivableInfo(null, Session).msg);
+            Assert.Equal("请传入要添加的费用信息", ContainerDALHelper.BatchModifyReceivableInfo(new BatchReceivables(), Session).msg);
+        }
+
+        [Fact]
         public void Creating_a_container_goes_to_the_database()
         {
             Assert.Throws<SqlException>(() => ContainerDALHelper.AddContainer(new ContainerModel { InsideNO = "C1", EstimatedArrivalDate = " " }));
