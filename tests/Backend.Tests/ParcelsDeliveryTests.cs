@@ -103,5 +103,12 @@ namespace Backend.Tests
             Assert.Throws<SqlException>(() => ExpressDALHelper.DeleteExpress(Session, new ExpressModel { Id = 1 }));
             Assert.Throws<SqlException>(() => ExpressDALHelper.MoveExpressToRecycleBin(Session, new ExpressModel { Id = 1 }));
         }
+
+        [Fact]
+        public void ParcelRegisterAndEditReachTheDatabase()
+        {
+            Assert.ThrowsAny<Exception>(() => ExpressDALHelper.AddExpress(new ExpressModel { ExpressNO = "E1", CustomerId = 1 }, Session));
+            Assert.ThrowsAny<Exception>(() => ExpressDALHelper.ModifyExpress(new ExpressModel { Id = 1, ExpressNO = "E1" }, Session));
+        }
     }
 }
