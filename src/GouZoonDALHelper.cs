@@ -32,6 +32,36 @@ namespace MIROVIA.Services.LY.DAL
             return PostPackage("/deliveryPackage/update", expressModel);
         }
 
+        /// <summary>
+        /// 运单保存后创建物流订单（EMS 账套）
+        /// </summary>
+        public static bool CreateLogisticOrder(WayBillModel wayBillModel, UserSession userSession)
+        {
+            string url = ConfigHelper.GetConfigValue("GouZoonUrl");
+            if (string.IsNullOrWhiteSpace(url))
+            {
+                logger.Info("GouZoon未配置地址，不推送物流订单：" + wayBillModel.Number);
+                return false;
+            }
+            var order = new
+            {
+                orderNo = wayBillModel.Number,
+                marks = wayBillModel.Marks,
+                consignee = wayBillModel.Consignees,
+                tel = wayBillModel.Tel,
+                address = wayBillModel.Address,
+                weight = wayBillModel.Weight,
+                volume = wayBillModel.Volume,
+                qty = wayBillModel.QTY,
+                @operator = userSession.UserName
+            };
+            var headers = new Dictionary<string, string> { { "token", ConfigHelper.GetConfigValue("GouZoonToken") } };
+            string result = CommonFun.HttpPostData(url.TrimEnd('/') + "/logisticOrder/create", JsonConvert.SerializeObject(order), headers: headers);
+            logger.Info("GouZoon物流订单：" + wayBillModel.Number + "，返回：" + result);
+            string code = (string)JObject.Parse(result)["code"];
+            return code == "0" || code == "200";
+        }
+
         private static bool PostPackage(string path, ExpressModel expressModel)
         {
             string url = ConfigHelper.GetConfigValue("GouZoonUrl");

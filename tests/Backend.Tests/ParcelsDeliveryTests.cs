@@ -15,6 +15,15 @@ namespace Backend.Tests
     {
         private static readonly UserSession Session = new UserSession { UserId = 1, Company = 1, LoginCompany = "TEST" };
 
+        [Theory]
+        [InlineData(null, "传入的参数不允许为空！")]
+        [InlineData("1", "直发订单需要传入地址信息")]
+        public void ParcelForecastChecksTheBatchBeforeTheDatabase(string isNowDelivery, string message)
+        {
+            var batch = new BatchExpressModel { IsNowDelivery = isNowDelivery, ExpressCollection = isNowDelivery == null ? new List<string>() : new List<string> { "E1" } };
+            Assert.Equal(message, Assert.Throws<Exception>(() => ExpressDALHelper.ExpressForcast(new UserSession { UserId = 1 }, batch)).Message);
+        }
+
         [Fact]
         public void DeliveryOrderJobsReachTheDatabase()
         {

@@ -13,6 +13,16 @@ namespace Backend.Tests
     public class Waybills1Tests
     {
         [Fact]
+        public void CreatingAWaybillGoesToTheDatabase()
+        {
+            var waybill = new WayBillModel { Number = "WB1", Marks = "M1", CustomerId = 1 };
+            var ex = Assert.ThrowsAny<Exception>(() => WayBillDALHelper.AddWayBill(new UserSession { UserId = 1, LoginCompany = "T" }, waybill));
+            // the waybill is saved in one transaction: the connection's own failure comes back as it is
+            var connect = Assert.ThrowsAny<SqlException>(() => new SqlConnection(MIROVIA.Services.LY.Library.ConfigHelper.GetDBConnectionValue()).Open());
+            Assert.Equal(connect.Message.Split('\n')[0], ex.Message.Split('\n')[0]);
+        }
+
+        [Fact]
         public void ShippingMarksEditNeedsTheKeyThenGoesToTheDatabase()
         {
             var ex = Assert.Throws<Exception>(() => WayBillDALHelper.ModifyShippingMarks(new ShippingMarksModel { Number = "m1" }));
