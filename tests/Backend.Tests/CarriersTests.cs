@@ -1,8 +1,7 @@
 using System;
-using System.IO;
+using System.Collections.Specialized;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using System.Threading.Tasks;
 using MIROVIA.Services.LY.DAL;
 using MIROVIA.Services.LY.Model;
@@ -17,35 +16,15 @@ namespace Backend.Tests
     /// </summary>
     public class CarriersTests
     {
-        /// <summary>Serves one request with the given body; returns the base address and the request seen.</summary>
-        private static (string url, Task<(string pathAndQuery, string body)> request) Serve(string response)
+        /// <summary>Serves one request with the given body on a free port; returns the base address and the request seen.</summary>
+        private static (string url, Task<(NameValueCollection headers, string pathAndQuery, string body)> request) Serve(string response)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            var listener = new HttpListener();
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            listener.Start();
-            var seen = Task.Run(() =>
-            {
-                try
-                {
-                    var ctx = listener.GetContext();
-                    var body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
-                    var bytes = Encoding.UTF8.GetBytes(response);
-                    ctx.Response.ContentLength64 = bytes.Length;
-                    ctx.Response.KeepAlive = false;
-                    ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                    ctx.Response.Close();
-                    return (ctx.Request.Url.PathAndQuery, body);
-                }
-                finally
-                {
-                    listener.Stop();
-                }
-            });
-            return ($"http://127.0.0.1:{port}", seen);
+            string url = $"http://127.0.0.1:{port}";
+            return (url, LocalService.Serve(url + "/", response));
         }
 
         [Fact]
