@@ -94,5 +94,29 @@ namespace Backend.Tests
             Assert.Contains(message, ex.Message);
             Assert.Contains(message, Assert.Throws<Exception>(() => WayBillDALHelper.ImportWayBill_DGJ(new UserSession(), new ImportWayBillModel { FilePath = filePath, CreaterId = 1 })).Message);
         }
+    
+
+        [Fact]
+        public void FaceSheetsNeedAWaybillThenReadIt()
+        {
+            Assert.Contains("请传入需要打印的运单号", Assert.Throws<Exception>(() => WayBillDALHelper.PrintWayBillFaceSheet(new UserSession(), new BatchWaybillModel())).Message);
+            Assert.Throws<SqlException>(() => WayBillDALHelper.PrintWayBillFaceSheet(new UserSession(), new BatchWaybillModel { WaybillIds = new List<string> { "5" } }));
+            Assert.Contains("请传入需要打印的运单", Assert.Throws<Exception>(() => WayBillDALHelper.PrintWayBillFaceSheet_DHL(new UserSession(), new V_WayBillModel())).Message);
+            Assert.Throws<SqlException>(() => WayBillDALHelper.PrintWayBillFaceSheet_DHL(new UserSession(), new V_WayBillModel { Id = 5 }));
+        }
+
+        [Fact]
+        public void GroupWaybillsAreReadFromTheDatabase()
+        {
+            Assert.Throws<SqlException>(() => WayBillDALHelper.QueryGroupWayBill(new UserSession { AllCompany = "1" }, new V_WayBillModel { Status = "1" }));
+        }
+
+        [Fact]
+        public void GroupWriteOffAnswersFailWhenTheGroupCannotBeRead()
+        {
+            var response = WayBillDALHelper.AddReceiptAndWriteOffForGroup(new ReceiptModel { Id = 8, AccountId = 1, RechargeCurrencyId = 1 }, new UserSession());
+            Assert.Equal(HttpResponseCode.Fail, response.code);
+            Assert.False(string.IsNullOrEmpty(response.msg));
+        }
     }
 }
