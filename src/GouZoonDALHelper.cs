@@ -62,6 +62,40 @@ namespace MIROVIA.Services.LY.DAL
             return code == "0" || code == "200";
         }
 
+        /// <summary>
+        /// 物流订单轨迹（EMS 账套）：按跟踪号查询，轨迹加入 lstTrackModel 后返回
+        /// </summary>
+        public static List<V_SupportTrackModel> QueryLogisticTracking(V_WayBillModel waybill, List<V_SupportTrackModel> lstTrackModel)
+        {
+            string url = ConfigHelper.GetConfigValue("GouZoonUrl");
+            if (string.IsNullOrWhiteSpace(url))
+            {
+                logger.Info("GouZoon未配置地址，不查询物流轨迹：" + waybill.TrackNo);
+                return lstTrackModel;
+            }
+            var headers = new Dictionary<string, string> { { "token", ConfigHelper.GetConfigValue("GouZoonToken") } };
+            string result = CommonFun.HttpPostData(url.TrimEnd('/') + "/logisticOrder/track", JsonConvert.SerializeObject(new { trackNo = waybill.TrackNo }), headers: headers);
+            logger.Info("GouZoon物流轨迹：" + waybill.TrackNo + "，返回：" + result);
+            JObject json = JObject.Parse(result);
+            string code = (string)json["code"];
+            if ((code == "0" || code == "200") && json["data"] is JArray data)
+            {
+                foreach (JToken item in data)
+                {
+                    lstTrackModel.Add(new V_SupportTrackModel
+                    {
+                        Marks = waybill.Marks,
+                        Number = waybill.Id.ToString(),
+                        TrackNo = waybill.TrackNo,
+                        CreateDate = (string)item["time"],
+                        TrackName = (string)item["content"],
+                        TrackEnName = (string)item["content"]
+                    });
+                }
+            }
+            return lstTrackModel;
+        }
+
         private static bool PostPackage(string path, ExpressModel expressModel)
         {
             string url = ConfigHelper.GetConfigValue("GouZoonUrl");

@@ -73,5 +73,30 @@ namespace Backend.Tests
             Assert.Equal("插入的数据不可为空", Assert.Throws<Exception>(() => TrackDALHelper.AddLineclearTrack(new List<ConsignmentTrack>())).Message);
             Assert.ThrowsAny<SqlException>(() => TrackDALHelper.AddLineclearTrack(new List<ConsignmentTrack> { new ConsignmentTrack { DOCKNO = "D1" } }));
         }
+
+        [Fact]
+        public void AsiaTracksAreAskedByWaybillIdAndRead()
+        {
+            Assert.Equal("请传入需要查询的运单号", Assert.Throws<Exception>(() => ASIAExpressDALHelper.QueryOrderTracking(new WayBillModel())).Message);
+            var request = LocalService.Serve("http://127.0.0.1:18750/asia/", "{\"TrackItems\":[{\"Tracks\":[{\"Time\":\"2026-01-02 10:00\",\"State\":3,\"Rem\":\"Delivered\"}]}]}");
+            var tracking = ASIAExpressDALHelper.QueryOrderTracking(new WayBillModel { Id = 7 });
+            Assert.Equal("7", (string)JObject.Parse(request.Result.body)["OrderNos"][0]);
+            var track = Assert.Single(Assert.Single(tracking.TrackItems).Tracks);
+            Assert.Equal(3, track.State);
+            Assert.Equal("Delivered", track.Rem);
+        }
+
+        [Fact]
+        public void GouZoonTracksAreAddedToTheStoredOnes()
+        {
+            var request = LocalService.Serve("http://127.0.0.1:18751/", "{\"code\":\"200\",\"data\":[{\"time\":\"2026-01-02 10:00\",\"content\":\"已签收\"}]}");
+            var stored = new List<V_SupportTrackModel> { new V_SupportTrackModel { TrackName = "入库" } };
+            var tracks = GouZoonDALHelper.QueryLogisticTracking(new V_WayBillModel { Id = 7, TrackNo = "EM1", Marks = "M1" }, stored);
+            Assert.Equal("/logisticOrder/track", request.Result.pathAndQuery);
+            Assert.Equal("EM1", (string)JObject.Parse(request.Result.body)["trackNo"]);
+            Assert.Equal(2, tracks.Count);
+            Assert.Equal("已签收", tracks[1].TrackName);
+            Assert.Equal("7", tracks[1].Number);
+        }
     }
 }
