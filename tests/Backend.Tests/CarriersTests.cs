@@ -1,11 +1,27 @@
 using System;
 using System.Collections.Specialized;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading.Tasks;
 using MIROVIA.Services.LY.DAL;
 using MIROVIA.Services.LY.Model;
 using Newtonsoft.Json.Linq;
+using Org.BouncyCastle.Asn1.GM;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto.Engines;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Modes;
+using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Crypto.Paddings;
+using Org.BouncyCastle.Crypto.Parameters;
+using Org.BouncyCastle.Crypto.Signers;
+using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Pkcs;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
+using Universal_cashier_demo.Service;
 using Xunit;
 
 namespace Backend.Tests
@@ -25,6 +41,44 @@ namespace Backend.Tests
             probe.Stop();
             string url = $"http://127.0.0.1:{port}";
             return (url, LocalService.Serve(url + "/", response));
+        }
+
+        [Fact]
+        public void CashierRequestIsEncryptedAndSignedForTheKeysInTheConfig()
+        {
+            // an SM2 key, its certificate and a PKCS#12 file where the config's relative paths point
+            var gen = new ECKeyPairGenerator();
+            gen.Init(new ECKeyGenerationParameters(GMObjectIdentifiers.sm2p256v1, new SecureRandom()));
+            var keys = gen.GenerateKeyPair();
+            var certGen = new X509V3CertificateGenerator();
+            certGen.SetSerialNumber(BigInteger.One);
+            certGen.SetIssuerDN(new X509Name("CN=cashier"));
+            certGen.SetSubjectDN(new X509Name("CN=cashier"));
+            certGen.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+            certGen.SetNotAfter(DateTime.UtcNow.AddDays(1));
+            certGen.SetPublicKey(keys.Public);
+            var cert = certGen.Generate(new Asn1SignatureFactory("SM3WITHSM2", keys.Private));
+            File.WriteAllBytes("hlb-test.cer", cert.GetEncoded());
+            var store = new Pkcs12StoreBuilder().Build();
+            store.SetKeyEntry("cashier", new AsymmetricKeyEntry(keys.Private), new[] { new X509CertificateEntry(cert) });
+            using (var pfx = File.Create("hlb-test.p12")) store.Save(pfx, "pfx-test".ToCharArray(), new SecureRandom());
+
+            var sent = JObject.Parse(RequestDataHandle.Convert("{\"amount\":\"12.50\"}"));
+
+            Assert.Equal("C-TEST", (string)sent["customerNumber"]);
+            Assert.Equal("SM3WITHSM2", (string)sent["signType"]);
+            var sm2 = new SM2Engine(SM2Engine.Mode.C1C3C2);
+            sm2.Init(false, keys.Private);
+            byte[] encryptionKey = Convert.FromBase64String((string)sent["encryptionKey"]);
+            byte[] secretKey = sm2.ProcessBlock(encryptionKey, 0, encryptionKey.Length);
+            var sm4 = new PaddedBufferedBlockCipher(new CbcBlockCipher(new SM4Engine()), new Pkcs7Padding());
+            sm4.Init(false, new ParametersWithIV(new KeyParameter(secretKey), Convert.FromBase64String(RequestDataHandle.iv)));
+            Assert.Equal("{\"amount\":\"12.50\"}", Encoding.UTF8.GetString(sm4.DoFinal(Convert.FromBase64String((string)sent["data"]))));
+            var verifier = new SM2Signer();
+            verifier.Init(false, new ParametersWithID(keys.Public, Encoding.UTF8.GetBytes("1234567812345678")));
+            byte[] signed = Encoding.UTF8.GetBytes((string)sent["data"]);
+            verifier.BlockUpdate(signed, 0, signed.Length);
+            Assert.True(verifier.VerifySignature(Convert.FromBase64String((string)sent["sign"])));
         }
 
         [Fact]
