@@ -34,7 +34,7 @@ namespace Backend.Tests
         public void ShippingMarksDeleteAndForbidNeedIds()
         {
             Assert.Contains("ID", Assert.Throws<Exception>(() => WayBillDALHelper.DeleteShippingMarks(new ShippingMarksModel { Id = 0 }, new UserSession())).Message);
-            Assert.Contains("Id", Assert.Throws<Exception>(() => WayBillDALHelper.ForbiddenShippingMarks(new UserSession(), new ForbiddenModel { IdCollection = new List<long>() })).Message);
+            Assert.Contains("Id", Assert.Throws<Exception>(() => WayBillDALHelper.ForbiddenShippingMarks(new UserSession(), new ForbiddenModel { IdCollection = new List<string>() })).Message);
         }
 
         [Fact]

@@ -123,5 +123,29 @@ namespace Backend.Tests
         {
             Assert.Throws<SqlException>(() => WayBillDALHelper.SetWayBillExpenses(new WayBillModel { Id = 5, Freight = 10m, TotalAmount = 10m }, new UserSession()));
         }
+    
+
+        [Fact]
+        public void VolumeLinesNeedTheirWaybillThenGoToTheDatabase()
+        {
+            var session = new UserSession { UserId = 1 };
+            Assert.Contains("订单Id不允许为空", Assert.Throws<Exception>(() => WayBillDALHelper.DeleteWayBillVolume(session, new WayBillVolumeModel { Id = 3 })).Message);
+            Assert.Throws<SqlException>(() => WayBillDALHelper.DeleteWayBillVolume(session, new WayBillVolumeModel { Id = 3, WayBillId = 5 }));
+            Assert.Contains("订单Id不允许为空", Assert.Throws<Exception>(() => WayBillDALHelper.ClearWayBillVolume(session, new WayBillVolumeModel())).Message);
+            Assert.Throws<SqlException>(() => WayBillDALHelper.ClearWayBillVolume(session, new WayBillVolumeModel { WayBillId = 5 }));
+            Assert.Contains("运单号不可为空", Assert.Throws<Exception>(() => WayBillDALHelper.ModifyWayBillCVolume(new WayBillVolumeModel { Id = 3 })).Message);
+            Assert.Throws<SqlException>(() => WayBillDALHelper.ModifyWayBillCVolume(new WayBillVolumeModel { Id = 3, WayBillId = 5, Volume = 1m }));
+        }
+
+        [Fact]
+        public void CompletingWaybillsNeedsIdsOrExpressNumbers()
+        {
+            var session = new UserSession { UserId = 1 };
+            Assert.Contains("Id不允许为空", Assert.Throws<Exception>(() => WayBillDALHelper.UpdateCompleteWayBill(session, new ForbiddenModel { IdCollection = new List<string>() })).Message);
+            Assert.Throws<SqlException>(() => WayBillDALHelper.UpdateCompleteWayBill(session, new ForbiddenModel { IdCollection = new List<string> { "5" }, Status = 1 }));
+            Assert.Contains("运单号不允许为空", Assert.Throws<Exception>(() => WayBillDALHelper.UpdateCompleteWayBillByApi(session, new ForbiddenModel { IdCollection = new List<string>() })).Message);
+            // the API names the parcels by express number, letters included
+            Assert.Throws<SqlException>(() => WayBillDALHelper.UpdateCompleteWayBillByApi(session, new ForbiddenModel { IdCollection = new List<string> { "SF123" } }));
+        }
     }
 }

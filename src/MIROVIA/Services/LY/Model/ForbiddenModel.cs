@@ -10,7 +10,7 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 单据ID集合
         /// </summary>
-        public List<long> IdCollection { get; set; }
+        public List<string> IdCollection { get; set; }
         /// <summary>
         /// 禁用状态：1禁用 0启用
         /// </summary>

@@ -15,7 +15,7 @@ namespace MIROVIA.Services.LY.Model
         public string Remarks { get; set; }
         public int? Seq { get; set; }
         public string CreateDate { get; set; }
-        public List<long> IdList { get; set; }
+        public List<string> IdList { get; set; }
         public int? ForbidStatus { get; set; }
     }
 }
