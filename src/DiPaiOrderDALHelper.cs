@@ -55,6 +55,20 @@ namespace MIROVIA.Services.LY.DAL
             }
         }
 
+        /// <summary>
+        /// 汇总：地派订单的件数、重量、体积按其体积明细（T_SAL_DIPAIORDER_V）重新合计，没有明细为0
+        /// </summary>
+        public static void SummaryOrderVolume(long Id)
+        {
+            using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
+            {
+                conn.Execute(@"update t1 set FQTY=ISNULL((select SUM(e.FQTY) from T_SAL_DIPAIORDER_V e where e.FWAYBILLID=t1.FID),0)
+                                ,FWEIGHT=ISNULL((select Convert(decimal(23,3),SUM(e.FWEIGHT)) from T_SAL_DIPAIORDER_V e where e.FWAYBILLID=t1.FID),0)
+                                ,FVOLUME=ISNULL((select Convert(decimal(23,3),SUM(e.FVOLUME)) from T_SAL_DIPAIORDER_V e where e.FWAYBILLID=t1.FID),0)
+                                from T_SAL_DIPAIORDER t1 where t1.FID=@Id", new { Id = Id });
+            }
+        }
+
         private static void AddTrack(List<object> tracks, object date, string name, string enName)
         {
             if (date is DateTime time)

@@ -425,7 +425,7 @@ namespace MIROVIA.Services.LY.DAL
                     diPaiOrderModel.OrderType = !string.IsNullOrWhiteSpace(diPaiOrderModel.OrderType) ? diPaiOrderModel.OrderType : null;
 
                     //订单状态
-                    diPaiOrderModel.Status = DiPaiStatus.Prediction;
+                    diPaiOrderModel.Status = DeliveryStatus.Prediction;
                     //分区
                     if (!string.IsNullOrWhiteSpace(diPaiOrderModel.ShipToPostCode))
                     {

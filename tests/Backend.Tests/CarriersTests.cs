@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Specialized;
+using System.Data.SqlClient;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
@@ -104,6 +105,33 @@ namespace Backend.Tests
             Assert.Contains("pnos=P1", request.Result.body);
             request = LocalService.Serve("http://127.0.0.1:18733/", "{\"code\":1002,\"message\":\"sign error\"}");
             Assert.Null(FlashExpressDALHelper.QueryRoutesBatch("P1"));
+        }
+        [Fact]
+        public void ExternalTokenMustHoldTheCustomerTokenAndThePassword()
+        {
+            Assert.Equal("Token有误", ExternalDALHelper.ProvingToken(new BaseModel { Token = "T1" }));
+            Assert.ThrowsAny<SqlException>(() => ExternalDALHelper.ProvingToken(new BaseModel { Token = "T1&P1" }));
+        }
+
+        [Fact]
+        public void ExternalSwitchStopsAtTheDatabase()
+        {
+            Assert.ThrowsAny<SqlException>(() => ExternalDALHelper.OpenSwitch(new CustomerModel { Id = 1, IsLock = "0" }));
+        }
+
+        [Fact]
+        public void ExternalWaybillChecksItsFieldsBeforeTheCodeLookups()
+        {
+            var waybill = new V_WayBillModel { GoodsName = "G", Consignees = "C", Tel = "1", Address = "A", Postcode = "P", GoodsNatureNumber = "N" };
+            Assert.Equal("唛头必须传入值", Assert.Throws<Exception>(() => ExternalDALHelper.AddWayBillByExternal(new UserSession { UserId = 1 }, waybill)).Message);
+            waybill.Marks = "M";
+            Assert.ThrowsAny<SqlException>(() => ExternalDALHelper.AddWayBillByExternal(new UserSession { UserId = 1 }, waybill));
+        }
+
+        [Fact]
+        public void ExternalDiPaiOrderForecastStopsAtTheRepeatCheck()
+        {
+            Assert.ThrowsAny<SqlException>(() => ExternalDALHelper.ReceiveAddDiPaiOrder(new UserSession { UserId = 1 }, new DiPaiOrderModel { Number = "D1" }));
         }
     }
 }

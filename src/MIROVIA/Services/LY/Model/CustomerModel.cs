@@ -437,6 +437,10 @@ namespace MIROVIA.Services.LY.Model
         /// 登录密码（MD5）
         /// </summary>
         public string Pwd { get; set; }
+        /// <summary>
+        /// 对外接口令牌（FCUSTOMERTOKEN）
+        /// </summary>
+        public string CustomerToken { get; set; }
 
         /// <summary>
         /// 公司ID（查询条件，逗号分隔）

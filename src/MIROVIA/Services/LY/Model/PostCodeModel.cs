@@ -23,5 +23,9 @@ namespace MIROVIA.Services.LY.Model
         /// 城市英文名
         /// </summary>
         public string CityEnName { get; set; }
+        /// <summary>
+        /// 分区
+        /// </summary>
+        public string Region { get; set; }
     }
 }
