@@ -118,5 +118,58 @@ namespace Backend.Tests
             Assert.Equal(HttpResponseCode.Fail, response.code);
             Assert.False(string.IsNullOrEmpty(response.msg));
         }
+    
+
+        [Fact]
+        public void OperatorApiWaybillNeedsMarksAndExpressNumberThenReadsTheCustomer()
+        {
+            string msg;
+            Assert.Contains("唛头Marks必传", Assert.Throws<Exception>(() => WayBillDALHelper.AddWayBillByOperator_DMApi(new UserSession(), new WayBillModel(), out msg)).Message);
+            Assert.Contains("快递单号DELIVERYEXPRESSNO必传", Assert.Throws<Exception>(() => WayBillDALHelper.AddWayBillByOperator_DMApi(new UserSession(), new WayBillModel { Marks = "M1" }, out msg)).Message);
+            Assert.ThrowsAny<SqlException>(() => WayBillDALHelper.AddWayBillByOperator_DMApi(new UserSession(), new WayBillModel { Marks = "M1", DELIVERYEXPRESSNO = "E1" }, out msg));
+        }
+
+        [Fact]
+        public void WaybillPhotosNeedTheNumberAndPhotosThenFindTheWaybill()
+        {
+            string msg;
+            var photos = new List<WaybillPhotoModel> { new WaybillPhotoModel { ImageUri = "a.jpg" } };
+            Assert.Contains("运单号Number必传", Assert.Throws<Exception>(() => WayBillDALHelper.AddWayBillPic_DMApi(new UserSession(), new WayBillModel { PhotoCollection = photos }, out msg)).Message);
+            Assert.Contains("PhotoCollection必传", Assert.Throws<Exception>(() => WayBillDALHelper.AddWayBillPic_Api(new UserSession(), new WayBillModel { Number = "W1", PhotoCollection = new List<WaybillPhotoModel>() }, out msg)).Message);
+            Assert.ThrowsAny<SqlException>(() => WayBillDALHelper.AddWayBillPic_DMApi(new UserSession(), new WayBillModel { Number = "W1", PhotoCollection = photos }, out msg));
+            Assert.ThrowsAny<SqlException>(() => WayBillDALHelper.AddWayBillPic_Api(new UserSession(), new WayBillModel { Number = "W1", PhotoCollection = photos }, out msg));
+        }
+
+        [Fact]
+        public void WaybillLabelPdfReadsTheLabelFromTheDatabase()
+        {
+            Assert.Throws<SqlException>(() => WayBillDALHelper.AddWayBillByOperator_DMApi_Print(new UserSession(), new WayBillModel { Number = "W1" }));
+        }
+
+        [Fact]
+        public void OperatorWaybillsGoToTheDatabase()
+        {
+            // the intercept look-up's own helper passes on the connection's failure as a plain message
+            var connect = Assert.ThrowsAny<SqlException>(() => new SqlConnection(MIROVIA.Services.LY.Library.ConfigHelper.GetDBConnectionValue()).Open());
+            var ex = Assert.ThrowsAny<Exception>(() => WayBillDALHelper.AddWayBillByOperator(new UserSession { UserId = 1, LoginCompany = "东马" }, new WayBillModel { Number = "W1", Marks = "m1\r\n" }));
+            Assert.Equal(connect.Message.Split('\n')[0], ex.Message.Split('\n')[0]);
+            Assert.ThrowsAny<SqlException>(() => WayBillDALHelper.AddWayBillByOperator_CB(new UserSession { UserId = 1 }, new WayBillModel { Marks = "m1", OrderType = "传统运单" }));
+        }
+
+        [Theory]
+        [InlineData("液体", null, "货物性质暂只支持敏感货物和普通货物两种")]
+        [InlineData("普通货物", null, "请传入CompanyId的值")]
+        public void ExternalWaybillMapsTheGoodsNatureAndNeedsTheCompany(string goodsNature, long? companyId, string message)
+        {
+            var waybill = new V_WayBillModel { GoodsName = "g", Marks = "m", Consignees = "c", Tel = "1", Address = "a", Postcode = "1", GoodsNatureName = goodsNature, CompanyId = companyId };
+            Assert.Contains(message, Assert.Throws<Exception>(() => WayBillDALHelper.AddWayBillByExternal(new UserSession(), waybill)).Message);
+        }
+
+        [Fact]
+        public void ExternalWaybillLooksTheCustomerUp()
+        {
+            var waybill = new V_WayBillModel { GoodsName = "g", Marks = "m", Consignees = "c", Tel = "1", Address = "a", Postcode = "1", GoodsNatureName = "敏感货物", CompanyId = 2, CustomerNumber = "C1" };
+            Assert.Throws<SqlException>(() => WayBillDALHelper.AddWayBillByExternal(new UserSession(), waybill));
+        }
     }
 }

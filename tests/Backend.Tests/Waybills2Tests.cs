@@ -147,5 +147,15 @@ namespace Backend.Tests
             // the API names the parcels by express number, letters included
             Assert.Throws<SqlException>(() => WayBillDALHelper.UpdateCompleteWayBillByApi(session, new ForbiddenModel { IdCollection = new List<string> { "SF123" } }));
         }
+    
+
+        [Fact]
+        public void EntWaybillTakesOnlyItsShippingMethodsThenReadsTheGoodsNature()
+        {
+            var waybill = new V_WayBillModel { GoodsName = "g", Marks = "m", Consignees = "c", Tel = "1", Address = "a", Postcode = "1", ShippingMethodName = "海运 大包", GoodsNatureName = "PH" };
+            Assert.Contains("没有找到名称为海运 大包的运输方式", Assert.Throws<Exception>(() => WayBillDALHelper.AddWayBillByExternal_ENT(new UserSession(), waybill)).Message);
+            waybill.ShippingMethodName = "海运大包";
+            Assert.ThrowsAny<SqlException>(() => WayBillDALHelper.AddWayBillByExternal_ENT(new UserSession(), waybill));
+        }
     }
 }
