@@ -793,7 +793,8 @@ namespace MIROVIA.Services.LY.DAL
             var bizDataKD = BestIncTrackOrderData_DGJ(TrackNo);
             var signKD = MakeMd5Sign(bizDataKD, partnerKey);
             var sentDataKD = string.Format("serviceType={0}&bizData=", serviceTypeKD) + bizDataKD + string.Format("&sign={0}&partnerID={1}", signKD, partnerID);
-            var dgjApiUrl = "http://sgp-seaedi.800best.com/query/api/process";
+            var dgjApiUrl = ConfigHelper.GetConfigValue("BestIncDGJApiUrl");
+            if (string.IsNullOrWhiteSpace(dgjApiUrl)) dgjApiUrl = "http://sgp-seaedi.800best.com/query/api/process";
             var resultKD = CommonFun.HttpPostData(dgjApiUrl, sentDataKD, Encoding.UTF8, _contentType);
             var trackobjKD = (Newtonsoft.Json.Linq.JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(resultKD);
             if (trackobjKD["result"].ToString() == "True")

@@ -159,5 +159,42 @@ namespace Backend.Tests
             request = LocalService.Serve("http://127.0.0.1:18733/", "{\"code\":1002,\"message\":\"sign error\"}");
             Assert.Null(FlashExpressDALHelper.QueryRoutesBatch("P1"));
         }
+
+        [Fact]
+        public void BestIncPushAndLabelCheckTheWaybillThenReachTheDatabase()
+        {
+            var session = new UserSession { UserId = 1, LoginCompany = "TEST" };
+            Assert.Equal("数据异常，必须传入物流商代码！", Assert.Throws<Exception>(() => BestIncDALHelper.QueryWayBillFromBestInc(new BestIncWayBillModel())).Message);
+            Assert.Equal("请传入需要推送的运单号", Assert.Throws<Exception>(() => BestIncDALHelper.CheckWaybill(new WayBillModel())).Message);
+            Assert.ThrowsAny<System.Data.SqlClient.SqlException>(() => BestIncDALHelper.BatchCreateOrder(new BestIncWayBillModel { Id = 1 }, session));
+            Assert.ThrowsAny<System.Data.SqlClient.SqlException>(() => BestIncDALHelper.BatchGetOrderLabel(new BestIncWayBillModel { Id = 1 }, session));
+        }
+
+        [Fact]
+        public void BestIncTracksAreSignedAndRead()
+        {
+            var request = LocalService.Serve("http://127.0.0.1:18753/", "{\"result\":true,\"traceLogs\":[{\"packageStatusCode\":\"SIGN\",\"statusCodeDesc\":\"Delivered\",\"currentCity\":\"SG\",\"operateTime\":\"2026-01-02 10:00:00\"}]}");
+            var track = Assert.Single(BestIncDALHelper.QueryBestIncTrack("B1"));
+            string bizData = "{\"locale\":\"en-US\",\"billCodes\":{\"code\":[{\"billCode\":\"B1\"}]}}";
+            Assert.Equal("serviceType=KD_TRACE_QUERY&bizData=" + bizData + "&sign=" + BestIncDALHelper.MakeMd5Sign(bizData, "pk") + "&partnerID=P1", request.Result.body);
+            Assert.Equal("SIGN ", track.TrackName);
+            Assert.Equal("Delivered", track.TrackEnName);
+            Assert.Equal("SG", track.Location);
+            Assert.Equal("2026-01-02 10:00:00", track.CreateDate);
+        }
+
+        [Fact]
+        public void BestIncNestedTracksTakeMillisecondTimes()
+        {
+            var request = LocalService.Serve("http://127.0.0.1:18753/", "{\"result\":true,\"traceLogs\":[{\"traces\":{\"trace\":[{\"remark\":\"Out\",\"currentCity\":\"SG\",\"operateTime\":1767348000000}]}}]}");
+            var track = Assert.Single(BestIncDALHelper.QueryBestIncTrack_XH("B1"));
+            Assert.Equal(new DateTime(2026, 1, 2, 10, 0, 0, DateTimeKind.Utc).ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss"), track.CreateDate);
+            // the DGJ query: seconds shifted by eight hours
+            request = LocalService.Serve("http://127.0.0.1:18754/", "{\"result\":true,\"traceLogs\":[{\"traces\":{\"trace\":[{\"cnName\":\"派送\",\"statusCodeDesc\":\"Out\",\"operateTime\":1767348000000}]}}]}");
+            track = Assert.Single(BestIncDALHelper.QueryBestIncTrack_DGJ("B1"));
+            Assert.StartsWith("serviceType=KD_TRACE_QUERY_GW&bizData={\"locale\":\"en-US\",\"billCodes\":{\"code\":[\"B1\"]}}", request.Result.body);
+            Assert.Equal("派送 ", track.TrackName);
+            Assert.Equal("2026-01-02 18:00:00", track.CreateDate);
+        }
     }
 }

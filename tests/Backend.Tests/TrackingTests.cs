@@ -98,5 +98,26 @@ namespace Backend.Tests
             Assert.Equal("已签收", tracks[1].TrackName);
             Assert.Equal("7", tracks[1].Number);
         }
+
+        [Fact]
+        public void YtoTracksAreReadWhenTheCodeIsSuccess()
+        {
+            var request = LocalService.Serve("http://127.0.0.1:18752/", "{\"code\":\"200\",\"data\":[{\"time\":\"2026-01-02 10:00\",\"content\":\"派送中\"}]}");
+            var track = Assert.Single(YTOExpressDALHelper.QueryYTOExpressTrack("YT1"));
+            Assert.Equal("YT1", (string)JObject.Parse(request.Result.body)["trackNo"]);
+            Assert.Equal("派送中", track.TrackName);
+            Assert.Equal("YT1", track.TrackNo);
+            request = LocalService.Serve("http://127.0.0.1:18752/", "{\"code\":\"500\",\"msg\":\"no such number\"}");
+            Assert.Empty(YTOExpressDALHelper.QueryYTOExpressTrack("YT1"));
+        }
+
+        [Fact]
+        public void KecTrackQueryNeedsAKeywordThenReachesTheDatabase()
+        {
+            var session = new UserSession { UserId = 1, LoginCompany = "天齐" };
+            Assert.Equal("运单号不可为空！", Assert.Throws<Exception>(() => TrackDALHelper.QueryWayBillTrack_KEC(new V_SupportTrackModel { TrackKeywords = " " }, session)).Message);
+            Assert.ThrowsAny<SqlException>(() => TrackDALHelper.QueryWayBillTrack_KEC(new V_SupportTrackModel { TrackKeywords = "N1" }, session));
+            Assert.ThrowsAny<SqlException>(() => TrackDALHelper.QuerySupportTrackInfo(new SupportTrackModel()));
+        }
     }
 }
