@@ -18,6 +18,7 @@ namespace MIROVIA.Services.LY.DAL
         public static string DPEPostUrl = ConfigurationManager.AppSettings["DPEPostUrl"] == null ? "http://www.dpe.net.cn/API/" : ConfigurationManager.AppSettings["DPEPostUrl"];
         public static string DPEAPIZH = ConfigurationManager.AppSettings["DPEAPIZH"] == null ? "YOUR_DPE_ACCOUNT" : ConfigurationManager.AppSettings["DPEAPIZH"];
         public static string DPEAPIMM = ConfigurationManager.AppSettings["DPEAPIMM"] == null ? "YOUR_DPE_PASSWORD" : ConfigurationManager.AppSettings["DPEAPIMM"];
+        public static string DPETrackUrl = ConfigurationManager.AppSettings["DPETrackUrl"] == null ? "http://www.dpe.net.cn/POD/PODQueryServices.php" : ConfigurationManager.AppSettings["DPETrackUrl"];
         public static log4net.ILog logger = log4net.LogManager.GetLogger("logger");
         public static DataTable QueryWayBillInfo(DPEModel DPEModel, out int count)
         {
@@ -107,7 +108,7 @@ namespace MIROVIA.Services.LY.DAL
         public static string GetToken()
         {
             // The account and password from configuration are serialized as the login body.
-            ce<string, string> data = new ce<string, string>(DPEAPIZH, DPEAPIMM);
+            var data = new { UserNo = DPEAPIZH, Password = DPEAPIMM };
             string jdata = JsonConvert.SerializeObject(data);
             string str = WayBillDALHelper.HttpPostData(DPEPostUrl + "LoginService.php", jdata, Encoding.UTF8, "application/json", null);
             JObject jo = Transformation.ToJObject(str);
@@ -295,8 +296,8 @@ namespace MIROVIA.Services.LY.DAL
             string sendStr = @"<PODQueryRequest>
 <CN>" + System.Security.SecurityElement.Escape(TrackNO) + @"</CN>
 </PODQueryRequest>";
-            // The tracking query posts to a fixed address that is separate from DPEPostUrl.
-            string str = WayBillDALHelper.HttpPostData("http://www.dpe.net.cn/POD/PODQueryServices.php", sendStr, Encoding.UTF8, "application/xml", null);
+            // The tracking query posts to its own address (DPETrackUrl), separate from DPEPostUrl.
+            string str = WayBillDALHelper.HttpPostData(DPETrackUrl, sendStr, Encoding.UTF8, "application/xml", null);
             XmlDocument xmlDoc = new XmlDocument();
             // Clearing the resolver stops external entities and DTDs in the response from being
             // fetched.

@@ -187,5 +187,38 @@ namespace Backend.Tests
         {
             Assert.ThrowsAny<SqlException>(() => ExternalDALHelper.ReceiveAddDiPaiOrder(new UserSession { UserId = 1 }, new DiPaiOrderModel { Number = "D1" }));
         }
+
+        [Fact]
+        public void DpePushStopsAtTheDatabase()
+        {
+            Assert.Throws<Exception>(() => DPEDALHelper.DPEPush(new DPEModel { ids = "1" }));
+        }
+
+        [Fact]
+        public void DpeLabelLogsInWithTheAccountThenAsksForTheWaybill()
+        {
+            var login = LocalService.Serve("http://127.0.0.1:18760/", "{\"token\":\"TK\"}");
+            var label = LocalService.Serve("http://127.0.0.1:18760/getWaybillPdfService.php/", "{\"result\":[{\"code\":1,\"url\":\"http://127.0.0.1/l.pdf\"}]}");
+            Assert.ThrowsAny<SqlException>(() => DPEDALHelper.Print(new DPEModel { TrackNo = "DP1", FTRACKNO = "DP1" }));
+            Assert.Equal("/LoginService.php", login.Result.pathAndQuery);
+            var account = JObject.Parse(login.Result.body);
+            Assert.Equal("U1", (string)account["UserNo"]);
+            Assert.Equal("P1", (string)account["Password"]);
+            var sent = JObject.Parse(label.Result.body);
+            Assert.Equal("TK", (string)sent["Token"]);
+            Assert.Equal("U1", (string)sent["UserNo"]);
+            Assert.False((bool)sent["Logo"]);
+            Assert.Equal("DP1", (string)sent["WayBillData"][0]["WayBillNo"]);
+        }
+
+        [Fact]
+        public void DpeTrackKeepsTheStatusAndTimeOfEachTrack()
+        {
+            var request = LocalService.Serve("http://127.0.0.1:18761/", "<TRACKS><TRACK><AWB>DP1</AWB><Location>HK</Location><TrackDateTime>2026-01-07 10:00</TrackDateTime><TrackStatus>Departed</TrackStatus></TRACK></TRACKS>");
+            var track = Assert.Single(DPEDALHelper.DPETrack("DP1"));
+            Assert.Contains("<CN>DP1</CN>", request.Result.body);
+            Assert.Equal("Departed", track.TrackName);
+            Assert.Equal("2026-01-07 10:00", track.CreateDate);
+        }
     }
 }
