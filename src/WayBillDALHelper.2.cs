@@ -245,12 +245,12 @@ namespace MIROVIA.Services.LY.DAL
                     // anything else the Chinese version.
                     if (batchWaybillModel.LanguageNumber == "YueJie")
                     {
-                        ExcelHeper.ExportMonthAccountStatement_JiaJia(userSession, accountStatementPath, string.Format(@"{0}\{1}", fileNameServerPath, fileName), accountStatementModel, rankModels);
+                        ExcelHeper.ExportMonthAccountStatement_MitaZa(userSession, accountStatementPath, string.Format(@"{0}\{1}", fileNameServerPath, fileName), accountStatementModel, rankModels);
                     }
                     else
                     {
                         bool isEng = batchWaybillModel.LanguageNumber == "EN";
-                        ExcelHeper.ExportAccountStatement_JiaJia(userSession, accountStatementPath, string.Format(@"{0}\{1}", fileNameServerPath, fileName), accountStatementModel, rankModels, isEng);
+                        ExcelHeper.ExportAccountStatement_MitaZa(userSession, accountStatementPath, string.Format(@"{0}\{1}", fileNameServerPath, fileName), accountStatementModel, rankModels, isEng);
                     }
                 }
                 else if (userSession.LoginCompany == "旭晨")
@@ -284,7 +284,7 @@ namespace MIROVIA.Services.LY.DAL
                 else if (userSession.LoginCompany == "泛亚")
                 {
                     accountStatementPath = string.Format(@"{0}\{1}", templatePath, "Template\\泛亚账单模板.xlsx");
-                    ExcelHeper.ExportAccountStatement_FANYA(userSession, accountStatementPath, string.Format(@"{0}\{1}", fileNameServerPath, fileName), accountStatementModel, v_WayBillModels_WQ, rankModels);
+                    ExcelHeper.ExportAccountStatement_TALNEFEN(userSession, accountStatementPath, string.Format(@"{0}\{1}", fileNameServerPath, fileName), accountStatementModel, v_WayBillModels_WQ, rankModels);
                 }
                 else if (userSession.LoginCompany == "威达")
                 {
@@ -312,7 +312,7 @@ namespace MIROVIA.Services.LY.DAL
                 }
                 else if (userSession.LoginCompany == "三达")
                 {
-                    ExcelHeper.ExportAccountStatement_Sanda(userSession, accountStatementPath, string.Format(@"{0}\{1}", fileNameServerPath, fileName), accountStatementModel, receivableAllObjs);
+                    ExcelHeper.ExportAccountStatement_Midedor(userSession, accountStatementPath, string.Format(@"{0}\{1}", fileNameServerPath, fileName), accountStatementModel, receivableAllObjs);
                 }
                 else
                 {

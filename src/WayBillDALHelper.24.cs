@@ -286,7 +286,7 @@ namespace MIROVIA.Services.LY.DAL
                     // prints of the same waybill within one second would use the same path.
                     fileName = ireturnJson[0].WayBillNumber + $@"-{ System.DateTime.Now.ToString("yyyyMMddHHmmss")}.pdf";
 
-                    ExcelHeper.DGJPrintHYDBWayBillFaceSheet($@"{excelExportFolderDir}\{fileName}",
+                    ExcelHeper.PRINELORPrintPRIRIZAWayBillFaceSheet($@"{excelExportFolderDir}\{fileName}",
                         printFaceSheetWaybillModel,
                         ireturnJson);
                 }
@@ -391,7 +391,7 @@ t1.FTRACKNO as TrackNo,t1.FNUMBER as WayBillNumber, t1.FID WayBillId,
                     fileName = ireturnJson[0].WayBillNumber + $@"-{ System.DateTime.Now.ToString("yyyyMMddHHmmss")}.pdf";
 
 
-                    ExcelHeper.DGJPrintWayBillFaceSheet($@"{excelExportFolderDir}\{fileName}",
+                    ExcelHeper.PRINELORPrintWayBillFaceSheet($@"{excelExportFolderDir}\{fileName}",
                         printFaceSheetWaybillModel,
                         ireturnJson);
                 }

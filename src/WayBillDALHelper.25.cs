@@ -80,7 +80,7 @@ t1.FTRACKNO as TrackNo,t1.FNUMBER as WayBillNumber, t1.FID WayBillId,
                     ExcelHeper.DeleteSpecialDirectoryData(exportFilePath, 5);
                     UrlFileName = $"{wayWillModelList[0].WayBillNumber}" + string.Format("-{0}.pdf", DateTime.Now.ToString("yyyyMMddHHmmss"));
                     //存放路径+文件名+文件
-                    ExcelHeper.DGJPrintWayBillFaceSheet(string.Format("{0}\\{1}", exportFilePath, UrlFileName), printFaceSheetWaybillModel, wayWillModelList);
+                    ExcelHeper.PRINELORPrintWayBillFaceSheet(string.Format("{0}\\{1}", exportFilePath, UrlFileName), printFaceSheetWaybillModel, wayWillModelList);
                 }
 
             }

@@ -274,7 +274,7 @@ namespace MIROVIA.Services.LY.DAL
 
                     accountStatementModel.v_WayBillModels = result;
 
-                    ExcelHeper.ExportAccountStatement_PRINELOR(userSession, templatePath, $"{exportPath}\\{fileName}", accountStatementModel);
+                    ExcelHeper.ExportAccountStatement(userSession, templatePath, $"{exportPath}\\{fileName}", accountStatementModel);
 
                     // A null Id becomes 0 through GetValueOrDefault, so a row without an Id passes
                     // 0 to the state update.

@@ -268,7 +268,7 @@ select ',' +t1.FEXPRESSNO  from T_SAL_WAYBILL_E t0 left join T_SAL_DELIVERYEXPRE
                     {
                         var bank = QueryWayBillBank(userSession, accountStatementModel.v_WayBillModels[0].Number);
                         _uploadFilePath = $@"{exportFilePath}\{"Template\\泛亚账单模板.xlsx"}";
-                        ExcelHeper.ExportAccountStatement_FANYA(userSession, _uploadFilePath, $@"{exportPath}\{fileName}", accountStatementModel, wlist_wq, bank);
+                        ExcelHeper.ExportAccountStatement_TALNEFEN(userSession, _uploadFilePath, $@"{exportPath}\{fileName}", accountStatementModel, wlist_wq, bank);
                     }
                     else if (userSession.LoginCompany == "蓝翼")
                     {

@@ -400,7 +400,7 @@ namespace MIROVIA.Services.LY.DAL
                         // 泛亚 uses a fixed template file together with the same separate row list
                         // as WQ.
                         WayBillModelExcelTemplate = string.Format(@"{0}\{1}", ExporFilePath, "Template\\泛亚账单模板.xlsx");
-                        ExcelHeper.ExportAccountStatement_FANYA(userSession, WayBillModelExcelTemplate, string.Format(@"{0}\{1}", ExportPath, ExportFileName), accountStatementModel, v_ExportWayBillProfits_WQ,rankModels);
+                        ExcelHeper.ExportAccountStatement_TALNEFEN(userSession, WayBillModelExcelTemplate, string.Format(@"{0}\{1}", ExportPath, ExportFileName), accountStatementModel, v_ExportWayBillProfits_WQ,rankModels);
                     }
                     else if (userSession.LoginCompany == "旭晨")
                     {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Text;
 using iTextSharp.text.pdf;
 using MIROVIA.Services.LY.DAL;
@@ -29,6 +30,15 @@ namespace Backend.Tests
             var dir = Path.Combine(Path.GetTempPath(), "excel-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             return Path.Combine(dir, fileName);
+        }
+
+        private static Func<int, int, string> Sheet(string path, int index = 0)
+        {
+            using (var fs = File.OpenRead(path))
+            {
+                var sheet = new XSSFWorkbook(fs).GetSheetAt(index);
+                return (r, c) => sheet.GetRow(r)?.GetCell(c)?.ToString();
+            }
         }
 
         [Fact]
@@ -104,6 +114,122 @@ namespace Backend.Tests
             Assert.Equal(1, reader.NumberOfPages);
             Assert.Contains("(Sender Co)", content);
             Assert.Contains("PDO", content);
+        }
+
+        [Fact]
+        public void LiuXiangStatementListsEachWaybillAndTotals()
+        {
+            var model = new AccountStatementModel { v_WayBillModels = new List<V_WayBillModel>
+            {
+                new V_WayBillModel { CustomerName = "ACME", CreateDate = "2026-11-02 09:00:00", InsideNO = "IN7", Number = "WB1", Marks = "M1", QTY = 2,
+                    ChargeVolume = "1.5", WWeight = 30m, CurrencyNumber = "MYR", UnitPrice = "100", Freight = 150m, TotalAmount = 170m },
+                new V_WayBillModel { CustomerName = "ACME", Number = "WB2", QTY = 1, ChargeVolume = "0.5", WWeight = 5m, CurrencyNumber = "MYR", Freight = 50m, TotalAmount = 50m },
+            } };
+            string path = NewExportPath("liuxiang.xls");
+
+            ExcelHeper.ExportAccountStatement_LiuXiang(null, Template("AccountStatementTemplate_LiuXiang.xlsx"), path, model);
+
+            var cell = Sheet(Path.ChangeExtension(path, ".xlsx"));
+            Assert.Equal("TO : ACME", cell(2, 1));
+            Assert.Equal(new[] { "1", "2026-11-02", "IN7/WB1", "M1", "2", "1.5", "30", "MYR", "100", "150", "20", "170" },
+                new[] { 0, 1, 2, 3, 5, 6, 7, 8, 9, 10, 11, 12 }.Select(c => cell(5, c)));
+            Assert.Equal("WB2", cell(6, 2));
+            Assert.Equal(new[] { "3", "2", "35", "MYR", "200", "20", "220" }, new[] { 5, 6, 7, 8, 10, 11, 12 }.Select(c => cell(7, c)));
+        }
+
+        [Fact]
+        public void JiaJiaTicketStatementGivesEachWaybillASheetOfItsCharges()
+        {
+            var model = new AccountStatementModel
+            {
+                v_WayBillModels = new List<V_WayBillModel> { new V_WayBillModel { Number = "WB1", CustomerNumber = "C9", QTY = 2 }, new V_WayBillModel { Number = "WB2", QTY = 1 } },
+                v_ReceivableModels = new List<WaybillReceivableModel>
+                {
+                    new WaybillReceivableModel { Number = "WB1", ExpenseTypeName = "Freight", CurrencyNumber = "MYR", UnitPrice = 50m, Amount = 100m },
+                    new WaybillReceivableModel { Number = "WB1", ExpenseTypeName = "Insurance", CurrencyNumber = "MYR", Amount = 20m },
+                    new WaybillReceivableModel { Number = "WB2", ExpenseTypeName = "Freight", CurrencyNumber = "MYR", Amount = 30m },
+                }
+            };
+            string path = NewExportPath("jiajia.xlsx");
+
+            ExcelHeper.ExportAccountStatement_MitaZa(null, Template("拼柜票结账单英文版.xlsx"), path, model, new List<BankAccountModel>(), true);
+
+            var first = Sheet(path);
+            Assert.Equal(new[] { "C9", "WB1", "Freight", "MYR", "2", "100", "Insurance" }, new[] { first(5, 1), first(7, 1), first(14, 0), first(14, 1), first(14, 2), first(14, 6), first(15, 0) });
+            Assert.Equal(new[] { "TOTAL", "120" }, new[] { first(16, 5), first(16, 6) });
+            var second = Sheet(path, 1);
+            Assert.Equal(new[] { "WB2", "30", "TOTAL", "30" }, new[] { second(7, 1), second(14, 6), second(15, 5), second(15, 6) });
+        }
+
+        [Fact]
+        public void JiaJiaMonthStatementSumsEachCurrencyInItsOwnColumn()
+        {
+            var model = new AccountStatementModel
+            {
+                v_WayBillModels = new List<V_WayBillModel> { new V_WayBillModel { Number = "WB1", CustomerName = "ACME" }, new V_WayBillModel { Number = "WB2" } },
+                v_ReceivableModels = new List<WaybillReceivableModel>
+                {
+                    new WaybillReceivableModel { Number = "WB1", CurrencyNumber = "MYR", Amount = 100m },
+                    new WaybillReceivableModel { Number = "WB1", CurrencyNumber = "USD", Amount = 5m },
+                    new WaybillReceivableModel { Number = "WB2", CurrencyNumber = "MYR", Amount = 50m },
+                }
+            };
+            string path = NewExportPath("jiajia-month.xlsx");
+
+            ExcelHeper.ExportMonthAccountStatement_MitaZa(null, Template("拼柜月结账单.xlsx"), path, model, new List<BankAccountModel>());
+
+            var cell = Sheet(path);
+            Assert.Equal(new[] { "Customer: ACME", "MYR Subtotal", "USD Subtotal" }, new[] { cell(3, 1), cell(4, 13), cell(4, 14) });
+            Assert.Equal(new[] { "WB1", "MYR100", "USD5" }, new[] { cell(5, 1), cell(5, 13), cell(5, 14) });
+            Assert.Equal(new[] { "WB2", "MYR50", "" }, new[] { cell(6, 1), cell(6, 13), cell(6, 14) ?? "" });
+            Assert.Equal(new[] { "TOTAL ", "MYR150", "USD5" }, new[] { cell(7, 12), cell(7, 13), cell(7, 14) });
+        }
+
+        [Fact]
+        public void FanYaStatementListsTheChargeRowsAndTheBankAccounts()
+        {
+            var rows = new List<V_WayBillModel_WQ>
+            {
+                new V_WayBillModel_WQ { CustomerName = "ACME", WaybillNumber = "WB1", TrackNo = "T1", ExpenseTypeName = "运单运费", UnitPrice = 40m, ChargeVolume = 2m, QTY = 2,
+                    Freight = 80m, CurrencyNumber = "MYR", StorageDate = new DateTime(2026, 11, 2) },
+                new V_WayBillModel_WQ { CustomerName = "ACME", WaybillNumber = "WB1", ExpenseTypeName = "派送费", UnitPrice = 20m, ChargeVolume = 1m, QTY = 2,
+                    Freight = 20m, CurrencyNumber = "MYR", StorageDate = new DateTime(2026, 11, 2) },
+            };
+            var banks = new List<BankAccountModel> { new BankAccountModel { BankDescribe = " Maybank 123 " }, new BankAccountModel { BankDescribe = " " } };
+            string path = NewExportPath("fanya.xlsx");
+
+            ExcelHeper.ExportAccountStatement_TALNEFEN(null, Template("泛亚账单模板.xlsx"), path, new AccountStatementModel(), rows, banks);
+
+            var cell = Sheet(path);
+            Assert.Equal("ACME", cell(5, 1));
+            Assert.Equal(new[] { "WB1", "T1", "运单运费", "MYR" }, new[] { cell(7, 0), cell(7, 1), cell(7, 5), cell(7, 11) });
+            Assert.Equal(new[] { "派送费", "20" }, new[] { cell(8, 5), cell(8, 10) });
+            Assert.Equal("公司账户信息：\n Maybank 123", cell(11, 0));
+            Assert.Null(cell(12, 0));
+        }
+
+        [Fact]
+        public void SandaStatementGivesEachChargeARowInTheStatementCurrency()
+        {
+            var model = new AccountStatementModel { v_WayBillModels = new List<V_WayBillModel>
+            {
+                new V_WayBillModel { Id = 1, CustomerName = "ACME", Marks = "M1", ChargeVolume = "1.5", CurrencyNumber = "MYR" },
+            } };
+            dynamic freight = new System.Dynamic.ExpandoObject();
+            freight.Id = 1L; freight.CurrencyNumber = "MYR"; freight.UnitPrice = 100m; freight.FNAME = "运费"; freight.Amount = 100m;
+            freight.CalculateType = 1; freight.ExchangeRate = 1m; freight.ReciveRemarks = "r1";
+            dynamic tax = new System.Dynamic.ExpandoObject();
+            tax.Id = 1L; tax.CurrencyNumber = "CNY"; tax.UnitPrice = 10m; tax.FNAME = "税金"; tax.Amount = 10m;
+            tax.CalculateType = 2; tax.ExchangeRate = 4m; tax.ReciveRemarks = "";
+            string path = NewExportPath("sanda.xlsx");
+
+            ExcelHeper.ExportAccountStatement_Midedor(null, Template("AccountStatementTemplate_Sanda.xlsx"), path, model, new List<object> { freight, tax });
+
+            var cell = Sheet(path);
+            Assert.Equal("TO : ACME", cell(7, 1));
+            Assert.Equal(new[] { "M1", "1.5", "MYR", "运费", "100", "100", "r1" }, new[] { 3, 6, 9, 11, 12, 13, 14 }.Select(c => cell(11, c)));
+            Assert.Equal(new[] { "M1", "CNY", "税金", "10", "2.5" }, new[] { 3, 9, 11, 12, 13 }.Select(c => cell(12, c)));
+            Assert.Equal("MYR102.5", cell(15, 13));
         }
     }
 }

@@ -77,6 +77,77 @@ namespace Backend.Tests
         {
             Assert.Contains("客户", Assert.Throws<Exception>(() => WayBillDALHelper.ExportAccountStatementByContainer_MF(new UserSession(), new V_WayBillModel())).Message);
             Assert.Contains("客户", Assert.Throws<Exception>(() => WayBillDALHelper.ExportAccountStatement_LuTe(new UserSession(), new V_WayBillModel())).Message);
+            Assert.Contains("客户", Assert.Throws<Exception>(() => WayBillDALHelper.ExportAccountStatement(new UserSession(), new V_WayBillModel())).Message);
+            Assert.Contains("客户", Assert.Throws<Exception>(() => WayBillDALHelper.ExportAccountStatement_MF(new UserSession(), new V_WayBillModel())).Message);
+        }
+
+        [Fact]
+        public void PeriodStatementsNeedAPeriodThenGoToTheDatabase()
+        {
+            var customer = new V_WayBillModel { CustomerId = "3" };
+            Assert.Contains("时间范围", Assert.Throws<Exception>(() => WayBillDALHelper.ExportAccountStatement_PRINELOR(new UserSession(), customer)).Message);
+            Assert.Contains("时间范围", Assert.Throws<Exception>(() => WayBillDALHelper.ExportAccountStatement(new UserSession(), customer)).Message);
+            Assert.Contains("时间范围", Assert.Throws<Exception>(() => WayBillDALHelper.ExportAccountStatement_YC(new UserSession(), customer)).Message);
+            Assert.Contains("时间范围", Assert.Throws<Exception>(() => WayBillDALHelper.ExportAccountStatement_BT(new UserSession(), customer)).Message);
+            Assert.Contains("时间范围", Assert.Throws<Exception>(() => WayBillDALHelper.ExportAccountStatement_MF(new UserSession(), customer)).Message);
+            var period = new V_WayBillModel { CustomerId = "3", BegEndDate = "2026-11-01 - 2026-11-30" };
+            Assert.Throws<SqlException>(() => WayBillDALHelper.ExportAccountStatement_PRINELOR(new UserSession(), period));
+            Assert.Throws<SqlException>(() => WayBillDALHelper.ExportAccountStatement(new UserSession { LoginCompany = "泛亚" }, period));
+            Assert.Throws<SqlException>(() => WayBillDALHelper.ExportAccountStatement_FS_KY(new UserSession(), period));
+            Assert.Throws<SqlException>(() => WayBillDALHelper.ExportAccountStatement_YC(new UserSession(), period));
+            Assert.Throws<SqlException>(() => WayBillDALHelper.ExportAccountStatement_BT(new UserSession(), period));
+            Assert.Throws<SqlException>(() => WayBillDALHelper.ExportAccountStatement_MF(new UserSession(), new V_WayBillModel { CustomerId = "3", UnpackingDate = "2026-11-01 - 2026-11-30", FormNO = "DZD" }));
+            Assert.Throws<SqlException>(() => WayBillDALHelper.ExportStatement(new UserSession(), new ExportWaybill()));
+        }
+
+        [Fact]
+        public void SelectedWaybillStatementsAreReadFromTheDatabase()
+        {
+            // the writer (and its template) is chosen per company after the rows come back
+            var selected = new BatchWaybillModel { WaybillIds = new List<string> { "11" } };
+            Assert.Throws<SqlException>(() => WayBillDALHelper.ExportReceivableWaybill(new UserSession { LoginCompany = "六象" }, selected, new List<BankAccountModel>()));
+            Assert.Throws<SqlException>(() => WayBillDALHelper.ExportSelectedAccountStatement(new UserSession { LoginCompany = "泛亚" }, selected, new List<BankAccountModel>()));
+            Assert.Throws<SqlException>(() => WayBillDALHelper.ExportSelectedAccountStatement_QingGuan(new UserSession(), selected, new List<BankAccountModel>()));
+        }
+
+        [Fact]
+        public void DgjFaceSheetsTakeOneKindOfNumberThenGoToTheDatabase()
+        {
+            var byWaybill = new DGJPrintFaceSheetWaybillModel { WayBillNumbers = new List<string> { "DGJ1" }, ExpressNO = new List<string>() };
+            var byExpress = new DGJPrintFaceSheetWaybillModel { WayBillNumbers = new List<string>(), ExpressNO = new List<string> { "E1" } };
+            Assert.Contains("快递单号", Assert.Throws<Exception>(() => WayBillDALHelper.DGJPrintWayBillFaceSheet(byExpress)).Message);
+            Assert.Contains("查询运单", Assert.Throws<Exception>(() => WayBillDALHelper.DGJPrintWayBillFaceSheetByExpressNO(byWaybill)).Message);
+            Assert.Throws<SqlException>(() => WayBillDALHelper.DGJPrintWayBillFaceSheet(byWaybill));
+            Assert.Throws<SqlException>(() => WayBillDALHelper.DGJPrintWayBillFaceSheetByExpressNO(byExpress));
+            Assert.Throws<SqlException>(() => WayBillDALHelper.DGJPrintHYDBWayBillFaceSheet(byWaybill));
+        }
+
+        [Fact]
+        public void PackageLabelsAndDetailsNeedASelectionThenGoToTheDatabase()
+        {
+            var none = new BatchWaybillModel { WaybillIds = new List<string>() };
+            Assert.Contains("运单号", Assert.Throws<Exception>(() => WayBillDALHelper.BatchDownloadHYPackageLabel(new UserSession(), none)).Message);
+            Assert.Contains("运单号", Assert.Throws<Exception>(() => WayBillDALHelper.BatchDownloadHYPackageLabel_WD(new UserSession(), none)).Message);
+            Assert.Contains("运单", Assert.Throws<Exception>(() => WayBillDALHelper.ExportWaybillDetails(new UserSession(), new V_WayBillModel { Id = 0 })).Message);
+            var some = new BatchWaybillModel { WaybillIds = new List<string> { "11" } };
+            Assert.Throws<SqlException>(() => WayBillDALHelper.BatchDownloadHYPackageLabel(new UserSession(), some));
+            Assert.Throws<SqlException>(() => WayBillDALHelper.BatchDownloadHYPackageLabel_WD(new UserSession(), some));
+            Assert.Throws<SqlException>(() => WayBillDALHelper.ExportWaybillDetails(new UserSession(), new V_WayBillModel { Id = 11, Number = "C1" }));
+            Assert.Throws<SqlException>(() => WayBillDALHelper.ALNOZOExportWaybill(new UserSession(), new ExportWaybill()));
+        }
+
+        [Fact]
+        public void ApiAndDaGuanJiaWaybillsAreCheckedThenSaved()
+        {
+            string number = "";
+            Assert.Contains("快递单号", Assert.Throws<Exception>(() => WayBillDALHelper.AddWayBillByApi(new WayBillModelApi(), ref number, new UserSession())).Message);
+            // the parcel look-up hands on the connection's failure as a plain exception
+            var down = Assert.Throws<SqlException>(() => new SqlConnection(MIROVIA.Services.LY.Library.ConfigHelper.GetDBConnectionValue()).Open());
+            var ex = Assert.Throws<Exception>(() => WayBillDALHelper.AddWayBillByApi(new WayBillModelApi { ExpressNo = "E1,E2" }, ref number, new UserSession()));
+            Assert.Equal(down.Message.Split('\n')[0], ex.Message.Split('\n')[0]);
+            Assert.Contains("品名", Assert.Throws<Exception>(() => WayBillDALHelper.DaGuanJiaWaybillPush(new DaGuanJiaWayBillPush(), 1, new UserSession())).Message);
+            var push = new DaGuanJiaWayBillPush { Consignees = "Ali", Tel = "0123", State = "KL", City = "KL", Postcode = "50000", Address = "Jalan 1", GoodsName = "Shoes" };
+            Assert.Throws<SqlException>(() => WayBillDALHelper.DaGuanJiaWaybillPush(push, 1, new UserSession()));
         }
 
         [Fact]
