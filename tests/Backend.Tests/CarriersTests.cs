@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Specialized;
+using System.Data.SqlClient;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -166,8 +167,8 @@ namespace Backend.Tests
             var session = new UserSession { UserId = 1, LoginCompany = "TEST" };
             Assert.Equal("数据异常，必须传入物流商代码！", Assert.Throws<Exception>(() => BestIncDALHelper.QueryWayBillFromBestInc(new BestIncWayBillModel())).Message);
             Assert.Equal("请传入需要推送的运单号", Assert.Throws<Exception>(() => BestIncDALHelper.CheckWaybill(new WayBillModel())).Message);
-            Assert.ThrowsAny<System.Data.SqlClient.SqlException>(() => BestIncDALHelper.BatchCreateOrder(new BestIncWayBillModel { Id = 1 }, session));
-            Assert.ThrowsAny<System.Data.SqlClient.SqlException>(() => BestIncDALHelper.BatchGetOrderLabel(new BestIncWayBillModel { Id = 1 }, session));
+            Assert.ThrowsAny<SqlException>(() => BestIncDALHelper.BatchCreateOrder(new BestIncWayBillModel { Id = 1 }, session));
+            Assert.ThrowsAny<SqlException>(() => BestIncDALHelper.BatchGetOrderLabel(new BestIncWayBillModel { Id = 1 }, session));
         }
 
         [Fact]
@@ -195,6 +196,67 @@ namespace Backend.Tests
             Assert.StartsWith("serviceType=KD_TRACE_QUERY_GW&bizData={\"locale\":\"en-US\",\"billCodes\":{\"code\":[\"B1\"]}}", request.Result.body);
             Assert.Equal("派送 ", track.TrackName);
             Assert.Equal("2026-01-02 18:00:00", track.CreateDate);
+        }
+
+        [Fact]
+        public void ExternalTokenMustHoldTheCustomerTokenAndThePassword()
+        {
+            Assert.Equal("Token有误", ExternalDALHelper.ProvingToken(new BaseModel { Token = "T1" }));
+            Assert.ThrowsAny<SqlException>(() => ExternalDALHelper.ProvingToken(new BaseModel { Token = "T1&P1" }));
+        }
+
+        [Fact]
+        public void ExternalSwitchStopsAtTheDatabase()
+        {
+            Assert.ThrowsAny<SqlException>(() => ExternalDALHelper.OpenSwitch(new CustomerModel { Id = 1, IsLock = "0" }));
+        }
+
+        [Fact]
+        public void ExternalWaybillChecksItsFieldsBeforeTheCodeLookups()
+        {
+            var waybill = new V_WayBillModel { GoodsName = "G", Consignees = "C", Tel = "1", Address = "A", Postcode = "P", GoodsNatureNumber = "N" };
+            Assert.Equal("唛头必须传入值", Assert.Throws<Exception>(() => ExternalDALHelper.AddWayBillByExternal(new UserSession { UserId = 1 }, waybill)).Message);
+            waybill.Marks = "M";
+            Assert.ThrowsAny<SqlException>(() => ExternalDALHelper.AddWayBillByExternal(new UserSession { UserId = 1 }, waybill));
+        }
+
+        [Fact]
+        public void ExternalDiPaiOrderForecastStopsAtTheRepeatCheck()
+        {
+            Assert.ThrowsAny<SqlException>(() => ExternalDALHelper.ReceiveAddDiPaiOrder(new UserSession { UserId = 1 }, new DiPaiOrderModel { Number = "D1" }));
+        }
+
+        [Fact]
+        public void DpePushStopsAtTheDatabase()
+        {
+            Assert.Throws<Exception>(() => DPEDALHelper.DPEPush(new DPEModel { ids = "1" }));
+        }
+
+        [Fact]
+        public void DpeLabelLogsInWithTheAccountThenAsksForTheWaybill()
+        {
+            var login = LocalService.Serve("http://127.0.0.1:18760/", "{\"token\":\"TK\"}");
+            var label = LocalService.Serve("http://127.0.0.1:18760/getWaybillPdfService.php/", "{\"result\":[{\"code\":1,\"url\":\"http://127.0.0.1/l.pdf\"}]}");
+            Assert.ThrowsAny<SqlException>(() => DPEDALHelper.Print(new DPEModel { TrackNo = "DP1", FTRACKNO = "DP1" }));
+            Assert.Equal("/LoginService.php", login.Result.pathAndQuery);
+            var account = JObject.Parse(login.Result.body);
+            Assert.Equal("U1", (string)account["UserNo"]);
+            Assert.Equal("P1", (string)account["Password"]);
+            var sent = JObject.Parse(label.Result.body);
+            Assert.Equal("TK", (string)sent["Token"]);
+            Assert.Equal("U1", (string)sent["UserNo"]);
+            Assert.False((bool)sent["Logo"]);
+            Assert.Equal("DP1", (string)sent["WayBillData"][0]["WayBillNo"]);
+        }
+
+        [Fact]
+        public void DpeTrackKeepsTheStatusAndTimeOfEachTrack()
+        {
+            var request = LocalService.Serve("http://127.0.0.1:18761/", "<TRACKS><TRACK><AWB>DP1</AWB><Location>HK</Location><TrackDateTime>2026-01-07 10:00</TrackDateTime><TrackStatus>Departed</TrackStatus></TRACK></TRACKS>");
+            var track = Assert.Single(DPEDALHelper.DPETrack("DP1"));
+            Assert.Contains("<CN>DP1</CN>", request.Result.body);
+            Assert.Equal("Departed", track.TrackName);
+            Assert.Equal("2026-01-07 10:00", track.CreateDate);
         }
     }
 }
