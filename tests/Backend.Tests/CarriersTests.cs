@@ -258,5 +258,16 @@ namespace Backend.Tests
             Assert.Equal("Departed", track.TrackName);
             Assert.Equal("2026-01-07 10:00", track.CreateDate);
         }
+    
+
+        [Fact]
+        public void WelmeVia_qr_code_and_sales_list_start_at_the_database()
+        {
+            Assert.Throws<SqlException>(() => WelmeViaDALHelper.QueryTeachs());
+            // the company's mini-program app is read before the fixed WeChat address is called
+            Assert.Throws<SqlException>(() => WelmeViaDALHelper.GetWxQRCode(5, "T"));
+            // the coupon picture is drawn on a frame kept at a fixed desktop path
+            Assert.ThrowsAny<FileNotFoundException>(() => WelmeViaDALHelper.PingTu("T"));
+        }
     }
 }

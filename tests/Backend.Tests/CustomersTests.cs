@@ -5,6 +5,8 @@ using CouponApi.Controllers;
 using MIROVIA.Services.LY.DAL;
 using MIROVIA.Services.LY.Model;
 using MIROVIA.Services.LY.Model.BD.WhatsAppPushModel;
+using System.IO;
+using System.Web;
 using Xunit;
 
 namespace Backend.Tests
@@ -133,6 +135,50 @@ namespace Backend.Tests
         {
             Assert.Equal("微信授权登录失败！请重新授权！", Assert.Throws<Exception>(() => WxLoginDALHelper.WxPcLogin(new WeiXinAccessTokenModel())).Message);
             Assert.Throws<SqlException>(() => WxLoginDALHelper.QueryCustomerbyId(new WeiXinAccessTokenModel { CustomerId = "5" }));
+        }
+    
+
+        private const string WxText = "<xml><ToUserName><![CDATA[gh_1]]></ToUserName><FromUserName><![CDATA[o_user]]></FromUserName><MsgType><![CDATA[text]]></MsgType><Content><![CDATA[{0}]]></Content></xml>";
+
+        [Fact]
+        public void Wechat_text_reply_welcomes_an_empty_message_and_looks_a_waybill_up()
+        {
+            MonoWebConfig.Keep();
+            var reply = new TextMessageDeal().DealResult(string.Format(WxText, "  "), new UserSession { LoginCompany = "ETA" });
+            Assert.Contains("<ToUserName><![CDATA[o_user]]></ToUserName><FromUserName><![CDATA[gh_1]]></FromUserName>", reply);
+            Assert.Contains("<Content><![CDATA[欢迎光临ETA。]]></Content>", reply);
+            Assert.Throws<SqlException>(() => new TextMessageDeal().DealResult(string.Format(WxText, "W1"), Session));
+        }
+
+        [Fact]
+        public void Wechat_picture_reply_says_no_information_without_a_number_else_looks_it_up()
+        {
+            MonoWebConfig.Keep();
+            Assert.Contains("<Content><![CDATA[无信息]]></Content>", new TextMessageDeal().DealPicTextResult(string.Format(WxText, ""), Session));
+            Assert.Throws<SqlException>(() => new TextMessageDeal().DealPicTextResult(string.Format(WxText, "W1"), Session));
+        }
+
+        [Fact]
+        public void Wechat_messages_get_the_text_reply_for_the_listed_companies_only()
+        {
+            MonoWebConfig.Keep();
+            var listed = new StringWriter();
+            WxHelper.ResponseMsg(string.Format(WxText, ""), new HttpResponse(listed), new UserSession { LoginCompany = "obmedor" });
+            Assert.Contains("欢迎光临obmedor。", listed.ToString());
+            var other = new StringWriter();
+            WxHelper.ResponseMsg(string.Format(WxText, ""), new HttpResponse(other), new UserSession { LoginCompany = "Zeta" });
+            Assert.Equal("", other.ToString());
+        }
+
+        [Fact]
+        public void Wechat_follow_and_menu_read_the_company_app_before_calling_wechat()
+        {
+            MonoWebConfig.Keep();
+            string follow = "<xml><FromUserName>o_user</FromUserName><MsgType>event</MsgType><Event>unsubscribe</Event></xml>";
+            Assert.Throws<SqlException>(() => WxHelper.ResponseMsg(follow, new HttpResponse(new StringWriter()), Session));
+            Assert.Throws<SqlException>(() => WxHelper.ResponseMsg(follow.Replace("unsubscribe", "subscribe"), new HttpResponse(new StringWriter()), Session));
+            Assert.Throws<SqlException>(() => WxHelper.CreateWxMenu(new UserSession { LoginCompany = "ixlero" }));
+            Assert.Equal("A9993E364706816ABA3E25717850C26C9CD0D89D", WxHelper.SHA1("abc"));
         }
     }
 }

@@ -242,5 +242,43 @@ namespace Backend.Tests
             var waybill = new V_WayBillModel { GoodsName = "g", Marks = "m", Consignees = "c", Tel = "1", Address = "a", Postcode = "1", GoodsNatureName = "敏感货物", CompanyId = 2, CustomerNumber = "C1" };
             Assert.Throws<SqlException>(() => WayBillDALHelper.AddWayBillByExternal(new UserSession(), waybill));
         }
+    
+
+        [Fact]
+        public void WaybillDetailNeedsAnIdThenReadsTheDatabase()
+        {
+            Assert.Contains("请传入运单号", Assert.Throws<Exception>(() => WayBillDALHelper.QueryWayBillDetailById(" ", new UserSession())).Message);
+            // this one user of this one company gets an empty detail without a query
+            Assert.Null(WayBillDALHelper.QueryWayBillDetailById("5", new UserSession { UserId = 191843, LoginCompany = "大猫" }).Number);
+            Assert.Throws<SqlException>(() => WayBillDALHelper.QueryWayBillDetailById("5", new UserSession { UserId = 1 }));
+        }
+
+        [Fact]
+        public void WaybillDetailVariantsNeedAnIdThenReadTheDatabase()
+        {
+            Assert.Contains("请传入运单号", Assert.Throws<Exception>(() => WayBillDALHelper.QueryWayBillDetailById_Dy("")).Message);
+            Assert.Throws<SqlException>(() => WayBillDALHelper.QueryWayBillDetailById_Dy("5", new UserSession { UserId = 1, LoginCompany = "T" }));
+            Assert.Contains("请传入运单号", Assert.Throws<Exception>(() => WayBillDALHelper.QueryWayBillBaseDetailById("")).Message);
+            Assert.Throws<SqlException>(() => WayBillDALHelper.QueryWayBillBaseDetailById("5"));
+        }
+
+        [Fact]
+        public void WaybillVolumesAreReadFromTheDatabase()
+        {
+            Assert.Throws<SqlException>(() => WayBillDALHelper.QueryWayBillVolumeById("5", new UserSession { LoginCompany = "优驿" }));
+            Assert.Throws<SqlException>(() => WayBillDALHelper.QueryWayBillConfirmVolumeById("5"));
+        }
+
+        [Fact]
+        public void WaybillSpeedAndH5ListsAreReadFromTheDatabase()
+        {
+            var session = new UserSession { UserId = 1, LoginCompany = "T", AllCompany = "1" };
+            int count = 5;
+            Assert.Throws<SqlException>(() => WayBillDALHelper.QueryWayBillSpeed(session, new V_WayBillModel { Status = "已入库", FormNO = "SY" }, ref count));
+            // no filter is no error: an empty page
+            Assert.Empty(WayBillDALHelper.QueryWayBillbyH5NewOptimize(null, ref count, session));
+            Assert.Equal(0, count);
+            Assert.Throws<SqlException>(() => WayBillDALHelper.QueryWayBillbyH5NewOptimize(new V_WayBillModel { Marks = "M1" }, ref count, session));
+        }
     }
 }

@@ -157,5 +157,41 @@ namespace Backend.Tests
             waybill.ShippingMethodName = "海运大包";
             Assert.ThrowsAny<SqlException>(() => WayBillDALHelper.AddWayBillByExternal_ENT(new UserSession(), waybill));
         }
+    
+
+        [Fact]
+        public void InterceptListNeedsNumberReasonAndCreatorThenGoesToTheDatabase()
+        {
+            Assert.Contains("请写明原因", Assert.Throws<Exception>(() => WayBillTwoDALHelper.InsertInterceptWaybill(new UserSession(), new InterceptWaybillModel { WaybillNumber = "W1" })).Message);
+            Assert.Contains("请传入创建人Id", Assert.Throws<Exception>(() => WayBillTwoDALHelper.InsertInterceptWaybill(new UserSession(), new InterceptWaybillModel { WaybillNumber = "W1", Reason = "r" })).Message);
+            var connect = Assert.ThrowsAny<SqlException>(() => new SqlConnection(MIROVIA.Services.LY.Library.ConfigHelper.GetDBConnectionValue()).Open());
+            var ex = Assert.Throws<Exception>(() => WayBillTwoDALHelper.InsertInterceptWaybill(new UserSession(), new InterceptWaybillModel { WaybillNumber = "W1\r\nW2", Reason = "r", CreateUserId = 1 }));
+            Assert.Equal(connect.Message.Split('\n')[0], ex.Message.Split('\n')[0]);
+            Assert.StartsWith("查询失败,错误：", Assert.Throws<Exception>(() => WayBillTwoDALHelper.QueryInterceptWaybill(new UserSession(), new InterceptWaybillModel { WaybillNumber = "W1" })).Message);
+        }
+
+        [Fact]
+        public void InterceptAndRemarkEditsNeedTheirIds()
+        {
+            Assert.Contains("请传入Ids", Assert.Throws<Exception>(() => WayBillTwoDALHelper.DeletInterceptWaybill(new UserSession(), new InterceptWaybillModel())).Message);
+            Assert.Contains("请传入Id", Assert.Throws<Exception>(() => WayBillTwoDALHelper.ModifyInterceptWaybill(new UserSession(), new InterceptWaybillModel { Id = 0 })).Message);
+            Assert.Contains("请传入Id", Assert.Throws<Exception>(() => WayBillTwoDALHelper.UpdateWaybillRemark(new UserSession(), new UpdateWaybillRemark())).Message);
+            var connect = Assert.ThrowsAny<SqlException>(() => new SqlConnection(MIROVIA.Services.LY.Library.ConfigHelper.GetDBConnectionValue()).Open()).Message.Split('\n')[0];
+            Assert.StartsWith(connect, Assert.Throws<Exception>(() => WayBillTwoDALHelper.DeletInterceptWaybill(new UserSession(), new InterceptWaybillModel { Ids = new List<long> { 1 } })).Message);
+            Assert.StartsWith(connect, Assert.Throws<Exception>(() => WayBillTwoDALHelper.ModifyInterceptWaybill(new UserSession(), new InterceptWaybillModel { Id = 1, Reason = "r" })).Message);
+            Assert.StartsWith(connect, Assert.Throws<Exception>(() => WayBillTwoDALHelper.UpdateWaybillRemark(new UserSession(), new UpdateWaybillRemark { Id = 1, Remarks = "r" })).Message);
+        }
+
+        [Fact]
+        public void SeeImageTakesOnlyASignMadeInTheLastTenMinuteBuckets()
+        {
+            MonoWebConfig.Keep();
+            var stale = Assert.Throws<Exception>(() => WayBillTwoDALHelper.SeeImage(new UserSession(), new SeeImageModel { WaybillNumber = "W1", Sign = "0000000000" }));
+            Assert.Contains("请求过期请重新查询", stale.Message);
+            // a sign made now passes, and the waybill is looked up as the WeChat reply does
+            var ex = Assert.Throws<Exception>(() => WayBillTwoDALHelper.SeeImage(new UserSession(), new SeeImageModel { WaybillNumber = "W1", Sign = WayBillTwoDALHelper.CreateSeeImageSign("W1") }));
+            Assert.StartsWith("查询失败,错误：", ex.Message);
+            Assert.DoesNotContain("请求过期", ex.Message);
+        }
     }
 }
