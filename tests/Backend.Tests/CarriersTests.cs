@@ -2,7 +2,9 @@ using System;
 using System.Collections.Specialized;
 using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
 using System.Net;
+using System.Security.Cryptography;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
@@ -219,6 +221,85 @@ namespace Backend.Tests
             Assert.Contains("<CN>DP1</CN>", request.Result.body);
             Assert.Equal("Departed", track.TrackName);
             Assert.Equal("2026-01-07 10:00", track.CreateDate);
+        }
+
+        /// <summary>The fields of a url-encoded form (not through HttpUtility: under Mono it turns the settings over to web.config).</summary>
+        private static NameValueCollection ReadForm(string form)
+        {
+            var fields = new NameValueCollection();
+            foreach (var pair in form.Split('&').Select(p => p.Split('=')))
+                fields[Uri.UnescapeDataString(pair[0])] = Uri.UnescapeDataString(pair[1]);
+            return fields;
+        }
+
+        /// <summary>WanLiFu's signature: MD5 (upper case) of the secret, each name and value sorted by name, and the secret.</summary>
+        private static void AssertWanLiFuSigned(string form, string secret)
+        {
+            var sent = ReadForm(form);
+            string plain = secret + string.Concat(sent.AllKeys.Where(k => k != "sign").OrderBy(k => k, StringComparer.Ordinal).Select(k => k + sent[k])) + secret;
+            using (var md5 = MD5.Create())
+                Assert.Equal(string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(plain)).Select(b => b.ToString("X2"))), sent["sign"]);
+        }
+
+        [Fact]
+        public void WanLiFuPushStopsAtTheDatabase()
+        {
+            Assert.Throws<Exception>(() => WanLiFuDALHelper.WanLiFuPush(new WanLiFuModel { ids = "1" }));
+        }
+
+        [Fact]
+        public void WanLiFuLabelIsAskedWithTheTokenInASignedForm()
+        {
+            var token = LocalService.Serve("http://127.0.0.1:18762/", "{\"result_code\":0,\"message\":\"ok\",\"body\":{\"accessToken\":\"TK\"}}");
+            var label = LocalService.Serve("http://127.0.0.1:18762/ois/", "{\"result_code\":0,\"message\":\"label ready\",\"body\":{\"labelUrl\":\"http://127.0.0.1/w.pdf\"}}");
+            // the label is there, so the print count is updated: the database is not
+            var ex = Assert.Throws<Exception>(() => WanLiFuDALHelper.Print(new WanLiFuModel { FTRACKNO = "W1" }));
+            Assert.NotEqual("label ready", ex.Message);
+            Assert.Equal("//auth/access/token", token.Result.pathAndQuery);
+            Assert.Equal("/ois/order/getLabel", label.Result.pathAndQuery);
+            var sent = ReadForm(label.Result.body);
+            Assert.Equal("TK", sent["token"]);
+            Assert.Equal("K1", sent["appKey"]);
+            Assert.Equal("slnkda", sent["code"]);
+            Assert.Equal("LABEL", sent["printType"]);
+            Assert.Equal("W1", sent["orderId"]);
+            AssertWanLiFuSigned(token.Result.body, "S1");
+            AssertWanLiFuSigned(label.Result.body, "S1");
+        }
+
+        [Fact]
+        public void WanLiFuTrackUsesTheDockingKeysAndReadsThePodList()
+        {
+            var token = LocalService.Serve("http://127.0.0.1:18763/", "{\"result_code\":0,\"body\":{\"accessToken\":\"TK2\"}}");
+            var track = LocalService.Serve("http://127.0.0.1:18763/tms/", "{\"result_code\":0,\"body\":[{\"podInfoDTOList\":[{\"scanStation\":\"HK\",\"remark\":\"Departed\",\"scanTime\":\"2026-01-08 09:00:00\"}]}]}");
+            var tracks = WanLiFuDALHelper.WanLiFuTrack("W2", new DockingConfigurationModel { QueryTrackUrl = "http://127.0.0.1:18763/", AppKey = "K2", AppSecret = "S2" });
+            var sent = ReadForm(track.Result.body);
+            Assert.Equal("K2", sent["appKey"]);
+            Assert.Equal("TK2", sent["token"]);
+            Assert.Equal("W2", (string)JObject.Parse(sent["body1"])["noList"]);
+            AssertWanLiFuSigned(track.Result.body, "S2");
+            var item = Assert.Single(tracks);
+            Assert.Equal("【HK】 Departed ", item.TrackName);
+            Assert.Equal("2026-01-08 09:00:00", item.CreateDate);
+        }
+
+        [Fact]
+        public void WanLiFuProductListIsTheCarriersAnswer()
+        {
+            var token = LocalService.Serve("http://127.0.0.1:18762/", "{\"result_code\":0,\"body\":{\"accessToken\":\"TK\"}}");
+            var list = LocalService.Serve("http://127.0.0.1:18762/ois/", "{\"result_code\":0,\"message\":\"ok\",\"body\":[{\"productCode\":\"P1\"}]}");
+            var root = (Root)WanLiFuDALHelper.GetProductList(new WanLiFuModel());
+            Assert.Equal("/ois/order/getProductList", list.Result.pathAndQuery);
+            Assert.Equal(0, root.result_code);
+            Assert.Equal("P1", (string)root.body[0].productCode);
+        }
+
+        [Fact]
+        public void WanLiFuRefusedTokenStopsTheCall()
+        {
+            var token = LocalService.Serve("http://127.0.0.1:18762/", "{\"result_code\":1,\"message\":\"appKey error\"}");
+            Assert.Equal("appKey error", Assert.Throws<Exception>(() => WanLiFuDALHelper.GetProductList(new WanLiFuModel())).Message);
+            Assert.Equal("//auth/access/token", token.Result.pathAndQuery);
         }
     }
 }

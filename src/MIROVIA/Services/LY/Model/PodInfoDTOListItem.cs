@@ -7,6 +7,6 @@ namespace MIROVIA.Services.LY.Model
     {
         public string remark { get; set; }
         public string scanStation { get; set; }
-        public DateTime? scanTime { get; set; }
+        public string scanTime { get; set; }
     }
 }

@@ -5,8 +5,8 @@ namespace MIROVIA.Services.LY.Model
 {
     public class Root
     {
-        public string body { get; set; }
+        public dynamic body { get; set; }
         public string message { get; set; }
-        public string result_code { get; set; }
+        public int? result_code { get; set; }
     }
 }

@@ -5,6 +5,6 @@ namespace MIROVIA.Services.LY.Model
 {
     public class TrackBody
     {
-        public string body { get; set; }
+        public List<TrackBodyItem> body { get; set; }
     }
 }
