@@ -659,7 +659,7 @@ Request: {httpContext.Request.HttpMethod} {httpContext.Request.RawUrl};
                                     case "德威":
                                         if (!string.IsNullOrWhiteSpace(wayBillModel.TrackNO))
                                         {
-                                            lstreturn = JunChuanDALHelper.QueryJunChuanTrack(wayBillModel, dtc);
+                                            lstreturn = BsdexpDALHelper.QueryBsdexpTrack(wayBillModel, dtc);
                                         }
                                         break;
                                     case "越个境":
@@ -912,7 +912,7 @@ Request: {httpContext.Request.HttpMethod} {httpContext.Request.RawUrl};
                                 lstTrackModel = null;
                                 if (!string.IsNullOrWhiteSpace(wayBill.TrackNO))
                                 {
-                                    lstTrackModel = JunChuanDALHelper.QueryJunChuanTrack(wayBill, null);
+                                    lstTrackModel = BsdexpDALHelper.QueryBsdexpTrack(wayBill, null);
                                 }
                                 return lstTrackModel;
                             }
@@ -1024,7 +1024,7 @@ Request: {httpContext.Request.HttpMethod} {httpContext.Request.RawUrl};
                                     //商壹
                                     if (userSession.LoginCompany == "jalvera")
                                     {
-                                        lstSYTrack = QuerySYTrack(wayBill.TrackNO);
+                                        lstSYTrack = ComoneDALHelper.QueryComoneTrack(wayBill.TrackNO);
                                     }
                                 }
                                 else if (userSession.LoginCompany == "obredex")
@@ -1668,7 +1668,7 @@ Request: {httpContext.Request.HttpMethod} {httpContext.Request.RawUrl};
                                 List<V_SupportTrackModel> tracklst = null;
                                 if (!string.IsNullOrWhiteSpace(itdidaWayBillModel.TrackNO))
                                 {
-                                    tracklst = JunChuanDALHelper.QueryJunChuanTrack(itdidaWayBillModel, null);
+                                    tracklst = BsdexpDALHelper.QueryBsdexpTrack(itdidaWayBillModel, null);
                                     // The comparison string contains a full-width comma.
                                     // LastIndexOf is a substring test on it.
                                     if (",galvotor，".LastIndexOf(userSession.LoginCompany) > -1)

@@ -73,5 +73,60 @@ namespace Backend.Tests
             Assert.Equal("插入的数据不可为空", Assert.Throws<Exception>(() => TrackDALHelper.AddLineclearTrack(new List<ConsignmentTrack>())).Message);
             Assert.ThrowsAny<SqlException>(() => TrackDALHelper.AddLineclearTrack(new List<ConsignmentTrack> { new ConsignmentTrack { DOCKNO = "D1" } }));
         }
+
+        [Fact]
+        public void WaybillTrackQueryNeedsAKeywordThenGoesToTheDatabase()
+        {
+            var session = new UserSession { UserId = 1, LoginCompany = "C" };
+            Assert.Equal("运单号不可为空！", Assert.Throws<Exception>(() => TrackDALHelper.QueryWayBillTrack(new V_SupportTrackModel(), session)).Message);
+            Assert.Empty(TrackDALHelper.QueryWayBillTrack(new V_SupportTrackModel(), new UserSession { UserId = 191843, LoginCompany = "大猫" }));
+            Assert.ThrowsAny<SqlException>(() => TrackDALHelper.QueryWayBillTrack(new V_SupportTrackModel { TrackKeywords = "N1" }, session));
+            Assert.ThrowsAny<SqlException>(() => TrackDALHelper.QueryWayBillTrack_FN(new V_SupportTrackModel { TrackKeywords = "N1" }, session));
+        }
+
+        [Fact]
+        public void PartnerTrackPostsTheKeyAndMarksToItsAddress()
+        {
+            var request = LocalService.Serve("http://127.0.0.1:18740/", "{\"data\":[{\"TrackName\":\"到港\"}]}");
+            var res = TrackDALHelper.QueryYHWayBillTrack("FN1");
+            var sent = JObject.Parse(request.Result.body);
+            Assert.Equal("/yh", request.Result.pathAndQuery);
+            Assert.Equal("FN1", (string)sent["Marks"]);
+            Assert.Equal("YOUR_YH_APP_KEY&YOUR_YH_APP_SECRET", (string)sent["Key"]);
+            Assert.Equal("到港", (string)JObject.Parse(res)["data"][0]["TrackName"]);
+        }
+
+        [Fact]
+        public void NexTracksCarryTheWaybillAndContainer()
+        {
+            var request = LocalService.Serve("http://127.0.0.1:18741/", "{\"data\":[{\"TrackName\":\"到港\"}]}");
+            var tracks = JunChuanDALHelper.NEXTrack(new WayBillModel { Number = "N1", Marks = "M1", TrackNO = "T1" }, "C1");
+            var sent = JObject.Parse(request.Result.body);
+            Assert.Equal(("NK", "M1"), ((string)sent["Key"], (string)sent["Marks"]));
+            var track = Assert.Single(tracks);
+            Assert.Equal(("到港", "N1", "M1", "T1", "C1"), (track.TrackName, track.Number, track.Marks, track.TrackNo, track.InsideNO));
+        }
+
+        [Fact]
+        public void SelfTracksGoToTheChannelAddressWithTheCallersToken()
+        {
+            var request = LocalService.Serve("http://127.0.0.1:18742/", "{\"data\":\"\"}");
+            var tracks = JunChuanDALHelper.QuerySelfTrack(new WayBillModel { ChannelAccount = "http://127.0.0.1:18742/track", Token = "TK", Marks = "M1" });
+            Assert.Equal("TK", (string)JObject.Parse(request.Result.body)["Key"]);
+            Assert.Empty(tracks);
+        }
+
+        [Fact]
+        public void DockingTracksSkipBlankNumbersAndUseTheDockingAddressAndToken()
+        {
+            var request = LocalService.Serve("http://127.0.0.1:18743/", "{\"Ack\":\"true\",\"data\":{\"events\":[{\"description\":\"签收\",\"location\":\"KL\",\"datetime\":\"2026-01-02 03:04:05\"}]}}");
+            var dtc = new DockingConfigurationModel { QueryTrackUrl = "http://127.0.0.1:18743/", AppToken = "AT" };
+            var tracks = DockingConfigurationPrintPushDALHelper.QueryJunChuanTrack_Docking(dtc, new List<string> { " ", "T1" }, null);
+            Assert.Equal("/api/Express/Order/Tracking", request.Result.pathAndQuery);
+            Assert.Equal("AT", request.Result.headers["Token"]);
+            Assert.Equal("T1", (string)JObject.Parse(request.Result.body)["number"]);
+            var track = Assert.Single(tracks);
+            Assert.Equal(("T1", "签收 "), (track.TrackNo, track.TrackName));
+        }
     }
 }

@@ -7,6 +7,7 @@ namespace MIROVIA.Services.LY.Model
     {
         public string Address { get; set; }
         public string Area { get; set; }
+        public long? ChannelSupplierId { get; set; }
         public string ChannelSupplierNumber { get; set; }
         public string City { get; set; }
         public string Company { get; set; }

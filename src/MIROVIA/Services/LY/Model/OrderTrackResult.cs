@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace MIROVIA.Services.LY.Model
 {
     /// <summary>
@@ -16,6 +18,6 @@ namespace MIROVIA.Services.LY.Model
         /// <summary>
         /// 返回数据
         /// </summary>
-        public object data { get; set; }
+        public List<YDKData> data { get; set; }
     }
 }

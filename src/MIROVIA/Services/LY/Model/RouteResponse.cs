@@ -5,6 +5,6 @@ namespace MIROVIA.Services.LY.Model
 {
     public class RouteResponse
     {
-
+        public List<RouteInfo> routes { get; set; }
     }
 }

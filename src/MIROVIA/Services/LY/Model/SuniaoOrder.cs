@@ -5,6 +5,7 @@ namespace MIROVIA.Services.LY.Model
 {
     public class SuniaoOrder
     {
+        public List<SuniaoTrackDetail> detailDtoList { get; set; }
         public string orderDesc { get; set; }
         public bool successFlag { get; set; }
         public string uniqueCodeReq { get; set; }

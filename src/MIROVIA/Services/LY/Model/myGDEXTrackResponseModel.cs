@@ -5,6 +5,7 @@ namespace MIROVIA.Services.LY.Model
 {
     public class myGDEXTrackResponseModel
     {
+        public myGDEXTrackResult r { get; set; }
         public string s { get; set; }
     }
 }
