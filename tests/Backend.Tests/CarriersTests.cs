@@ -2,7 +2,9 @@ using System;
 using System.Collections.Specialized;
 using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
 using System.Net;
+using System.Security.Cryptography;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
@@ -160,6 +162,44 @@ namespace Backend.Tests
             request = LocalService.Serve("http://127.0.0.1:18733/", "{\"code\":1002,\"message\":\"sign error\"}");
             Assert.Null(FlashExpressDALHelper.QueryRoutesBatch("P1"));
         }
+
+        [Fact]
+        public void BestIncPushAndLabelCheckTheWaybillThenReachTheDatabase()
+        {
+            var session = new UserSession { UserId = 1, LoginCompany = "TEST" };
+            Assert.Equal("数据异常，必须传入物流商代码！", Assert.Throws<Exception>(() => BestIncDALHelper.QueryWayBillFromBestInc(new BestIncWayBillModel())).Message);
+            Assert.Equal("请传入需要推送的运单号", Assert.Throws<Exception>(() => BestIncDALHelper.CheckWaybill(new WayBillModel())).Message);
+            Assert.ThrowsAny<SqlException>(() => BestIncDALHelper.BatchCreateOrder(new BestIncWayBillModel { Id = 1 }, session));
+            Assert.ThrowsAny<SqlException>(() => BestIncDALHelper.BatchGetOrderLabel(new BestIncWayBillModel { Id = 1 }, session));
+        }
+
+        [Fact]
+        public void BestIncTracksAreSignedAndRead()
+        {
+            var request = LocalService.Serve("http://127.0.0.1:18753/", "{\"result\":true,\"traceLogs\":[{\"packageStatusCode\":\"SIGN\",\"statusCodeDesc\":\"Delivered\",\"currentCity\":\"SG\",\"operateTime\":\"2026-01-02 10:00:00\"}]}");
+            var track = Assert.Single(BestIncDALHelper.QueryBestIncTrack("B1"));
+            string bizData = "{\"locale\":\"en-US\",\"billCodes\":{\"code\":[{\"billCode\":\"B1\"}]}}";
+            Assert.Equal("serviceType=KD_TRACE_QUERY&bizData=" + bizData + "&sign=" + BestIncDALHelper.MakeMd5Sign(bizData, "pk") + "&partnerID=P1", request.Result.body);
+            Assert.Equal("SIGN ", track.TrackName);
+            Assert.Equal("Delivered", track.TrackEnName);
+            Assert.Equal("SG", track.Location);
+            Assert.Equal("2026-01-02 10:00:00", track.CreateDate);
+        }
+
+        [Fact]
+        public void BestIncNestedTracksTakeMillisecondTimes()
+        {
+            var request = LocalService.Serve("http://127.0.0.1:18753/", "{\"result\":true,\"traceLogs\":[{\"traces\":{\"trace\":[{\"remark\":\"Out\",\"currentCity\":\"SG\",\"operateTime\":1767348000000}]}}]}");
+            var track = Assert.Single(BestIncDALHelper.QueryBestIncTrack_XH("B1"));
+            Assert.Equal(new DateTime(2026, 1, 2, 10, 0, 0, DateTimeKind.Utc).ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss"), track.CreateDate);
+            // the DGJ query: seconds shifted by eight hours
+            request = LocalService.Serve("http://127.0.0.1:18754/", "{\"result\":true,\"traceLogs\":[{\"traces\":{\"trace\":[{\"cnName\":\"派送\",\"statusCodeDesc\":\"Out\",\"operateTime\":1767348000000}]}}]}");
+            track = Assert.Single(BestIncDALHelper.QueryBestIncTrack_DGJ("B1"));
+            Assert.StartsWith("serviceType=KD_TRACE_QUERY_GW&bizData={\"locale\":\"en-US\",\"billCodes\":{\"code\":[\"B1\"]}}", request.Result.body);
+            Assert.Equal("派送 ", track.TrackName);
+            Assert.Equal("2026-01-02 18:00:00", track.CreateDate);
+        }
+
         [Fact]
         public void ExternalTokenMustHoldTheCustomerTokenAndThePassword()
         {
@@ -186,6 +226,118 @@ namespace Backend.Tests
         public void ExternalDiPaiOrderForecastStopsAtTheRepeatCheck()
         {
             Assert.ThrowsAny<SqlException>(() => ExternalDALHelper.ReceiveAddDiPaiOrder(new UserSession { UserId = 1 }, new DiPaiOrderModel { Number = "D1" }));
+        }
+
+        [Fact]
+        public void DpePushStopsAtTheDatabase()
+        {
+            Assert.Throws<Exception>(() => DPEDALHelper.DPEPush(new DPEModel { ids = "1" }));
+        }
+
+        [Fact]
+        public void DpeLabelLogsInWithTheAccountThenAsksForTheWaybill()
+        {
+            var login = LocalService.Serve("http://127.0.0.1:18760/", "{\"token\":\"TK\"}");
+            var label = LocalService.Serve("http://127.0.0.1:18760/getWaybillPdfService.php/", "{\"result\":[{\"code\":1,\"url\":\"http://127.0.0.1/l.pdf\"}]}");
+            Assert.ThrowsAny<SqlException>(() => DPEDALHelper.Print(new DPEModel { TrackNo = "DP1", FTRACKNO = "DP1" }));
+            Assert.Equal("/LoginService.php", login.Result.pathAndQuery);
+            var account = JObject.Parse(login.Result.body);
+            Assert.Equal("U1", (string)account["UserNo"]);
+            Assert.Equal("P1", (string)account["Password"]);
+            var sent = JObject.Parse(label.Result.body);
+            Assert.Equal("TK", (string)sent["Token"]);
+            Assert.Equal("U1", (string)sent["UserNo"]);
+            Assert.False((bool)sent["Logo"]);
+            Assert.Equal("DP1", (string)sent["WayBillData"][0]["WayBillNo"]);
+        }
+
+        [Fact]
+        public void DpeTrackKeepsTheStatusAndTimeOfEachTrack()
+        {
+            var request = LocalService.Serve("http://127.0.0.1:18761/", "<TRACKS><TRACK><AWB>DP1</AWB><Location>HK</Location><TrackDateTime>2026-01-07 10:00</TrackDateTime><TrackStatus>Departed</TrackStatus></TRACK></TRACKS>");
+            var track = Assert.Single(DPEDALHelper.DPETrack("DP1"));
+            Assert.Contains("<CN>DP1</CN>", request.Result.body);
+            Assert.Equal("Departed", track.TrackName);
+            Assert.Equal("2026-01-07 10:00", track.CreateDate);
+        }
+
+        /// <summary>The fields of a url-encoded form (not through HttpUtility: under Mono it turns the settings over to web.config).</summary>
+        private static NameValueCollection ReadForm(string form)
+        {
+            var fields = new NameValueCollection();
+            foreach (var pair in form.Split('&').Select(p => p.Split('=')))
+                fields[Uri.UnescapeDataString(pair[0])] = Uri.UnescapeDataString(pair[1]);
+            return fields;
+        }
+
+        /// <summary>WanLiFu's signature: MD5 (upper case) of the secret, each name and value sorted by name, and the secret.</summary>
+        private static void AssertWanLiFuSigned(string form, string secret)
+        {
+            var sent = ReadForm(form);
+            string plain = secret + string.Concat(sent.AllKeys.Where(k => k != "sign").OrderBy(k => k, StringComparer.Ordinal).Select(k => k + sent[k])) + secret;
+            using (var md5 = MD5.Create())
+                Assert.Equal(string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(plain)).Select(b => b.ToString("X2"))), sent["sign"]);
+        }
+
+        [Fact]
+        public void WanLiFuPushStopsAtTheDatabase()
+        {
+            Assert.Throws<Exception>(() => WanLiFuDALHelper.WanLiFuPush(new WanLiFuModel { ids = "1" }));
+        }
+
+        [Fact]
+        public void WanLiFuLabelIsAskedWithTheTokenInASignedForm()
+        {
+            var token = LocalService.Serve("http://127.0.0.1:18762/", "{\"result_code\":0,\"message\":\"ok\",\"body\":{\"accessToken\":\"TK\"}}");
+            var label = LocalService.Serve("http://127.0.0.1:18762/ois/", "{\"result_code\":0,\"message\":\"label ready\",\"body\":{\"labelUrl\":\"http://127.0.0.1/w.pdf\"}}");
+            // the label is there, so the print count is updated: the database is not
+            var ex = Assert.Throws<Exception>(() => WanLiFuDALHelper.Print(new WanLiFuModel { FTRACKNO = "W1" }));
+            Assert.NotEqual("label ready", ex.Message);
+            Assert.Equal("//auth/access/token", token.Result.pathAndQuery);
+            Assert.Equal("/ois/order/getLabel", label.Result.pathAndQuery);
+            var sent = ReadForm(label.Result.body);
+            Assert.Equal("TK", sent["token"]);
+            Assert.Equal("K1", sent["appKey"]);
+            Assert.Equal("slnkda", sent["code"]);
+            Assert.Equal("LABEL", sent["printType"]);
+            Assert.Equal("W1", sent["orderId"]);
+            AssertWanLiFuSigned(token.Result.body, "S1");
+            AssertWanLiFuSigned(label.Result.body, "S1");
+        }
+
+        [Fact]
+        public void WanLiFuTrackUsesTheDockingKeysAndReadsThePodList()
+        {
+            var token = LocalService.Serve("http://127.0.0.1:18763/", "{\"result_code\":0,\"body\":{\"accessToken\":\"TK2\"}}");
+            var track = LocalService.Serve("http://127.0.0.1:18763/tms/", "{\"result_code\":0,\"body\":[{\"podInfoDTOList\":[{\"scanStation\":\"HK\",\"remark\":\"Departed\",\"scanTime\":\"2026-01-08 09:00:00\"}]}]}");
+            var tracks = WanLiFuDALHelper.WanLiFuTrack("W2", new DockingConfigurationModel { QueryTrackUrl = "http://127.0.0.1:18763/", AppKey = "K2", AppSecret = "S2" });
+            var sent = ReadForm(track.Result.body);
+            Assert.Equal("K2", sent["appKey"]);
+            Assert.Equal("TK2", sent["token"]);
+            Assert.Equal("W2", (string)JObject.Parse(sent["body1"])["noList"]);
+            AssertWanLiFuSigned(track.Result.body, "S2");
+            var item = Assert.Single(tracks);
+            Assert.Equal("【HK】 Departed ", item.TrackName);
+            Assert.Equal("2026-01-08 09:00:00", item.CreateDate);
+        }
+
+        [Fact]
+        public void WanLiFuProductListIsTheCarriersAnswer()
+        {
+            var token = LocalService.Serve("http://127.0.0.1:18762/", "{\"result_code\":0,\"body\":{\"accessToken\":\"TK\"}}");
+            var list = LocalService.Serve("http://127.0.0.1:18762/ois/", "{\"result_code\":0,\"message\":\"ok\",\"body\":[{\"productCode\":\"P1\"}]}");
+            var root = (Root)WanLiFuDALHelper.GetProductList(new WanLiFuModel());
+            Assert.Equal("/ois/order/getProductList", list.Result.pathAndQuery);
+            Assert.Equal(0, root.result_code);
+            Assert.Equal("P1", (string)root.body[0].productCode);
+        }
+
+        [Fact]
+        public void WanLiFuRefusedTokenStopsTheCall()
+        {
+            var token = LocalService.Serve("http://127.0.0.1:18762/", "{\"result_code\":1,\"message\":\"appKey error\"}");
+            Assert.Equal("appKey error", Assert.Throws<Exception>(() => WanLiFuDALHelper.GetProductList(new WanLiFuModel())).Message);
+            Assert.Equal("//auth/access/token", token.Result.pathAndQuery);
         }
     }
 }

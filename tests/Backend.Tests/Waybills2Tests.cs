@@ -123,5 +123,39 @@ namespace Backend.Tests
         {
             Assert.Throws<SqlException>(() => WayBillDALHelper.SetWayBillExpenses(new WayBillModel { Id = 5, Freight = 10m, TotalAmount = 10m }, new UserSession()));
         }
+    
+
+        [Fact]
+        public void VolumeLinesNeedTheirWaybillThenGoToTheDatabase()
+        {
+            var session = new UserSession { UserId = 1 };
+            Assert.Contains("订单Id不允许为空", Assert.Throws<Exception>(() => WayBillDALHelper.DeleteWayBillVolume(session, new WayBillVolumeModel { Id = 3 })).Message);
+            Assert.Throws<SqlException>(() => WayBillDALHelper.DeleteWayBillVolume(session, new WayBillVolumeModel { Id = 3, WayBillId = 5 }));
+            Assert.Contains("订单Id不允许为空", Assert.Throws<Exception>(() => WayBillDALHelper.ClearWayBillVolume(session, new WayBillVolumeModel())).Message);
+            Assert.Throws<SqlException>(() => WayBillDALHelper.ClearWayBillVolume(session, new WayBillVolumeModel { WayBillId = 5 }));
+            Assert.Contains("运单号不可为空", Assert.Throws<Exception>(() => WayBillDALHelper.ModifyWayBillCVolume(new WayBillVolumeModel { Id = 3 })).Message);
+            Assert.Throws<SqlException>(() => WayBillDALHelper.ModifyWayBillCVolume(new WayBillVolumeModel { Id = 3, WayBillId = 5, Volume = 1m }));
+        }
+
+        [Fact]
+        public void CompletingWaybillsNeedsIdsOrExpressNumbers()
+        {
+            var session = new UserSession { UserId = 1 };
+            Assert.Contains("Id不允许为空", Assert.Throws<Exception>(() => WayBillDALHelper.UpdateCompleteWayBill(session, new ForbiddenModel { IdCollection = new List<string>() })).Message);
+            Assert.Throws<SqlException>(() => WayBillDALHelper.UpdateCompleteWayBill(session, new ForbiddenModel { IdCollection = new List<string> { "5" }, Status = 1 }));
+            Assert.Contains("运单号不允许为空", Assert.Throws<Exception>(() => WayBillDALHelper.UpdateCompleteWayBillByApi(session, new ForbiddenModel { IdCollection = new List<string>() })).Message);
+            // the API names the parcels by express number, letters included
+            Assert.Throws<SqlException>(() => WayBillDALHelper.UpdateCompleteWayBillByApi(session, new ForbiddenModel { IdCollection = new List<string> { "SF123" } }));
+        }
+    
+
+        [Fact]
+        public void EntWaybillTakesOnlyItsShippingMethodsThenReadsTheGoodsNature()
+        {
+            var waybill = new V_WayBillModel { GoodsName = "g", Marks = "m", Consignees = "c", Tel = "1", Address = "a", Postcode = "1", ShippingMethodName = "海运 大包", GoodsNatureName = "PH" };
+            Assert.Contains("没有找到名称为海运 大包的运输方式", Assert.Throws<Exception>(() => WayBillDALHelper.AddWayBillByExternal_ENT(new UserSession(), waybill)).Message);
+            waybill.ShippingMethodName = "海运大包";
+            Assert.ThrowsAny<SqlException>(() => WayBillDALHelper.AddWayBillByExternal_ENT(new UserSession(), waybill));
+        }
     }
 }
