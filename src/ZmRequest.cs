@@ -57,19 +57,13 @@ namespace MIROVIA.Services.LY.DAL
         }
 
         /// <summary>
-        /// 发送请求：业务参数加 token 签名后，POST 以表单发送，GET 以查询串发送；返回响应文本
+        /// 发送请求：业务参数加 token 签名后以表单 POST 发送（调用方都用 POST）；返回响应文本
         /// </summary>
         public string request(string url, string method)
         {
-            Dictionary<string, string> param = Sign(new Dictionary<string, string>(datas) { ["token"] = token });
-            if (method == "GET")
-            {
-                return CommonFun.HttpGetUrl_NoUrlDecode(url + "?" + Form(param));
-            }
-            return Post(url, param);
+            return Post(url, Sign(new Dictionary<string, string>(datas) { ["token"] = token }));
         }
 
-        // 表单自行编码：Mono 下 HttpUtility 会把配置切换到 web.config，之后读不到 appSettings（如 ConnectString）
         private static string Form(Dictionary<string, string> param)
         {
             return string.Join("&", param.Select(p => Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(p.Value ?? "")));

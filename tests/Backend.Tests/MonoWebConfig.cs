@@ -7,9 +7,9 @@ using System.Web;
 namespace Backend.Tests
 {
     /// <summary>
-    /// Mono's System.Web, when its runtime first starts, puts a web site's configuration in place of the
-    /// process's App.config (outside a web site it holds no appSettings, so ConnectString would read empty
-    /// for every later test). Tests that make System.Web objects call Keep() first: it starts that runtime
+    /// In the test host, Mono's System.Web, when its runtime first starts, puts a web configuration in place
+    /// of the test assembly's App.config (it holds no appSettings, so ConnectString would read empty for
+    /// every later test). Tests that make System.Web objects call Keep() first: it starts that runtime
     /// once and puts the tests' App.config back.
     /// </summary>
     internal static class MonoWebConfig
