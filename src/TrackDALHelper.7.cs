@@ -433,9 +433,9 @@ order by t.FCREATEDATE desc, t.FID desc", new { WaybillNumber = waybillNumber })
                 using (SqlConnection connection = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
                     var endport = "";
-                    // With a blank InsideNO, the end port comes from a container and the type
+                    // With an InsideNO, the end port comes from its container and the type
                     // becomes "GZTYGj".
-                    if (string.IsNullOrWhiteSpace(supportTrackModel.InsideNO))
+                    if (!string.IsNullOrWhiteSpace(supportTrackModel.InsideNO))
                     {
                         var sql = string.Format(@"select b.FNUmber from T_SAL_Container a LEFT JOIN T_BD_SUPPORTINFO b 
                                                     on b.FID=a.FENDPORTID where FInsideNO=@InsideNO and b.FForbidStatus=0");

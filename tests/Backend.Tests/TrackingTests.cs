@@ -172,7 +172,7 @@ namespace Backend.Tests
             var session = new UserSession { UserId = 1, LoginCompany = "天齐" };
             Assert.Equal("运单号不可为空！", Assert.Throws<Exception>(() => TrackDALHelper.QueryWayBillTrack_KEC(new V_SupportTrackModel { TrackKeywords = " " }, session)).Message);
             Assert.ThrowsAny<SqlException>(() => TrackDALHelper.QueryWayBillTrack_KEC(new V_SupportTrackModel { TrackKeywords = "N1" }, session));
-            Assert.ThrowsAny<SqlException>(() => TrackDALHelper.QuerySupportTrackInfo(new SupportTrackModel()));
+            Assert.ThrowsAny<SqlException>(() => TrackDALHelper.QuerySupportTrackInfo(new SupportTrackModel { InsideNO = "C1" }));
         }
     }
 }
