@@ -8,6 +8,7 @@ using System.Security.Cryptography;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
+using System.Web;
 using MIROVIA.Services.LY.DAL;
 using MIROVIA.Services.LY.Model;
 using Newtonsoft.Json.Linq;
@@ -261,13 +262,11 @@ namespace Backend.Tests
             Assert.Equal("2026-01-07 10:00", track.CreateDate);
         }
 
-        /// <summary>The fields of a url-encoded form (not through HttpUtility: under Mono it turns the settings over to web.config).</summary>
+        /// <summary>The fields of a url-encoded form (System.Web's runtime started first: see MonoWebConfig).</summary>
         private static NameValueCollection ReadForm(string form)
         {
-            var fields = new NameValueCollection();
-            foreach (var pair in form.Split('&').Select(p => p.Split('=')))
-                fields[Uri.UnescapeDataString(pair[0])] = Uri.UnescapeDataString(pair[1]);
-            return fields;
+            MonoWebConfig.Keep();
+            return HttpUtility.ParseQueryString(form);
         }
 
         /// <summary>WanLiFu's signature: MD5 (upper case) of the secret, each name and value sorted by name, and the secret.</summary>

@@ -28,13 +28,11 @@ namespace Backend.Tests
             Assert.Throws<SqlException>(() => ContainerDALHelper.AddNewContainer(new NewContainerModel { InsideNO = "C1" }, Session));
         }
 
-        [Theory]
-        [InlineData(null, "W1", "柜子不能为空！")]
-        [InlineData(5L, null, "运单号不能为空！")]
-        public void Loading_scan_needs_a_container_and_a_waybill(long? id, string number, string message)
+        [Fact]
+        public void Loading_scan_needs_a_container_and_a_waybill()
         {
-            var e = Assert.Throws<Exception>(() => ContainerDALHelper.ContainerLoadingScan(new ContainerLoadingModel { Id = id, WayBillNumber = number }, Session));
-            Assert.Equal(message, e.Message);
+            Assert.Equal("柜子不能为空！", Assert.Throws<Exception>(() => ContainerDALHelper.ContainerLoadingScan(new ContainerLoadingModel { WayBillNumber = "W1" }, Session)).Message);
+            Assert.Equal("运单号不能为空！", Assert.Throws<Exception>(() => ContainerDALHelper.ContainerLoadingScan(new ContainerLoadingModel { Id = 5 }, Session)).Message);
             Assert.Throws<SqlException>(() => ContainerDALHelper.ContainerLoadingScan(new ContainerLoadingModel { Id = 5, WayBillNumber = "W1" }, Session));
         }
 
@@ -151,12 +149,11 @@ namespace Backend.Tests
             Assert.Equal("传入的参数不对，柜型必须选择! ", Assert.Throws<Exception>(() => ContainerDALHelper.BatchModifyCabinetType(Session, new BatchCabinetType { Ids = "1" })).Message);
         }
 
-        [Theory]
-        [InlineData(null, "AB123-07", "柜子不能为空！")]
-        [InlineData("C1", " ", "运单号不能为空！")]
-        public void Unloading_scan_needs_container_and_waybill(string container, string dono, string message)
+        [Fact]
+        public void Unloading_scan_needs_container_and_waybill()
         {
-            Assert.Equal(message, Assert.Throws<Exception>(() => ContainerDALHelper.ContainerUnLoading(new CabinetWaybillModel { ContainerNo = container, DONO = dono }, Session)).Message);
+            Assert.Equal("柜子不能为空！", Assert.Throws<Exception>(() => ContainerDALHelper.ContainerUnLoading(new CabinetWaybillModel { DONO = "AB123-07" }, Session)).Message);
+            Assert.Equal("运单号不能为空！", Assert.Throws<Exception>(() => ContainerDALHelper.ContainerUnLoading(new CabinetWaybillModel { ContainerNo = "C1", DONO = " " }, Session)).Message);
             Assert.Throws<SqlException>(() => ContainerDALHelper.ContainerUnLoading(new CabinetWaybillModel { ContainerNo = "C1", DONO = "AB123-07" }, Session));
         }
 

@@ -59,19 +59,15 @@ namespace Backend.Tests
             string saved = ExcelHeper.PrintUnloadingList_MF(null, Template("UnloadingListTemplate.xlsx"), NewExportPath("unloading.xls"), container);
 
             Assert.EndsWith("unloading.xlsx", saved);
-            using (var fs = File.OpenRead(saved))
-            {
-                var sheet = new XSSFWorkbook(fs).GetSheetAt(0);
-                string Cell(int r, int c) => sheet.GetRow(r)?.GetCell(c)?.ToString();
-                Assert.Equal("No:IN001    2026-12-01装柜    柜号：CNTR9    封号：SEAL7", Cell(0, 0));
-                Assert.Equal(new[] { "1", "WB1", "M-1", "1.25", "3", "Shoes", "10.5", "2026-11-30", "Ali", "0123", "Kuala Lumpur" },
-                    new[] { Cell(2, 0), Cell(2, 1), Cell(2, 2), Cell(2, 3), Cell(2, 4), Cell(2, 5), Cell(2, 6), Cell(2, 8), Cell(2, 9), Cell(2, 10), Cell(2, 11) });
-                Assert.Equal("WB2", Cell(3, 1));
-                Assert.Equal("2", Cell(3, 4));
-                Assert.Equal("5", Cell(5, 4));
-                Assert.Equal("2", Cell(5, 3));
-                Assert.Equal("14.5", Cell(5, 6));
-            }
+            var Cell = Sheet(saved);
+            Assert.Equal("No:IN001    2026-12-01装柜    柜号：CNTR9    封号：SEAL7", Cell(0, 0));
+            Assert.Equal(new[] { "1", "WB1", "M-1", "1.25", "3", "Shoes", "10.5", "2026-11-30", "Ali", "0123", "Kuala Lumpur" },
+                new[] { Cell(2, 0), Cell(2, 1), Cell(2, 2), Cell(2, 3), Cell(2, 4), Cell(2, 5), Cell(2, 6), Cell(2, 8), Cell(2, 9), Cell(2, 10), Cell(2, 11) });
+            Assert.Equal("WB2", Cell(3, 1));
+            Assert.Equal("2", Cell(3, 4));
+            Assert.Equal("5", Cell(5, 4));
+            Assert.Equal("2", Cell(5, 3));
+            Assert.Equal("14.5", Cell(5, 6));
         }
 
         [Fact]

@@ -18,8 +18,7 @@ namespace Backend.Tests
             var waybill = new WayBillModel { Number = "WB1", Marks = "M1", CustomerId = 1 };
             var ex = Assert.ThrowsAny<Exception>(() => WayBillDALHelper.AddWayBill(new UserSession { UserId = 1, LoginCompany = "T" }, waybill));
             // the waybill is saved in one transaction: the connection's own failure comes back as it is
-            var connect = Assert.ThrowsAny<SqlException>(() => new SqlConnection(MIROVIA.Services.LY.Library.ConfigHelper.GetDBConnectionValue()).Open());
-            Assert.Equal(connect.Message.Split('\n')[0], ex.Message.Split('\n')[0]);
+            Assert.Equal(Database.ConnectFailure(), ex.Message.Split('\n')[0]);
         }
 
         [Fact]
@@ -62,13 +61,11 @@ namespace Backend.Tests
             }
         }
 
-        [Theory]
-        [InlineData(null, "E1", "Id")]
-        [InlineData("7", " ", "快递单号")]
-        public void PickingNeedsTheWaybillAndTheParcel(string id, string expressNo, string field)
+        [Fact]
+        public void PickingNeedsTheWaybillAndTheParcel()
         {
-            var ex = Assert.Throws<Exception>(() => WayBillDALHelper.CompletePicking(new UserSession(), new BatchSearchById { Id = id, ExpressNO = expressNo }));
-            Assert.Contains(field, ex.Message);
+            Assert.Contains("Id", Assert.Throws<Exception>(() => WayBillDALHelper.CompletePicking(new UserSession(), new BatchSearchById { ExpressNO = "E1" })).Message);
+            Assert.Contains("快递单号", Assert.Throws<Exception>(() => WayBillDALHelper.CompletePicking(new UserSession(), new BatchSearchById { Id = "7", ExpressNO = " " })).Message);
             Assert.Throws<SqlException>(() => WayBillDALHelper.CompletePicking(new UserSession(), new BatchSearchById { Id = "7", ExpressNO = "E1" }));
         }
 
@@ -142,9 +139,8 @@ namespace Backend.Tests
             string number = "";
             Assert.Contains("快递单号", Assert.Throws<Exception>(() => WayBillDALHelper.AddWayBillByApi(new WayBillModelApi(), ref number, new UserSession())).Message);
             // the parcel look-up hands on the connection's failure as a plain exception
-            var down = Assert.Throws<SqlException>(() => new SqlConnection(MIROVIA.Services.LY.Library.ConfigHelper.GetDBConnectionValue()).Open());
             var ex = Assert.Throws<Exception>(() => WayBillDALHelper.AddWayBillByApi(new WayBillModelApi { ExpressNo = "E1,E2" }, ref number, new UserSession()));
-            Assert.Equal(down.Message.Split('\n')[0], ex.Message.Split('\n')[0]);
+            Assert.Equal(Database.ConnectFailure(), ex.Message.Split('\n')[0]);
             Assert.Contains("品名", Assert.Throws<Exception>(() => WayBillDALHelper.DaGuanJiaWaybillPush(new DaGuanJiaWayBillPush(), 1, new UserSession())).Message);
             var push = new DaGuanJiaWayBillPush { Consignees = "Ali", Tel = "0123", State = "KL", City = "KL", Postcode = "50000", Address = "Jalan 1", GoodsName = "Shoes" };
             Assert.Throws<SqlException>(() => WayBillDALHelper.DaGuanJiaWaybillPush(push, 1, new UserSession()));
@@ -221,9 +217,8 @@ namespace Backend.Tests
         public void OperatorWaybillsGoToTheDatabase()
         {
             // the intercept look-up's own helper passes on the connection's failure as a plain message
-            var connect = Assert.ThrowsAny<SqlException>(() => new SqlConnection(MIROVIA.Services.LY.Library.ConfigHelper.GetDBConnectionValue()).Open());
             var ex = Assert.ThrowsAny<Exception>(() => WayBillDALHelper.AddWayBillByOperator(new UserSession { UserId = 1, LoginCompany = "东马" }, new WayBillModel { Number = "W1", Marks = "m1\r\n" }));
-            Assert.Equal(connect.Message.Split('\n')[0], ex.Message.Split('\n')[0]);
+            Assert.Equal(Database.ConnectFailure(), ex.Message.Split('\n')[0]);
             Assert.ThrowsAny<SqlException>(() => WayBillDALHelper.AddWayBillByOperator_CB(new UserSession { UserId = 1 }, new WayBillModel { Marks = "m1", OrderType = "传统运单" }));
         }
 

@@ -164,9 +164,8 @@ namespace Backend.Tests
         {
             Assert.Contains("请写明原因", Assert.Throws<Exception>(() => WayBillTwoDALHelper.InsertInterceptWaybill(new UserSession(), new InterceptWaybillModel { WaybillNumber = "W1" })).Message);
             Assert.Contains("请传入创建人Id", Assert.Throws<Exception>(() => WayBillTwoDALHelper.InsertInterceptWaybill(new UserSession(), new InterceptWaybillModel { WaybillNumber = "W1", Reason = "r" })).Message);
-            var connect = Assert.ThrowsAny<SqlException>(() => new SqlConnection(MIROVIA.Services.LY.Library.ConfigHelper.GetDBConnectionValue()).Open());
             var ex = Assert.Throws<Exception>(() => WayBillTwoDALHelper.InsertInterceptWaybill(new UserSession(), new InterceptWaybillModel { WaybillNumber = "W1\r\nW2", Reason = "r", CreateUserId = 1 }));
-            Assert.Equal(connect.Message.Split('\n')[0], ex.Message.Split('\n')[0]);
+            Assert.Equal(Database.ConnectFailure(), ex.Message.Split('\n')[0]);
             Assert.StartsWith("查询失败,错误：", Assert.Throws<Exception>(() => WayBillTwoDALHelper.QueryInterceptWaybill(new UserSession(), new InterceptWaybillModel { WaybillNumber = "W1" })).Message);
         }
 
@@ -176,7 +175,7 @@ namespace Backend.Tests
             Assert.Contains("请传入Ids", Assert.Throws<Exception>(() => WayBillTwoDALHelper.DeletInterceptWaybill(new UserSession(), new InterceptWaybillModel())).Message);
             Assert.Contains("请传入Id", Assert.Throws<Exception>(() => WayBillTwoDALHelper.ModifyInterceptWaybill(new UserSession(), new InterceptWaybillModel { Id = 0 })).Message);
             Assert.Contains("请传入Id", Assert.Throws<Exception>(() => WayBillTwoDALHelper.UpdateWaybillRemark(new UserSession(), new UpdateWaybillRemark())).Message);
-            var connect = Assert.ThrowsAny<SqlException>(() => new SqlConnection(MIROVIA.Services.LY.Library.ConfigHelper.GetDBConnectionValue()).Open()).Message.Split('\n')[0];
+            string connect = Database.ConnectFailure();
             Assert.StartsWith(connect, Assert.Throws<Exception>(() => WayBillTwoDALHelper.DeletInterceptWaybill(new UserSession(), new InterceptWaybillModel { Ids = new List<long> { 1 } })).Message);
             Assert.StartsWith(connect, Assert.Throws<Exception>(() => WayBillTwoDALHelper.ModifyInterceptWaybill(new UserSession(), new InterceptWaybillModel { Id = 1, Reason = "r" })).Message);
             Assert.StartsWith(connect, Assert.Throws<Exception>(() => WayBillTwoDALHelper.UpdateWaybillRemark(new UserSession(), new UpdateWaybillRemark { Id = 1, Remarks = "r" })).Message);
