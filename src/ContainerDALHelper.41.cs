@@ -11,6 +11,7 @@ namespace MIROVIA.Services.LY.DAL
 {
     public partial class ContainerDALHelper
     {
+        private static log4net.ILog logger = log4net.LogManager.GetLogger("logger");
 
         internal static string FormatDecimal(decimal? value) => value.HasValue ? value.Value.ToString("0.##########") : "";
 

@@ -11,8 +11,6 @@ namespace MIROVIA.Services.LY.DAL
 {
     public partial class ContainerDALHelper
     {
-        private static log4net.ILog logger = log4net.LogManager.GetLogger("logger");
-
         #region 柜子添加
         /// <summary>
         /// 柜子添加

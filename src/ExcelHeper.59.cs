@@ -14,6 +14,7 @@ namespace MIROVIA.Services.LY.DAL
     public partial class ExcelHeper
     {
 
+        private static readonly log4net.ILog logger = log4net.LogManager.GetLogger("logger");
         public static String ExportSendList_SYD_Malay(UserSession userSession, string TemplatePath, string ExportPath, List<ContainerSendWayBillModel> containerSendWayBills)
         {
             string successFileName = "";

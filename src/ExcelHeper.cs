@@ -14,7 +14,6 @@ namespace MIROVIA.Services.LY.DAL
 { 
     public partial class ExcelHeper
     {
-        private static readonly log4net.ILog logger = log4net.LogManager.GetLogger("logger");
 
         /// <summary>
         /// 生成物流PDF面单（283.46pt标准尺寸）

@@ -15,7 +15,6 @@ namespace MIROVIA.Services.LY.DAL
     /// </summary>
     public partial class ExpressDALHelper
     {
-        static readonly log4net.ILog logger = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
         
         /// <summary>

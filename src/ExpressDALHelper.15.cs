@@ -11,6 +11,7 @@ namespace MIROVIA.Services.LY.DAL
 {
     public partial class ExpressDALHelper
     {
+        private static readonly log4net.ILog logger = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         /// <summary>
         /// Throws when the shelf code is not in T_BD_SHELF. If a connection is passed in it is used
         /// and left open. Otherwise a new one is opened and disposed here.
