@@ -314,11 +314,6 @@ select ',' +t1.FEXPRESSNO  from T_SAL_WAYBILL_E t0 left join T_SAL_DELIVERYEXPRE
 
             return lstResult;
         }
-
-        private static string ToIdList(string value)
-        {
-            return string.Join(",", value.Split(',').Select(s => long.Parse(s.Trim())));
-        }
   
     }
 }

@@ -422,6 +422,11 @@ namespace MIROVIA.Services.LY.DAL
             return i;
         }
 
+        private static string ToIdList(string ids)
+        {
+            return string.Join(",", (ids ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(s => long.Parse(s.Trim()).ToString()));
+        }
 
 
         /// <summary>
