@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using log4net;
@@ -37,13 +38,7 @@ namespace MIROVIA.Services.LY.DAL
         /// </summary>
         public static bool CreateLogisticOrder(WayBillModel wayBillModel, UserSession userSession)
         {
-            string url = ConfigHelper.GetConfigValue("GouZoonUrl");
-            if (string.IsNullOrWhiteSpace(url))
-            {
-                logger.Info("GouZoon未配置地址，不推送物流订单：" + wayBillModel.Number);
-                return false;
-            }
-            var order = new
+            return Post("/logisticOrder/create", () => new
             {
                 orderNo = wayBillModel.Number,
                 marks = wayBillModel.Marks,
@@ -54,12 +49,7 @@ namespace MIROVIA.Services.LY.DAL
                 volume = wayBillModel.Volume,
                 qty = wayBillModel.QTY,
                 @operator = userSession.UserName
-            };
-            var headers = new Dictionary<string, string> { { "token", ConfigHelper.GetConfigValue("GouZoonToken") } };
-            string result = CommonFun.HttpPostData(url.TrimEnd('/') + "/logisticOrder/create", JsonConvert.SerializeObject(order), headers: headers);
-            logger.Info("GouZoon物流订单：" + wayBillModel.Number + "，返回：" + result);
-            string code = (string)JObject.Parse(result)["code"];
-            return code == "0" || code == "200";
+            }, "GouZoon未配置地址，不推送物流订单：" + wayBillModel.Number, "GouZoon物流订单：" + wayBillModel.Number, out _);
         }
 
         /// <summary>
@@ -67,44 +57,18 @@ namespace MIROVIA.Services.LY.DAL
         /// </summary>
         public static List<V_SupportTrackModel> QueryLogisticTracking(V_WayBillModel waybill, List<V_SupportTrackModel> lstTrackModel)
         {
-            string url = ConfigHelper.GetConfigValue("GouZoonUrl");
-            if (string.IsNullOrWhiteSpace(url))
+            Post("/logisticOrder/track", () => new { trackNo = waybill.TrackNo },
+                "GouZoon未配置地址，不查询物流轨迹：" + waybill.TrackNo, "GouZoon物流轨迹：" + waybill.TrackNo, out JObject json);
+            if (json != null)
             {
-                logger.Info("GouZoon未配置地址，不查询物流轨迹：" + waybill.TrackNo);
-                return lstTrackModel;
-            }
-            var headers = new Dictionary<string, string> { { "token", ConfigHelper.GetConfigValue("GouZoonToken") } };
-            string result = CommonFun.HttpPostData(url.TrimEnd('/') + "/logisticOrder/track", JsonConvert.SerializeObject(new { trackNo = waybill.TrackNo }), headers: headers);
-            logger.Info("GouZoon物流轨迹：" + waybill.TrackNo + "，返回：" + result);
-            JObject json = JObject.Parse(result);
-            string code = (string)json["code"];
-            if ((code == "0" || code == "200") && json["data"] is JArray data)
-            {
-                foreach (JToken item in data)
-                {
-                    lstTrackModel.Add(new V_SupportTrackModel
-                    {
-                        Marks = waybill.Marks,
-                        Number = waybill.Id.ToString(),
-                        TrackNo = waybill.TrackNo,
-                        CreateDate = (string)item["time"],
-                        TrackName = (string)item["content"],
-                        TrackEnName = (string)item["content"]
-                    });
-                }
+                AddTracks(json, lstTrackModel, waybill.TrackNo, waybill.Marks, waybill.Id.ToString());
             }
             return lstTrackModel;
         }
 
         private static bool PostPackage(string path, ExpressModel expressModel)
         {
-            string url = ConfigHelper.GetConfigValue("GouZoonUrl");
-            if (string.IsNullOrWhiteSpace(url))
-            {
-                logger.Info("GouZoon未配置地址，不推送派送包裹：" + expressModel.ExpressNO);
-                return false;
-            }
-            var package = new
+            return Post(path, () => new
             {
                 packageNo = expressModel.ExpressNO,
                 customerNumber = expressModel.CustomerNumber,
@@ -114,13 +78,56 @@ namespace MIROVIA.Services.LY.DAL
                 remarks = expressModel.Remarks,
                 products = (expressModel.ProductCollection ?? new List<ExpressPModel>())
                     .Select(p => new { name = p.ProductName, qty = p.QTY, unitPrice = p.UnitPrice }).ToList()
-            };
+            }, "GouZoon未配置地址，不推送派送包裹：" + expressModel.ExpressNO, "GouZoon派送包裹" + path + "：" + expressModel.ExpressNO, out _);
+        }
+
+        /// <summary>
+        /// 向 GouZoonUrl + path 提交 body（令牌 GouZoonToken）并记录返回；地址为空时记 skipLog、不提交，json 为 null。
+        /// 返回 code 为 0 或 200 时为 true
+        /// </summary>
+        private static bool Post(string path, Func<object> body, string skipLog, string doneLog, out JObject json)
+        {
+            json = null;
+            string url = ConfigHelper.GetConfigValue("GouZoonUrl");
+            if (string.IsNullOrWhiteSpace(url))
+            {
+                logger.Info(skipLog);
+                return false;
+            }
+            string data = JsonConvert.SerializeObject(body());
             var headers = new Dictionary<string, string> { { "token", ConfigHelper.GetConfigValue("GouZoonToken") } };
-            string result = CommonFun.HttpPostData(url.TrimEnd('/') + path, JsonConvert.SerializeObject(package), headers: headers);
-            logger.Info("GouZoon派送包裹" + path + "：" + expressModel.ExpressNO + "，返回：" + result);
-            JObject json = JObject.Parse(result);
+            string result = CommonFun.HttpPostData(url.TrimEnd('/') + path, data, headers: headers);
+            logger.Info(doneLog + "，返回：" + result);
+            json = JObject.Parse(result);
+            return IsSuccess(json);
+        }
+
+        private static bool IsSuccess(JObject json)
+        {
             string code = (string)json["code"];
             return code == "0" || code == "200";
+        }
+
+        /// <summary>
+        /// 轨迹应答：code 为 0 或 200 时 data 的每条（time、content）加入 lstTrack
+        /// </summary>
+        internal static void AddTracks(JObject json, List<V_SupportTrackModel> lstTrack, string trackNo, string marks = null, string number = null)
+        {
+            if (IsSuccess(json) && json["data"] is JArray data)
+            {
+                foreach (JToken item in data)
+                {
+                    lstTrack.Add(new V_SupportTrackModel
+                    {
+                        Marks = marks,
+                        Number = number,
+                        TrackNo = trackNo,
+                        CreateDate = (string)item["time"],
+                        TrackName = (string)item["content"],
+                        TrackEnName = (string)item["content"]
+                    });
+                }
+            }
         }
     }
 }

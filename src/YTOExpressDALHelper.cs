@@ -30,21 +30,7 @@ namespace MIROVIA.Services.LY.DAL
             var headers = new Dictionary<string, string> { { "token", ConfigHelper.GetConfigValue("YTOExpressToken") } };
             string result = CommonFun.HttpPostData(url, JsonConvert.SerializeObject(new { trackNo }), headers: headers);
             logger.Info("YTOExpress轨迹：" + trackNo + "，返回：" + result);
-            JObject json = JObject.Parse(result);
-            string code = (string)json["code"];
-            if ((code == "0" || code == "200") && json["data"] is JArray data)
-            {
-                foreach (JToken item in data)
-                {
-                    lstTrack.Add(new V_SupportTrackModel
-                    {
-                        TrackNo = trackNo,
-                        CreateDate = (string)item["time"],
-                        TrackName = (string)item["content"],
-                        TrackEnName = (string)item["content"]
-                    });
-                }
-            }
+            GouZoonDALHelper.AddTracks(JObject.Parse(result), lstTrack, trackNo);
             return lstTrack;
         }
     }
