@@ -90,27 +90,11 @@ namespace MIROVIA.Services.LY.DAL
         }
 
         /// <summary>
-        /// 多个公司的扩展信息（ID 为文本）
-        /// </summary>
-        public static List<V_CompanyExtendModel> QueryCompanyExtends(IEnumerable<string> companyIds)
-        {
-            return QueryCompanyExtends((companyIds ?? new string[0]).Select(s => long.TryParse((s ?? "").Trim().Trim('\''), out long v) ? v : 0).Where(v => v > 0));
-        }
-
-        /// <summary>
-        /// 多个公司的扩展信息（逗号分隔的ID）
-        /// </summary>
-        public static List<V_CompanyExtendModel> QueryCompanyExtends(string companyIds)
-        {
-            return QueryCompanyExtends((companyIds ?? "").Split(','));
-        }
-
-        /// <summary>
         /// 查询渠道供应商（V_BD_Channel_supplier）；给出用户时只取其公司的供应商
         /// </summary>
         public static List<ChannelSupplier> QueryChannelSupplier(ChannelSupplier channelSupplier, UserSession userSession)
         {
-            long[] companies = (userSession?.AllCompany ?? "").Split(',').Select(s => long.TryParse(s.Trim(), out long v) ? v : 0).Where(v => v > 0).ToArray();
+            long[] companies = CommonDALHelper.Ids(userSession?.AllCompany);
             string extra = companies.Length > 0 ? " and (a.CompanyId in @SessionCompanies or isnull(a.CompanyId,0)=0)" : "";
             return CommonDALHelper.QueryByModel("V_BD_Channel_supplier", channelSupplier ?? new ChannelSupplier(), extra, new { SessionCompanies = companies });
         }

@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using Dapper;
-using log4net;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 
@@ -15,8 +14,6 @@ namespace MIROVIA.Services.LY.DAL
     /// </summary>
     public static partial class CommonDALHelper
     {
-        private static readonly ILog logger = LogManager.GetLogger("logger");
-
         #region 操作日志
         /// <summary>
         /// 写单据操作日志（T_BD_OPERATIONLOG）；conn 为空时自开连接
@@ -48,14 +45,6 @@ namespace MIROVIA.Services.LY.DAL
         public static void WriteOperateLog_E(List<OperationLogModel> operationLogs, IDbConnection conn = null, IDbTransaction transaction = null)
         {
             WriteLog("T_BD_OPERATIONLOG_E", operationLogs, conn, transaction);
-        }
-
-        /// <summary>
-        /// 写单条快递操作日志（T_BD_OPERATIONLOG_E）
-        /// </summary>
-        public static void WriteOperateLog_E(OperationLogModel operationLog, IDbConnection conn = null, IDbTransaction transaction = null)
-        {
-            WriteLog("T_BD_OPERATIONLOG_E", operationLog == null ? null : new List<OperationLogModel> { operationLog }, conn, transaction);
         }
 
         private static void WriteLog(string table, List<OperationLogModel> operationLogs, IDbConnection conn, IDbTransaction transaction)
@@ -125,7 +114,7 @@ namespace MIROVIA.Services.LY.DAL
             }
         }
 
-        private static long[] Ids(string commaIds)
+        internal static long[] Ids(string commaIds)
         {
             return (commaIds ?? "").Split(',').Select(s => long.TryParse(s.Trim(), out long v) ? v : 0).Where(v => v > 0).ToArray();
         }
@@ -150,7 +139,7 @@ namespace MIROVIA.Services.LY.DAL
         }
 
         /// <summary>
-        /// 查询汇率（V_BD_Rate）；给出用户时只取其公司的汇率
+        /// 查询汇率（V_BD_Rate）
         /// </summary>
         public static List<RateModel> QueryRate(RateModel rateModel, UserSession userSession = null)
         {
@@ -298,20 +287,12 @@ namespace MIROVIA.Services.LY.DAL
         #endregion
 
         #region 重复判断
-        private static bool Exists(string sql, object param)
-        {
-            using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
-            {
-                return conn.ExecuteScalar<int>(sql, param) > 0;
-            }
-        }
-
         /// <summary>
         /// 派送单号是否已存在（排除自身）
         /// </summary>
         public static bool JudgeDeliveryRepeat(string number, long? id = null)
         {
-            return Exists("select count(1) from T_SAL_DELIVER where FNUMBER=@Number and FID<>@Id", new { Number = number, Id = id ?? 0 });
+            return CommonFunctionDALHelper.Exists("select count(1) from T_SAL_DELIVER where FNUMBER=@Number and FID<>@Id", new { Number = number, Id = id ?? 0 });
         }
 
         /// <summary>
@@ -319,7 +300,7 @@ namespace MIROVIA.Services.LY.DAL
         /// </summary>
         public static bool JudgeDeliveryLineRepeat(string number, long? id = null)
         {
-            return Exists("select count(1) from T_SAL_DELIVER_LINE where FNUMBER=@Number and FID<>@Id", new { Number = number, Id = id ?? 0 });
+            return CommonFunctionDALHelper.Exists("select count(1) from T_SAL_DELIVER_LINE where FNUMBER=@Number and FID<>@Id", new { Number = number, Id = id ?? 0 });
         }
 
         /// <summary>
@@ -327,7 +308,7 @@ namespace MIROVIA.Services.LY.DAL
         /// </summary>
         public static bool JudgeDiPaiRepeat(string number, long? id = null)
         {
-            return Exists("select count(1) from T_SAL_DIPAIORDER where FNUMBER=@Number and FID<>@Id", new { Number = number, Id = id ?? 0 });
+            return CommonFunctionDALHelper.Exists("select count(1) from T_SAL_DIPAIORDER where FNUMBER=@Number and FID<>@Id", new { Number = number, Id = id ?? 0 });
         }
 
         /// <summary>
@@ -335,7 +316,7 @@ namespace MIROVIA.Services.LY.DAL
         /// </summary>
         public static bool JudgeWarehouseRepeat(string name, long? id = null)
         {
-            return Exists("select count(1) from T_BD_WAREHOUSE where FNAME=@Name and FID<>@Id", new { Name = name, Id = id ?? 0 });
+            return CommonFunctionDALHelper.Exists("select count(1) from T_BD_WAREHOUSE where FNAME=@Name and FID<>@Id", new { Name = name, Id = id ?? 0 });
         }
         #endregion
     }

@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Text;
 using System.Web;
 using Dapper;
@@ -40,11 +39,7 @@ namespace MIROVIA.Services.LY.DAL
         private static SearchConditionModel GetSearchCondition(string formNumber)
         {
             if (string.IsNullOrWhiteSpace(formNumber)) return null;
-            using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
-            {
-                return conn.QueryFirstOrDefault<SearchConditionModel>(@"select FFORMNUMBER as FormNumber,FKEYWORDSFIELD as KeywordsField,FDEFAULTPROCESSSTATUS as DefaultProcessStatus
-                                                          from T_BD_SEARCHCONDITION where FFORMNUMBER=@FormNumber", new { FormNumber = formNumber });
-            }
+            return CommonCache.GetSearchConditions(formNumber);
         }
 
         /// <summary>
@@ -110,7 +105,7 @@ namespace MIROVIA.Services.LY.DAL
         #endregion
 
         #region 重复判断
-        private static bool Exists(string sql, object param)
+        internal static bool Exists(string sql, object param)
         {
             using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
             {
@@ -191,11 +186,7 @@ namespace MIROVIA.Services.LY.DAL
             string input = all.Length <= 20 ? all : all.Substring(0, 10) + all.Length + all.Substring(all.Length - 10);
             string salt = Guid.NewGuid().ToString();
             string curtime = ((long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds).ToString();
-            string sign;
-            using (SHA256 sha = SHA256.Create())
-            {
-                sign = string.Concat(sha.ComputeHash(Encoding.UTF8.GetBytes(appKey + input + salt + curtime + appSecret)).Select(b => b.ToString("x2")));
-            }
+            string sign = CommonFun.GetSHA256HashFromString(appKey + input + salt + curtime + appSecret);
             string body = string.Concat(qs.Select(q => "q=" + HttpUtility.UrlEncode(q) + "&")) +
                           $"from={from}&to={to}&appKey={appKey}&salt={salt}&sign={sign}&signType=v3&curtime={curtime}";
             string result = CommonFun.HttpPostData(url, body, Encoding.UTF8, "application/x-www-form-urlencoded");

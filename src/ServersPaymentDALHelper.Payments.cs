@@ -44,27 +44,17 @@ namespace MIROVIA.Services.LY.DAL
             {
                 return true;
             }
-            return Differs(payment.ExpenseTypeId, stored.ExpenseTypeId)
-                || Differs(payment.ChargeUnit, stored.ChargeUnit)
-                || Differs(payment.CurrencyId, stored.CurrencyId)
-                || Differs(payment.ServersId, stored.ServersId)
-                || Differs(payment.UnitPrice, stored.UnitPrice)
-                || Differs(payment.ChargeQuantity, stored.ChargeQuantity)
-                || Differs(payment.Amount, stored.Amount)
-                || Differs(payment.ExchangeRate, stored.ExchangeRate)
-                || Differs(payment.CalculateType, stored.CalculateType)
-                || (payment.HappenDate != null && DateOf(payment.HappenDate) != DateOf(stored.HappenDate))
+            return WayBillDALHelper.Differs(payment.ExpenseTypeId, stored.ExpenseTypeId)
+                || WayBillDALHelper.Differs(payment.ChargeUnit, stored.ChargeUnit)
+                || WayBillDALHelper.Differs(payment.CurrencyId, stored.CurrencyId)
+                || WayBillDALHelper.Differs(payment.ServersId, stored.ServersId)
+                || WayBillDALHelper.Differs(payment.UnitPrice, stored.UnitPrice)
+                || WayBillDALHelper.Differs(payment.ChargeQuantity, stored.ChargeQuantity)
+                || WayBillDALHelper.Differs(payment.Amount, stored.Amount)
+                || WayBillDALHelper.Differs(payment.ExchangeRate, stored.ExchangeRate)
+                || WayBillDALHelper.Differs(payment.CalculateType, stored.CalculateType)
+                || (payment.HappenDate != null && WayBillDALHelper.DateOf(payment.HappenDate) != WayBillDALHelper.DateOf(stored.HappenDate))
                 || (payment.Remarks != null && payment.Remarks != (stored.Remarks ?? ""));
-        }
-
-        private static bool Differs<T>(T? value, T? stored) where T : struct
-        {
-            return value.HasValue && !value.Equals(stored);
-        }
-
-        private static DateTime? DateOf(string value)
-        {
-            return DateTime.TryParse(value, out DateTime date) ? date.Date : (DateTime?)null;
         }
 
         /// <summary>

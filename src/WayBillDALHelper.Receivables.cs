@@ -78,15 +78,15 @@ namespace MIROVIA.Services.LY.DAL
                 || Differs(receivable.Amount, stored.Amount)
                 || Differs(receivable.ExchangeRate, stored.ExchangeRate)
                 || (receivable.HappenDate != null && DateOf(receivable.HappenDate) != DateOf(stored.HappenDate))
-                || (receivable.Remarks != null && (receivable.Remarks ?? "") != (stored.Remarks ?? ""));
+                || (receivable.Remarks != null && receivable.Remarks != (stored.Remarks ?? ""));
         }
 
-        private static bool Differs<T>(T? value, T? stored) where T : struct
+        internal static bool Differs<T>(T? value, T? stored) where T : struct
         {
             return value.HasValue && !value.Equals(stored);
         }
 
-        private static DateTime? DateOf(string value)
+        internal static DateTime? DateOf(string value)
         {
             return DateTime.TryParse(value, out DateTime date) ? date.Date : (DateTime?)null;
         }

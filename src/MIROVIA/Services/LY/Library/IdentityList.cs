@@ -1,5 +1,3 @@
-using System.Configuration;
-
 namespace MIROVIA.Services.LY.Library
 {
     /// <summary>
@@ -17,7 +15,7 @@ namespace MIROVIA.Services.LY.Library
             /// </summary>
             public static string ExternalKey
             {
-                get { return ConfigurationManager.AppSettings["LoginContextExternalKey"] ?? ""; }
+                get { return ConfigHelper.GetConfigValue("LoginContextExternalKey"); }
             }
         }
     }

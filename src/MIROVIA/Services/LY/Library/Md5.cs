@@ -1,6 +1,3 @@
-using System.Security.Cryptography;
-using System.Text;
-
 namespace MIROVIA.Services.LY.Library
 {
     /// <summary>
@@ -10,13 +7,8 @@ namespace MIROVIA.Services.LY.Library
     {
         public static string md5(string str, int code)
         {
-            using (MD5 md5 = MD5.Create())
-            {
-                StringBuilder sb = new StringBuilder();
-                foreach (byte b in md5.ComputeHash(Encoding.UTF8.GetBytes(str)))
-                    sb.Append(b.ToString("X2"));
-                return code == 16 ? sb.ToString(8, 16) : sb.ToString();
-            }
+            string hex = EncryDecryHelper.MD5ToString(str);
+            return code == 16 ? hex.Substring(8, 16) : hex;
         }
     }
 }

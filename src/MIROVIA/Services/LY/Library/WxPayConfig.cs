@@ -1,5 +1,3 @@
-using System.Configuration;
-
 namespace MIROVIA.Services.LY.Library
 {
     /// <summary>
@@ -16,12 +14,12 @@ namespace MIROVIA.Services.LY.Library
 
         public string GetAppID_PC()
         {
-            return ConfigurationManager.AppSettings["WxAppID_PC"] ?? "";
+            return ConfigHelper.GetConfigValue("WxAppID_PC");
         }
 
         public string GetAppSecret_PC()
         {
-            return ConfigurationManager.AppSettings["WxSecret_PC"] ?? "";
+            return ConfigHelper.GetConfigValue("WxSecret_PC");
         }
     }
 }

@@ -61,7 +61,7 @@ namespace MIROVIA.Services.LY.Library
             string name = fileName + ".pdf";
             byte[] data;
             if (input.StartsWith("http://") || input.StartsWith("https://"))
-                using (var client = new System.Net.WebClient()) data = client.DownloadData(input);
+                data = Model.CommonFun.HttpGetPdf(input);
             else
                 data = System.Convert.FromBase64String(input);
             File.WriteAllBytes(string.Format("{0}\\{1}", folder, name), data);
