@@ -170,7 +170,7 @@ namespace Aspose.Cells
     {
         internal FontSetting(Cell cell, int start, int length)
         {
-            Font = new Font(cell.Worksheet.Book, null) { OnChange = f => cell.ApplyRichFont(start, length, f) };
+            Font = new Font(cell.Worksheet.Book) { OnChange = f => cell.ApplyRichFont(start, length, f) };
         }
 
         public Font Font { get; }

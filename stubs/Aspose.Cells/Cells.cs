@@ -92,15 +92,11 @@ namespace Aspose.Cells
             return ImportDataTable(dataTable, isFieldNameShown, at.Row, at.Col);
         }
 
-        public int ImportDataTable(DataTable dataTable, bool isFieldNameShown, int firstRow, int firstColumn)
-            => ImportDataTable(dataTable, isFieldNameShown, firstRow, firstColumn, false);
-
         /// <summary>Writes the table's rows (and its column names first when asked) from a cell on; returns the rows written.</summary>
-        public int ImportDataTable(DataTable dataTable, bool isFieldNameShown, int firstRow, int firstColumn, bool insertRows)
+        public int ImportDataTable(DataTable dataTable, bool isFieldNameShown, int firstRow, int firstColumn)
         {
             int r = firstRow;
             int total = dataTable.Rows.Count + (isFieldNameShown ? 1 : 0);
-            if (insertRows && total > 0) InsertRows(firstRow, total);
             if (isFieldNameShown)
             {
                 for (int c = 0; c < dataTable.Columns.Count; c++) this[r, firstColumn + c].PutValue(dataTable.Columns[c].ColumnName);
@@ -215,15 +211,7 @@ namespace Aspose.Cells
                         dc.CellStyle = st;
                     }
                 }
-                switch (sc.CellType)
-                {
-                    case CellType.String: dc.SetCellValue(sc.StringCellValue); break;
-                    case CellType.Numeric: dc.SetCellValue(sc.NumericCellValue); break;
-                    case CellType.Boolean: dc.SetCellValue(sc.BooleanCellValue); break;
-                    case CellType.Formula:
-                        dc.SetCellFormula(srcIndex == destIndex ? sc.CellFormula : ShiftFormula(sc.CellFormula, srcIndex, destIndex));
-                        break;
-                }
+                CopyValue(sc, dc, false, srcIndex, destIndex);
             }
             foreach (var m in source.Sheet.MergedRegions)
             {
@@ -232,6 +220,23 @@ namespace Aspose.Cells
                 bool taken = false;
                 foreach (var e in Sheet.MergedRegions) if (e.Intersects(copy)) taken = true;
                 if (!taken) Sheet.AddMergedRegion(copy);
+            }
+        }
+
+        // a cell's value: text plain or with its formatting runs (rich), a formula moved by the rows between fromRow and toRow
+        static void CopyValue(ICell src, ICell dst, bool rich, int fromRow, int toRow)
+        {
+            switch (src.CellType)
+            {
+                case CellType.String:
+                    if (rich) dst.SetCellValue(src.RichStringCellValue);
+                    else dst.SetCellValue(src.StringCellValue);
+                    break;
+                case CellType.Numeric: dst.SetCellValue(src.NumericCellValue); break;
+                case CellType.Boolean: dst.SetCellValue(src.BooleanCellValue); break;
+                case CellType.Formula:
+                    dst.SetCellFormula(fromRow == toRow ? src.CellFormula : ShiftFormula(src.CellFormula, fromRow, toRow));
+                    break;
             }
         }
 
@@ -286,13 +291,7 @@ namespace Aspose.Cells
             if (src == null) return;
             var dst = row.CreateCell(to);
             dst.CellStyle = src.CellStyle;
-            switch (src.CellType)
-            {
-                case CellType.String: dst.SetCellValue(src.RichStringCellValue); break;
-                case CellType.Numeric: dst.SetCellValue(src.NumericCellValue); break;
-                case CellType.Boolean: dst.SetCellValue(src.BooleanCellValue); break;
-                case CellType.Formula: dst.SetCellFormula(src.CellFormula); break;
-            }
+            CopyValue(src, dst, true, 0, 0);
             row.RemoveCell(src);
         }
 

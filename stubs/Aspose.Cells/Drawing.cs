@@ -104,11 +104,9 @@ namespace Aspose.Cells.Drawing
             {
                 // a new picture in the same place (the old image may be shared with copies of the sheet)
                 var place = new Picture(ws, Native) { offX = offX, offY = offY, width = width, height = height, row = row, col = col };
-                var type = Placement;
                 ws.Pictures.Detach(Native);
                 Native = ws.Pictures.Create(value);
                 CopyPlaceFrom(place);
-                Placement = type;
                 Border();
             }
         }
@@ -277,14 +275,6 @@ namespace Aspose.Cells.Drawing
         public int Add(int upperLeftRow, int upperLeftColumn, string fileName)
             => Add(upperLeftRow, upperLeftColumn, File.ReadAllBytes(fileName));
 
-        public int Add(int upperLeftRow, int upperLeftColumn, int lowerRightRow, int lowerRightColumn, Stream stream)
-        {
-            int i = Add(upperLeftRow, upperLeftColumn, stream);
-            All[i].LowerRightRow = lowerRightRow;
-            All[i].LowerRightColumn = lowerRightColumn;
-            return i;
-        }
-
         int Add(int row, int col, byte[] data)
         {
             var all = All;
@@ -335,8 +325,6 @@ namespace Aspose.Cells.Drawing
             if (list == null && ws.Sheet.DrawingPatriarch == null) return;
             foreach (var p in All) p.ShiftRows(at, by);
         }
-
-        internal void Apply() { }
 
         public IEnumerator<Picture> GetEnumerator() => All.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();

@@ -35,12 +35,7 @@ namespace Aspose.Cells.Rendering
             using (var bmp = ToImage(pageIndex)) bmp.Save(fileName, options.ImageFormat);
         }
 
-        public void ToImage(int pageIndex, Stream stream)
-        {
-            using (var bmp = ToImage(pageIndex)) bmp.Save(stream, options.ImageFormat);
-        }
-
-        public Bitmap ToImage(int pageIndex)
+        Bitmap ToImage(int pageIndex)
         {
             var cells = ws.Cells;
             int rows = cells.MaxDataRow + 1, cols = cells.MaxDataColumn + 1;

@@ -12,7 +12,7 @@ using NPOI.XSSF.UserModel;
 namespace Aspose.Cells
 {
     // HorizontalBorder / VerticalBorder: the lines between the cells of a range (Range.ApplyStyle)
-    public enum BorderType { TopBorder, BottomBorder, LeftBorder, RightBorder, DiagonalDown, DiagonalUp, HorizontalBorder, VerticalBorder }
+    public enum BorderType { TopBorder, BottomBorder, LeftBorder, RightBorder, HorizontalBorder, VerticalBorder }
 
     // same order as NPOI's BorderStyle
     public enum CellBorderType { None, Thin, Medium, Dashed, Dotted, Thick, Double, Hair, MediumDashed, DashDot, MediumDashDot, DashDotDot, MediumDashDotDot, SlantedDashDot }
@@ -48,23 +48,17 @@ namespace Aspose.Cells
     {
         internal CellBorderType? line;
         internal Color? color;
-        internal Func<CellBorderType> baseLine = () => CellBorderType.None;
 
-        public CellBorderType LineStyle { get => line ?? baseLine(); set => line = value; }
+        public CellBorderType LineStyle { get => line ?? CellBorderType.None; set => line = value; }
         public Color Color { get => color ?? Color.Black; set => color = value; }
     }
 
     public class BorderCollection
     {
         internal readonly Dictionary<BorderType, Border> Items = new Dictionary<BorderType, Border>();
-        internal BorderCollection(ICellStyle b)
+        internal BorderCollection()
         {
             foreach (BorderType t in Enum.GetValues(typeof(BorderType))) Items[t] = new Border();
-            if (b == null) return;
-            Items[BorderType.TopBorder].baseLine = () => (CellBorderType)(int)b.BorderTop;
-            Items[BorderType.BottomBorder].baseLine = () => (CellBorderType)(int)b.BorderBottom;
-            Items[BorderType.LeftBorder].baseLine = () => (CellBorderType)(int)b.BorderLeft;
-            Items[BorderType.RightBorder].baseLine = () => (CellBorderType)(int)b.BorderRight;
         }
         public Border this[BorderType type] => Items[type];
     }
@@ -84,8 +78,8 @@ namespace Aspose.Cells
         {
             this.wb = wb;
             this.baseStyle = baseStyle;
-            Font = new Font(wb, baseStyle?.GetFont(wb.Book));
-            Borders = new BorderCollection(baseStyle);
+            Font = new Font(wb);
+            Borders = new BorderCollection();
         }
 
         public Font Font { get; }
@@ -93,17 +87,17 @@ namespace Aspose.Cells
 
         public TextAlignmentType HorizontalAlignment
         {
-            get => hAlign ?? (baseStyle == null ? TextAlignmentType.General : FromH(baseStyle.Alignment));
+            get => hAlign ?? TextAlignmentType.General;
             set => hAlign = value;
         }
 
         public TextAlignmentType VerticalAlignment
         {
-            get => vAlign ?? (baseStyle == null ? TextAlignmentType.Bottom : FromV(baseStyle.VerticalAlignment));
+            get => vAlign ?? TextAlignmentType.Bottom;
             set => vAlign = value;
         }
 
-        public bool IsTextWrapped { get => wrap ?? baseStyle?.WrapText ?? false; set => wrap = value; }
+        public bool IsTextWrapped { get => wrap ?? false; set => wrap = value; }
         public Color ForegroundColor { get => foreground ?? Color.Empty; set => foreground = value; }
         public BackgroundType Pattern { get => pattern ?? BackgroundType.None; set => pattern = value; }
 
@@ -164,8 +158,6 @@ namespace Aspose.Cells
                         case BorderType.BottomBorder: st.BorderBottom = line; break;
                         case BorderType.LeftBorder: st.BorderLeft = line; break;
                         case BorderType.RightBorder: st.BorderRight = line; break;
-                        case BorderType.DiagonalDown:
-                        case BorderType.DiagonalUp: st.BorderDiagonalLineStyle = line; break;
                     }
                 }
                 if (b.color.HasValue && Colors.IsSet(b.color.Value) && pair.Key != BorderType.HorizontalBorder && pair.Key != BorderType.VerticalBorder)
@@ -176,8 +168,7 @@ namespace Aspose.Cells
                         var side = pair.Key == BorderType.TopBorder ? NPOI.XSSF.UserModel.Extensions.BorderSide.TOP
                             : pair.Key == BorderType.BottomBorder ? NPOI.XSSF.UserModel.Extensions.BorderSide.BOTTOM
                             : pair.Key == BorderType.LeftBorder ? NPOI.XSSF.UserModel.Extensions.BorderSide.LEFT
-                            : pair.Key == BorderType.RightBorder ? NPOI.XSSF.UserModel.Extensions.BorderSide.RIGHT
-                            : NPOI.XSSF.UserModel.Extensions.BorderSide.DIAGONAL;
+                            : NPOI.XSSF.UserModel.Extensions.BorderSide.RIGHT;
                         x.SetBorderColor(side, Colors.Xssf(c));
                     }
                     else
@@ -213,21 +204,6 @@ namespace Aspose.Cells
             }
         }
 
-        static TextAlignmentType FromH(HorizontalAlignment h)
-        {
-            switch (h)
-            {
-                case NPOI.SS.UserModel.HorizontalAlignment.Left: return TextAlignmentType.Left;
-                case NPOI.SS.UserModel.HorizontalAlignment.Center: return TextAlignmentType.Center;
-                case NPOI.SS.UserModel.HorizontalAlignment.Right: return TextAlignmentType.Right;
-                case NPOI.SS.UserModel.HorizontalAlignment.Justify: return TextAlignmentType.Justify;
-                case NPOI.SS.UserModel.HorizontalAlignment.Fill: return TextAlignmentType.Fill;
-                case NPOI.SS.UserModel.HorizontalAlignment.Distributed: return TextAlignmentType.Distributed;
-                case NPOI.SS.UserModel.HorizontalAlignment.CenterSelection: return TextAlignmentType.CenterAcross;
-                default: return TextAlignmentType.General;
-            }
-        }
-
         static NPOI.SS.UserModel.VerticalAlignment ToV(TextAlignmentType t)
         {
             switch (t)
@@ -239,41 +215,27 @@ namespace Aspose.Cells
                 default: return NPOI.SS.UserModel.VerticalAlignment.Bottom;
             }
         }
-
-        static TextAlignmentType FromV(NPOI.SS.UserModel.VerticalAlignment v)
-        {
-            switch (v)
-            {
-                case NPOI.SS.UserModel.VerticalAlignment.Top: return TextAlignmentType.Top;
-                case NPOI.SS.UserModel.VerticalAlignment.Center: return TextAlignmentType.Center;
-                case NPOI.SS.UserModel.VerticalAlignment.Justify: return TextAlignmentType.Justify;
-                case NPOI.SS.UserModel.VerticalAlignment.Distributed: return TextAlignmentType.Distributed;
-                default: return TextAlignmentType.Bottom;
-            }
-        }
     }
 
     public class Font
     {
         readonly Workbook wb;
-        readonly IFont baseFont;
         internal string name;
         internal double? size;
         internal bool? bold;
         internal Color? color;
         internal Action<Font> OnChange;
 
-        internal Font(Workbook wb, IFont baseFont)
+        internal Font(Workbook wb)
         {
             this.wb = wb;
-            this.baseFont = baseFont;
         }
 
         void Changed_() => OnChange?.Invoke(this);
 
-        public string Name { get => name ?? baseFont?.FontName ?? "Calibri"; set { name = value; Changed_(); } }
-        public double Size { get => size ?? baseFont?.FontHeightInPoints ?? 11; set { size = value; Changed_(); } }
-        public bool IsBold { get => bold ?? baseFont?.IsBold ?? false; set { bold = value; Changed_(); } }
+        public string Name { get => name ?? "Calibri"; set { name = value; Changed_(); } }
+        public double Size { get => size ?? 11; set { size = value; Changed_(); } }
+        public bool IsBold { get => bold ?? false; set { bold = value; Changed_(); } }
         public Color Color { get => color ?? Color.Black; set { color = value; Changed_(); } }
 
         internal bool Changed => name != null || size.HasValue || bold.HasValue || color.HasValue;

@@ -1,7 +1,6 @@
 // Replacement written for this project (Aspose.Cells is not served): the members the project calls,
 // handing the real work on to NPOI - .xlsx/.xls workbooks are read and written through NPOI.
 // Saving as PDF is rendering: a plain stand-in (see Rendering/PdfStandIn.cs).
-using System;
 using System.Collections.Generic;
 using System.IO;
 using NPOI.HSSF.UserModel;
@@ -10,14 +9,14 @@ using NPOI.XSSF.UserModel;
 
 namespace Aspose.Cells
 {
-    public enum SaveFormat { Xlsx, Excel97To2003, Pdf }
+    public enum SaveFormat { Xlsx, Pdf }
 
     public class WorkbookSettings
     {
         public bool AutoCompressPictures { get; set; }
     }
 
-    public class Workbook : IDisposable
+    public class Workbook
     {
         internal IWorkbook Book;
         internal readonly Dictionary<string, ICellStyle> StyleCache = new Dictionary<string, ICellStyle>();
@@ -35,10 +34,8 @@ namespace Aspose.Cells
         /// <summary>Opens an .xlsx or .xls file.</summary>
         public Workbook(string file)
         {
-            using (var fs = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-                Book = WorkbookFactory.Create(fs);
-            Worksheets = new WorksheetCollection(this);
             Styles = new StyleCollection(this);
+            Open(file);
         }
 
         public WorksheetCollection Worksheets { get; private set; }
@@ -96,12 +93,8 @@ namespace Aspose.Cells
                 Rendering.PdfStandIn.Write(this, stream);
                 return;
             }
-            Prepare();
             // NPOI keeps the workbook's own format (.xlsx or .xls); it has no converter between the two.
-            var ms = new MemoryStream();
-            Book.Write(ms, true);
-            ms.Position = 0;
-            ms.CopyTo(stream);
+            Book.Write(stream, true);
         }
 
         internal static SaveFormat FormatOf(string fileName)
@@ -109,17 +102,9 @@ namespace Aspose.Cells
             switch (Path.GetExtension(fileName ?? "").ToLowerInvariant())
             {
                 case ".pdf": return SaveFormat.Pdf;
-                case ".xls": return SaveFormat.Excel97To2003;
                 default: return SaveFormat.Xlsx;
             }
         }
-
-        void Prepare()
-        {
-            foreach (Worksheet ws in Worksheets) ws.Pictures.Apply();
-        }
-
-        public void Dispose() => Book?.Close();
     }
 
     public class PdfSaveOptions
@@ -183,7 +168,6 @@ namespace Aspose.Cells
         /// <summary>Copies a sheet (cells, styles, merges, drawings) to the end; returns the new sheet's index.</summary>
         public int AddCopy(int sheetIndex)
         {
-            sheets[sheetIndex].Pictures.Apply();
             var copy = wb.Book.CloneSheet(sheetIndex);
             sheets.Add(new Worksheet(wb, copy));
             return sheets.Count - 1;

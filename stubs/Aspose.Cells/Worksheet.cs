@@ -65,7 +65,6 @@ namespace Aspose.Cells
             }
             foreach (var region in src.MergedRegions) Sheet.AddMergedRegionUnsafe(region.Copy());
             Sheet.DefaultRowHeight = src.DefaultRowHeight;
-            source.Pictures.Apply();
             foreach (var p in source.Pictures.All)
             {
                 int i = Pictures.Add(p.row, p.col, new System.IO.MemoryStream(p.Data));
@@ -155,7 +154,6 @@ namespace Aspose.Cells
     {
         internal IHyperlink Link;
         internal Hyperlink(IHyperlink link) { Link = link; }
-        public string Address { get => Link.Address; set => Link.Address = value; }
         public string TextToDisplay { get => Link.Label; set => Link.Label = value; }
         public string ScreenTip
         {
@@ -171,7 +169,6 @@ namespace Aspose.Cells
         internal HyperlinkCollection(Worksheet ws) { this.ws = ws; }
 
         public Hyperlink this[int index] => links[index];
-        public int Count => links.Count;
 
         /// <summary>Adds a link over a block of cells; returns its index.</summary>
         public int Add(int firstRow, int firstColumn, int totalRows, int totalColumns, string address)

@@ -1,11 +1,8 @@
 // Replacement written for this project (Aspose.Words is not served): Word documents (.docx) read and
 // written through NPOI's XWPF - a new or template document, a builder writing text and paragraphs or
-// writing at a bookmark, appending documents. Saving as PDF is rendering: a plain stand-in (a one-page
-// text PDF). A name ending in .doc still gets .docx content (NPOI writes no .doc).
-using System;
+// writing at a bookmark, appending documents. A name ending in .doc still gets .docx content (NPOI writes no .doc).
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
 using NPOI.OpenXmlFormats.Wordprocessing;
 using NPOI.XWPF.UserModel;
 
@@ -13,7 +10,7 @@ namespace Aspose.Words
 {
     public enum ImportFormatMode { UseDestinationStyles, KeepSourceFormatting, KeepDifferentStyles }
 
-    public enum ParagraphAlignment { Left, Center, Right, Justify, Distributed }
+    public enum ParagraphAlignment { Left, Center }
 
     public class Document
     {
@@ -30,11 +27,6 @@ namespace Aspose.Words
         {
             using (var fs = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 Doc = new XWPFDocument(fs);
-        }
-
-        public Document(Stream stream)
-        {
-            Doc = new XWPFDocument(stream);
         }
 
         /// <summary>Empties the body.</summary>
@@ -67,19 +59,7 @@ namespace Aspose.Words
             var dir = Path.GetDirectoryName(Path.GetFullPath(fileName));
             if (!Directory.Exists(dir)) Directory.CreateDirectory(dir);
             using (var fs = new FileStream(fileName, FileMode.Create, FileAccess.Write))
-            {
-                if (Path.GetExtension(fileName).Equals(".pdf", StringComparison.OrdinalIgnoreCase)) SavePdf(fs);
-                else Doc.Write(fs);
-            }
-        }
-
-        void SavePdf(Stream stream)
-        {
-            var text = new StringBuilder("BT /F1 10 Tf 50 800 Td 13 TL\n");
-            foreach (var p in Doc.Paragraphs)
-                text.Append('(').Append(Aspose.Cells.Rendering.PdfStandIn.Escape(p.Text)).Append(") '\n");
-            text.Append("ET");
-            Aspose.Cells.Rendering.PdfStandIn.WritePdf(stream, text.ToString());
+                Doc.Write(fs);
         }
 
         internal IEnumerable<XWPFParagraph> AllParagraphs()
@@ -95,9 +75,6 @@ namespace Aspose.Words
     public class Font
     {
         public bool Bold { get; set; }
-        public bool Italic { get; set; }
-        public double Size { get; set; }
-        public string Name { get; set; }
     }
 
     public class ParagraphFormat
@@ -123,9 +100,6 @@ namespace Aspose.Words
                 switch (alignment)
                 {
                     case ParagraphAlignment.Center: return NPOI.XWPF.UserModel.ParagraphAlignment.CENTER;
-                    case ParagraphAlignment.Right: return NPOI.XWPF.UserModel.ParagraphAlignment.RIGHT;
-                    case ParagraphAlignment.Justify: return NPOI.XWPF.UserModel.ParagraphAlignment.BOTH;
-                    case ParagraphAlignment.Distributed: return NPOI.XWPF.UserModel.ParagraphAlignment.DISTRIBUTE;
                     default: return NPOI.XWPF.UserModel.ParagraphAlignment.LEFT;
                 }
             }
@@ -147,7 +121,6 @@ namespace Aspose.Words
             ParagraphFormat = new ParagraphFormat(this);
         }
 
-        public Document Document => document;
         public Font Font { get; } = new Font();
         public ParagraphFormat ParagraphFormat { get; }
 
@@ -171,9 +144,6 @@ namespace Aspose.Words
             }
             var run = new XWPFRun(ctr, (IRunBody)Current);
             run.IsBold = Font.Bold;
-            if (Font.Italic) run.IsItalic = true;
-            if (Font.Size > 0) run.FontSize = Font.Size;
-            if (!string.IsNullOrEmpty(Font.Name)) run.FontFamily = Font.Name;
             var lines = (text ?? "").Replace("\r\n", "\n").Split('\n');
             for (int i = 0; i < lines.Length; i++)
             {

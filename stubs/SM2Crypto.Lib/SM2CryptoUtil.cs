@@ -5,7 +5,6 @@ using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Engines;
 using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Crypto.Signers;
-using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Security;
 
 namespace SM2Crypto.Lib
@@ -24,7 +23,6 @@ namespace SM2Crypto.Lib
         }
 
         readonly ECPublicKeyParameters publicKey;
-        readonly ECPrivateKeyParameters privateKey;
         readonly Mode mode;
 
         /// <param name="pubkey">the public key point (04|X|Y, as a certificate holds it), or null</param>
@@ -32,7 +30,6 @@ namespace SM2Crypto.Lib
         public SM2CryptoUtil(byte[] pubkey, byte[] privkey, Mode mode)
         {
             if (pubkey != null) publicKey = new ECPublicKeyParameters(Domain.Curve.DecodePoint(pubkey), Domain);
-            if (privkey != null) privateKey = new ECPrivateKeyParameters(new BigInteger(1, privkey), Domain);
             this.mode = mode;
         }
 
