@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Caching;
 using System.Threading;
 using MIROVIA.Services.LY.DAL;
 using MIROVIA.Services.LY.DAL.Job;
@@ -133,6 +134,19 @@ namespace Backend.Tests
             Assert.Throws<SqlException>(() => EvmedorDALHelper.EvmedorPush_YC_New());
             Assert.Throws<SqlException>(() => WstDALHelper.PushCustomerToWst(new WstCustomerPushModel(), "Asax"));
             Assert.Throws<SqlException>(() => WstDALHelper.PushWayBillToWst(new WstWayBillPushModel(), "Asax"));
+        }
+
+        [Fact]
+        public void WstStockInWithEveryWaybillAcceptedIsASuccess()
+        {
+            // PushWayBillToWst labels the push by this result; the token is already cached
+            MemoryCache.Default.Set(WstConstKey.WstTokenMemoryCacheKey, "Bearer T", DateTime.Now.AddMinutes(1));
+            var request = LocalService.Serve("http://127.0.0.1:18770/", "{\"success\":true,\"error\":[]}");
+            var stockIn = typeof(WstDALHelper).GetMethod("StockIn", BindingFlags.NonPublic | BindingFlags.Static);
+            var result = (WstRequstResult)stockIn.Invoke(null, new object[] { new List<WstStockInRequest> { new WstStockInRequest { tracking_number = new List<string> { "WB-AIR-1" } } } });
+            Assert.Equal("Bearer T", request.Result.headers["Authorization"]);
+            Assert.Equal(ResultType.Success, result.Result);
+            Assert.Equal(new[] { "WB-AIR-1" }, result.SuccessNumber);
         }
 
         [Theory]

@@ -1,11 +1,11 @@
 namespace MIROVIA.Services.LY.Model.Wst
 {
     /// <summary>
-    /// WST 推送结果类型（未设置时为 0）
+    /// WST 推送结果类型（未设置时为成功）
     /// </summary>
     public enum ResultType
     {
-        Success = 1,
+        Success = 0,
         Fail = 2,
         Error = 3
     }
