@@ -71,6 +71,19 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void UnloadingListOfOtherCompaniesPutsEachValueUnderItsCaption()
+        {
+            var container = new ContainerSendModel { InsideNO = "IN002", SendWayBillCollection = new List<SendWaybillModel>
+                { new SendWaybillModel { ShippingMarksNumber = "M-1", QTY = 3, Volume = 1.25m, Remarks = "fragile" } } };
+
+            var Cell = Sheet(ExcelHeper.PrintUnloadingList(new UserSession { LoginCompany = "Acme" }, Template("UnloadingListTemplate.xlsx"), NewExportPath("unloading.xls"), container));
+
+            Assert.Equal(new[] { "唛头", "M-1", "件数", "3", "体积", "1.25", "备注", "fragile" },
+                new[] { Cell(1, 1), Cell(2, 1), Cell(1, 2), Cell(2, 2), Cell(1, 3), Cell(2, 3), Cell(1, 5), Cell(2, 5) });
+            Assert.Equal("3", Cell(4, 2));
+        }
+
+        [Fact]
         public void AddressSheetReadSkipsEmptyRowsAndNumbersTheRest()
         {
             string path = NewExportPath("address.xlsx");
