@@ -92,11 +92,13 @@ namespace Aspose.Cells
             return ImportDataTable(dataTable, isFieldNameShown, at.Row, at.Col);
         }
 
-        /// <summary>Writes the table's rows (and its column names first when asked) from a cell on; returns the rows written.</summary>
+        /// <summary>Inserts rows at a cell and writes the table's rows (and its column names first when asked) there,
+        /// what stood from that row on moving down under them; returns the rows written.</summary>
         public int ImportDataTable(DataTable dataTable, bool isFieldNameShown, int firstRow, int firstColumn)
         {
             int r = firstRow;
             int total = dataTable.Rows.Count + (isFieldNameShown ? 1 : 0);
+            InsertRows(firstRow, total);
             if (isFieldNameShown)
             {
                 for (int c = 0; c < dataTable.Columns.Count; c++) this[r, firstColumn + c].PutValue(dataTable.Columns[c].ColumnName);
@@ -173,12 +175,22 @@ namespace Aspose.Cells
 
         public void InsertRow(int rowIndex) => InsertRows(rowIndex, 1);
 
-        /// <summary>Inserts empty rows and moves the rows from rowIndex down.</summary>
+        /// <summary>Inserts empty rows and moves the rows from rowIndex down, merges with them (a merge across rowIndex grows).</summary>
         public void InsertRows(int rowIndex, int totalRows)
         {
             if (totalRows < 1) return;
+            // NPOI's ShiftRows drops the merges it moves: they are taken out and put back moved
+            var merges = new List<CellRangeAddress>();
+            for (int i = Sheet.NumMergedRegions - 1; i >= 0; i--)
+            {
+                var m = Sheet.GetMergedRegion(i);
+                if (m.LastRow < rowIndex) continue;
+                merges.Add(new CellRangeAddress(m.FirstRow < rowIndex ? m.FirstRow : m.FirstRow + totalRows, m.LastRow + totalRows, m.FirstColumn, m.LastColumn));
+                Sheet.RemoveMergedRegion(i);
+            }
             if (rowIndex <= Sheet.LastRowNum && Sheet.PhysicalNumberOfRows > 0)
                 Sheet.ShiftRows(rowIndex, Sheet.LastRowNum, totalRows, true, false);
+            foreach (var m in merges) Sheet.AddMergedRegion(m);
             Ws.Pictures.ShiftRows(rowIndex, totalRows);
         }
 

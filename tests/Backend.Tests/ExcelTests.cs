@@ -182,7 +182,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void FanYaStatementListsTheChargeRowsAndTheBankAccounts()
+        public void FanYaStatementPutsTheTotalAndTheBankAccountsUnderTheChargeRows()
         {
             var rows = new List<V_WayBillModel_WQ>
             {
@@ -200,8 +200,9 @@ namespace Backend.Tests
             Assert.Equal("ACME", cell(5, 1));
             Assert.Equal(new[] { "WB1", "T1", "运单运费", "MYR" }, new[] { cell(7, 0), cell(7, 1), cell(7, 5), cell(7, 11) });
             Assert.Equal(new[] { "派送费", "20" }, new[] { cell(8, 5), cell(8, 10) });
-            Assert.Equal("公司账户信息：\n Maybank 123", cell(11, 0));
-            Assert.Null(cell(12, 0));
+            Assert.Equal(new[] { "100", "MYR" }, new[] { cell(7 + rows.Count, 9), cell(7 + rows.Count, 10) });
+            Assert.Equal("公司账户信息：\n Maybank 123", cell(11 + rows.Count, 0));
+            Assert.Null(cell(12 + rows.Count, 0));
         }
 
         [Fact]
