@@ -300,9 +300,9 @@ namespace MIROVIA.Services.LY.DAL
                 using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
                     string strSql = "Update T_SAL_WayBill set FTrackNo=@TrackNo,FOrderId=@OrderId where FNUMBER=@Number ";
-                    // The update matches FNUMBER against the waybill Id as text. If no row
+                    // The update matches FNUMBER against the waybill number. If no row
                     // matches, the method returns false without logging and without an error.
-                    int i = conn.Execute(strSql, new { TrackNo = number, OrderId = orderId, Number = AlfredWayBill.Id.ToString() });
+                    int i = conn.Execute(strSql, new { TrackNo = number, OrderId = orderId, Number = AlfredWayBill.Number });
                     result = i > 0;
                     if (result)
                     {
