@@ -220,7 +220,7 @@ namespace MIROVIA.Services.LY.DAL
         {
             bool result = false;
 
-            // LoginCompany is normalised to "" before the substring tests below. This dereferences
+            // LoginCompany is normalised to "" before the company tests below. This dereferences
             // userSession, so a null session throws here, before the null checks that follow.
             if (string.IsNullOrWhiteSpace(userSession.LoginCompany))
             {
@@ -264,7 +264,7 @@ namespace MIROVIA.Services.LY.DAL
                     throw ex;
                 }
             }
-            else if (userSession != null && "obmedor,dalsalix,ELROREL".Contains(userSession.LoginCompany))
+            else if (userSession != null && new[] { "obmedor", "dalsalix", "ELROREL" }.Contains(userSession.LoginCompany))
             {
                 try
                 {
@@ -301,10 +301,8 @@ namespace MIROVIA.Services.LY.DAL
                     logger.Info($@"轨迹成功{DateTime.Now.ToString()}添加轨迹22：{StringUtils.JsonToString(appletMessageModel)}");
                     string url = "https://api.tracking.example/api/Track/AddAllPushMessage";
                     string contentType = "application/json;charset=utf-8";
-                    // This is a substring test on "norrevo,飞鸟", not a list lookup. An empty
-                    // LoginCompany gives LastIndexOf 0 and passes, as does any fragment such as
-                    // "node".
-                    if ("norrevo,飞鸟".LastIndexOf(userSession.LoginCompany) > -1)
+                    // Only norrevo and 飞鸟 take the login company as the company name.
+                    if (new[] { "norrevo", "飞鸟" }.Contains(userSession.LoginCompany))
                     {
                         appletMessageModel.CompanyName = userSession.LoginCompany;
                     }
@@ -646,15 +644,15 @@ namespace MIROVIA.Services.LY.DAL
             {
                 if (appletMessageModel == null)
                     throw new Exception("传入的参数不允许为空！");
-                // The archive INSERT text is built but only the DELETE is executed. Calling this
-                // removes the row from T_BD_PUSHMESSAGE without adding a T_BD_PUSHCOMPLETE copy.
-                var data = CommonFunctionHelper.GetSearchFormate(appletMessageModel);
+                // The row is copied into T_BD_PUSHCOMPLETE with this push's status and then
+                // removed from T_BD_PUSHMESSAGE, both inside one transaction.
                 using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
                     if (conn.State == ConnectionState.Closed) conn.Open();
                     trans = conn.BeginTransaction();
-                    string sql = $@"insert T_BD_PUSHCOMPLETE {data.InsertField}
-                                                                values {data.InsertValue};SELECT SCOPE_IDENTITY();";
+                    string sql = @"insert T_BD_PUSHCOMPLETE (FID,FACCESSTOKEN,FOPENID,FTEMPLATEID,FORDERID,FEXPRESSNO,FOPERATIONDATE,FFREIGHT,FREMARKS,FSTATUS,FMARKS,FWEIGHT,FVOLUME,FPUSHCOUNT,FCOMPANYNAME)
+            select FID,FACCESSTOKEN,FOPENID,FTEMPLATEID,FORDERID,FEXPRESSNO,FOPERATIONDATE,FFREIGHT,FREMARKS,@Status,FMARKS,FWEIGHT,FVOLUME,FPUSHCOUNT,FCOMPANYNAME from T_BD_PUSHMESSAGE where FID=@Id;";
+                    conn.Execute(sql, appletMessageModel, trans);
                     var identity = conn.Execute(@"delete T_BD_PUSHMESSAGE  where FID=@Id;", new
                     {
                         Id = appletMessageModel.Id
@@ -745,17 +743,15 @@ namespace MIROVIA.Services.LY.DAL
                     foreach (var item in appletMessageModel)
                     {
                         long orderId = 0;
-                        // Only the first of several comma-separated order ids is parsed. A single
-                        // id goes through Convert.ToInt32, which throws for values outside the int
-                        // range or for non-numeric text, and the whole transaction is then
-                        // abandoned.
-                        if (item.OrderId.Contains(","))
+                        // Only the first of several comma-separated order ids is parsed. A value
+                        // that is missing or not a whole number leaves orderId at 0.
+                        if (item.OrderId != null && item.OrderId.Contains(","))
                         {
-                            orderId = Convert.ToInt64(item.OrderId.Split(',')[0]);
+                            long.TryParse(item.OrderId.Split(',')[0], out orderId);
                         }
                         else
                         {
-                            orderId = Convert.ToInt32(item.OrderId);
+                            long.TryParse(item.OrderId, out orderId);
                         }
 
                     }
@@ -1129,26 +1125,27 @@ namespace MIROVIA.Services.LY.DAL
             applet.DTHUrl = "pages/package/list?key=delivery";
             applets.Add(applet);
             // Only the first entry whose Name equals CompanyName is used. When no entry matches,
-            // SelectApplet and applet keep the values they already had. SelectApplet is a static
-            // field, so that would be whatever an earlier call left behind.
+            // selectApplet and applet stay empty for this call.
+            Applet selectApplet = new Applet();
+            applet = new Applet();
             for (int i = 0; i < applets.Count; i++)
             {
                 if (applets[i].Name == appletMessageModel.CompanyName)
                 {
-                    // After the list is built, applet refers to the last entry added (telrarix).
-                    // Here that object's URL fields are overwritten with the matched client's
-                    // URLs, or with the defaults where the client left one blank. Every branch
-                    // below reads its page link from applet, not from SelectApplet.
-                    SelectApplet = applets[i];
+                    // applet is a fresh object for this call. Its URL fields take the matched
+                    // client's URLs, or the defaults where the client left one blank. Every branch
+                    // below reads its page link from applet, not from selectApplet.
+                    selectApplet = applets[i];
                     // Each default applies only when the matched client left that URL blank. For
                     // example, elnelor sets DFKUrl to "pages/Order/Order?TabType=2", so its
                     // pending-payment link stays TabType=2. A client with no DFKUrl gets
                     // TabType=4.
-                    applet.DFKUrl = string.IsNullOrWhiteSpace(SelectApplet.DFKUrl) ? "pages/Order/Order?TabType=4" : SelectApplet.DFKUrl;
-                    applet.YRKUrl = string.IsNullOrWhiteSpace(SelectApplet.YRKUrl) ? "pages/index/MyPackage?TabType=2" : SelectApplet.YRKUrl;
-                    applet.YSHUrl = string.IsNullOrWhiteSpace(SelectApplet.YSHUrl) ? "pages/Order/Order?TabType=3" : SelectApplet.YSHUrl;
-                    applet.YCHUrl = string.IsNullOrWhiteSpace(SelectApplet.YCHUrl) ? "pages/Order/Order?TabType=0" : SelectApplet.YCHUrl;
-                    applet.DTHUrl = string.IsNullOrWhiteSpace(SelectApplet.DTHUrl) ? "pages/Order/Order?TabType=0" : SelectApplet.DTHUrl;
+                    applet.DFKUrl = string.IsNullOrWhiteSpace(selectApplet.DFKUrl) ? "pages/Order/Order?TabType=4" : selectApplet.DFKUrl;
+                    applet.YRKUrl = string.IsNullOrWhiteSpace(selectApplet.YRKUrl) ? "pages/index/MyPackage?TabType=2" : selectApplet.YRKUrl;
+                    applet.YSHUrl = string.IsNullOrWhiteSpace(selectApplet.YSHUrl) ? "pages/Order/Order?TabType=3" : selectApplet.YSHUrl;
+                    applet.YCHUrl = string.IsNullOrWhiteSpace(selectApplet.YCHUrl) ? "pages/Order/Order?TabType=0" : selectApplet.YCHUrl;
+                    applet.DTHUrl = string.IsNullOrWhiteSpace(selectApplet.DTHUrl) ? "pages/Order/Order?TabType=0" : selectApplet.DTHUrl;
+                    applet.YFYUrl = selectApplet.YFYUrl;
 
                     break;
                 }
@@ -1357,7 +1354,7 @@ namespace MIROVIA.Services.LY.DAL
 
             var appletData = new
             {
-                appid = SelectApplet.AppID,
+                appid = selectApplet.AppID,
                 pagepath = url_w
             };
             logger.Info("微信推送结果：" + JsonConvert.SerializeObject(appletMessageModel));
@@ -2001,7 +1998,7 @@ namespace MIROVIA.Services.LY.DAL
         /// 小程序
         /// </summary>
         private static string[] cCompanyName = { "garlelia", "远方", "galvotor", "norrevo", "603", "garnonia", "jalvitec", "dravovia", "tormelix",
-            "elnelor", "welmetia", "大管家","zennetec","jaldetec","calvitro","obrivex","CYVIMEX","dallanor","gartemex",
+            "elnelor", "welmetia", "大管家","zennetec","jaldetec","calvitro","obrivex","obrevex","CYVIMEX","dallanor","gartemex",
             "talbetor","飞鸟","tortario","elnovel","evladex","jalveria","symelia","ellania","CYVIMEX","lannenia","ELROREL","telrarix", "elvaren"
         };
         /// <summary>
@@ -2012,7 +2009,7 @@ namespace MIROVIA.Services.LY.DAL
         private static string[] pCompanyName = { "welmetia", "obrevex", "gartemex", "elnovel", "jalvitec", "东马", "ELROREL", "ST" };
         /// <summary>
         /// This static instance is shared across all calls. NewPushWeChatSubscriptionMessage
-        /// assigns it from the client list and reads AppID from it when building the mini-program
+        /// uses its own per-call selection from the client list when building the mini-program
         /// block.
         /// </summary>
         private static Applet SelectApplet = new Applet();
