@@ -301,7 +301,7 @@ namespace MIROVIA.Services.LY.DAL
         public static string BatchGetOrderLabel(BadatongWayBillModel BadatongWayBill, UserSession userSession)
         {
             string Result = "";
-            string url = OrderUrl + "files";
+            string url = OrderUrl + "/files";
             BadatongPrintModel model = new BadatongPrintModel();
             string msg = "", token = "";
             Get_Token(ref token, ref msg);
