@@ -254,7 +254,7 @@ namespace MIROVIA.Services.LY.DAL
             }
             var sign = MakeMd5Sign(bizData, partnerKey);
 
-            var sentData = string.Format("serviceType={0}&bizData=", serviceType) + bizData + string.Format("&sign={0}&partnerID={1}", sign, partnerID);
+            var sentData = string.Format("serviceType={0}&bizData=", serviceType) + HttpUtility.UrlEncode(bizData, Encoding.UTF8) + string.Format("&sign={0}&partnerID={1}", sign, partnerID);
             String _contentType = "application/x-www-form-urlencoded";
             var result = CommonFun.HttpPostData(url, sentData, Encoding.UTF8, _contentType);
             var trackobj = (Newtonsoft.Json.Linq.JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(result);
@@ -350,7 +350,7 @@ namespace MIROVIA.Services.LY.DAL
             }
             var sign = MakeMd5Sign(bizData, partnerKey);
 
-            var sentData = string.Format("serviceType={0}&bizData=", serviceType) + bizData + string.Format("&sign={0}&partnerID={1}", sign, partnerID);
+            var sentData = string.Format("serviceType={0}&bizData=", serviceType) + HttpUtility.UrlEncode(bizData, Encoding.UTF8) + string.Format("&sign={0}&partnerID={1}", sign, partnerID);
             String _contentType = "application/x-www-form-urlencoded";
             var result = CommonFun.HttpPostData(CreateApiUrl, sentData, Encoding.UTF8, _contentType);
             var trackobj = (Newtonsoft.Json.Linq.JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(result);
