@@ -260,6 +260,7 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         string sql = @"Update T_SAL_WayBill set FTrackNo=@TrackNo,FORDERID=@OrderId,FSTATUS = @Status,FDELIVERYDATE=getdate() where FNUMBER=@Number ";
                         var updateParameters = new { TrackNo = bsdocOrderCode, Number = BsdexpWayBill.Number.ToString(), OrderId = bsdTrace, Status = WayBillStatus.Shipped };
+                        result = conn.Execute(sql, updateParameters) > 0;
                     }
 
                     if (int.Parse(arr[0]["code"].ToString()) != 200)
@@ -302,7 +303,7 @@ namespace MIROVIA.Services.LY.DAL
 
             Dictionary<string, string> dicHeader = new Dictionary<string, string>() { { "Authorization", "Bearer " + key } };
             var dic = new Dictionary<string, string>();
-            dic.Add("keHuDanHaoList", "CS0642030");//客户单号
+            dic.Add("keHuDanHaoList", BsdexpWayBill.Number.ToString());//客户单号
             dic.Add("wenJianLeiXingList", "1");//文件类型   1面单						
             dic.Add("returnType", "");//2是同步 3是流
             string ret = CommonFun.HttpPostFormData(url, dic, dicHeader);
@@ -633,7 +634,7 @@ namespace MIROVIA.Services.LY.DAL
                         string description = descriptionMatch.Groups[1].Value;
                         if (locationMatch.Success)
                         {
-                          location=  descriptionMatch.Groups[1].Value;
+                          location=  locationMatch.Groups[1].Value;
                         }
                         CrackList.Add(new Tuple<DateTime, string, string>(updateTime, location, description));
                     }
@@ -1082,7 +1083,7 @@ namespace MIROVIA.Services.LY.DAL
                                WPhoto.ImageUri = JO["bdg_zhaopianFilePath"].ToString();
                             }
                             signForPhoto.Add(WPhoto);
-                            LstTrack[i - 2].SignForPhoto = signForPhoto;
+                            (LstTrack.Count > 1 ? LstTrack[LstTrack.Count - 2] : Track).SignForPhoto = signForPhoto;
                         }
                         Track.TrackName = Track.TrackName.Replace("��", "期");
                         LstTrack.Add(Track);
