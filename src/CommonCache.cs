@@ -580,10 +580,10 @@ namespace MIROVIA.Services.LY.DAL
             {
                 logger.Info("New Company Cache : " + test.JsonToString() + "; Call init Current Login Company... ");
                 // Clearing the session first lets initCurrentLoginCompany rebuild it. The rebuilt
-                // session name comes from GetCompanyName on the uri, not from the entry renamed in
-                // this list.
+                // session then takes the company name requested for the entry renamed in this list.
                 sessionCompanyServer = null;        //Re Init CompanySessionServer
                 initCurrentLoginCompany(uri);
+                sessionCompanyServer.CompanyName = companyAndUrl.CompanyName;
             }
             else
             {
