@@ -48,10 +48,9 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     if (!string.IsNullOrEmpty(containerModel.Marks))
                     {
-                        // The trailing comma is trimmed from Marks, but the value is still bound
-                        // as a single parameter. A comma-separated list is therefore compared as
-                        // one string, not split into several marks.
-                        strWhere += "and t1.Marks in(@Marks) ";
+                        // Marks is split on commas and bound as a list, so each mark in a
+                        // comma-separated list is matched separately.
+                        strWhere += "and t1.Marks in @Marks ";
                     }
                 }
                 List<string> insideList = new List<string>();
@@ -107,7 +106,7 @@ namespace MIROVIA.Services.LY.DAL
 
                     // The InsideNOs list is what filters on container number. Dapper expands a
                     // list parameter used with "in @Name" into one parameter per item.
-                    oReturn = conn.Query<ContainerSendWayBillModel>(sql, new { InsideNO = containerModel.InsideNO, Ids = ids, Marks = containerModel.Marks == null ? null : containerModel.Marks.TrimEnd(','), InsideNOs = insideList }).ToList();
+                    oReturn = conn.Query<ContainerSendWayBillModel>(sql, new { InsideNO = containerModel.InsideNO, Ids = ids, Marks = containerModel.Marks == null ? new List<string>() : containerModel.Marks.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList(), InsideNOs = insideList }).ToList();
                     if (oReturn != null && oReturn.Count > 0)
                     {
                         //获取公司信息
@@ -137,7 +136,7 @@ namespace MIROVIA.Services.LY.DAL
                             // limited to the selected containers. The quantity, weight and volume
                             // totals come from T_SAL_CONTAINER_W, grouped per waybill and
                             // container.
-                            oReturn[i].WayBillCollection = conn.Query<WayBillModel>(sql, new { Marks = oReturn[i].Marks, InsideNO = containerModel.InsideNO, Address = oReturn[i].ShipAddress, InsideNOs = insideList }).ToList();
+                            oReturn[i].WayBillCollection = conn.Query<WayBillModel>(ids.Count > 0 ? sql + " and a.Id in @Ids " : sql, new { Marks = oReturn[i].Marks, InsideNO = containerModel.InsideNO, Address = oReturn[i].ShipAddress, InsideNOs = insideList, Ids = ids }).ToList();
 
                             string currentMark = oReturn[i].Marks ?? "";
                             if (!seenByMarks.TryGetValue(currentMark, out HashSet<string> seenSet))
@@ -320,7 +319,7 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     if (!string.IsNullOrEmpty(containerModel.Marks))
                     {
-                        strWhere += "and t1.Marks in(@Marks) ";
+                        strWhere += "and t1.Marks in @Marks ";
                     }
                 }
                 List<string> insideList = new List<string>();
@@ -364,7 +363,7 @@ namespace MIROVIA.Services.LY.DAL
                         insideArray[i] = insideArray[i].Trim();
                     }
                     containerModel.InsideNO = string.Join(",", insideArray);
-                    oReturn = conn.Query<ContainerSendWayBillModel>(sql, new { InsideNO = containerModel.InsideNO, Ids = ids, Marks = containerModel.Marks == null ? null : containerModel.Marks.TrimEnd(','), InsideNOs = insideList }).ToList();
+                    oReturn = conn.Query<ContainerSendWayBillModel>(sql, new { InsideNO = containerModel.InsideNO, Ids = ids, Marks = containerModel.Marks == null ? new List<string>() : containerModel.Marks.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList(), InsideNOs = insideList }).ToList();
                     if (oReturn != null && oReturn.Count > 0)
                     {
                         //获取公司信息
@@ -382,9 +381,9 @@ namespace MIROVIA.Services.LY.DAL
                                     left join T_SAL_CONTAINER d on d.FID = c.FCONTAINERID
                                     WHERE d.FINSIDENO =@InsideNo AND b.FCUSTOMERID = @CustomerId";
                             // Package dimensions are loaded per group. They are matched by the
-                            // group's own container number and customer, not by the selected
-                            // waybill ids.
-                            oReturn[i].WayBillVolumeCollection = conn.Query<ContainerWayBillVolumeModel>(sql, new { CustomerId = oReturn[i].CustomerId, InsideNo = oReturn[i].InsideNO }).ToList();
+                            // group's own container number and customer, and by the selected
+                            // waybill ids when any are given.
+                            oReturn[i].WayBillVolumeCollection = conn.Query<ContainerWayBillVolumeModel>(ids.Count > 0 ? sql + " AND b.FID in @Ids" : sql, new { CustomerId = oReturn[i].CustomerId, InsideNo = oReturn[i].InsideNO, Ids = ids }).ToList();
 
                         }
                         var fileNames = new List<string>();
