@@ -68,10 +68,9 @@ namespace MIROVIA.Services.LY.DAL
                 else if (!string.IsNullOrEmpty(containerModel.Marks))
                 {
                     // Only trailing commas are removed, e.g. "M1,M2," becomes "M1,M2". The value
-                    // is bound as a single string, so "in(@Marks)" matches a Marks column equal to
-                    // the whole string.
+                    // is split on commas and bound as a list, so each mark is matched on its own.
                     marks = containerModel.Marks.TrimEnd(',');
-                    sWhere += "and t1.Marks in(@Marks) ";
+                    sWhere += "and t1.Marks in @Marks ";
                 }
 
                 if (!string.IsNullOrEmpty(containerModel.InsideNO))//内部柜号
@@ -123,7 +122,7 @@ namespace MIROVIA.Services.LY.DAL
 
                     // InsideNO is passed along with the other parameters, but the query text
                     // refers only to @Ids, @Marks and @InsideNos.
-                    oReturn = oConnection.Query<ContainerSendWayBillModel>(sSql, new { InsideNO = containerModel.InsideNO, Ids = ids, Marks = marks, InsideNos = insideNoList }).ToList();
+                    oReturn = oConnection.Query<ContainerSendWayBillModel>(sSql, new { InsideNO = containerModel.InsideNO, Ids = ids, Marks = marks?.Split(','), InsideNos = insideNoList }).ToList();
 
                     if (oReturn != null && oReturn.Count > 0)
                     {
@@ -186,11 +185,12 @@ namespace MIROVIA.Services.LY.DAL
                                                     LEFT JOIN T_BD_CURRENCY curr ON curr.FID = ar.FCURRENCYID
                                                     GROUP BY ar.FWAYBILLID
                                                 ) r ON r.FWAYBILLID = a.FID
-                                            where b.InsideNO in @InsideNos and a.FMarks=@Marks and a.FAddress=@Address ";
+                                            where b.InsideNO in @InsideNos and a.FMarks=@Marks and a.FAddress=@Address " + (ids.Count > 0 ? " and a.FID in @Ids " : "");
                             // Each grouped row is matched back to its waybills by mark and
-                            // address, restricted to the selected inside numbers. Any waybill in
-                            // the group therefore contributes its goods and charges lines here.
-                            oReturn[i].WayBillCollection = oConnection.Query<WayBillModel>(sSql, new { Marks = oReturn[i].Marks, Ids = containerModel.InsideNO, Address = oReturn[i].ShipAddress, InsideNos = insideNoList }).ToList();
+                            // address, restricted to the selected inside numbers and, when
+                            // waybills were passed, to those waybills. Any matching waybill
+                            // therefore contributes its goods and charges lines here.
+                            oReturn[i].WayBillCollection = oConnection.Query<WayBillModel>(sSql, new { Marks = oReturn[i].Marks, Ids = ids, Address = oReturn[i].ShipAddress, InsideNos = insideNoList }).ToList();
 
 
                             // Rows with no matching waybill lines keep their grouped values and
@@ -259,7 +259,7 @@ namespace MIROVIA.Services.LY.DAL
                         {
                             // The first row's port name picks the template for the whole file,
                             // even when rows come from several containers.
-                            if (oReturn[0].PortName.Contains("泰国"))
+                            if (oReturn[0].PortName?.Contains("泰国") == true)
                             {
                                 sSendListTemplate = $"{sBaseDirectory}\\{ExportFilePath.SendListTemplate_GALDEVEL_TH}";
                             }
@@ -295,7 +295,7 @@ namespace MIROVIA.Services.LY.DAL
                         {
                             // This must make the same Thailand-or-not choice as the template
                             // selection above, so the writer matches the template it receives.
-                            if (oReturn[0].PortName.Contains("泰国"))
+                            if (oReturn[0].PortName?.Contains("泰国") == true)
                                 sReturn = ExcelHeper.ExportSendList_GALDEVEL_Thailand(userSession, sSendListTemplate, $"{sDirectory}\\{outFileName}", oReturn);
                             else
                                 sReturn = ExcelHeper.ExportSendList_GALDEVEL_Malay(userSession, sSendListTemplate, $"{sDirectory}\\{outFileName}", oReturn);
@@ -372,9 +372,9 @@ namespace MIROVIA.Services.LY.DAL
                 }
                 else if (!string.IsNullOrEmpty(containerModel.Marks))
                 {
-                    // Trailing commas are trimmed, and the rest is bound as one string value.
+                    // Trailing commas are trimmed, and the rest is split on commas and bound as a list.
                     marks = containerModel.Marks.TrimEnd(',');
-                    sWhere += "and t1.Marks in(@Marks) ";
+                    sWhere += "and t1.Marks in @Marks ";
                 }
 
                 List<string> strList = new List<string>();
@@ -417,7 +417,7 @@ namespace MIROVIA.Services.LY.DAL
 
 
                     // The trimmed list is expanded by Dapper into the "in @InsideNO" clause.
-                    oReturn = oConnection.Query<ContainerSendWayBillModel>(sSql, new { InsideNO = strList, Ids = ids, Marks = marks }).ToList();
+                    oReturn = oConnection.Query<ContainerSendWayBillModel>(sSql, new { InsideNO = strList, Ids = ids, Marks = marks?.Split(',') }).ToList();
 
                     if (oReturn != null && oReturn.Count > 0)
                     {
@@ -534,7 +534,7 @@ namespace MIROVIA.Services.LY.DAL
                         {
                             // The first row's port decides between the Thailand and Malaysia
                             // templates for the whole file.
-                            if (oReturn[0].PortName.Contains("泰国"))
+                            if (oReturn[0].PortName?.Contains("泰国") == true)
                             {
                                 sSendListTemplate = $"{sBaseDirectory}\\{ExportFilePath.SendListTemplate_GALDEVEL_TH}";
                             }
@@ -580,7 +580,7 @@ namespace MIROVIA.Services.LY.DAL
                         // company branch and the one below use the Thailand writer layout.
                         if (userSession.LoginCompany == "syterex")
                         {
-                            if (oReturn[0].PortName.Contains("泰国"))
+                            if (oReturn[0].PortName?.Contains("泰国") == true)
                                 sReturn = ExcelHeper.ExportSendList_GALDEVEL_Thailand(userSession, sSendListTemplate, $"{sDirectory}\\{outFileName}", oReturn);
                             else
                                 sReturn = ExcelHeper.ExportSendList_GALDEVEL_Malay(userSession, sSendListTemplate, $"{sDirectory}\\{outFileName}", oReturn);
