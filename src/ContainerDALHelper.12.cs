@@ -108,17 +108,17 @@ namespace MIROVIA.Services.LY.DAL
                         for (int i = 0; i < listReturn.Count; i++)
                         {
                             // Loads every waybill in the selected containers that has this group's
-                            // Marks and address. Quantity, weight and volume are summed per
-                            // waybill and container pair.
+                            // Marks and address, and only the chosen waybills when any are given.
+                            // Quantity, weight and volume are summed per waybill and container pair.
                             strSql = $@"select isnull(b.JobNo,'') as JobNo, a.GoodsName, a.PsRemarks,a.Id,a.Number,a.Marks,a.Address,Tel,a.Postcode,Consignees,a.Remarks,d.Weight,d.QTY,a.CustomerId,d.Volume 
                                                                 from V_SAL_WayBill a left join V_SAL_ContrainerEntry c on a.Id =c.BillId  
                                                              left join V_SAL_Container b on c.ContainerId=b.Id 
                                                             left join (select FWAYBILLID,FContainerId,sum(FQTY) as QTY,sum(FWeight)as Weight,sum(FVOLUME) AS Volume
                                                             from T_SAL_CONTAINER_W  group by FWAYBILLID,FContainerId) as d  on d.FWAYBILLID=a.Id AND FContainerId =c.ContainerId
-                                                             where b.InsideNO in @InsideNOList and a.Marks=@Marks and a.Address=@Address ";
+                                                             where b.InsideNO in @InsideNOList and a.Marks=@Marks and a.Address=@Address " + (listIds.Count > 0 ? " and a.Id in @Ids " : "");
                             // The group's ShipAddress is bound as @Address, so a group with a null
                             // address matches no rows here.
-                            listReturn[i].WayBillCollection = conn.Query<WayBillModel>(strSql, new { Marks = listReturn[i].Marks, InsideNO = containerModel.InsideNO, Address = listReturn[i].ShipAddress, InsideNOList = listInsideNO }).ToList();
+                            listReturn[i].WayBillCollection = conn.Query<WayBillModel>(strSql, new { Marks = listReturn[i].Marks, InsideNO = containerModel.InsideNO, Address = listReturn[i].ShipAddress, InsideNOList = listInsideNO, Ids = listIds }).ToList();
                             //获取运输联系
                             if (listReturn[i].WayBillCollection.Count > 0)
                             {
@@ -487,9 +487,9 @@ namespace MIROVIA.Services.LY.DAL
                     if (userSession.LoginCompany == "顺意达")
                     {
                         if (
-                            !string.IsNullOrWhiteSpace(listReturn[0].PortName) 
+                            portNames.Count > 0
                             && 
-                            listReturn[0].PortName.Contains("泰国")
+                            portNames[0].Contains("泰国")
                         )
                         {
                             strTemplateDictionary = $@"{strEportDictionary}\{ExportFilePath.SendListTemplate_SYD_TH}";//泰国模板
@@ -521,7 +521,7 @@ namespace MIROVIA.Services.LY.DAL
                         var jsonContent = JsonConvert.SerializeObject(listReturn);
 
                         // 根据目的地港口判断使用哪个模板
-                        bool isThailand = !string.IsNullOrWhiteSpace(listReturn[0].PortName) && listReturn[0].PortName.Contains("泰国");
+                        bool isThailand = portNames.Count > 0 && portNames[0].Contains("泰国");
                         strFilePath = isThailand
                             ? ExcelHeper.ExportSendList_SYD_Thailand(userSession, strTemplateDictionary, $"{strEportPath}\\{strReturnValue}", listReturn)
                             : ExcelHeper.ExportSendList_SYD_Malay(userSession, strTemplateDictionary, $"{strEportPath}\\{strReturnValue}", listReturn);
