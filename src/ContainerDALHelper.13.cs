@@ -108,7 +108,7 @@ namespace MIROVIA.Services.LY.DAL
 														        left join T_SAL_WAYBILL_V t5 on t5.FWAYBILLID=t3.Id and t5.FID=t2.FVOLUMEID
                                                 left join T_BD_SHIPPINGCHANNELENTRY t6 on t6.FId=t3.ShippingChannelId
 left join  T_BD_COMPANY t7 on t3.CompanyId=t7.fid
-                                                where t1.InsideNO in @InsideNOs and t3.Marks=@Marks and t3.Address=@Address ;";
+                                                where t1.InsideNO in @InsideNOs and t3.Marks=@Marks and t3.Address=@Address {(ids.Count > 0 ? " and t3.Id in @Ids" : "")};";
                             // Each consignee/mark group triggers its own query, so the database is
                             // hit once more per group. The query matches on mark and address
                             // within the listed container numbers. Two groups that share a mark
@@ -119,7 +119,8 @@ left join  T_BD_COMPANY t7 on t3.CompanyId=t7.fid
                                 Marks = waybills[i].Marks,
                                 InsideNO = containerModel.InsideNO,
                                 InsideNOs = insideNOs,
-                                Address = waybills[i].ShipAddress
+                                Address = waybills[i].ShipAddress,
+                                Ids = ids
                             }).ToList();
 
                             // Runs only when the peer-info join returned no company name for this
@@ -284,21 +285,22 @@ left join  T_BD_COMPANY t7 on t3.CompanyId=t7.fid
                     {
                         for (int i = 0; i < waybills.Count; i++)
                         {
-                            // In this variant T_SAL_WAYBILL_V is joined only on the waybill id,
-                            // not on t2.FVOLUMEID. So every volume row of a waybill repeats once
-                            // for each container entry of that waybill.
+                            // In this variant T_SAL_WAYBILL_V is joined on the waybill id and on
+                            // t2.FVOLUMEID, so each container entry yields only its own size row;
+                            // an entry of a whole waybill (no FVOLUMEID) yields all of its size rows.
                             strsql = $@"select t5.FLENGTH as Length,t5.FWIDTH as Width,t5.FHEIGHT as Height,t5.FVOLUME as Volume,t3.UnitPrice 
                                                 ,t5.FWEIGHT as Weight,t5.FQTY as QTY,t5.FGOODSNAME as GoodsName,t3.Remarks ,t3.Id as WaybillId
                                                 from   V_SAL_Container t1 left join T_SAL_CONTAINER_W t2 on t1.Id =t2.FCONTAINERID 
 														        left join  V_SAL_WayBill t3 on t3.Id=t2.FWAYBILLID 
-														        left join T_SAL_WAYBILL_V t5 on t5.FWAYBILLID=t3.Id 
-                                                where t1.InsideNO in @InsideNOs and t3.Marks=@Marks and t3.Address=@Address ;";
+														        left join T_SAL_WAYBILL_V t5 on t5.FWAYBILLID=t3.Id and (t2.FVOLUMEID is null or t5.FID=t2.FVOLUMEID)
+                                                where t1.InsideNO in @InsideNOs and t3.Marks=@Marks and t3.Address=@Address {(ids.Count > 0 ? " and t3.Id in @Ids" : "")};";
                             waybills[i].WayBillVolumeCollection = conn.Query<ContainerWayBillVolumeModel>(strsql.ToString(), new
                             {
                                 Marks = waybills[i].Marks,
                                 InsideNO = containerModel.InsideNO,
                                 InsideNOs = insideNOs,
-                                Address = waybills[i].ShipAddress
+                                Address = waybills[i].ShipAddress,
+                                Ids = ids
                             }).ToList();
                         }
 
@@ -419,13 +421,14 @@ left join  T_BD_COMPANY t7 on t3.CompanyId=t7.fid
 														        left join  V_SAL_WayBill t3 on t3.Id=t2.FWAYBILLID 
 														        left join T_SAL_WAYBILL_V t5 on t5.FWAYBILLID=t3.Id AND t2.FVOLUMEID=t5.FID
                                                 left join T_BD_SHIPPINGCHANNELENTRY t6 on t6.FId=t3.ShippingChannelId
-                                                where t1.InsideNO in @InsideNOs and t3.Marks=@Marks and t3.Address=@Address ;";
+                                                where t1.InsideNO in @InsideNOs and t3.Marks=@Marks and t3.Address=@Address {(ids.Count > 0 ? " and t3.Id in @Ids" : "")};";
                             waybills[i].WayBillVolumeCollection = conn.Query<ContainerWayBillVolumeModel>(strsql.ToString(), new
                             {
                                 Marks = waybills[i].Marks,
                                 InsideNO = containerModel.InsideNO,
                                 InsideNOs = insideNOs,
-                                Address = waybills[i].ShipAddress
+                                Address = waybills[i].ShipAddress,
+                                Ids = ids
                             }).ToList();
                         }
 
