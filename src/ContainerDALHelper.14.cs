@@ -122,8 +122,8 @@ namespace MIROVIA.Services.LY.DAL
 
                         string newFilePathOne = "";
                         // Philippine destinations get the cabinet list and the delivery list
-                        // merged into one workbook; the check needs EndPortName to be non-null.
-                        if (containerModel.EndPortName.Contains("菲律宾"))
+                        // merged into one workbook; a null EndPortName counts as no match.
+                        if (containerModel.EndPortName?.Contains("菲律宾") == true)
                         {
                             // The cabinet list is generated from the original, unrewritten inside
                             // number.
@@ -309,7 +309,7 @@ namespace MIROVIA.Services.LY.DAL
             var waybillLise = containerModel.WayBillCollection;
             // The caller's order of waybill numbers is captured here so that the rows can be put
             // back into that order after the query sorts them.
-            var numberOrder = waybillLise.Select(x => x.Number).ToList();
+            var numberOrder = waybillLise?.Select(x => x.Number).ToList();
 
             string fileUrl = "";
             try
@@ -332,8 +332,8 @@ namespace MIROVIA.Services.LY.DAL
                 else if (!string.IsNullOrEmpty(containerModel.Marks))
                 {
                     // This filter applies only when no waybills are given; Marks is bound with its
-                    // trailing comma trimmed.
-                    condition += $" and sw.FMarks in(@Marks) ";
+                    // trailing comma trimmed, one value per comma-separated mark.
+                    condition += $" and sw.FMarks in @Marks ";
                 }
 
                 if (containerModel.Id != null && containerModel.Id > 0)
@@ -383,11 +383,11 @@ namespace MIROVIA.Services.LY.DAL
                       
                         where  {condition}  order by sc.FInsideNO,sw.FCustomerId,sw.FMarks";
                     //设置查询面单导出的数据
-                    lstData = todolist.Query<ContainerSendWayBillModel>(sqlSendWayBill, new { InsideNO = containerModel.InsideNO, Ids = ids, Marks = containerModel.Marks?.TrimEnd(','), InsideNOs = insideNo.Split(',') }).ToList();
+                    lstData = todolist.Query<ContainerSendWayBillModel>(sqlSendWayBill, new { InsideNO = containerModel.InsideNO, Ids = ids, Marks = containerModel.Marks?.TrimEnd(',').Split(','), InsideNOs = insideNo.Split(',') }).ToList();
 
                     // A number missing from the caller's list gets IndexOf -1 and so sorts ahead
                     // of all listed numbers; ties keep the SQL order because OrderBy is stable.
-                    lstData = lstData.OrderBy(x => numberOrder.IndexOf(x.Number)).ToList();
+                    lstData = lstData.OrderBy(x => numberOrder?.IndexOf(x.Number) ?? -1).ToList();
 
                     if (lstData != null && lstData.Count > 0)
                     {
