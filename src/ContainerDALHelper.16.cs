@@ -126,7 +126,9 @@ namespace MIROVIA.Services.LY.DAL
                             // If ShipAddress is null, "a.Address=@Address" matches nothing in SQL,
                             // so the collection is empty. In that case the address fallback below
                             // is skipped.
-                            retObj[i].WayBillCollection = cnn.Query<WayBillModel>(sql, new { Marks = retObj[i].Marks, InsideNOs = insideNOs, Address = retObj[i].ShipAddress }).ToList();
+                            if (Ids.Count > 0)
+                                sql += " and a.Id in @Ids ";
+                            retObj[i].WayBillCollection = cnn.Query<WayBillModel>(sql, new { Marks = retObj[i].Marks, InsideNOs = insideNOs, Address = retObj[i].ShipAddress, Ids = Ids }).ToList();
                             if (retObj[i].WayBillCollection.Count > 0)
                             {
                                 var psRemarks = "";
@@ -364,7 +366,9 @@ namespace MIROVIA.Services.LY.DAL
                                                              where b.InsideNO in @InsideNOs and a.Marks=@Marks and a.Address=@Address ";
                             // If ShipAddress is null, the equality filter matches nothing and the
                             // collection stays empty.
-                            retObj[i].WayBillCollection = cnn.Query<WayBillModel>(sql, new { Marks = retObj[i].Marks, InsideNOs = insideNOs, Address = retObj[i].ShipAddress }).ToList();
+                            if (Ids.Count > 0)
+                                sql += " and a.Id in @Ids ";
+                            retObj[i].WayBillCollection = cnn.Query<WayBillModel>(sql, new { Marks = retObj[i].Marks, InsideNOs = insideNOs, Address = retObj[i].ShipAddress, Ids = Ids }).ToList();
                             if (retObj[i].WayBillCollection.Count > 0)
                             {
                                 var psRemarks = "";
