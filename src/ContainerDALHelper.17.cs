@@ -96,18 +96,20 @@ namespace MIROVIA.Services.LY.DAL
                         {
                             #region 查询addessId对应的体积信息
                             // The parcel lines for a group are matched on Marks and Address across
-                            // all selected containers. They are not matched by waybill Id.
+                            // all selected containers, and on the chosen waybill Ids when given. A
+                            // container entry of one size row yields only that row; an entry of a
+                            // whole waybill (no FVOLUMEID) yields all of its size rows.
                             sql = $@"select t5.FLENGTH as Length,t5.FWIDTH as Width,t5.FHEIGHT as Height,t5.FVOLUME as Volume,t3.UnitPrice,t3.StorageDate,t1.InsideNO
                                                 ,t2.FWEIGHT as Weight,t2.FQTY as QTY,t5.FGOODSNAME as GoodsName,t3.Remarks ,t3.Id as WaybillId,t5.FEXPRESSNUMBER as ExpressNumber
                                                 ,t3.QTY as TQTY,t3.VOLUME as TVolume,t3.WEIGHT as TWeight,FBILLINGMETHOD BillingMethod,t3.ChargeVolume,t3.Number
                                                 from   V_SAL_Container t1 left join T_SAL_CONTAINER_W t2 on t1.Id =t2.FCONTAINERID 
 						                                        left join  V_SAL_WayBill t3 on t3.Id=t2.FWAYBILLID 
-						                                        left join T_SAL_WAYBILL_V t5 on t5.FWAYBILLID=t3.Id 
+						                                        left join T_SAL_WAYBILL_V t5 on t5.FWAYBILLID=t3.Id and (t2.FVOLUMEID is null or t5.FID=t2.FVOLUMEID)
                                                 left join T_BD_SHIPPINGCHANNELENTRY t6 on t6.FId=t3.ShippingChannelId
-                                                where t1.InsideNO in @InsideNOs and t3.Marks=@Marks and t3.Address=@Address ;";                          
+                                                where t1.InsideNO in @InsideNOs and t3.Marks=@Marks and t3.Address=@Address {(ids.Count > 0 ? " and t3.Id in @Ids" : "")};";                          
                             // A group whose ShipAddress is null gets no parcel lines here, because
                             // "= @Address" is never true against NULL in SQL.
-                            containerSendWayBillCollection[i].WayBillVolumeCollection = sqlConnection.Query<ContainerWayBillVolumeModel>(sql,new { Marks= containerSendWayBillCollection[i].Marks, InsideNO = containerModel.InsideNO ,Address=containerSendWayBillCollection[i].ShipAddress, InsideNOs = insideNos }).ToList();
+                            containerSendWayBillCollection[i].WayBillVolumeCollection = sqlConnection.Query<ContainerWayBillVolumeModel>(sql,new { Marks= containerSendWayBillCollection[i].Marks, InsideNO = containerModel.InsideNO ,Address=containerSendWayBillCollection[i].ShipAddress, InsideNOs = insideNos, Ids = ids }).ToList();
                             #endregion
                             if (containerSendWayBillCollection[i].ShipAddress == null || string.IsNullOrWhiteSpace(containerSendWayBillCollection[i].ShipAddress))
                             {
@@ -355,14 +357,14 @@ namespace MIROVIA.Services.LY.DAL
 					,a.FPAYSTATUS,a.FCURRENCYID,a.CURRENCYNAME, a.SERVIECENAME, a.STAFFName,a.SERVIECEREMARKS from  
                     (select  MAX(a.FID) as FID,	a.FNUMBER,	a.FPAYTIME,	a.FPAYAMOUNT,	a.FSTAFFID,	a.FREMAKE,	a.FCREATEDATE
 					,case when MAX(b.FSUPPLIERID)>0 then '已付款' when MAX(b.FID)>0 and MAX(b.FSUPPLIERID)=0 then '未付款' else '' end  FPAYSTATUS,MAX(b.FCURRENCYID) as FCURRENCYID
-					,d.FNAME as CURRENCYNAME,e.FNAME SERVIECENAME ,f.FNAME as STAFFName,e.FREMARKS as SERVIECEREMARKS
+					,MAX(d.FNAME) as CURRENCYNAME,MAX(e.FNAME) SERVIECENAME ,f.FNAME as STAFFName,MAX(e.FREMARKS) as SERVIECEREMARKS
 					from  T_BD_PAYMENTREQUEST a
                     left join T_SAL_CONTAINER_FEE b on a.FID = b.FPAYMENTREQUESTID
                     left join T_SAL_CONTAINER c on c.FID = b.FCONTAINERID
                     left join T_BD_Currency d on d.FID = b.FCURRENCYID
                     left join T_BD_SUPPORTINFO e on b.FSERVIECEID=e.FID
 					left join T_BD_STAFF f on f.FID = a.FSTAFFID
-                    group by  a.FID, a.FNUMBER,a.FPAYTIME,a.FPAYAMOUNT,a.FSTAFFID,a.FREMAKE,a.FCREATEDATE,b.FSUPPLIERID,d.FNAME,b.FCURRENCYID,e.FNAME ,f.FNAME,e.FREMARKS
+                    group by  a.FID, a.FNUMBER,a.FPAYTIME,a.FPAYAMOUNT,a.FSTAFFID,a.FREMAKE,a.FCREATEDATE,f.FNAME
                      ) a
                     where  1=1 and a.FID = {printRequestPayment.FID} ;";
 
