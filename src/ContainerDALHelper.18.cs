@@ -357,6 +357,7 @@ namespace MIROVIA.Services.LY.DAL
 
 
                                 bool IsPhilippines = false;
+                                templateFile = string.Format(@"{0}\{1}", exportPath, ExportFilePath.CabinetListTemplate);
                                 // The port name is taken from the first row only, and a null name
                                 // is treated as empty before the match.
                                 var portNames = conn.Query<string>("select b.FNAME  from T_SAL_Container a left join T_BD_SUPPORTINFO b on a.FENDPORTID=b.FID where a.FInsideNO=@InsideNO", new { InsideNO = model[i].InsideNO }).ToList();
