@@ -204,6 +204,7 @@ namespace MIROVIA.Services.LY.DAL
                             {
                                 xlFilenamed = ExcelHeper.RemoveSpecialCharacter(containerSendList[i].InsideNO, "-") + "_ZQD_" + string.Format(@"{0}.xlsx", DateTime.Now.ToString("yyyyMMddHHmmss"));
                                 bool istotal = false;
+                                xlModeFilePath = string.Format(@"{0}\{1}", ExportFilePath, ExportFilePath_Model.CabinetListTemplate);
                                 // The destination port is read through SqlHelper rather than the
                                 // open Dapper connection. Single quotes in InsideNO are doubled so
                                 // the value stays inside the string literal, and a null InsideNO
@@ -219,8 +220,8 @@ namespace MIROVIA.Services.LY.DAL
                                     if (dest.Rows[0]["FNAME"].ToString().Contains("菲律宾"))
                                     {
                                         istotal = true;
-                                        // xlModeFilePath is declared outside the loop, so this
-                                        // assignment persists into later iterations.
+                                        // xlModeFilePath is reset to the default template for
+                                        // each container, so this applies to this one only.
                                         xlModeFilePath = string.Format(@"{0}\{1}", ExportFilePath, ExportFilePath_Model.CabinetListTemplate_FLB);
                                     }
                                 }
