@@ -174,14 +174,14 @@ isnull(swv.FWEIGHT,0) FWEIGHT,ee.FNAME GOODSNATURENAME,f.FTOTALAMOUNT,f.FTOTALAM
                     {
                         templetName = ExportFilePath.QuasadexPackingListTemplateNew;
                         templetPath = string.Format("{0}\\{1}", exportFilePath, templetName);
-                        filename = string.Format("{0}.xlsx", ExcelHeper.ConvertDBNull(ds.Tables[0].Rows[0]["FINSIDENO"],"") + DateTime.Now.ToString("yyyyMMddHHmmss"));
+                        filename = string.Format("{0}.xlsx", (ds.Tables[0].Rows.Count > 0 ? ExcelHeper.ConvertDBNull(ds.Tables[0].Rows[0]["FINSIDENO"],"") : "") + DateTime.Now.ToString("yyyyMMddHHmmss"));
                         ExcelHeper.PrintCountingCabinetListNew_Quasadex(userSession, templetPath, savepath + @"\" + filename, ds, insideNOCollectionModel);
                     }
                     else
                     {
                         templetName = ExportFilePath.QuasadexPackingListTemplate;
                         templetPath = string.Format("{0}\\{1}", exportFilePath, templetName);
-                        filename = string.Format("{0}.xlsx", ExcelHeper.ConvertDBNull(ds.Tables[0].Rows[0]["FINSIDENO"],"") + DateTime.Now.ToString("yyyyMMddHHmmss"));
+                        filename = string.Format("{0}.xlsx", (ds.Tables[0].Rows.Count > 0 ? ExcelHeper.ConvertDBNull(ds.Tables[0].Rows[0]["FINSIDENO"],"") : "") + DateTime.Now.ToString("yyyyMMddHHmmss"));
                         ExcelHeper.PrintCountingCabinetList_Quasadex(userSession, templetPath, savepath + @"\" + filename, ds, insideNOCollectionModel);
                     }
                 }
