@@ -321,7 +321,7 @@ namespace MIROVIA.Services.LY.DAL
                     sql = $@"select d.InsideNO,Convert(nvarchar,a.FCREATEDATE,20) as CreateDate,b.CustomerNumber,
 										t2.GoodsName,t2.GoodsEnName,
 										a.FQTY as QTY,a.FWEIGHT as Weight,
-										e.FIMAGEURI as Picture ,b.CustomerName,d.InsideNO,d.CreateDate
+										e.FIMAGEURI as Picture ,b.CustomerName,d.InsideNO,d.CreateDate as ContainerCreateDate
                                         from T_SAL_WAYBILL a 
 										left join V_SAL_WAYBILL b on a.FID=b.Id
                                         left join V_SAL_ContrainerEntry c on a.FID =c.BillId  
