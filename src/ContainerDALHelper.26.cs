@@ -366,12 +366,12 @@ namespace MIROVIA.Services.LY.DAL
                         // returned instead of an exception, unlike the container-based methods.
                         if (containerSendModelCollection[i].SendWayBillCollection.Count > 0)
                         {
-                            // Joins InsideNO from every returned row, so a container repeats once
-                            // for each waybill it carries. Example: two waybills in container A
-                            // and one in B give "A,A,B". This string becomes the start of the file
+                            // Joins InsideNO from every returned row, then keeps each container
+                            // once. Example: two waybills in container A and one in B give "A,B".
+                            // This string becomes the start of the file
                             // name.
                             var insideno = string.Join(",", containerSendModelCollection[i].SendWayBillCollection.Select(s => s.InsideNO).ToArray());//返回一行逗号隔开         
-                            containerSendModelCollection[0].InsideNO = insideno;
+                            containerSendModelCollection[0].InsideNO = string.Join(",", insideno.Split(',').Distinct().ToArray());
                             result = ExcelHeper.RemoveSpecialCharacter(containerSendModelCollection[i].InsideNO, "-") + "_卸柜单_" + string.Format("{0}.xlsx", DateTime.Now.ToString("yyyyMMddHHmmss"));
                             string listResult = "";
                             // Company 闽菲 and company 陆特 each have their own writer. Every other
