@@ -218,16 +218,15 @@ namespace MIROVIA.Services.LY.DAL
 
                         }
 
-                        // This parses LoadingDate unconditionally, so a blank loading date throws
-                        // here and aborts the whole transaction.
-                        time = Convert.ToDateTime(clist[0].LoadingDate);
+                        // A blank loading date keeps the current time here.
+                        time = string.IsNullOrWhiteSpace(clist[0].LoadingDate) ? time : Convert.ToDateTime(clist[0].LoadingDate);
                         // Departure and arrival estimate tracks are timestamped 00:00:01 on the
                         // loading day, or 18:00:01 for "蓝翼". The actual estimated dates are kept
                         // in FREMARKS as yyyy-MM-dd.
                         loadingTime = time.ToString("yyyy-MM-dd") + " 00:00:01";
                         if (userSession.LoginCompany == "蓝翼")
                         {
-                            time = Convert.ToDateTime(clist[0].LoadingDate);
+                            time = string.IsNullOrWhiteSpace(clist[0].LoadingDate) ? time : Convert.ToDateTime(clist[0].LoadingDate);
                             loadingTime = time.ToString("yyyy-MM-dd") + " 18:00:01";
                         }
 
@@ -251,7 +250,7 @@ namespace MIROVIA.Services.LY.DAL
                             // 2024-03-12. A null argument in string.Format renders as an empty
                             // string, so FREMARKS is stored as ''.
                             insert += string.Format(@"insert T_SAL_CONTAINER_T(FCONTAINERID,FTRACKID,FCREATERID,FCREATEDATE,FREMARKS)
-                            values(@ContainerId,{0},@UserID, '{1}','{2}'); ", YKC.Id, DateTime.Parse(clist[0].LoadingDate).AddDays(7).ToString("yyyy-MM-dd"), null);
+                            values(@ContainerId,{0},@UserID, '{1}','{2}'); ", YKC.Id, time.AddDays(7).ToString("yyyy-MM-dd"), null);
                         }
                         //加入 预计到港
                         if (YDG != null && (YDG.Id ?? 0) > 0)
@@ -259,7 +258,7 @@ namespace MIROVIA.Services.LY.DAL
                             // Example: a loading date of 2024-03-05 gives a track dated
                             // 2024-04-19.
                             insert += string.Format(@"insert T_SAL_CONTAINER_T(FCONTAINERID,FTRACKID,FCREATERID,FCREATEDATE,FREMARKS)
-                            values(@ContainerId,{0},@UserID,'{1}','{2}'); ", YDG.Id, DateTime.Parse(clist[0].LoadingDate).AddDays(45).ToString("yyyy-MM-dd"), null);
+                            values(@ContainerId,{0},@UserID,'{1}','{2}'); ", YDG.Id, time.AddDays(45).ToString("yyyy-MM-dd"), null);
                         }
 
 
