@@ -94,14 +94,14 @@ namespace MIROVIA.Services.LY.DAL
 
                     // Same check as CheckContainerWaybill, but per volume line: each line in
                     // T_SAL_WAYBILL_V is compared with the container rows that carry its
-                    // FVOLUMEID. The last two conditions still compare the per-line sums with the
-                    // whole waybill's FQTY and FVOLUME.
+                    // FVOLUMEID. The last two conditions compare the per-line sums with the
+                    // volume line's FQTY and FVOLUME.
                     string strSql = $@"select a.FNUMBER as Number,a.FQTY-b.QTY as sQTY, a.FVOLUME-b.Volume as sVolume from T_SAL_WAYBILL a
                                                      left join T_SAL_WAYBILL_V v on v.FWAYBILLId=a.FId left join  
                                                 (select FWAYBILLID,FVOLUMEID, sum(FQTY) as QTY ,sum(FVOLUME) as Volume from T_SAL_CONTAINER_W group by FWAYBILLID,FVOLUMEID) b 
                                                     on a.FID = b.FWAYBILLID and b.FVOLUMEID=v.FID
                                                     where (((v.FQTY - b.QTY) > 0 and(v.FVOLUME - b.Volume) <= {ws}) or ( (v.FQTY - b.QTY) <= 0 and (v.FVOLUME - b.Volume) > {ws})
-                                                    or (b.QTY-a.FQTY) >0 or (b.Volume-a.FVOLUME)  > {ws} )
+                                                    or (b.QTY-v.FQTY) >0 or (b.Volume-v.FVOLUME)  > {ws} )
                                                     and  a.FID in (select FWAYBILLID from T_SAL_CONTAINER_W where FCONTAINERID=@ContainerId) 
                                                     and v.FID in (select FVOLUMEID from T_SAL_CONTAINER_W where FCONTAINERID=@ContainerId)";
                     var datas = sqlConnection.Query<dynamic>(strSql, new
