@@ -39,7 +39,7 @@ namespace MIROVIA.Services.LY.DAL
                                                     left join (select FWAYBILLID,FVOLUMEID,sum(FQTY) as cQty,sum(FWeight)as cWeight,sum(FVOLUME) AS cVolume,
                                                     case FWAYBILLID when null then '' else '已预装柜' end as IsEstimated from T_SAL_CONTAINER_W  group by FWAYBILLID,FVOLUMEID) as d
                                                     on a.Id=d.FWAYBILLID and d.FVOLUMEID=v.FID
-                                                                where Id in @Ids and v.FID in @VolumeIds ;");
+                                                                where Id in @Ids and v.FID in @VolumeIds and (v.FQTY-(isnull(d.cQty,0)))>0 ;");
 
                     lstWayBillVolume = conn.Query<V_WayBillModel>(sql,
                         new
@@ -185,9 +185,9 @@ namespace MIROVIA.Services.LY.DAL
                     transaction.Commit();
 
                     // Statistics are refreshed after the commit and outside the transaction, so
-                    // they read the committed rows. They are keyed by the volume ids that were
+                    // they read the committed rows. They are keyed by the waybill ids that were
                     // just loaded.
-                    UpdateContainerStatistics(lstVolumeId_w);
+                    UpdateContainerStatistics(containerModel.WayBillCollection.Select(i => i.Id.GetValueOrDefault()).ToList());
 
                     result = true;
                 }
@@ -263,9 +263,13 @@ namespace MIROVIA.Services.LY.DAL
                     //删除修改之后被删除的运单
                     if (containerModel.WayBillCollection != null && containerModel.WayBillCollection.Count > 0)
                     {
-                        List<long> lstWayBillId_Container = containerModel.WayBillCollection.Select(s => s.Id.GetValueOrDefault()).ToList();
+                        List<long> lstWayBillId_Container = conn.Query<long>(@"select FWAYBILLID as Id from T_SAL_CONTAINER_W where FCONTAINERID=@ContainerId and FID in @Ids ", new
+                        {
+                            ContainerId = containerModel.Id,
+                            Ids = containerModel.WayBillCollection.Select(i => i.Id).ToList(),
+                        }, transaction).ToList();
                         // The statistics refresh covers both the ids previously in the container
-                        // and the ids now sent, so rows that are removed are recalculated as well.
+                        // and the waybill ids of the rows now sent, so rows that are removed are recalculated as well.
                         lstWayBillId = lstWayBillId.Union(lstWayBillId_Container).ToList();
                         // Container rows whose FID is not in the incoming collection are deleted,
                         // so the collection is treated as the complete new content.
