@@ -342,9 +342,11 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         condition += $@" and t1.FCONTAINERNO = '{containerModel.InsideNO}'";
                     }
-                    if (containerModel.Id <= 0)
+                    if (containerModel.Id > 0)
                     {
                         condition += $@"  and t1.FCONTAINERNO =(select FInsideNO from  T_SAL_Container where FID={containerModel.Id})";
+                        if (string.IsNullOrWhiteSpace(containerModel.InsideNO))
+                            containerModel.InsideNO = conn.QueryFirstOrDefault<string>("select FInsideNO from T_SAL_Container where FID=@Id", new { Id = containerModel.Id });
                     }
 
                     sql = $@"select 0 Id,FInsideNO InsideNO  from T_SAL_Container where FSTATUS='{ContainerStatus.Finish}' and FInsideNO=@InsideNO
@@ -403,7 +405,7 @@ namespace MIROVIA.Services.LY.DAL
                 SearchFormateModel searchFormate = CommonFunctionHelper.GetSearchFormate(cabinetWaybillModel);
                 if (!string.IsNullOrWhiteSpace(searchFormate.QueryField))
                 {
-                    searchFormate.QueryField.Replace("and ", "and F");
+                    searchFormate.QueryField = searchFormate.QueryField.Replace("and ", "and F");
                     condition += " and F" + searchFormate.QueryField;
                 }
 
