@@ -62,7 +62,7 @@ namespace MIROVIA.Services.LY.DAL
 ,FMARKNO Marking,a.FCTN Qty,a.FCBM M3,a.FWEIGHTA KGS,a.FADDRESS Area,a.FSTATE State,a.FPOSTCODE PC ,a.FREMARKS Remark
   from T_SAL_CABINETWAYBILL a where a.FSTATUS='已预报' and {0}
 union 
-select sw.FNUMBER StickerNo,'' Cust,sc.FINSIDENO ReferenceNo,sc.FEXTERNALNO ContainerNo,'' Status,sw.FMARKS FMARKNO,
+select sw.FNUMBER StickerNo,'' Cust,sc.FEXTERNALNO ContainerNo,sc.FINSIDENO ReferenceNo,'' Status,sw.FMARKS FMARKNO,
 scw.FQTY Qty,scw.FVOLUME M3,scw.FWEIGHT KGS,sw.FADDRESS FADDRESS ,bps.FSTATENAME FSTATE,sw.FPOSTCODE FPOSTCODE,sw.FREMARKS Remark
  from T_SAL_CONTAINER sc left join T_SAL_CONTAINER_W scw on scw.FCONTAINERID=sc.FID
 left join T_SAL_WAYBILL sw on sw.FID=scw.FWAYBILLID 
@@ -191,8 +191,11 @@ where sc.FSTATUS='已完成' and scwb.FID is null and DateDiff(dd,sc.FCREATEDATE
                 using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
                     string sql = "";
-                    // Each waybill row is replaced in turn, delete then insert. No transaction is
-                    // opened, so a failure partway leaves earlier rows already replaced.
+                    if (conn.State == ConnectionState.Closed)
+                        conn.Open();
+                    oTran = conn.BeginTransaction();
+                    // Each waybill row is replaced in turn, delete then insert. All rows are
+                    // written in one transaction, so a failure partway changes nothing.
                     foreach (var item in startDistributionModel.distributionModelList)
                     {
                         //查询是否存在分摊数据
@@ -201,7 +204,7 @@ where sc.FSTATUS='已完成' and scwb.FID is null and DateDiff(dd,sc.FCREATEDATE
 
                         // The select only decides whether a delete is needed. The delete is scoped
                         // to the same fee and waybill pair.
-                        var distributionModel = conn.Query<DistributionModel>(sql).ToList();
+                        var distributionModel = conn.Query<DistributionModel>(sql, null, oTran).ToList();
 
                         if (distributionModel.Count > 0)
                         {
@@ -223,6 +226,7 @@ where sc.FSTATUS='已完成' and scwb.FID is null and DateDiff(dd,sc.FCREATEDATE
                         // throws instead of returning false.
                         result = true;
                     }
+                    oTran.Commit();
                 }
                 return result;
             }
