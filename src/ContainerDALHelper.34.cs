@@ -231,7 +231,7 @@ namespace MIROVIA.Services.LY.DAL
                     }
                     else if (ReconciliationStatus == "待入仓" || ReconciliationStatus == "已同步")
                     {
-                        queryField += string.Format(" and sd.FCONTAINERNO IS NOT NULL and sd.OrderStatus='待入仓' ");
+                        queryField += string.Format(" and sd.FCONTAINERNO IS NOT NULL and sd.OrderStatus='非已入仓' ");
                         FORDERTYPE += string.Format(" and sd.FSTATUS='待入仓' ");
                     }
                     else if (ReconciliationStatus == "已入仓")
@@ -356,6 +356,8 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     containerqueryField += " and sc.DeliverNumber='ANT' ";
                 }
+                if (queryField.Trim() != "1=1")
+                    queryField = string.Format(" EXISTS (select 1 from T_SAL_DELIVER sd where sd.FCONTAINERNO = sc.InsideNO and {0}) ", queryField);
 
                 StringBuilder strSql = new StringBuilder();
                 strSql.Append(string.Format(@"
