@@ -328,7 +328,7 @@ namespace MIROVIA.Services.LY.DAL
 
 
                     // Commit happens before the pre-allocation push. If the push fails, the unload
-                    // stays committed, but the catch below still logs a failure and rethrows.
+                    // stays committed, and the push error is only logged.
                     tran.Commit();
                     flag = true;
 
@@ -344,7 +344,14 @@ namespace MIROVIA.Services.LY.DAL
                             Token = insideNOCollectionModel.Token
                         };
 
-                        PushInsideNOAddContainerTrack(inside, userSession);
+                        try
+                        {
+                            PushInsideNOAddContainerTrack(inside, userSession);
+                        }
+                        catch (Exception pushEx)
+                        {
+                            logger.Info("柜子卸载预配推送失败,参数：" + StringUtils.JsonToString(预配单号) + "错误：" + pushEx.Message);
+                        }
                     }
 
                 }
