@@ -195,7 +195,7 @@ namespace MIROVIA.Services.LY.DAL
                     string sql = @"select sc.FInsideNO InsideNO,sc.FId Id,CASE WHEN sd.FCONTAINERNO IS NOT NULL THEN '待入仓' ELSE '未同步' end as SynchronizedStatus
                          ,sd.FSTATUS Status
                         from T_SAL_Container sc left join  T_SAL_Deliver sd on sd.FCONTAINERNO=sc.FInsideNO
-                        where sc.FInsideNO in @insideNos and sd.FSTATUS in ('待入仓','已入仓','已卸载');";
+                        where sc.FInsideNO in @insideNos and sd.FCONTAINERNO is not null;";
 
                     ContList = conn.Query<ContainerModel>(sql, new { insideNos = insideNOCollectionModel.InsideNOCollection }, transaction: tran).ToList<ContainerModel>(); ;
                     if (ContList != null && ContList.Count > 0)
@@ -205,9 +205,8 @@ namespace MIROVIA.Services.LY.DAL
                         List<string> cons = new List<string>();
                         foreach (var item in ContList)
                         {
-                            // Every returned row already has one of these three statuses because
-                            // of the SQL filter, so this branch is not reached with rows from the
-                            // query above.
+                            // A delivery in any status other than these three means the
+                            // container has started dispatching and cannot be cancelled.
                             if (item.Status != "待入仓" && item.Status != "已入仓" && item.Status != "已卸载")
                             {
                                 if (!cons.Contains(item.InsideNO)) cons.Add(item.InsideNO);
@@ -227,8 +226,7 @@ namespace MIROVIA.Services.LY.DAL
                     else if (ContList == null || ContList.Count <= 0)
                     {
                         // This one message covers both a container number that does not exist and
-                        // a container whose deliveries are all in a status outside the three
-                        // allowed ones.
+                        // a container that has no deliveries.
                         throw new Exception(string.Format("传入的柜子未找到，或已开始派送"));
                     }
 
@@ -238,9 +236,9 @@ namespace MIROVIA.Services.LY.DAL
 
 
                     // The sign-off images are deleted first, because the subquery needs the
-                    // delivery rows that the next statement removes. The image delete does not
-                    // filter by status, but the delivery delete does.
-                    sql = $@" delete T_BD_FILE where FORTABLE='T_SAL_Deliver' and TABLEDATAID in (select FId from T_SAL_Deliver where FCONTAINERNO in @insideNos) ;--删除派送签收图片
+                    // delivery rows that the next statement removes. Both deletes filter by the
+                    // same statuses.
+                    sql = $@" delete T_BD_FILE where FORTABLE='T_SAL_Deliver' and TABLEDATAID in (select FId from T_SAL_Deliver where FCONTAINERNO in @insideNos and FSTATUS in ('待入仓','已入仓','已卸载')) ;--删除派送签收图片
                            delete T_SAL_Deliver where FCONTAINERNO in @insideNos and FSTATUS in ('待入仓','已入仓','已卸载');
                          ";
 
