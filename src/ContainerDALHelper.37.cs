@@ -284,9 +284,8 @@ namespace MIROVIA.Services.LY.DAL
                             {
                                 item.GoodsName = item.GoodsName.Replace("\n", "").Trim();
                                 // When the batch text is over 4500 characters, it is sent first.
-                                // The current item that triggered the flush is not appended, so
-                                // its name is translated only if an identical name is queued
-                                // elsewhere.
+                                // The current item that triggered the flush then starts the next
+                                // batch.
                                 if (resultItemModelStr.Length > 4500)
                                 {
                                     // Substring(1) drops the leading "&" so the batch starts with
@@ -294,7 +293,7 @@ namespace MIROVIA.Services.LY.DAL
                                     resultItemModelStr = resultItemModelStr.Substring(1, resultItemModelStr.Length - 1);
                                     var translateResultSon1 = CommonFunctionDALHelper.BatchTranslate(resultItemModelStr, "zh-CHS", "en");//批量译英，英文单词之间分号隔开
                                     translateResults.AddRange(translateResultSon1);
-                                    resultItemModelStr = "";
+                                    resultItemModelStr = "&q=" + item.GoodsName;
                                 }
                                 else
                                 {
