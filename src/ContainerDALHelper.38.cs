@@ -32,10 +32,9 @@ namespace MIROVIA.Services.LY.DAL
                 }
 
                 //2.基础数据判断
-                SupportInfoModel supportInfoModel = new SupportInfoModel();
-                // When type is blank, the default SupportInfoModel is kept and passes the null
-                // check below. Its Id is then used as the track id. A null is only returned by the
-                // cache for a type code that is given but not found.
+                SupportInfoModel supportInfoModel = null;
+                // When type is blank, supportInfoModel stays null and fails the null check below.
+                // A null is also returned by the cache for a type code that is given but not found.
                 if (!string.IsNullOrWhiteSpace(insideNOCollectionModel.type))
                 {
                     supportInfoModel = CommonCache.GetSupportInfoBySupportInfoNumber(insideNOCollectionModel.type);
@@ -207,7 +206,7 @@ namespace MIROVIA.Services.LY.DAL
                 }
 
                 //2.基础数据判断
-                SupportInfoModel supportInfoModel = new SupportInfoModel();
+                SupportInfoModel supportInfoModel = null;
                 if (!string.IsNullOrWhiteSpace(insideNOCollectionModel.type))
                 {
                     supportInfoModel = CommonCache.GetSupportInfoBySupportInfoNumber(insideNOCollectionModel.type);
