@@ -69,11 +69,12 @@ namespace MIROVIA.Services.LY.DAL
                     // Dapper then binds each placeholder to the containerModel property of the
                     // same name.
                     string sql = string.Format(@"insert T_SAL_CONTAINER {0}
-                                                                values {1};",
+                                                                values {1}; select cast(SCOPE_IDENTITY() as int);",
                                                                 searchFormate.InsertField,
                                                                 searchFormate.InsertValue);
 
-                    int insertResult = conn.Execute(sql, containerModel);
+                    int newContainerId = conn.ExecuteScalar<int>(sql, containerModel);
+                    int insertResult = newContainerId > 0 ? 1 : 0;
                     // The result is true only when the insert affected at least one row.
                     result = insertResult > 0 ? true : false;
                     // 更新图片路径
@@ -87,7 +88,7 @@ namespace MIROVIA.Services.LY.DAL
                         {
                             var TABLEDATAInfo = new
                             {
-                                TABLEDATAID = insertResult,
+                                TABLEDATAID = newContainerId,
                                 ImageUri = item,
                                 TYPE = WayBillStatus.ContainerLoading,
                                 FORTABLE = "T_SAL_CONTAINER",
@@ -100,7 +101,7 @@ namespace MIROVIA.Services.LY.DAL
                         string DelSql = string.Format(@"delete T_BD_FILE where TABLEDATAID=@Number and FORTABLE =@FORTABLE and TYPE = @Type  ;");
                         conn.Execute(DelSql, new
                         {
-                            Number = insertResult,
+                            Number = newContainerId,
                             FORTABLE = "T_SAL_CONTAINER",
                             Type = WayBillStatus.ContainerLoading
                         });
@@ -115,7 +116,7 @@ namespace MIROVIA.Services.LY.DAL
                     CommonDALHelper.WriteOperateLog(new OperationLogModel()
                     {
                         UserId = containerModel.CreaterId,
-                        BillId = insertResult,
+                        BillId = newContainerId,
                         TableName = DBTableName.WAYBILL,
                         OperateDate = DateTime.Now.ToString(),
                         OperateType = "添加柜子",
