@@ -52,10 +52,9 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     if (status == "待生成运费")
                     {
-                        // This condition has no leading space and relies on the previous fragment
-                        // ending in a space. "1=1 " works, but a keyword or Id filter added before
-                        // it would not.
-                        whereString += string.Format("and isnull(t14.FAMOUNT,0)=0  and isnull(t17.FId,0)=0", status);
+                        // This condition starts with its own space, so it can follow any earlier
+                        // fragment.
+                        whereString += string.Format(" and isnull(t14.FAMOUNT,0)=0  and isnull(t17.FId,0)=0", status);
                     }
                     else
                     {
@@ -175,7 +174,7 @@ namespace MIROVIA.Services.LY.DAL
                     tran = conn.BeginTransaction();
               
                     /*删除费用信息*/
-                    string sql =string.Format(@"select t1.FINSIDENO InsideNO from T_SAL_CONTAINER t1 
+                    string sql =string.Format(@"select '1' InsideNO from T_SAL_CONTAINER t1 
                                                 left join T_AR_RECEIVABLE t2 on t2.FCONTAINERID=t1.FID 
                                                 left join T_AR_STATEMENTRECEIVABLE t3 on t3.FRECEIVABLEID=t2.FID
                                                 where t1.FID in ({0}) and isnull(t3.FID,0)>0", containerModel.Id);
