@@ -100,15 +100,16 @@ namespace MIROVIA.Services.LY.DAL
                         for (var i = 0; i < oReturn.Count; i++)
                         {
                             // Per-group detail: waybill rows for the same containers, marks and
-                            // address, with quantity, weight and volume summed per waybill and
-                            // container from T_SAL_CONTAINER_W.
+                            // address, and only the chosen waybills when any are given, with
+                            // quantity, weight and volume summed per waybill and container from
+                            // T_SAL_CONTAINER_W.
                             sqlCmd = @"select isnull(b.JobNo,'') as JobNo, a.GoodsName, a.PsRemarks,a.Id,a.Number,a.Marks,a.Address,Tel,a.Postcode,Consignees,a.Remarks,d.Weight,d.QTY,a.CustomerId,d.Volume 
                                                                 from V_SAL_WayBill a left join V_SAL_ContrainerEntry c on a.Id =c.BillId  
                                                              left join V_SAL_Container b on c.ContainerId=b.Id 
                                                             left join (select FWAYBILLID,FContainerId,sum(FQTY) as QTY,sum(FWeight)as Weight,sum(FVOLUME) AS Volume
                                                             from T_SAL_CONTAINER_W  group by FWAYBILLID,FContainerId) as d  on d.FWAYBILLID=a.Id AND FContainerId =c.ContainerId
-                                                             where b.InsideNO in @InsideNOs and a.Marks=@Marks and a.Address=@Address ";
-                            oReturn[i].WayBillCollection = conn.Query<WayBillModel>(sqlCmd, new { Marks = oReturn[i].Marks, InsideNO = containerModel.InsideNO, Address = oReturn[i].ShipAddress, InsideNOs = insideNos }).ToList();
+                                                             where b.InsideNO in @InsideNOs and a.Marks=@Marks and a.Address=@Address " + (ids.Count > 0 ? " and a.Id in @Ids " : "");
+                            oReturn[i].WayBillCollection = conn.Query<WayBillModel>(sqlCmd, new { Marks = oReturn[i].Marks, InsideNO = containerModel.InsideNO, Address = oReturn[i].ShipAddress, InsideNOs = insideNos, Ids = ids }).ToList();
                             if (oReturn[i].WayBillCollection.Count > 0)
                             {
                                 string psRemarks = "", remarks = "";
@@ -455,7 +456,7 @@ namespace MIROVIA.Services.LY.DAL
                     iCount = conn.QueryFirstOrDefault<int>(countSql);
                     // The page is 1-based: page 1 with limit 10 gives OFFSET 0 and FETCH 10. A
                     // page of 0 would give a negative offset, which SQL Server rejects. Unlike the
-                    // count, the list does not apply dateOrderBy.
+                    // count, the list also applies dateOrderBy.
                     string sqlCmd = string.Format(@"
                                         SELECT b.FID Id, a.FID AS ContainerId,a.FINSIDENO as InsideNo,a.FExternalNO as ExternalNO
                                         ,port.FNAME PortName
@@ -471,7 +472,7 @@ namespace MIROVIA.Services.LY.DAL
                                         {0}
                                         ORDER BY a.FLoadingDate DESC
                                         OFFSET ({1} - 1) * {2} ROWS
-                                        FETCH NEXT {3} ROWS ONLY;", searchSql + strCompany, timeModel.page, timeModel.limit, timeModel.limit);
+                                        FETCH NEXT {3} ROWS ONLY;", searchSql + strCompany + " " + dateOrderBy, timeModel.page, timeModel.limit, timeModel.limit);
                     // The whole model is passed as parameters so that @InsideNo resolves.
                     oReturn = conn.Query<TimeStatisticsModel>(sqlCmd, timeModel).ToList();
                 }
