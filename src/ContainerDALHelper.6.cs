@@ -70,7 +70,7 @@ namespace MIROVIA.Services.LY.DAL
                 }
                 if (userSession.LoginCompany == "诚邦" || userSession.LoginCompany == "扬城")
                 {
-                    queryParams += @"AND Status <> '待测量'";
+                    queryParams += @" AND Status <> '待测量' ";
                 }
 
                 // 不显示未付款的订单，未付款不能发货
@@ -134,7 +134,9 @@ namespace MIROVIA.Services.LY.DAL
                                                     left join (select FPAYMENTSTATUS as PaymentStatus,FWAYBILLID,FCUstomerId from  T_SAL_WAYBILL_FEE) e on e.FWAYBILLID=a.Id and e.FCUstomerId<1000000 
                                                     left join (select FWAYBILLID,sum(FQTY) as cQty,sum(FWeight)as cWeight,sum(FVOLUME) AS cVolume,
                                                     case FWAYBILLID when null then '' else '已预装柜' end as IsEstimated from T_SAL_CONTAINER_W  group by FWAYBILLID) as d
-                                                    on a.Id=d.FWAYBILLID  where  ((a.QTY - (isnull(d.cQty, 0)) > 0 or a.Volume - (isnull(d.cVolume, 0)) > 0) or 
+                                                    on a.Id=d.FWAYBILLID  
+                                                    left join T_SAL_SHIPPING_W g on g.FWAYBILLID= a.Id 
+                                                    where  ((a.QTY - (isnull(d.cQty, 0)) > 0 or a.Volume - (isnull(d.cVolume, 0)) > 0) or 
                                                     (isnull(d.IsEstimated,'')='' and (a.QTY - (isnull(d.cQty, 0)) <= 0 or a.Volume - (isnull(d.cVolume, 0)) <= 0) ))
                                                     
                                                     and  {0} ", queryParams, v_WayBillModel.FormNO);
@@ -213,10 +215,10 @@ namespace MIROVIA.Services.LY.DAL
                                                      (a.QTY-(isnull(d.cQty,0))) as QTY,Convert(decimal(23,3),(a.Weight-(isnull(d.cWeight,0)))) as Weight,Convert(decimal(23,3),(a.Volume-(isnull(d.cVolume,0)))) as Volume
                                                     ,GoodsName,ShippingMethodNumber,ShippingMethodName,ShippingMethodId,GoodsNatureName,Status,Remarks
                                                     ,GoodsNatureId,IsCombine,Postcode,Address,Tel,Marks,Consignees,PackedDate,a.TrackNo,ExpressNo, IsComplete,CustomerId
-                                                    from V_SAL_WayBill a left join (select t1.FWAYBILLID,isnull(t2.FGoodsName,'') GoodsName_V, sum(t1.FQTY) as cQty,sum(t1.FWeight)as cWeight,sum(t1.FVOLUME) AS cVolume,
+                                                    from V_SAL_WayBill a left join (select t1.FWAYBILLID,isnull(max(t2.FGoodsName),'') GoodsName_V, sum(t1.FQTY) as cQty,sum(t1.FWeight)as cWeight,sum(t1.FVOLUME) AS cVolume,
                                                     case t1.FWAYBILLID when null then '' else '已预装柜' end as IsEstimated from T_SAL_CONTAINER_W t1 left join T_SAL_WAYBILL_V t2 on t1.FVOLUMEID=t2.FId
 
-													 group by t1.FWAYBILLID,t1.FVOLUMEID,t2.FGoodsName) as d
+													 group by t1.FWAYBILLID) as d
                                                     on a.Id=d.FWAYBILLID
 left join (select t0.FWAYBILLID, max(t1.FEXPRESSNO) ExpressNo from T_SAL_WAYBILL_E t0 left join T_SAL_DELIVERYEXPRESS t1 on t0.FEXPRESSID=t1.fid  group by FWAYBILLID) e on e.FWAYBILLID=a.id
                                                                 where Id in @Ids ;");
