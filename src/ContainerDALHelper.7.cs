@@ -300,7 +300,7 @@ namespace MIROVIA.Services.LY.DAL
             string str4;
             string str5;
             string str6;
-            string marks = null;
+            List<string> marks = new List<string>();
             List<string> insideNos = new List<string>();
             ExportType exportType;
             try
@@ -322,10 +322,10 @@ namespace MIROVIA.Services.LY.DAL
                 }
                 else if (!string.IsNullOrEmpty(containerModel.Marks))
                 {
-                    // The trailing commas are trimmed, and the whole string is bound as one value.
-                    // For example, "A,B," binds "A,B" as a single mark.
-                    marks = containerModel.Marks.TrimEnd(',');
-                    sql += "and t1.Marks in(@Marks) ";
+                    // The trailing commas are trimmed, and the string is split into separate marks.
+                    // For example, "A,B," binds the marks [A, B].
+                    marks = containerModel.Marks.TrimEnd(',').Split(',').ToList<string>();
+                    sql += "and t1.Marks in @Marks ";
                 }
                 if (containerModel.Id.HasValue)
                 {
