@@ -34,7 +34,7 @@ namespace MIROVIA.Services.LY.DAL
 
                 string where = " 1=1 ";
                 string insideNO = "";
-                string marks = null;
+                List<string> marks = null;
                 List<string> insideNOList = new List<string>();
                 List<long?> wayBillId = new List<long?>();
                 // Selected waybills take precedence, and Marks is used only when no waybill is
@@ -50,10 +50,10 @@ namespace MIROVIA.Services.LY.DAL
                 }
                 else if (!string.IsNullOrEmpty(containerModel.Marks))
                 {
-                    // Trailing commas are dropped and the rest is bound as one parameter, so the
-                    // whole Marks string is matched as a single value.
-                    marks = containerModel.Marks.TrimEnd(',');
-                    where += "and t1.Marks in(@Marks) ";
+                    // Trailing commas are dropped and the rest is split on commas, so each mark
+                    // is bound as its own value in the IN clause.
+                    marks = containerModel.Marks.TrimEnd(',').Split(',').ToList();
+                    where += "and t1.Marks in @Marks ";
                 }
 
                 if (containerModel.Id.HasValue)
