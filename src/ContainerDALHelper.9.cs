@@ -69,10 +69,10 @@ namespace MIROVIA.Services.LY.DAL
                     }                        
                     else
                     {
-                        // For other logins the whole trimmed mark text is bound as one value, so
-                        // "M1,M2" matches only a mark stored literally as "M1,M2".
+                        // For other logins the trimmed mark text is split on commas and bound as
+                        // a list, so "M1,M2" matches either M1 or M2.
                         marks = containerModel.Marks.TrimEnd(',');
-                        SqlWhere += "and t1.Marks in(@Marks) ";
+                        SqlWhere += "and t1.Marks in @Marks ";
                     }                   
 
                 }
@@ -145,7 +145,7 @@ namespace MIROVIA.Services.LY.DAL
                     // the matching filter was added to SqlWhere; the unused values passed here are
                     // ignored. Dapper expands each list into a parameter per item, so an empty
                     // list is never bound because its clause is never added.
-                    oReturn = conn.Query<ContainerSendWayBillModel>(sql, new { InsideNO = containerModel.InsideNO, InsideNOList = containerNoList, Ids = wayBillIds, Marks = marks, MarkList = markList }).ToList();
+                    oReturn = conn.Query<ContainerSendWayBillModel>(sql, new { InsideNO = containerModel.InsideNO, InsideNOList = containerNoList, Ids = wayBillIds, Marks = marks?.Split(','), MarkList = markList }).ToList();
                     if (oReturn != null && oReturn.Count > 0)
                     {
                         PeersInfoModel peersInfo = new PeersInfoModel();
@@ -175,18 +175,20 @@ namespace MIROVIA.Services.LY.DAL
                                                             from T_SAL_CONTAINER_W  group by FWAYBILLID,FContainerId) as d  on d.FWAYBILLID=a.Id AND FContainerId =c.ContainerId
                                                             left join T_BD_CUSTOMER e on e.fid=a.CustomerId
 															left join T_BD_CURRENCY f on e.FCURRENCYID=f.FID
-                                                             where b.InsideNO in @InsideNOList and a.Marks=@Marks and a.Address=@Address ", LUTESTOCKName);
+                                                             where b.InsideNO in @InsideNOList and a.Marks=@Marks and a.Address=@Address {1} ", LUTESTOCKName,
+                                                             (containerModel.WayBillCollection != null && containerModel.WayBillCollection.Count > 0) ? " and a.Id in @Ids " : "");
 
                             // The detail query is keyed on the container list, mark and address of
-                            // the grouped row, so each waybill group gets only the lines that
-                            // share those three values. A row whose Marks or ShipAddress is null
+                            // the grouped row, and on the chosen waybill ids when given, so each
+                            // waybill group gets only the lines that share those values. A row whose Marks or ShipAddress is null
                             // matches nothing under "=" and gets an empty collection.
                             oReturn[i].WayBillCollection = conn.Query<WayBillModel>(sql, new
                             {
                                 Marks = oReturn[i].Marks,
                                 InsideNO = containerModel.InsideNO,
                                 InsideNOList = containerNoList,
-                                Address = oReturn[i].ShipAddress
+                                Address = oReturn[i].ShipAddress,
+                                Ids = wayBillIds
                             }).ToList();
                             if (oReturn[i].WayBillCollection.Count > 0)
                             {
@@ -283,11 +285,11 @@ namespace MIROVIA.Services.LY.DAL
                                         }
 
                                     }
-                                    else
+                                    else if (model == null)
                                     {
-                                        // This branch is also taken for the 蓝翼 login when a
-                                        // customer match was already found; that match is then
-                                        // replaced by info[0].
+                                        // This branch is taken only when no customer match was
+                                        // found and the 蓝翼 fallback did not apply; info[0] is
+                                        // then used.
                                         model = info[0];
 
                                     }
@@ -433,7 +435,7 @@ namespace MIROVIA.Services.LY.DAL
                 else if (!string.IsNullOrEmpty(containerModel.Marks))
                 {
                     marks = containerModel.Marks.TrimEnd(',');
-                    SqlWhere += "and a.Marks in(@Marks) ";                    
+                    SqlWhere += "and a.Marks in @Marks ";                    
 
                 }
 
@@ -486,7 +488,7 @@ namespace MIROVIA.Services.LY.DAL
 
                     
                     
-                    List<WayBillModel> oReturn = conn.Query<WayBillModel>(sql, new {  Ids = wayBillIds ,InsideNO=containerModel.InsideNO, InsideNOList = containerNoList, Marks = marks}).ToList();
+                    List<WayBillModel> oReturn = conn.Query<WayBillModel>(sql, new {  Ids = wayBillIds ,InsideNO=containerModel.InsideNO, InsideNOList = containerNoList, Marks = marks?.Split(',')}).ToList();
 
                     var filePath = ConfigHelper.GetConfigValue(ConfigKey.ExportFilePath);
                     var exprtPath = string.Format("{0}\\{1}", filePath, ExportFilePath.ExportPath);
