@@ -42,13 +42,13 @@ namespace MIROVIA.Services.LY.DAL
                 using (SqlConnection conn = new SqlConnection((ConfigHelper.GetDBConnectionValue())))
                 {
                     string sql = string.Format(@"insert T_SAL_CONTAINER {0}
-                                                                values {1};", formateExp.InsertField, formateExp.InsertValue);
+                                                                values {1}; select cast(SCOPE_IDENTITY() as int);", formateExp.InsertField, formateExp.InsertValue);
 
                     // Dapper binds the model's properties to the parameter names in the generated
                     // value list.
-                    int pkValue = conn.Execute(sql, containerModel);
+                    int pkValue = conn.ExecuteScalar<int>(sql, containerModel);
 
-                    // Success means the insert affected at least one row. The extension, photo and
+                    // Success means the insert returned a new container ID. The extension, photo and
                     // log steps below still run either way.
                     isSuccess = pkValue > 0;
                     if (containerModel.ExtendInfo != null)
