@@ -1026,7 +1026,7 @@ namespace MIROVIA.Services.LY.DAL
                         {
                             // ChannelIds is a comma-separated list of numeric ids; a non-numeric
                             // entry throws.
-                            HashSet<long> set = item.ChannelIds
+                            HashSet<long> set = (item.ChannelIds ?? "")
                                 .Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
                                 .Select(s => long.Parse(s.Trim()))
                                 .ToHashSet();
