@@ -211,6 +211,7 @@ namespace MIROVIA.Services.LY.DAL
                         // share one transaction. If anything throws before Commit, disposing the
                         // connection rolls all of it back.
                         idbTransaction = oConn.BeginTransaction();
+                        oldNumber = oConn.ExecuteScalar<string>("select FNUMBER from T_BD_CUSTOMER where FID=@CustomerId", new { CustomerId = customerModel.Id }, idbTransaction);
                         // With more than one matching legacy record, no data changes. Only the log
                         // entry is written and committed.
                         if (oldCustomerModelList.Count == 1)
@@ -229,8 +230,12 @@ namespace MIROVIA.Services.LY.DAL
                         FFORBIDSTATUS,FFORBIDDATE,FCREATERID,b.FCREATEDATE,FMODIFIERID,FMODIFYDATE,FOPENID,FSESSIONKEY,FADDITIONCOEFFICIENT,FCONSIGNEES,FCUSTOMERID,FIMAGEURL,
                         b.FEMAIL,FCOUNTRY,FCOMPANY,FCUSTOMERTOKEN,FSCHEMEID,FWEIGHTREBATE,FVOLUMEREBATE,FUNIONID,FPCOPENID,FCLIENTID,1 from T_BD_CUSTOMER a
                         left join T_BD_OLDCUSTOMER b on b.FNUMBER=@Number  where a.FID=@CustomerId and b.FSTATUS<>'已修改' and b.FNumber=@Number;
+                        if @@ROWCOUNT>0
+                        begin
                         delete T_BD_CUSTOMER  where FID=@CustomerId;
-                        Update T_BD_OLDCUSTOMER set FSTATUS='已修改' where FId=@Id;SET IDENTITY_INSERT T_BD_CUSTOMER  OFF ;";
+                        Update T_BD_OLDCUSTOMER set FSTATUS='已修改' where FId=@Id;
+                        end
+                        SET IDENTITY_INSERT T_BD_CUSTOMER  OFF ;";
 
                             int iReturn = oConn.Execute(strDsSql, new
                             {
@@ -239,6 +244,8 @@ namespace MIROVIA.Services.LY.DAL
                                 Email = oldCustomerModelList[0].Email,
                                 CustomerId = customerModel.Id
                             }, idbTransaction);
+                            if (iReturn <= 0)
+                                throw new Exception("老客户资料已导入或当前客户不存在");
                             // Waybills and delivery records of the current customer ID are moved
                             // to the legacy ID and number. This keeps them attached after the old
                             // row is deleted.
