@@ -333,7 +333,7 @@ namespace MIROVIA.Services.LY.DAL
                         // used. QueryFirstOrDefault<long> returns 0 when no row is found, so the
                         // currency filter is left off and the latest flow in any currency is
                         // taken.
-                        long? FCURRENCYID = conn.QueryFirstOrDefault<long>("select FCURRENCYID from T_BD_CUSTOMER where fid =@Id", new { Id = v_CustomerBalanceModel.Id }, oDbTransaction);
+                        long? FCURRENCYID = (oDbTransaction?.Connection ?? conn).QueryFirstOrDefault<long>("select FCURRENCYID from T_BD_CUSTOMER where fid =@Id", new { Id = v_CustomerBalanceModel.Id }, oDbTransaction);
                         if (FCURRENCYID > 0)
                         {
                             v_CustomerBalanceModel.CurrencyId = FCURRENCYID;
@@ -350,7 +350,7 @@ namespace MIROVIA.Services.LY.DAL
                                                   T_AR_CAPITALFLOW 
                                     where  {0} order by FID desc", Where);
 
-                    returnValue = conn.Query<V_CustomerBalanceModel>(sql, v_CustomerBalanceModel, oDbTransaction).ToList();
+                    returnValue = (oDbTransaction?.Connection ?? conn).Query<V_CustomerBalanceModel>(sql, v_CustomerBalanceModel, oDbTransaction).ToList();
                     // When there are no flow rows, a single row with balance 0 is returned, so
                     // callers always get at least one element.
                     if (returnValue == null || returnValue.Count == 0)
@@ -440,7 +440,7 @@ namespace MIROVIA.Services.LY.DAL
                                                   INNER JOIN T_BD_CURRENCY t3 ON 1=1
                                     where  {0} order by Id desc;", Where);
                     
-                    returnValue = conn.Query<V_CustomerBalanceModel>(sql, v_CustomerBalanceModel,oDbTransaction).ToList();
+                    returnValue = (oDbTransaction?.Connection ?? conn).Query<V_CustomerBalanceModel>(sql, v_CustomerBalanceModel,oDbTransaction).ToList();
                 }
             }
             catch (Exception ex)
@@ -515,9 +515,9 @@ namespace MIROVIA.Services.LY.DAL
                 if (!string.IsNullOrWhiteSpace(v_InvitedCustomersModel.Keywords))
                 {
                     v_InvitedCustomersModel.Keywords = string.Format("%{0}%", v_InvitedCustomersModel.Keywords);
-                    // This is appended without a leading space. It follows either " 1=1 " or a
+                    // This is appended with a leading space. It follows either " 1=1 " or a
                     // condition that ends in a parameter name.
-                    Where += "and Name like @Keywords";
+                    Where += " and Name like @Keywords";
                 }
                 var filterParams = new DynamicParameters();
                 if (!string.IsNullOrWhiteSpace(ids))
@@ -577,7 +577,7 @@ namespace MIROVIA.Services.LY.DAL
                 if (!string.IsNullOrWhiteSpace(returnCommissionWaybillModel.Keywords))
                 {
                     returnCommissionWaybillModel.Keywords = string.Format("%{0}%", returnCommissionWaybillModel.Keywords);
-                    Where += "and Name like @Keywords";
+                    Where += " and Name like @Keywords";
                 }
                 if (!string.IsNullOrWhiteSpace(returnStatus))
                 {
