@@ -97,7 +97,7 @@ namespace MIROVIA.Services.LY.DAL
                                            MONTH(ISNULL(c.FCREATEDATE, sw.FCREATEDATE)) AS CreateMonth
                                     FROM T_SAL_WAYBILL sw
                                              LEFT JOIN T_SAL_CONTAINER_W cw ON cw.FWAYBILLID = sw.FID
-                                             LEFT JOIN T_SAL_CONTAINER c ON c.FID = cw.FWAYBILLID
+                                             LEFT JOIN T_SAL_CONTAINER c ON c.FID = cw.FCONTAINERID
                                              INNER JOIN T_AR_RECEIVABLE r ON r.FWAYBILLID = sw.FID AND (r.FAMOUNT - r.FWRITEOFFAMOUNT) > 0
                                              INNER JOIN T_BD_CURRENCY currency ON currency.FID = r.FCURRENCYID
                                     WHERE currency.FNUMBER IN ('RM', 'RMB') {2}
