@@ -398,6 +398,9 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         logMess = "赠送会员卡失败," + ex.Message;
                     }
+                    customerModel.Pwd = null;
+                    string jsonData = JsonConvert.SerializeObject(customerModel);
+                    customerModel.Pwd = pwd;
                     OperationLogModel operationLogModel = new OperationLogModel()
                     {
                         UserId = customerModel.CreaterId,
@@ -406,7 +409,7 @@ namespace MIROVIA.Services.LY.DAL
                         OperateDate = DateTime.Now.ToString(),
                         OperateType = "新增客户集豹pc",
                         Contents = string.Format("增加客户{0}；赠送会员卡结果：{1}", customerModel.Name, logMess),
-                        JsonData = JsonConvert.SerializeObject(customerModel),
+                        JsonData = jsonData,
                     };
                     CommonDALHelper.WriteOperateLog(operationLogModel, conn);
                     #endregion
