@@ -40,7 +40,7 @@ namespace MIROVIA.Services.LY.DAL
                 }
                 // The balance is read inside the caller's transaction so that the value used for
                 // the new running balance matches what the update below overwrites.
-                string sqlBalance = $"select FBalance Balance from T_BD_Customer where FID=@CustomerId";
+                string sqlBalance = $"select FBalance Balance from T_BD_Customer with (updlock, rowlock) where FID=@CustomerId";
                 decimal? balance = oDapper.QueryFirstOrDefault<decimal?>(sqlBalance, new { CustomerId = customerStatementModel.CustomerId}, odbTransaction);
 
                 // The entry type's support info decides the sign of the amount. A null Amount
