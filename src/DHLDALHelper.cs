@@ -1086,11 +1086,12 @@ namespace MIROVIA.Services.LY.DAL
             DateTimeOffset instant = new DateTimeOffset(2016, 1, 12, 11, 20, 27, TimeSpan.FromHours(8.0));
             string messageDateTime = instant.ToString("yyyy-MM-dd'T'HH:mm:sszzz");
             var billVolume = model.VolumeCollection;
-            // Dimensions are summed across all parcels. For example, two boxes 30 cm high send a
-            // height of 60. An empty collection sums to 0.
+            // Heights are summed across all parcels as if stacked, while length and width take the
+            // largest parcel. For example, two boxes 30 cm high send a height of 60. An empty
+            // collection gives 0.
             decimal hei = billVolume.Sum(s => s.Height).ToDecimal();
-            decimal len = billVolume.Sum(s => s.Length).ToDecimal();
-            decimal wid = billVolume.Sum(s => s.Width).ToDecimal();
+            decimal len = billVolume.Select(s => s.Length).DefaultIfEmpty().Max().ToDecimal();
+            decimal wid = billVolume.Select(s => s.Width).DefaultIfEmpty().Max().ToDecimal();
             // Weight is sent as an integer with the unit "g", and anything below 1 is raised to 1.
             int wei = model.Weight.ToDecimal(0).ToInt();
             if (wei < 1)
@@ -1165,10 +1166,11 @@ namespace MIROVIA.Services.LY.DAL
         {
             DateTimeOffset instant = new DateTimeOffset(2016, 1, 12, 11, 20, 27, TimeSpan.FromHours(8.0));
             string messageDateTime = instant.ToString("yyyy-MM-dd'T'HH:mm:sszzz");
-            // A null VolumeCollection gives 0 for each dimension here instead of throwing.
+            // Heights are summed and length and width take the largest parcel, as above. A null
+            // VolumeCollection gives 0 for each dimension here instead of throwing.
             decimal hei = model.VolumeCollection?.Sum(s => s.Height).ToDecimal() ?? Decimal.Zero;
-            decimal len = model.VolumeCollection?.Sum(s => s.Length).ToDecimal() ?? Decimal.Zero;
-            decimal wid = model.VolumeCollection?.Sum(s => s.Width).ToDecimal() ?? Decimal.Zero;
+            decimal len = model.VolumeCollection?.Select(s => s.Length).DefaultIfEmpty().Max().ToDecimal() ?? Decimal.Zero;
+            decimal wid = model.VolumeCollection?.Select(s => s.Width).DefaultIfEmpty().Max().ToDecimal() ?? Decimal.Zero;
             // Weight is taken as kilograms and sent in grams. For example, 1.25 becomes 1250. A
             // null weight becomes 0 and is then raised to 1.
             int wei = (model.Weight.GetValueOrDefault() * 1000).ToDecimal(0).ToInt();
