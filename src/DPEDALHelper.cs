@@ -27,6 +27,7 @@ namespace MIROVIA.Services.LY.DAL
             if (DPEModel != null && DPEModel.SalerId > 0)
             {
                 Salerstr = DPEModel.SalerId.ToString();
+                where += " and (a.SalerId=" + Salerstr + " or isnull(a.SalerId,0)=0)";
                 // SalerId is cleared on the caller's model after being copied, so the caller sees
                 // it as null afterwards.
                 DPEModel.SalerId = null;
@@ -130,9 +131,8 @@ namespace MIROVIA.Services.LY.DAL
             sql += $@" select  FWAYBILLID,FLENGTH,FWIDTH,FHEIGHT ,FWEIGHT,FQTY  from T_SAL_WayBill_V where FWAYBILLID in({ids});";
             sql += $@"select* from T_SAL_WAYBILL_D where FWAYBILLID in({ids});";
             DataSet ds = SqlHelper.Query(sql);
-            // Only the first selected waybill is pushed even when several ids are passed; the
-            // other two tables are still filtered by every id, so their boxes and declarations are
-            // all merged into this one waybill.
+            // Only the first selected waybill is pushed even when several ids are passed; rows of
+            // the other two tables that belong to other waybills are skipped below.
             DataRow dr = ds.Tables[0].Rows[0];
             DataTable vDT = ds.Tables[1];
             DataTable goodsDT = ds.Tables[2];
@@ -160,6 +160,7 @@ namespace MIROVIA.Services.LY.DAL
             for (int i = 0; i < vDT.Rows.Count; i++)
             {
                 DataRow drs = vDT.Rows[i];
+                if (drs["FWAYBILLID"].ToString() != dr["id"].ToString()) continue;
                 for (int j = 0; j < Transformation.ToInt(drs["FQTY"]); j++)
                 {
                     // One "L*W*H" entry is written per piece, so a row with FQTY=3 and size
@@ -178,6 +179,7 @@ namespace MIROVIA.Services.LY.DAL
             for (int i = 0; i < goodsDT.Rows.Count; i++)
             {
                 DataRow drs = goodsDT.Rows[i];
+                if (drs["FWAYBILLID"].ToString() != dr["id"].ToString()) continue;
                 // The declared value is the sum of FAMOUNT over all declaration rows; it is 0 when
                 // there are none, which the check below rejects.
                 amunt = amunt + Transformation.ToDecimal(drs["FAMOUNT"]);
@@ -236,7 +238,7 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     // The tracking number is written only while fTrackNo is still empty, so a
                     // repeated push never overwrites an existing one.
-                    sql = "update T_SAL_WAYBILL set fTrackNo = '" + objChildren["waybillno"]?.ToString()?.Replace("'", "''") + "' ,FISCOMPLETE=1,FMODIFYDATE=GETDATE(),FDELIVERYDATE=GETDATE() where fnumber='" + dr["Number"].ToString().Replace("'", "''") + "' and fTrackNo =''";
+                    sql = "update T_SAL_WAYBILL set fTrackNo = '" + objChildren["waybillno"]?.ToString()?.Replace("'", "''") + "' ,FISCOMPLETE=1,FMODIFYDATE=GETDATE(),FDELIVERYDATE=GETDATE() where fnumber='" + dr["Number"].ToString().Replace("'", "''") + "' and isnull(fTrackNo,'') =''";
                     SqlHelper.ExecuteSQL(sql);
                     result = true;
                 }
