@@ -93,11 +93,11 @@ namespace MIROVIA.Services.LY.DAL
                 // fixed WaybillId condition.
                 string whereCondition = "  ";
                 SearchFormateModel filterModel = CommonFunctionHelper.GetSearchFormate<CustomerShoppingCartModel>(customerShoppingCartModel);
-                // When a primary key value is set it alone filters the rows, and any other field
-                // filters from QueryField are ignored.
+                // When a primary key value is set it filters the rows together with the customer,
+                // and any other field filters from QueryField are ignored.
                 if (!string.IsNullOrWhiteSpace(filterModel.PKField))
                 {
-                    whereCondition += $" and Id=@Id";
+                    whereCondition += $" and Id=@Id and CustomerId=@CustomerId";
 
                 }
                 else if (!string.IsNullOrWhiteSpace(filterModel.QueryField))
