@@ -321,12 +321,15 @@ namespace MIROVIA.Services.LY.DAL
             }
             using (var conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
             {
+                string idFilter = userSession.PostName != "管理员"
+                    ? "(SELECT FEXPRESSID FROM T_SAL_DELIVERYEXPRESS_DELETE where FEXPRESSID in @ExpressIdList and FDELETEUSERID = @SessionUserId)"
+                    : "@ExpressIdList";
                 string sql = $@"
-                    DELETE T_SAL_DELIVERYEXPRESS_DELETE where FEXPRESSID in @ExpressIdList;
-                    DELETE T_SAL_DELIVERYEXPRESS_V where FEXPRESSID in @ExpressIdList;
-                    DELETE T_SAL_DELIVERYEXPRESS_P where FEXPRESSID in @ExpressIdList;
+                    DELETE T_SAL_DELIVERYEXPRESS_V where FEXPRESSID in {idFilter};
+                    DELETE T_SAL_DELIVERYEXPRESS_P where FEXPRESSID in {idFilter};
+                    DELETE T_SAL_DELIVERYEXPRESS_DELETE where FEXPRESSID in {idFilter};
                 ";
-                num = conn.Execute(sql, new { ExpressIdList = recoveryExpress.ExpressIdList });
+                num = conn.Execute(sql, new { ExpressIdList = recoveryExpress.ExpressIdList, SessionUserId = userSession.UserId });
             }
             logger.Info($"批量删除回收站(快递)，执行人：{userSession.UserName}({userSession.UserId})，影响条数：{num}，影响运单：{string.Join(",", recoveryExpress.ExpressNoList)}，运单ID:{string.Join(",", recoveryExpress.ExpressIdList)}");
             if (num > 0)
@@ -414,15 +417,18 @@ namespace MIROVIA.Services.LY.DAL
             }
             using (var conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
             {
+                string idFilter = userSession.PostName != "管理员"
+                    ? "(SELECT FWAYBILLID FROM T_SAL_WAYBILL_DELETE where FWAYBILLID in @WaybillIdList and FDELETEUSERID = @SessionUserId)"
+                    : "@WaybillIdList";
                 string sql = $@"
-                    DELETE T_SAL_WAYBILL_DELETE where FWAYBILLID in @WaybillIdList;                    
-                    DELETE T_SAL_WAYBILL_E_DELETE where FWAYBILLID in @WaybillIdList;
-                    DELETE T_SAL_WAYBILL_V where FWAYBILLID in @WaybillIdList;
-                    DELETE T_SAL_WAYBILL_D where FWAYBILLID in @WaybillIdList;
-                    DELETE T_SAL_WAYBILL_T where FWAYBILLID in @WaybillIdList;
-                    DELETE T_SAL_WAYBILL_FEE where FWAYBILLID in @WaybillIdList;
+                    DELETE T_SAL_WAYBILL_E_DELETE where FWAYBILLID in {idFilter};
+                    DELETE T_SAL_WAYBILL_V where FWAYBILLID in {idFilter};
+                    DELETE T_SAL_WAYBILL_D where FWAYBILLID in {idFilter};
+                    DELETE T_SAL_WAYBILL_T where FWAYBILLID in {idFilter};
+                    DELETE T_SAL_WAYBILL_FEE where FWAYBILLID in {idFilter};
+                    DELETE T_SAL_WAYBILL_DELETE where FWAYBILLID in {idFilter};
                 ";
-                num = conn.Execute(sql, new { WaybillIdList = recoveryWayBill.WaybillIdList });
+                num = conn.Execute(sql, new { WaybillIdList = recoveryWayBill.WaybillIdList, SessionUserId = userSession.UserId });
             }
             logger.Info($"批量删除回收站(快递)，执行人：{userSession.UserName}({userSession.UserId})，影响条数：{num}，影响运单：{string.Join(",", recoveryWayBill.WaybillNumberList)}，运单Id{string.Join(",", recoveryWayBill.WaybillIdList)}");
             if (num > 0)
