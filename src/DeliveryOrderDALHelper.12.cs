@@ -204,7 +204,7 @@ namespace MIROVIA.Services.LY.DAL
                             // in the container. STUFF strips the leading comma, so a result looks
                             // like "12,15". FQTY and FACTUALPAYMENT are summed over those same
                             // waybills.
-                            List<dynamic> dataList = conn.Query<dynamic>(queryData, new { IdList = idList }).ToList();
+                            List<dynamic> dataList = conn.Query<dynamic>(queryData, new { IdList = ids }).ToList();
                             if (dataList != null && dataList.Count > 0)
                             {
                                 List<object> paraList = new List<object>();
@@ -300,7 +300,7 @@ namespace MIROVIA.Services.LY.DAL
                         WHERE RN = 1
                         ";
 
-                            List<dynamic> dataList = conn.Query<dynamic>(queryData, new { IdList = idList }).ToList();
+                            List<dynamic> dataList = conn.Query<dynamic>(queryData, new { IdList = ids }).ToList();
                             if (dataList != null && dataList.Count > 0)
                             {
                                 //更新已推送数据
