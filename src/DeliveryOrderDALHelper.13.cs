@@ -141,14 +141,14 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         throw new Exception(string.Format("签收图片不可超过5张"));
                     }
-                    // One file row per image, all tied to the raw Ids string (or null when only
-                    // Number was given), not to each delivery id.
+                    // One file row per image for each delivery, keyed by its own delivery id.
+                    foreach (DeliveryOrderModel delivery in deliveryOrderModelList)
                     for (int i = 0; i < imageList.Count; i++)
                     {
                         var image = imageList[i];
                         var item = new
                         {
-                            TableDataId = customerPickUpModel.Ids,
+                            TableDataId = delivery.Id,
                             ImageUri = image,
                             ForTable = "T_SAL_DELIVER",
                             Type = "SignFor"
