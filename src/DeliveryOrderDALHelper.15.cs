@@ -34,13 +34,13 @@ namespace MIROVIA.Services.LY.DAL
 
                 sqlFindWayBillIds = batchDeliveryOrder.Number.Split(',');
 
-                SupportInfoModel si = new SupportInfoModel();
+                SupportInfoModel si = null;
                 if (!string.IsNullOrWhiteSpace(batchDeliveryOrder.OperationType))
                 {
                     si = CommonCache.GetSupportInfoBySupportInfoNumber(batchDeliveryOrder.OperationType);
                 }
-                // si stays as an empty model when OperationType is blank, so this null check only
-                // catches a code that is not found in the cache.
+                // si stays null when OperationType is blank, so this null check catches a blank
+                // code as well as a code that is not found in the cache.
                 if(si==null)
                 {
                     logger.Info("添加运单轨迹失败,未找到轨迹信息 参数：" + StringUtils.JsonToString(batchDeliveryOrder));
@@ -166,7 +166,7 @@ namespace MIROVIA.Services.LY.DAL
                     throw new Exception($"传入的参数不对，运单号不可为空! ");
                 }
                 sqlFindWayBillIds = batchDeliveryOrder.Number.Split(',');
-                SupportInfoModel si = new SupportInfoModel();
+                SupportInfoModel si = null;
                 if (!string.IsNullOrWhiteSpace(batchDeliveryOrder.OperationType))
                 {
                     si = CommonCache.GetSupportInfoBySupportInfoNumber(batchDeliveryOrder.OperationType);
