@@ -296,17 +296,16 @@ namespace MIROVIA.Services.LY.DAL
                     throw new Exception(string.Format("运单 {0} 件数已经到齐，不允许再入库！The quantity for waybill {0} has already been fully received. Further inbound processing is not allowed.", deliveryOrderModel.Number));
                 }
 
-                // The update matches on FNUMBER only, not on the FID selected above, so every
-                // deliver row with that number is incremented. OUTPUT then returns one count per
-                // row, and only the first is read.
+                // The update matches on the FID selected above, so only that deliver row is
+                // incremented. OUTPUT then returns its new count.
                 var sql3 = $@"
                     update T_SAL_DELIVER with (rowlock)
                     set FPickUpScanQty = isnull(FPickUpScanQty, 0) + 1,
                         FPickUpScanDate = isnull(FPickUpScanDate, getdate())
                     output inserted.FPickUpScanQty
-                    where FNUMBER = @Number;";
+                    where FID = @Id;";
 
-                var storageCounts = conn.QueryFirstOrDefault<int?>(sql3, new { Number = deliveryOrderModel.Number.Trim() }, tran);
+                var storageCounts = conn.QueryFirstOrDefault<int?>(sql3, new { Id = deliveryScanModel.Id }, tran);
                 if (!storageCounts.HasValue)
                 {
                     throw new Exception($"入库失败：{deliveryOrderModel.Number.Trim()}！");
