@@ -158,7 +158,7 @@ namespace MIROVIA.Services.LY.DAL
 						new OperationLogModel
 						{
 							UserId = userSession.UserId,
-							BillId = deliveryOrderModel.Id,
+							BillId = deliveryOrderModel?.Id,
 							TableName = "T_SAL_WAYBILL",
 							OperateDate = DateTime.Now.ToString(),
 							OperateType = "运单入国外仓",
