@@ -257,7 +257,7 @@ namespace MIROVIA.Services.LY.DAL
                     queryCondition += string.Format(" and sd.FSHIPTOCOUNTRY in ({0}) ", userSession.AllCountry);
                 }
                 string strSql = string.Format(@"select FStatus as STATUS,FStatus as MENUNAME , CONCAT('(',CAST(COUNT(1) AS VARCHAR(10)),')') AS FCOUNT
-                              from T_SAL_Delivery sd where  {0} group by  sd.FStatus ;", queryCondition);
+                              from T_SAL_Deliver sd where  {0} group by  sd.FStatus ;", queryCondition);
 
                 DataSet ds = SqlHelper.Query(strSql);
                 DataTable dt = ds.Tables[0];
