@@ -84,7 +84,7 @@ namespace MIROVIA.Services.LY.DAL
                         .Select(s => long.Parse(s))
                         .ToList();
                     // Dapper expands the list parameter into an IN list of individual parameters.
-                    sqlWhere += "and t1.FId in @DeliveryIds";
+                    sqlWhere += "and t1.FId in @DeliveryIds ";
                 }
                 if (!string.IsNullOrWhiteSpace(v_DeliveryOrder.OrderType))
                 {
@@ -379,10 +379,10 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     throw new Exception("请传入参数！");
                 }
-                // A request passes with either a number or an Id, but an Id of 0 is then ignored
+                // A request passes with either a number or a positive Id; an Id of 0 is ignored
                 // by the filter.
                 if (string.IsNullOrWhiteSpace(DeliveryOrder.Number) &&
-                    (DeliveryOrder.Id == null || DeliveryOrder.Id < 0))
+                    (DeliveryOrder.Id == null || DeliveryOrder.Id <= 0))
                 {
                     throw new Exception("传入参数不对,单号必传！");
                 }
