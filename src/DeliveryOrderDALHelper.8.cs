@@ -119,9 +119,9 @@ namespace MIROVIA.Services.LY.DAL
                     // A missing waybill becomes "0", so the tracking id list keeps one entry per
                     // eligible order.
                     string[] waybillIdsArr = deliveryOrderList.Select(s => s.WaybillId.GetValueOrDefault().ToString()).ToArray();
-                    // Rows are inserted for every parsed id, including ids the eligibility query
-                    // filtered out; only the id list itself is guaranteed non-empty here.
-                    List<long> deliveryIdList = deliveryIdValues;
+                    // Rows are inserted once for each distinct parsed id that passed the eligibility
+                    // query.
+                    List<long> deliveryIdList = deliveryIdValues.Distinct().Where(id => deliveryOrderList.Any(s => s.Id == id)).ToList();
                     if (deliveryIdList != null && deliveryIdList.Count > 0)
                     {
                         sql = $@"insert T_SAL_DELIVER_LINE(FLINEID,FWAYBILLID) values ";
