@@ -106,15 +106,17 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     //重复性判断
                     List<DeliveryOrderModel> list = cn.Query<DeliveryOrderModel>(@"select FId as Id,FNUMBER AS Number
-                                                                        ,FSTATUS Status,Convert(nvarchar, FMODIFYDATE,20) as ModifyDate from T_SAL_Deliver where FNUMBER=@Number and FContainerNo=@ContainerNo "
+                                                                        ,FSTATUS Status,Convert(nvarchar, FMODIFYDATE,20) as ModifyDate from T_SAL_Deliver where FNUMBER=@Number and FContainerNo=isnull(@ContainerNo,(select FContainerNo from T_SAL_Deliver where FID=@Id)) "
                     , (new
                     {
                         Number = DeliveryOrderModel.Number,
-                        ContainerNo = DeliveryOrderModel.ContainerNo
+                        ContainerNo = DeliveryOrderModel.ContainerNo,
+                        Id = DeliveryOrderModel.Id
                     })).ToList();
-                    // Rows that share both number and container number count as duplicates. Two or
-                    // more matches, or one match with a different Id, mean another order already
-                    // holds this number.
+                    // Rows that share both number and container number count as duplicates; with
+                    // no container number given, the order's stored one is used. Two or more
+                    // matches, or one match with a different Id, mean another order already holds
+                    // this number.
                     if (list != null && list.Count > 1 || (list.Count == 1 && list[0].Id != DeliveryOrderModel.Id))
                     {
                         throw new Exception(string.Format("单号:{0}重复，请核查！", DeliveryOrderModel.Number));
@@ -378,9 +380,9 @@ namespace MIROVIA.Services.LY.DAL
 
                 if (!string.IsNullOrWhiteSpace(queryNumber))
                 {
-                    // One number per line matches many orders at once. Lines are not trimmed, so a
-                    // trailing "\r" stays part of the value.
-                    parameters.Add("NumberList", queryNumber.Split('\n'));
+                    // One number per line matches many orders at once. A trailing "\r" from CRLF
+                    // line endings is removed from each value.
+                    parameters.Add("NumberList", queryNumber.Split('\n').Select(n => n.TrimEnd('\r')).ToArray());
                     whereCondition += " and a.FNUMBER in @NumberList ";
                 }
 
