@@ -121,7 +121,7 @@ namespace MIROVIA.Services.LY.DAL
                             {
                                 var _photo = new
                                 {
-                                    DeliverySpendingId = photoModel.DeliverySpendingId,
+                                    DeliverySpendingId = DeliverySpending.Id,
                                     photoModel.ImageUri,
                                     TYPE = "DeliverySpending",
                                     FORTABLE = "T_AR_DELIVERYSPENDING"
@@ -129,11 +129,9 @@ namespace MIROVIA.Services.LY.DAL
                                 insertList.Add(_photo);
                             }
                             var sqlDelectPhoto = string.Format(@"delete T_BD_FILE where TABLEDATAID=@Number and FORTABLE ='T_AR_DELIVERYSPENDING' and TYPE = 'DeliverySpending'  ;");
-                            // The old photos are deleted by the DeliverySpendingId of the first
-                            // photo, not by DeliverySpending.Id. Each new row uses its own photo's
-                            // DeliverySpendingId, so every photo is expected to carry the same
-                            // record key.
-                            int deleteDeliverySpendingPhotoResult = dbcon.Execute(sqlDelectPhoto, new { Number = DeliverySpending.SpendingPhotoCollection[0].DeliverySpendingId }, transaction: transaction);
+                            // The old photos are deleted by DeliverySpending.Id, and each new row
+                            // is linked to the same record key.
+                            int deleteDeliverySpendingPhotoResult = dbcon.Execute(sqlDelectPhoto, new { Number = DeliverySpending.Id }, transaction: transaction);
                             var sqlInsertPhoto = string.Format(@"insert T_BD_FILE(TABLEDATAID,FILEURL,TYPE,FORTABLE) values(@DeliverySpendingId,@ImageUri,@TYPE,@FORTABLE);");
                             int insertDeliverySpendingPhotoResult = dbcon.Execute(sqlInsertPhoto, insertList, transaction: transaction);
                         }
