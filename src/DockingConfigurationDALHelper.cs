@@ -188,6 +188,10 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     PKFields += " and  a.FLogisticsProvidersID=@LogisticsProvidersID";
                 }
+                if (!string.IsNullOrEmpty(JobOrderInfo.CompanyName))
+                {
+                    PKFields += " and  a.FCompanyName=@CompanyName";
+                }
                 using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
 
