@@ -108,12 +108,13 @@ namespace MIROVIA.Services.LY.DAL
 
                     // Mark plus a running number keeps sheet names unique even when two groups
                     // share a mark.
-                    sheet.Name = RemoveSpecialCharacter(newList[i].Marks, "-") + "-" + (i + 1);
+                    string sheetBase = RemoveSpecialCharacter(newList[i].Marks, "-"), sheetSuffix = "-" + (i + 1);
+                    sheet.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
 
 
                     // Rows are matched on the same three keys used to build newList, so each sheet
                     // holds exactly one mark, inside number and company group.
-                    var models = containerSendWayBills.Where(w => w.Marks == newList[i].Marks && w.InsideNO == newList[i].InsideNO && w.CompanyId == newList[i].CompanyId).ToList();
+                    var models = containerSendWayBills.Where(w => w.Marks == newList[i].Marks && (w.InsideNO ?? string.Empty) == newList[i].InsideNO && (w.CompanyId ?? 0) == newList[i].CompanyId).ToList();
 
                     // models[0] is read before the count check below; newList is built from the
                     // same list, so a match normally exists.
@@ -456,12 +457,13 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     Worksheet sheet = newWorkbook.Worksheets[i];
 
-                    sheet.Name = RemoveSpecialCharacter(newList[i].Marks, "-") + "-" + (i + 1);
+                    string sheetBase = RemoveSpecialCharacter(newList[i].Marks, "-"), sheetSuffix = "-" + (i + 1);
+                    sheet.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
 
 
 
 
-                    var models = containerSendWayBills.Where(w => w.Marks == newList[i].Marks && w.InsideNO == newList[i].InsideNO && w.CompanyId == newList[i].CompanyId).ToList();
+                    var models = containerSendWayBills.Where(w => w.Marks == newList[i].Marks && (w.InsideNO ?? string.Empty) == newList[i].InsideNO && (w.CompanyId ?? 0) == newList[i].CompanyId).ToList();
 
 
 
