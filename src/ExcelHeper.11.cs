@@ -71,10 +71,11 @@ namespace MIROVIA.Services.LY.DAL
                     var ws = workbook_new.Worksheets[i];
                     // The index suffix keeps sheet names unique when two groups share the same
                     // Marks, since a workbook rejects duplicate sheet names.
-                    var keyMerge = $"{RemoveSpecialCharacter(newList[i].Marks, "-")}" + "-" + $"{i + 1}"; //剔除
+                    string sheetBase = RemoveSpecialCharacter(newList[i].Marks, "-"), sheetSuffix = "-" + $"{i + 1}";
+                    var keyMerge = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix; //剔除，表名称最大长度为31
                     ws.Name = keyMerge;//顺带更新名字
-                    var dmGroups = containerSendWayBills.Where(w => w.Marks == newList[i].Marks && w.InsideNO == newList[i].InsideNO
-                    && w.CompanyId == newList[i].CompanyId).OrderBy(o => o.WaybillId).ToList(); // 符合条件的每个柜台
+                    var dmGroups = containerSendWayBills.Where(w => w.Marks == newList[i].Marks && (w.InsideNO ?? string.Empty) == newList[i].InsideNO
+                    && (w.CompanyId ?? 0) == newList[i].CompanyId).OrderBy(o => o.WaybillId).ToList(); // 符合条件的每个柜台
 
                     //需定义柜子总货值，sst,计费重，QTY等
                     decimal totalVolume = 0; decimal totalWight = 0; decimal totalPrice = 0; decimal totalSST = 0;
@@ -340,8 +341,9 @@ namespace MIROVIA.Services.LY.DAL
                             // over.
                             workbook_new.Copy(workbook);
                             var ws = workbook_new.Worksheets[0];
-                            ws.Name = "INV " + group.Key.InsideNO + group.Key.CustomerName;
-                            var sPdfFileName = ws.Name + ".pdf";
+                            var sTitle = CleanSheetName("INV " + group.Key.InsideNO + group.Key.CustomerName);
+                            ws.Name = (sTitle.Length > 31 ? sTitle.Substring(0, 31) : sTitle).TrimEnd('\'');
+                            var sPdfFileName = sTitle + ".pdf";
                             var pdfName1 = $"{outpath}/{sPdfFileName}";
 
                             //柜子每条运单加个发票合并打印功能，  每个柜子的发票总额计算     根据柜子进行分组，将数据(相同费用类型的合并到行),需要知道每个柜子的所有运单
@@ -490,6 +492,15 @@ namespace MIROVIA.Services.LY.DAL
                 throw ex;
             }
             return ExportPath;
+        }
+
+        private static string CleanSheetName(string name)
+        {
+            foreach (var c in new[] { '[', ']', ':', '*', '?', '/', '\\' })
+            {
+                name = name.Replace(c, '-');
+            }
+            return name;
         }
     }
 }
