@@ -47,7 +47,10 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     Worksheet sheet = book.Worksheets[i];
                     //表名称
-                    sheet.Name = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-") + "-" + (i + 1);
+                    string sheetSuffix = "-" + (i + 1);
+                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-") ?? "";
+                    //表名称最大长度为31
+                    sheet.Name = (sheetBase.Length > 31 - sheetSuffix.Length ? sheetBase.Substring(0, 31 - sheetSuffix.Length) : sheetBase) + sheetSuffix;
 
                     //行差距偏移量
                     int RowDistanceOffset = 0;
@@ -201,7 +204,7 @@ namespace MIROVIA.Services.LY.DAL
                             jsonPacking = string.IsNullOrWhiteSpace(jsonPacking) ? string.IsNullOrWhiteSpace(containerSendWayBills[i].Number) ? "" : containerSendWayBills[i].Number + "*" + containerSendWayBills[i].QTY + "," : jsonPacking;
                             QRnumber = string.IsNullOrWhiteSpace(QRnumber) ? string.IsNullOrWhiteSpace(containerSendWayBills[i].Number) ? "" : containerSendWayBills[i].Number + "," : QRnumber;
                         }
-                        if (userSession.LoginCompany != "大马物流")
+                        if (userSession.LoginCompany != "大马物流" && QRnumber.Length > 0)
                         { 
                         // The last character is the trailing comma, so the encoded text is just
                         // the comma-separated waybill numbers.
@@ -518,6 +521,21 @@ namespace MIROVIA.Services.LY.DAL
                                     }
                                 }
                             }
+                        }
+                        if (userSession.LoginCompany != "大马物流" && QRnumber.Length > 0)
+                        {
+                            Bitmap bitmap = QRCodeHelper.CreateQRCode(QRnumber.Substring(0, QRnumber.Length - 1), QrCodeSize, 5);
+                            MemoryStream ms = new MemoryStream();
+                            bitmap.Save(ms, ImageFormat.Bmp);
+
+                            int pIndex = sheet.Pictures.Add(48 + RowDistanceOffset + offset, 6, ms);
+
+                            Picture picture = sheet.Pictures[pIndex];
+                            picture.Placement = PlacementType.MoveAndSize;
+                            picture.BorderLineColor = System.Drawing.Color.White;
+                            picture.BorderWeight = 5;
+                            picture.LeftCM = 1;
+                            picture.TopCM = -0.2;
                         }
                         #endregion
                     }
