@@ -46,7 +46,8 @@ namespace MIROVIA.Services.LY.DAL
                     // Characters in Marks that a sheet name cannot hold become "-". The 1-based
                     // position is appended so that two containers with the same marks still get
                     // distinct sheet names, such as "ABC-1" and "ABC-2".
-                    worksheet.Name = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-") + "-" + (i + 1);
+                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), sheetSuffix = "-" + (i + 1);
+                    worksheet.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
                     // 循环拼接重新拼接
                     int zreo = 0;
                     // Rows 0-4 by columns 0-8 form the company header block. Company name, phone
@@ -123,21 +124,24 @@ namespace MIROVIA.Services.LY.DAL
 
                     int width1 = 200;
                     // The QR code holds the comma-joined waybill numbers with the final comma
-                    // removed. Its size is 200.
-                    System.Drawing.Bitmap codeBitmap = QRCodeHelper.CreateQRCode(barCode.Substring(0, barCode.Length - 1), width1, 5);
-                    System.IO.MemoryStream ms = new System.IO.MemoryStream();
-                    codeBitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Bmp);
-                    // The QR picture is anchored at row 48 plus the header shift, in column 6.
-                    // LeftCM and TopCM nudge it within that cell.
-                    int k = worksheet.Pictures.Add(48 + zreo + index, 6, ms);
+                    // removed. Its size is 200. A container without waybills gets no QR code.
+                    if (barCode.Length > 0)
+                    {
+                        System.Drawing.Bitmap codeBitmap = QRCodeHelper.CreateQRCode(barCode.Substring(0, barCode.Length - 1), width1, 5);
+                        System.IO.MemoryStream ms = new System.IO.MemoryStream();
+                        codeBitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Bmp);
+                        // The QR picture is anchored at row 48 plus the header shift, in column 6.
+                        // LeftCM and TopCM nudge it within that cell.
+                        int k = worksheet.Pictures.Add(48 + zreo + index, 6, ms);
 
-                    Picture p1 = worksheet.Pictures[k];
-                    p1.Placement = PlacementType.FreeFloating;
-                    // The white border keeps a clear margin around the code.
-                    p1.BorderLineColor = System.Drawing.Color.White;
-                    p1.BorderWeight = 5;
-                    p1.LeftCM = 1;
-                    p1.TopCM = -0.2;
+                        Picture p1 = worksheet.Pictures[k];
+                        p1.Placement = PlacementType.FreeFloating;
+                        // The white border keeps a clear margin around the code.
+                        p1.BorderLineColor = System.Drawing.Color.White;
+                        p1.BorderWeight = 5;
+                        p1.LeftCM = 1;
+                        p1.TopCM = -0.2;
+                    }
 
                     // Every fixed row index below is adjusted by zreo so that it lands in the same
                     // template row whether or not the header was kept.
@@ -201,7 +205,8 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     Worksheet worksheet = wk.Worksheets[i];
 
-                    worksheet.Name = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-") + "-" + (i + 1);
+                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), sheetSuffix = "-" + (i + 1);
+                    worksheet.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
                     //数据
 
                     System.Data.DataTable dt = new System.Data.DataTable();
@@ -327,7 +332,8 @@ namespace MIROVIA.Services.LY.DAL
 
                     List<int> PictureRowIndex = new List<int>();
 
-                    worksheet.Name = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-") + "-" + (i + 1);
+                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), sheetSuffix = "-" + (i + 1);
+                    worksheet.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
                     // Company address, name and telephone share one cell on separate lines.
                     worksheet.Cells[1, 0].PutValue("ADD:" + containerSendWayBills[i].CompanyAddr + "\n" + containerSendWayBills[i].CompanyName + "\nTEL:" + containerSendWayBills[i].CompanyTel);
                     worksheet.Cells[4, 2].PutValue(containerSendWayBills[i].ShipToContact);
