@@ -45,7 +45,8 @@ namespace MIROVIA.Services.LY.DAL
                     // The sheet name is the marks with special characters replaced by "-", plus
                     // the 1-based position. The position keeps names apart when two shipments
                     // share the same marks.
-                    workbookSheet.Name = RemoveSpecialCharacter(containerSendWayBills[j].Marks, "-") + "-" + (j + 1);
+                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[j].Marks, "-"), sheetSuffix = "-" + (j + 1);
+                    workbookSheet.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
                     int Rows = 0;
                     if (containerSendWayBills[j].CompanyName != null)
                     {
@@ -193,7 +194,8 @@ namespace MIROVIA.Services.LY.DAL
                 for (int j = 0; j < containerSendWayBills.Count; j++)
                 {
                     Worksheet workbookSheet = workbook.Worksheets[j];
-                    workbookSheet.Name = $"{RemoveSpecialCharacter(containerSendWayBills[j].Marks, "-")}({j+1})";
+                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[j].Marks, "-"), sheetSuffix = $"({j+1})";
+                    workbookSheet.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
                     var CompanyName = containerSendWayBills[j].CompanyName;
                     // The logo, company name and address are filled in only when a company name
                     // exists and the login company is one of the two values listed.
@@ -319,7 +321,8 @@ namespace MIROVIA.Services.LY.DAL
                 for (int j = 0; j < containerSendWayBills.Count; j++)
                 {
                     Worksheet workbookSheet = workbook.Worksheets[j];
-                    workbookSheet.Name = $"{RemoveSpecialCharacter(containerSendWayBills[j].Marks, "-")}({j+1})";
+                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[j].Marks, "-"), sheetSuffix = $"({j+1})";
+                    workbookSheet.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
                     var QTYTotal = 0;
                     var VolumeTotal = 0.0;
                     var WeightTotal = 0.0;
@@ -485,10 +488,16 @@ namespace MIROVIA.Services.LY.DAL
                     sheet.Cells["I9"].PutValue($"{containerSendWayBills[i].QTY}CTN");
                     // The indexer returns null when no sheet has this name. A clash gets the loop
                     // index as a suffix, for example "ABC_3".
-                    if (workbook.Worksheets[containerSendWayBills[i].Marks] == null)
-                        sheet.Name = containerSendWayBills[i].Marks;
+                    string sheetName = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-");
+                    if (sheetName.Length > 31)
+                        sheetName = sheetName.Substring(0, 31);
+                    if (workbook.Worksheets[sheetName] == null)
+                        sheet.Name = sheetName;
                     else
-                        sheet.Name = $"{containerSendWayBills[i].Marks}_{i}";
+                    {
+                        string suffix = $"_{i}";
+                        sheet.Name = sheetName.Substring(0, Math.Min(sheetName.Length, 31 - suffix.Length)) + suffix;
+                    }
                     // The same company-name check as above, and a logo file name is also required.
                     if (!string.IsNullOrWhiteSpace(containerSendWayBills[i].CompanyLogo) && !string.IsNullOrWhiteSpace(containerSendWayBills[i].CompanyName) && !containerSendWayBills[i].CompanyName.Contains("zentano"))
                     {
