@@ -54,13 +54,14 @@ namespace MIROVIA.Services.LY.DAL
                     // later cell write targets this copy.
                     new_worksheet.Copy(workbook_template.Worksheets[GetXhTemplateSheetIndex(containerSendWayBills[i].CustomerName)]);
 
+                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), sheetSuffix = "(" + i + ")";
                     // Partner layouts are filled by their own method and skip the generic logo,
                     // company, QR code and fixed-cell block below through continue.
                     if (containerSendWayBills[i].CustomerName == "兴通国际")
                     {
                         FillXingTongSendList(new_worksheet, containerSendWayBills[i]);
                         //定制，单号-（序号）
-                        new_worksheet.Name = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-") + "(" + i + ")";
+                        new_worksheet.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
                         ConfigureXhSendListForSinglePage(new_worksheet);
                         continue;
                     }
@@ -68,7 +69,7 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         FillZhongBangBangSendList(new_worksheet, containerSendWayBills[i]);
                         //定制，单号-（序号）
-                        new_worksheet.Name = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-") + "(" + i + ")";
+                        new_worksheet.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
                         ConfigureXhSendListForSinglePage(new_worksheet);
                         continue;
                     }
@@ -176,7 +177,7 @@ namespace MIROVIA.Services.LY.DAL
 
                     // The name follows the same pattern as the partner sheets, so sheet names look
                     // the same across layouts.
-                    new_worksheet.Name = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-") + "(" + i + ")";
+                    new_worksheet.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
                     //outer
                     new_worksheet.Cells[6 + rowoffset, 0].PutValue("Delivery order：" + containerSendWayBills[i].InsideNO + "(" + containerSendWayBills[i].Marks + ")");
                     //inside
@@ -496,6 +497,7 @@ namespace MIROVIA.Services.LY.DAL
                     if (containerSendWayBills[i].WayBillVolumeCollection != null && containerSendWayBills[i].WayBillVolumeCollection.Count > 0)
                     {
                         decimal SumOfFreight = 0;
+                        cellIndex.Clear();
                         List<ContainerWayBillVolumeModel> containerWayBillVolumes = containerSendWayBills[i].WayBillVolumeCollection;
 
                         for (int k = 0; k < containerWayBillVolumes.Count; k++)
@@ -582,14 +584,18 @@ namespace MIROVIA.Services.LY.DAL
                     Worksheet worksheet = workbook.Worksheets[i];
                     // The sheet name is the cleaned Marks plus a 1-based sequence, e.g. "ABC-1".
                     // The same 1-based number is used in the InsideNO cell.
-                    worksheet.Name = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-") + "-" + (i + 1);
+                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), sheetSuffix = "-" + (i + 1);
+                    worksheet.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
                     int rowoffset = 1;
                     var prepareList = containerSendWayBills[0].WayBillVolumeCollection;
 
                     // The company header comes from the first volume line of the first order, and
                     // each part is put on its own line within a single cell.
-                    worksheet.Cells[0, 0].PutValue(prepareList[0].CompanyName + "\n" + prepareList[0].CompanyEnName);
-                    worksheet.Cells[1, 0].PutValue(prepareList[0].Phone + "\n" + prepareList[0].Address);
+                    if (prepareList != null && prepareList.Count > 0)
+                    {
+                        worksheet.Cells[0, 0].PutValue(prepareList[0].CompanyName + "\n" + prepareList[0].CompanyEnName);
+                        worksheet.Cells[1, 0].PutValue(prepareList[0].Phone + "\n" + prepareList[0].Address);
+                    }
                     logger.Info(StringUtils.JsonToString(containerSendWayBills[i]) + "测试一下");
                     // With rowoffset = 1, the header fields fall in rows 3 to 6, and item rows
                     // start below them at A9.
