@@ -95,7 +95,8 @@ namespace MIROVIA.Services.LY.DAL
                     Worksheet worksheet1 = workbook.Worksheets[(i + 1)];
                     // The sheet name joins Marks and Id. Every name in the workbook has to differ
                     // from the others, so two consignments with the same Marks and Id would clash.
-                    worksheet1.Name = $"{containerSendWayBills[i].Marks}{containerSendWayBills[i].Id}";
+                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), sheetSuffix = $"{containerSendWayBills[i].Id}";
+                    worksheet1.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
 
                     // A consignment with no lines keeps its copied sheet, renamed but unfilled,
                     // and adds nothing to the summary or the totals.
@@ -180,12 +181,13 @@ namespace MIROVIA.Services.LY.DAL
                 worksheet.Name = RemoveSpecialCharacter(containerSendWayBills[0].InsideNO, "-");
                 int sheetCount = containerSendWayBills.Count;
                 worksheet.Cells.ImportDataTable(parentDataTable, false, $"A2");
-                // The totals row sits at row index 8 + the number of consignments. It does not
-                // follow the number of imported summary rows.
-                worksheet.Cells[(8 + sheetCount), 6].PutValue(totalQTY);
-                worksheet.Cells[(8 + sheetCount), 8].PutValue(totalVolume);
-                worksheet.Cells[(8 + sheetCount), 9].PutValue(totalVolume * ChargeVolumeWeight);
-                worksheet.Cells[(8 + sheetCount), 7].PutValue(totalWeight);
+                // The totals row sits at row index 8 + the number of consignments, or below the
+                // last imported summary row when the summary runs past that.
+                int totalRow = Math.Max(8 + sheetCount, 1 + parentDataTable.Rows.Count);
+                worksheet.Cells[totalRow, 6].PutValue(totalQTY);
+                worksheet.Cells[totalRow, 8].PutValue(totalVolume);
+                worksheet.Cells[totalRow, 9].PutValue(totalVolume * ChargeVolumeWeight);
+                worksheet.Cells[totalRow, 7].PutValue(totalWeight);
 
                 string fileName = System.IO.Path.GetFileName(ExportPath);
                 string ext = System.IO.Path.GetExtension(ExportPath);
@@ -233,7 +235,8 @@ namespace MIROVIA.Services.LY.DAL
                 for (int index = 0; index < containerSendWayBills.Count; index++)
                 {
                     Worksheet worksheet1 = workbook.Worksheets[index];
-                    worksheet1.Name = RemoveSpecialCharacter(containerSendWayBills[index].Marks, "-") + containerSendWayBills[index].Id;
+                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[index].Marks, "-"), sheetSuffix = $"{containerSendWayBills[index].Id}";
+                    worksheet1.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
 
                     worksheet1.Cells[2, 0].PutValue($"客户代码：{containerSendWayBills[index].Marks}" + $"    装柜日期：{containerSendWayBills[index].LoadingDate}" + $"  柜号：{containerSendWayBills[index].ExternalNO}");
                     worksheet1.Cells[3, 0].PutValue(($"ADDRESS：{containerSendWayBills[index].ShipAddress}" + $"\nATTN：{containerSendWayBills[index].ShipToContact}" + $"\nTel：{containerSendWayBills[index].ShipToTel}"));//display tel
@@ -251,9 +254,8 @@ namespace MIROVIA.Services.LY.DAL
                     int allQTY = 0;
                     decimal allVolume = default;
                     decimal allWeight = default;
-                    // The loop reads WayBillVolumeCollection.Count before the null check inside
-                    // it, so each consignment needs a non-null collection.
-                    for (int j = 0; j < containerSendWayBills[index].WayBillVolumeCollection.Count; j++)
+                    // A consignment with a null collection counts as having no lines.
+                    for (int j = 0; j < (containerSendWayBills[index].WayBillVolumeCollection?.Count ?? 0); j++)
                     {
                         if (containerSendWayBills[index].WayBillVolumeCollection != null && containerSendWayBills[index].WayBillVolumeCollection.Count > 0)
                         {
@@ -293,11 +295,15 @@ namespace MIROVIA.Services.LY.DAL
                             int.TryParse(dataRow["QTY"].ToString(), out qty);
                             // Volume is length × width × height × quantity. For example, 1.2 × 0.8
                             // × 0.5 × 2 = 0.96.
-                            dataRow["Volume"] = Math.Round(length * width * height * qty, 20).ToString();
+                            volume = Math.Round(length * width * height * qty, 20);
+                            dataRow["Volume"] = volume.ToString();
+                            allQTY += qty;
+                            allVolume += volume;
+                            allWeight += containerSendWayBills[index].WayBillVolumeCollection[j].Weight != null ? Convert.ToDecimal(containerSendWayBills[index].WayBillVolumeCollection[j].Weight) : 0;
                             dataTable.Rows.Add(dataRow);
                         }
                     }
-                    int rowCount = containerSendWayBills[index].WayBillVolumeCollection.Count;
+                    int rowCount = containerSendWayBills[index].WayBillVolumeCollection?.Count ?? 0;
                     // Details start at A7 (row index 6), so row index 6 + rowCount is the first
                     // row after the last line.
                     worksheet1.Cells.ImportDataTable(dataTable, false, $"A7");//写入明细
@@ -341,7 +347,8 @@ namespace MIROVIA.Services.LY.DAL
                 for (int index = 0; index < containerSendWayBills.Count; index++)
                 {
                     Worksheet worksheet1 = workbook.Worksheets[index];
-                    worksheet1.Name = RemoveSpecialCharacter(containerSendWayBills[index].Marks, "-") + $"({(index + 1)})";
+                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[index].Marks, "-"), sheetSuffix = $"({(index + 1)})";
+                    worksheet1.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
 
                     // The "QS" prefix shows picture 0 and "RS" hides it, and any other prefix
                     // shows it. Picture 1 is hidden in every case. The Count checks let templates
@@ -447,7 +454,8 @@ namespace MIROVIA.Services.LY.DAL
                 for (int index = 0; index < containerSendWayBills.Count; index++)
                 {
                     Worksheet worksheet1 = workbook.Worksheets[index];
-                    worksheet1.Name = RemoveSpecialCharacter(containerSendWayBills[index].Marks, "-") + $"({(index + 1)})";
+                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[index].Marks, "-"), sheetSuffix = $"({(index + 1)})";
+                    worksheet1.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
 
                     // The "QS" prefix shows picture 1, "RS" hides both, and any other prefix shows
                     // picture 2. Picture 0 is never touched.
