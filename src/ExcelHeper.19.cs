@@ -33,6 +33,7 @@ namespace MIROVIA.Services.LY.DAL
         {
             // Any failure while building the PDF is rethrown to the caller. The output file may
             // already exist and be partly written at that point.
+            FileStream fs = null;
             try
             {
                 string companyPC = "PRINELOR";
@@ -40,7 +41,7 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     File.Delete(Path.GetFullPath(ExportPath));
                 }
-                FileStream fs = new FileStream(ExportPath, FileMode.Create);
+                fs = new FileStream(ExportPath, FileMode.Create);
                 // The page is 226.4 x 169.8 points, about 80 x 60 mm. All absolute positions below
                 // are measured in points from the bottom-left corner.
                 Document document = new Document(new iTextSharp.text.Rectangle(226.4f, 169.8f));
@@ -102,6 +103,10 @@ namespace MIROVIA.Services.LY.DAL
             {
                 throw ex;
             }
+            finally
+            {
+                fs?.Dispose();
+            }
         }
         #endregion ==生成HYDB批量打印面单单pdf文件==
 
@@ -114,6 +119,7 @@ namespace MIROVIA.Services.LY.DAL
         /// <param name="labels">子面单信息</param>
         public static void QSPrintWayBillFaceSheet(string ExportPath, PRINELORPrintFaceSheetWaybillModel prinelorWaybillModel, List<HySmallLABELModel> labels)
         {
+            FileStream fs = null;
             try
             {
                 string companyPC = "OBRODEX";
@@ -121,7 +127,7 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     File.Delete(Path.GetFullPath(ExportPath));
                 }
-                FileStream fs = new FileStream(ExportPath, FileMode.Create);
+                fs = new FileStream(ExportPath, FileMode.Create);
                 // The page is 377.95 x 566.93 points, about 133 x 200 mm. The line coordinates
                 // below split it into boxes at these exact heights.
                 Document document = new Document(new iTextSharp.text.Rectangle(377.95f, 566.93f));
@@ -250,6 +256,10 @@ namespace MIROVIA.Services.LY.DAL
             {
                 throw ex;
             }
+            finally
+            {
+                fs?.Dispose();
+            }
 
         }
         #endregion ==生成QISHUN批量打印面单单pdf文件==
@@ -263,6 +273,7 @@ namespace MIROVIA.Services.LY.DAL
         /// <param name="labels">子面单信息</param>
         public static void PRINELORPrintWayBillFaceSheet(string ExportPath, PRINELORPrintFaceSheetWaybillModel prinelorWaybillModel, List<HySmallLABELModel> labels)
         {
+            FileStream fs = null;
             try
             {
                 string companyPC = "PRINELOR";
@@ -270,7 +281,7 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     File.Delete(Path.GetFullPath(ExportPath));
                 }
-                FileStream fs = new FileStream(ExportPath, FileMode.Create);
+                fs = new FileStream(ExportPath, FileMode.Create);
                 // This uses the same 377.95 x 566.93 point page as the OBRODEX label, but the box
                 // layout is different.
                 Document document = new Document(new iTextSharp.text.Rectangle(377.95f, 566.93f));
@@ -315,7 +326,7 @@ namespace MIROVIA.Services.LY.DAL
                         AddTextToDocument(content, item.NumberChannel ?? "", 250.21875f, 521.93f, fontChinese);
                         AddTextToDocument(content, item.PayMentMethod ?? "", 250.21875f, 494.93f, fontChinese);
                         AddTextToDocument(content, "Name:" + item.ShipToContact, 8f, 457.905f, fontChinese);
-                        string totalAddress = item.PortName + item.PortName;
+                        string totalAddress = item.PortName + "," + item.ShipToAddress;
                         List<string> rowAddress = new List<string>();
                         int addressLength = 20;
                         // The address is cut into chunks of up to 20 characters, with at most 5
@@ -335,7 +346,7 @@ namespace MIROVIA.Services.LY.DAL
                         AddTextToDocument(content, "To:" + rowAddress[0], 8f, 427.905f, fontChinese);
                         for (int j = 1; j < rowAddress.Count; j++)
                         {
-                            AddTextToDocument(content, rowAddress[j] ?? "", 8f, 397.905f, fontChinese);
+                            AddTextToDocument(content, rowAddress[j] ?? "", 8f, 427.905f - 30f * j, fontChinese);
                         }
                         AddTextToDocument(content, "Zip:" + item.ShipToPostCode + "  Tel: " + item.ShipToTel, 8f, 322.905f, fontChinese);
                         AddTextToDocument(content, string.Format("Gross Weight:{0}", item.Weight), 8f, 303.5375f, fontChinese);
@@ -419,6 +430,10 @@ namespace MIROVIA.Services.LY.DAL
             catch (Exception ex)
             {
                 throw ex;
+            }
+            finally
+            {
+                fs?.Dispose();
             }
         }
         #endregion ==生成DGJ批量打印面单单pdf文件==
