@@ -50,7 +50,7 @@ namespace MIROVIA.Services.LY.DAL
                 if (listVolume == null || !listVolume.Any()) continue;
                 // 计算每个运单的数量、重量、体积
                 var volumeTotalQty = listVolume.Sum(v => v.QTY) ?? 0;
-                var volumeTotalWeight = listVolume.Sum(v => v.Weight) ??
+                var volumeTotalWeight = listVolume.Any(v => v.Weight.HasValue) ? listVolume.Sum(v => v.Weight.GetValueOrDefault()) :
                                        listVolume.Sum(v => v.UnitWeight.GetValueOrDefault() * (decimal)v.QTY.GetValueOrDefault());
                 // For each entry TVolume takes precedence over Volume. Entries where both are null
                 // add nothing to the sum.
@@ -65,6 +65,7 @@ namespace MIROVIA.Services.LY.DAL
             foreach (var item in WayBillModel)
             {
                 int barcodeSuffix = 1;
+                if (item.WayBillVolumeCollection == null) continue;
                 // 处理箱子体积表的导出 
                 foreach (var vol in item.WayBillVolumeCollection)
                 {
