@@ -558,7 +558,7 @@ namespace MIROVIA.Services.LY.DAL
                 logger.Info(StringUtils.JsonToString(dt));
                 // The totals row is placed by this count. The data starts at sheet row index 3
                 // (A4), so row 3 + No is the row directly below No data rows.
-                No = containerSendModels.SendWayBillCollection.Count;
+                No = dt.Rows.Count;
 
                 //datatable自由控制数据格式插入
                 ws.Cells.ImportDataTable(dt, false, "A4");
