@@ -132,15 +132,13 @@ namespace MIROVIA.Services.LY.DAL
                 }
 
                 logger.Info(StringUtils.JsonToString(dtdata));
-                // NO is the number of waybills, not the number of grouped rows. Here rows are
-                // grouped, so when two waybills share a key the table is shorter than NO. With 5
-                // waybills in 3 groups, data fills rows 3 to 5 and the totals go to row 8, leaving
-                // two template rows between.
-                NO = containerSendModels.SendWayBillCollection.Count;
+                // NO is the number of grouped rows, not the number of waybills, so the totals row
+                // follows the last group directly.
+                NO = dtdata.Rows.Count;
 
                 // ImportDataTable writes without headers, so the first data row lands on sheet row
                 // index 3 (A4). The totals row at 3 + NO only sits directly under the data because
-                // NO is set just above from the waybill count.
+                // NO is set just above from the grouped row count.
                 sheet.Cells.ImportDataTable(dtdata, false, "A4");
                 // In this layout the QTY, Volume and Weight totals sit in columns 5 to 7, one to
                 // the right of the other layouts. The GoodsNatureName column comes before QTY
@@ -225,9 +223,9 @@ namespace MIROVIA.Services.LY.DAL
                         // Recipient and address share one cell on two lines. The cell only shows
                         // both lines if it wraps text in the template.
                         drall["Address"] = string.Format("收件人：{0}\r\n收货地址：{1}", list.CustomerName, list.Address);
-                        drall["QTY"] = list.QTY;
-                        drall["Volume"] = list.Volume;
-                        drall["Weight"] = list.Weight;
+                        drall["QTY"] = (object)list.QTY ?? DBNull.Value;
+                        drall["Volume"] = (object)list.Volume ?? DBNull.Value;
+                        drall["Weight"] = (object)list.Weight ?? DBNull.Value;
                         drall["Tel"] = list.Tel;
                         drall["Tel2"] = "";
                         drall["Remarks"] = list.Remarks;
@@ -495,11 +493,11 @@ namespace MIROVIA.Services.LY.DAL
                 NO = containerSendModels.SendWayBillCollection.Count;
 
                 sheet.Cells.ImportDataTable(dtdata, false, "A4");
-                // Totals go to columns 4 to 6, under QTY, Volume and Weight. For 亚泽, the extra
-                // column moves the data one to the right of these cells.
-                sheet.Cells[3 + NO, 4].PutValue(QTY);
-                sheet.Cells[3 + NO, 5].PutValue(Volume);
-                sheet.Cells[3 + NO, 6].PutValue(Weight);
+                // Totals go under the QTY, Volume and Weight columns, found by name, so the extra
+                // 亚泽 column is taken into account.
+                sheet.Cells[3 + NO, dtdata.Columns.IndexOf("QTY")].PutValue(QTY);
+                sheet.Cells[3 + NO, dtdata.Columns.IndexOf("Volume")].PutValue(Volume);
+                sheet.Cells[3 + NO, dtdata.Columns.IndexOf("Weight")].PutValue(Weight);
                 sheet.Cells.Merge(3 + NO, 0, 1, 4);
                 sheet.Cells[3 + NO, 0].PutValue("备注：" + containerSendModels.Remarks);
 
@@ -596,9 +594,9 @@ namespace MIROVIA.Services.LY.DAL
 
                 //把数据加载到sheet1中
                 sheet.Cells.ImportDataTable(dtdata, false, "A4");
-                sheet.Cells[3 + NO, 4].PutValue(QTY);
-                sheet.Cells[3 + NO, 5].PutValue(Volume);
-                sheet.Cells[3 + NO, 6].PutValue(Weight);
+                sheet.Cells[3 + NO, dtdata.Columns.IndexOf("QTY")].PutValue(QTY);
+                sheet.Cells[3 + NO, dtdata.Columns.IndexOf("Volume")].PutValue(Volume);
+                sheet.Cells[3 + NO, dtdata.Columns.IndexOf("Weight")].PutValue(Weight);
                 sheet.Cells.Merge(3 + NO, 0, 1, 4);
                 sheet.Cells[3 + NO, 0].PutValue("备注：" + containerSendModels.Remarks);
 
