@@ -81,12 +81,12 @@ namespace MIROVIA.Services.LY.DAL
                             var index = SendWayBillCollection.FindIndex(item => item.ShippingMarksNumber == tempList[0].ShippingMarksNumber);
                             SendWayBillCollection[index].Number = SendWayBillCollection[index].Number + "," + sendItem.Number;
                             SendWayBillCollection[index].GoodsName = SendWayBillCollection[index].GoodsName + "," + sendItem.GoodsName;
-                            // These are nullable sums. If either side is null the result is null,
-                            // and that merged row then prints 0 for the field (lines 92–95). For
-                            // example, QTY 5 plus a null QTY gives null, which prints as 0.
-                            SendWayBillCollection[index].QTY = (SendWayBillCollection[index].QTY + sendItem.QTY);
-                            SendWayBillCollection[index].Volume = (SendWayBillCollection[index].Volume + sendItem.Volume);
-                            SendWayBillCollection[index].Weight = (SendWayBillCollection[index].Weight + sendItem.Weight);
+                            // These are nullable sums. A null side counts as 0, and the result
+                            // stays null only when both sides are null, which then prints 0 for
+                            // the field (lines 92–95). For example, QTY 5 plus a null QTY gives 5.
+                            SendWayBillCollection[index].QTY = (SendWayBillCollection[index].QTY.HasValue || sendItem.QTY.HasValue) ? (SendWayBillCollection[index].QTY ?? 0) + (sendItem.QTY ?? 0) : SendWayBillCollection[index].QTY;
+                            SendWayBillCollection[index].Volume = (SendWayBillCollection[index].Volume.HasValue || sendItem.Volume.HasValue) ? (SendWayBillCollection[index].Volume ?? 0) + (sendItem.Volume ?? 0) : SendWayBillCollection[index].Volume;
+                            SendWayBillCollection[index].Weight = (SendWayBillCollection[index].Weight.HasValue || sendItem.Weight.HasValue) ? (SendWayBillCollection[index].Weight ?? 0) + (sendItem.Weight ?? 0) : SendWayBillCollection[index].Weight;
 
                         }
                     }
