@@ -176,6 +176,7 @@ namespace MIROVIA.Services.LY.DAL
                         dr["Amount"] = 0;//(金额 - = 体积 * 单价)
                         dr["Volume"] = containerWaybillVolume[i].Volume != null ? Convert.ToDecimal(containerWaybillVolume[i].Volume) : 0;          //(体积(总))
                         dr["Weight"] = containerWaybillVolume[i].Weight != null ? Convert.ToDecimal(containerWaybillVolume[i].Weight) : 0;            //(重量)
+                        dr["QTY"] = Convert.ToInt32(containerWaybillVolume[i].QTY);     //箱数
                         dr["Picture"] = containerWaybillVolume[i].Picture;      //图片路径
                         dr["Remarks"] = containerWaybillVolume[i].Remarks;      //备注
                         TotalQTY = TotalQTY + Convert.ToInt32(containerWaybillVolume[i].QTY);     //箱数
