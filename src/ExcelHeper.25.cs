@@ -296,7 +296,7 @@ namespace MIROVIA.Services.LY.DAL
                 // is a sum of rounded values.
                 oWorksheet.Cells[index, 7].PutValue(Transformation.ToDecimal(StringHelper.ToDecimall(item.TotalWeight), 2)); //批次实际重量
                 oWorksheet.Cells[index, 8].PutValue(item.GoodsName);//品名
-                oWorksheet.Cells[index, 9].PutValue(item.StorageDate.Substring(0, 10));//入库日期
+                oWorksheet.Cells[index, 9].PutValue(item.StorageDate?.Substring(0, 10));//入库日期
                 oWorksheet.Cells[index, 10].PutValue(item.Remarks); //入库备注
                 oWorksheet.Cells[index, 11].PutValue(item.GoodsNatureName);
                 oWorksheet.Cells[index, 12].PutValue(item.PortName);
@@ -432,7 +432,7 @@ namespace MIROVIA.Services.LY.DAL
                     dr["do"] = item.Number; //入仓号
                     dr["InsideNo"] = item.InsideNO;
                     dr["Marks"] = item.Marks; //唛头
-                    dr["StorageDate"] = item.StorageDate.Substring(0, 10); //入仓日期
+                    dr["StorageDate"] = item.StorageDate?.Substring(0, 10); //入仓日期
                     if (userSession != null && new string[] { "扬城", "菲立扬", "中运" }.Contains(userSession.LoginCompany))
                     {
                         dr["GoodsNatureName"] = item.GoodsNatureName; //货物属性
@@ -513,9 +513,9 @@ namespace MIROVIA.Services.LY.DAL
                     dr["do"] = item.Number; //入仓号
                     dr["InsideNo"] = item.InsideNO;
                     dr["Marks"] = item.Marks; //唛头
-                    dr["StorageDate"] = item.StorageDate.Substring(0, 10); //入仓日期
-                    // A null EstimatedArrivalDate is written as empty, but a null StorageDate on
-                    // the line above throws.
+                    dr["StorageDate"] = item.StorageDate?.Substring(0, 10); //入仓日期
+                    // A null EstimatedArrivalDate is written as empty, as is a null StorageDate on
+                    // the line above.
                     dr["EstimatedArrivalDate"] = item.EstimatedArrivalDate?.Substring(0, 10); //预计到仓日期
 
                     dr["GoodsName"] = item.GoodsName; //品名
@@ -641,7 +641,7 @@ namespace MIROVIA.Services.LY.DAL
                     var dr = dt.NewRow();
                     dr["do"] = item.Number; //入仓号
                     dr["Marks"] = item.Marks; //唛头
-                    dr["StorageDate"] = item.StorageDate.Substring(0, 10);//入仓日期
+                    dr["StorageDate"] = item.StorageDate?.Substring(0, 10);//入仓日期
                     dr["GoodsName"] = item.GoodsName;//品名
                     dr["InsideNO"] = item.InsideNO;//客户单号
                     dr["Status"] = item.Status;//货物状态
