@@ -438,7 +438,8 @@ namespace MIROVIA.Services.LY.DAL
                         WebRequest myReq = WebRequest.Create(loadPicUrl);
                         // GetResponse throws a WebException for error status codes. A missing logo
                         // therefore fails the whole export instead of skipping the picture.
-                        if (((HttpWebResponse)myReq.GetResponse()).StatusCode.ToString() == "OK")
+                        using (HttpWebResponse myResp = (HttpWebResponse)myReq.GetResponse())
+                        if (myResp.StatusCode.ToString() == "OK")
                         {
                             string fileName = Path.GetFileName(ExportPath);
                             string FileEx = Path.GetExtension(ExportPath);
@@ -447,7 +448,7 @@ namespace MIROVIA.Services.LY.DAL
                             // compressed file is the one inserted into the sheet.
                             string OutFilePath_Logo = ExportPath.Replace(FileEx, "_s.jpg");
                               OutFilePath = ExportPath.Replace(FileEx, ".jpg");
-                            Image image = Image.FromStream(myReq.GetResponse().GetResponseStream());
+                            Image image = Image.FromStream(myResp.GetResponseStream());
                             image.Save(OutFilePath_Logo);
                             CompressImage(OutFilePath_Logo, OutFilePath, 90, 300, true);
                             // The picture is anchored at row 4, column 7. It is then set
@@ -560,19 +561,19 @@ namespace MIROVIA.Services.LY.DAL
                 }
                 RowIndex = containerSendModels.SendWayBillCollection.Count;
                 worksheet.Cells.ImportDataTable(ds, false, "A3");
-                // The highlight style is copied from the first data cell of column 5. The red font
+                // The highlight style is copied from the first data cell of column 6. The red font
                 // and centring are then added, so each cell keeps the template's other formatting.
-                Style styleA4 = worksheet.Cells[2, 5].GetStyle();
+                Style styleA4 = worksheet.Cells[2, 6].GetStyle();
                 styleA4.Font.Color = Color.Red;                    //设置为Color.Red
                 styleA4.VerticalAlignment = TextAlignmentType.Center;//上下居中
                 styleA4.HorizontalAlignment = TextAlignmentType.Center;//左右居中
-                // Scans from the first data row (index 2) and marks column 5 wherever its text
+                // Scans from the first data row (index 2) and marks column 6 wherever its text
                 // contains "敏感".
                 for (int i = 2; i < worksheet.Cells.MaxDataRow; i++)
                 {
-                    if (worksheet.Cells[i, 5].Value.ToString().Contains("敏感"))
+                    if (Convert.ToString(worksheet.Cells[i, 6].Value).Contains("敏感"))
                     {
-                        worksheet.Cells[i, 5].SetStyle(styleA4);
+                        worksheet.Cells[i, 6].SetStyle(styleA4);
                     }
                 }
 
