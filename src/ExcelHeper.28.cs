@@ -99,9 +99,9 @@ namespace MIROVIA.Services.LY.DAL
                 totalRow["Qty"] = dt.AsEnumerable().Sum(s => ToolClass.Transformation.ToDecimal(s["Qty"]));
                 totalRow["Volume"] = dt.AsEnumerable().Sum(s => ToolClass.Transformation.ToDecimal(s["Volume"]));
                 totalRow["Weight"] = dt.AsEnumerable().Sum(s => ToolClass.Transformation.ToDecimal(s["Weight"]));
-                totalRow["AllQty"] = dt.AsEnumerable().Sum(s => ToolClass.Transformation.ToDecimal(s["AllQty"]));
-                totalRow["AllVolume"] = dt.AsEnumerable().Sum(s => ToolClass.Transformation.ToDecimal(s["AllVolume"]));
-                totalRow["AllWeight"] = dt.AsEnumerable().Sum(s => ToolClass.Transformation.ToDecimal(s["AllWeight"]));
+                totalRow["AllQty"] = dt.AsEnumerable().GroupBy(s => s["Number"].ToString()).Sum(g => ToolClass.Transformation.ToDecimal(g.First()["AllQty"]));
+                totalRow["AllVolume"] = dt.AsEnumerable().GroupBy(s => s["Number"].ToString()).Sum(g => ToolClass.Transformation.ToDecimal(g.First()["AllVolume"]));
+                totalRow["AllWeight"] = dt.AsEnumerable().GroupBy(s => s["Number"].ToString()).Sum(g => ToolClass.Transformation.ToDecimal(g.First()["AllWeight"]));
                 dt.Rows.Add(totalRow);
 
                 //表格导入数据
@@ -126,12 +126,12 @@ namespace MIROVIA.Services.LY.DAL
                             excelSheet.Cells.Merge(sN, 10, eN - sN + 1, 1);
                         }
                         tempstr = temp;
-                        sN = 2 + i;
-                        eN = 2 + i;
+                        sN = 1 + i;
+                        eN = 1 + i;
                     }
                     else
                     {
-                        eN = 2 + i;
+                        eN = 1 + i;
                     }
                 }
                 // The last run is never closed inside the loop, so it is merged here.
