@@ -147,6 +147,7 @@ namespace MIROVIA.Services.LY.DAL
                         dr["SerialNumber"] = containerSendModels.SendWayBillCollection[i].SerialNumber;
                         dr["Remarks"] = containerSendModels.SendWayBillCollection[i].Remarks;
                         dr["ClearanceWayName"] = containerSendModels.SendWayBillCollection[i].ClearanceWayName;
+                        dr["WayBillRemarks"] = containerSendModels.SendWayBillCollection[i].WayBillRemarks;
                         dt.Rows.Add(dr);
                     }
                 }
@@ -202,7 +203,7 @@ namespace MIROVIA.Services.LY.DAL
                                 string filePath = Path.Combine(Path.GetTempPath(), fileName);
                                 // The extension is swapped for the thumbnail name, for example
                                 // "C:\Temp\a.png" becomes "C:\Temp\a_c.jpg".
-                                string savePathConvert = filePath.Replace(fileExtension, "_c.jpg");
+                                string savePathConvert = string.IsNullOrEmpty(fileExtension) ? filePath + "_c.jpg" : filePath.Replace(fileExtension, "_c.jpg");
                                 // Only the file name is used as the object key. Any folder part of
                                 // the URL does not reach the storage request.
                                 bool isGetFileSucc = OSSHelper.GetObject(fileName, filePath);
