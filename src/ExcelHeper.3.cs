@@ -411,10 +411,9 @@ namespace MIROVIA.Services.LY.DAL
                                 TotalAmount += TotalPrice;
                                 if (waybillReceivables[j].CurrencyNumber == "RMB")
                                 {
-                                    // This copies the running grand total, not the row amount.
-                                    // TotalCNAmount ends up equal to TotalAmount as of the last
-                                    // RMB row. If no row is RMB, it stays 0.
-                                    TotalCNAmount = TotalAmount;
+                                    // TotalCNAmount sums the totals of RMB rows only. If no row
+                                    // is RMB, it stays 0.
+                                    TotalCNAmount += TotalPrice;
                                 }
                                 dt.Rows.Add(row);
                             }
@@ -461,8 +460,13 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         Workbook workbook = new Workbook(TemplatePath);
                         Worksheet worksheet = workbook.Worksheets[0];
-                        // This name is not trimmed, so its length depends on the customer number.
-                        worksheet.Name = RemoveSpecialCharacter(dicData.lstCustomer[i], "-") + System.DateTime.Now.ToString("yyyy年M月") + "份请款对帐单";
+                        // The customer part is trimmed to 15 characters to stay within 31.
+                        string Name = RemoveSpecialCharacter(dicData.lstCustomer[i], "-");
+                        if (Name.Length > 15)
+                        {
+                            Name = Name.Substring(0, 15);
+                        }
+                        worksheet.Name = Name + System.DateTime.Now.ToString("yyyy年M月") + "份请款对帐单";
                         worksheet.Cells[3, 1].PutValue(dicData.lstCustomer[i]);
                         worksheet.Cells[2, 0].PutValue(System.DateTime.Now.ToString("yyyy年M月") + "份请款对帐单");
                         worksheet.Cells[3, 11].PutValue(System.DateTime.Now.ToString("M月dd日"));
@@ -523,9 +527,8 @@ namespace MIROVIA.Services.LY.DAL
                                 TotalAmount += TotalPrice;
                                 if (waybillReceivables[j].CurrencyNumber == "RMB")
                                 {
-                                    // As above, this copies the running total up to the latest RMB
-                                    // row, not that row's own amount.
-                                    TotalCNAmount = TotalAmount;
+                                    // As above, this sums the totals of RMB rows only.
+                                    TotalCNAmount += TotalPrice;
                                 }
                                 dt.Rows.Add(row);
                             }
