@@ -518,8 +518,8 @@ namespace MIROVIA.Services.LY.DAL
                         // totals parse back the formatted cell strings, so they match the rounding
                         // shown in each row.
                         sumpcj += Convert.ToInt32(wayBillVolumeModels[i].QTY);
-                        sumvolume += Convert.ToDecimal(dr["TotalVolume"]);
-                        sumweight += Convert.ToDecimal(dr["TotalWeight"]);
+                        sumvolume += !string.IsNullOrEmpty(dr["TotalVolume"].ToString()) ? Convert.ToDecimal(dr["TotalVolume"]) : 0;
+                        sumweight += !string.IsNullOrEmpty(dr["TotalWeight"].ToString()) ? Convert.ToDecimal(dr["TotalWeight"]) : 0;
                         dl.Rows.Add(dr);
                     }
                 }
