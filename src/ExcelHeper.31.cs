@@ -720,9 +720,8 @@ namespace MIROVIA.Services.LY.DAL
 
                     }
                 }
-                // The full table is logged as JSON on every export, including consignee names,
-                // phones and addresses.
-                logger.Info( StringUtils.JsonToString(table));
+                // Only the number of table rows is logged on every export.
+                logger.Info("PrintUnloadingList_ZT rows: " + table.Rows.Count);
                 RowIndex = containerSendModels.SendWayBillCollection.Count;
                 // A4 is zero-based row 3, so n rows fill rows 3 to n+2. The totals at row n+3 go
                 // directly below them, in the QTY (1), Volume (3) and Weight (4) columns.
