@@ -170,9 +170,10 @@ namespace MIROVIA.Services.LY.DAL
                         // Sheet names are limited to 31 characters in Excel. A 28-character mark
                         // plus "(9)" is exactly 31. This also overwrites the caller's
                         // ShippingMarksNumber.
-                        if (sendWaybillModels[j].ShippingMarksNumber != null && sendWaybillModels[j].ShippingMarksNumber.Length > 28)
+                        int maxMarkLength = 31 - ("(" + (j + 1).ToString() + ")").Length;
+                        if (sendWaybillModels[j].ShippingMarksNumber != null && sendWaybillModels[j].ShippingMarksNumber.Length > maxMarkLength)
                         {
-                            sendWaybillModels[j].ShippingMarksNumber = sendWaybillModels[j].ShippingMarksNumber.Substring(0,28);
+                            sendWaybillModels[j].ShippingMarksNumber = sendWaybillModels[j].ShippingMarksNumber.Substring(0, maxMarkLength);
                         }
                         // The "(n)" suffix keeps the names distinct when two waybills share a
                         // mark.
@@ -641,9 +642,20 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         //获取工作表单
                         Worksheet worksheet = workbook.Worksheets[j + 1];
-                        // Sheet names here carry no "(n)" suffix, so two waybills with the same
-                        // mark produce the same name.
-                        worksheet.Name = (sendWaybillModels[j].ShippingMarksNumber == null ? "客户" : RemoveSpecialCharacter(sendWaybillModels[j].ShippingMarksNumber, "-"));
+                        // Sheet names are cut to 31 characters and carry a "(n)" suffix only when
+                        // another sheet already has the same name.
+                        string sheetName = (sendWaybillModels[j].ShippingMarksNumber == null ? "客户" : RemoveSpecialCharacter(sendWaybillModels[j].ShippingMarksNumber, "-"));
+                        sheetName = sheetName.Substring(0, Math.Min(sheetName.Length, 31));
+                        for (int s = 0; s < workbook.Worksheets.Count; s++)
+                        {
+                            if (s != j + 1 && string.Equals(workbook.Worksheets[s].Name, sheetName, StringComparison.OrdinalIgnoreCase))
+                            {
+                                string nameSuffix = "(" + (j + 1).ToString() + ")";
+                                sheetName = sheetName.Substring(0, Math.Min(sheetName.Length, 31 - nameSuffix.Length)) + nameSuffix;
+                                break;
+                            }
+                        }
+                        worksheet.Name = sheetName;
 
                         #region 赋值
                         //设置值
@@ -771,7 +783,9 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         //获取工作表单
                         Worksheet worksheet = workbook.Worksheets[j + 1];
-                        worksheet.Name = ((sendWaybillModels[j].ShippingMarksNumber == null ? "唛头" : RemoveSpecialCharacter(sendWaybillModels[j].ShippingMarksNumber, "-")) + "(" + (j + 1).ToString() + ")");
+                        string markName = (sendWaybillModels[j].ShippingMarksNumber == null ? "唛头" : RemoveSpecialCharacter(sendWaybillModels[j].ShippingMarksNumber, "-"));
+                        string suffix = "(" + (j + 1).ToString() + ")";
+                        worksheet.Name = ((markName.Length > 31 - suffix.Length ? markName.Substring(0, 31 - suffix.Length) : markName) + suffix);
                         #region 赋值
                         //设置值
                         worksheet.Cells[1, 1].PutValue(sendWaybillModels[j].InsideNO);
