@@ -200,19 +200,18 @@ namespace MIROVIA.Services.LY.DAL
                         dr["UnitPrice"] = accountStatementModel.v_WayBillModels[i].UnitPrice;
                         dr["GoodsName"] = accountStatementModel.v_WayBillModels[i].GoodsName;
                         dr["OtherTotalCost"] = _otherTotalCost;
-                        // Freight, Tax and PayCharge are read with .Value, so a null in any of
-                        // them throws.
-                        decimal _freight = accountStatementModel.v_WayBillModels[i].Freight.Value;
-                        decimal _tax = accountStatementModel.v_WayBillModels[i].Tax.Value;
-                        decimal _payCharge = accountStatementModel.v_WayBillModels[i].PayCharge.Value;
+                        // Freight, Tax and PayCharge are read with GetValueOrDefault, so a null
+                        // one counts as zero.
+                        decimal _freight = accountStatementModel.v_WayBillModels[i].Freight.GetValueOrDefault();
+                        decimal _tax = accountStatementModel.v_WayBillModels[i].Tax.GetValueOrDefault();
+                        decimal _payCharge = accountStatementModel.v_WayBillModels[i].PayCharge.GetValueOrDefault();
                         // Row total = freight + tax + pay charge + other cost. For example, 100 +
                         // 6 + 4 + 30 gives 140.
                         decimal _totalAmount = _freight + _tax + _payCharge + _otherTotalCost;
                         dr["TotalAmount"] = _totalAmount;
                         dr["Remarks"] = accountStatementModel.v_WayBillModels[i].Remarks + "  " + accountStatementModel.v_WayBillModels[i].BillRemarks;
-                        // The footer sum adds the model's TotalAmount, not the _totalAmount
-                        // computed for the row.
-                        SumTotalMoney = SumTotalMoney + Convert.ToDecimal(accountStatementModel.v_WayBillModels[i].TotalAmount); ;
+                        // The footer sum adds the _totalAmount computed for the row.
+                        SumTotalMoney = SumTotalMoney + _totalAmount;
                         dt.Rows.Add(dr);
                     }
                 }
@@ -522,9 +521,9 @@ namespace MIROVIA.Services.LY.DAL
                                     _stockName = one.STOCKNAME.Replace("仓库", "");
                                 }
                                 dr["ShippingMethodName"] = _stockName + one.ShippingMethodName;
-                                // StorageDate must have at least 10 characters, or Substring
-                                // throws.
-                                dr["WayBillStorageDate"] = one.StorageDate.Substring(0, 10);
+                                // Keeps the date part; a shorter StorageDate is kept whole, and a
+                                // missing one is left empty.
+                                dr["WayBillStorageDate"] = one.StorageDate == null ? "" : one.StorageDate.Substring(0, Math.Min(10, one.StorageDate.Length));
                                 dr["CustomerServiceName"] = one.CustomerServiceName;
                                 break;
                             case "诚邦":
@@ -544,6 +543,10 @@ namespace MIROVIA.Services.LY.DAL
                 if (userSession.LoginCompany == "松树" || userSession.LoginCompany == "WQ" || userSession.LoginCompany =="泛亚")
                 {
                     TotalAmountIndex = 21;
+                }
+                else if (userSession.LoginCompany == "诚邦")
+                {
+                    TotalAmountIndex = 25;
                 }
                 if (useWelmeBexTotalFormula)
                 {
