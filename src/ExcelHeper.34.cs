@@ -141,7 +141,7 @@ namespace MIROVIA.Services.LY.DAL
 				num = 13;
 				// The grand total goes to column index 13, below the rows, prefixed with the first
 				// waybill's currency.
-				worksheet.Cells[14 + accountStatementModel.v_WayBillModels.Count, num].PutValue(accountStatementModel.v_WayBillModels[0].CurrencyNumber + num2.ToString());
+				worksheet.Cells[14 + dataTable.Rows.Count, num].PutValue(accountStatementModel.v_WayBillModels[0].CurrencyNumber + num2.ToString());
 				string extension = Path.GetExtension(ExportPath);
 				string text = ExportPath.Replace(extension, ".xlsx");
 				workbook.Save(text);
