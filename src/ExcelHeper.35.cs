@@ -176,9 +176,9 @@ namespace MIROVIA.Services.LY.DAL
                                 }
                                 dr["ShippingMethodName"] = stock + wayBill.ShippingMethodName;
                                 // Keeps only the first 10 characters, the date part of a
-                                // "yyyy-MM-dd ..." string. StorageDate must be at least 10
-                                // characters long, or Substring throws.
-                                dr["WayBillStorageDate"] = wayBill.StorageDate.Substring(0, 10);
+                                // "yyyy-MM-dd ..." string. A shorter StorageDate is kept whole,
+                                // and a missing one is left empty.
+                                dr["WayBillStorageDate"] = wayBill.StorageDate == null ? "" : wayBill.StorageDate.Substring(0, Math.Min(10, wayBill.StorageDate.Length));
                                 dr["CustomerServiceName"] = wayBill.CustomerServiceName;
                                 break;
                             case "诚邦":
