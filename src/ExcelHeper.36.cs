@@ -280,10 +280,10 @@ namespace MIROVIA.Services.LY.DAL
                         dr["Volume"] = StringHelper.ToDecimal(w_Model.ChargeVolume).ToString(CommonDALHelper.GetDecimalDigitString());
                         dr["Weight"] = StringHelper.ToDecimal(w_Model.Weight);
                         dr["Freight"] = w_Model.CurrencyNumber + w_Model.Freight + "";
-                        // Receivables are matched to the waybill by Number, so this needs
-                        // v_ReceivableModels to be non-null. Several receivables in the same
+                        // Receivables are matched to the waybill by Number; a null
+                        // v_ReceivableModels gives no matches. Several receivables in the same
                         // currency add up into one cell.
-                        List<WaybillReceivableModel> ReceivableModels = accountStatementModel.v_ReceivableModels.Where(w => w.Number == accountStatementModel.v_WayBillModels[i].Number).ToList();
+                        List<WaybillReceivableModel> ReceivableModels = accountStatementModel.v_ReceivableModels?.Where(w => w.Number == accountStatementModel.v_WayBillModels[i].Number).ToList();
                         if (ReceivableModels != null && ReceivableModels.Count > 0)
                         {
                             foreach (var item in ReceivableModels)
@@ -434,9 +434,8 @@ namespace MIROVIA.Services.LY.DAL
 
 
 
-                        // The row deleted here depends on the number of waybills, not on this
-                        // sheet's charge count.
-                        sheet.Cells.DeleteRow(15 + accountStatementModel.v_WayBillModels.Count);
+                        // The row deleted here depends on this sheet's charge count.
+                        sheet.Cells.DeleteRow(15 + models.Count);
 
                         // This is the 1-based row just below the charge rows. For example, 3
                         // charges in rows 15–17 put the total in row 18.
