@@ -333,16 +333,16 @@ namespace MIROVIA.Services.LY.DAL
                         dr["Volume"] = accountStatementModel.v_WayBillModels[i].ChargeVolume;
                         dr["CurrencyName"] = accountStatementModel.v_WayBillModels[i].CurrencyName;
                         dr["UnitPrice"] = accountStatementModel.v_WayBillModels[i].UnitPrice;
-                        dr["Freight"] = accountStatementModel.v_WayBillModels[i].Freight;
-                        dr["Tax"] = accountStatementModel.v_WayBillModels[i].Tax;
-                        dr["PayCharge"] = accountStatementModel.v_WayBillModels[i].PayCharge;
+                        // A missing charge leaves its cell empty.
+                        dr["Freight"] = (object)accountStatementModel.v_WayBillModels[i].Freight ?? DBNull.Value;
+                        dr["Tax"] = (object)accountStatementModel.v_WayBillModels[i].Tax ?? DBNull.Value;
+                        dr["PayCharge"] = (object)accountStatementModel.v_WayBillModels[i].PayCharge ?? DBNull.Value;
                         dr["OtherTotalCost"] = OtherTotalCost;
-                        var Freight = accountStatementModel.v_WayBillModels[i].Freight.Value;
-                        var Tax = accountStatementModel.v_WayBillModels[i].Tax.Value;
-                        var PayCharge = accountStatementModel.v_WayBillModels[i].PayCharge.Value;
+                        var Freight = accountStatementModel.v_WayBillModels[i].Freight.GetValueOrDefault();
+                        var Tax = accountStatementModel.v_WayBillModels[i].Tax.GetValueOrDefault();
+                        var PayCharge = accountStatementModel.v_WayBillModels[i].PayCharge.GetValueOrDefault();
                         // The row total is built here from freight, tax, pay charge and the
-                        // other-cost sum. The .Value reads above throw if Freight, Tax or
-                        // PayCharge is null, which ends the whole export.
+                        // other-cost sum. A null Freight, Tax or PayCharge counts as 0.
                         decimal totalAmount = Freight + Tax + PayCharge + OtherTotalCost;
                         dr["TotalAmount"] = totalAmount;
                         dr["EstimatedArrivalDate"] = accountStatementModel.v_WayBillModels[i].EstimatedArrivalDate;
@@ -351,10 +351,9 @@ namespace MIROVIA.Services.LY.DAL
                         dr["PsRemarks"] = accountStatementModel.v_WayBillModels[i].PsRemarks;
                         dr["CustRemarks"] = accountStatementModel.v_WayBillModels[i].CustRemarks;
 
-                        // The grand total adds each waybill's stored TotalAmount, not the row
-                        // total computed above. When the two differ, the footer will not match the
-                        // sum of the column.
-                        AmountTotal += Convert.ToDecimal(accountStatementModel.v_WayBillModels[i].TotalAmount);
+                        // The grand total adds the row total computed above, so the footer
+                        // matches the sum of the column.
+                        AmountTotal += totalAmount;
                         dt.Rows.Add(dr);
                     }
                 }
