@@ -472,10 +472,9 @@ namespace MIROVIA.Services.LY.DAL
                         }
                         newRow["InsideNO"] = InsideNOvalue;
                         newRow["Marks"] = accountStatementModel.v_WayBillModels[i].Marks;
-                        // 鑫宏 has no PortName column, because QTY was added in its place, so
-                        // writing PortName would throw; 鑫成 also has no PortName column but is not
-                        // excluded here.
-                        if (userSession.LoginCompany != "鑫宏")
+                        // 鑫宏 and 鑫成 have no PortName column, because QTY was added in its place,
+                        // so writing PortName would throw.
+                        if (userSession.LoginCompany != "鑫宏" && userSession.LoginCompany != "鑫成")
                         {
                             newRow["PortName"] = accountStatementModel.v_WayBillModels[i].PortName;
                         }
@@ -512,17 +511,16 @@ namespace MIROVIA.Services.LY.DAL
                         newRow["Volume"] = accountStatementModel.v_WayBillModels[i].ChargeVolume;
                         newRow["CurrencyName"] = accountStatementModel.v_WayBillModels[i].CurrencyName;
                         newRow["UnitPrice"] = accountStatementModel.v_WayBillModels[i].UnitPrice;
-                        newRow["Freight"] = accountStatementModel.v_WayBillModels[i].Freight;
-                        newRow["Tax"] = accountStatementModel.v_WayBillModels[i].Tax;
-                        newRow["PayCharge"] = accountStatementModel.v_WayBillModels[i].PayCharge;
+                        // A missing charge leaves its cell empty.
+                        newRow["Freight"] = (object)accountStatementModel.v_WayBillModels[i].Freight ?? DBNull.Value;
+                        newRow["Tax"] = (object)accountStatementModel.v_WayBillModels[i].Tax ?? DBNull.Value;
+                        newRow["PayCharge"] = (object)accountStatementModel.v_WayBillModels[i].PayCharge ?? DBNull.Value;
                         newRow["OtherTotalCost"] = OtherTotalCost;
-                        // Freight, Tax and PayCharge are read with .Value, so a waybill with any
-                        // of them null throws InvalidOperationException and the whole export
-                        // fails, even though the same fields are copied to the row as nullable
-                        // just above.
-                        decimal Freight = accountStatementModel.v_WayBillModels[i].Freight.Value;
-                        decimal Tax = accountStatementModel.v_WayBillModels[i].Tax.Value;
-                        decimal PayCharge = accountStatementModel.v_WayBillModels[i].PayCharge.Value;
+                        // Freight, Tax and PayCharge are read with GetValueOrDefault, so a null
+                        // one counts as zero in the row total.
+                        decimal Freight = accountStatementModel.v_WayBillModels[i].Freight.GetValueOrDefault();
+                        decimal Tax = accountStatementModel.v_WayBillModels[i].Tax.GetValueOrDefault();
+                        decimal PayCharge = accountStatementModel.v_WayBillModels[i].PayCharge.GetValueOrDefault();
                         // The row total is recomputed from its parts rather than taken from the
                         // stored TotalAmount, e.g. freight 100 + tax 10 + paid-on-behalf 5 + other
                         // 20 = 135.
@@ -541,10 +539,9 @@ namespace MIROVIA.Services.LY.DAL
                         {
                             newRow["EstimatedArrivalDate"] = accountStatementModel.v_WayBillModels[i].EstimatedArrivalDate;
                         }
-                        // The grand total written under the table sums the stored TotalAmount of
-                        // each waybill, not the recomputed row totals, so the footer can differ
-                        // from the sum of the TotalAmount column when the two disagree.
-                        setFrontValue += Convert.ToDecimal(accountStatementModel.v_WayBillModels[i].TotalAmount);
+                        // The grand total written under the table sums the recomputed row
+                        // totals, so the footer matches the sum of the TotalAmount column.
+                        setFrontValue += TotalAmount;
                         dt.Rows.Add(newRow);
                     }
                 }
