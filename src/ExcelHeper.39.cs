@@ -99,23 +99,23 @@ namespace MIROVIA.Services.LY.DAL
 						row["Volume"] = accountStatementModel.v_WayBillModels[i].ChargeVolume;
 						row["CurrencyName"] = accountStatementModel.v_WayBillModels[i].CurrencyName;
 						row["UnitPrice"] = accountStatementModel.v_WayBillModels[i].UnitPrice;
-						row["Freight"] = accountStatementModel.v_WayBillModels[i].Freight;
-						row["Tax"] = accountStatementModel.v_WayBillModels[i].Tax;
-						row["PayCharge"] = accountStatementModel.v_WayBillModels[i].PayCharge;
+						// A missing charge leaves its cell empty.
+						row["Freight"] = (object)accountStatementModel.v_WayBillModels[i].Freight ?? DBNull.Value;
+						row["Tax"] = (object)accountStatementModel.v_WayBillModels[i].Tax ?? DBNull.Value;
+						row["PayCharge"] = (object)accountStatementModel.v_WayBillModels[i].PayCharge ?? DBNull.Value;
 						row["OtherTotalCost"] = OtherTotalCost;
 
-						// Value throws on a null Freight, Tax or PayCharge, while the fees summed
-						// into OtherTotalCost become 0 through Convert.ToDecimal.
-						decimal Freight = accountStatementModel.v_WayBillModels[i].Freight.Value;
-						decimal Tax = accountStatementModel.v_WayBillModels[i].Tax.Value;
-						decimal PayCharge = accountStatementModel.v_WayBillModels[i].PayCharge.Value;
+						// A null Freight, Tax or PayCharge counts as 0, as the fees summed
+						// into OtherTotalCost do through Convert.ToDecimal.
+						decimal Freight = accountStatementModel.v_WayBillModels[i].Freight ?? 0;
+						decimal Tax = accountStatementModel.v_WayBillModels[i].Tax ?? 0;
+						decimal PayCharge = accountStatementModel.v_WayBillModels[i].PayCharge ?? 0;
 						decimal TotalAmount = Freight + Tax + PayCharge + OtherTotalCost;
 
 						row["TotalAmount"] = TotalAmount;
-						// The footer total adds up each waybill's stored TotalAmount, not the
-						// TotalAmount worked out for the row above, so the footer and the column
-						// sum match only when the two agree.
-						TotalCost += Convert.ToDecimal(accountStatementModel.v_WayBillModels[i].TotalAmount);
+						// The footer total adds up the TotalAmount worked out for the row above,
+						// so the footer matches the column sum.
+						TotalCost += TotalAmount;
 						row["Remarks"] = accountStatementModel.v_WayBillModels[i].Remarks + "  " + accountStatementModel.v_WayBillModels[i].BillRemarks;
 						row["LatestTrack"] = accountStatementModel.v_WayBillModels[i].LatestTrack;
 
