@@ -112,7 +112,7 @@ namespace MIROVIA.Services.LY.DAL
                             // Volume 2.5 and weight 300 gives 300. A null or non-positive value
                             // counts as zero.
                             decimal bulk = weight > volume ? weight : volume;
-                            dr["CBM/KG"] = model.Weight;
+                            dr["CBM/KG"] = bulk;
 
                             total_volume += volume;
                             total_weight += weight;
