@@ -92,7 +92,7 @@ namespace MIROVIA.Services.LY.DAL
                 ws.Cells.DeleteRow(6 + dt.Rows.Count);
                 ws.Cells["N3"].PutValue(DateTime.Now.ToString("yyyy-MM-dd"));
                 // The customer number is taken from the first shipment only.
-                ws.Cells["B4"].PutValue(accountStatementModel.v_WayBillModels[0].CustomerNumber);
+                ws.Cells["B4"].PutValue(accountStatementModel.v_WayBillModels.Count > 0 ? accountStatementModel.v_WayBillModels[0].CustomerNumber : "");
 
                 // This is the row that gets the currency totals. For example, with 3 rows a = 5 +
                 // 3 + 4 = 12, so the sums go to Q12 and R12. That position relies on the template
@@ -146,7 +146,7 @@ namespace MIROVIA.Services.LY.DAL
                         DataRow dr = dt.NewRow();
                         dr["InsideNO"] = accountStatementModel.v_WayBillModels[i].InsideNO;
                         dr["Marks"] = accountStatementModel.v_WayBillModels[i].Marks;
-                        dr["LoadingDate"] = DateTime.Parse(accountStatementModel.v_WayBillModels[i].LoadingDate).ToString("yyyy-MM-dd");
+                        dr["LoadingDate"] = string.IsNullOrEmpty(accountStatementModel.v_WayBillModels[i].LoadingDate) ? "" : DateTime.Parse(accountStatementModel.v_WayBillModels[i].LoadingDate).ToString("yyyy-MM-dd");
                         dr["QTY"] = accountStatementModel.v_WayBillModels[i].QTY;
                         dr["Volume"] = accountStatementModel.v_WayBillModels[i].Volume;
                         dr["M_Volume"] = accountStatementModel.v_WayBillModels[i].ChargeVolume;
@@ -185,7 +185,7 @@ namespace MIROVIA.Services.LY.DAL
             {
                 Workbook wb = new Workbook(TemplatePath);
                 Worksheet ws = wb.Worksheets[0];
-                if (string.IsNullOrWhiteSpace(accountStatementModel.CompanyName))
+                if (string.IsNullOrWhiteSpace(accountStatementModel.CompanyName) && accountStatementModel.v_WayBillModels.Count > 0)
                 {
                     // This writes the first shipment's customer name into the caller's model when
                     // CompanyName is blank.
@@ -219,9 +219,8 @@ namespace MIROVIA.Services.LY.DAL
 
                         dr["费用类型"] = accountStatementModel.v_WayBillModels[i].ExpenseTypeName;
                         dr["费用金额"] = accountStatementModel.v_WayBillModels[i].ExpenseAmount;
-                        // Adding a null ExpenseAmount makes the total null from that point on,
-                        // because decimal? addition with null yields null.
-                        expenceMoney = expenceMoney + accountStatementModel.v_WayBillModels[i].ExpenseAmount;
+                        // A null ExpenseAmount is counted as 0, so the total stays a number.
+                        expenceMoney = expenceMoney + (accountStatementModel.v_WayBillModels[i].ExpenseAmount ?? 0);
 
                         decimal? aa = accountStatementModel.v_WayBillModels[i].Freight;
                         RateModel rate = new RateModel { CurrencyName = "奈拉", ExchangeCurrencyName = "USD" };
@@ -270,7 +269,7 @@ namespace MIROVIA.Services.LY.DAL
             {
                 Workbook wb = new Workbook(TemplatePath);
                 Worksheet ws = wb.Worksheets[0];
-                if (string.IsNullOrWhiteSpace(accountStatementModel.CompanyName))
+                if (string.IsNullOrWhiteSpace(accountStatementModel.CompanyName) && accountStatementModel.v_WayBillModels.Count > 0)
                 {
                     accountStatementModel.CompanyName = accountStatementModel.v_WayBillModels[0].CustomerName;
                 }
