@@ -85,7 +85,10 @@ namespace MIROVIA.Services.LY.DAL
                 else
                     dataTable.Columns.Add("PortName");
                 if (userSession.LoginCompany == "浚臣")
+                {
+                    RowType += 1;
                     dataTable.Columns.Add("Channel");
+                }
                 if (userSession.LoginCompany == "蓝翼" || userSession.LoginCompany == "蓝鲸灵" || userSession.LoginCompany == "正奇专线")
                 {
                     // Here QTY is an extra column rather than a replacement, so RowType grows by
@@ -174,15 +177,16 @@ namespace MIROVIA.Services.LY.DAL
                         dataRow["Volume"] = accountStatementModel.v_WayBillModels[i].ChargeVolume;
                         dataRow["CurrencyName"] = accountStatementModel.v_WayBillModels[i].CurrencyName;
                         dataRow["UnitPrice"] = accountStatementModel.v_WayBillModels[i].UnitPrice;
-                        dataRow["Freight"] = accountStatementModel.v_WayBillModels[i].Freight;
-                        dataRow["Tax"] = accountStatementModel.v_WayBillModels[i].Tax;
-                        dataRow["PayCharge"] = accountStatementModel.v_WayBillModels[i].PayCharge;
+                        // A missing charge leaves its cell empty.
+                        dataRow["Freight"] = (object)accountStatementModel.v_WayBillModels[i].Freight ?? DBNull.Value;
+                        dataRow["Tax"] = (object)accountStatementModel.v_WayBillModels[i].Tax ?? DBNull.Value;
+                        dataRow["PayCharge"] = (object)accountStatementModel.v_WayBillModels[i].PayCharge ?? DBNull.Value;
                         dataRow["OtherTotalCost"] = OtherTotalCost;
-                        // The explicit decimal casts throw if Freight, Tax or PayCharge is null,
-                        // unlike the Convert calls above. So these three must always be set.
-                        decimal CalculateTotalAmount = (decimal)accountStatementModel.v_WayBillModels[i].Freight
-                            + (decimal)accountStatementModel.v_WayBillModels[i].Tax
-                            + (decimal)accountStatementModel.v_WayBillModels[i].PayCharge
+                        // Convert.ToDecimal counts a null Freight, Tax or PayCharge as zero, like
+                        // the Convert calls above.
+                        decimal CalculateTotalAmount = Convert.ToDecimal(accountStatementModel.v_WayBillModels[i].Freight)
+                            + Convert.ToDecimal(accountStatementModel.v_WayBillModels[i].Tax)
+                            + Convert.ToDecimal(accountStatementModel.v_WayBillModels[i].PayCharge)
                             + OtherTotalCost;
                         dataRow["TotalAmount"] = CalculateTotalAmount;
                         if (userSession.LoginCompany == "蓝翼")//备注加上前端备注
@@ -197,10 +201,9 @@ namespace MIROVIA.Services.LY.DAL
                         }
                         if (WantMeotherTotalCostMark.Contains(userSession.LoginCompany) == true)
                             dataRow["EstimatedArrivalDate"] = accountStatementModel.v_WayBillModels[i].EstimatedArrivalDate;
-                        // The sheet total sums each waybill's stored TotalAmount, not the
-                        // CalculateTotalAmount written into the row. The two can differ when the
-                        // stored value was derived differently.
-                        TotalAmount += Convert.ToDecimal(accountStatementModel.v_WayBillModels[i].TotalAmount);
+                        // The sheet total sums the CalculateTotalAmount written into the row, so
+                        // it matches the TotalAmount column.
+                        TotalAmount += CalculateTotalAmount;
                         dataTable.Rows.Add(dataRow);
                     }
                 }
@@ -313,11 +316,10 @@ namespace MIROVIA.Services.LY.DAL
 
                         // Other costs are whatever remains of the stored total after the listed
                         // fees. Example: total 100, freight 60, pickup 10, tax 5, no other fees
-                        // gives 25. If any operand is null, the lifted nullable arithmetic yields
-                        // null and the result becomes 0.
-                        decimal z = (model.TotalAmount - model.InsuranceCost - model.CustomsClearanceFee
-                            - model.SpecialOperationFee - model.PackingCharge - model.FumigationCost
-                            - model.PayCharge - model.Freight - MTax) ?? 0;
+                        // gives 25. A null operand counts as zero.
+                        decimal z = Convert.ToDecimal(model.TotalAmount) - Convert.ToDecimal(model.InsuranceCost) - Convert.ToDecimal(model.CustomsClearanceFee)
+                            - Convert.ToDecimal(model.SpecialOperationFee) - Convert.ToDecimal(model.PackingCharge) - Convert.ToDecimal(model.FumigationCost)
+                            - Convert.ToDecimal(model.PayCharge) - Convert.ToDecimal(model.Freight) - MTax;
                         dataRow["OtherTotalCost"] = z;
                         dataRow["PayCharge"] = model.PayCharge;
                         dataRow["TotalAmount"] = model.TotalAmount;
@@ -484,11 +486,10 @@ namespace MIROVIA.Services.LY.DAL
                         dataRow["CurrencyName"] = accountStatementModel.v_WayBillModels[i].CurrencyName;
                         dataRow["UnitPrice"] = accountStatementModel.v_WayBillModels[i].UnitPrice;
 
-                        // Tax.Value and PayCharge.Value throw if the value is null, so both must
-                        // be present. Each scaled fee is rounded to 2 places. Example: tax 30 at
-                        // share 0.5 gives 15.00.
-                        decimal MTax = Math.Round(accountStatementModel.v_WayBillModels[i].Tax.Value * percentage, 2);
-                        decimal PayCharge = Math.Round(accountStatementModel.v_WayBillModels[i].PayCharge.Value * percentage, 2);
+                        // A null Tax or PayCharge counts as zero. Each scaled fee is rounded to 2
+                        // places. Example: tax 30 at share 0.5 gives 15.00.
+                        decimal MTax = Math.Round(Convert.ToDecimal(accountStatementModel.v_WayBillModels[i].Tax) * percentage, 2);
+                        decimal PayCharge = Math.Round(Convert.ToDecimal(accountStatementModel.v_WayBillModels[i].PayCharge) * percentage, 2);
                         OtherTotalCost = Math.Round(OtherTotalCost * percentage, 2);
                         dataRow["Tax"] = MTax.ToString("#0.00");
                         dataRow["PayCharge"] = PayCharge.ToString("#0.00");
