@@ -149,22 +149,17 @@ namespace MIROVIA.Services.LY.DAL
                         weight += Convert.ToDecimal(accountStatementModel.v_WayBillModels[i].Weight);
                         volume += Convert.ToDecimal(accountStatementModel.v_WayBillModels[i].Volume);
                         chargeVolume += Convert.ToDecimal(accountStatementModel.v_WayBillModels[i].ChargeVolume);
+                        // The running freight total is rounded once at the end, when it is
+                        // written, so every row's fractions count. For example 10.4 + 10.4 gives
+                        // 20.8 rounded to 21. Math.Round uses banker's rounding here, so 10.5
+                        // becomes 10.
                         freight += Convert.ToDecimal(accountStatementModel.v_WayBillModels[i].Freight);
-                        // The running freight total is rounded after every addition, not once at
-                        // the end, so earlier fractions get dropped. For example 10.4 + 10.4 gives
-                        // 10 after the first row and then 20.4 rounded to 20, not 20.8 rounded to
-                        // 21. Math.Round uses banker's rounding here, so 10.5 becomes 10.
-                        freight = Math.Round(freight, 0);
-                        otherTotalCost += Convert.ToDecimal(accountStatementModel.v_WayBillModels[i].OtherTotalCost);
-                        // This total is rounded after every row, just like freight. It also sums
-                        // each waybill's OtherTotalCost field, not the OtherTotalCost_t that was
-                        // computed and written into the row, so the footer can differ from the
-                        // column above it.
-                        otherTotalCost = Math.Round(otherTotalCost, 0);
+                        // This total is rounded once at the end, just like freight. It sums the
+                        // OtherTotalCost_t that was computed and written into each row, so the
+                        // footer matches the column above it.
+                        otherTotalCost += OtherTotalCost_t;
+                        // This grand total is rounded once at the end as well.
                         totalAmount += Convert.ToDecimal(accountStatementModel.v_WayBillModels[i].TotalAmount);
-                        // This grand total is rounded after every row as well, so it is built from
-                        // whole numbers after the first waybill.
-                        totalAmount = Math.Round(totalAmount, 0);
                         table.Rows.Add(row);
                     }
                 }
@@ -178,9 +173,9 @@ namespace MIROVIA.Services.LY.DAL
                 ws.Cells[(6 + accountStatementModel.v_WayBillModels.Count), 7].PutValue(weight);
                 ws.Cells[(6 + accountStatementModel.v_WayBillModels.Count), 8].PutValue(volume);
                 ws.Cells[(6 + accountStatementModel.v_WayBillModels.Count), 9].PutValue(chargeVolume);
-                ws.Cells[(6 + accountStatementModel.v_WayBillModels.Count), 11].PutValue(freight);
-                ws.Cells[(6 + accountStatementModel.v_WayBillModels.Count), 12].PutValue(otherTotalCost);
-                ws.Cells[(6 + accountStatementModel.v_WayBillModels.Count), 13].PutValue(totalAmount);
+                ws.Cells[(6 + accountStatementModel.v_WayBillModels.Count), 11].PutValue(Math.Round(freight, 0));
+                ws.Cells[(6 + accountStatementModel.v_WayBillModels.Count), 12].PutValue(Math.Round(otherTotalCost, 0));
+                ws.Cells[(6 + accountStatementModel.v_WayBillModels.Count), 13].PutValue(Math.Round(totalAmount, 0));
                 string filename = Path.GetFileName(ExportPath);
                 string exten = Path.GetExtension(ExportPath);
                 string newPath_xls = ExportPath.Replace(exten, ".xlsx");
@@ -266,9 +261,9 @@ namespace MIROVIA.Services.LY.DAL
                         row["Tax"] = accountStatementModel.v_WayBillModels[i].Tax;
                         row["PayCharge"] = accountStatementModel.v_WayBillModels[i].PayCharge;
                         row["OtherTotalCost"] = OtherTotalCost_t;
-                        decimal Freight = (decimal)accountStatementModel.v_WayBillModels[i].Freight;//运费
-                        decimal Tax = (decimal)accountStatementModel.v_WayBillModels[i].Tax;//清关费
-                        decimal PayCharge = (decimal)accountStatementModel.v_WayBillModels[i].PayCharge;//yf
+                        decimal Freight = Convert.ToDecimal(accountStatementModel.v_WayBillModels[i].Freight);//运费
+                        decimal Tax = Convert.ToDecimal(accountStatementModel.v_WayBillModels[i].Tax);//清关费
+                        decimal PayCharge = Convert.ToDecimal(accountStatementModel.v_WayBillModels[i].PayCharge);//yf
                         decimal ExtrasAmount = OtherTotalCost_t;
                         // The row total is freight + tax + pay + other costs. For example 100 + 3
                         // + 2 + 19 gives 124. This computed value replaces the waybill's stored
@@ -366,9 +361,9 @@ namespace MIROVIA.Services.LY.DAL
                         row["Tax"] = accountStatementModel.v_WayBillModels[i].Tax;
                         row["PayCharge"] = accountStatementModel.v_WayBillModels[i].PayCharge;
                         row["OtherTotalCost"] = OtherTotalCost_t;
-                        decimal Freight = (decimal)accountStatementModel.v_WayBillModels[i].Freight;//运费
-                        decimal Tax = (decimal)accountStatementModel.v_WayBillModels[i].Tax;//清关费
-                        decimal PayCharge = (decimal)accountStatementModel.v_WayBillModels[i].PayCharge;//yf
+                        decimal Freight = Convert.ToDecimal(accountStatementModel.v_WayBillModels[i].Freight);//运费
+                        decimal Tax = Convert.ToDecimal(accountStatementModel.v_WayBillModels[i].Tax);//清关费
+                        decimal PayCharge = Convert.ToDecimal(accountStatementModel.v_WayBillModels[i].PayCharge);//yf
                         decimal ExtrasAmount = OtherTotalCost_t;
                         decimal TotalAmount_t = Freight + Tax + PayCharge + ExtrasAmount;
                         row["TotalAmount"] = TotalAmount_t;
@@ -585,13 +580,13 @@ namespace MIROVIA.Services.LY.DAL
                 ws.Cells[17, 5].PutValue(v_WayBillModel.Tax);
                 ws.Cells[18, 5].PutValue(v_WayBillModel.PayCharge);
                 ws.Cells[19, 5].PutValue(v_WayBillModel.OtherTotalCost);
-                decimal Freight = (decimal)v_WayBillModel.Freight;//运费
-                decimal Tax = (decimal)v_WayBillModel.Tax;//清关费
-                decimal PayCharge = (decimal)v_WayBillModel.PayCharge;//yf
-                decimal ExtrasAmount = (decimal)v_WayBillModel.OtherTotalCost;
+                decimal Freight = Convert.ToDecimal(v_WayBillModel.Freight);//运费
+                decimal Tax = Convert.ToDecimal(v_WayBillModel.Tax);//清关费
+                decimal PayCharge = Convert.ToDecimal(v_WayBillModel.PayCharge);//yf
+                decimal ExtrasAmount = Convert.ToDecimal(v_WayBillModel.OtherTotalCost);
                 // The total here is worked out from freight, tax, pay and other costs instead of
-                // the stored TotalAmount. For example 100 + 3 + 2 + 19 gives 124. The casts need
-                // these amounts to be set.
+                // the stored TotalAmount. For example 100 + 3 + 2 + 19 gives 124. A missing
+                // amount counts as 0.
                 decimal TotalAmount = Freight + Tax + PayCharge + ExtrasAmount;
                 ws.Cells[22, 5].PutValue(TotalAmount);
                 ws.Cells[20, 1].PutValue(v_WayBillModel.Remarks);
