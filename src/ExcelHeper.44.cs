@@ -49,12 +49,11 @@ namespace MIROVIA.Services.LY.DAL
                 worksheet.Cells[17, 5].PutValue(v_WayBillModel.Tax);
                 worksheet.Cells[18, 5].PutValue(v_WayBillModel.PayCharge);
                 worksheet.Cells[19, 5].PutValue(v_WayBillModel.OtherTotalCost);
-                // Each cast from a nullable value throws InvalidOperationException if that fee is
-                // null.
-                decimal Fre = (decimal)v_WayBillModel.Freight;
-                decimal Tax = (decimal)v_WayBillModel.Tax;
-                decimal PayCh = (decimal)v_WayBillModel.PayCharge;
-                decimal Other = (decimal)v_WayBillModel.OtherTotalCost;
+                // A fee that is null counts as 0.
+                decimal Fre = Convert.ToDecimal(v_WayBillModel.Freight);
+                decimal Tax = Convert.ToDecimal(v_WayBillModel.Tax);
+                decimal PayCh = Convert.ToDecimal(v_WayBillModel.PayCharge);
+                decimal Other = Convert.ToDecimal(v_WayBillModel.OtherTotalCost);
                 // The total is the sum of exactly the four fees written above. For example, 500 +
                 // 80 + 20 + 0 = 600.
                 decimal TotalCh = Fre + Tax + PayCh + Other;
@@ -300,11 +299,12 @@ namespace MIROVIA.Services.LY.DAL
                 dataTable.Columns.Add("p", typeof(string));
                 dataTable.Columns.Add("a", typeof(string));
                 int Num = 1;
-                // SST is read once from the first waybill and used for every item's SST line and
-                // every item's remainder.
+                // SST is read from each waybill and used for that item's SST line and its
+                // remainder.
                 var SST = v_WayBillModel.SST != null ? v_WayBillModel.SST : 0;
                 foreach (var item in lstWayBill)
                 {
+                    SST = item.SST != null ? item.SST : 0;
                     for (int i = 0; i < 5; i++)
                     {
                         string col = "";
@@ -475,13 +475,13 @@ namespace MIROVIA.Services.LY.DAL
                 worksheet.Cells[25, 4].PutValue(customerModel.OtherExchangeRMBRate);//汇率
                 worksheet.Cells[25, 5].PutValue(customerModel.SysMBOL + v_WayBillModel.ExtrasAmount); //其他费用
 
-                // Every fee cast throws if that fee is null. The sum covers the same ten fees
-                // listed above. For example, 500 + 20 + 30 + 10 + 0 + 40 + 0 + 0 + 60 + 15 = 675.
-                decimal TotalCh = (decimal)v_WayBillModel.Freight + (decimal)v_WayBillModel.SpecialOperationFee
-                                + (decimal)v_WayBillModel.DeliveryCharge + (decimal)v_WayBillModel.InsuranceCost
-                                + (decimal)v_WayBillModel.FumigationCost + (decimal)v_WayBillModel.CustomsClearanceFee
-                                + (decimal)v_WayBillModel.PayCharge + (decimal)v_WayBillModel.PackingCharge
-                                + (decimal)v_WayBillModel.Tax + (decimal)v_WayBillModel.ExtrasAmount;
+                // A fee that is null counts as 0. The sum covers the same ten fees listed above.
+                // For example, 500 + 20 + 30 + 10 + 0 + 40 + 0 + 0 + 60 + 15 = 675.
+                decimal TotalCh = Convert.ToDecimal(v_WayBillModel.Freight) + Convert.ToDecimal(v_WayBillModel.SpecialOperationFee)
+                                + Convert.ToDecimal(v_WayBillModel.DeliveryCharge) + Convert.ToDecimal(v_WayBillModel.InsuranceCost)
+                                + Convert.ToDecimal(v_WayBillModel.FumigationCost) + Convert.ToDecimal(v_WayBillModel.CustomsClearanceFee)
+                                + Convert.ToDecimal(v_WayBillModel.PayCharge) + Convert.ToDecimal(v_WayBillModel.PackingCharge)
+                                + Convert.ToDecimal(v_WayBillModel.Tax) + Convert.ToDecimal(v_WayBillModel.ExtrasAmount);
                 // The total is written as text with the currency symbol, like the individual
                 // amounts.
                 worksheet.Cells[28, 5].PutValue(customerModel.SysMBOL + TotalCh);
