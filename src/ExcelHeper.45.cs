@@ -630,7 +630,7 @@ namespace MIROVIA.Services.LY.DAL
                         // export. The latest date is taken as the arrival time.
                         var last= waybillPickingModels[i].ExpressCollection.Select(x => DateTime.ParseExact(x.StorageDate, "MM/dd/yyyy HH:mm:ss",System.Globalization.CultureInfo.InvariantCulture)).OrderByDescending(d => d).First();
                         // The arrival time is printed back in the same format it was parsed from.
-                        sheet.Cells[7, 0].PutValue(waybillPickingModels[i].Remarks == "" ? "" : "到齐时间：" + last .ToString("MM/dd/yyyy HH:mm:ss"));
+                        sheet.Cells[7, 0].PutValue("到齐时间：" + last .ToString("MM/dd/yyyy HH:mm:ss"));
                     }
                         sheet.Cells[8, 0].PutValue(waybillPickingModels[i].Remarks == "" ? "" : "备注：" + waybillPickingModels[i].Remarks);
 
