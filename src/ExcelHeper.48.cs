@@ -18,6 +18,7 @@ using iTextRectangle = iTextSharp.text.Rectangle;
 namespace MIROVIA.Services.LY.DAL {
     public partial class ExcelHeper {
         public static void PrintWayBillFaceSheet_DHL(UserSession userSession, string ExportPath, V_WayBillLabelModel model) {
+            System.IO.FileStream fs = null;
             try {
                 string username = userSession.UserName;
                 // The old file is removed first. FileMode.Create would also truncate it, but this
@@ -25,7 +26,7 @@ namespace MIROVIA.Services.LY.DAL {
                 if (File.Exists(Path.GetFullPath(ExportPath)))
                     File.Delete(Path.GetFullPath(ExportPath));
 
-                System.IO.FileStream fs = new System.IO.FileStream(ExportPath, FileMode.Create);
+                fs = new System.IO.FileStream(ExportPath, FileMode.Create);
                 // 创建 100mm × 150mm 大小的文件
                 Document doc = new Document(new iTextRectangle(283.46f, 425.19f)); // 100mm × 150mm
                 PdfWriter writer = PdfWriter.GetInstance(doc, fs);
@@ -261,6 +262,8 @@ namespace MIROVIA.Services.LY.DAL {
                 fs.Dispose();
             } catch (Exception ex) {
                 throw ex;
+            } finally {
+                fs?.Dispose();
             }
         }
     }
