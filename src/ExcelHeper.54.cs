@@ -91,7 +91,7 @@ namespace MIROVIA.Services.LY.DAL
                             worksheet.Name = str5;
                             //找到对应运单
                             List<ContainerSendWayBillModel> list2 = (from w in (IEnumerable<ContainerSendWayBillModel>)containerSendWayBills
-                                                                     where (w.CustomerName ?? string.Empty) == list[index1].CustomerName && (w.Marks ?? string.Empty) == list[index1].Marks && (w.InsideNO ?? string.Empty) == list[index1].InsideNO && (w.ShipAddress ?? string.Empty) == list[index1].Address && (w.ShipToTel ?? string.Empty) == list[index1].Tel && (w.ShipToContact ?? string.Empty) == list[index1].Contact
+                                                                     where (w.CustomerName ?? string.Empty) == list[index1].CustomerName && (w.Marks ?? string.Empty) == list[index1].Marks && (w.InsideNO ?? string.Empty) == list[index1].InsideNO && (w.ShipAddress ?? string.Empty) == list[index1].Address && (w.ShipToTel ?? string.Empty) == list[index1].Tel && (w.ShipToContact ?? string.Empty) == list[index1].Contact && (w.Remarks ?? string.Empty) == list[index1].Remarks && (w.ExportDoDate ?? string.Empty) == list[index1].ExportDoDate
                                                                      select w).ToList<ContainerSendWayBillModel>();
                             string str6 = "";
                             string str7 = "";
@@ -262,6 +262,11 @@ namespace MIROVIA.Services.LY.DAL
                                 worksheet.Cells.DeleteRow(21 + dt.Rows.Count);
                             }
                             string FileName = worksheet.Name + ".pdf";
+                            // A second form under the same name (same P/O and marks, other remarks
+                            // or export date) gets " - 2", " - 3" and so on, so no PDF or zip entry
+                            // is written twice under one name.
+                            for (int n = 2; stringList.Contains(string.Format("{0}/{1}", filePath, FileName)); n++)
+                                FileName = worksheet.Name + " - " + n + ".pdf";
                             string str11 = string.Format("{0}/{1}", filePath, FileName);
                             // The first sheet is made active and selected so it is the one
                             // rendered. The .pdf extension in the path makes the workbook save as
