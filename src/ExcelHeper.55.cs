@@ -70,14 +70,15 @@ namespace MIROVIA.Services.LY.DAL
                             // 获取当前分组的第一个 Invoice 信息（假设数据一样）
                             var Invoices = group.OrderBy(g => g.UnitPrice).ToList();
                             var ExportDate = "";
-                            // When there is no export date, today's date is used and stored on the
-                            // first row in memory. The date format is day/month without a leading
+                            bool hadExportDate = Invoices[0].ExportIoDate.HasValue;
+                            // When there is no export date, today's date is used and stored on
+                            // every row in memory. The date format is day/month without a leading
                             // zero/year.
                             if (!Invoices[0].ExportIoDate.HasValue)
                             {
                                 var Now = DateTime.Now;
                                 ExportDate = Now.ToString("dd/M/yyyy");
-                                Invoices[0].ExportIoDate = Now;
+                                foreach (var inv in Invoices) inv.ExportIoDate = Now;
                             }
                             else
                             {
@@ -93,10 +94,11 @@ namespace MIROVIA.Services.LY.DAL
                                 string ids = string.Join(",", Invoices.Where(w => w.Id > 0).Select(w => w.Id.ToString()).Distinct().ToArray());
                                 Tuple<string, string> tuple = ContainerDALHelper.GenerateIVDONumber(DateTime.Now, ids, Invoices[0].ContainerId.Value, userSession, Invoices[0].CustomerId);
                                 InvoiceNo = tuple.Item1;
+                                foreach (var inv in Invoices) inv.InvoiceNo = InvoiceNo;
                             }
                             else
                             {
-                                if (!string.IsNullOrWhiteSpace(InvoiceNo) && !Invoices[0].ExportIoDate.HasValue)
+                                if (!string.IsNullOrWhiteSpace(InvoiceNo) && !hadExportDate)
                                 {
                                     var value = string.Join(",", Invoices.Where(w => w.Id > 0).Select(w => w.Id.ToString()).Distinct().ToArray());
                                     ExportDate = ContainerDALHelper.UpdateExportIoDate(value, Invoices[0].ContainerId.Value);
@@ -125,7 +127,7 @@ namespace MIROVIA.Services.LY.DAL
                             // The logo is placed only when its bytes were fetched. Its position
                             // and size are fixed in centimetres and points so that it sits in the
                             // header corner.
-                            if (companyInfo.LogoByte != null)
+                            if (companyInfo?.LogoByte != null)
                             {
                                 using (MemoryStream ms = new MemoryStream(companyInfo.LogoByte))
                                 {
@@ -145,11 +147,11 @@ namespace MIROVIA.Services.LY.DAL
                                     pic.Width = 130;  //宽度       
                                 }
                             }
-                            sheet.Cells["D1"].Value = companyInfo.CompanyName;
-                            sheet.Cells["N1"].Value = companyInfo.RegistNo;
-                            sheet.Cells["D2"].Value = companyInfo.Address;
-                            sheet.Cells["D3"].Value = $"MOBILE:{companyInfo.Phone} EMAIL:{companyInfo.Email}";
-                            sheet.Cells["D5"].Value = $"SST No.:{companyInfo.SSTNo}";
+                            sheet.Cells["D1"].Value = companyInfo?.CompanyName;
+                            sheet.Cells["N1"].Value = companyInfo?.RegistNo;
+                            sheet.Cells["D2"].Value = companyInfo?.Address;
+                            sheet.Cells["D3"].Value = $"MOBILE:{companyInfo?.Phone} EMAIL:{companyInfo?.Email}";
+                            sheet.Cells["D5"].Value = $"SST No.:{companyInfo?.SSTNo}";
                             sheet.Cells["N6"].Value = InvoiceNo;
                             sheet.Cells["N7"].Value = Invoices[0].InsideNO;
                             sheet.Cells["N8"].Value = Invoices[0].DeliveryNo;
@@ -159,12 +161,12 @@ namespace MIROVIA.Services.LY.DAL
                             sheet.Cells["B12"].Value = Invoices[0].CustomerContact;
                             sheet.Cells["B13"].Value = Invoices[0].CustomerTel;
                             sheet.Cells["B14"].Value = Invoices[0].CustomerName;
-                            sheet.Cells["E21"].Value = companyInfo.CompanyName;
+                            sheet.Cells["E21"].Value = companyInfo?.CompanyName;
 
                             // The bank line depends on the company short name. Only the
                             // account-number part is switched to 11pt Times New Roman, not bold.
                             // The rest of the cell keeps the template style.
-                            if (companyInfo.CompanyShortName == "XL")
+                            if (companyInfo?.CompanyShortName == "XL")
                             {
                                 var text = "CIMB BANK BERHAND  Current Acc.No: 0000000001";
                                 sheet.Cells["A22"].Value = text;
@@ -176,7 +178,7 @@ namespace MIROVIA.Services.LY.DAL
                                 result.Size = 11;
                                 result.IsBold = false;
                             }
-                            else if (companyInfo.CompanyShortName == "ST")
+                            else if (companyInfo?.CompanyShortName == "ST")
                             {
                                 // For this company, customers whose name starts with "MW/" get a
                                 // different header, bank line and signature name, and the SST line
@@ -211,7 +213,7 @@ namespace MIROVIA.Services.LY.DAL
                                     result.IsBold = false;
                                 }
                             }
-                            else if (companyInfo.CompanyShortName == "ST MIRI")
+                            else if (companyInfo?.CompanyShortName == "ST MIRI")
                             {
                                 var text = "BANK ACC NO: 0000 0000 02";
                                 sheet.Cells["A22"].Value = text;
@@ -233,6 +235,7 @@ namespace MIROVIA.Services.LY.DAL
                             {
                                 Columns = { "No", "ItemCode", "Description", "D", "E", "F", "G", "H", "Qty", "TaxRate", "K", "PriceUnit", "M", "Amount", "Remarks" }
                             };
+                            billTable.Columns["No"].DataType = typeof(long);
                             decimal sum_Qty = 0, sum_Volume = 0, sum_freight = 0;
                             decimal detotal = 0, deSST = 0, deAmount = 0;
                             long detailsIndex = 0;
@@ -411,7 +414,7 @@ namespace MIROVIA.Services.LY.DAL
                             // the same figure from the subtotal. The tax line is left as it is.
                             // For example, deAmount 106 gives a discount of -31.8, a new amount of
                             // 74.2 and a subtotal of 68.2 from 100.
-                            if (companyInfo.CompanyShortName == "XL" & IsDiscount)
+                            if (companyInfo?.CompanyShortName == "XL" & IsDiscount)
                             {
                                 var deDiscount = newTable.NewRow();
                                 deDiscount["Description"] = "DISCOUNT 30%";
@@ -458,7 +461,7 @@ namespace MIROVIA.Services.LY.DAL
                             decimal all = decimal.Parse(deAmount.ToString("0.##"));
                             sheet.Cells["A" + (18 + add).ToString()].Value = "RINGGIT MALAYSIA :" + NumberToWordsHelper.ToWords(all, "ml", 1);
                             //Invoice
-                            string currentName = group.Key.Marks + " " + group.Key.InvoiceNo;
+                            string currentName = group.Key.Marks + " " + InvoiceNo;
                             // Replaces characters that are not allowed in file names with "-"
                             // before the name is used as a file path and a zip entry name.
                             string pattern = @"[/\\:*?""<>|]"; // 匹配不合法字符
@@ -565,8 +568,8 @@ namespace MIROVIA.Services.LY.DAL
                             // the 6% tax. For example, 100 with SST becomes 70 and then 74.2.
                             newRow["TOTAL"] = group.Sum(item =>
                             {
-                                var feeSum = (item.Freight ?? 0) + (item.DeliveryCharge ?? 0) + (item.InsuranceCost ?? 0) + (item.ExtrasAmount ?? 0);
-                                if (companyInfo.CompanyShortName == "XL" & IsDiscount)
+                                var feeSum = (item.Freight ?? 0) + (item.DeliveryCharge ?? 0) + (item.InsuranceCost ?? 0) + (item.ExtrasAmount ?? 0) + (item.PayCharge ?? 0);
+                                if (companyInfo?.CompanyShortName == "XL" & IsDiscount)
                                 {
                                     feeSum = feeSum - (feeSum * 0.3M);
                                 }
