@@ -84,9 +84,10 @@ namespace MIROVIA.Services.LY.DAL
                     foreach (var t in groupOVOField)
                     {
                         worksheetInvoice.Cells.InsertRow(dataStart);
-                        // Every new row copies the template row at index 2, so it keeps that row's
-                        // layout. The cells set below then overwrite the copied values.
-                        worksheetInvoice.Cells.CopyRow(worksheetInvoice.Cells, 2, dataStart);
+                        // Every new row copies the template row, which sits just below it after the
+                        // insertion, so it keeps that row's layout. The cells set below then
+                        // overwrite the copied values.
+                        worksheetInvoice.Cells.CopyRow(worksheetInvoice.Cells, dataStart + 1, dataStart);
                         worksheetInvoice.Cells[dataStart, 0].PutValue(invoiceNo); //第1列 - 单据号    |  P00008/0003                   E
                         worksheetInvoice.Cells[dataStart, 2].PutValue(exportIoDate);  //第3列 - 进销日期    |  2019-01-22                        E
                         worksheetInvoice.Cells[dataStart, 3].PutValue(invoiceItemData.Marks);//第4列 - 唛头        |  TFY  ABJ  ABJ AET-183  C        
@@ -112,7 +113,7 @@ namespace MIROVIA.Services.LY.DAL
                         if (r.DeliveryCharge > 0)
                         {
                             worksheetInvoice.Cells.InsertRow(dataStart);
-                            worksheetInvoice.Cells.CopyRow(worksheetInvoice.Cells, 2, dataStart);
+                            worksheetInvoice.Cells.CopyRow(worksheetInvoice.Cells, dataStart + 1, dataStart);
                             worksheetInvoice.Cells[dataStart, 0].PutValue(invoiceNo); //第1列 - 单据号    |  P00008/0003                   E
                             worksheetInvoice.Cells[dataStart, 2].PutValue(exportIoDate);  //第3列 - 进销日期    |  2019-01-22                        E
                             worksheetInvoice.Cells[dataStart, 3].PutValue(r.Marks);//第4列 - 唛头        |  TFY  ABJ  ABJ AET-183  C        
@@ -132,7 +133,7 @@ namespace MIROVIA.Services.LY.DAL
                         if (r.InsuranceCost > 0)
                         {
                             worksheetInvoice.Cells.InsertRow(dataStart);
-                            worksheetInvoice.Cells.CopyRow(worksheetInvoice.Cells, 2, dataStart);
+                            worksheetInvoice.Cells.CopyRow(worksheetInvoice.Cells, dataStart + 1, dataStart);
                             worksheetInvoice.Cells[dataStart, 0].PutValue(invoiceNo); //第1列 - 单据号    |  P00008/0003                   E
                             worksheetInvoice.Cells[dataStart, 2].PutValue(exportIoDate);  //第3列 - 进销日期    |  2019-01-22                        E
                             worksheetInvoice.Cells[dataStart, 3].PutValue(r.Marks);//第4列 - 唛头        |  TFY  ABJ  ABJ AET-183  C        
@@ -149,7 +150,7 @@ namespace MIROVIA.Services.LY.DAL
                         if (r.ExtrasAmount > 0)
                         {
                             worksheetInvoice.Cells.InsertRow(dataStart);
-                            worksheetInvoice.Cells.CopyRow(worksheetInvoice.Cells, 2, dataStart);
+                            worksheetInvoice.Cells.CopyRow(worksheetInvoice.Cells, dataStart + 1, dataStart);
                             worksheetInvoice.Cells[dataStart, 0].PutValue(invoiceNo); //第1列 - 单据号    |  P00008/0003                   E
                             worksheetInvoice.Cells[dataStart, 2].PutValue(exportIoDate);  //第3列 - 进销日期    |  2019-01-22                        E
                             worksheetInvoice.Cells[dataStart, 3].PutValue(r.Marks);//第4列 - 唛头        |  TFY  ABJ  ABJ AET-183  C        
@@ -166,7 +167,7 @@ namespace MIROVIA.Services.LY.DAL
                         if (r.PayCharge > 0)
                         {
                             worksheetInvoice.Cells.InsertRow(dataStart);
-                            worksheetInvoice.Cells.CopyRow(worksheetInvoice.Cells, 2, dataStart);
+                            worksheetInvoice.Cells.CopyRow(worksheetInvoice.Cells, dataStart + 1, dataStart);
                             worksheetInvoice.Cells[dataStart, 0].PutValue(invoiceNo); //第1列 - 单据号    |  P00008/0003                   E
                             worksheetInvoice.Cells[dataStart, 2].PutValue(exportIoDate);  //第3列 - 进销日期    |  2019-01-22                        E
                             worksheetInvoice.Cells[dataStart, 3].PutValue(r.Marks);//第4列 - 唛头        |  TFY  ABJ  ABJ AET-183  C        
