@@ -45,20 +45,23 @@ namespace MIROVIA.Services.LY.DAL
                     int index = wk.Worksheets.AddCopy(0);
                     var ws = wk.Worksheets[index];
 
-                    // 更新Marks编号
-                    if (!dic.TryGetValue(group.Key.Marks, out int currentCount))
+                    // 更新Marks编号（无唛头时用Sheet，表名称最大长度为31）
+                    string sheetBase = RemoveSpecialCharacter(group.Key.Marks, "-");
+                    sheetBase = sheetBase == "" ? "Sheet" : sheetBase.Substring(0, Math.Min(sheetBase.Length, 31));
+                    if (!dic.TryGetValue(sheetBase, out int currentCount))
                     {
                         currentCount = 1;
-                        dic[group.Key.Marks] = currentCount;
+                        dic[sheetBase] = currentCount;
                     }
                     else
                     {
                         currentCount++;
-                        dic[group.Key.Marks] = currentCount;
+                        dic[sheetBase] = currentCount;
                     }
 
                     // 设置sheet名称
-                    ws.Name = currentCount > 1 ? $"{group.Key.Marks}-{currentCount}" : group.Key.Marks;
+                    string sheetSuffix = currentCount > 1 ? $"-{currentCount}" : "";
+                    ws.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;
                     ws.Cells[4, 1].PutValue(group.Key.Consignees);
                     ws.Cells[3, 1].PutValue(group.Key.Marks);
                     ws.Cells[4, 5].PutValue("Date:" + DateTime.Now.ToString("yyyy-MM-dd"));
@@ -114,7 +117,8 @@ namespace MIROVIA.Services.LY.DAL
                     Worksheet ws = wk.Worksheets[i];
                     // The 1-based index suffix keeps sheet names unique when two shipments share
                     // the same Marks.
-                    ws.Name = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-") + "-" + (i + 1).ToString();
+                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), sheetSuffix = "-" + (i + 1).ToString();
+                    ws.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
 
 
                     // position is added to every template row used below. It is -5 when the five
@@ -215,7 +219,7 @@ namespace MIROVIA.Services.LY.DAL
 
                     }
 
-                    if (userSession != null && userSession.LoginCompany != "闽菲" && userSession.LoginCompany != "威达")
+                    if (userSession != null && userSession.LoginCompany != "闽菲" && userSession.LoginCompany != "威达" && !string.IsNullOrEmpty(qrwaybillcontent))
                     {
 
                         int neg = 0;
@@ -228,9 +232,8 @@ namespace MIROVIA.Services.LY.DAL
                             neg = -5;
                         }
                         // Substring on qrwaybillcontent assumes at least one waybill number was
-                        // appended. With a null or empty WayBillCollection the string is "" and
-                        // Length - 1 is -1, so Substring throws. The 威达 branch above avoids this
-                        // by checking IsNullOrWhiteSpace and using TrimEnd instead.
+                        // appended. With a null or empty WayBillCollection the string is "", so
+                        // the enclosing check skips the QR code in that case.
                         Bitmap qrpictures = QRCodeHelper.CreateQRCode(qrwaybillcontent.Substring(0, qrwaybillcontent.Length - 1), w, 5);
                         MemoryStream ms = new MemoryStream();
                         qrpictures.Save(ms, ImageFormat.Bmp);
@@ -382,7 +385,8 @@ namespace MIROVIA.Services.LY.DAL
                     ws.Cells["H3"].Value = model.Marks;
                     ws.Cells["F2"].Value = model.InsideNO;
                     ws.Cells["G12"].Value = model.QTY;
-                    string baseName = model.Marks;
+                    string baseName = RemoveSpecialCharacter(model.Marks, "-");
+                    baseName = baseName == "" ? "Sheet" : baseName.Substring(0, Math.Min(baseName.Length, 31));//表名称最大长度为31
                     string uniqueName = baseName;
                     int counter = 1;
                     // 循环检查是否存在相同名称的工作表
@@ -391,7 +395,7 @@ namespace MIROVIA.Services.LY.DAL
                         if (sheet.Name == uniqueName)
                         {
                             // 如果存在，生成新的名称，例如: elephant_1, elephant_2, ...
-                            uniqueName = baseName + "_" + counter;
+                            uniqueName = baseName.Substring(0, Math.Min(baseName.Length, 31 - ("_" + counter).Length)) + "_" + counter;
                             counter++;
                         }
                     }
@@ -496,7 +500,8 @@ namespace MIROVIA.Services.LY.DAL
                 for (int i = 0; i < containerSendWayBills.Count; ++i)
                 {
                     Worksheet ws = wk.Worksheets[i];
-                    ws.Name = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-") + "-" + (i + 1).ToString();
+                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), sheetSuffix = "-" + (i + 1).ToString();
+                    ws.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
                     ws.Cells[3, 8].Value = containerSendWayBills[i].InsideNO;
                     ws.Cells[4, 8].Value = containerSendWayBills[i].LoadingDate;
 
@@ -529,9 +534,9 @@ namespace MIROVIA.Services.LY.DAL
                         {
                             var model = containerSendWayBills[i].WayBillCollection[j];
                             // The volume is rounded up to 2 decimals, for example 1.231 gives
-                            // 123.1, then 124, then 1.24. Volume.Value throws if any waybill has
-                            // no volume.
-                            decimal multipliedValue = model.Volume.Value * 100;//乘以 100
+                            // 123.1, then 124, then 1.24. A waybill with no volume is counted
+                            // as 0.
+                            decimal multipliedValue = model.Volume.GetValueOrDefault() * 100;//乘以 100
                             decimal roundedValue = Math.Ceiling(multipliedValue);
                             decimal finalValue = roundedValue / 100;//除以 100
                             dt.Rows.Add(
