@@ -54,7 +54,8 @@ namespace MIROVIA.Services.LY.DAL
 
 
                     Worksheet worksheet = workbook.Worksheets[i];
-                    worksheet.Name = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-") + "-" + (i + 1);
+                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), sheetSuffix = "-" + (i + 1);
+                    worksheet.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
                     //logo地方 合并单元格
                     //公司不为空的情况下 并且不需要隐藏信息的情况下 名称的地方 公司编码为空
                     int extrarow = 0;
@@ -123,7 +124,7 @@ namespace MIROVIA.Services.LY.DAL
                             wayBillNos = !string.IsNullOrWhiteSpace(wayBillNos) ? wayBillNos : (string.IsNullOrWhiteSpace(containerSendWayBills[i].Number) ? "" : containerSendWayBills[i].Number + "*" + containerSendWayBills[i].QTY + ",");
                             barcode = string.IsNullOrWhiteSpace(barcode) ? (!string.IsNullOrWhiteSpace(containerSendWayBills[i].Number) ? containerSendWayBills[i].Number + "," : "") : barcode;
                         }
-                        if (userSession.LoginCompany != "大马物流")
+                        if (userSession.LoginCompany != "大马物流" && barcode.Length > 0)
                         {
                             Bitmap bitmap = QRCodeHelper.CreateQRCode(barcode.Substring(0, barcode.Length - 1), size: barcodesize);
                             MemoryStream mss = new MemoryStream();
@@ -143,7 +144,7 @@ namespace MIROVIA.Services.LY.DAL
                     worksheet.Cells[11 + extrarow, 1].PutValue(containerSendWayBills[i].ShipToContact);
                     worksheet.Cells[12 + extrarow, 1].PutValue(containerSendWayBills[i].ShipToTel);
                     worksheet.Cells[15 + extrarow, 0].PutValue(containerSendWayBills[i].PsRemarks);
-                    if (userSession.LoginCompany == "闽菲")
+                    if (userSession != null && userSession.LoginCompany == "闽菲")
                     {
 
                         worksheet.Cells[15 + extrarow, 0].PutValue(containerSendWayBills[i].GoodsName);
@@ -298,13 +299,15 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         safeName = "Sheet"; // 兜底
                     }
+                    safeName = safeName.Substring(0, Math.Min(safeName.Length, 31));//表名称最大长度为31
 
                     // 如果Marks已经唯一，这里基本不会影响
                     int k = 1;
                     string tempName = safeName;
                     while (workbook.Worksheets.Cast<Worksheet>().Any(x => x.Name == tempName))
                     {
-                        tempName = $"{safeName}({k++})"; // 例如 “ABC(1)”
+                        string suffix = $"({k++})";
+                        tempName = safeName.Substring(0, Math.Min(safeName.Length, 31 - suffix.Length)) + suffix; // 例如 “ABC(1)”
                     }
                     worksheet.Name = tempName;
                     //logo地方 合并单元格
@@ -348,7 +351,7 @@ namespace MIROVIA.Services.LY.DAL
                         for (int wb = 0; wb < containerSendWayBills[i].WayBillCollection.Count; wb++)
                         {
                             //运单号*件数,货物名称
-                            wayBillNos += containerSendWayBills[i].WayBillCollection[wb].Number + "*" + containerSendWayBills[i].WayBillCollection[wb].QTY.ToString()+","+ containerSendWayBills[i].WayBillCollection[wb].GoodsName;
+                            wayBillNos += containerSendWayBills[i].WayBillCollection[wb].Number + "*" + containerSendWayBills[i].WayBillCollection[wb].QTY.ToString()+","+ containerSendWayBills[i].WayBillCollection[wb].GoodsName + ",";
                             barcode += containerSendWayBills[i].WayBillCollection[wb].Number + ",";
                             if ((wb + 1) % 4 == 0)
                             {
@@ -382,7 +385,7 @@ namespace MIROVIA.Services.LY.DAL
                             wayBillNos = !string.IsNullOrWhiteSpace(wayBillNos) ? wayBillNos : (string.IsNullOrWhiteSpace(containerSendWayBills[i].Number) ? "" : containerSendWayBills[i].Number + "*" + containerSendWayBills[i].QTY + ",");
                             barcode = string.IsNullOrWhiteSpace(barcode) ? (!string.IsNullOrWhiteSpace(containerSendWayBills[i].Number) ? containerSendWayBills[i].Number + "," : "") : barcode;
                         }
-                        if (userSession.LoginCompany != "大马物流")
+                        if (userSession.LoginCompany != "大马物流" && barcode.Length > 0)
                         {
                             Bitmap bitmap = QRCodeHelper.CreateQRCode(barcode.Substring(0, barcode.Length - 1), size: barcodesize);
                             MemoryStream mss = new MemoryStream();
