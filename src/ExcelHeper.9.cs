@@ -40,7 +40,8 @@ namespace MIROVIA.Services.LY.DAL
                     // The sheet name is the Marks text with special characters replaced, plus the
                     // 1-based position. The position keeps names unique when several bills share
                     // the same Marks.
-                    work1.Name = $"{RemoveSpecialCharacter(containerSendWayBills[c].Marks, "-")}-{c + 1}";
+                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[c].Marks, "-"), sheetSuffix = $"-{c + 1}";
+                    work1.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
                     int colShiftLeft = 0;
                     // Deleting the five header rows moves every later row up by five. colShiftLeft
                     // is therefore added to row indices below, not to column indices.
@@ -137,7 +138,7 @@ namespace MIROVIA.Services.LY.DAL
                             serialNumbers = !string.IsNullOrWhiteSpace(serialNumbers) ? serialNumbers : !string.IsNullOrWhiteSpace(containerSendWayBills[c].Number) ? $"{containerSendWayBills[c].Number}*{containerSendWayBills[c].QTY}," : "";
                             barCode = string.IsNullOrWhiteSpace(barCode) ? !string.IsNullOrWhiteSpace(containerSendWayBills[c].Number) ? $"{containerSendWayBills[c].Number}," : "" : barCode;
                         }
-                        if (userSession.LoginCompany != "大马物流")
+                        if (userSession.LoginCompany != "大马物流" && !string.IsNullOrEmpty(barCode))
                         {
                             // This strips the trailing comma so the QR payload is the
                             // comma-separated waybill numbers.
@@ -290,10 +291,11 @@ namespace MIROVIA.Services.LY.DAL
                 for (var d = 0; d < allData.Count; d++)
                 {
                     var sheet = workBook.Worksheets[d];
-                    var sheetIndex = $"{RemoveSpecialCharacter(allData[d].Marks, "-")}-{d + 1}";
+                    string sheetBase = RemoveSpecialCharacter(allData[d].Marks, "-"), sheetSuffix = $"-{d + 1}";
+                    var sheetIndex = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
                     sheet.Name = sheetIndex;
                     //Line Item
-                    List<SendWaybillModel> sheetNumbers = containerSendWayBills.Where(w => w.Marks == allData[d].Marks && w.InsideNO == allData[d].InsideNO && w.CompanyId == allData[d].CompanyId).ToList();
+                    List<SendWaybillModel> sheetNumbers = containerSendWayBills.Where(w => w.Marks == allData[d].Marks && (w.InsideNO ?? string.Empty) == allData[d].InsideNO && (w.CompanyId ?? 0) == allData[d].CompanyId).ToList();
                     DataTable dt;
                     // "无体积" switches to the layout without dimension columns. The blank column
                     // names are placeholders that keep the columns aligned with the template.
@@ -342,7 +344,7 @@ namespace MIROVIA.Services.LY.DAL
                                 else
                                 {
                                     var dmVolume = Transformation.RoundUp(Transformation.ToDecimal(sn.Length, 2) * Transformation.ToDecimal(sn.Width, 2) * Transformation.ToDecimal(sn.Height, 2) / 1000000, 3);
-                                    sn.Volume = Transformation.RoundUp(dmVolume * Transformation.ToInt(sn.QTY) / 1000000, 3);
+                                    sn.Volume = Transformation.RoundUp(dmVolume * Transformation.ToInt(sn.QTY), 3);
                                 }
                                 row["TOTAL"] = Transformation.ToDecimal(sn.Volume);
                                 totalVolume += Transformation.ToDecimal(sn.Volume);
