@@ -22,6 +22,7 @@ namespace MIROVIA.Services.LY.DAL
         /// <param name="wayBill">物流数据</param>
         public static void GeneratePelvoLinWayBillPDF(string ExportPath, HY_LABELModel wayBill)
         {
+            FileStream fs = null;
             try
             {
                 // 1. 确保目录存在
@@ -35,9 +36,9 @@ namespace MIROVIA.Services.LY.DAL
 
                 // 2. 创建PDF文档（283.46pt×283.46pt = 10cm×10cm）
                 iTextSharp.text.Document document = new iTextSharp.text.Document(new iTextSharp.text.Rectangle(283.46f, 283.46f)); // 直接使用pt单位
-                // The stream is disposed only after document.Close(), which has to run first so
+                // On success the stream is disposed only after document.Close(), which has to run first so
                 // the PDF is written out completely before the file handle goes away.
-                FileStream fs = new FileStream(ExportPath, FileMode.Create);
+                fs = new FileStream(ExportPath, FileMode.Create);
                 PdfWriter writer = PdfWriter.GetInstance(document, fs);
                 document.SetMargins(0.2f, 0.2f, 0.2f, 0.2f); // 微调边距，适配小尺寸
                 document.AddAuthor("PelvoLin Logistics");
@@ -135,6 +136,7 @@ namespace MIROVIA.Services.LY.DAL
             }
             catch (Exception ex)
             {
+                fs?.Dispose();
                 throw new Exception("生成示例物流PDF面单失败: " + ex.Message, ex);
             }
         }
@@ -339,9 +341,9 @@ namespace MIROVIA.Services.LY.DAL
                 }
                 // SUM的空值按0处理
                 int modelBarcodeCount = volumeList.Sum(v => v.QTY ?? 0);
-                // Sum over decimal? skips nulls and is null only when every Weight is null; only
+                // weightSum skips null Weights and is null only when every Weight is null; only
                 // then is weight rebuilt as UnitWeight × QTY.
-                decimal? weightSum = volumeList.Sum(v => v.Weight);
+                decimal? weightSum = volumeList.Any(v => v.Weight.HasValue) ? volumeList.Sum(v => v.Weight) : null;
                 decimal modelTotalWeight = weightSum ?? volumeList.Sum(v => (v.UnitWeight ?? 0) * (v.QTY ?? 0));
                 // Each line counts its TVolume when present, otherwise Volume, otherwise 0.
                 decimal modelTotalVolume = volumeList.Sum(v => (v?.TVolume) ?? (v.Volume ?? 0));
