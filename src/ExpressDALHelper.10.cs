@@ -73,9 +73,9 @@ namespace MIROVIA.Services.LY.DAL
                         OrderNoList = OrderNoList + dt1.Rows[i][0].ToString() + ",";
                     }
 
-                    // Only the first row's order number is tested. A linked order whose number is
-                    // blank in row 0 does not raise this error.
-                    if(dt1.Rows.Count>0 && !string.IsNullOrWhiteSpace(dt1.Rows[0]["订单号"].ToString()))
+                    // Every row's order number is tested. Any linked order with a non-blank number
+                    // raises this error.
+                    if(dt1.Rows.Cast<DataRow>().Any(r => !string.IsNullOrWhiteSpace(r["订单号"].ToString())))
                     {
                         throw new Exception("选中的快递已关联代购订单" + OrderNoList + "（代购订单号），请先在代购订单中删除！");
                     }
@@ -234,7 +234,7 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         OrderNoList += dt1.Rows[i][0].ToString() + ",";
                     }
-                    if (dt1.Rows.Count > 0 && !string.IsNullOrWhiteSpace(dt1.Rows[0]["订单号"].ToString()))
+                    if (dt1.Rows.Cast<DataRow>().Any(r => !string.IsNullOrWhiteSpace(r["订单号"].ToString())))
                     {
                         throw new Exception("选中的快递已关联代购订单" + OrderNoList + "（代购订单号），请先在代购订单中删除！");
                     }
