@@ -69,10 +69,10 @@ namespace MIROVIA.Services.LY.DAL
                     tran = conn.BeginTransaction();
 
                     // The format arguments have no placeholders in the text. Any row returned
-                    // means the parcel is already on a waybill.
-                    string sql = string.Format(@"select FID as Id,FEXPRESSNO as ExpressNO from T_SAL_DELIVERYEXPRESS where FID  in (select FEXPRESSID from T_SAL_WAYBILL_E where FEXPRESSID=@Id ) and  FID = @Id;", ExpressStatus.Waitstock, ExpressStatus.Instock);
+                    // means the parcel is already on a waybill or is in a status that may not be deleted.
+                    string sql = string.Format(@"select FID as Id,FEXPRESSNO as ExpressNO from T_SAL_DELIVERYEXPRESS where (FID  in (select FEXPRESSID from T_SAL_WAYBILL_E where FEXPRESSID=@Id ) or FSTATUS not in (@Waitstock,@Instock)) and  FID = @Id;", ExpressStatus.Waitstock, ExpressStatus.Instock);
                     List<ExpressModel> expressList = conn
-                                .Query<ExpressModel>(sql, new { Id = expressModel.Id }, tran, true)
+                                .Query<ExpressModel>(sql, new { Id = expressModel.Id, Waitstock = ExpressStatus.Waitstock, Instock = ExpressStatus.Instock }, tran, true)
                                 .ToList<ExpressModel>();
                     if (expressList != null && expressList.Count > 0)
                     {
