@@ -69,9 +69,9 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         hasOrder += tableHasOrder.Rows[i][0].ToString() + ",";
                     }
-                    // Only the first row's order number decides the refusal. The message lists
+                    // Any row with an order number decides the refusal. The message lists
                     // every row's order number.
-                    if(tableHasOrder.Rows.Count>0 && !string.IsNullOrWhiteSpace(tableHasOrder.Rows[0]["订单号"].ToString()))
+                    if(tableHasOrder.Rows.Cast<DataRow>().Any(r => !string.IsNullOrWhiteSpace(r["订单号"].ToString())))
                     {
                         throw new Exception("选中的快递已关联代购订单" + hasOrder + "（代购订单号），请先在代购订单中删除！");
                     }
