@@ -175,6 +175,14 @@ namespace MIROVIA.Services.LY.DAL
                                                                 )  group by a.FSHELFNO,a.FCUSTOMERID,FEXPRESSNO,b.FNUMBER
                                                                 order by ModifyDate desc;");
                     wayBillExpressModels = oDapper.Query<WayBillExpressModel>(sql, new { ExpressNO = ExpressNO }).ToList();
+                    if (wayBillExpressModels.Count == 0)
+                    {
+                        sql = @"select a.FSHELFNO as ShelfNo,a.FMODIFYDATE as ModifyDate,a.FCUSTOMERID CustomerId,a.FEXPRESSNO ExpressNO,b.FNUMBER as CustomerNumber
+                                                    from T_SAL_DELIVERYEXPRESS a 
+                                                     left join T_BD_Customer b on a.FCUSTOMERID=b.FID
+                                                where a.FEXPRESSNO=@ExpressNO;";
+                        wayBillExpressModels = oDapper.Query<WayBillExpressModel>(sql, new { ExpressNO = ExpressNO }).ToList();
+                    }
 
 
                     // Prefer the row for the scanned parcel itself when it already has a shelf.
@@ -333,7 +341,8 @@ namespace MIROVIA.Services.LY.DAL
                         V_ShelfModel shelfModel = shelfModels.Where(w => w.Area != "无会员" && string.IsNullOrWhiteSpace(w.Shelf)
                         && !string.IsNullOrWhiteSpace(w.Location)).FirstOrDefault();
 
-                        wayBillExpressModels[0].ShelfNO = shelfModel.Location;
+                        if (shelfModel != null)
+                            wayBillExpressModels[0].ShelfNO = shelfModel.Location;
 
                     }
                     // A value that matches no customer, by number or by FID, gets a free 无会员
