@@ -203,7 +203,7 @@ namespace MIROVIA.Services.LY.DAL
                         var WhereCondition = EscapeSqlLiteral(ExpressNO).Split(',');
                         //动态添加条件
                         defaultWhere += " and ( 1=2 ";
-                        for (int i = 0; i < WhereCondition.Count() - 1; i++)
+                        for (int i = 0; i < WhereCondition.Count(); i++)
                         {
                             defaultWhere += " or  ExpressNO like '%" + WhereCondition[i] + "%'";
                         }
