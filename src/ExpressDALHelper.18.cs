@@ -369,6 +369,18 @@ namespace MIROVIA.Services.LY.DAL
                         condition += string.Format(" and ShelfNO like '%{0}%'", EscapeSql(ShelfNO));
                     }
                 }
+                // 唛头
+                if (!string.IsNullOrWhiteSpace(Marks))
+                {
+                    if (!string.IsNullOrWhiteSpace(expressModel.Keywords) && expressModel.Keywords == "精确搜索")
+                    {
+                        condition += string.Format(" and Marks = '{0}'", EscapeSql(Marks));
+                    }
+                    else
+                    {
+                        condition += string.Format(" and Marks like '%{0}%'", EscapeSql(Marks));
+                    }
+                }
                 // 备注
                 if (!string.IsNullOrWhiteSpace(Remarks))
                 {
@@ -544,7 +556,7 @@ left join (select FEXPRESSID,MAX(FLENGTH) Length,MAX(FWIDTH) Width,MAX(FHEIGHT) 
  condition, froms);
                     if (!string.IsNullOrWhiteSpace(expressModel.ExpressNoFindWillWay))
                     {
-                        condition = string.Format(@" where  ExpressNO like '%{0}%'", EscapeSql(expressModel.ExpressNoFindWillWay));
+                        condition = string.Format(@" where  t1.FEXPRESSNO like '%{0}%'", EscapeSql(expressModel.ExpressNoFindWillWay));
                         sql = sql.Substring(0, sql.IndexOf("where 1=1 ")) + condition;
                         data = conn.Query<ExpressModel>(sql, expressModel).ToList();
                     }
