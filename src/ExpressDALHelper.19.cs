@@ -308,10 +308,9 @@ namespace MIROVIA.Services.LY.DAL
                             // A parcel with this number in any status other than waiting for stock
                             // counts as already in stock. It rejects the whole batch.
                             var sql = string.Format($@"select FID as Id from T_SAL_DELIVERYEXPRESS where FEXPRESSNO=@ExpressNO and FSTATUS<>@Status;");
-                            // These checks use CommonDALHelper, not the open connection and
-                            // transaction. Parcels written earlier in the same batch are not
-                            // visible to them.
-                            var idSource = CommonDALHelper.QueryData(sql, new { ExpressNO = entry.ExpressNO, Status = ExpressStatus.Waitstock }).ToList();
+                            // These checks use the open connection and transaction, so parcels
+                            // written earlier in the same batch are visible to them.
+                            var idSource = con.Query(sql, new { ExpressNO = entry.ExpressNO, Status = ExpressStatus.Waitstock }, transaction).ToList();
                             if (idSource != null && idSource.Count > 0)
                             {
                                 var errFormmate = $@"快递单{entry.ExpressNO}已入库！";
@@ -321,7 +320,7 @@ namespace MIROVIA.Services.LY.DAL
                             expressDataModel.Status = ExpressStatus.Instock;
                             expressDataModel.ExpressType = "小件货";
                             var sql2 = string.Format($@"select FID as Id from T_SAL_DELIVERYEXPRESS where FEXPRESSNO=@ExpressNO  and FSTATUS=@Status ;");
-                            var idSource2 = CommonDALHelper.QueryData(sql2, new { ExpressNO = entry.ExpressNO, Status = ExpressStatus.Waitstock }).ToList();
+                            var idSource2 = con.Query(sql2, new { ExpressNO = entry.ExpressNO, Status = ExpressStatus.Waitstock }, transaction).ToList();
                             // Exactly one pre-announced row waiting for stock is updated in place.
                             // Zero rows, or more than one, leads to inserting a new parcel row.
                             if (idSource2 != null && idSource2.Count == 1)
