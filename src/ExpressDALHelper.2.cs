@@ -203,7 +203,7 @@ namespace MIROVIA.Services.LY.DAL
                         {
                             if (existExpress.CustomerId == null || ((existExpress.CustomerId.Value == 0 || existExpress.CustomerId.Value == batchExpressModel.CustomerId)))
                             {
-                                sql = string.Format("update T_SAL_DELIVERYEXPRESS set FCUSTOMERID=@CustomerId,FCOMPANYID=@CompanyId,FMARKS = @Marks,FPCS=@PCS,FGOODSNAME=@GoodsName,FGOODSVALUE=@GoodsValue\r\n                                 ,FISFORECAST=1,FEXPRESSCOMPANY=@ExpressCompany,FISOPEN=@IsOpen,FREMARKS=@Remarks where FID=@Id and FSTATUS<>'已拣货' and FISORDER<>'已下单' and isnull(FCUSTOMERID,0)<=0;");
+                                sql = string.Format("update T_SAL_DELIVERYEXPRESS set FCUSTOMERID=@CustomerId,FCOMPANYID=@CompanyId,FMARKS = @Marks,FPCS=@PCS,FGOODSNAME=@GoodsName,FGOODSVALUE=@GoodsValue\r\n                                 ,FISFORECAST=1,FEXPRESSCOMPANY=@ExpressCompany,FISOPEN=@IsOpen,FREMARKS=@Remarks where FID=@Id and FSTATUS<>'已拣货' and FISORDER<>'已下单' and (isnull(FCUSTOMERID,0)<=0 or FCUSTOMERID=@CustomerId);");
                                 cn.Execute(sql, new
                                 {
                                     Id = existExpress.Id,
