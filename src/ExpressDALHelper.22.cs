@@ -72,9 +72,8 @@ namespace MIROVIA.Services.LY.DAL
                         if (!string.IsNullOrWhiteSpace(expressPhotoModel.Remarks))
                         {
                             // The remarks are appended to FREMARKS, so calling this again repeats
-                            // the text. If FREMARKS is NULL in SQL, the concatenation result is
-                            // NULL.
-                            sql = $@"Update T_SAL_DELIVERYEXPRESS set FREMARKS=FREMARKS + @Remarks where FId = @ExpressId ;";
+                            // the text. A NULL FREMARKS is treated as an empty string.
+                            sql = $@"Update T_SAL_DELIVERYEXPRESS set FREMARKS=ISNULL(FREMARKS,'') + @Remarks where FId = @ExpressId ;";
                             var res = conn.Execute(sql, new { ExpressId = expressId, Remarks = expressPhotoModel.Remarks });
                         }
                     }
@@ -274,9 +273,9 @@ namespace MIROVIA.Services.LY.DAL
                         {
                             groupIdStr = $",FGROUPID={expressPhotoModel.GroupId}";
                         }
-                        sql = $@"Update T_SAL_DELIVERYEXPRESS set FREMARKS=FREMARKS + @Remarks {groupIdStr} where FId = @ExpressId ;";
+                        sql = $@"Update T_SAL_DELIVERYEXPRESS set FREMARKS=ISNULL(FREMARKS,'') + @Remarks {groupIdStr} where FId = @ExpressId ;";
                         // Remarks default to an empty string here, so FREMARKS is not changed by a
-                        // null value. It becomes NULL only if it was already NULL.
+                        // null value. A NULL FREMARKS is treated as an empty string.
                         var res = conn.Execute(sql, new { ExpressId = expressId, Remarks = expressPhotoModel.Remarks ?? "" }, transaction: transaction);
                         logger.Info("拼团快递验货，参数：" + JsonConvert.SerializeObject(expressPhotoModel)+ "快递Id:"+ expressId.ToString());
                     }
