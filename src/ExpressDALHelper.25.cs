@@ -324,7 +324,7 @@ where t1.FSTATUS='已到齐'";
                 decimal length = (decimal)expressVModel.Length;
                 decimal width = (decimal)expressVModel.Width;
                 decimal height = (decimal)expressVModel.Height;
-                decimal weight = (decimal)expressVModel.Weight;
+                decimal weight = (decimal)(expressVModel.Weight ?? 0);
 
                 // Any side of zero is rejected here, before the volume is derived, so a zero
                 // volume cannot be saved from dimensions.
@@ -366,7 +366,7 @@ where t1.FSTATUS='已到齐'";
                                                                 values {1};", SearchFormate.InsertField, SearchFormate.InsertValue);
                         int insertCount = oDapper.Execute(sqlInsert, expressVModel, trans);
 
-                        if (insertCount > 0 && userSession.LoginCompany == "志通" && userSession.LoginCompany == "六象")
+                        if (insertCount > 0 && (userSession.LoginCompany == "志通" || userSession.LoginCompany == "六象"))
                         {
                             SyncExpressToWayvillVolume(expressNO.ToString(), oDapper, trans,userSession);
                         }
@@ -379,7 +379,7 @@ where t1.FSTATUS='已到齐'";
                         string sqlUpdate = string.Format(@"Update T_SAL_DELIVERYEXPRESS_V set {0}
                                                                 where  {1};", SearchFormate.UpdateField, SearchFormate.PKField);
                         int UpdateCount = oDapper.Execute(sqlUpdate, expressVModel, trans);
-                        if (UpdateCount > 0 && userSession.LoginCompany == "志通" && userSession.LoginCompany == "六象")
+                        if (UpdateCount > 0 && (userSession.LoginCompany == "志通" || userSession.LoginCompany == "六象"))
                         {
                             SyncExpressToWayvillVolume(expressNO.ToString(), oDapper, trans, userSession);
                         }
@@ -440,6 +440,15 @@ where t1.FSTATUS='已到齐'";
             // This update must run before the waybill insert below, because that insert copies
             // only rows whose FEXPRESSTYPE is already '大件货'.
             oDapper.Execute(sqlStr, new { Ids = ExpressIds }, oDbTransaction);//大件货更新
+
+            // Earlier copies of these large parcels' volume rows in their linked waybills are
+            // removed first, so the rows below replace them rather than add to them.
+            sqlStr = $@"delete wv from T_SAL_WAYBILL_V wv
+                                                inner join T_SAL_WAYBILL_E t3 on t3.FWAYBILLID=wv.FWAYBILLID
+                                                inner join T_SAL_DELIVERYEXPRESS t1 on t1.FID=t3.FEXPRESSID
+                                                where t1.FID in @Ids and t1.FEXPRESSTYPE='大件货'
+                                                    and wv.FEXPRESSNUMBER=t1.FExpressNo ";
+            oDapper.Execute(sqlStr, new { Ids = ExpressIds }, oDbTransaction);
 
             // Only large parcels that are already linked to a waybill get their volume rows copied
             // into the waybill volume table. WayBillNumber is filled with a single space.
