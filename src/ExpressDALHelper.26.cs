@@ -85,10 +85,9 @@ namespace MIROVIA.Services.LY.DAL
             // Copies every measured volume row of the parcel onto the bill it is attached to;
             // parcels not linked to any bill are skipped by the null check on the bill id.
             oDapper.Execute(sSQL, new { ExpressNo }, oDbTransaction);
-            // Totals are recalculated only when at least one existing volume row was found; a
-            // parcel with no earlier volume rows on the bill gets its rows inserted but the bill
-            // totals left unchanged.
-            if (oExpress.Count() > 0 && iWayBillId > 0 )
+            // Totals are recalculated for the bill that held the old volume rows and for every
+            // bill the parcel is now linked to, including a parcel with no earlier volume rows.
+            if (oExpress != null)
             {
                 //计算运单统计数据
                 oDapper.Execute(@"update t1 set FQTY=ISNULL((select sum(FQTY) from T_SAL_WAYBILL_V e where e.FWAYBILLID=t1.FID),0)
@@ -97,8 +96,10 @@ namespace MIROVIA.Services.LY.DAL
                 ,FCUSTOMERVOLUME=ISNULL((select SUM(e.FVOLUME) from T_SAL_WAYBILL_V e where e.FWAYBILLID=t1.FID),0) 
                 ,FTOTALDECLAREDVALUE=Isnull((select sum(FAMOUNT) as FAMOUNT from T_SAL_WAYBILL_D e  where e.FWAYBILLID=t1.FID),0)
                 from T_SAL_WAYBILL t1
-                where t1.FID=@Id"
-                    , new { Id = iWayBillId }, oDbTransaction);
+                where t1.FID=@Id or t1.FID in (select swe.FWAYBILLID from T_SAL_WAYBILL_E swe
+                inner join T_SAL_DELIVERYEXPRESS sd on sd.FID = swe.FEXPRESSID
+                where sd.FEXPRESSNO in (@ExpressNo) and swe.FWAYBILLID is not null)"
+                    , new { Id = iWayBillId, ExpressNo }, oDbTransaction);
             }
         }
         /// <summary>
