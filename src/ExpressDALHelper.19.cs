@@ -304,7 +304,7 @@ namespace MIROVIA.Services.LY.DAL
                         {
                             // The number is normalised before any lookup, so the duplicate checks
                             // and the stored row use the same form.
-                            entry.ExpressNO = UpdateExpressNO(entry.ExpressNO, userSession);
+                            entry.ExpressNO = UpdateExpressNO(entry.ExpressNO, userSession, con, transaction);
                             // A parcel with this number in any status other than waiting for stock
                             // counts as already in stock. It rejects the whole batch.
                             var sql = string.Format($@"select FID as Id from T_SAL_DELIVERYEXPRESS where FEXPRESSNO=@ExpressNO and FSTATUS<>@Status;");

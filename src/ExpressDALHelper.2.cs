@@ -55,7 +55,7 @@ namespace MIROVIA.Services.LY.DAL
                         }
 
                         sql = $"select FID as Id,FCUSTOMERID as CustomerId from T_SAL_DELIVERYEXPRESS where FEXPRESSNO=@ExpressNO and (FSTATUS ='已拣货'  or FISORDER='已下单' or isnull(FCUSTOMERID,0)>0);";
-                        ExpressModel repeatExpress_Single = cn.QueryFirstOrDefault<ExpressModel>(sql, new { ExpressNO = UpdateExpressNO(item, userSession) }, trans);
+                        ExpressModel repeatExpress_Single = cn.QueryFirstOrDefault<ExpressModel>(sql, new { ExpressNO = UpdateExpressNO(item, userSession, cn, trans) }, trans);
                         if (repeatExpress_Single != null)
                         {
                             //客户为自己的，可直接继前面修改
@@ -73,7 +73,7 @@ namespace MIROVIA.Services.LY.DAL
                         if (userSession.LoginCompany == "大管家")
                         {
                             sql = @" select FID Id from T_SAL_DELIVERYEXPRESS where FEXPRESSNO=@ExpressNO;";
-                            var ct = cn.QueryFirstOrDefault<ExpressModel>(sql, new { ExpressNO = UpdateExpressNO(item, userSession) }, trans);
+                            var ct = cn.QueryFirstOrDefault<ExpressModel>(sql, new { ExpressNO = UpdateExpressNO(item, userSession, cn, trans) }, trans);
                             if (ct != null)
                             {
                                 throw new Exception(string.Format("快递单号{0}已预报。", item.Trim().ToUpper()));
@@ -128,7 +128,7 @@ namespace MIROVIA.Services.LY.DAL
                                 new
                                 {
                                     type = string.IsNullOrWhiteSpace(batchExpressModel.Type) ? "自寄包裹" : batchExpressModel.Type,
-                                    ExpressNO = UpdateExpressNO(item, userSession),
+                                    ExpressNO = UpdateExpressNO(item, userSession, cn, trans),
                                     Status = expressFStatus,
                                     CreaterId = userSession.UserId,
                                     CustomerId = batchExpressModel.CustomerId,

@@ -47,7 +47,7 @@ namespace MIROVIA.Services.LY.DAL
                         //检查快递是否允许预报
                         sql = string.Format(@"select FID as Id,FCUSTOMERID as CustomerId from T_SAL_DELIVERYEXPRESS where FEXPRESSNO=@ExpressNO and (FSTATUS in ('已下单','已拣货') 
                                             or (isnull(FCUSTOMERID,0)>0 and FCUSTOMERID<>@CustomerId) or (isnull(FGRoupID,0)>0)) ;");
-                        ExpressModel temodel = connection.QueryFirstOrDefault<ExpressModel>(sql, new { ExpressNO = ExpressDALHelper.UpdateExpressNO(Num, userSession), CustomerId = batchExpressModel.CustomerId }, trans);
+                        ExpressModel temodel = connection.QueryFirstOrDefault<ExpressModel>(sql, new { ExpressNO = ExpressDALHelper.UpdateExpressNO(Num, userSession, connection, trans), CustomerId = batchExpressModel.CustomerId }, trans);
                         if (temodel != null)
                         {
                             throw new Exception(string.Format("快递单号{0}已预报。", Num.Trim().ToUpper()));
@@ -78,7 +78,7 @@ namespace MIROVIA.Services.LY.DAL
                                                                                         SELECT SCOPE_IDENTITY();");
                             int ExpressId = connection.QueryFirstOrDefault<int>(sql, new
                             {
-                                ExpressNO = ExpressDALHelper.UpdateExpressNO(Num, userSession),
+                                ExpressNO = ExpressDALHelper.UpdateExpressNO(Num, userSession, connection, trans),
                                 Status = status,
                                 CreaterId = userSession.UserId,
                                 CustomerId = batchExpressModel.CustomerId,
@@ -279,6 +279,22 @@ namespace MIROVIA.Services.LY.DAL
                 string sql = "update T_SAL_DELIVERYEXPRESS set  FEXPRESSNO='" + ExpressNO.Replace("'", "''") + "' where FEXPRESSNO='" + newNo.Replace("'", "''") + "'";
                 int result= SqlHelper.ExecuteSQL(sql, null);
                 logger.Info($"执行了更新京东运单号的sql:{sql}结果：{result.ToString()}");
+            }
+            return ExpressNO;
+        }
+
+        private static string UpdateExpressNO(string ExpressNO, UserSession userSession, IDbConnection connection, IDbTransaction trans)
+        {
+            ExpressNO = ExpressNO.Trim().ToUpper();
+            string loginCompany = "北辰,南湖";
+            if (ExpressNO.Substring(0, 2) == "JD" && ExpressNO.LastIndexOf("-1-1-") > -1
+                && !loginCompany.Contains(userSession.LoginCompany)//排除上面的公司（它们的需要）
+                )
+            {
+                string newNo = ExpressNO.Substring(0, ExpressNO.IndexOf("-"));
+                string sql = "update T_SAL_DELIVERYEXPRESS set  FEXPRESSNO=@ExpressNO where FEXPRESSNO=@OldNO";
+                int result = connection.Execute(sql, new { ExpressNO = ExpressNO, OldNO = newNo }, trans);
+                logger.Info($"执行了更新京东运单号的sql:{sql} {ExpressNO} {newNo}结果：{result.ToString()}");
             }
             return ExpressNO;
         }
