@@ -260,10 +260,8 @@ namespace MIROVIA.Services.LY.DAL
 										//批量增加明细
 										sql = string.Format(@"insert T_SAL_DELIVERYEXPRESS_V(FEXPRESSID,FLENGTH,FWIDTH,FHEIGHT,FVOLUME,FWEIGHT,FQTY,FISFULLVOLUME)
                                                                    values (@ExpressId,@Length,@Width,@Height,@Volume,@Weight,@QTY,@IsFullVolume);");
-										// This inserts every item of VolumeCollection, not only
-										// the ones collected in ex. ex only decides whether any
-										// insert happens at all.
-										conn.Execute(sql, expressModel.VolumeCollection, tran);
+										// This inserts only the items collected in ex.
+										conn.Execute(sql, ex, tran);
 									}
 								}
 							}
