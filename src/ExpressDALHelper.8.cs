@@ -275,7 +275,7 @@ namespace MIROVIA.Services.LY.DAL
                         {
                             expressModel.Weight = exOld.Weight; //BUG #11155 在线客服-筛选出来泡重抛的都是0
                         }
-                        else if (expressModel.VolumeCollection != null && expressModel.FormNO == "PDA-JYRK" &&
+                        else if (expressModel.VolumeCollection != null && expressModel.VolumeCollection.Count > 0 && expressModel.FormNO == "PDA-JYRK" &&
                                  exOld.Weight > 0 && (expressModel.VolumeCollection[0].Weight==0 || expressModel.VolumeCollection[0].Weight == null))  //BUG #27035 标记易碎品小程序打包入库生成订单实重为0
                         { 
                             expressModel.Weight = exOld.Weight; 
@@ -561,7 +561,7 @@ namespace MIROVIA.Services.LY.DAL
                         }
                     }
 
-                    isSuccess = true;
+                    isSuccess = updateNum > 0;
 
                     // The push table stores JSON content, so the tracking number is matched as the
                     // "expressno" value inside it. Any non-empty ISPUSH counts as an existing
