@@ -477,7 +477,7 @@ namespace MIROVIA.Services.LY.DAL
                         operationLogModels.Add(new OperationLogModel()
                         {
                             UserId = oUserSession.UserId,
-                            BillId = diPaiOrderModel.Id,
+                            BillId = iResult,
                             TableName = DBTableName.CabinetWaybill,
                             OperateDate = DateTime.Now.ToString(),
                             OperateType = "地派订单预报",
