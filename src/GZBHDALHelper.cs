@@ -42,7 +42,7 @@ namespace MIROVIA.Services.LY.DAL
             // Status is compared as text, so the numeric 200 and the string "200" both match.
             if (json["status"].ToString().ToLower().Equals("200"))
             {
-                if (json["response"] != null)
+                if (json["response"] != null && json["response"].Type != JTokenType.Null)
                 {
                     JObject data = JsonConvert.DeserializeObject<JObject>(json["response"].ToString());
                     JObject jarry = data;
