@@ -347,7 +347,7 @@ namespace MIROVIA.Services.LY.DAL
                                                 WHERE   FSTATUS in ('待出货','部分出货') and FSHIPPINGMETHODID=14  and datediff(d,FCREATEDATE,getdate())=0 {2}
                                                 UNION ALL
                                                 SELECT   '7' AS number, '新海运单方数' AS status,'Number of new sea waybills' AS enStatus, isnull(convert(int,sum(isnull(FVOLUME,0))),0) AS count  FROM  T_SAL_WAYBILL
-                                                WHERE    datediff(d,FCREATEDATE,getdate())=0 {2}", sCondition, sCompanyCondition, sWayBillCompanyCondition);
+                                                WHERE    datediff(d,FCREATEDATE,getdate())=0 and exists (select 1 from T_BD_SUPPORTINFO b where b.FID = T_SAL_WAYBILL.FSHIPPINGMETHODID and b.FNAME like '%海运%') {2}", sCondition, sCompanyCondition, sWayBillCompanyCondition);
 
                     result = sqlConnection.Query<HomePageModel>(v_sql).ToList();
                 }
@@ -468,19 +468,19 @@ namespace MIROVIA.Services.LY.DAL
                         (select DAteadd(d,NUMBER,@BegDate)DT from master..spt_values where type='p' and DAteadd(d,NUMBER,@BegDate)<=@EndDate) t1
                         left join 
                         (SELECT count(1) AS NewCustomer,Convert(varchar,FCreateDate,23) as CreateDate FROM T_BD_CUSTOMER 
-                        where FCreateDate <=@EndDate and FCreateDate >=@BegDate group by Convert(varchar, FCreateDate,23)) t2 on t2.CreateDate=t1.DT 
+                        where datediff(d,FCreateDate,@EndDate)>=0 and FCreateDate >=@BegDate group by Convert(varchar, FCreateDate,23)) t2 on t2.CreateDate=t1.DT 
                         left join 
                         (SELECT count(1) AS NewForecast,Convert(varchar,FCreateDate,23) as CreateDate FROM T_SAL_DELIVERYEXPRESS
-                        WHERE FISFORECAST='1'and FCreateDate <=@EndDate and FCreateDate >=@BegDate group by Convert(varchar,FCreateDate,23) )t3 on t3.CreateDate=t1.DT 
+                        WHERE FISFORECAST='1'and datediff(d,FCreateDate,@EndDate)>=0 and FCreateDate >=@BegDate group by Convert(varchar,FCreateDate,23) )t3 on t3.CreateDate=t1.DT 
                         left join 
                         (SELECT count(1) AS NewWarehousingExpress ,Convert(varchar, FSTORAGEDATE,23) StorageDate FROM T_SAL_DELIVERYEXPRESS
-                        WHERE FSTATUS <> '待入库'and FSTORAGEDATE <=@EndDate and FSTORAGEDATE >=@BegDate group by Convert(varchar,FSTORAGEDATE,23) ) t4 on t4.StorageDate=t1.DT 
+                        WHERE FSTATUS <> '待入库'and datediff(d,FSTORAGEDATE,@EndDate)>=0 and FSTORAGEDATE >=@BegDate group by Convert(varchar,FSTORAGEDATE,23) ) t4 on t4.StorageDate=t1.DT 
                         left join                                                
                         (SELECT count(1) AS NewWaybill,Convert(varchar, FCreateDate,23) as CreateDate FROM T_SAL_WAYBILL
-                        WHERE FCreateDate <=@EndDate and FCreateDate >=@BegDate group by Convert(varchar,FCreateDate,23)) t5 on t5.CreateDate=t1.DT 
+                        WHERE datediff(d,FCreateDate,@EndDate)>=0 and FCreateDate >=@BegDate group by Convert(varchar,FCreateDate,23)) t5 on t5.CreateDate=t1.DT 
                         left join 
                         (SELECT count(1) AS DeliveryWaybill,Convert(varchar, FDeliveryDate,23) CreateDate FROM  T_SAL_WAYBILL
-                        WHERE FDeliveryDate <=@EndDate and FDeliveryDate >=@BegDate group by Convert(varchar,FDeliveryDate,23)) t6 on t6.CreateDate=t1.DT  ";
+                        WHERE datediff(d,FDeliveryDate,@EndDate)>=0 and FDeliveryDate >=@BegDate group by Convert(varchar,FDeliveryDate,23)) t6 on t6.CreateDate=t1.DT  ";
 
                     result = sqlConnection.Query<StatisticalReportModel>(v_sql, new { BegDate = sBegEndTime[0], EndDate = sBegEndTime[1] }).ToList();
                 }
