@@ -78,8 +78,9 @@ namespace MIROVIA.Services.LY.DAL
         {
             // The canvas is the estimated width plus 20 pixels and 60 pixels high. For "Ab1" this
             // is 116 x 60.
-            Bitmap bitmap = new Bitmap(GetLength(text) + 20, 60);
-            Graphics g = Graphics.FromImage(bitmap);
+            using (Bitmap bitmap = new Bitmap(GetLength(text) + 20, 60))
+            using (Graphics g = Graphics.FromImage(bitmap))
+            {
             //设置整个图片的背景色
             g.Clear(System.Drawing.ColorTranslator.FromHtml("#FFF"));
             int len = 0;
@@ -157,6 +158,7 @@ namespace MIROVIA.Services.LY.DAL
 
             bitmap.Save(t, System.Drawing.Imaging.ImageFormat.Png);
             return t;
+            }
         }
     }
 }
