@@ -447,6 +447,7 @@ namespace MIROVIA.Services.LY.DAL
             string message = "";
             string token = "";
             string enName = "";
+            string OrderUrl = "";
             Get_Token(ref token, ref message, ref OrderUrl, ItdidaWayBill);
             enName = ItdidaWayBill.GoodsEnName;
             //推送单号
@@ -516,6 +517,7 @@ namespace MIROVIA.Services.LY.DAL
             //token
             string message = "";
             string token = "";
+            string OrderUrl = "";
 
             Get_Token(ref token, ref message, ref OrderUrl, ItdidaWayBill);
             string url = "";
@@ -574,7 +576,7 @@ namespace MIROVIA.Services.LY.DAL
             {
                 if (itdida.SupplierCode == "ItdidaHxu")
                 {
-                    OrderUrl = "http://hxu.itdida.com/itdida-api/";
+                    OrderUrl = "https://hxu.itdida.com/itdida-api/";
                     supplierCode = itdida.SupplierCode;
                     param = new Dictionary<string, string>();
 
@@ -664,6 +666,7 @@ namespace MIROVIA.Services.LY.DAL
            //token
             string message = "";
             string token = "";
+            string OrderUrl = "";
 
             Get_Token(ref token, ref message, ref OrderUrl, wayBill, model);
             string queryOrder = "queryTracks";
