@@ -223,10 +223,10 @@ namespace MIROVIA.Services.LY.DAL
                 JArray code = JArray.Parse(jo["retData"].ToString());
                 JObject retdata = (JObject)code[0];
 
-                // The tracking number is set only where fTrackNo is an empty string; an existing
-                // number, or a NULL, is left unchanged. The statement also marks the waybill
-                // complete and dated.
-                sql = "update T_SAL_WAYBILL set fTrackNo = '" + retdata["orderNo"]?.ToString().Replace("'", "''") +"' ,FISCOMPLETE=1,FMODIFYDATE=GETDATE(),FDELIVERYDATE=GETDATE() where fnumber='"+  wb["Number"].ToString().Replace("'", "''")  +"' and fTrackNo =''";
+                // The tracking number is set only where fTrackNo is empty or NULL; an existing
+                // number is left unchanged. The statement also marks the waybill complete and
+                // dated.
+                sql = "update T_SAL_WAYBILL set fTrackNo = '" + retdata["orderNo"]?.ToString().Replace("'", "''") +"' ,FISCOMPLETE=1,FMODIFYDATE=GETDATE(),FDELIVERYDATE=GETDATE() where fnumber='"+  wb["Number"].ToString().Replace("'", "''")  +"' and isnull(fTrackNo,'') =''";
                 // The label URL is stored with FWAYBILLNUMBER set to 'PDF', which is the row that
                 // QueryWayBillInfo joins on.
                 sql += "INSERT INTO [dbo].[T_SAL_WAYBILL_I]([FWAYBILLID],[FIMAGEURI],[FWAYBILLNUMBER])    VALUES(" + ToIdList(wb["id"].ToString()) + ",'" + retdata["pdfUrl"]?.ToString().Replace("'", "''") + "','PDF')";
