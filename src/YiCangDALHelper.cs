@@ -222,7 +222,7 @@ namespace MIROVIA.Services.LY.DAL
                     }
                     else
                     sql += "update T_SAL_WAYBILL set fTrackNo = '" + SqlSafe(obj["shipping_method_no"]?.ToString()) + "',forderid='" + SqlSafe(obj["order_code"]?.ToString())+ "',FISCOMPLETE=1"
-                                + ",FMODIFYDATE=GETDATE(),fstatus='已出货',FDELIVERYDATE=GETDATE() where fnumber='" + SqlSafe(obj["reference_no"]?.ToString()) + "' and fTrackNo =''";
+                                + ",FMODIFYDATE=GETDATE(),fstatus='已出货',FDELIVERYDATE=GETDATE() where fnumber='" + SqlSafe(obj["reference_no"]?.ToString()) + "' and isnull(fTrackNo,'') =''";
 
                 }
                 // All updates run as one concatenated batch. If every entry failed, sql stays
