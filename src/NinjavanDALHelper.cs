@@ -312,7 +312,7 @@ namespace MIROVIA.Services.LY.DAL
                 if (!OBJ.ContainsKey("error"))
                 {
                     //保存跟踪号
-                    strSQL = $"update T_SAL_WAYBILL set fTrackNo = '{SqlSafe(OBJ["tracking_number"].ToString())}',FISCOMPLETE=1,FMODIFYDATE=GETDATE(),FDELIVERYDATE=GETDATE() where fnumber='{SqlSafe(OBJ["requested_tracking_number"].ToString())}' and fTrackNo =''";
+                    strSQL = $"update T_SAL_WAYBILL set fTrackNo = '{SqlSafe(OBJ["tracking_number"].ToString())}',FISCOMPLETE=1,FMODIFYDATE=GETDATE(),FDELIVERYDATE=GETDATE() where fnumber='{SqlSafe(OBJ["requested_tracking_number"].ToString())}' and isnull(fTrackNo,'') =''";
                     int res = SqlHelper.ExecuteSQL(strSQL, null);
                     result["SuccessCount"] = int.Parse(result["SuccessCount"].ToString()) + 1;
                 }
@@ -518,7 +518,7 @@ namespace MIROVIA.Services.LY.DAL
                     if (dt.Rows.IndexOf(dr) == 0 && dt.Rows.IndexOf(dr) == dt.Rows.Count - 1)
                     {
                         //分件情况，只有1件
-                        strSQL = $"update T_SAL_WAYBILL set fTrackNo = '{SqlSafe(OBJ["tracking_number"].ToString())}',fTailMileNo = '{SqlSafe(OBJ["tracking_number"].ToString())}',FISCOMPLETE=1,FMODIFYDATE=GETDATE()  where FID='{dr["Id"].ToString()}' and fTrackNo =''";
+                        strSQL = $"update T_SAL_WAYBILL set fTrackNo = '{SqlSafe(OBJ["tracking_number"].ToString())}',fTailMileNo = '{SqlSafe(OBJ["tracking_number"].ToString())}',FISCOMPLETE=1,FMODIFYDATE=GETDATE()  where FID='{dr["Id"].ToString()}' and isnull(fTrackNo,'') =''";
                         int res = SqlHelper.ExecuteSQL(strSQL, null);
                     }
                     else
@@ -526,7 +526,7 @@ namespace MIROVIA.Services.LY.DAL
                         #region  处理tailMileNo
                         if (dt.Rows.IndexOf(dr) == dt.Rows.Count - 1)
                         {
-                            strSQL = $"update T_SAL_WAYBILL set fTrackNo = '{SqlSafe(OBJ["tracking_number"].ToString())}',FISCOMPLETE=1,FMODIFYDATE=GETDATE()  where FID='{dr["Id"].ToString()}' and fTrackNo =''";
+                            strSQL = $"update T_SAL_WAYBILL set fTrackNo = '{SqlSafe(OBJ["tracking_number"].ToString())}',FISCOMPLETE=1,FMODIFYDATE=GETDATE()  where FID='{dr["Id"].ToString()}' and isnull(fTrackNo,'') =''";
                             SqlHelper.ExecuteSQL(strSQL, null);
 
                             //保存所有运单到订单TailMileNo上
@@ -539,7 +539,7 @@ namespace MIROVIA.Services.LY.DAL
                         else
                         {
                             //如果是分件不是最后一件则保存跟踪号
-                            strSQL = $"update T_SAL_WAYBILL set fTrackNo = '{SqlSafe(OBJ["tracking_number"].ToString())}',FISCOMPLETE=1,FMODIFYDATE=GETDATE()  where FID='{dr["Id"].ToString()}' and fTrackNo =''";
+                            strSQL = $"update T_SAL_WAYBILL set fTrackNo = '{SqlSafe(OBJ["tracking_number"].ToString())}',FISCOMPLETE=1,FMODIFYDATE=GETDATE()  where FID='{dr["Id"].ToString()}' and isnull(fTrackNo,'') =''";
                             int res = SqlHelper.ExecuteSQL(strSQL, null);
                         }
                         #endregion
