@@ -133,16 +133,16 @@ public static Root WanLiFuPush(WanLiFuModel WanLiFuModel)
          "POST");
     Root root = JsonConvert.DeserializeObject<Root>(result);
 
-    // Only a zero result_code writes back; the update matches fTrackNo = '' so a waybill that
-    // already has a tracking number is never overwritten, and a repeated push leaves the first
-    // number in place.
+    // Only a zero result_code writes back; the update matches an empty or NULL fTrackNo so a
+    // waybill that already has a tracking number is never overwritten, and a repeated push leaves
+    // the first number in place.
     if (root.result_code == 0)
     {
         // The provider's orderId is stored as the tracking number and refno as the order id; Print
         // and the print counter later look rows up by this FTRACKNO value.
         queryPostSql = " update T_SAL_WAYBILL set fTrackNo = @TrackNo" +
             ",forderid=@OrderId,fCustNumer=@CustNumer" +
-            " ,FISCOMPLETE=1,FMODIFYDATE=GETDATE(),FDELIVERYDATE=GETDATE() where fnumber=@Number and fTrackNo =''";
+            " ,FISCOMPLETE=1,FMODIFYDATE=GETDATE(),FDELIVERYDATE=GETDATE() where fnumber=@Number and isnull(fTrackNo,'') =''";
         SqlHelper.Query(queryPostSql, new SqlParameter[]
         {
             new SqlParameter("@TrackNo", Convert.ToString(root.body.orderId)),
