@@ -125,19 +125,18 @@ namespace MIROVIA.Services.LY.DAL
                             {
                                 var VehicleAnnex = new
                                 {
-                                    UsageRecordId = VehiclePhoto.UsageRecordId,
+                                    UsageRecordId = VehicleUsage.Id,
                                     ImageUri = VehiclePhoto.ImageUri,
                                     TYPE = "VehicleUsage",
                                     FORTABLE = "T_BD_VEHICLEUSAGEINFO"
                                 };
                                 VehiclePhotoList.Add(VehicleAnnex);
                             }
-                            // The delete key is taken from the first photo's UsageRecordId, not
-                            // from VehicleUsage.Id. Each photo is also reinserted under its own
-                            // UsageRecordId.
+                            // The old photos are deleted by VehicleUsage.Id, and each photo is
+                            // reinserted under the same key.
                             var deleteData = new
                             {
-                                Number = VehicleUsage.VehiclePhotoCollection[0].UsageRecordId
+                                Number = VehicleUsage.Id
                             };
                             string AccessorySql = string.Format(@"delete T_BD_FILE where TABLEDATAID=@Number and FORTABLE ='T_BD_VEHICLEUSAGEINFO' and TYPE = 'VehicleUsage'  ;");
                             // The delete must run before the insert, or the rows just inserted
