@@ -398,12 +398,12 @@ namespace MIROVIA.Services.LY.DAL
                             newList = new List<object>();
                             foreach (DriverImage item in staffModel.DriverImages)
                             {
-                                var newAnnex = new { DriverId = item.DriverId, ImageUri = item.ImageUri, Type = "Driver", FORTABLE = "T_BD_STAFF" };
+                                var newAnnex = new { DriverId = staffModel.Id, ImageUri = item.ImageUri, Type = "Driver", FORTABLE = "T_BD_STAFF" };
                                 newList.Add(newAnnex);
                             }
 
                             strSQL = string.Format($"delete T_BD_FILE where TABLEDATAID=@Number and FORTABLE ='T_BD_STAFF' and TYPE = 'Driver'  ;");
-                            sqlConnection.Execute(strSQL, new { Number = staffModel.DriverImages[0].DriverId }, transaction);
+                            sqlConnection.Execute(strSQL, new { Number = staffModel.Id }, transaction);
 
                             strSQL = string.Format("insert T_BD_FILE(TABLEDATAID,FILEURL,TYPE,FORTABLE) values(@DriverId,@ImageUri,@TYPE,@FORTABLE);");
                             int iResultValue = sqlConnection.Execute(strSQL, newList, transaction);
