@@ -299,11 +299,12 @@ namespace MIROVIA.Services.LY.DAL
                                     left join (select sum(FAMOUNT) as Freight,FWAYBILLID from T_BD_EXPENSE a left join T_BD_SUPPORTINFO b on a.FFEETYPEID=b.FID where FPAYMENTMETHOD='到付' and b.FNAME='运费' group by FWAYBILLID) e on e.FWAYBILLID=a.Id
                                     left join (select sum(FAMOUNT) as Tax,FWAYBILLID from T_BD_EXPENSE a left join T_BD_SUPPORTINFO b on a.FFEETYPEID=b.FID where FPAYMENTMETHOD='到付' and b.FNAME='清关费' group by FWAYBILLID) f on f.FWAYBILLID=a.Id
                                     left join (select sum(FAMOUNT) as ExtrasAmount,FWAYBILLID from T_BD_EXPENSE a left join T_BD_SUPPORTINFO b on a.FFEETYPEID=b.FID where FPAYMENTMETHOD='到付' and b.FNAME  in ('消费税','其他代收费')group by FWAYBILLID) g on g.FWAYBILLID=a.Id
-                                                             where b.InsideNO in @InsideNOs and a.Marks=@Marks and a.Address=@Address order by c.SerialNumber,a.Number");
+                                                             where b.InsideNO in @InsideNOs and a.Marks=@Marks and a.Address=@Address {0} order by c.SerialNumber,a.Number", WayBillIds.Count > 0 ? " and a.Id in @Ids " : "");
                             // Detail rows are matched to the summary row by its marks and ship
-                            // address within the chosen containers. A summary row with a null
+                            // address within the chosen containers, and to the chosen waybills
+                            // when any are given. A summary row with a null
                             // address or marks therefore finds no details.
-                            oReturn[i].WayBillCollection = conn.Query<WayBillModel>(sql, new { Marks = oReturn[i].Marks, InsideNO = containerModel.InsideNO, Address = oReturn[i].ShipAddress, InsideNOs = InsideNOs }).ToList();
+                            oReturn[i].WayBillCollection = conn.Query<WayBillModel>(sql, new { Marks = oReturn[i].Marks, InsideNO = containerModel.InsideNO, Address = oReturn[i].ShipAddress, InsideNOs = InsideNOs, Ids = WayBillIds }).ToList();
                             if (oReturn[i].WayBillCollection.Count > 0)
                             {
                                 string PsRemarks = "";
