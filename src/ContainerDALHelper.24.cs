@@ -405,9 +405,9 @@ namespace MIROVIA.Services.LY.DAL
                     // This returns one row per waybill, with the container columns repeated on
                     // each row. Sorting by waybill id keeps the sheet order stable.
                     strSql = string.Format(@"select d.InsideNO,d.ExternalNO,Convert(nvarchar,a.FCREATEDATE,20) as CreateDate,b.CustomerNumber,
-										b.GoodsName,d.FinishDate,a.FMARKS as Marks,d.CreateDate,d.TitleNO,--t2.GoodsName,t2.GoodsEnName
+										b.GoodsName,d.FinishDate,a.FMARKS as Marks,d.CreateDate as ContainerCreateDate,d.TitleNO,--t2.GoodsName,t2.GoodsEnName
 										a.FQTY as QTY,a.FWEIGHT as Weight,a.FSTORAGEDATE as StorageDate,a.FVOLUME as Volume,
-										b.CustomerName,d.InsideNO,d.CreateDate,d.LoadingDate ,b.Remarks,d.Remarks as ContainerRemarks
+										b.CustomerName,d.InsideNO,d.CreateDate as ContainerCreateDate,d.LoadingDate ,b.Remarks,d.Remarks as ContainerRemarks
                                         from T_SAL_WAYBILL a 
 										left join V_SAL_WAYBILL b on a.FID=b.Id
                                         left join V_SAL_ContrainerEntry c on a.FID =c.BillId  
