@@ -409,7 +409,7 @@ namespace MIROVIA.Services.LY.DAL
                                 toTransStr = toTransStr.Substring(1, toTransStr.Length - 1);
                                 var batchTranslations = CommonFunctionDALHelper.BatchTranslate(toTransStr, "zh-CHS", "en");
                                 allTranslations.AddRange(batchTranslations);
-                                toTransStr = "";
+                                toTransStr = "&q=" + currentWaybill.GoodsName;
                             }
                             else
                             {
