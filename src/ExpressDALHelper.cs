@@ -305,7 +305,7 @@ isnull(CAST(b.FLENGTH as int ),0) FLENGTH,isnull(CAST(b.FWIDTH as int),0) FWIDTH
                     tran = connection.BeginTransaction();
                     // Numbers are normalised before the duplicate checks, so two inputs that
                     // differ only in what UpdateExpressNO changes count as duplicates.
-                    batchExpressModel.ExpressCollection = batchExpressModel.ExpressCollection.Select(i => UpdateExpressNO(i,userSession)).ToList();
+                    batchExpressModel.ExpressCollection = batchExpressModel.ExpressCollection.Select(i => UpdateExpressNO(i,userSession,connection,tran)).ToList();
                     var expressNoList = batchExpressModel.ExpressCollection;
                     // Duplicates inside the batch are rejected before the database is checked for
                     // numbers that were already announced.
@@ -329,11 +329,11 @@ isnull(CAST(b.FLENGTH as int ),0) FLENGTH,isnull(CAST(b.FWIDTH as int),0) FWIDTH
                         newExpressId = connection.QueryFirstOrDefault<int>("insert T_SAL_DELIVERYEXPRESS(FEXPRESSNO,FSTATUS" +
                                                                                ",FCREATERID,FSHELFNO,FCUSTOMERID,FEXPRESSCOMPANY,FISOPEN,FREMARKS,FIsForecast)" +
                                                                                " values(@ExpressNO,@Status,@CreaterId,@ShelfNo,@CustomerId,@ExpressCompany,@IsOpen,@Remarks,@IsForecast);SELECT SCOPE_IDENTITY();",
-                            new { ExpressNO = UpdateExpressNO(item,userSession), Status = status, CreaterId = userSession.UserId, ShelfNo = shelfno, CustomerId = batchExpressModel.CustomerId, ExpressCompany = batchExpressModel.ExpressCompany, IsOpen = batchExpressModel.IsOpen, Remarks = batchExpressModel.Remarks, IsForecast = 1 }, tran);
+                            new { ExpressNO = UpdateExpressNO(item,userSession,connection,tran), Status = status, CreaterId = userSession.UserId, ShelfNo = shelfno, CustomerId = batchExpressModel.CustomerId, ExpressCompany = batchExpressModel.ExpressCompany, IsOpen = batchExpressModel.IsOpen, Remarks = batchExpressModel.Remarks, IsForecast = 1 }, tran);
                         // The push record is written inside the same transaction, so it rolls back
                         // together with the insert.
                         if (userSession.LoginCompany == "alrania")
-                        EvmedorDALHelper.InsertPushData(newExpressId, UpdateExpressNO(item,userSession), "", tran, connection);
+                        EvmedorDALHelper.InsertPushData(newExpressId, UpdateExpressNO(item,userSession,connection,tran), "", tran, connection);
                         if (batchExpressModel.ProductCollection != null && batchExpressModel.ProductCollection.Count > 0)
                         {
                             foreach (var product in batchExpressModel.ProductCollection)
