@@ -190,10 +190,8 @@ namespace MIROVIA.Services.LY.DAL
                             {
                                 sql = string.Format(@"insert T_SAL_DELIVERYEXPRESS_V(FEXPRESSID,FLENGTH,FWIDTH,FHEIGHT,FVOLUME,FWEIGHT,FQTY,FISFULLVOLUME) 
                                                                    values (@ExpressId,@Length,@Width,@Height,@Volume,@Weight,@QTY,@IsFullVolume);");
-                                // Every box in VolumeCollection is inserted, including those
-                                // skipped from kind; kind only decides whether the insert runs at
-                                // all.
-                                conn.Execute(sql, expressModel.VolumeCollection, trans);
+                                // Only the boxes collected in kind are inserted.
+                                conn.Execute(sql, kind, trans);
                             }
                         }
                     }
