@@ -58,10 +58,10 @@ namespace MIROVIA.Services.LY.DAL
 
 
                     dbTransaction = sqlCn.BeginTransaction();
-                    // Any parcel already listed on a waybill line is rejected; the two status
-                    // arguments are not placeholders in this query and have no effect.
-                    var querySql = string.Format(@"select FID as Id,FEXPRESSNO as ExpressNO from T_SAL_DELIVERYEXPRESS where FID  in (select FEXPRESSID from T_SAL_WAYBILL_E where FEXPRESSID=@Id ) and  FID = @Id;", ExpressStatus.Waitstock, ExpressStatus.Instock);
-                    var exprreslist = sqlCn.Query<ExpressModel>(querySql, new { expressModel.Id }, dbTransaction).ToList();
+                    // Any parcel already listed on a waybill line, or in a status other than
+                    // Waitstock or Instock, is rejected.
+                    var querySql = string.Format(@"select FID as Id,FEXPRESSNO as ExpressNO from T_SAL_DELIVERYEXPRESS where (FID  in (select FEXPRESSID from T_SAL_WAYBILL_E where FEXPRESSID=@Id ) or FSTATUS not in (@Waitstock,@Instock)) and  FID = @Id;", ExpressStatus.Waitstock, ExpressStatus.Instock);
+                    var exprreslist = sqlCn.Query<ExpressModel>(querySql, new { expressModel.Id, Waitstock = ExpressStatus.Waitstock, Instock = ExpressStatus.Instock }, dbTransaction).ToList();
                     if (exprreslist != null && exprreslist.Count > 0)
                     {
                         throw new Exception(string.Format("快递单号：{0} 不能删除，只有待入库和已入库状态，并且未下单的快递可以删除，请检查！", expressModel.ExpressNO));
