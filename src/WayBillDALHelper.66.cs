@@ -290,7 +290,7 @@ namespace MIROVIA.Services.LY.DAL
                         isSuccess = r1 > 0 ? true : false;
                         if (isSuccess)
                         {
-                            strSql = $@"Update T_SAL_WAYBILL set FREMARKS=FREMARKS + @Remarks where FID = @OrderId ;";
+                            strSql = $@"Update T_SAL_WAYBILL set FREMARKS=ISNULL(FREMARKS,'') + @Remarks where FID = @OrderId ;";
                             int r2 = conn.Execute(strSql, new { Remarks = waybillPhotoModel.Remarks ?? "", OrderId = waybillId }, trans);
                         }
                         trans.Commit();
