@@ -340,6 +340,36 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void BadatongLabelIsAskedAtTheFilesPathForTheTrackingNumber()
+        {
+            var (url, request) = Serve("{\"statusCode\":200,\"data\":[{\"code\":200,\"fileList\":[{\"url\":\"http://127.0.0.1/b.pdf\"}]}]}");
+            string orderUrl = BadatongDALHelper.OrderUrl;
+            BadatongDALHelper.OrderUrl = url;
+            try
+            {
+                Assert.Equal("http://127.0.0.1/b.pdf", BadatongDALHelper.BatchGetOrderLabel(new BadatongWayBillModel { TrackNo = "BD1" }, new UserSession { UserId = 1 }));
+            }
+            finally { BadatongDALHelper.OrderUrl = orderUrl; }
+            Assert.Equal("/files", request.Result.pathAndQuery);
+            Assert.StartsWith("keHuDanHaoList=BD1&", request.Result.body);
+        }
+
+        [Fact]
+        public void BsdexpLabelIsAskedForTheWaybillsOwnNumber()
+        {
+            var (url, request) = Serve("{\"statusCode\":200,\"data\":[{\"code\":200,\"fileList\":[{\"url\":\"http://127.0.0.1/s.pdf\"}]}]}");
+            string orderUrl = BsdexpDALHelper.OrderUrl;
+            BsdexpDALHelper.OrderUrl = url + "/";
+            try
+            {
+                Assert.Equal("http://127.0.0.1/s.pdf", BsdexpDALHelper.BatchGetOrderLabel(new BsdexpWayBillModel { Number = "BS1", ChannelAccount = "K1" }, new UserSession { UserId = 1 }));
+            }
+            finally { BsdexpDALHelper.OrderUrl = orderUrl; }
+            Assert.Equal("Bearer K1", request.Result.headers["Authorization"]);
+            Assert.StartsWith("keHuDanHaoList=BS1&", request.Result.body);
+        }
+
+        [Fact]
         public void WelmeVia_qr_code_and_sales_list_start_at_the_database()
         {
             Assert.Throws<SqlException>(() => WelmeViaDALHelper.QueryTeachs());
