@@ -119,5 +119,12 @@ namespace Backend.Tests
             Assert.ThrowsAny<Exception>(() => ExpressDALHelper.AddExpress(new ExpressModel { ExpressNO = "E1", CustomerId = 1 }, Session));
             Assert.ThrowsAny<Exception>(() => ExpressDALHelper.ModifyExpress(new ExpressModel { Id = 1, ExpressNO = "E1" }, Session));
         }
+
+        [Fact]
+        public void SignForPhotosNeedANumberOrAPositiveId()
+        {
+            var ex = Assert.Throws<Exception>(() => DeliveryOrderDALHelper.QuerySignForPhotoByDeliveryOrderNumber(new DeliveryOrderModel { Id = 0 }));
+            Assert.Equal("传入参数不对,单号必传！", ex.Message);
+        }
     }
 }

@@ -174,5 +174,14 @@ namespace Backend.Tests
             Assert.ThrowsAny<SqlException>(() => TrackDALHelper.QueryWayBillTrack_KEC(new V_SupportTrackModel { TrackKeywords = "N1" }, session));
             Assert.ThrowsAny<SqlException>(() => TrackDALHelper.QuerySupportTrackInfo(new SupportTrackModel { InsideNO = "C1" }));
         }
+
+        [Fact]
+        public void GzbhTrackOfANumberWithoutDetailsIsEmpty()
+        {
+            GZBHDALHelper.OrderUrl = "http://127.0.0.1:18766";
+            var request = LocalService.Serve("http://127.0.0.1:18766/", "{\"status\":200,\"response\":null}");
+            Assert.Empty(GZBHDALHelper.QueryGZBHBillTrack("GZ1"));
+            Assert.StartsWith("/api/v1/dedicatedline/customer/order/detail/GZ1?customerCode=", request.Result.pathAndQuery);
+        }
     }
 }
