@@ -102,6 +102,12 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void Quasadex_send_list_by_marks_alone_goes_to_the_database()
+        {
+            Assert.Throws<SqlException>(() => ContainerDALHelper.ExportSendListToMarks_Quasadex(Session, new ContainerModel { Marks = "M1,M2,", InsideNO = "C1" }));
+        }
+
+        [Fact]
         public void Customs_declaration_list_needs_a_container()
         {
             Assert.Equal("请至少选择一个柜子！", Assert.Throws<Exception>(() => ContainerDALHelper.PrintCustomsDeclarationList(Session, new InsideNOCollectionModel { InsideNOCollection = new List<string>() })).Message);
