@@ -124,6 +124,14 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void Adding_or_removing_container_tracks_needs_a_track_type()
+        {
+            var noType = new InsideNOCollectionModel { InsideNOCollection = new List<string> { "C1" } };
+            Assert.Equal("传入的轨迹编码未找到，请配置相应轨迹 ", Assert.Throws<Exception>(() => ContainerDALHelper.BatchAddContainerTrackByInsideNO(Session, noType)).Message);
+            Assert.Equal("传入的轨迹编码未找到，请配置相应轨迹 ", Assert.Throws<Exception>(() => ContainerDALHelper.BatchDelContainerTrackByInsideNO(Session, noType)).Message);
+        }
+
+        [Fact]
         public void Stock_and_cabinet_lists_need_a_selection()
         {
             Assert.Equal("请至少选择一个柜子！", Assert.Throws<Exception>(() => ContainerDALHelper.PrintCabinetList_DY(Session, new InsideNOCollectionModel { InsideNOCollection = new List<string>() })).Message);
