@@ -241,5 +241,72 @@ namespace Backend.Tests
             Assert.Equal(new[] { "M1", "CNY", "税金", "10", "2.5" }, new[] { 3, 9, 11, 12, 13 }.Select(c => cell(12, c)));
             Assert.Equal("MYR102.5", cell(15, 13));
         }
+
+        [Fact]
+        public void XlStatementTotalsOnlyTheRmbRowsUnderTheGrandTotal()
+        {
+            var rows = new List<WaybillReceivableModel>
+            {
+                new WaybillReceivableModel { CustomerNumber = "C1", ReceivableId = 1, Number = "WB1", Weight = 5m, Volume = 1m, UnitPrice = 50m, CurrencyNumber = "MYR", Amount = 50m },
+                new WaybillReceivableModel { CustomerNumber = "C1", ReceivableId = 2, Number = "WB2", Weight = 8m, Volume = 2m, UnitPrice = 50m, CurrencyNumber = "RMB", Amount = 100m },
+            };
+            string path = NewExportPath("xl.xlsx");
+
+            ExcelHeper.ExportAccountStatement_XL_ML(null, Template("AccountStatementTemplate_XL_ML.xlsx"), path, rows);
+
+            var cell = Sheet(path);
+            Assert.Equal(new[] { "WB1", "WB2" }, new[] { cell(6, 3), cell(7, 3) });
+            Assert.Equal(new[] { "300", "200" }, new[] { cell(9, 10), cell(10, 10) });
+        }
+
+        [Fact]
+        public void QsSendListKeepsEachWaybillsGoodsNameWhole()
+        {
+            var shipment = new ContainerSendWayBillModel { Marks = "M1", InsideNO = "IN1", WayBillCollection = new List<WayBillModel>
+            {
+                new WayBillModel { Number = "WB1", QTY = 2, GoodsName = "Shoes" },
+                new WayBillModel { Number = "WB2", QTY = 1, GoodsName = "Bags" },
+            } };
+
+            string path = NewExportPath("qs.xlsx");
+
+            var cell = Sheet(ExcelHeper.ExportSendList_QS(null, Template("SendListTemplate.xlsx"), path, new List<ContainerSendWayBillModel> { shipment }, Path.GetDirectoryName(path)));
+
+            Assert.Equal("WB1*2,Shoes,WB2*1,Bags", cell(12, 6));
+            Assert.Equal("3 CTN", cell(16, 7));
+        }
+
+        [Fact]
+        public void SendListTakesAShippingMarkLongerThanASheetName()
+        {
+            string mark = "ACME-TRADING-KUALA-LUMPUR-BRANCH-07";
+            var shipment = new ContainerSendWayBillModel { Marks = mark, InsideNO = "IN1",
+                WayBillCollection = new List<WayBillModel> { new WayBillModel { Number = "WB1", QTY = 2 } } };
+
+            string path = ExcelHeper.ExportSendList(new UserSession { LoginCompany = "Acme" }, Template("SendListTemplate.xlsx"), NewExportPath("send.xlsx"), new List<ContainerSendWayBillModel> { shipment });
+
+            using (var fs = File.OpenRead(path))
+                Assert.Equal("ACME-TRADING-KUALA-LUMPUR-BRA-1", new XSSFWorkbook(fs).GetSheetName(0));
+            Assert.Equal(mark, Sheet(path)(5, 7));
+        }
+
+        [Fact]
+        public void MingSuSendListGivesAWaybillWithoutMarksItsOwnSheet()
+        {
+            var waybills = new List<WayBillModel>
+            {
+                new WayBillModel { Marks = "M1", Consignees = "Ali", QTY = 2, PayCharge = 10m },
+                new WayBillModel { Consignees = "Siti", QTY = 3, PayCharge = 5m },
+            };
+
+            string path = ExcelHeper.ExportSendList_MINGSU(null, Template("SendListTemplate.xlsx"), NewExportPath("mingsu.xlsx"), waybills);
+
+            using (var fs = File.OpenRead(path))
+            {
+                var book = new XSSFWorkbook(fs);
+                Assert.Equal(new[] { "M1", "Sheet" }, new[] { book.GetSheetName(0), book.GetSheetName(1) });
+            }
+            Assert.Equal(new[] { "Siti", "3" }, new[] { Sheet(path, 1)(4, 1), Sheet(path, 1)(11, 3) });
+        }
     }
 }
