@@ -308,5 +308,66 @@ namespace Backend.Tests
             }
             Assert.Equal(new[] { "Siti", "3" }, new[] { Sheet(path, 1)(4, 1), Sheet(path, 1)(11, 3) });
         }
+
+        [Fact]
+        public void HsSendListTotalsTheLinesOfEachConsignment()
+        {
+            var consignment = new ContainerSendWayBillModel { Id = 7, Marks = "M1", WayBillVolumeCollection = new List<ContainerWayBillVolumeModel>
+            {
+                new ContainerWayBillVolumeModel { QTY = 2, Length = 100m, Width = 50m, Height = 40m, Weight = 5m },
+                new ContainerWayBillVolumeModel { QTY = 1, Length = 50m, Width = 50m, Height = 50m, Weight = 3m },
+            } };
+
+            var cell = Sheet(ExcelHeper.ExportSendList_HS(null, Template("SendListTemplate.xlsx"), NewExportPath("hs.xls"), new List<ContainerSendWayBillModel> { consignment }));
+
+            Assert.Equal(new[] { "0.4", "0.125" }, new[] { cell(6, 7), cell(7, 7) });
+            Assert.Equal(new[] { "3", "0.525", "8" }, new[] { cell(8, 3), cell(8, 7), cell(8, 9) });
+        }
+
+        [Fact]
+        public void LxCabinetListTakesAWaybillWithoutQuantityVolumeOrWeight()
+        {
+            var container = new ContainerSendModel { SendWayBillCollection = new List<SendWaybillModel>
+            {
+                new SendWaybillModel { Number = "WB1", CustNumer = "C1", QTY = 2, Volume = 1.5m, Weight = 10m },
+                new SendWaybillModel { Number = "WB2", CustNumer = "C2" },
+            } };
+
+            var cell = Sheet(ExcelHeper.PrintCabinetList_LX(null, Template("CabinetListTemplate.xlsx"), NewExportPath("lx.xls"), container, false));
+
+            Assert.Equal(new[] { "WB1", "2", "1.5", "10" }, new[] { cell(3, 1), cell(3, 4), cell(3, 5), cell(3, 6) });
+            Assert.Equal(new[] { "WB2", "C2", "" }, new[] { cell(4, 1), cell(4, 2), cell(4, 4) ?? "" });
+        }
+
+        [Fact]
+        public void WaitShipExportListsAWaybillNotYetInTheWarehouse()
+        {
+            var waybills = new List<V_WayBillModel>
+            {
+                new V_WayBillModel { Number = "WB1", Marks = "M1", StorageDate = "2026-11-30 10:00:00", TotalQty = 2, TotalVolume = 0.5m, TotalWeight = 3m },
+                new V_WayBillModel { Number = "WB2", Marks = "M2", TotalQty = 1, TotalVolume = 0.25m, TotalWeight = 1m },
+            };
+
+            var cell = Sheet(ExcelHeper.ExportWayBill_YH(null, Template("WaitShipTemplate.xlsx"), NewExportPath("waitship.xls"), waybills, null));
+
+            Assert.Equal(new[] { "M1", "WB1", "2026-11-30" }, new[] { cell(1, 1), cell(1, 2), cell(1, 4) });
+            Assert.Equal(new[] { "M2", "WB2", "" }, new[] { cell(2, 1), cell(2, 2), cell(2, 4) ?? "" });
+            Assert.Equal("3", cell(3, 7));
+        }
+
+        [Fact]
+        public void CustomsDeclarationListSumsAWholeLineThatHasNoWeight()
+        {
+            var lines = new List<WayBillVolumeModel>
+            {
+                new WayBillVolumeModel { CustomerName = "ACME", IsFullVolume = "1", PCS = 3, QTY = 2, Volume = 0.5m },
+                new WayBillVolumeModel { CustomerName = "ACME", PCS = 1, QTY = 3, Volume = 0.1m, Weight = 2m },
+            };
+
+            var cell = Sheet(ExcelHeper.PrintCustomsDeclarationList(null, Template("CustomsDeclarationListTemplate.xlsx"), NewExportPath("customs.xls"), lines));
+
+            Assert.Equal(new[] { "", "6" }, new[] { cell(2, 7) ?? "", cell(3, 7) });
+            Assert.Equal(new[] { "5", "6", "0.8" }, new[] { cell(4, 5), cell(4, 7), cell(4, 12) });
+        }
     }
 }
