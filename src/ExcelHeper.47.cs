@@ -33,6 +33,7 @@ namespace MIROVIA.Services.LY.DAL
 		/// </summary>
 		public static void PrintWayBillFaceSheet(UserSession userSession, string TemplatePath, string ExportPath, BatchWaybillModel batchWaybillModel)
 		{
+			FileStream outStream = null;
 			try
 			{
 				string author = "labeluser";
@@ -40,7 +41,7 @@ namespace MIROVIA.Services.LY.DAL
 				{
 					File.Delete(Path.GetFullPath(ExportPath));
 				}
-				FileStream outStream = new FileStream(ExportPath, FileMode.Create);
+				outStream = new FileStream(ExportPath, FileMode.Create);
 				// The default page is label stock of 226.4 × 169.8 points. A4 or the 亚泽 size
 				// replaces it, and this must happen before GetInstance binds the writer to the
 				// document.
@@ -450,6 +451,10 @@ namespace MIROVIA.Services.LY.DAL
 			catch (Exception ex)
 			{
 				throw ex;
+			}
+			finally
+			{
+				outStream?.Dispose();
 			}
 		}
     }
