@@ -239,7 +239,60 @@ namespace Backend.Tests
             Assert.Equal("TO : ACME", cell(7, 1));
             Assert.Equal(new[] { "M1", "1.5", "MYR", "运费", "100", "100", "r1" }, new[] { 3, 6, 9, 11, 12, 13, 14 }.Select(c => cell(11, c)));
             Assert.Equal(new[] { "M1", "CNY", "税金", "10", "2.5" }, new[] { 3, 9, 11, 12, 13 }.Select(c => cell(12, c)));
-            Assert.Equal("MYR102.5", cell(15, 13));
+            Assert.Equal("MYR102.5", cell(16, 13));
+        }
+
+        [Fact]
+        public void SharedStatementOfXinChengCountsAMissingChargeAsZeroAndTotalsTheRowsShown()
+        {
+            var model = new AccountStatementModel { v_WayBillModels = new List<V_WayBillModel>
+            {
+                new V_WayBillModel { CompanyName = "ACME Logistics", CustomerName = "ACME", CreateDate = "2026-11-02 09:00:00", InsideNO = "IN1", Number = "WB1", QTY = 3, Weight = 30m, ChargeVolume = "1.5", UnitPrice = "60",
+                    CurrencyNumber = "MYR", Freight = 100m, Tax = 10m, PayCharge = 5m, DeliveryCharge = 20m, TotalAmount = 135m },
+                new V_WayBillModel { CreateDate = "2026-11-03", Number = "WB2", QTY = 1, Weight = 5m, ChargeVolume = "0.5", UnitPrice = "100", Freight = 50m, InsuranceCost = 3m, TotalAmount = 60m },
+            } };
+            string path = NewExportPath("statement.xlsx");
+
+            ExcelHeper.ExportAccountStatement(new UserSession { LoginCompany = "鑫成" }, Template("AccountStatementTemplate.xlsx"), path, model);
+
+            var cell = Sheet(path);
+            Assert.Equal(new[] { "IN1/WB1", "3", "135", "WB2", "1", "53" }, new[] { cell(6, 1), cell(6, 3), cell(6, 12), cell(7, 1), cell(7, 3), cell(7, 12) });
+            Assert.Equal(new[] { "MYR", "188" }, new[] { cell(8, 11), cell(8, 12) });
+        }
+
+        [Fact]
+        public void LeiXinStatementLeavesTheDateOfAnUnloadedWaybillBlank()
+        {
+            string template = NewExportPath("LX_账单.xlsx");
+            var book = new XSSFWorkbook();
+            book.CreateSheet("Sheet1");
+            using (var fs = File.Create(template)) book.Write(fs);
+            Func<string, string, V_WayBillModel> waybill = (insideNo, loadingDate) => new V_WayBillModel { InsideNO = insideNo, LoadingDate = loadingDate, Freight = 80m, PayCharge = 0m,
+                InsuranceCost = 0m, CustomsClearanceFee = 0m, SpecialOperationFee = 0m, PackingCharge = 0m, FumigationCost = 0m, TotalAmount = 100m };
+            var model = new AccountStatementModel { v_WayBillModels = new List<V_WayBillModel> { waybill("IN1", "2026-11-02 09:00:00"), waybill("IN2", null) } };
+            string path = NewExportPath("lx.xlsx");
+
+            ExcelHeper.ExportAccountStatement_LX(null, template, path, model);
+
+            var cell = Sheet(path);
+            Assert.Equal(new[] { "2026-11-02", "IN1", "", "IN2", "200" }, new[] { cell(2, 0), cell(2, 1), cell(3, 0) ?? "", cell(3, 1), cell(4, 10) });
+        }
+
+        [Fact]
+        public void JiBaoStatementTotalsTheChargesShownAndRoundsOnlyTheFooter()
+        {
+            var model = new AccountStatementModel { v_WayBillModels = new List<V_WayBillModel>
+            {
+                new V_WayBillModel { CreateDate = "2026-11-02", Number = "WB1", Weight = 1m, Freight = 10.4m, Tax = 2m, TotalAmount = 12.4m },
+                new V_WayBillModel { CreateDate = "2026-11-03", Number = "WB2", Weight = 1m, Freight = 10.4m, PayCharge = 3m, TotalAmount = 13.4m },
+            } };
+            string path = NewExportPath("jibao.xlsx");
+
+            ExcelHeper.ExportAccountStatement_JB(null, Template("AccountStatementTemplate.xlsx"), path, model);
+
+            var cell = Sheet(path);
+            Assert.Equal(new[] { "WB1", "2", "WB2", "3" }, new[] { cell(6, 4), cell(6, 12), cell(7, 4), cell(7, 12) });
+            Assert.Equal(new[] { "21", "5", "26" }, new[] { cell(8, 11), cell(8, 12), cell(8, 13) });
         }
 
         [Fact]
