@@ -102,6 +102,12 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void Quasadex_send_list_by_marks_alone_goes_to_the_database()
+        {
+            Assert.Throws<SqlException>(() => ContainerDALHelper.ExportSendListToMarks_Quasadex(Session, new ContainerModel { Marks = "M1,M2,", InsideNO = "C1" }));
+        }
+
+        [Fact]
         public void Customs_declaration_list_needs_a_container()
         {
             Assert.Equal("请至少选择一个柜子！", Assert.Throws<Exception>(() => ContainerDALHelper.PrintCustomsDeclarationList(Session, new InsideNOCollectionModel { InsideNOCollection = new List<string>() })).Message);
@@ -115,6 +121,14 @@ namespace Backend.Tests
             var deliver = new DeliverContainerModel { Id = 7, WayBillCollection = new List<ContainerWaybillModel> { new ContainerWaybillModel { Id = 1, Number = "W1", DeliverVolume = 1.5m } } };
             Assert.Throws<SqlException>(() => ContainerDALHelper.ModifyDeliverInfo(deliver, Session));
             Assert.Equal("传入的参数不对，柜号不可为空! ", Assert.Throws<Exception>(() => ContainerDALHelper.BatchAddContainerTrackByInsideNO(Session, new InsideNOCollectionModel())).Message);
+        }
+
+        [Fact]
+        public void Adding_or_removing_container_tracks_needs_a_track_type()
+        {
+            var noType = new InsideNOCollectionModel { InsideNOCollection = new List<string> { "C1" } };
+            Assert.Equal("传入的轨迹编码未找到，请配置相应轨迹 ", Assert.Throws<Exception>(() => ContainerDALHelper.BatchAddContainerTrackByInsideNO(Session, noType)).Message);
+            Assert.Equal("传入的轨迹编码未找到，请配置相应轨迹 ", Assert.Throws<Exception>(() => ContainerDALHelper.BatchDelContainerTrackByInsideNO(Session, noType)).Message);
         }
 
         [Fact]

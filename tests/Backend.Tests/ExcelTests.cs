@@ -239,7 +239,188 @@ namespace Backend.Tests
             Assert.Equal("TO : ACME", cell(7, 1));
             Assert.Equal(new[] { "M1", "1.5", "MYR", "运费", "100", "100", "r1" }, new[] { 3, 6, 9, 11, 12, 13, 14 }.Select(c => cell(11, c)));
             Assert.Equal(new[] { "M1", "CNY", "税金", "10", "2.5" }, new[] { 3, 9, 11, 12, 13 }.Select(c => cell(12, c)));
-            Assert.Equal("MYR102.5", cell(15, 13));
+            Assert.Equal("MYR102.5", cell(16, 13));
+        }
+
+        [Fact]
+        public void SharedStatementOfXinChengCountsAMissingChargeAsZeroAndTotalsTheRowsShown()
+        {
+            var model = new AccountStatementModel { v_WayBillModels = new List<V_WayBillModel>
+            {
+                new V_WayBillModel { CompanyName = "ACME Logistics", CustomerName = "ACME", CreateDate = "2026-11-02 09:00:00", InsideNO = "IN1", Number = "WB1", QTY = 3, Weight = 30m, ChargeVolume = "1.5", UnitPrice = "60",
+                    CurrencyNumber = "MYR", Freight = 100m, Tax = 10m, PayCharge = 5m, DeliveryCharge = 20m, TotalAmount = 135m },
+                new V_WayBillModel { CreateDate = "2026-11-03", Number = "WB2", QTY = 1, Weight = 5m, ChargeVolume = "0.5", UnitPrice = "100", Freight = 50m, InsuranceCost = 3m, TotalAmount = 60m },
+            } };
+            string path = NewExportPath("statement.xlsx");
+
+            ExcelHeper.ExportAccountStatement(new UserSession { LoginCompany = "鑫成" }, Template("AccountStatementTemplate.xlsx"), path, model);
+
+            var cell = Sheet(path);
+            Assert.Equal(new[] { "IN1/WB1", "3", "135", "WB2", "1", "53" }, new[] { cell(6, 1), cell(6, 3), cell(6, 12), cell(7, 1), cell(7, 3), cell(7, 12) });
+            Assert.Equal(new[] { "MYR", "188" }, new[] { cell(8, 11), cell(8, 12) });
+        }
+
+        [Fact]
+        public void LeiXinStatementLeavesTheDateOfAnUnloadedWaybillBlank()
+        {
+            string template = NewExportPath("LX_账单.xlsx");
+            var book = new XSSFWorkbook();
+            book.CreateSheet("Sheet1");
+            using (var fs = File.Create(template)) book.Write(fs);
+            Func<string, string, V_WayBillModel> waybill = (insideNo, loadingDate) => new V_WayBillModel { InsideNO = insideNo, LoadingDate = loadingDate, Freight = 80m, PayCharge = 0m,
+                InsuranceCost = 0m, CustomsClearanceFee = 0m, SpecialOperationFee = 0m, PackingCharge = 0m, FumigationCost = 0m, TotalAmount = 100m };
+            var model = new AccountStatementModel { v_WayBillModels = new List<V_WayBillModel> { waybill("IN1", "2026-11-02 09:00:00"), waybill("IN2", null) } };
+            string path = NewExportPath("lx.xlsx");
+
+            ExcelHeper.ExportAccountStatement_LX(null, template, path, model);
+
+            var cell = Sheet(path);
+            Assert.Equal(new[] { "2026-11-02", "IN1", "", "IN2", "200" }, new[] { cell(2, 0), cell(2, 1), cell(3, 0) ?? "", cell(3, 1), cell(4, 10) });
+        }
+
+        [Fact]
+        public void JiBaoStatementTotalsTheChargesShownAndRoundsOnlyTheFooter()
+        {
+            var model = new AccountStatementModel { v_WayBillModels = new List<V_WayBillModel>
+            {
+                new V_WayBillModel { CreateDate = "2026-11-02", Number = "WB1", Weight = 1m, Freight = 10.4m, Tax = 2m, TotalAmount = 12.4m },
+                new V_WayBillModel { CreateDate = "2026-11-03", Number = "WB2", Weight = 1m, Freight = 10.4m, PayCharge = 3m, TotalAmount = 13.4m },
+            } };
+            string path = NewExportPath("jibao.xlsx");
+
+            ExcelHeper.ExportAccountStatement_JB(null, Template("AccountStatementTemplate.xlsx"), path, model);
+
+            var cell = Sheet(path);
+            Assert.Equal(new[] { "WB1", "2", "WB2", "3" }, new[] { cell(6, 4), cell(6, 12), cell(7, 4), cell(7, 12) });
+            Assert.Equal(new[] { "21", "5", "26" }, new[] { cell(8, 11), cell(8, 12), cell(8, 13) });
+        }
+
+        [Fact]
+        public void XlStatementTotalsOnlyTheRmbRowsUnderTheGrandTotal()
+        {
+            var rows = new List<WaybillReceivableModel>
+            {
+                new WaybillReceivableModel { CustomerNumber = "C1", ReceivableId = 1, Number = "WB1", Weight = 5m, Volume = 1m, UnitPrice = 50m, CurrencyNumber = "MYR", Amount = 50m },
+                new WaybillReceivableModel { CustomerNumber = "C1", ReceivableId = 2, Number = "WB2", Weight = 8m, Volume = 2m, UnitPrice = 50m, CurrencyNumber = "RMB", Amount = 100m },
+            };
+            string path = NewExportPath("xl.xlsx");
+
+            ExcelHeper.ExportAccountStatement_XL_ML(null, Template("AccountStatementTemplate_XL_ML.xlsx"), path, rows);
+
+            var cell = Sheet(path);
+            Assert.Equal(new[] { "WB1", "WB2" }, new[] { cell(6, 3), cell(7, 3) });
+            Assert.Equal(new[] { "300", "200" }, new[] { cell(9, 10), cell(10, 10) });
+        }
+
+        [Fact]
+        public void QsSendListKeepsEachWaybillsGoodsNameWhole()
+        {
+            var shipment = new ContainerSendWayBillModel { Marks = "M1", InsideNO = "IN1", WayBillCollection = new List<WayBillModel>
+            {
+                new WayBillModel { Number = "WB1", QTY = 2, GoodsName = "Shoes" },
+                new WayBillModel { Number = "WB2", QTY = 1, GoodsName = "Bags" },
+            } };
+
+            string path = NewExportPath("qs.xlsx");
+
+            var cell = Sheet(ExcelHeper.ExportSendList_QS(null, Template("SendListTemplate.xlsx"), path, new List<ContainerSendWayBillModel> { shipment }, Path.GetDirectoryName(path)));
+
+            Assert.Equal("WB1*2,Shoes,WB2*1,Bags", cell(12, 6));
+            Assert.Equal("3 CTN", cell(16, 7));
+        }
+
+        [Fact]
+        public void SendListTakesAShippingMarkLongerThanASheetName()
+        {
+            string mark = "ACME-TRADING-KUALA-LUMPUR-BRANCH-07";
+            var shipment = new ContainerSendWayBillModel { Marks = mark, InsideNO = "IN1",
+                WayBillCollection = new List<WayBillModel> { new WayBillModel { Number = "WB1", QTY = 2 } } };
+
+            string path = ExcelHeper.ExportSendList(new UserSession { LoginCompany = "Acme" }, Template("SendListTemplate.xlsx"), NewExportPath("send.xlsx"), new List<ContainerSendWayBillModel> { shipment });
+
+            using (var fs = File.OpenRead(path))
+                Assert.Equal("ACME-TRADING-KUALA-LUMPUR-BRA-1", new XSSFWorkbook(fs).GetSheetName(0));
+            Assert.Equal(mark, Sheet(path)(5, 7));
+        }
+
+        [Fact]
+        public void MingSuSendListGivesAWaybillWithoutMarksItsOwnSheet()
+        {
+            var waybills = new List<WayBillModel>
+            {
+                new WayBillModel { Marks = "M1", Consignees = "Ali", QTY = 2, PayCharge = 10m },
+                new WayBillModel { Consignees = "Siti", QTY = 3, PayCharge = 5m },
+            };
+
+            string path = ExcelHeper.ExportSendList_MINGSU(null, Template("SendListTemplate.xlsx"), NewExportPath("mingsu.xlsx"), waybills);
+
+            using (var fs = File.OpenRead(path))
+            {
+                var book = new XSSFWorkbook(fs);
+                Assert.Equal(new[] { "M1", "Sheet" }, new[] { book.GetSheetName(0), book.GetSheetName(1) });
+            }
+            Assert.Equal(new[] { "Siti", "3" }, new[] { Sheet(path, 1)(4, 1), Sheet(path, 1)(11, 3) });
+        }
+
+        [Fact]
+        public void HsSendListTotalsTheLinesOfEachConsignment()
+        {
+            var consignment = new ContainerSendWayBillModel { Id = 7, Marks = "M1", WayBillVolumeCollection = new List<ContainerWayBillVolumeModel>
+            {
+                new ContainerWayBillVolumeModel { QTY = 2, Length = 100m, Width = 50m, Height = 40m, Weight = 5m },
+                new ContainerWayBillVolumeModel { QTY = 1, Length = 50m, Width = 50m, Height = 50m, Weight = 3m },
+            } };
+
+            var cell = Sheet(ExcelHeper.ExportSendList_HS(null, Template("SendListTemplate.xlsx"), NewExportPath("hs.xls"), new List<ContainerSendWayBillModel> { consignment }));
+
+            Assert.Equal(new[] { "0.4", "0.125" }, new[] { cell(6, 7), cell(7, 7) });
+            Assert.Equal(new[] { "3", "0.525", "8" }, new[] { cell(8, 3), cell(8, 7), cell(8, 9) });
+        }
+
+        [Fact]
+        public void LxCabinetListTakesAWaybillWithoutQuantityVolumeOrWeight()
+        {
+            var container = new ContainerSendModel { SendWayBillCollection = new List<SendWaybillModel>
+            {
+                new SendWaybillModel { Number = "WB1", CustNumer = "C1", QTY = 2, Volume = 1.5m, Weight = 10m },
+                new SendWaybillModel { Number = "WB2", CustNumer = "C2" },
+            } };
+
+            var cell = Sheet(ExcelHeper.PrintCabinetList_LX(null, Template("CabinetListTemplate.xlsx"), NewExportPath("lx.xls"), container, false));
+
+            Assert.Equal(new[] { "WB1", "2", "1.5", "10" }, new[] { cell(3, 1), cell(3, 4), cell(3, 5), cell(3, 6) });
+            Assert.Equal(new[] { "WB2", "C2", "" }, new[] { cell(4, 1), cell(4, 2), cell(4, 4) ?? "" });
+        }
+
+        [Fact]
+        public void WaitShipExportListsAWaybillNotYetInTheWarehouse()
+        {
+            var waybills = new List<V_WayBillModel>
+            {
+                new V_WayBillModel { Number = "WB1", Marks = "M1", StorageDate = "2026-11-30 10:00:00", TotalQty = 2, TotalVolume = 0.5m, TotalWeight = 3m },
+                new V_WayBillModel { Number = "WB2", Marks = "M2", TotalQty = 1, TotalVolume = 0.25m, TotalWeight = 1m },
+            };
+
+            var cell = Sheet(ExcelHeper.ExportWayBill_YH(null, Template("WaitShipTemplate.xlsx"), NewExportPath("waitship.xls"), waybills, null));
+
+            Assert.Equal(new[] { "M1", "WB1", "2026-11-30" }, new[] { cell(1, 1), cell(1, 2), cell(1, 4) });
+            Assert.Equal(new[] { "M2", "WB2", "" }, new[] { cell(2, 1), cell(2, 2), cell(2, 4) ?? "" });
+            Assert.Equal("3", cell(3, 7));
+        }
+
+        [Fact]
+        public void CustomsDeclarationListSumsAWholeLineThatHasNoWeight()
+        {
+            var lines = new List<WayBillVolumeModel>
+            {
+                new WayBillVolumeModel { CustomerName = "ACME", IsFullVolume = "1", PCS = 3, QTY = 2, Volume = 0.5m },
+                new WayBillVolumeModel { CustomerName = "ACME", PCS = 1, QTY = 3, Volume = 0.1m, Weight = 2m },
+            };
+
+            var cell = Sheet(ExcelHeper.PrintCustomsDeclarationList(null, Template("CustomsDeclarationListTemplate.xlsx"), NewExportPath("customs.xls"), lines));
+
+            Assert.Equal(new[] { "", "6" }, new[] { cell(2, 7) ?? "", cell(3, 7) });
+            Assert.Equal(new[] { "5", "6", "0.8" }, new[] { cell(4, 5), cell(4, 7), cell(4, 12) });
         }
     }
 }
