@@ -108,8 +108,7 @@ namespace MIROVIA.Services.LY.DAL
 
                     // Mark plus a running number keeps sheet names unique even when two groups
                     // share a mark.
-                    string sheetBase = RemoveSpecialCharacter(newList[i].Marks, "-"), sheetSuffix = "-" + (i + 1);
-                    sheet.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
+                    sheet.Name = CutSheetName(RemoveSpecialCharacter(newList[i].Marks, "-"), "-" + (i + 1));
 
 
                     // Rows are matched on the same three keys used to build newList, so each sheet
@@ -457,8 +456,7 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     Worksheet sheet = newWorkbook.Worksheets[i];
 
-                    string sheetBase = RemoveSpecialCharacter(newList[i].Marks, "-"), sheetSuffix = "-" + (i + 1);
-                    sheet.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
+                    sheet.Name = CutSheetName(RemoveSpecialCharacter(newList[i].Marks, "-"), "-" + (i + 1));
 
 
 

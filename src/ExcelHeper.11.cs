@@ -71,8 +71,7 @@ namespace MIROVIA.Services.LY.DAL
                     var ws = workbook_new.Worksheets[i];
                     // The index suffix keeps sheet names unique when two groups share the same
                     // Marks, since a workbook rejects duplicate sheet names.
-                    string sheetBase = RemoveSpecialCharacter(newList[i].Marks, "-"), sheetSuffix = "-" + $"{i + 1}";
-                    var keyMerge = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix; //剔除，表名称最大长度为31
+                    var keyMerge = CutSheetName(RemoveSpecialCharacter(newList[i].Marks, "-"), "-" + $"{i + 1}"); //剔除
                     ws.Name = keyMerge;//顺带更新名字
                     var dmGroups = containerSendWayBills.Where(w => w.Marks == newList[i].Marks && (w.InsideNO ?? string.Empty) == newList[i].InsideNO
                     && (w.CompanyId ?? 0) == newList[i].CompanyId).OrderBy(o => o.WaybillId).ToList(); // 符合条件的每个柜台
@@ -342,7 +341,7 @@ namespace MIROVIA.Services.LY.DAL
                             workbook_new.Copy(workbook);
                             var ws = workbook_new.Worksheets[0];
                             var sTitle = CleanSheetName("INV " + group.Key.InsideNO + group.Key.CustomerName);
-                            ws.Name = (sTitle.Length > 31 ? sTitle.Substring(0, 31) : sTitle).TrimEnd('\'');
+                            ws.Name = CutSheetName(sTitle, "").TrimEnd('\'');
                             var sPdfFileName = sTitle + ".pdf";
                             var pdfName1 = $"{outpath}/{sPdfFileName}";
 

@@ -47,10 +47,7 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     Worksheet sheet = book.Worksheets[i];
                     //表名称
-                    string sheetSuffix = "-" + (i + 1);
-                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-") ?? "";
-                    //表名称最大长度为31
-                    sheet.Name = (sheetBase.Length > 31 - sheetSuffix.Length ? sheetBase.Substring(0, 31 - sheetSuffix.Length) : sheetBase) + sheetSuffix;
+                    sheet.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), "-" + (i + 1));
 
                     //行差距偏移量
                     int RowDistanceOffset = 0;
@@ -206,26 +203,7 @@ namespace MIROVIA.Services.LY.DAL
                         }
                         if (userSession.LoginCompany != "大马物流" && QRnumber.Length > 0)
                         { 
-                        // The last character is the trailing comma, so the encoded text is just
-                        // the comma-separated waybill numbers.
-                        Bitmap bitmap = QRCodeHelper.CreateQRCode(QRnumber.Substring(0, QRnumber.Length - 1), QrCodeSize, 5);
-                        MemoryStream ms = new MemoryStream();
-                        bitmap.Save(ms, ImageFormat.Bmp);
-
-                        //1:指定图片放置的行
-                        //2:指定图片放置的列（从第一列之后开始存放）
-
-                        int pIndex = sheet.Pictures.Add(48 + RowDistanceOffset + offset, 6, ms);
-
-
-                        Picture picture = sheet.Pictures[pIndex];
-                        picture.Placement = PlacementType.MoveAndSize;
-                        picture.BorderLineColor = System.Drawing.Color.White;
-                        // A white border gives a margin around the code without changing its
-                        // anchor cell.
-                        picture.BorderWeight = 5;
-                        picture.LeftCM = 1;
-                        picture.TopCM = -0.2;
+                            AddSendListQRCode(sheet, QRnumber, QrCodeSize, 48 + RowDistanceOffset + offset);
                     }
                         #endregion
                     }
@@ -316,6 +294,34 @@ namespace MIROVIA.Services.LY.DAL
             }
 
             return path;
+        }
+
+        /// <summary>
+        /// 打印二维码: the QR code of the waybill numbers in QRnumber, which ends with a comma, at
+        /// rowIndex in column 6. ExportSendList and ExportSendList_ZY place it the same way.
+        /// </summary>
+        private static void AddSendListQRCode(Worksheet sheet, string QRnumber, int QrCodeSize, int rowIndex)
+        {
+            // The last character is the trailing comma, so the encoded text is just
+            // the comma-separated waybill numbers.
+            Bitmap bitmap = QRCodeHelper.CreateQRCode(QRnumber.Substring(0, QRnumber.Length - 1), QrCodeSize, 5);
+            MemoryStream ms = new MemoryStream();
+            bitmap.Save(ms, ImageFormat.Bmp);
+
+            //1:指定图片放置的行
+            //2:指定图片放置的列（从第一列之后开始存放）
+
+            int pIndex = sheet.Pictures.Add(rowIndex, 6, ms);
+
+
+            Picture picture = sheet.Pictures[pIndex];
+            picture.Placement = PlacementType.MoveAndSize;
+            picture.BorderLineColor = System.Drawing.Color.White;
+            // A white border gives a margin around the code without changing its
+            // anchor cell.
+            picture.BorderWeight = 5;
+            picture.LeftCM = 1;
+            picture.TopCM = -0.2;
         }
 
         /// <summary>
@@ -524,18 +530,7 @@ namespace MIROVIA.Services.LY.DAL
                         }
                         if (userSession.LoginCompany != "大马物流" && QRnumber.Length > 0)
                         {
-                            Bitmap bitmap = QRCodeHelper.CreateQRCode(QRnumber.Substring(0, QRnumber.Length - 1), QrCodeSize, 5);
-                            MemoryStream ms = new MemoryStream();
-                            bitmap.Save(ms, ImageFormat.Bmp);
-
-                            int pIndex = sheet.Pictures.Add(48 + RowDistanceOffset + offset, 6, ms);
-
-                            Picture picture = sheet.Pictures[pIndex];
-                            picture.Placement = PlacementType.MoveAndSize;
-                            picture.BorderLineColor = System.Drawing.Color.White;
-                            picture.BorderWeight = 5;
-                            picture.LeftCM = 1;
-                            picture.TopCM = -0.2;
+                            AddSendListQRCode(sheet, QRnumber, QrCodeSize, 48 + RowDistanceOffset + offset);
                         }
                         #endregion
                     }

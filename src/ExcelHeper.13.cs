@@ -46,8 +46,7 @@ namespace MIROVIA.Services.LY.DAL
                     // Characters in Marks that a sheet name cannot hold become "-". The 1-based
                     // position is appended so that two containers with the same marks still get
                     // distinct sheet names, such as "ABC-1" and "ABC-2".
-                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), sheetSuffix = "-" + (i + 1);
-                    worksheet.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
+                    worksheet.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), "-" + (i + 1));
                     // 循环拼接重新拼接
                     int zreo = 0;
                     // Rows 0-4 by columns 0-8 form the company header block. Company name, phone
@@ -205,8 +204,7 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     Worksheet worksheet = wk.Worksheets[i];
 
-                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), sheetSuffix = "-" + (i + 1);
-                    worksheet.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
+                    worksheet.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), "-" + (i + 1));
                     //数据
 
                     System.Data.DataTable dt = new System.Data.DataTable();
@@ -332,8 +330,7 @@ namespace MIROVIA.Services.LY.DAL
 
                     List<int> PictureRowIndex = new List<int>();
 
-                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), sheetSuffix = "-" + (i + 1);
-                    worksheet.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
+                    worksheet.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), "-" + (i + 1));
                     // Company address, name and telephone share one cell on separate lines.
                     worksheet.Cells[1, 0].PutValue("ADD:" + containerSendWayBills[i].CompanyAddr + "\n" + containerSendWayBills[i].CompanyName + "\nTEL:" + containerSendWayBills[i].CompanyTel);
                     worksheet.Cells[4, 2].PutValue(containerSendWayBills[i].ShipToContact);

@@ -37,8 +37,7 @@ namespace MIROVIA.Services.LY.DAL
                     Aspose.Cells.Worksheet sheet = book.Worksheets[i];
                     // The index suffix keeps sheet names distinct when two waybills share the same
                     // marks.
-                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[i].FMARKS), sheetSuffix = "-" + (i + 1);
-                    sheet.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
+                    sheet.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[i].FMARKS), "-" + (i + 1));
                     //托运人信息
                     sheet.Cells["C4"].PutValue(containerSendWayBills[i].FCONSIGNEES);
                     //收货人信息

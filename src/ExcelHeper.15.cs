@@ -45,8 +45,7 @@ namespace MIROVIA.Services.LY.DAL
                     // The sheet name is the marks with special characters replaced by "-", plus
                     // the 1-based position. The position keeps names apart when two shipments
                     // share the same marks.
-                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[j].Marks, "-"), sheetSuffix = "-" + (j + 1);
-                    workbookSheet.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
+                    workbookSheet.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[j].Marks, "-"), "-" + (j + 1));
                     int Rows = 0;
                     if (containerSendWayBills[j].CompanyName != null)
                     {
@@ -194,8 +193,7 @@ namespace MIROVIA.Services.LY.DAL
                 for (int j = 0; j < containerSendWayBills.Count; j++)
                 {
                     Worksheet workbookSheet = workbook.Worksheets[j];
-                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[j].Marks, "-"), sheetSuffix = $"({j+1})";
-                    workbookSheet.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
+                    workbookSheet.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[j].Marks, "-"), $"({j+1})");
                     var CompanyName = containerSendWayBills[j].CompanyName;
                     // The logo, company name and address are filled in only when a company name
                     // exists and the login company is one of the two values listed.
@@ -321,8 +319,7 @@ namespace MIROVIA.Services.LY.DAL
                 for (int j = 0; j < containerSendWayBills.Count; j++)
                 {
                     Worksheet workbookSheet = workbook.Worksheets[j];
-                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[j].Marks, "-"), sheetSuffix = $"({j+1})";
-                    workbookSheet.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
+                    workbookSheet.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[j].Marks, "-"), $"({j+1})");
                     var QTYTotal = 0;
                     var VolumeTotal = 0.0;
                     var WeightTotal = 0.0;
@@ -488,15 +485,13 @@ namespace MIROVIA.Services.LY.DAL
                     sheet.Cells["I9"].PutValue($"{containerSendWayBills[i].QTY}CTN");
                     // The indexer returns null when no sheet has this name. A clash gets the loop
                     // index as a suffix, for example "ABC_3".
-                    string sheetName = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-");
-                    if (sheetName.Length > 31)
-                        sheetName = sheetName.Substring(0, 31);
+                    string sheetName = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), "");
                     if (workbook.Worksheets[sheetName] == null)
                         sheet.Name = sheetName;
                     else
                     {
                         string suffix = $"_{i}";
-                        sheet.Name = sheetName.Substring(0, Math.Min(sheetName.Length, 31 - suffix.Length)) + suffix;
+                        sheet.Name = CutSheetName(sheetName, suffix);
                     }
                     // The same company-name check as above, and a logo file name is also required.
                     if (!string.IsNullOrWhiteSpace(containerSendWayBills[i].CompanyLogo) && !string.IsNullOrWhiteSpace(containerSendWayBills[i].CompanyName) && !containerSendWayBills[i].CompanyName.Contains("zentano"))

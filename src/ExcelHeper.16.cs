@@ -54,14 +54,13 @@ namespace MIROVIA.Services.LY.DAL
                     // later cell write targets this copy.
                     new_worksheet.Copy(workbook_template.Worksheets[GetXhTemplateSheetIndex(containerSendWayBills[i].CustomerName)]);
 
-                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), sheetSuffix = "(" + i + ")";
                     // Partner layouts are filled by their own method and skip the generic logo,
                     // company, QR code and fixed-cell block below through continue.
                     if (containerSendWayBills[i].CustomerName == "兴通国际")
                     {
                         FillXingTongSendList(new_worksheet, containerSendWayBills[i]);
                         //定制，单号-（序号）
-                        new_worksheet.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
+                        new_worksheet.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), "(" + i + ")");
                         ConfigureXhSendListForSinglePage(new_worksheet);
                         continue;
                     }
@@ -69,7 +68,7 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         FillZhongBangBangSendList(new_worksheet, containerSendWayBills[i]);
                         //定制，单号-（序号）
-                        new_worksheet.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
+                        new_worksheet.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), "(" + i + ")");
                         ConfigureXhSendListForSinglePage(new_worksheet);
                         continue;
                     }
@@ -177,7 +176,7 @@ namespace MIROVIA.Services.LY.DAL
 
                     // The name follows the same pattern as the partner sheets, so sheet names look
                     // the same across layouts.
-                    new_worksheet.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
+                    new_worksheet.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), "(" + i + ")");
                     //outer
                     new_worksheet.Cells[6 + rowoffset, 0].PutValue("Delivery order：" + containerSendWayBills[i].InsideNO + "(" + containerSendWayBills[i].Marks + ")");
                     //inside
@@ -584,8 +583,7 @@ namespace MIROVIA.Services.LY.DAL
                     Worksheet worksheet = workbook.Worksheets[i];
                     // The sheet name is the cleaned Marks plus a 1-based sequence, e.g. "ABC-1".
                     // The same 1-based number is used in the InsideNO cell.
-                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), sheetSuffix = "-" + (i + 1);
-                    worksheet.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
+                    worksheet.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), "-" + (i + 1));
                     int rowoffset = 1;
                     var prepareList = containerSendWayBills[0].WayBillVolumeCollection;
 

@@ -95,8 +95,7 @@ namespace MIROVIA.Services.LY.DAL
                     Worksheet worksheet1 = workbook.Worksheets[(i + 1)];
                     // The sheet name joins Marks and Id. Every name in the workbook has to differ
                     // from the others, so two consignments with the same Marks and Id would clash.
-                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), sheetSuffix = $"{containerSendWayBills[i].Id}";
-                    worksheet1.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
+                    worksheet1.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), $"{containerSendWayBills[i].Id}");
 
                     // A consignment with no lines keeps its copied sheet, renamed but unfilled,
                     // and adds nothing to the summary or the totals.
@@ -235,8 +234,7 @@ namespace MIROVIA.Services.LY.DAL
                 for (int index = 0; index < containerSendWayBills.Count; index++)
                 {
                     Worksheet worksheet1 = workbook.Worksheets[index];
-                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[index].Marks, "-"), sheetSuffix = $"{containerSendWayBills[index].Id}";
-                    worksheet1.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
+                    worksheet1.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[index].Marks, "-"), $"{containerSendWayBills[index].Id}");
 
                     worksheet1.Cells[2, 0].PutValue($"客户代码：{containerSendWayBills[index].Marks}" + $"    装柜日期：{containerSendWayBills[index].LoadingDate}" + $"  柜号：{containerSendWayBills[index].ExternalNO}");
                     worksheet1.Cells[3, 0].PutValue(($"ADDRESS：{containerSendWayBills[index].ShipAddress}" + $"\nATTN：{containerSendWayBills[index].ShipToContact}" + $"\nTel：{containerSendWayBills[index].ShipToTel}"));//display tel
@@ -347,8 +345,7 @@ namespace MIROVIA.Services.LY.DAL
                 for (int index = 0; index < containerSendWayBills.Count; index++)
                 {
                     Worksheet worksheet1 = workbook.Worksheets[index];
-                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[index].Marks, "-"), sheetSuffix = $"({(index + 1)})";
-                    worksheet1.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
+                    worksheet1.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[index].Marks, "-"), $"({(index + 1)})");
 
                     // The "QS" prefix shows picture 0 and "RS" hides it, and any other prefix
                     // shows it. Picture 1 is hidden in every case. The Count checks let templates
@@ -454,8 +451,7 @@ namespace MIROVIA.Services.LY.DAL
                 for (int index = 0; index < containerSendWayBills.Count; index++)
                 {
                     Worksheet worksheet1 = workbook.Worksheets[index];
-                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[index].Marks, "-"), sheetSuffix = $"({(index + 1)})";
-                    worksheet1.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
+                    worksheet1.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[index].Marks, "-"), $"({(index + 1)})");
 
                     // The "QS" prefix shows picture 1, "RS" hides both, and any other prefix shows
                     // picture 2. Picture 0 is never touched.

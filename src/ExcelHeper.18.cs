@@ -34,8 +34,7 @@ namespace MIROVIA.Services.LY.DAL
                     // Excel rejects some characters in sheet names and requires unique names, so
                     // special characters are replaced with "-" and the 1-based position is
                     // appended, e.g. "AB-12(3)" for the third waybill.
-                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), sheetSuffix = "(" + (i + 1).ToString() + ")";
-                    worksheet.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
+                    worksheet.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), "(" + (i + 1).ToString() + ")");
                     // Marks must have at least two characters or Substring throws. The prefix
                     // picks which template picture shows: "QS" shows picture 1, "RS" hides both,
                     // any other prefix shows picture 2. The template must hold at least three

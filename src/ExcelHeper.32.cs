@@ -645,13 +645,13 @@ namespace MIROVIA.Services.LY.DAL
                         // Sheet names are cut to 31 characters and carry a "(n)" suffix only when
                         // another sheet already has the same name.
                         string sheetName = (sendWaybillModels[j].ShippingMarksNumber == null ? "客户" : RemoveSpecialCharacter(sendWaybillModels[j].ShippingMarksNumber, "-"));
-                        sheetName = sheetName.Substring(0, Math.Min(sheetName.Length, 31));
+                        sheetName = CutSheetName(sheetName, "");
                         for (int s = 0; s < workbook.Worksheets.Count; s++)
                         {
                             if (s != j + 1 && string.Equals(workbook.Worksheets[s].Name, sheetName, StringComparison.OrdinalIgnoreCase))
                             {
                                 string nameSuffix = "(" + (j + 1).ToString() + ")";
-                                sheetName = sheetName.Substring(0, Math.Min(sheetName.Length, 31 - nameSuffix.Length)) + nameSuffix;
+                                sheetName = CutSheetName(sheetName, nameSuffix);
                                 break;
                             }
                         }
@@ -785,7 +785,7 @@ namespace MIROVIA.Services.LY.DAL
                         Worksheet worksheet = workbook.Worksheets[j + 1];
                         string markName = (sendWaybillModels[j].ShippingMarksNumber == null ? "唛头" : RemoveSpecialCharacter(sendWaybillModels[j].ShippingMarksNumber, "-"));
                         string suffix = "(" + (j + 1).ToString() + ")";
-                        worksheet.Name = ((markName.Length > 31 - suffix.Length ? markName.Substring(0, 31 - suffix.Length) : markName) + suffix);
+                        worksheet.Name = CutSheetName(markName, suffix);
                         #region 赋值
                         //设置值
                         worksheet.Cells[1, 1].PutValue(sendWaybillModels[j].InsideNO);

@@ -266,6 +266,14 @@ namespace MIROVIA.Services.LY.DAL
             return Regex.Replace(hexData, @"[ \[ \] \^ \-_*×――(^)|'$%~!@#$…&%￥—+=<>《》!！??？:：•`·、。，；,.;""‘’“”\t / ]", replaceChar);
         }
 
+        /// <summary>
+        /// 表名称最大长度为31: name is cut so that it and suffix together fit in a sheet name
+        /// </summary>
+        private static string CutSheetName(string name, string suffix)
+        {
+            return name.Substring(0, Math.Min(name.Length, 31 - suffix.Length)) + suffix;
+        }
+
         public static string ExportRoadMapENT(System.Data.DataTable SearchData)
         {
             //设置保存路径

@@ -186,8 +186,7 @@ namespace MIROVIA.Services.LY.DAL
                     // Sheet names come from the cleaned Marks plus a 1-based position, e.g.
                     // "ABC-1" and "ABC-2". The position keeps names distinct when two containers
                     // share Marks.
-                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), sheetSuffix = "-" + (i + 1);
-                    workSheet.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
+                    workSheet.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), "-" + (i + 1));
 
                     workSheet.Cells["B3"].PutValue(containerSendWayBills[i].ShipToContact);
                     workSheet.Cells["D3"].PutValue(containerSendWayBills[i].Marks);
@@ -297,8 +296,7 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     Worksheet workSheet = workbook.Worksheets[i];
                     // Same "Marks-position" sheet naming as ExportDeliveryNote.
-                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), sheetSuffix = "-" + (i + 1);
-                    workSheet.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
+                    workSheet.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), "-" + (i + 1));
                     int offsetNum = 0;
 
 
@@ -789,7 +787,7 @@ namespace MIROVIA.Services.LY.DAL
                 for (int i = 0; i < containerSendWayBills.Count; i++)
                 {
                     var marks = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-");
-                    marks = marks.Substring(0, Math.Min(marks.Length, 31));//表名称最大长度为31
+                    marks = CutSheetName(marks, "");
                     if (!nameDic.ContainsKey(marks))
                     {
                         // Counting happens in a first pass over all containers, before any sheet
@@ -816,7 +814,7 @@ namespace MIROVIA.Services.LY.DAL
                     var marks = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-");
                     int b = nameAddPostfix[i];
                     string sheetSuffix = b == 0 ? "" : string.Format("（{0}）", b);
-                    workSheet.Name = marks.Substring(0, Math.Min(marks.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
+                    workSheet.Name = CutSheetName(marks, sheetSuffix);
 
 
                     workSheet.Cells["A2"].Value = containerSendWayBills[i].LoadingDate;

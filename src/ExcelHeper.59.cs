@@ -39,7 +39,7 @@ namespace MIROVIA.Services.LY.DAL
                     // The mark goes through RemoveSpecialCharacter here and in the naming loop, so
                     // both passes count the same key.
                     string tmpMark = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-");
-                    tmpMark = tmpMark.Substring(0, Math.Min(tmpMark.Length, 31));//表名称最大长度为31
+                    tmpMark = CutSheetName(tmpMark, "");
                     if (!overLapList.ContainsKey(tmpMark))
                     {
                         overLapList[tmpMark] = 0;
@@ -66,7 +66,7 @@ namespace MIROVIA.Services.LY.DAL
                     string tmpMark = RemoveSpecialCharacter(containerSendWayBills[containerIndex].Marks, "-");
                     int overIndex = overLapIndex[containerIndex];
                     string sheetSuffix = overIndex == 0 ? "" : $"（{overIndex}）";
-                    worksheet.Name = tmpMark.Substring(0, Math.Min(tmpMark.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
+                    worksheet.Name = CutSheetName(tmpMark, sheetSuffix);
 
                     worksheet.Cells["F2"].Value = containerSendWayBills[containerIndex].Marks;
                     worksheet.Cells["A4"].Value = containerSendWayBills[containerIndex].InsideNO;

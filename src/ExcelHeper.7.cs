@@ -47,7 +47,7 @@ namespace MIROVIA.Services.LY.DAL
 
                     // 更新Marks编号（无唛头时用Sheet，表名称最大长度为31）
                     string sheetBase = RemoveSpecialCharacter(group.Key.Marks, "-");
-                    sheetBase = sheetBase == "" ? "Sheet" : sheetBase.Substring(0, Math.Min(sheetBase.Length, 31));
+                    sheetBase = sheetBase == "" ? "Sheet" : CutSheetName(sheetBase, "");
                     if (!dic.TryGetValue(sheetBase, out int currentCount))
                     {
                         currentCount = 1;
@@ -61,7 +61,7 @@ namespace MIROVIA.Services.LY.DAL
 
                     // 设置sheet名称
                     string sheetSuffix = currentCount > 1 ? $"-{currentCount}" : "";
-                    ws.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;
+                    ws.Name = CutSheetName(sheetBase, sheetSuffix);
                     ws.Cells[4, 1].PutValue(group.Key.Consignees);
                     ws.Cells[3, 1].PutValue(group.Key.Marks);
                     ws.Cells[4, 5].PutValue("Date:" + DateTime.Now.ToString("yyyy-MM-dd"));
@@ -117,8 +117,7 @@ namespace MIROVIA.Services.LY.DAL
                     Worksheet ws = wk.Worksheets[i];
                     // The 1-based index suffix keeps sheet names unique when two shipments share
                     // the same Marks.
-                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), sheetSuffix = "-" + (i + 1).ToString();
-                    ws.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
+                    ws.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), "-" + (i + 1).ToString());
 
 
                     // position is added to every template row used below. It is -5 when the five
@@ -386,7 +385,7 @@ namespace MIROVIA.Services.LY.DAL
                     ws.Cells["F2"].Value = model.InsideNO;
                     ws.Cells["G12"].Value = model.QTY;
                     string baseName = RemoveSpecialCharacter(model.Marks, "-");
-                    baseName = baseName == "" ? "Sheet" : baseName.Substring(0, Math.Min(baseName.Length, 31));//表名称最大长度为31
+                    baseName = baseName == "" ? "Sheet" : CutSheetName(baseName, "");
                     string uniqueName = baseName;
                     int counter = 1;
                     // 循环检查是否存在相同名称的工作表
@@ -395,7 +394,7 @@ namespace MIROVIA.Services.LY.DAL
                         if (sheet.Name == uniqueName)
                         {
                             // 如果存在，生成新的名称，例如: elephant_1, elephant_2, ...
-                            uniqueName = baseName.Substring(0, Math.Min(baseName.Length, 31 - ("_" + counter).Length)) + "_" + counter;
+                            uniqueName = CutSheetName(baseName, "_" + counter);
                             counter++;
                         }
                     }
@@ -500,8 +499,7 @@ namespace MIROVIA.Services.LY.DAL
                 for (int i = 0; i < containerSendWayBills.Count; ++i)
                 {
                     Worksheet ws = wk.Worksheets[i];
-                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), sheetSuffix = "-" + (i + 1).ToString();
-                    ws.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
+                    ws.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), "-" + (i + 1).ToString());
                     ws.Cells[3, 8].Value = containerSendWayBills[i].InsideNO;
                     ws.Cells[4, 8].Value = containerSendWayBills[i].LoadingDate;
 

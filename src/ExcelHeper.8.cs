@@ -54,8 +54,7 @@ namespace MIROVIA.Services.LY.DAL
 
 
                     Worksheet worksheet = workbook.Worksheets[i];
-                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), sheetSuffix = "-" + (i + 1);
-                    worksheet.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
+                    worksheet.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), "-" + (i + 1));
                     //logo地方 合并单元格
                     //公司不为空的情况下 并且不需要隐藏信息的情况下 名称的地方 公司编码为空
                     int extrarow = 0;
@@ -299,7 +298,7 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         safeName = "Sheet"; // 兜底
                     }
-                    safeName = safeName.Substring(0, Math.Min(safeName.Length, 31));//表名称最大长度为31
+                    safeName = CutSheetName(safeName, "");
 
                     // 如果Marks已经唯一，这里基本不会影响
                     int k = 1;
@@ -307,7 +306,7 @@ namespace MIROVIA.Services.LY.DAL
                     while (workbook.Worksheets.Cast<Worksheet>().Any(x => x.Name == tempName))
                     {
                         string suffix = $"({k++})";
-                        tempName = safeName.Substring(0, Math.Min(safeName.Length, 31 - suffix.Length)) + suffix; // 例如 “ABC(1)”
+                        tempName = CutSheetName(safeName, suffix); // 例如 “ABC(1)”
                     }
                     worksheet.Name = tempName;
                     //logo地方 合并单元格

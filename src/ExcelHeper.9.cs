@@ -40,8 +40,7 @@ namespace MIROVIA.Services.LY.DAL
                     // The sheet name is the Marks text with special characters replaced, plus the
                     // 1-based position. The position keeps names unique when several bills share
                     // the same Marks.
-                    string sheetBase = RemoveSpecialCharacter(containerSendWayBills[c].Marks, "-"), sheetSuffix = $"-{c + 1}";
-                    work1.Name = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
+                    work1.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[c].Marks, "-"), $"-{c + 1}");
                     int colShiftLeft = 0;
                     // Deleting the five header rows moves every later row up by five. colShiftLeft
                     // is therefore added to row indices below, not to column indices.
@@ -291,8 +290,7 @@ namespace MIROVIA.Services.LY.DAL
                 for (var d = 0; d < allData.Count; d++)
                 {
                     var sheet = workBook.Worksheets[d];
-                    string sheetBase = RemoveSpecialCharacter(allData[d].Marks, "-"), sheetSuffix = $"-{d + 1}";
-                    var sheetIndex = sheetBase.Substring(0, Math.Min(sheetBase.Length, 31 - sheetSuffix.Length)) + sheetSuffix;//表名称最大长度为31
+                    var sheetIndex = CutSheetName(RemoveSpecialCharacter(allData[d].Marks, "-"), $"-{d + 1}");
                     sheet.Name = sheetIndex;
                     //Line Item
                     List<SendWaybillModel> sheetNumbers = containerSendWayBills.Where(w => w.Marks == allData[d].Marks && (w.InsideNO ?? string.Empty) == allData[d].InsideNO && (w.CompanyId ?? 0) == allData[d].CompanyId).ToList();
