@@ -124,13 +124,15 @@ namespace MIROVIA.Services.LY.DAL
                     long unloadingCtn = 1;//卸柜件数
                     long totalCTN = 1;
 
-                    // This matches only rows whose count is positive and fully unloaded (FCTN
-                    // equals FUNLOADINGCTN). It is keyed by the full scanned number strDONO.
+                    // For a single piece this matches only rows whose count is positive and fully
+                    // unloaded (FCTN equals FUNLOADINGCTN), keyed by the full scanned number
+                    // strDONO. For a whole waybill it matches a partly unloaded row, keyed by the
+                    // stored waybill number.
                     strSql = @"select FId from T_SAL_UNLOADINGCABINET where FCONTAINERID=@ContainerId and FWAYBILLNUMBER=@DONO
-                                            and isnull(FCTN,0)>0 and  FCTN=FUNLOADINGCTN";
+                                            and isnull(FCTN,0)>0 and " + (isSingle ? "FCTN=FUNLOADINGCTN" : "FCTN>isnull(FUNLOADINGCTN,0)");
 
                     //查看运单是否已经全部被卸柜了
-                    string strIdByPrevUnloadInfo = sqlConnection.Query<string>(strSql, new { ContainerId = FCONTAINERID, DONO = strDONO }, transaction: trans).FirstOrDefault();
+                    string strIdByPrevUnloadInfo = sqlConnection.Query<string>(strSql, new { ContainerId = FCONTAINERID, DONO = isSingle ? strDONO : cabinetModel.DONO }, transaction: trans).FirstOrDefault();
 
 
                     int nTag = 0;
@@ -155,7 +157,7 @@ namespace MIROVIA.Services.LY.DAL
                     strFDONO = cabinetModel.DONO;
 
                     // A single-piece scan always adds a new unloading row. A whole-waybill scan
-                    // adds a row only when no fully unloaded record was found, and otherwise
+                    // adds a row only when no partly unloaded record was found, and otherwise
                     // increments FUNLOADINGCTN on the existing rows.
                     if (isSingle || ((!isSingle) && string.IsNullOrWhiteSpace(strIdByPrevUnloadInfo)))
                     {
