@@ -247,7 +247,7 @@ namespace MIROVIA.Services.LY.DAL
                     throw (new Exception("唛头不能为空"));
                 }
                 
-                marks = markAreaModel.Marks.Split('\n').ToList();
+                marks = markAreaModel.Marks.Split(new char[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries).Select(k => k.Trim()).ToList();
                 if (marks == null || !(marks.Count > 0))
                 {
                     throw (new Exception("至少传入一个唛头！"));
