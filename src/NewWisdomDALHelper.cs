@@ -68,6 +68,7 @@ namespace MIROVIA.Services.LY.DAL
             }
             catch (Exception e)
             {
+                logger.Error("轨迹获取异常" + TrackNO, e);
             }
             return listM;
         }
@@ -76,7 +77,7 @@ namespace MIROVIA.Services.LY.DAL
         {
             List<NewWisdomModelV_SupportTrackModel> listM = new List<NewWisdomModelV_SupportTrackModel>();
             // Every failure below, including a missing "data", "shipment" or "traces" key, ends in
-            // the empty catch, so callers always get a list, never null, and cannot tell "no
+            // the logging catch, so callers always get a list, never null, and cannot tell "no
             // events" from an error.
             try
             {
@@ -116,6 +117,7 @@ namespace MIROVIA.Services.LY.DAL
             }
             catch (Exception e)
             {
+                logger.Error("轨迹获取异常_yyd" + TrackNO, e);
             }
             return listM;
         }
