@@ -200,7 +200,7 @@ namespace MIROVIA.Services.LY.DAL
                 pushEntity.from = new From() { name = "Công ty TNHH Example Logistics (Việt Nam) ", phone_number = "0900000000", email = "shipping@sender.example", address = new Address() { address1 = @"Số 1 Example Street, Example Ward, Example City, Việt Nam", address2 = "", area = "", city = "", state = "", address_type = "home", country = "VN", postcode = "47820" } };
 
 
-                pushEntity.to = new To() { name = dr["Consignees"].ToString(), phone_number = dr["Tel"].ToString(), email = "", address = new Address() { address1 = dr["Address"].ToString(), address2 = "", area = dr["Area"] != null ? dr["Area"].ToString() : "", city = dr["City"] != null ? dr["City"].ToString() : "", state = dr["State"] != null ? dr["State"].ToString() : "", address_type = "home", country = "VN", postcode = "47820" } };
+                pushEntity.to = new To() { name = dr["Consignees"].ToString(), phone_number = dr["Tel"].ToString(), email = "", address = new Address() { address1 = dr["Address"].ToString(), address2 = "", area = dr["Area"] != null ? dr["Area"].ToString() : "", city = dr["City"] != null ? dr["City"].ToString() : "", state = dr["State"] != null ? dr["State"].ToString() : "", address_type = "home", country = "VN", postcode = dr["Postcode"].ToString() } };
 
 
                 DateTime StorageDate = DateTime.Parse(dr["StorageDate"].ToString());
@@ -437,8 +437,8 @@ namespace MIROVIA.Services.LY.DAL
                     decimal.TryParse(ProxyCollectionAmount.ToString(), out ProxyCollectionAmountDecimal);
 
                 }
-                //代收金额必须大于0
-                if (ProxyCollectionAmountDecimal > 0)
+                //代收金额必须大于0，仅第一件包裹代收
+                if (ProxyCollectionAmountDecimal > 0 && dr["Number"].ToString().EndsWith("-1"))
                 {
                     pushEntity.parcel_job.cash_on_delivery = Transformation.ToDouble(ProxyCollectionAmountDecimal);
                     pushEntity.parcel_job.cash_on_delivery_currency = dr["ProxyCollectionCurrencyNumber"].ToString();
@@ -808,7 +808,7 @@ namespace MIROVIA.Services.LY.DAL
         private static bool Ninjavan_Token(ref string token, ref string msg)
         {
             token = (string)_cache.Get("tokenKey");
-            if (token != null)
+            if (!string.IsNullOrEmpty(token))
             {
                 return true;
             }
