@@ -234,6 +234,10 @@ sql+=@"
                     //运单费用
                     omodel.Id = wId;//运单费用需用到运单ID
                     bool feeResult = AddWaybillFee(omodel, transaction, oDapper, userSession);
+                    if (!feeResult)
+                    {
+                        throw new Exception("运单费用新增失败：" + omodel.Id);
+                    }
 
                     // 新增插入客户端操作日志
                     OperationLogModel operationLog = new OperationLogModel();
@@ -335,9 +339,9 @@ sql+=@"
             
                 result = nRes > 0 ? true : false;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                logger.Error("运单费用新增失败：" + wayBillModel.Id, ex);
             }
             return result;
         }
