@@ -417,8 +417,8 @@ namespace MIROVIA.Services.LY.DAL
                                     {
                                         CountryId = marinePriceListEntry.CountryId,
                                         MarinePriceListId = result1,
-                                        FromVolume = marinePriceListEntry.FromVolume,
-                                        EndVolume = marinePriceListEntry.EndVolume
+                                        FromVolume = string.IsNullOrWhiteSpace(fromVolume) ? (decimal?)null : Convert.ToDecimal(fromVolume),
+                                        EndVolume = string.IsNullOrWhiteSpace(endVolume) ? (decimal?)null : Convert.ToDecimal(endVolume)
                                     }, trans);
                                 if (getseed > 0)
                                 {
