@@ -253,7 +253,7 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         new
                         {
-                            cn_name_declared = "GoodsName",
+                            cn_name_declared = JunChuanWayBill.GoodsName,
                             en_name_declared =JunChuanWayBill.GoodsName ,
                             pieces = JunChuanWayBill.QTY,
                             declared_value = Transformation.ToDouble(JunChuanWayBill.UnitPrice,2) <= 0 ? 0.01 : Transformation.ToDouble(JunChuanWayBill.UnitPrice,2),
