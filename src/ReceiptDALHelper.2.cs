@@ -279,7 +279,7 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     string[] DateRange = receiptModel.BegEndDate.Split(new string[] { " - " }, StringSplitOptions.None);
 
-                    query += string.Format(" and DATEDIFF(dd,cf.FCREATEDATE,'{0}')<=0 and DATEDIFF(dd,cf.FCREATEDATE,'{1}')>=0 ", SqlText(DateRange[0]), SqlText(DateRange[1]));
+                    query += string.Format(" and DATEDIFF(dd,cf.FCREATEDATE,'{0}')<=0 and DATEDIFF(dd,cf.FCREATEDATE,'{1}')>=0 ", SqlText(DateRange[0]), SqlText(DateRange[DateRange.Length - 1]));
                 }
 
                 using (SqlConnection cnn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
