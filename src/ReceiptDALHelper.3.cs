@@ -44,10 +44,6 @@ namespace MIROVIA.Services.LY.DAL
                         throw new Exception("选择的收款记录有已审核的不可作废，请反审核后再作废！！");
                     }
 
-                    // Cancel receives userSession and forbiddenModel but not this connection or
-                    // transaction. Its changes are therefore not covered by dbTransaction, which
-                    // is committed further down.
-                    isState = CommonFunctionDALHelper.Cancel(userSession, DBTableName.Receipt, forbiddenModel);
                     // The points refund and the per-receipt log run only for this one login
                     // company. Every other company gets the status change alone.
                     if (userSession.LoginCompany == "蓝翼")
@@ -100,6 +96,10 @@ namespace MIROVIA.Services.LY.DAL
                             }, conn, dbTransaction);
                         }
                     }
+                    // Cancel receives userSession and forbiddenModel but not this connection or
+                    // transaction. Its changes are therefore not covered by dbTransaction, which
+                    // is committed right after it.
+                    isState = CommonFunctionDALHelper.Cancel(userSession, DBTableName.Receipt, forbiddenModel);
                    
                     dbTransaction.Commit();
                 }
