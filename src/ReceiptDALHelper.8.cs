@@ -193,7 +193,7 @@ namespace MIROVIA.Services.LY.DAL
                     receiptModelBalance.AuditStatus = "1";
                     receiptModelBalance.CompanyId = receiptModel.CompanyId;
                     receiptModelBalance.WaterList = new List<WaterListModel>();
-                    foreach (WaybillReceivableModel receivableWaterModel in sourceWaybillreceivableList)
+                    foreach (WaybillReceivableModel receivableWaterModel in sourceWaybillreceivableList.Where(r => r.CurrencyId == receiptModel.CurrencyId))
                     {
                         receiptModelBalance.WaterList.Add(new WaterListModel()
                         {
