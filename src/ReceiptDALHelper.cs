@@ -137,7 +137,8 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     var tempAmountRange = receiptModel.AmountRange.Split('-').ToList();
                     decimal minAmount, maxAmount;
-                    if (decimal.TryParse(tempAmountRange[0], NumberStyles.Number, CultureInfo.InvariantCulture, out minAmount)
+                    if (tempAmountRange.Count > 1
+                        && decimal.TryParse(tempAmountRange[0], NumberStyles.Number, CultureInfo.InvariantCulture, out minAmount)
                         && decimal.TryParse(tempAmountRange[1], NumberStyles.Number, CultureInfo.InvariantCulture, out maxAmount))
                     {
                         sqlWhere += string.Format(CultureInfo.InvariantCulture, " and Amount>={0} and Amount<={1} ", minAmount, maxAmount);
@@ -268,8 +269,8 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     var model = new ReceiptModel();
                     model.platform = string.Format(@"select '{1}' as FormNumber, count(1) as CountStatus from V_AR_Receipt a left join T_BD_CUSTOMER b on a.CustomerId=b.FId  where {0} ", sqlWhere, (receiptModel.FormNO ?? "").Replace("'", "''"));
-                    model.platform = model.platform.Replace("@CancelStatus", receiptModel.CancelStatus);
-                    model.platform = model.platform.Replace("@AuditStatus", receiptModel.AuditStatus);
+                    model.platform = model.platform.Replace("@CancelStatus", SqlLiteral(receiptModel.CancelStatus));
+                    model.platform = model.platform.Replace("@AuditStatus", SqlLiteral(receiptModel.AuditStatus));
                     returnData.Add(model);
                     return returnData;
                 }
