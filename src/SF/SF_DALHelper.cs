@@ -46,8 +46,8 @@ namespace MIROVIA.Services.LY.DAL.SF
                 {
                     throw new Exception("未找到该运单信息！");
                 }
-                string timestamp = "1634558565497";
-                string nonce = "123";
+                string timestamp = ((long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds).ToString();
+                string nonce = DateTime.Now.Ticks.ToString();
                 EncodeDecode encodeDecode = null;
                 ///API公共请求参数
                 string sPostUrl = "https://api-ifsp.sf.global/openapi/api/dispatch";
