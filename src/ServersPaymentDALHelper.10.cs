@@ -103,6 +103,8 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         throw new Exception("柜子不存在!不可修改");
                     }
+                    if (con.State == ConnectionState.Closed) con.Open();
+                    tran = con.BeginTransaction();
                     List<object> param = new List<object>();
                     if (containerModel.PhotoCollection != null && containerModel.PhotoCollection.Count > 0)
                     {
@@ -127,10 +129,6 @@ namespace MIROVIA.Services.LY.DAL
                         rs = con.Execute(sqlStr, param, tran);
                     }
                     //批量修改
-                    if (con.State == ConnectionState.Closed) con.Open();
-                    // The transaction starts here, so the reads and the photo rewrite above run
-                    // with tran still null.
-                    tran = con.BeginTransaction();
                     string mainSQL = string.Format(@"Update T_SAL_CONTAINER set {0}
                                                                 where  {1};", searchFormateModel.UpdateField, searchFormateModel.PKField);
                     con.Execute(mainSQL, containerModel, tran);
@@ -280,10 +278,13 @@ namespace MIROVIA.Services.LY.DAL
                         AddContainerExtend(StringHelper.ToLong(containerModel.Id), extendInfo, con, tran);
                     }
                     // Loading photos are replaced wholesale: existing loading-type files for this
-                    // container are removed, then the PicUrl list is written back inside the
-                    // transaction.
-                    sqlStr = "delete T_BD_FILE where TABLEDATAID=@Id and FORTABLE ='T_SAL_CONTAINER' and TYPE = @Type;";
-                    con.Execute(sqlStr, new { Id = containerModel.Id, Type = WayBillStatus.ContainerLoading }, tran);
+                    // container are removed (unless the photo collection already replaced them
+                    // above), then the PicUrl list is written back inside the transaction.
+                    if (containerModel.PhotoCollection == null || containerModel.PhotoCollection.Count == 0)
+                    {
+                        sqlStr = "delete T_BD_FILE where TABLEDATAID=@Id and FORTABLE ='T_SAL_CONTAINER' and TYPE = @Type;";
+                        con.Execute(sqlStr, new { Id = containerModel.Id, Type = WayBillStatus.ContainerLoading }, tran);
+                    }
 
                     if (!string.IsNullOrWhiteSpace(picUrl))
                     {
