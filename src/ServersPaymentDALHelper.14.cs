@@ -62,9 +62,9 @@ namespace MIROVIA.Services.LY.DAL
 				// TrackNo
 				if (!string.IsNullOrWhiteSpace(model.TrackNo))
 				{
-					// Track numbers are split on commas or spaces without removing empty entries.
-					// Two adjacent separators produce an empty string in the IN list.
-					string[] trackArry = model.TrackNo.Trim().Split(new[] { ',', ' ' });
+					// Track numbers are split on commas or spaces, and empty entries are removed,
+					// so adjacent separators do not put an empty string in the IN list.
+					string[] trackArry = model.TrackNo.Trim().Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
 					parameters.Add("TrackNoList", trackArry);
 					sb.Append(" and t1.FTRACKNO in @TrackNoList ");
 				}
