@@ -636,7 +636,7 @@ SELECT
     ReceAmount, ReceAmount_R, ReceStatue, ServerName, PayExpensiveTypeId, PayServersId,
     PayExpensiveType, PayCurrency, PayAmount, PayAmount_R, PayStatue,
     TotalPayAmount, TotalReceAmount, TotalProfit, AnalysisType, Advance,
-    SalesManCommission,TotalProfit*SalesManCommission/100 SalesManCommissionAmount,ExpressStorageDate
+    SalesManCommission,TotalProfit*SalesManCommission/100 SalesManCommissionAmount,ExpressStorageDate,prn,rrn
 FROM WaybillResult
 UNION ALL
 SELECT
@@ -648,13 +648,13 @@ SELECT
     ReceAmount, ReceAmount_R, ReceStatue, ServerName, PayExpensiveTypeId, PayServersId,
     PayExpensiveType, PayCurrency, PayAmount, PayAmount_R, PayStatue,
     TotalPayAmount, TotalReceAmount, TotalProfit, AnalysisType, Advance,
-    SalesManCommission,TotalProfit*SalesManCommission/100 SalesManCommissionAmount,ExpressStorageDate
+    SalesManCommission,TotalProfit*SalesManCommission/100 SalesManCommissionAmount,ExpressStorageDate,prn,rrn
 FROM ContainerResult ) t
 ";
                     // The order must be fixed for OFFSET/FETCH paging to return stable pages.
                     // LoadingDate is a yyyy-mm-dd string, or '_' when empty, so it sorts like a
                     // date.
-                    string orderBy = @" order by t.LoadingDate,t.ShippingMethod,t.InsideNo,t.Number ";
+                    string orderBy = @" order by t.LoadingDate,t.ShippingMethod,t.InsideNo,t.Number,t.AnalysisType,t.WaybillId,t.ContainerId,t.prn,t.rrn ";
                     // 导出时查询全部数据，不分页
                     if (isExport)
                     {
