@@ -111,7 +111,7 @@ namespace MIROVIA.Services.LY.DAL
             foreach (var item in receiptModel.WaterList)
             {
                 var waybill = paymentList.Where(w => w.PaymentId == item.PaymentId).FirstOrDefault();
-                if (waybill.UnverifiedAmount > 0)
+                if (waybill.UnverifiedAmount > 0 || waybill.UnverifiedAmount == 0 && item.Amount > 0)
                 {
                     if (waybill.UnverifiedAmount < item.Amount)
                     {
