@@ -48,7 +48,7 @@ namespace MIROVIA.Services.LY.DAL
                     string sql = string.Format(@"select t1.FNUMBER StatementNumber,t1.FID StatementId from T_AR_SERVICE_STATEMENT t1 
                                                   where t1.FID = {0}", statementAccount.StatementId);
                     List<PaymentInfoModel> PaymentInfoModelList = connection.Query<PaymentInfoModel>(sql, null, oTransaction, true).ToList();
-                    if (PaymentInfoModelList == null && PaymentInfoModelList.Count < 0)
+                    if (PaymentInfoModelList == null || PaymentInfoModelList.Count == 0)
                     {
                         throw new Exception(string.Format("对账单{0}未找到。", statementAccount.StatementNumber));
                     }
@@ -207,7 +207,7 @@ namespace MIROVIA.Services.LY.DAL
                                                 FROM
                                                   T_AR_PAYMENT_CAPITALFLOW 
                                     where  {0} order by FID desc", where);
-                    result = connection.Query<V_ServersBalanceModel>(sql, v_ServersBalanceModel, oDbTransaction, true).ToList();
+                    result = (oDbTransaction != null ? oDbTransaction.Connection : connection).Query<V_ServersBalanceModel>(sql, v_ServersBalanceModel, oDbTransaction, true).ToList();
                     if (result == null || result.Count == 0)
                     {
                         result.Add(new V_ServersBalanceModel() { BalanceAmount = 0 });
@@ -308,7 +308,7 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     throw new Exception("新增付款记录服务必须选择！");
                 }
-                if (receiptModel.Amount == null || receiptModel.Amount == 0)
+                if (receiptModel.Amount == null || receiptModel.Amount <= 0)
                 {
                     throw new Exception("新增付款记录金额必须填并且大于零！");
                 }
