@@ -278,7 +278,7 @@ namespace MIROVIA.Services.LY.DAL
 
                     // Only waybills in these statuses appear in the report. Any other status is
                     // excluded, whatever the other filters say.
-                    string whereStringSql = $" where  {whereString}  and sw.FStatus in ('处理中','待出货','已出货','部分出货','已出货', '待转大包', '已转大包','已签收','已扣货')  ";
+                    string whereStringSql = $" where  {whereString} and {{1}} and sw.FStatus in ('处理中','待出货','已出货','部分出货','已出货', '待转大包', '已转大包','已签收','已扣货')  ";
                     string whereStringFYLW = $" order by sw.FId desc, sw.FSTORAGEDATE desc";
 
                     // If either page or limit is 0, the report falls back to a single page of up
