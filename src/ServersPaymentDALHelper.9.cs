@@ -120,7 +120,7 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     if (status == "待生成成本")
                     {
-                        whereSql += string.Format("and isnull(t14.FAMOUNT,0)=0  and isnull(t17.FId,0)=0");
+                        whereSql += string.Format(" and isnull(t14.FAMOUNT,0)=0  and isnull(t17.FId,0)=0");
                     }
                     else
                     {
