@@ -57,7 +57,7 @@ namespace MIROVIA.Services.LY.DAL
                     // query still returns a single waybill.
                     V_WayBillModel_SignFor vW= conn.QueryFirstOrDefault<V_WayBillModel_SignFor>(sql, param);
                     if (vW == null) { oHttpResponseModel.msg = "数据库中没有该订单"; return oHttpResponseModel; }
-                   var sql1 =string.Format( "select FIMAGEURI as Imageuri  from T_SAL_WAYBILL_I where FWAYBILLID={0} " ,vwb.Id);
+                   var sql1 =string.Format( "select FIMAGEURI as Imageuri  from T_SAL_WAYBILL_I where FWAYBILLID={0} " ,vW.Id);
                     List<SignForModel> vms = conn.Query<SignForModel>(sql1).ToList();
                     vW.ImageUri = vms.Select(x => x.Imageuri).ToList();
                     #endregion
@@ -423,14 +423,14 @@ namespace MIROVIA.Services.LY.DAL
 
                     if (lstWaybill != null && lstWaybill.Count > 0)
                     {
-                        // Dapper expands @Ids into one parameter per id, also inside the
-                        // parentheses. STUFF(... FOR XML PATH('')) joins the values with commas
+                        // Dapper expands @Ids into a parenthesised list with one parameter per
+                        // id. STUFF(... FOR XML PATH('')) joins the values with commas
                         // and removes the leading comma. Marks are de-duplicated by GROUP BY, but
                         // order numbers are not.
                         var sql = $@" With CustomerWaybills AS (
                                 SELECT DISTINCT FCUstomerId
                                 FROM T_SAL_WAYBILL 
-                                WHERE FId IN (@Ids)
+                                WHERE FId IN @Ids
                             ),
                             CustomerOrderInfo AS (
                                 SELECT 
@@ -439,20 +439,20 @@ namespace MIROVIA.Services.LY.DAL
                                         SELECT ',' + w2.FNUMBER 
                                         FROM T_SAL_WAYBILL w2
                                         WHERE w2.FCUstomerId = w.FCUstomerId 
-                                            AND w2.FId IN (@Ids)
+                                            AND w2.FId IN @Ids
                                         FOR XML PATH('')
                                     ), 1, 1, ''),
                                     Marks = STUFF((
                                         SELECT ',' + w3.FMARKS 
                                         FROM T_SAL_WAYBILL w3
                                         WHERE w3.FCUstomerId = w.FCUstomerId 
-                                            AND w3.FId IN (@Ids)
+                                            AND w3.FId IN @Ids
                                         GROUP BY w3.FMARKS  -- 去重
                                         FOR XML PATH('')
                                     ), 1, 1, '')
                                 FROM T_SAL_WAYBILL w
                                 left join T_BD_SUPPORTINFO bs on bs.FID=w.FPORTID
-                                WHERE w.FId IN (@Ids)
+                                WHERE w.FId IN @Ids
                                 GROUP BY w.FCUstomerId,w.FPORTID,bs.FNAME 
                             )
                             SELECT DISTINCT 
