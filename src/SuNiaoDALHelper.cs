@@ -391,7 +391,7 @@ namespace MIROVIA.Services.LY.DAL
             cusInfo.CusID = SuNiaoCusID;
             // The digest in every request is computed with the key read here, so changing it
             // changes the signature of create, track and print alike.
-            cusInfo.Key = SuNiaoKey_CS;
+            cusInfo.Key = SuNiaoKey;
             return cusInfo;
         }
         /// <summary>
