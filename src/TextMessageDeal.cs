@@ -225,7 +225,7 @@ namespace MIROVIA.Services.LY.DAL
                         if (WayBillId == null || WayBillId == 0)
                         {
                             // Third try: a delivery express number, mapped back to its waybill.
-                            Query = "select isnull(FID,0) FID from T_SAL_WAYBILL where FID=(select a.FWAYBILLID from T_SAL_WAYBILL_E a left join T_SAL_DELIVERYEXPRESS b on b.FID=a.FEXPRESSID where FEXPRESSNO=@Content) ";
+                            Query = "select isnull(FID,0) FID from T_SAL_WAYBILL where FID in (select a.FWAYBILLID from T_SAL_WAYBILL_E a left join T_SAL_DELIVERYEXPRESS b on b.FID=a.FEXPRESSID where FEXPRESSNO=@Content) ";
                             WayBillId = SqlConn.QueryFirstOrDefault<long>(Query, new { Content = contentrec });
                         }
                     }
