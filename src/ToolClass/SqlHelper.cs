@@ -103,6 +103,8 @@ namespace MIROVIA.Services.LY.DAL.ToolClass
                         foreach (Match match in sqlParams)
                         {
                             string paramName = match.Value.TrimStart('@');
+                            if (command.Parameters.Contains("@" + paramName))
+                                continue;
 
                             // 匹配对象属性 (忽略大小写)
                             var prop = properties.FirstOrDefault(p =>
@@ -125,6 +127,8 @@ namespace MIROVIA.Services.LY.DAL.ToolClass
                         foreach (Match match in sqlParams)
                         {
                             string paramName = match.Value.TrimStart('@');
+                            if (command.Parameters.Contains("@" + paramName))
+                                continue;
                             command.Parameters.AddWithValue("@" + paramName, DBNull.Value);
                         }
                     }
@@ -442,6 +446,13 @@ namespace MIROVIA.Services.LY.DAL.ToolClass
                     if (countSql.ToLower().LastIndexOf("order by") != -1)
                     {
                         countSql = countSql.Substring(0, countSql.ToLower().LastIndexOf("order by"));
+                    }
+                    try
+                    {
+                        count = sql.QueryFirstOrDefault<int>(withSql + countSql, condition); //获取数据总量
+                    }
+                    catch (Exception)
+                    {
                     }
                 }
                 if (orignSql.LastIndexOf(";") != -1)
