@@ -13,7 +13,7 @@ namespace MIROVIA.Services.LY.DAL.ToolDAL
             _sqlpage += "select row_number() over(order by " + sidx + ") as rownumber," + SelectField + "  from " + tablename + " where " + where;
             _sqlpage += ") t ";
             //这里要特别注意，当使用了order by子句后，查询语句里最好加入top xxx ，这样才可以，否则报错！
-            _sqlpage += "where rownumber>" + ((page - 1) * limit) + ";";
+            _sqlpage += "where rownumber>" + ((page - 1) * limit) + " order by rownumber;";
             _sqlpage += "SELECT count(1) FROM " + tablename + " where " + where + ";";
             var ds = SqlHelper.Query(_sqlpage);
             var datatable = ds.Tables[0];
