@@ -25,9 +25,10 @@ namespace MIROVIA.Services.LY.DAL.ToolDAL
             {
                 OssClient client = new OssClient(endpoint, accessKeyId, accessKeySecret);
                 OssObject ossObject = client.GetObject(new GetObjectRequest(bucketname, fileName));
+                using (Stream content = ossObject.Content)
                 using (MemoryStream memory = new MemoryStream())
                 {
-                    ossObject.Content.CopyTo(memory);
+                    content.CopyTo(memory);
                     byte[] data = memory.ToArray();
                     base64String = Convert.ToBase64String(data);
                 }
@@ -47,9 +48,10 @@ namespace MIROVIA.Services.LY.DAL.ToolDAL
             {
                 OssClient client = new OssClient(endpoint, accessKeyId, accessKeySecret);
                 OssObject ossObject = client.GetObject(new GetObjectRequest(bucketname, fileName));
+                using (Stream content = ossObject.Content)
                 using (MemoryStream memory = new MemoryStream())
                 {
-                    ossObject.Content.CopyTo(memory);
+                    content.CopyTo(memory);
                     data = memory.ToArray();
                     return data;
                 }
