@@ -31,8 +31,8 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     var sql = $"delete T_SAL_CONTAINER_T where FID = @Id; ";
 
-                    sql += $@"update t1 set t1.FNEWTRACK = t2.track from T_SAL_CONTAINER t1
-                                    inner join (
+                    sql += $@"update t1 set t1.FNEWTRACK = isnull(t2.track,'') from T_SAL_CONTAINER t1
+                                    left join (
                                     select a.FCONTAINERID,c.FNAME + ',' + Convert(varchar(50), a.FCREATEDATE, 23) as track from T_SAL_CONTAINER_T a inner join
                                     (
                                     select FCONTAINERID,max(FCREATEDATE) as FCREATEDATE from T_SAL_CONTAINER_T group by FCONTAINERID
