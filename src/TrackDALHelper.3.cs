@@ -27,7 +27,7 @@ namespace MIROVIA.Services.LY.DAL
                 if (supportTrackModel.WayBillId == null || supportTrackModel.WayBillId < 1) throw new Exception("运单号必须输入！");
                 var formateModel = CommonFunctionHelper.GetSearchFormate(supportTrackModel);
                 if (formateModel == null) throw new Exception("插入内容不能为空！");
-                supportTrackModel.CreaterId = userSession.UserId;
+                if (userSession != null) supportTrackModel.CreaterId = userSession.UserId;
                 using (var conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
                     //获取该运单是否存在
@@ -122,7 +122,7 @@ namespace MIROVIA.Services.LY.DAL
                         // This login company's track 1366 also marks the waybill as signed. It
                         // sits inside the customer branch, so it runs only when the waybill has a
                         // customer.
-                        if (userSession.LoginCompany == "WQ" && supportTrackModel.TrackId == 1366)
+                        if (userSession != null && userSession.LoginCompany == "WQ" && supportTrackModel.TrackId == 1366)
                         {
                             string wqsql = string.Format(@"update top(1) T_SAL_WAYBILL SET FSTATUS=@Status WHERE FID = @Id");
                             var w = conn.Execute(wqsql, new { Status = "已签收", Id = supportTrackModel.WayBillId });
