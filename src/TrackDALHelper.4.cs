@@ -186,6 +186,10 @@ namespace MIROVIA.Services.LY.DAL
                                 throw new Exception(string.Format("第{0}行[轨迹日期]格式不对，请检查! ", (i + 1)));
                             }
                         }
+                        else
+                        {
+                            throw new Exception(string.Format("第{0}行[轨迹日期]格式不对，请检查! ", (i + 1)));
+                        }
 
                         // Each row first deletes any existing event with the same waybill and
                         // track, then inserts the new one. A waybill therefore keeps at most one
