@@ -1355,10 +1355,9 @@ Request: {httpContext.Request.HttpMethod} {httpContext.Request.RawUrl};
                                         trackModel.Number = waybill_mygdex.Id.ToString();
                                         trackModel.TrackNo = waybill_mygdex.TrackNO;
                                         trackModel.CreateDate = track17Model.dateScan;
-                                        // When the location is blank, the Chinese name holds only
-                                        // that blank location, while the English name falls back
-                                        // to the status text.
-                                        trackModel.TrackName = string.IsNullOrWhiteSpace(track17Model.location) ? track17Model.location : track17Model.location + "," + track17Model.statusDetail;
+                                        // When the location is blank, both the Chinese and the
+                                        // English name fall back to the status text.
+                                        trackModel.TrackName = string.IsNullOrWhiteSpace(track17Model.location) ? track17Model.statusDetail : track17Model.location + "," + track17Model.statusDetail;
                                         trackModel.TrackEnName = string.IsNullOrWhiteSpace(track17Model.location) ? track17Model.statusDetail : track17Model.location + "," + track17Model.statusDetail;
                                         lstTrack.Add(trackModel);
                                     }
