@@ -35,7 +35,7 @@ namespace MIROVIA.Services.LY.DAL
                         left join T_SAL_CONTAINER_W b on a.FID=b.FWaybillId 
                         left join T_SAL_CONTAINER c on c.FId=b.Fcontainerid 
                         left join T_BD_SUPPORTINFO d on c.FLOGISTICSID=d.FID 
-                        where  d.FNUMBER = 'BH' and d.FNAME = '广州邦海' and a.FID = @TrackKeywords ";
+                        where  d.FNUMBER = 'BH' and d.FNAME = '广州邦海' and convert(varchar, a.FID) = @TrackKeywords ";
                     reuslt = conn.QueryFirstOrDefault(sql, new { TrackKeywords });
                 }
                 // The ref outputs change only when a carrier row is found. Otherwise the caller's
