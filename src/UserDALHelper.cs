@@ -614,7 +614,7 @@ namespace MIROVIA.Services.LY.DAL
                         }
                     }
 
-                    if (userSession.PostName != "管理员")
+                    if (userSession != null && userSession.PostName != "管理员")
                     {
                         strCondition += " and  Id in (select FSTAFFID from T_BD_STAFFCOMPANY  where FCOMPANYID in " +
                             " (select FCOMPANYID from T_BD_STAFFCOMPANY where FSTAFFID = @SessionUserId)" +
@@ -870,7 +870,7 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     return "-2";//证明该客户没有预留手机号
                 }
-                connString = Send("", "", "");
+                connString = Send("", staffTel.Tel, "");
             }
                 return connString;
         }
