@@ -177,10 +177,10 @@ namespace MIROVIA.Services.LY.DAL
                         }
                     }
 
-                    // The commit also runs when the update touched no row; in both cases the
-                    // method returns true once the commit has succeeded.
+                    // The commit also runs when the update touched no row; the method returns
+                    // true only when the update touched a row and the commit has succeeded.
                     trans.Commit();
-                    flag = true;
+                    flag = result > 0;
                 }
 
             }
