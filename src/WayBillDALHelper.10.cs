@@ -333,7 +333,7 @@ namespace MIROVIA.Services.LY.DAL
                 else if (!string.IsNullOrWhiteSpace(sf2.QueryField))
                     strWhere += " and " + sf2.QueryField;
 
-                using (SqlConnection cCon = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
+                IDbConnection cCon = oDbTransaction.Connection;
                 {
 
                     string strSql = "";
@@ -342,7 +342,7 @@ namespace MIROVIA.Services.LY.DAL
                     if (!string.IsNullOrWhiteSpace(shippingMarksModel.ShipToPostCode) && !string.IsNullOrWhiteSpace(shippingMarksModel.Ticket) && shippingMarksModel.Ticket == "伦凯")
                     {
                         strSql = string.Format("select FCityName as  CityName,FCityThName CityThName,FCityEnName CityEnName from T_BD_POSTCODE where FPOSTCODE=@PostCode");
-                        var codeModel = cCon.QueryFirstOrDefault<PostCodeModel>(strSql, new { PostCode = shippingMarksModel.ShipToPostCode });
+                        var codeModel = cCon.QueryFirstOrDefault<PostCodeModel>(strSql, new { PostCode = shippingMarksModel.ShipToPostCode }, oDbTransaction);
 
                         string SenderCity = shippingMarksModel.ShipToCity;
                         if (codeModel != null && codeModel.CityName != SenderCity && codeModel.CityThName != SenderCity && codeModel.CityEnName != SenderCity)
@@ -353,7 +353,7 @@ namespace MIROVIA.Services.LY.DAL
                     else if (!string.IsNullOrWhiteSpace(shippingMarksModel.ShipToPostCode) && !string.IsNullOrWhiteSpace(shippingMarksModel.Ticket) && shippingMarksModel.Ticket == "KEC")
                     {
                         strSql = string.Format("select FPOSTCODE PostCode from T_BD_POSTCODE where FPOSTCODE=@PostCode ");
-                        var codeModel = cCon.QueryFirstOrDefault<PostCodeModel>(strSql, new { PostCode = shippingMarksModel.ShipToPostCode });
+                        var codeModel = cCon.QueryFirstOrDefault<PostCodeModel>(strSql, new { PostCode = shippingMarksModel.ShipToPostCode }, oDbTransaction);
 
                         if (codeModel == null || string.IsNullOrWhiteSpace(codeModel.PostCode))
                         {
@@ -367,7 +367,7 @@ namespace MIROVIA.Services.LY.DAL
                                                                 from V_BD_ShippingMarks
                                                                 where  {0} order by Id desc;"
                                                         , strWhere);
-                    List<ShippingMarksModel> list = cCon.Query<ShippingMarksModel>(strSql, shippingMarksModel).ToList();
+                    List<ShippingMarksModel> list = cCon.Query<ShippingMarksModel>(strSql, shippingMarksModel, oDbTransaction).ToList();
                     if (list.Count > 0)
                     {
                         result = true;
@@ -379,7 +379,7 @@ namespace MIROVIA.Services.LY.DAL
                         strSql = string.Format(@"insert T_BD_SHIPPINGMARKS {0}
                                                                 values {1};"
                                                         , sf.InsertField, sf.InsertValue);
-                        int res = cCon.Execute(strSql, shippingMarksModel);
+                        int res = cCon.Execute(strSql, shippingMarksModel, oDbTransaction);
                         result = res > 0;
                     }
                 }
@@ -543,6 +543,7 @@ namespace MIROVIA.Services.LY.DAL
 
 
                         model.Tag = Tag;
+                        model.Remarks = Remarks;
 
 
                         // The country is looked up among support-info entries of type 3 by exact
@@ -734,6 +735,7 @@ namespace MIROVIA.Services.LY.DAL
                         }
 
                         model.CustomerId = CustomerId;
+                        model.Remarks = Remarks;
 
 
                         strSql = string.Format("select FID from T_BD_SUPPORTINFO where FSUPPORTINFOTYPEID=3 and FNAME=@Name");
