@@ -15,10 +15,10 @@ namespace MIROVIA.Services.LY.DAL
         /// <returns></returns>
         private static void CheckReceiveableExists(ReceivableData receivableInfoModel, SqlConnection oDapper, IDbTransaction oDbTransaction = null, bool allowSame = false)
         {
-            // Only the first matching row is fetched, so when several charges of this expense type
-            // already exist on the waybill, just one of them is compared below. The LEFT JOIN
-            // keeps that row even when no expense-type name is found.
-            dynamic result = oDapper.QueryFirstOrDefault(@"SELECT
+            // All matching rows are fetched, so every charge of this expense type already on the
+            // waybill is compared below. The LEFT JOIN keeps a row even when no expense-type
+            // name is found.
+            var results = oDapper.Query(@"SELECT
 	                            t1.FID AS Id,
                                 t1.FAMOUNT AS Amount,
                                 t3.FNAME AS ExpenseTypeName
@@ -27,7 +27,7 @@ namespace MIROVIA.Services.LY.DAL
                                           LEFT JOIN T_BD_SUPPORTINFO t3 ON t1.FExpenseTypeId= t3.FID
                             WHERE
 	                            t1.FWAYBILLID=@WayBillId and t1.FEXPENSETYPEID=@ExpenseTypeId", new { receivableInfoModel.WayBillId, receivableInfoModel.ExpenseTypeId }, oDbTransaction);
-            if (result != null)
+            foreach (dynamic result in results)
             {
                 if (allowSame)
                 {
