@@ -150,7 +150,7 @@ namespace MIROVIA.Services.LY.DAL
                     dbTran = sqlConnection.BeginTransaction();
 
                     //查询应收发票信息
-                    string seletSql = @"select t2.FID Id, t2.FNUMBER Number,t1.FId ContainerId,t3.FSTATEMENTID StatementId from T_SAL_CONTAINER t1 
+                    string seletSql = @"select t2.FID Id, t2.FNUMBER Number,t2.FWAYBILLID WayBillId,t1.FId ContainerId,t3.FSTATEMENTID StatementId from T_SAL_CONTAINER t1 
                                                 left join T_AR_RECEIVABLE t2 on t2.FCONTAINERID=t1.FID 
                                                 left join T_AR_STATEMENTRECEIVABLE t3 on t3.FRECEIVABLEID=t2.FID
                                                 where t1.FID in @ids";
@@ -169,8 +169,8 @@ namespace MIROVIA.Services.LY.DAL
                     //检查发票是否有锁定的如果有锁定的则不让操作
                     foreach (var item in receInfoList)
                     {
-                        // This model's WayBillId is not filled by the select above. Whatever it
-                        // holds is what the lock check receives.
+                        // This model's WayBillId is filled from the receivable's waybill id in the
+                        // select above, and that is what the lock check receives.
                         CheckWayBillIsLock(item.WayBillId.ToStr(), sqlConnection, dbTran);
                     }
                     // Every row comes from the single container id, so the first row's ContainerId
