@@ -45,7 +45,7 @@ namespace MIROVIA.Services.LY.DAL
                         else
                         {
                             querySql = string.Format(@"select FSHIPTOCITY from T_BD_SHIPPINGMARKS where FId=@Id ");
-                            cityName = conn.QueryFirstOrDefault(querySql, new { Id = shippingMarksModel.Id });
+                            cityName = conn.QueryFirstOrDefault<string>(querySql, new { Id = shippingMarksModel.Id });
                         }
                         if (postCode != null && postCode.CityName != cityName && postCode.CityThName != cityName && postCode.CityEnName != cityName)
                         {
