@@ -272,7 +272,7 @@ namespace MIROVIA.Services.LY.DAL
 
                     #region 蓝翼.
 
-                    if (userSession.LoginCompany == "蓝翼")
+                    if (userSession.LoginCompany == "蓝翼" && wayBillModel.ExpressCollection != null)
                     {
                         // Only parcels that have an id are listed. Their bill remarks are joined
                         // with commas, and blank remarks are skipped.
@@ -284,7 +284,7 @@ namespace MIROVIA.Services.LY.DAL
                                     FROM T_SAL_DELIVERYEXPRESS 
                                     WHERE FID IN({strExpIds})
                                   ";
-                        var qwes = conn.Query<string>(ss, null, tran, true).ToList();
+                        var qwes = string.IsNullOrEmpty(strExpIds) ? new List<string>() : conn.Query<string>(ss, null, tran, true).ToList();
                         if (qwes.Count > 0)
                         {
                             wayBillModel.BillRemarks = string.Join(",", qwes.Where(x => !string.IsNullOrWhiteSpace(x)));
@@ -858,7 +858,7 @@ namespace MIROVIA.Services.LY.DAL
 
 
                         //重新计算关税
-                        if (userSession.LoginCompany == "Exteam")
+                        if (userSession.LoginCompany == "Exteam" && wayBillModel.ExpressCollection != null)
                         {
                             var strExpIds = string.Join(",", wayBillModel.ExpressCollection
                            .Where(x => x.ExpressId != null)
@@ -868,7 +868,7 @@ namespace MIROVIA.Services.LY.DAL
                                     FROM T_SAL_DELIVERYEXPRESS 
                                     WHERE FID IN({strExpIds})
                                   ";
-                            var qwes = conn.Query<decimal?>(ss, null, tran, true).ToList();
+                            var qwes = string.IsNullOrEmpty(strExpIds) ? new List<decimal?>() : conn.Query<decimal?>(ss, null, tran, true).ToList();
                             if (qwes.Count > 0)
                             {
                                 // Sum over nullable decimals skips nulls. For example, [10, null,
