@@ -259,9 +259,9 @@ namespace MIROVIA.Services.LY.DAL
                             var ids = SqlMapper.Query<long>(ordersContext, sqlCustomer, null, tran, true).ToList();
                             // A single warehouse bound to the company becomes the default. A
                             // warehouse named in the row overrides it below.
-                            if (ids != null && ids.Count > 1)
+                            if (ids != null && ids.Count > 1 && string.IsNullOrWhiteSpace(stockName))
                             {
-                                throw new Exception(string.Format("请导入仓库信息", i + 1, stockName));
+                                throw new Exception(string.Format("第{0}行请导入仓库信息{1}", i + 1, stockName));
                             }
                             else if (ids != null && ids.Count == 1)
                             {
