@@ -160,7 +160,7 @@ namespace MIROVIA.Services.LY.DAL
                                 decimal Weight;
                                 decimal.TryParse(Convert.ToString(r2["总重量"]), out Weight);
                                 decimal Length = 0, Width = 0, Height = 0;
-                                if (Volume > 0)
+                                if (Volume > 0 && QTY > 0)
                                 {
                                     // Converts the row's total volume from cubic metres to cubic
                                     // centimetres per package. For example, 0.5 CBM over 10
