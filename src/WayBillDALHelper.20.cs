@@ -244,7 +244,7 @@ namespace MIROVIA.Services.LY.DAL
                         Model.GoodsNatureId = StringHelper.ToLong(drNature[0]["FID"]);
                         Model.Status = WayBillStatus.WaitMeasured;
                         Model.Remarks = row["备注"].ToString();
-                        Model.ActualDeclaredValue = (decimal)row["价值"].ToInt();
+                        Model.ActualDeclaredValue = Transformation.ToDecimal(row["价值"]);
                         Model.Consignees = row["收件人"].ToString();
                         Model.Tel = row["电话"].ToString();
                         Model.Postcode = row["邮编"].ToString();
