@@ -80,7 +80,7 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         var dr = dt.Rows[i];
                         string waybillNo = dr["运单号"].ToString().Trim();
-                        if (ggg.LastIndexOf(waybillNo) > -1)
+                        if (waybillNo.Length == 0 || ("," + ggg).IndexOf("," + waybillNo + ",", StringComparison.Ordinal) > -1)
                         {
                             continue;
                         }
