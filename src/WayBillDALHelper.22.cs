@@ -187,7 +187,7 @@ namespace MIROVIA.Services.LY.DAL
 
                             sqlStr = @"INSERT INTO [dbo].[T_SAL_WAYBILL_V]  ([FWAYBILLID] ,[FLENGTH],[FWIDTH] ,[FHEIGHT] ,[FVOLUME] ,[FWEIGHT] ,[FQTY] ,[FEXPRESSNUMBER],[FWAYBILLNUMBER],[FCREATERID],[FCREATEDATE] ,[FGOODSNAME],[FGOODSENNAME],[FPICTURE],[FREMARKS] ,[FUNITWEIGHT]) select "
                                 + "@WaybillId,@Length,@Width,@Height,@Volume,@Weight,@Qty,@ExpressNumber,@WaybillNumber,@CreaterId,GETDATE(),@GoodsName,@GoodsEnName,@Picture,@Remarks,@UnitWeight; ";
-                            sqlStr += @" update T_SAL_WAYBILL set FSTORAGEDATE=@StorageDate,FVolume=@Volume,FWEIGHT=@Weight,FQTY=@Qty where fid=@WaybillId;";
+                            sqlStr += @" update T_SAL_WAYBILL set FSTORAGEDATE=@StorageDate,FVolume=(select ISNULL(SUM(FVOLUME),0) from T_SAL_WAYBILL_V where FWAYBILLID=@WaybillId),FWEIGHT=(select ISNULL(SUM(FWEIGHT),0) from T_SAL_WAYBILL_V where FWAYBILLID=@WaybillId),FQTY=(select ISNULL(SUM(FQTY),0) from T_SAL_WAYBILL_V where FWAYBILLID=@WaybillId) where fid=@WaybillId;";
                             conn.Execute(sqlStr, new
                             {
                                 WaybillId = wayBillModel.Id,
