@@ -197,7 +197,7 @@ namespace MIROVIA.Services.LY.DAL
                     // The counter row is keyed by month (yyMM), while the returned number starts
                     // with yyMMdd. The serial therefore keeps running across days within a month
                     // and resets only when the month changes.
-                    sql = string.Format(@"select isnull( FSERIALNO,0) FSERIALNO from T_SAL_WAYBILL_SERIAL where FMONTH='{0}'", DateTime.Now.ToString("yyMM"));
+                    sql = string.Format(@"select isnull( FSERIALNO,0) FSERIALNO from T_SAL_WAYBILL_SERIAL with (updlock, holdlock) where FMONTH='{0}'", DateTime.Now.ToString("yyMM"));
 
                     var FSERIALNO = connection.QueryFirstOrDefault<long>(sql, null, tran);
                     string resultSerialNo = "";
