@@ -198,7 +198,7 @@ namespace MIROVIA.Services.LY.DAL
                         sql = "INSERT INTO T_SAL_DELIVERYEXPRESS (fExpressNO,FCREATEDATE,FSTORAGEDATE,FSTATUS,FISORDER,FPCS,FCOMPANYID,FCUSTOMERID,FWEIGHT,FTYPE,FSTOCKID,FGoodsValue,fGoodsName) VALUES (@ExpressNo,getdate(),getdate(),'待入库','已下单',1,@CompanyId,@CustomerId,@Weight,'一件代发',(select top 1 FID from T_BD_WAREHOUSE where FFORBIDSTATUS=0),@GoodsValue,@GoodsName);SELECT SCOPE_IDENTITY();";
                         // SCOPE_IDENTITY returns the id of the parcel row just inserted in this
                         // scope. The link row below needs that id.
-                        int r = conn.QueryFirstOrDefault<int>(sql, new { ExpressNo = num.ToUpper(), wayBillModel.CompanyId, wayBillModel.CustomerId, Weight, GoodsValue = TotalDeclaredValue, wayBillModel.GoodsName }, tran);
+                        int r = conn.QueryFirstOrDefault<int>(sql, new { ExpressNo = num.Trim().ToUpper(), wayBillModel.CompanyId, wayBillModel.CustomerId, Weight, GoodsValue = TotalDeclaredValue, wayBillModel.GoodsName }, tran);
 
                         // The link row joins the waybill to each parcel. Both ids are numbers
                         // generated in this method, not caller text.
@@ -352,7 +352,7 @@ t1.FTRACKNO as TrackNo,t1.FNUMBER as WayBillNumber, t1.FID WayBillId,
                 left join V_BD_PeersInfo e on e.CustomerId=t1.FCustomerId
                 left join T_BD_COMPANY t8 on t1.FCompanyId=t8.FId
                 left join T_SAL_WAYBILL_STATISTICS t9 on t1.FId=t9.FWAYBILLID 
-                left join T_SAL_WAYBILL_E w_e on t1.FID=w_e.FWAYBILLID
+                outer apply (select top 1 FEXPRESSID from T_SAL_WAYBILL_E where FWAYBILLID=t1.FID) w_e
                 left join T_SAL_DELIVERYEXPRESS express on w_e.FEXPRESSID=express.FID
                 
                     where {waybillTableSql}";
