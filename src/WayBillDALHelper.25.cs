@@ -20,7 +20,7 @@ namespace MIROVIA.Services.LY.DAL
             string sql_where = "t1.FNUMBER=@WaybillNumbers;";
             if (printFaceSheetWaybillModel.ExpressNO.Count>0)
             {
-                sql_where = "express.FEXPRESSNO=@ExpressNOs";
+                sql_where = "express.FEXPRESSNO in @ExpressNOs";
             }
             try
             {
