@@ -169,7 +169,7 @@ namespace MIROVIA.Services.LY.DAL
                     // batch, which becomes the FEXPRESSID of the link row.
                     var expressId = conn.QueryFirstOrDefault<int>(sql, new
                     {
-                        ExpressNO = item.ExpressNO.ToUpper(),
+                        ExpressNO = item.ExpressNO.Trim().ToUpper(),
                         item.PCS,
                         item.QTY,
                         wayBillModel.CompanyId,
