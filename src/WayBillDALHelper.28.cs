@@ -56,9 +56,8 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         throw new Exception("运单不存在");
                     }
-                    // Set before AcceptImage is called, so the express Id is used for the image
-                    // rows whether or not AcceptImage returns code 0; only the first photo is
-                    // passed to AcceptImage.
+                    // Set before AcceptImage is called; a non-zero code from AcceptImage ends the
+                    // method with an exception. Only the first photo is passed to AcceptImage.
                     waybillId = StringHelper.ToLong(express.Id);
                     ExpressModel updateModel = new ExpressModel()
                     {
@@ -70,6 +69,10 @@ namespace MIROVIA.Services.LY.DAL
                     if (result.code == 0)
                     {
                         waybillId = StringHelper.ToLong(express.Id);
+                    }
+                    else
+                    {
+                        throw new Exception("快件图片上传失败");
                     }
                 }
                 else
@@ -84,9 +87,9 @@ namespace MIROVIA.Services.LY.DAL
                     if (conn.State == ConnectionState.Closed)
                         conn.Open();
                     transaction = conn.BeginTransaction();
-                    // In the express branch waybillId holds the express Id, so image rows are
-                    // written under that Id in T_SAL_WAYBILL_I even though no waybill was found.
-                    if (waybillId > 0)
+                    // In the express branch waybillId holds the express Id, so no image rows are
+                    // written to T_SAL_WAYBILL_I when no waybill was found.
+                    if (waybillId > 0 && wayBill != null)
                     {
                         var imageList = wayBillModel.PhotoCollection;
                         if (imageList != null && imageList.Count > 0)
