@@ -62,7 +62,7 @@ namespace MIROVIA.Services.LY.DAL
 
                 #region 货物名称和货物属性处理
 
-                if (userSession.LoginCompany == "顺意达")
+                if (userSession.LoginCompany == "顺意达" && wayBillModel.VolumeCollection != null)
                 {
                     //写死报关时货物名称至多3行
                     wayBillModel.GoodsName = string.Join(",", wayBillModel.VolumeCollection.Where(x => !string.IsNullOrWhiteSpace(x.GoodsName)).Take(3).Select(x => x.GoodsName));
@@ -595,6 +595,7 @@ namespace MIROVIA.Services.LY.DAL
                         userSession.LoginCompany == "捷腾" ||
                         userSession.LoginCompany == "八通" ||
                         userSession.LoginCompany == "志通" ||
+                        userSession.LoginCompany == "六象" ||
                         userSession.LoginCompany == "松树")
                         )
                     {
@@ -685,7 +686,8 @@ namespace MIROVIA.Services.LY.DAL
                                             if (!string.IsNullOrEmpty(item.ImageUri))
                                                 strSqlImages += $"insert  T_SAL_WAYBILL_I select {iResult},'','{item.ImageUri.Replace("'", "''")}','{userSession.UserId}',getdate(),getdate();";
                                         }
-                                        conn.Execute(strSqlImages, transaction: tran);
+                                        if (!string.IsNullOrEmpty(strSqlImages))
+                                            conn.Execute(strSqlImages, transaction: tran);
                                     }
                                 }
                             }
@@ -784,7 +786,8 @@ namespace MIROVIA.Services.LY.DAL
                             conn.Execute(@"insert T_SAL_WAYBILL_E(FWAYBILLID,FEXPRESSID)
                                                             values(@WayBillId,@ExpressId)", param: WayBillExpress, transaction: tran);
 
-                            conn.Execute("update T_SAL_DELIVERYEXPRESS set FISORDER=@Status where FID in @Ids;", new { Status = ExpressStatus.ApplyforShipment, Ids = expressIds }, transaction: tran);
+                            if (string.IsNullOrEmpty(wayBillModel.CombineNO))
+                                conn.Execute("update T_SAL_DELIVERYEXPRESS set FISORDER=@Status where FID in @Ids;", new { Status = ExpressStatus.ApplyforShipment, Ids = expressIds }, transaction: tran);
 
                             // Declaration lines are copied from the package lines of every linked
                             // express through T_SAL_WAYBILL_E. That is why this runs after the
