@@ -153,9 +153,10 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     // BaseCurrencyAmount converts the statement amount using the calculate type,
                     // which defaults to 1 when null. Type 1 multiplies by the rate and type 2
-                    // divides by it, with a null rate treated as 1. For example, 100 at a rate of
-                    // 4 gives 400 under type 1 and 25 under type 2. Any other type gives 0. A
-                    // receivable that sits on several statements returns one row per statement.
+                    // divides by it, with a null rate (and, for type 2, a zero rate) treated as 1.
+                    // For example, 100 at a rate of 4 gives 400 under type 1 and 25 under type 2.
+                    // Any other type gives 0. A receivable that sits on several statements returns
+                    // one row per statement.
                     string sql = $@" SELECT
                                                       tsw.fid AS Id,
                                                       tsw.FNUMBER ,
@@ -171,7 +172,7 @@ namespace MIROVIA.Services.LY.DAL
                                                       ISNULL(receive.FCalculateType, 1) AS CalculateType,
                                                       CASE 
                                                         WHEN ISNULL(receive.FCalculateType, 1) = 1 THEN stament.FAMOUNT * ISNULL(receive.FEXCHANGERATE, 1)
-                                                        WHEN ISNULL(receive.FCalculateType, 1) = 2 THEN stament.FAMOUNT / ISNULL(receive.FEXCHANGERATE, 1)
+                                                        WHEN ISNULL(receive.FCalculateType, 1) = 2 THEN stament.FAMOUNT / ISNULL(NULLIF(receive.FEXCHANGERATE, 0), 1)
                                                         ELSE 0 
                                                       END AS BaseCurrencyAmount
                                                            
