@@ -351,9 +351,9 @@ namespace MIROVIA.Services.LY.DAL
                     string searchPortid = "";
                     sqlStr = string.Format(@"select FCODE as SalerNumber from T_BD_STAFF where FID=@SalerId;", new object[] { });
                     searchSaleerNumber = Connection.QueryFirstOrDefault<string>(sqlStr, new { SalerId = wayBillModel.SalerId }, transaction);
-                    // PortId.Value throws InvalidOperationException when PortId is null, so a port
-                    // is required by the time this runs.
-                    var sp = CommonCache.GetSupportInfoById(wayBillModel.PortId.Value);
+                    // The port lookup runs only when a port was given; without one the port number
+                    // stays empty.
+                    var sp = wayBillModel.PortId != null ? CommonCache.GetSupportInfoById(wayBillModel.PortId.Value) : null;
                     if (sp != null)
                     {
                         searchPortid = sp.Number;
