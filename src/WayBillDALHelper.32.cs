@@ -43,7 +43,7 @@ namespace MIROVIA.Services.LY.DAL
             try
             {
                 if (wayBillModel.PortId.HasValue && wayBillModel.PortId > 0 && !string.IsNullOrEmpty(wayBillModel.Postcode)
-                    && oUserSession.LoginCompany == "jalvera")
+                    && oUserSession?.LoginCompany == "jalvera")
                 {
                     var whereport = new SupportInfoModel()
                     {
@@ -87,7 +87,7 @@ namespace MIROVIA.Services.LY.DAL
                     // Marks is already trimmed and upper-cased above, so the lookup matches the
                     // stored form. The waybill's own Id and shipped waybills are left out, so
                     // saving the same waybill again does not conflict with itself.
-                    if (oUserSession.LoginCompany == "lanrerio" && !string.IsNullOrWhiteSpace(wayBillModel.Marks))
+                    if (oUserSession?.LoginCompany == "lanrerio" && !string.IsNullOrWhiteSpace(wayBillModel.Marks))
                     {
                         wayBillModel.Marks = wayBillModel.Marks.Trim().ToUpper();
                         List<V_WayBillModel> waybills = QueryWayBill(oUserSession, new V_WayBillModel() { Marks = wayBillModel.Marks, IsComplete = "0", FormNO = "sy", OrderType = "传统运单" })
@@ -121,7 +121,7 @@ namespace MIROVIA.Services.LY.DAL
                         {
                             wayBillModel.Status = "待出货";//状态变为待出货
                         }
-                        else if (StatusTemp == "已预报" && !"ralvevan".Contains(oUserSession.LoginCompany))
+                        else if (StatusTemp == "已预报" && (oUserSession == null || !"ralvevan".Contains(oUserSession.LoginCompany)))
                         {
                             throw new Exception("已预报状态的数据不能改【运输方式】！");
                         }
@@ -133,7 +133,7 @@ namespace MIROVIA.Services.LY.DAL
                         if (StatusTemp == "待出货")//如果状态是待出货
                         {
                             wayBillModel.Status = "待转大包";//待转大包
-                            if (oUserSession.LoginCompany == "symelia" || oUserSession.LoginCompany == "eltalin" || oUserSession.LoginCompany == "zentano")//截单后状态变为待交货
+                            if (oUserSession?.LoginCompany == "symelia" || oUserSession?.LoginCompany == "eltalin" || oUserSession?.LoginCompany == "zentano")//截单后状态变为待交货
                             {
                                 wayBillModel.Status = WayBillStatus.WaitSip;
                             }
@@ -144,7 +144,7 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         if (StatusTemp == "待出货" )//如果状态是待出货
                         {
-                            if (oUserSession.LoginCompany == "obredex")
+                            if (oUserSession?.LoginCompany == "obredex")
                             {
                                 wayBillModel.Status = "待转大包"; //待转大包
                             }
@@ -173,7 +173,7 @@ namespace MIROVIA.Services.LY.DAL
                     // These checks run only when the tenant code appears in the string "泛亚,".
                     // Finance staff are refused first, then waybills with a written-off payable or
                     // receivable, then waybills already in a container.
-                    if ("泛亚,".IndexOf(oUserSession.LoginCompany) > -1)
+                    if (oUserSession != null && "泛亚,".IndexOf(oUserSession.LoginCompany) > -1)
                     {
                         if (oUserSession.PostName.Contains("财务"))
                         {
@@ -225,7 +225,7 @@ namespace MIROVIA.Services.LY.DAL
                         // tenant "zentano".
                         if (existWayBillModel.CustomerId == null || existWayBillModel.CustomerId <= 0)
                         {
-                            if (oUserSession.LoginCompany != "zentano")
+                            if (oUserSession?.LoginCompany != "zentano")
                             {
                                 throw new Exception("请先关联运单的客户，再保存客户唛头地址！");
                             }
@@ -246,7 +246,7 @@ namespace MIROVIA.Services.LY.DAL
                             ShipToPostCode = wayBillModel.Postcode,
                             ShipToState = wayBillModel.State,
                             ShipToTel = wayBillModel.Tel,
-                            Ticket = oUserSession.LoginCompany,
+                            Ticket = oUserSession?.LoginCompany,
                             Token = wayBillModel.Token,
                         };
                         if (marksId != null)
@@ -272,7 +272,7 @@ namespace MIROVIA.Services.LY.DAL
 
                     if (!string.IsNullOrEmpty(wayBillModel.TrackNO))
                     {
-                        if (oUserSession.LoginCompany != "jalveria")
+                        if (oUserSession?.LoginCompany != "jalveria")
                         {
                             checkSql = "select count(1) as cnt from T_SAL_WAYBILL where isnull(FTRACKNO,'')<>'' and FTRACKNO=@TrackNO and FID<>@Id";
                             // Blank tracking numbers and the waybill's own row are ignored. The
@@ -319,7 +319,7 @@ namespace MIROVIA.Services.LY.DAL
                         wayBillModel.PortId = null;
                     }
                     //20210608 新增邮编和城市匹配校验
-                    if (!string.IsNullOrWhiteSpace(wayBillModel.Postcode) && !string.IsNullOrWhiteSpace(oUserSession.LoginCompany) && oUserSession.LoginCompany == "fenrodor")
+                    if (!string.IsNullOrWhiteSpace(wayBillModel.Postcode) && !string.IsNullOrWhiteSpace(oUserSession?.LoginCompany) && oUserSession.LoginCompany == "fenrodor")
                     {
                         string sqlpostcode = $@"select FCityName as  CityName,FCityThName CityThName,FCityEnName CityEnName from T_BD_POSTCODE where FPOSTCODE=@PostCode";
                         PostCodeModel postcodeModel = SqlMapper.QueryFirstOrDefault<PostCodeModel>(conn, sqlpostcode, new { PostCode = wayBillModel.Postcode }, transaction);
@@ -332,7 +332,7 @@ namespace MIROVIA.Services.LY.DAL
                         }
                     }
                     //20210908 新增台湾运单仅校验邮编
-                    else if (!string.IsNullOrWhiteSpace(wayBillModel.Postcode) && !string.IsNullOrWhiteSpace(oUserSession.LoginCompany) && oUserSession.LoginCompany == "ZALDAREN")
+                    else if (!string.IsNullOrWhiteSpace(wayBillModel.Postcode) && !string.IsNullOrWhiteSpace(oUserSession?.LoginCompany) && oUserSession.LoginCompany == "ZALDAREN")
                     {
                         string sqlpostcode = $@"select FPOSTCODE PostCode from T_BD_POSTCODE where FPOSTCODE=@PostCode ";
                         PostCodeModel postcodeModel = SqlMapper.QueryFirstOrDefault<PostCodeModel>(conn, sqlpostcode, new { PostCode = wayBillModel.Postcode }, transaction);
@@ -379,7 +379,7 @@ namespace MIROVIA.Services.LY.DAL
                     }
                     if (result)//20210726 调整
                     {
-                        if (oUserSession.LoginCompany == "CYVIMEX")//目的地变更时，将单号中的原目的地编号替换为新目的地编号
+                        if (oUserSession?.LoginCompany == "CYVIMEX")//目的地变更时，将单号中的原目的地编号替换为新目的地编号
                         {
                             if (wayBillModel.PortId != null && wayBillModel.PortId != 0)
                             {
@@ -592,7 +592,7 @@ namespace MIROVIA.Services.LY.DAL
                             }, transaction);
                         }
                         #endregion
-                        if (oUserSession.LoginCompany == "lanrerio" || oUserSession.LoginCompany == "obmedor" || oUserSession.LoginCompany == "branetix")
+                        if (oUserSession?.LoginCompany == "lanrerio" || oUserSession?.LoginCompany == "obmedor" || oUserSession?.LoginCompany == "branetix")
                         {
                             // For these tenants a full-volume parcel counts as 1 in the quantity
                             // total, whatever its own FQTY. ISNULL makes a waybill with no parcels
@@ -608,7 +608,7 @@ namespace MIROVIA.Services.LY.DAL
                                 Id = wayBillModel.Id,
                             }, transaction);
                         }
-                        else if (oUserSession.LoginCompany == "elnelor")//不更新申报总值
+                        else if (oUserSession?.LoginCompany == "elnelor")//不更新申报总值
                         {
                             // The declared total is left as it was for this tenant. Only quantity,
                             // weight and volumes are recalculated.
@@ -694,9 +694,9 @@ namespace MIROVIA.Services.LY.DAL
                         transaction.Commit();
 
                         // Sub-orders are updated from the committed main waybill.
-                        UpdateSubOrder(Convert.ToInt64(wayBillModel.Id), oUserSession); //20220125 依次运单保存时，一并更新次单的内容
-                        if (oUserSession.LoginCompany == "oblaria" || oUserSession.LoginCompany == "alnotor" || oUserSession.LoginCompany == "fenrodor"
-                           || oUserSession.LoginCompany == "八通" || oUserSession.LoginCompany == "welrilio" || oUserSession.LoginCompany == "melrolin")
+                        if (oUserSession != null) UpdateSubOrder(Convert.ToInt64(wayBillModel.Id), oUserSession); //20220125 依次运单保存时，一并更新次单的内容
+                        if (oUserSession?.LoginCompany == "oblaria" || oUserSession?.LoginCompany == "alnotor" || oUserSession?.LoginCompany == "fenrodor"
+                           || oUserSession?.LoginCompany == "八通" || oUserSession?.LoginCompany == "welrilio" || oUserSession?.LoginCompany == "melrolin")
                         {
                             UpdateWayBillGoodsName(Convert.ToInt64(wayBillModel.Id));//20230512 传统运单保存自动更新运单的品名
                         }
