@@ -278,7 +278,7 @@ namespace MIROVIA.Services.LY.DAL
                 //是否发货完成
                 if (!string.IsNullOrWhiteSpace(iscomplete))
                 {
-                    condition += $@" and a.IsComplete ='{SqlText(iscomplete)}' ";
+                    condition += $@" and isnull(a.IsComplete,0) ='{SqlText(iscomplete)}' ";
                 }
 
                 if (v_WayBillModel.platform != null && v_WayBillModel.platform == "pdapick")
@@ -303,7 +303,7 @@ namespace MIROVIA.Services.LY.DAL
                         condition += " and 1=0  ";
                     }
                     V_WayBillModel model = new V_WayBillModel();
-                    model.platform = $@"select '{v_WayBillModel.FormNO}' as FormNumber, count(1) as CountStatus from V_SAL_WayBill a where {condition} ";
+                    model.platform = $@"select '{SqlText(v_WayBillModel.FormNO)}' as FormNumber, count(1) as CountStatus from V_SAL_WayBill a where {condition} ";
 
                     list.Add(model);
                     return list;
