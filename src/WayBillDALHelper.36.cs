@@ -64,6 +64,7 @@ namespace MIROVIA.Services.LY.DAL
 			StringBuilder strBuf = new StringBuilder();
 
 			List<ReceiptModel> lstReceiptModel = new List<ReceiptModel>();
+			Dictionary<string, decimal> remainingByCustomer = new Dictionary<string, decimal>();
 
 
 			foreach (DataRow row in dt.Rows)
@@ -108,7 +109,8 @@ namespace MIROVIA.Services.LY.DAL
 				var kmoddel = CustomerDALHelper.QueryCustomerBalance(model).FirstOrDefault();
 
 				decimal customerbalance = 0;
-				// Balance available to reverse against is the customer's current balance plus the
+				// Balance available to reverse against is the customer's current balance (less what
+				// earlier rows of this group already reverse) plus the
 				// flow entries tied to this receipt, e.g. balance 200 plus entries 50 allows
 				// reversing up to 250.
 				var items = ReceiptDALHelper.QueryWaterList(receiptModel.Id.ToString(), receiptModel.FormNO);//得到客户余额明细
@@ -116,6 +118,12 @@ namespace MIROVIA.Services.LY.DAL
 				if (kmoddel != null)
 				{
 					customerbalance = kmoddel.BalanceAmount ?? 0;
+				}
+
+				decimal remainingBalance;
+				if (remainingByCustomer.TryGetValue(model.Id, out remainingBalance))
+				{
+					customerbalance = remainingBalance;
 				}
 
 				if (items != null && items.Count > 0)
@@ -132,6 +140,7 @@ namespace MIROVIA.Services.LY.DAL
 				}
 				else
 				{
+					remainingByCustomer[model.Id] = customerbalance - Convert.ToDecimal(receiptModel.Amount);
 					lstReceiptModel.Add(receiptModel.Copy());//添加每一条记录来源ID
 				}
 			}
