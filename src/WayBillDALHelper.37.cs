@@ -129,6 +129,7 @@ namespace MIROVIA.Services.LY.DAL {
                     }
                     // QueryFirstOrDefault yields null when no row matches the id.
                     model = conn.QueryFirstOrDefault<V_WayBillModel>(sql, new { Id });
+                    if (model == null) return null;
                     #endregion
                     #region 拼接完整地址
                     // For this company, area, city, state and postcode are appended to the street
