@@ -60,10 +60,10 @@ EstimatedArrivalDate
                                                 left join T_BD_SHIPPINGCHANNELENTRY t6 on a.SHIPPINGCHANNELID=t6.FID
                                                 
                                                 where  a.Id=@Id  order by a.Id desc;");
-                    // QueryFirstOrDefault returns null when no waybill row matches the id. The
-                    // statements below then write to model's members, so this method expects the
-                    // id to exist.
+                    // QueryFirstOrDefault returns null when no waybill row matches the id. In that
+                    // case no result is returned.
                     model = con.QueryFirstOrDefault<V_WayBillModel>(sql, new { Id = Id });
+                    if (model == null) return null;
                     //订单体积明细
                     sql = string.Format(
                         @"select a.FID as Id,a.FLENGTH as Length,a.FWIDTH as Width,a.FHEIGHT as Height,a.FVOLUME as Volume, Convert(nvarchar,a.FCREATEDATE,20) as CreateDate
