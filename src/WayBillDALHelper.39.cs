@@ -275,6 +275,8 @@ namespace MIROVIA.Services.LY.DAL
                                                 where  a.Id=@Id  order by a.Id desc;");
                     // No matching row gives null here.
                     mV_WayBillModel = cnn.QueryFirstOrDefault<V_WayBillModel>(sql, new { Id = Id });
+                    if (mV_WayBillModel == null)
+                        return null;
 
                     // The join matches the text in FWAYBILLNUMBER to the id of another waybill, so
                     // Marks and WaybillCreateDate describe the source waybill a volume row came
