@@ -64,6 +64,10 @@ namespace MIROVIA.Services.LY.DAL
                     // container with the highest id. This returns null when no waybill has this
                     // Id.
                     v_WayBillModel = conn.QueryFirstOrDefault<V_WayBillModel>(sql, new { Id = Id });
+                    if (v_WayBillModel == null)
+                    {
+                        return null;
+                    }
 
                     //查询运单商业体积
                     sql = string.Format(@"select a.FID as Id,a.FLENGTH as Length,a.FWIDTH as Width,a.FHEIGHT as Height,a.FVOLUME as Volume, Convert(nvarchar,a.FCREATEDATE,20) as CreateDate
@@ -155,7 +159,7 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     // @Id is bound from the model itself, because the whole model is passed as the
                     // parameter object to Query.
-                    sqlWhere += string.Format(" and Id=@Id");
+                    sqlWhere += string.Format(" and a.Id=@Id");
                 }
                 else if (!string.IsNullOrWhiteSpace(searchFormateModel.QueryField))
                     sqlWhere += " and a." + searchFormateModel.QueryField;
@@ -239,7 +243,7 @@ namespace MIROVIA.Services.LY.DAL
                 string sqlWhere = " 1=1 ";
                 if (!string.IsNullOrWhiteSpace(searchFormateModel.PKField))
                 {
-                    sqlWhere += string.Format(" and Id=@Id");
+                    sqlWhere += string.Format(" and t1.FID=@Id");
                 }
                 else if (!string.IsNullOrWhiteSpace(searchFormateModel.QueryField))
                     sqlWhere += " and a." + searchFormateModel.QueryField;
@@ -272,7 +276,7 @@ namespace MIROVIA.Services.LY.DAL
                     // express numbers, or when it appears in the id, customer number, number or
                     // delivery express number. For consignee and marks it is matched only as a
                     // suffix, because there is no trailing wildcard.
-                    sqlWhere += @"and (t1.FId in (SELECT FWAYBILLID FROM T_SAL_WAYBILL_E a1 left join T_SAL_DELIVERYEXPRESS a2 on a1.FEXPRESSID=a2.FID
+                    sqlWhere += @" and (t1.FId in (SELECT FWAYBILLID FROM T_SAL_WAYBILL_E a1 left join T_SAL_DELIVERYEXPRESS a2 on a1.FEXPRESSID=a2.FID
                                 where FEXPRESSNO = @Keywords) or (t1.FId like '%' + @Keywords + '%' or t1.FConsignees like '%' + @Keywords or t1.FMarks like '%' + @Keywords or t1.FCustNumer like '%' + @Keywords + '%' or t1.FNUMBER like '%' + @Keywords + '%' or t1.FDELIVERYEXPRESSNO like '%' + @Keywords + '%' )) ";
                 }
                 //唛头
