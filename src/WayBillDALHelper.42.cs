@@ -43,7 +43,7 @@ namespace MIROVIA.Services.LY.DAL
                 string whereStr = " 1=1 ";
                 if (!string.IsNullOrWhiteSpace(formate.PKField))
                 {
-                    whereStr += string.Format(" and Id=@Id");
+                    whereStr += string.Format(" and a.Id=@Id");
                 }
                 else if (!string.IsNullOrWhiteSpace(formate.QueryField))
                     whereStr = whereStr + " and a." + formate.QueryField;//添加查询条件 
