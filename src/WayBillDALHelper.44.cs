@@ -32,9 +32,9 @@ namespace MIROVIA.Services.LY.DAL
                 }
 
                 // Both lists come from newline-separated text. A '\r' left by CRLF input stays on
-                // each entry. Split on an empty string yields one empty entry, so the Count checks
-                // below never skip on their own.
-                List<string> strBatchExpressNO = additionalPackageModel.BatchExpressNO.Split('\n').ToList();
+                // each wait-in-stock entry; batch entries are trimmed and upper-cased. Split on an
+                // empty string yields one empty entry, so the Count checks below never skip on their own.
+                List<string> strBatchExpressNO = additionalPackageModel.BatchExpressNO.Split('\n').Select(s => s.Trim().ToUpper()).ToList();
                 List<string> strWaitInstockExpresses = additionalPackageModel.WaitInstockExpresses.Split('\n').ToList();
 
                 using (SqlConnection conn = new SqlConnection(MIROVIA.Services.LY.Library.ConfigHelper.GetDBConnectionValue()))
@@ -97,8 +97,8 @@ namespace MIROVIA.Services.LY.DAL
                     #region 修改入库快递
                     if (strBatchExpressNO != null && strBatchExpressNO.Count > 0)
                     {
-                        // Entries are used as typed, not trimmed or upper-cased, so they only
-                        // match stored numbers that are exactly equal.
+                        // Entries were trimmed and upper-cased when the list was built, matching
+                        // the form in which numbers are stored.
                         var updateWayBillExpressModels = strBatchExpressNO.Select(item => new WayBillExpressModel()
                         {
                             Status = ExpressStatus.Instock,
