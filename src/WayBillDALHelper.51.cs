@@ -80,10 +80,10 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         customerString += "-";
                     }
-                    // The file name carries the raw customer name plus a timestamp to the second,
-                    // e.g. "Name_20240101093005.xlsx"; two exports in the same second for the same
+                    // The file name carries the cleaned customer name plus a timestamp to the second,
+                    // e.g. "Name-20240101093005.xlsx"; two exports in the same second for the same
                     // customer share a name.
-                    fileName = v_WayBillLists[0].CustomerName + "_" + String.Format("{0}.xlsx", DateTime.Now.ToString("yyyyMMddHHmmss"));
+                    fileName = customerString + String.Format("{0}.xlsx", DateTime.Now.ToString("yyyyMMddHHmmss"));
                     accountStatementModel.v_WayBillModels = v_WayBillLists;
                     foreach (var item in accountStatementModel.v_WayBillModels)
                     {
