@@ -252,10 +252,9 @@ namespace MIROVIA.Services.LY.DAL
                 f.Tax = wayBillFeeDetailsModel.Tax.ToString();
                 f.SST = wayBillFeeDetailsModel.SST.ToString();
                 feecollection.Add(f);
-                // This branch dereferences userSession without a null check, so it and the
-                // following branch need a session even though the notification block tolerates
-                // none.
-                if (userSession.LoginCompany == "集豹")
+                // This branch and the following one run only when a session is given, as the
+                // notification block also tolerates none.
+                if (userSession != null && userSession.LoginCompany == "集豹")
                 {
 
                     var dutiabilitita = new OrderWeightInfo();
@@ -297,7 +296,7 @@ namespace MIROVIA.Services.LY.DAL
 
 
 
-                if (userSession.LoginCompany == "诚邦")
+                if (userSession != null && userSession.LoginCompany == "诚邦")
                 {
                     // Any failure in the prepayment write-off is swallowed, so it never fails the
                     // freight update that has already been saved.
