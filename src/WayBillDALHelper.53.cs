@@ -381,7 +381,11 @@ namespace MIROVIA.Services.LY.DAL
                             // ids were sorted ascending at line 321, so olddo[index] or
                             // oldno[index] is the previous number of the waybill with this id.
                             // Only the list for the current type is filled.
-                            operationLogModel.Contents = string.Format("运单{0}修改{1}号为{2}成功,原来的单号是：{3}", id, updateIODOMODEL.type, updateIODOMODEL.No, updateIODOMODEL.type == "DO" ? olddo[index++] : oldno[index++]);
+                            // When fewer old numbers came back than ids, the missing entry is logged as empty.
+                            List<string> oldList = updateIODOMODEL.type == "DO" ? olddo : oldno;
+                            string oldValue = oldList != null && oldList.Count > index ? oldList[index] : "";
+                            index++;
+                            operationLogModel.Contents = string.Format("运单{0}修改{1}号为{2}成功,原来的单号是：{3}", id, updateIODOMODEL.type, updateIODOMODEL.No, oldValue);
                             operationLogModel.JsonData = JsonConvert.SerializeObject(updateIODOMODEL);
                             CommonDALHelper.WriteOperateLog(operationLogModel, conn, tran);
                         }
