@@ -69,8 +69,10 @@ namespace MIROVIA.Services.LY.DAL
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                logger.Error("清除信用额度的核销信息失败！参数：" + JsonConvert.SerializeObject(list), ex);
+                throw;
             }
             return result;
         }
