@@ -153,7 +153,7 @@ namespace MIROVIA.Services.LY.DAL
                     sCoin = objCurrency.Name;
                     decExchangeRate = Convert.ToDecimal(objCurrency.ExchangeRate);
                     Sysmbol = objCurrency.Sysmbol;
-                    TaxRate = objCurrency.DeclaredValueTaxRate;
+                    TaxRate = Convert.ToDecimal((object)objCurrency.DeclaredValueTaxRate);
                 }
                 #endregion
             }
