@@ -49,9 +49,9 @@ namespace MIROVIA.Services.LY.DAL
 
                     string sql1 = string.Format(@"select FZONEID ZoneId,FSEQ Seq,bs.FCODE Type,FENDPOSTCODE EndPostcode,FSTARTPOSTCODE StartPostcode ,bs.FNAME as coutryName  from T_BD_ZONEINFO bz
                                                 left join T_BD_SUPPORTINFO bs on bs.FID=bz.FZONEID
-                            where bs.FCODE='运费' and FPORTID={0}  {1} ", zoneInfo.PortId, startpostcode);
+                            where bs.FCODE='运费' {0}  {1} ", zoneInfo.PortId != null ? " and FPORTID=@PortId" : "", startpostcode);
                     // City and PostCode are bound even when their clauses are absent.
-                    list = connection.Query<ZoneInfoModel>(sql1, new { zoneInfo.City, zoneInfo.PostCode }).ToList();
+                    list = connection.Query<ZoneInfoModel>(sql1, new { zoneInfo.PortId, zoneInfo.City, zoneInfo.PostCode }).ToList();
                 }
             }
             catch (Exception ex)
