@@ -243,8 +243,8 @@ namespace MIROVIA.Services.LY.DAL
                 #region 空运小包
                 using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
-                    string Sql = string.Format(@" select a.FCHARGINGMODE,a.FFREEWEIGHT,a.FCALRADIO,c.FNAME as FeeModelName ,
-                        b.FFROMWEIGHT,b.FENDWEIGHT,b.FFEEMODELID,b.FUNITWEIGHT,b.FISFIRSTWEIGHT ,a.FREMARKS
+                    string Sql = string.Format(@" select a.FCHARGINGMODE as ChargingMode,a.FFREEWEIGHT as FreeWeight,a.FCALRADIO as CalRadio,c.FNAME as FeeModelName ,b.FPrice as Price,
+                        b.FFROMWEIGHT as FromWeight,b.FENDWEIGHT as EndWeight,b.FFEEMODELID,b.FUNITWEIGHT as UnitWeight,case when b.FISFIRSTWEIGHT=1 then '是' else '否' end as IsFirstWeightName ,a.FREMARKS Remarks
                          from T_BD_AIRCOSTPRICELIST a  inner join T_BD_AIRCOSTPRICELISTENTITY  b on a.FID=b.FAIRPRICELISTID 
 						 inner join T_BD_SUPPORTINFO c on b.FFEEMODELID=c.FID   where FCHANNELID={0} ;", wayBillModel.ChannelSupplierId);
 
@@ -344,6 +344,7 @@ namespace MIROVIA.Services.LY.DAL
             WayBillFeeModel wayBillFeeModel = new WayBillFeeModel();
             decimal cost = default(decimal);
             decimal tax = default(decimal);//关税
+            bool isTaxExempt = false;
             List<MIROVIA.Services.LY.Model.SupportInfoModel> supportInfoDal = CommonCache.GetSupportInfoByNumber("ZCGJ");
 
             try
@@ -366,6 +367,7 @@ namespace MIROVIA.Services.LY.DAL
                     if (IsTax == "否")
                     {
                         tax = decimal.Zero;
+                        isTaxExempt = true;
                     }
                     if (wayBillModel_1.PortId != null && wayBillModel_1.PortId > 0)
                     {
@@ -385,7 +387,7 @@ namespace MIROVIA.Services.LY.DAL
                 if (wayBillModel.PortId == 0) { throw new Exception("传入的参数不对，国家Id不能为空！"); }
                 supportInfoModel = supportInfoDal.Where(a => a.Id == wayBillModel.PortId).SingleOrDefault();
                 if (supportInfoModel == null) { throw new Exception("传入的参数不对，国家Id不能为空！"); }
-                tax = Transformation.ToDecimal(supportInfoModel.Code) / 100;
+                tax = isTaxExempt ? decimal.Zero : Transformation.ToDecimal(supportInfoModel.Code) / 100;
 
                 if (wayBillModel.ChannelSupplierId <= 0) { throw new Exception("传入的参数不对，成本渠道Id不能为空！"); }
 
