@@ -140,17 +140,17 @@ namespace MIROVIA.Services.LY.DAL
 
                 if (ShipmentId.HasValue)
                 {
-                    sWhere += string.Format("and a.ShipmentId={0}", ShipmentId);
+                    sWhere += string.Format(" and a.ShipmentId={0}", ShipmentId);
                 }
 
                 if (PortId.HasValue)
                 {
-                    sWhere += string.Format("and a.PortId={0}", PortId);
+                    sWhere += string.Format(" and a.PortId={0}", PortId);
                 }
 
                 if (!string.IsNullOrWhiteSpace(currentCurrencyId))
                 {
-                    sWhere += string.Format("and FCurrencyId={0}", long.Parse(currentCurrencyId.Trim()));
+                    sWhere += string.Format(" and FCurrencyId={0}", long.Parse(currentCurrencyId.Trim()));
                 }
 
 
@@ -223,6 +223,19 @@ namespace MIROVIA.Services.LY.DAL
 
                 using (SqlConnection connection = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
+                    #region 处理角色组与仓库关系
+                    if (userSession.LoginCompany == "prineza")
+                    {
+                        // The user's warehouses filter the rows in SQL, before the page is taken.
+                        sWhere += $@" and exists (select 1 from T_BD_STAFF s
+                                        cross apply (select cast('<i>' + replace(s.FSTOCK, ',', '</i><i>') + '</i>' as xml)) x(XmlCol)
+                                        cross apply x.XmlCol.nodes('/i') T(c)
+                                        join T_BD_WAREHOUSE w on w.FID = T.c.value('.', 'INT')
+                                        where s.FID = {userSession.UserId}
+                                          and w.FNAME = (select ztc.FName from T_SAL_WAYBILL ztcWayBill left join T_BD_SUPPORTINFO ztc on ztc.FID=ztcWayBill.FLuTeStockId where ztcWayBill.FNumber=a.Number)) ";
+                    }
+                    #endregion
+
                     string sql = string.Format(@" select * from (
                                                     select   
                                                      case when ISNULL(tt.DeliveryExpressDate,'')='' then '' else CONVERT(varchar(100), tt.DeliveryExpressDate, 20) end  DeliveryExpressDate,
@@ -279,30 +292,6 @@ select ',' +t1.FEXPRESSNO  from T_SAL_WAYBILL_E t0 left join T_SAL_DELIVERYEXPRE
 
 
                     lstResult = connection.Query<V_WayBillModel>(sql, v_WayBillModel).ToList();
-
-                    #region 处理角色组与仓库关系
-                    if (userSession.LoginCompany == "prineza")
-                    {
-                        var wsSql = $@"-- 将逗号分隔的字符串转换为 XML
-                                                          DECLARE @XML XML;
-                                                          SELECT @XML = CAST('<i>' + REPLACE(FSTOCK, ',', '</i><i>') + '</i>' AS XML)
-                                                          FROM T_BD_STAFF
-                                                          WHERE FID = {userSession.UserId};
-                                                          -- 从 XML 中提取值
-                                                          WITH SplitStocks AS (
-                                                              SELECT T.c.value('.', 'INT') AS StockValue
-                                                              FROM @XML.nodes('i') T(c)
-                                                          )
-                                                          -- 使用提取的值进行查询
-                                                          SELECT  FNAME Name
-                                                          FROM T_BD_WAREHOUSE 
-                                                          WHERE FID IN (SELECT StockValue FROM SplitStocks);";
-                        List<string> warehouseList = connection.Query<string>(wsSql).ToList();
-                        lstResult = lstResult
-                            .Where(s => warehouseList.Contains(s.LuTeStockName))
-                            .ToList();
-                    }
-                    #endregion
                 }
 
 
