@@ -47,9 +47,10 @@ namespace MIROVIA.Services.LY.DAL
 				using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
 				{
 					string sql = string.Format(@"select FStatus from T_SAL_WAYBILL where FID IN @IdList;");
-					// Only the first row's status is checked. Other waybills in IdList are updated
-					// whatever their status.
-					string status = conn.QueryFirstOrDefault<string>(sql, new { IdList = wayBillModel.IdList });
+					// Every row's status is checked. If any waybill in IdList is not WaitSip, none is
+					// updated.
+					List<string> statusList = conn.Query<string>(sql, new { IdList = wayBillModel.IdList }).ToList();
+					string status = statusList.All(s => s == WayBillStatus.WaitSip) ? statusList.FirstOrDefault() : null;
 					if (status != WayBillStatus.WaitSip)
 					{
 						throw new Exception(string.Format("{0}的运单才可以扣货", WayBillStatus.WaitSip));
@@ -115,8 +116,9 @@ namespace MIROVIA.Services.LY.DAL
 				using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
 				{
 					string sql = string.Format(@"select FStatus from T_SAL_WAYBILL where FID in @IdList;");
-					string status = conn.QueryFirstOrDefault<string>(sql, new { IdList= wayBillModel.IdList});
-					// Only the first matching row is checked against Withholded before every Id in
+					List<string> statusList = conn.Query<string>(sql, new { IdList= wayBillModel.IdList}).ToList();
+					string status = statusList.All(s => s == WayBillStatus.Withholded) ? statusList.FirstOrDefault() : null;
+					// Every matching row is checked against Withholded before every Id in
 					// IdList is released to WaitSip.
 					if (status != WayBillStatus.Withholded)
 					{
