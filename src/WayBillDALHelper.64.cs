@@ -331,6 +331,7 @@ namespace MIROVIA.Services.LY.DAL
 
             var sSql = "";
             List<TryFreightResultModel> tryFreightResultModels;
+            var channelResults = new List<TryFreightResultModel>();
             // No transaction is used here; Dapper opens the closed connection for each query.
             using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
             {
@@ -381,6 +382,7 @@ namespace MIROVIA.Services.LY.DAL
                             Discount=oFeight.Discount
 
                         };
+                        channelResults.Add(Reward);
                     }
                     catch (Exception)
                     {
@@ -390,8 +392,8 @@ namespace MIROVIA.Services.LY.DAL
 
                
             }
-            // The list returned is the channel list from the first query.
-            return tryFreightResultModels;
+            // The list returned holds the channels that could be priced, with their estimates.
+            return channelResults;
         }
         public static bool AddGroup(GroupModel groupModel)
         {
@@ -413,7 +415,8 @@ namespace MIROVIA.Services.LY.DAL
                     //判断渠道是否在该期间有未处理的团
                     var sSql = string.Format(@"select count(1) from T_SAL_GROUP   where FSTATUS='未截团' and 
                     FSHIPPINGCHANNELID=@ShippingChannelId and ( (FBEGDATE<=@BegDate and FENDDATE>=@BegDate) or 
-                     (FBEGDATE<=@EndDate and FENDDATE>=@EndDate) )");
+                     (FBEGDATE<=@EndDate and FENDDATE>=@EndDate) or 
+                     (FBEGDATE>=@BegDate and FENDDATE<=@EndDate) )");
                     var count = conn.QueryFirstOrDefault<long>(sSql, new { ShippingChannelId = groupModel.ShippingChannelId, BegDate = groupModel.BegDate, EndDate = groupModel.EndDate }, idbtran);
                     if(count>0)
                     {
