@@ -51,7 +51,7 @@ namespace MIROVIA.Services.LY.DAL
             }
             using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
             {
-                strSql = string.Format(@"select * from V_SAL_GROUP  where {0} order by Id desc,CreateDate desc;"
+                strSql = string.Format(@"select * from V_SAL_GROUP a where {0} order by Id desc,CreateDate desc;"
                     , strWhere);
                 lstGroup = conn.Query<GroupModel>(strSql, parameters, buffered: true).ToList();
             }
