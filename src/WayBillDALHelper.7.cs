@@ -29,7 +29,7 @@ namespace MIROVIA.Services.LY.DAL
             {
                 logger.Info(System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss:fff:ffffff")+" 开始存文件");
                 string path1 = HttpContext.Current.Server.MapPath("~/Image/");
-                string filename = string.Format("XC_{0}_{1}.png", wayBillMode.Number, System.DateTime.Now.ToString("yyyyMMddHHmmssff"));
+                string filename = System.IO.Path.GetFileName(string.Format("XC_{0}_{1}.png", wayBillMode.Number, System.DateTime.Now.ToString("yyyyMMddHHmmssff")));
                 Bitmap signPic = CommonFunctionDALHelper.ImageBase64ConvertBitMap(wayBillMode.Img);
                 if (!System.IO.Directory.Exists(path1))
                 {
