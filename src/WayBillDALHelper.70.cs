@@ -103,6 +103,7 @@ namespace MIROVIA.Services.LY.DAL
                 }
 
                 wayBillVolumeModel = CalculateVolume(wayBillVolumeModel);
+                if (isExpressNo && wayBillVolumeModel.QTY == 1) wayBillVolumeModel.QTY = 0;
                 // The update SET and WHERE clauses come from this model, so the update statement
                 // below writes whatever fields it lists.
                 SearchFormateModel sField = CommonFunctionHelper.GetSearchFormate(wayBillVolumeModel);
@@ -115,7 +116,7 @@ namespace MIROVIA.Services.LY.DAL
                     // One read returns the waybill status, the payment status, the current goods
                     // names of this volume line and the customer's decimal setting. The volume
                     // line is matched by @Vid and joined only when it belongs to waybill @Id.
-                    string sqlStatement = $@"select t1.FStatus as Status,t2.FPAYMENTSTATUS PaymentStatus,t4.FDECIMALPLACE DecimalPlace from T_SAL_WAYBILL t1 
+                    string sqlStatement = $@"select t1.FStatus as Status,t2.FPAYMENTSTATUS PaymentStatus,t3.GoodsName,t3.GoodsEnName,t4.FDECIMALPLACE DecimalPlace from T_SAL_WAYBILL t1 
                                                 left join  T_SAL_WAYBILL_FEE t2 on t2.FWAYBILLID=t1.FId
                                                 left join (select FGOODSNAME GoodsName,FGOODSENNAME GoodsEnName,FWAYBILLID from T_SAL_WAYBILL_V where FId=@Vid) t3
                                                 on t3.FWAYBILLID=t1.FID
