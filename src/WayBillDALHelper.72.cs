@@ -135,7 +135,7 @@ namespace MIROVIA.Services.LY.DAL
                         Ids = batchWaybillModel.WaybillIds
                     }, transaction, true).ToList();
                     //新增判断：包裹下无任何快递或包裹状态为待发货，则不允许“处理完成”为代提货，且必须全部扫描入库后可以操作状态
-                    if (waybillList.Count != 1 && waybillList[0].Status != WayBillStatus.InProcess)
+                    if (waybillList.Count != 1 || waybillList[0].Status != WayBillStatus.InProcess)
                     {
                         throw new Exception(string.Format("{0}的运单才可以做处理完成操作", WayBillStatus.InProcess));
                     }
