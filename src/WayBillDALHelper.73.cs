@@ -89,7 +89,7 @@ namespace MIROVIA.Services.LY.DAL
                         {
                             strWhere += string.Format(" and DATEDIFF(dd,a.ArrivalTime,'{0}')<=0 and DATEDIFF(dd,a.ArrivalTime,'{1}')>=0 ", arr[0].Replace("'", "''"), arr[1].Replace("'", "''"));
                         }
-                        else if (userSession.LoginCompany == "好线鹿" && v_WayBillModel.FormNO.ToUpper().Contains("YFK"))
+                        else if (userSession.LoginCompany == "好线鹿" && v_WayBillModel.FormNO != null && v_WayBillModel.FormNO.ToUpper().Contains("YFK"))
                         {
                             strWhere += string.Format(" and DATEDIFF(dd,g.FCREATEDATE,'{0}')<=0 and DATEDIFF(dd,g.FCREATEDATE,'{1}')>=0 ", arr[0].Replace("'", "''"), arr[1].Replace("'", "''"));
                         }
@@ -152,7 +152,7 @@ namespace MIROVIA.Services.LY.DAL
                     strWhere += string.Format(" and a.ShippingMethodId ={0} ", lShippingMethodId);
                 }
                 //处理放行编号
-                if (!string.IsNullOrWhiteSpace(strInsideNO) && !v_WayBillModel.FormNO.ToUpper().Contains("DFK"))
+                if (!string.IsNullOrWhiteSpace(strInsideNO) && (v_WayBillModel.FormNO == null || !v_WayBillModel.FormNO.ToUpper().Contains("DFK")))
                 {
                     strWhere += string.Format(" and e.InsideNO like '%{0}%'", strInsideNO.Replace("'", "''"));
                 }
@@ -195,8 +195,8 @@ namespace MIROVIA.Services.LY.DAL
                     }
                     v_WayBillModelCount.platform = string.Format(@"select '{1}' as FormNumber, count(1) as CountStatus from (select * from  V_SAL_WayBill_Fee where  
                                         Status in ('待出货','部分出货','已出货', '待转大包', '已转大包','已签收','已扣货') 
-                                                 ) a  where  
-                                                      {0} {2}", strWhere, v_WayBillModel.FormNO, strWhere1);
+                                                 ) a  left join (select FWAYBILLID,FInsideNO InsideNO from T_SAL_WAYBILL_STATISTICS) e on case when a.CombineNO <> '' then a.CombineNO else a.Id end =e.FWAYBILLID where  
+                                                      {0} {2}", strWhere, v_WayBillModel.FormNO?.Replace("'", "''"), strWhere1);
                     if (!string.IsNullOrWhiteSpace(v_WayBillModel.FormNO) && v_WayBillModel.FormNO.ToUpper().Contains("DL_"))
                     {
                         v_WayBillModelCount.platform = v_WayBillModelCount.platform.Replace("V_SAL_WayBill_Fee", "V_SAL_WayBill_Fee_A");
@@ -242,7 +242,7 @@ namespace MIROVIA.Services.LY.DAL
                                         SELECT ztc.FName
                                         FROM T_SAL_WAYBILL ztcWayBill
                                         LEFT JOIN T_BD_SUPPORTINFO ztc ON ztc.FID = ztcWayBill.FLuTeStockId
-                                        WHERE ztcWayBill.FNumber = a.Number
+                                        WHERE ztcWayBill.FNumber = t1.FNumber
                                   )
                             )";
                             }
@@ -330,7 +330,7 @@ namespace MIROVIA.Services.LY.DAL
                         {
                             strLuTeStockName = @",(select  ztc.FName from T_SAL_WAYBILL ztcWayBill left join T_BD_SUPPORTINFO ztc on ztc.FID=ztcWayBill.FLuTeStockId  where ztcWayBill.FNumber=a.Number) LuTeStockName ";
                         }
-                        else if (userSession.LoginCompany == "Exteam" && !v_WayBillModel.FormNO.ToUpper().Contains("DL_"))
+                        else if (userSession.LoginCompany == "Exteam" && (v_WayBillModel.FormNO == null || !v_WayBillModel.FormNO.ToUpper().Contains("DL_")))
                         {
                             strLuTeStockName = @",a.SpecialOperationPrice,a.SpecialOperationUnit ";
                         }
@@ -382,7 +382,7 @@ namespace MIROVIA.Services.LY.DAL
                             strSql = strSql.Replace("V_SAL_WayBill_Fee", "V_SAL_WayBill_Fee_A");
                         }
                     }
-                    if (v_WayBillModel.FormNO.ToUpper().Contains("DFK"))
+                    if (v_WayBillModel.FormNO != null && v_WayBillModel.FormNO.ToUpper().Contains("DFK"))
                     {
                         strSql = SqlHelper.MakeSqlPage(strSql, v_WayBillModel, conn, ref iCount, "T_SAL_WAYBILL t1", "");
                     }
