@@ -156,7 +156,7 @@ namespace MIROVIA.Services.LY.DAL
                 sheet.Cells[3, 1].PutValue(headRow["TDDH"]);
                 sheet.Cells[3, 4].PutValue(headRow["FJExpressBill"]);
                 sheet.Cells[3, 7].PutValue(headRow["GJ"]);
-                sheet.Cells[4, 1].PutValue(headRow["ZZL"]);
+                sheet.Cells[4, 1].PutValue(headRow["FJZZL"]);
                 sheet.Cells[4, 4].PutValue(headRow["TZ"]);
 
                 var rowIndex = 7; //前面几行的固定格式，从第7行开始格式不同（相同格式）
