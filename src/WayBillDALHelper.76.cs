@@ -581,9 +581,9 @@ namespace MIROVIA.Services.LY.DAL
             };
 
                     string body = JsonConvert.SerializeObject(obj);
-                    // The body is not URL-encoded, so characters such as & or + inside waybill
-                    // text are sent as-is within the form value.
-                    string json = token + body;
+                    // The body is URL-encoded, so characters such as & or + inside waybill
+                    // text stay within the form value.
+                    string json = token + HttpUtility.UrlEncode(body, Encoding.UTF8);
                     string resInfo = HttpPostData(Url, json, Encoding.UTF8, "application/x-www-form-urlencoded", null);
                     logger.Info("PushWayBill_LY推送参数：" + body + ",返回结果" + resInfo);
                     // HttpPostData signals failure with the same "错误" marker used by
