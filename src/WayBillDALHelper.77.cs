@@ -126,7 +126,7 @@ namespace MIROVIA.Services.LY.DAL
             {
 
                 // Each declaration line becomes one goods entry. Its goods_price is the line's
-                // Amount, taken as stored.
+                // per-piece Price, taken as stored.
                 data.Add(new
                 {
                     goods_no = "",
@@ -134,7 +134,7 @@ namespace MIROVIA.Services.LY.DAL
                     goods_name = item.DeclareName != null ? item.DeclareName : "",
                     goods_pcs = item.QTY,
                     unit = "PCE",
-                    goods_price = item.Amount,
+                    goods_price = item.Price,
                     goods_value = "",
                     hs_code = "",
                     goods_weight = "",
@@ -187,9 +187,9 @@ namespace MIROVIA.Services.LY.DAL
                 goods_list = data.ToArray()
             };
 
-            // The form body is the prefix followed by the serialized JSON, with no further
-            // encoding applied here.
-            var param1 = startParam + JsonConvert.SerializeObject(param);
+            // The form body is the prefix followed by the serialized JSON, URL-encoded as a
+            // form value.
+            var param1 = startParam + HttpUtility.UrlEncode(JsonConvert.SerializeObject(param));
             var msg1 = HttpPostData(url, param1, Encoding.UTF8, "application/x-www-form-urlencoded", null);
 
             // Only the JSON object is logged. The prefix holding appToken and appKey is not part
@@ -389,7 +389,7 @@ namespace MIROVIA.Services.LY.DAL
                     } }
             };
 
-            var param1 = startParam + JsonConvert.SerializeObject(param);
+            var param1 = startParam + HttpUtility.UrlEncode(JsonConvert.SerializeObject(param));
             var msg1 = HttpPostData(url, param1, Encoding.UTF8, "application/x-www-form-urlencoded", null);
             if (msg1 == "错误")
             {
@@ -571,7 +571,7 @@ namespace MIROVIA.Services.LY.DAL
                     } }
             };
 
-            var param1 = startParam + JsonConvert.SerializeObject(param);
+            var param1 = startParam + HttpUtility.UrlEncode(JsonConvert.SerializeObject(param));
             // The URL and JSON are logged before the post, and the response is logged after it.
             // The credential prefix is left out of both.
             logger.Info(string.Format("waybill:{0} 推送{1} url: {2} 请求报文：{3} ", wb.Id, wb.SupplierCode, url, JsonConvert.SerializeObject(param)));
