@@ -51,9 +51,9 @@ namespace MIROVIA.Services.LY.DAL
             {
                 webApiUrl = "http://yamei.rtb56.com/webservice/PublicService.asmx/ServiceInterfaceUTF8";
                 paramsJson = $"appToken={"YOUR_APP_TOKEN"}&appKey={"YOUR_APP_KEY"}&serviceMethod={"getnewlabel"}&paramsJson=";
-                // For this company the service method is sent empty instead of "getnewlabel".
+                // This company uses its own credentials with the same "getnewlabel" service method.
                 if (wb.CompanyName == "志通") {
-                    paramsJson = $"appToken={"YOUR_APP_TOKEN_2"}&appKey={"YOUR_APP_KEY_2"}&serviceMethod={""}&paramsJson=";
+                    paramsJson = $"appToken={"YOUR_APP_TOKEN_2"}&appKey={"YOUR_APP_KEY_2"}&serviceMethod={"getnewlabel"}&paramsJson=";
                 }
                 else if (wb.CompanyName == "Exteam") {
                     paramsJson = $"appToken={YAMEIappToken}&appKey={YAMEIappKey}&serviceMethod={"getnewlabel"}&paramsJson=";
@@ -517,8 +517,8 @@ namespace MIROVIA.Services.LY.DAL
                     int iResult = sqlConnection.Execute(strWhere, new { Id = wayBillExpenseDetails.Id, WayBillId = wayBillExpenseDetails.WayBillId }, DBtransaction);
 
                     #region 记录修改日志
-                    // The log is written with a null transaction while the delete is still
-                    // uncommitted on the same connection.
+                    // The log is written on the same transaction as the delete, so both commit
+                    // together.
                     CommonDALHelper.WriteOperateLog(new OperationLogModel()
                     {
                         UserId = userSession.UserId,
@@ -528,7 +528,7 @@ namespace MIROVIA.Services.LY.DAL
                         OperateType = "删除运单费用明细",
                         Contents = $"运单{wayBillExpenseDetails.WayBillId}费用明细{wayBillExpenseDetails.Id}已删除",
                         JsonData = JsonConvert.SerializeObject(wayBillExpenseDetails)
-                    }, sqlConnection, null);
+                    }, sqlConnection, DBtransaction);
                     #endregion
                     DBtransaction.Commit();
                     b = true;
