@@ -177,9 +177,9 @@ namespace MIROVIA.Services.LY.DAL
                 // "and". A condition text containing "&" would be split wrongly.
                 List<string> strArr1 = strWhere.ToString().Split('&').ToList();
                 strArr1.RemoveAt(strArr1.Count - 1);
-                // Joining with "and" relies on each piece carrying its own surrounding spaces,
-                // e.g. "a=1 " + "and" + " b=2" gives "a=1 and b=2".
-                strWhereSql = string.Format($"{string.Join("and", strArr1)}");
+                // Joining with " and " keeps the keyword apart even from pieces without
+                // surrounding spaces, e.g. "a=1" + " and " + "b=2" gives "a=1 and b=2".
+                strWhereSql = string.Format($"{string.Join(" and ", strArr1)}");
             }
             else
             {
@@ -317,15 +317,15 @@ or
                 iCount = 0;
                 listWayBillModel = _conn.Query<WayBillReportForm>(sSql, param, buffered: true).ToList();
                 // For full containers (整柜) only one row per InsideNO is kept, the one with the
-                // earliest StorageDate. CabinetTypeName must not be null here or Contains throws.
-                List<WayBillReportForm> listA = listWayBillModel.Where(s => s.CabinetTypeName.Contains("整柜")).GroupBy(s => s.InsideNO).Select(g => g.OrderBy(s => s.StorageDate).First()).ToList();
+                // earliest StorageDate. A null CabinetTypeName is treated as not a full container.
+                List<WayBillReportForm> listA = listWayBillModel.Where(s => (s.CabinetTypeName ?? "").Contains("整柜")).GroupBy(s => s.InsideNO).Select(g => g.OrderBy(s => s.StorageDate).First()).ToList();
                // Other rows are kept as they are, the full-container rows are added back, and all
                // are sorted by LoadingDate, a yyyy-MM-dd string, so text order matches date order.
-               listWayBillModel =  listWayBillModel.Where(s => !s.CabinetTypeName.Contains("整柜")).Concat(listA).OrderByDescending(s => s.LoadingDate).ToList();
+               listWayBillModel =  listWayBillModel.Where(s => !(s.CabinetTypeName ?? "").Contains("整柜")).Concat(listA).OrderByDescending(s => s.LoadingDate).ToList();
              
                 // Rows with no storage charge are dropped unless they are full-container rows,
                 // which are always shown.
-                listWayBillModel = listWayBillModel.Where(s => ToolClass.Transformation.ToDecimal(s.StorageCharges) > 0 || s.CabinetTypeName.Contains("整柜")).ToList();
+                listWayBillModel = listWayBillModel.Where(s => ToolClass.Transformation.ToDecimal(s.StorageCharges) > 0 || (s.CabinetTypeName ?? "").Contains("整柜")).ToList();
 
 
 
