@@ -102,9 +102,9 @@ namespace MIROVIA.Services.LY.DAL
                 #endregion
 
                 // The count query reuses the same FROM and WHERE text, including the GROUP BY, so
-                // both queries filter on exactly the same parameters. Only the first value
-                // returned is kept in iCount.
-                iCount = connection.QueryFirstOrDefault<int>($"{"select count(1) "} {fromsql} {wheresql}", parameters);
+                // both queries filter on exactly the same parameters. The grouped rows are
+                // counted in a subquery, so iCount is the number of groups.
+                iCount = connection.QueryFirstOrDefault<int>($"select count(1) from (select 1 as c {fromsql} {wheresql}) t", parameters);
                 if (iCount > 0)
                 {
                     v_WayBillModels = connection.Query<WayBillReportForm>($"{selectSql} {fromsql} {wheresql} {orderby} {paginationSQL}", parameters).ToList();
