@@ -123,7 +123,7 @@ namespace MIROVIA.Services.LY.DAL
                             supportInfo = CommonCache.GetSupportInfoBySupportInfoNumber(wayBillModel.PortNumber);
                             // A port whose name contains "西马" is switched to the MY-YW port when
                             // the stock name contains "义乌".
-                            if (supportInfo != null && supportInfo.Name.Contains("西马") && wayBillModel.STOCKNAME.Contains("义乌"))
+                            if (supportInfo != null && supportInfo.Name.Contains("西马") && wayBillModel.STOCKNAME != null && wayBillModel.STOCKNAME.Contains("义乌"))
                             {
                                 supportInfo = CommonCache.GetSupportInfoBySupportInfoNumber("MY-YW");
                             }
