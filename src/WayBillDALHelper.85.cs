@@ -149,7 +149,7 @@ namespace MIROVIA.Services.LY.DAL
             return result;
         }
         /// <summary>
-        /// This auto-holds waybills for customers whose payment term expired exactly today, and
+        /// This auto-holds waybills for customers whose payment term has expired, and
         /// releases holds for every other customer. Both updates skip waybills whose remarks
         /// contain "手动扣货原因" (manual hold reason), so manual holds are never touched.
         /// </summary>
@@ -166,18 +166,18 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     #region 
                     // The term length in days is read from the supporting-info FNUMBER and
-                    // defaults to 9999 when no term is set. Because the match uses "=" and not
-                    // ">=", a waybill is selected only on the exact day. For example, a 30-day
-                    // term matches 30 days after delivery or after the latest loading date, and
-                    // matches on no day after that.
+                    // defaults to 9999 when no term is set. Because the match uses ">=", a
+                    // waybill is selected from that day on. For example, a 30-day term matches
+                    // from 30 days after delivery or after the latest loading date, and on
+                    // every day after that.
                     string sql = $@"select t1.FCUSTOMERID CustomerId,t2.FNUMBER CustomerNumber,t2.FNAME CustomerName
                                         from T_SAL_WAYBILL t1 inner join T_BD_CUSTOMER t2 on t1.FCUSTOMERID = t2.FId
                                         inner join T_SAL_WAYBILL_FEE t3 on t3.FWAYBILLID = t1.FID left join T_BD_SUPPORTINFO t4 on t2.F账期 = t4.FID
                                         left join (select max(FLOADINGDATE) LoadingDate, b.FWAYBILLID from T_SAL_CONTAINER a left join T_SAL_CONTAINER_W b 
                                         on a.FID = b.FCONTAINERID group by b.FWAYBILLID) t5 on t5.FWAYBILLID = t1.FID
                                         where t3.FPAYMENTSTATUS <> '{PaymentStatus.Paid}'
-                                        and (datediff(d, t1.FDELIVERYDATE, getdate()) = CONVERT(int, isnull(t4.FNUMBER, 9999)) or
-                                                datediff(d, t5.LoadingDate, getdate()) = CONVERT(int, isnull(t4.FNUMBER, 9999))) ; ";
+                                        and (datediff(d, t1.FDELIVERYDATE, getdate()) >= CONVERT(int, isnull(t4.FNUMBER, 9999)) or
+                                                datediff(d, t5.LoadingDate, getdate()) >= CONVERT(int, isnull(t4.FNUMBER, 9999))) ; ";
                     var customs = conn.Query<V_WayBillModel>(sql, transaction: transaction)?.ToList();
                     // When no customer is due, this throws instead of returning false. The
                     // transaction is then never committed, and disposing the connection rolls it
@@ -188,7 +188,7 @@ namespace MIROVIA.Services.LY.DAL
                         var customsIds = customs.Select(w => Convert.ToInt64(w.CustomerId)).ToList();
                         //非符合条件客户扣货修改为已发布
                         sql = $@"Update T_SAL_WAYBILL set FDEDUCTIONSTATUS=@Status
-                                                        where FCUSTOMERID not in @Ids  and FREMARKS not like '%手动扣货原因%';";
+                                                        where FCUSTOMERID not in @Ids  and isnull(FREMARKS,'') not like '%手动扣货原因%';";
 
                         // This release covers every waybill in the table whose customer is not in
                         // the list, whatever its payment state. It only sets the status to
@@ -203,7 +203,7 @@ namespace MIROVIA.Services.LY.DAL
                         sql = $@"Update t1  set t1.FDEDUCTIONSTATUS=@Status,t1.FMODIFIERID=@ModifierId,t1.FMODIFYDATE=GETDATE()
                                                from  T_SAL_WAYBILL t1 inner join T_SAL_WAYBILL_FEE t3 on t3.FWAYBILLID = t1.FID
                                                -- ,FREMARKS+=@Remarks
-                                        where t1.FCUSTOMERID in @Ids and t3.FPAYMENTSTATUS <> '{PaymentStatus.Paid}' and t1.FREMARKS not like '%手动扣货原因%';";
+                                        where t1.FCUSTOMERID in @Ids and t3.FPAYMENTSTATUS <> '{PaymentStatus.Paid}' and isnull(t1.FREMARKS,'') not like '%手动扣货原因%';";
 
                         // The Remarks parameter is passed to the query but not used in the SQL.
                         // The remark-appending line inside the SQL is commented out.
@@ -216,11 +216,11 @@ namespace MIROVIA.Services.LY.DAL
                         }, transaction);
                         result = i > 0;
                         var customsNumbers = customs.Select(w => w.CustomerNumber).ToList();
-                        // The commit happens only when at least one waybill was held. If the hold
-                        // update affects zero rows, the release update is rolled back as well.
+                        // The commit happens whether or not any waybill was held, so the release
+                        // update is kept even when the hold update affects zero rows.
+                        transaction.Commit();
                         if (result)
                         {
-                            transaction.Commit();
                             logger.Info($"客户{string.Join(",", customsNumbers.ToArray())} 账期过期,客户未付款运单自动扣货");
                         }
                     }
@@ -278,9 +278,9 @@ namespace MIROVIA.Services.LY.DAL
                         remark = $"手动扣货原因:{wayBillModel.Remarks};";
                     }
 
-                    // FREMARKS+@Remarks gives NULL when FREMARKS is NULL under default SQL Server
-                    // concatenation rules, which erases the appended reason.
-                    sql = $@"update  T_SAL_WAYBILL set FDEDUCTIONSTATUS=@Status,FREMARKS=FREMARKS+@Remarks where FID=@Id;";
+                    // A NULL FREMARKS is treated as an empty string, so the appended reason is
+                    // kept.
+                    sql = $@"update  T_SAL_WAYBILL set FDEDUCTIONSTATUS=@Status,FREMARKS=isnull(FREMARKS,'')+@Remarks where FID=@Id;";
 
                     int i = conn.Execute(sql, new
                     {
@@ -357,11 +357,10 @@ namespace MIROVIA.Services.LY.DAL
 
                     sql = $@"update  T_SAL_WAYBILL set FDEDUCTIONSTATUS=@Status,FREMARKS=@Remarks where FID=@Id;";
 
-                    // A release always sets WaitSip, which is a shipping-status value, in
-                    // FDEDUCTIONSTATUS, not Released.
+                    // A release always sets Released in FDEDUCTIONSTATUS.
                     int i = conn.Execute(sql, new
                     {
-                        Status = WayBillStatus.WaitSip,
+                        Status = WayBillStatus.Released,
                         Id = wayBillModel.Id,
                         Remarks = remark
                     });
