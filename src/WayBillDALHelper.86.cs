@@ -205,6 +205,14 @@ namespace MIROVIA.Services.LY.DAL
                             //表示必须是只能操作前置仓的才行
                             strSqlCmdQuery = strSqlCmdQuery.Replace("V_SAL_WAYBILL_FEE", "V_SAL_WAYBILL_FEE_A");
                         }
+                        if (!string.IsNullOrWhiteSpace(strCustomerNumber))
+                        {
+                            strSqlCmdQuery += string.Format(" and CustomerNumber in ({0});", strCustomerNumber);
+                        }
+                        if (!string.IsNullOrWhiteSpace(strCompanyId))
+                        {
+                            strSqlCmdQuery += string.Format(" and CompanyId in ({0});", strCompanyId);
+                        }
                         ListResult = conn.Query<V_WayBillModel>(strSqlCmdQuery, new { Numbers = batchWaybillModel.WaybillIds }).ToList();
                         if (ListResult != null && ListResult.Count > 0)
                         {
