@@ -248,7 +248,7 @@ namespace MIROVIA.Services.LY.DAL
 						FOR XML PATH(''), TYPE
 					).value('.', 'NVARCHAR(MAX)'), 1, 1, '') AS Dimensions_M
 
-					 ,(SELECT SUM(CAST(t4_inner.FAMOUNT AS NUMERIC))
+					 ,(SELECT SUM(CAST(t4_inner.FAMOUNT AS MONEY))
 					 FROM T_SAL_WAYBILL_D t4_inner 
 					 WHERE t4_inner.FWAYBILLID = t1.FID) AS TotalDeclared
 
