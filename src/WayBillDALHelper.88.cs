@@ -158,18 +158,18 @@ namespace MIROVIA.Services.LY.DAL
                     foreach (string expressNo in expresss)
                     {
                         sql = @"select FID from T_SAL_DELIVERYEXPRESS where fExpressNO = @ExpressNo;";
-                        var expressId = conn.QueryFirstOrDefault<int>(sql, new { ExpressNo = expressNo.ToUpper() }, transaction: tran);
+                        var expressId = conn.QueryFirstOrDefault<int>(sql, new { ExpressNo = expressNo.Trim().ToUpper() }, transaction: tran);
                         if (expressId > 0)
                         {
                             sql = sql + @"INSERT INTO T_SAL_WAYBILL_E (FWAYBILLID,FEXPRESSID) VALUES (" + wayBillModel.Id + "," + expressId + ");";
-                            result = conn.Execute(sql, new { ExpressNo = expressNo.ToUpper() }, transaction: tran);
+                            result = conn.Execute(sql, new { ExpressNo = expressNo.Trim().ToUpper() }, transaction: tran);
                         }
                         else
                         {
                             sql = @"INSERT INTO T_SAL_DELIVERYEXPRESS (fExpressNO,FCREATEDATE,FSTORAGEDATE,FSTATUS,FISORDER,FPCS,FCOMPANYID,FCUSTOMERID,FWEIGHT,FTYPE,FSTOCKID,FGoodsValue,fGoodsName) VALUES (@ExpressNo,getdate(),getdate(),'待入库','已下单',@QTY,@CompanyId,@CustomerId,@Weight,'一件代发',(select top 1 FID from T_BD_WAREHOUSE where FFORBIDSTATUS=0),@Price,@GoodsName);SELECT SCOPE_IDENTITY();";
                             int waybillexpressId = conn.QueryFirstOrDefault<int>(sql, new
                             {
-                                ExpressNo = expressNo.ToUpper(),
+                                ExpressNo = expressNo.Trim().ToUpper(),
                                 QTY = wayBillModel.QTY,
                                 CompanyId = wayBillModel.CompanyId,
                                 CustomerId = wayBillModel.CustomerId,
@@ -185,7 +185,7 @@ namespace MIROVIA.Services.LY.DAL
 
                     }
                     sql = "";
-                    if (userSession.LoginCompany == "大管家")
+                    if (userSession != null && userSession.LoginCompany == "大管家")
                     {
                         NumberResult = "DGJ" + id;
                         sql = sql + " update T_SAL_WayBill set FNUMBER='" + "DGJ" + id + "' where fid='" + wayBillModel.Id + "';";
@@ -198,12 +198,11 @@ namespace MIROVIA.Services.LY.DAL
                     result = conn.Execute(sql, transaction: tran);
 
                     var boolmethod = AddWaybillFee(wayBillModel, tran, conn, userSession);
-                    tran.Commit();
 
                     var trackdefault = CommonCache.GetSupportInfoBySupportInfoNumber("EIBF").Id;
                     string trackInsertWayBillSql = string.Format(@"insert T_SAL_WAYBILL_T (FWAYBILLID,FTRACKID,FCREATERID,FCREATEDATE)
                                                                 values (@WayBillId,@TrackId,@CreaterID,getdate());SELECT SCOPE_IDENTITY();");
-                    int BusFileId = conn.QueryFirstOrDefault<int>(trackInsertWayBillSql, new { WayBillId = Id, TrackId = trackdefault, CreaterID = userSession.UserId }, transaction: tran);
+                    int BusFileId = conn.QueryFirstOrDefault<int>(trackInsertWayBillSql, new { WayBillId = Id, TrackId = trackdefault, CreaterID = userSession?.UserId }, transaction: tran);
 
                     //日志
                     CommonDALHelper.WriteOperateLog(new OperationLogModel()
@@ -216,6 +215,7 @@ namespace MIROVIA.Services.LY.DAL
                         Contents = string.Format("API接收新增运单{0}", wayBillModel.Id),
                         JsonData = ""
                     }, conn, tran);
+                    tran.Commit();
                     logger.Info("API接收新增运单" + JsonConvert.SerializeObject(wayBillModel));
                 }
             }
