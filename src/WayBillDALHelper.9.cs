@@ -469,12 +469,18 @@ namespace MIROVIA.Services.LY.DAL
                 ba.ExpressNo = ba.ExpressNo.Replace("\n", ",").Replace("，", ",");
                 if (ba.ExpressNo.LastIndexOf(',') > -1)
                 {
-                    ExpressNoList = ba.ExpressNo.Split(',').ToList();
+                    ExpressNoList = ba.ExpressNo.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
                 }
                 else
                 {
                     ExpressNoList.Add(ba.ExpressNo);
                 }
+
+                ba.GoodsName = String.IsNullOrWhiteSpace(ba.GoodsName) ? "" : ba.GoodsName.Replace("'", "''");
+                ba.Consignees = String.IsNullOrWhiteSpace(ba.Consignees) ? "" : ba.Consignees.Replace("'", "''");
+                ba.ReceveCompany = String.IsNullOrWhiteSpace(ba.ReceveCompany) ? "" : ba.ReceveCompany.Replace("'", "''");
+                ba.Address = String.IsNullOrWhiteSpace(ba.Address) ? "" : ba.Address.Replace("'", "''");
+                ba.Remarks = String.IsNullOrWhiteSpace(ba.Remarks) ? "" : ba.Remarks.Replace("'", "''");
 
                 for (int i = 0; i < ExpressNoList.Count(); i++)
                 {
@@ -522,23 +528,20 @@ namespace MIROVIA.Services.LY.DAL
                         }
                         #endregion
                         long wayBillId = getWaybillId();
-                        ba.GoodsName = String.IsNullOrWhiteSpace(ba.GoodsName) ? "" : ba.GoodsName.Replace("'", "''");
-                        ba.Consignees = String.IsNullOrWhiteSpace(ba.Consignees) ? "" : ba.Consignees.Replace("'", "''");
-                        ba.ReceveCompany = String.IsNullOrWhiteSpace(ba.ReceveCompany) ? "" : ba.ReceveCompany.Replace("'", "''");
-                        ba.Address = String.IsNullOrWhiteSpace(ba.Address) ? "" : ba.Address.Replace("'", "''");
-                        ba.Remarks = String.IsNullOrWhiteSpace(ba.Remarks) ? "" : ba.Remarks.Replace("'", "''");
+                        if (Connection.State == ConnectionState.Closed) Connection.Open();
+                        IDbTransaction dbTransaction = Connection.BeginTransaction();
 
                         sql = "INSERT INTO T_SAL_WayBill (FID,fConsignees,fReceveCompany,fState,fCity,fArea,fTel,fPortId,fPostcode,fAddress,fShippingChannelId,fRemarks,FSTATUS,FCUSTOMERID,FCOMPANYID,FORDERTYPE,FCREATEDATE,FSHIPPINGMETHODID,fGoodsNatureId,FWEIGHT,FMARKS,fChannelSupplierId,FSTOCKID,FGoodsName,FTotalDeclaredValue,FPAYMENTMETHOD,FACTUALDECLAREDVALUE) VALUES ("
                             + wayBillId.ToString() + ",N'"
                             + ba.Consignees + "','" + ba.ReceveCompany + "',N'" + (ba.State ?? "").Replace("'", "''") + "',N'" + (ba.City ?? "").Replace("'", "''") + "',N'" + (ba.Area ?? "").Replace("'", "''") + "','" + (ba.Tel ?? "").Replace("'", "''") + "','" + ba.PortId.ToString() + "','" + (ba.Postcode ?? "").Replace("'", "''") + "',N'" + ba.Address + "','" + ba.ShippingChannelId.ToString()
                             + "',N'" + ba.Remarks + "','" + ba.Status + "','" + ba.CustomerId.ToString() + "','" + ba.CompanyId.ToString() + "','" + ba.OrderType + "',getdate(),(select top 1 FSHIPPINGMETHODID from T_BD_SHIPPINGCHANNELENTRY where fid=" + ba.ShippingChannelId.ToString() + "),'" + ba.GoodsNatureId.ToString() + "'," + ba.Weight.ToString() + ",'" + (ba.Marks ?? "").Replace("'", "''")
                             + "',(select top 1 fChannelSupplierId from T_BD_SHIPPINGCHANNELENTRY where fid=" + ba.ShippingChannelId.ToString() + "),(select top 1 FID from T_BD_WAREHOUSE where FFORBIDSTATUS=0),'" + ba.GoodsName + "'," + ba.TotalDeclaredValue.ToString() + ",'" + ba.PaymentMethod.Replace("'", "''") + "'," + ba.ActualDeclaredValue.ToString() + ");";
-                        Connection.QueryFirstOrDefault<int>(sql);
+                        Connection.QueryFirstOrDefault<int>(sql, null, dbTransaction);
                         ba.Id = wayBillId;
                         logger.Info("插入订单表成功");
                         sql = "INSERT INTO T_SAL_DELIVERYEXPRESS (fExpressNO,FCREATEDATE,FSTORAGEDATE,FSTATUS,FISORDER,FPCS,FCOMPANYID,FCUSTOMERID,FWEIGHT,FTYPE,FSTOCKID,FGoodsValue,fGoodsName) " +
                                   "VALUES ('" + ba.ExpressNo.ToUpper().Replace("'", "''") + "',getdate(),getdate(),'待入库','已下单',1,'" + ba.CompanyId.ToString() + "','" + ba.CustomerId.ToString() + "','" + ba.Weight.ToString() + "','上门取件',(select top 1 FID from T_BD_WAREHOUSE where FFORBIDSTATUS=0)," + ba.TotalDeclaredValue.ToString() + ",'" + ba.GoodsName + "');SELECT SCOPE_IDENTITY();";
-                        int intDeliveryExpressID = Connection.QueryFirstOrDefault<int>(sql);//快递单插入的ID
+                        int intDeliveryExpressID = Connection.QueryFirstOrDefault<int>(sql, null, dbTransaction);//快递单插入的ID
 
 
                         sql = "INSERT INTO T_SAL_DELIVERYEXPRESS_V (FEXPRESSID,FWEIGHT,FQTY) VALUES (" + intDeliveryExpressID + ",'" + ba.Weight.ToString() + "','1');";
@@ -546,17 +549,19 @@ namespace MIROVIA.Services.LY.DAL
                         sql += "INSERT INTO T_SAL_WAYBILL_E (FWAYBILLID,FEXPRESSID) VALUES (" + ba.Id.ToString() + "," + intDeliveryExpressID + ");";
 
                         string number = ba.Id.ToString();
-                        if ("飞越".LastIndexOf(oUserSession.LoginCompany) > -1)
+                        if (oUserSession != null && "飞越".LastIndexOf(oUserSession.LoginCompany) > -1)
                         {
                             number = ba.ExpressNo;
                         }
                         sql += " update T_SAL_WayBill set FNUMBER='" + number.Replace("'", "''") + "' where fid='" + ba.Id.ToString() + "';";
 
-                        intResult = SqlHelper.ExecuteSQL(sql);
+                        intResult = Connection.Execute(sql, null, dbTransaction);
 
-                        if (Connection.State == ConnectionState.Closed) Connection.Open();
-                        IDbTransaction dbTransaction = Connection.BeginTransaction();
                         bool AddWaybillFeeResult = AddWaybillFee(ba, dbTransaction, Connection, oUserSession);
+                        if (AddWaybillFeeResult == false)
+                        {
+                            throw new Exception("添加运单运费信息失败");
+                        }
 
                         logger.Info("下单成功,参数");
                         OperState.Add(new OperationLogModel()
