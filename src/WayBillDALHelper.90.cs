@@ -426,8 +426,7 @@ namespace MIROVIA.Services.LY.DAL
                             else if (FeeModelCode == "首重")
                             {
                                 // A 首重 row supplies the flat first-weight price and the
-                                // first-weight limit (its EndWeight). FirstWeight is kept as text
-                                // and converted back to a number below.
+                                // first-weight limit (its EndWeight). FirstWeight is kept as text.
                                 FirstWeight = list[i].Price.ToString();
                                 wayBillFeeModel.FirstUnitWeight = list[i].EndWeight;
                                 if (IsFirstWeight == "是")
@@ -444,7 +443,9 @@ namespace MIROVIA.Services.LY.DAL
                             // weight. Rows after it are never read.
                             if (dFromWeight < weight && weight <= dEndWeight)
                             {
-                                if (IsFirstWeight == "是" && weight <= Convert.ToDecimal(FirstWeight))
+                                // The first-weight and continuation prices are reported only past
+                                // the first-weight limit, where a 是 continuation row set UnitPrice.
+                                if (IsFirstWeight == "是" && weight > wayBillFeeModel.FirstUnitWeight)
                                 {
                                     wayBillFeeModel.FirstWeight = FirstWeight;
                                     wayBillFeeModel.ContinuationWeight = UnitPrice;
