@@ -231,9 +231,8 @@ UserSession userSession, WaybillReceivableModel waybillReceivable, ref int count
                         statementFilter += $"and (StatementNumber like @Keywords or Number like @Keywords or Marks like @Keywords or InsideNO like @Keywords or TrackNO like @Keywords )";
                         // The % wrapping happens after the filter text is built. Only the bound
                         // value changes, when Dapper reads the property at query time. This branch
-                        // matches on the original Keywords text, not the trimmed list entry, so a
-                        // single line keeps its surrounding whitespace.
-                        waybillReceivable.Keywords = $"%{waybillReceivable.Keywords}%";
+                        // matches on the trimmed single list entry.
+                        waybillReceivable.Keywords = $"%{waybillReceivable.ListKeywords[0]?.Trim()}%";
                     }
                     else
                     {
@@ -581,7 +580,7 @@ FROM
 ";
                     var pageSql = $@"{baseStatementCte}{querySqlStr}
 ORDER BY StatementId DESC
-OFFSET @page ROWS FETCH NEXT @limit ROWS ONLY;
+OFFSET @page * @limit ROWS FETCH NEXT @limit ROWS ONLY;
 ";
                     // The count query runs before page is changed, and its result does not depend
                     // on paging.
