@@ -159,7 +159,7 @@ namespace MIROVIA.Services.LY.DAL
                                         filter = $"and isnull( t17.FId, 0 ) = 0 and t14.FAUDITSTATUS= '1'";
                                         break;
                                     case "未审核":
-                                        filter = $"and isnull( t17.FId, 0 ) = 0 and t14.FAUDITSTATUS<> '1'";
+                                        filter = $"and isnull( t17.FId, 0 ) = 0 and isnull(t14.FAUDITSTATUS,'')<> '1'";
                                         break;
                                 }
                             }
@@ -708,8 +708,11 @@ namespace MIROVIA.Services.LY.DAL
                         // The second query filters only on the collected ids, not on the full
                         // where clause. So every joined row for those ids comes back, and orderBy
                         // is applied again because IN keeps no order.
-                        string querySql = string.Format(sourceTable + string.Format(" where {0} in ({1})", searchField, string.Join(",", ids)), queryFields) + orderBy;
-                        listModel = conn.Query<MIROVIA.Services.LY.Model.WaybillReceivableModel>(querySql, buffered: true).ToList();
+                        if (ids.Count > 0)
+                        {
+                            string querySql = string.Format(sourceTable + string.Format(" where {0} in ({1})", searchField, string.Join(",", ids)), queryFields) + orderBy;
+                            listModel = conn.Query<MIROVIA.Services.LY.Model.WaybillReceivableModel>(querySql, buffered: true).ToList();
+                        }
                     }
 
 
