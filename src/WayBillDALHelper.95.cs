@@ -136,12 +136,12 @@ namespace MIROVIA.Services.LY.DAL
 
                             number = number.ToUpper();
 
-                            sql = "select Max(FNUMBER) from T_AR_STATEMENT where FNUMBER like @NumberPrefix";
+                            sql = "select Max(FNUMBER) from T_AR_STATEMENT where FNUMBER = @Number or FNUMBER like @NumberPrefix";
 
-                            // Max is taken by string order over every number that starts with this
-                            // prefix, so it is the highest letter suffix when suffixes are single
-                            // letters.
-                            string sequence = conn.QueryFirstOrDefault<string>(sql, new { NumberPrefix = number + "%" }, tran);
+                            // Max is taken by string order over this exact number and the numbers
+                            // that add a one-character suffix to it, so it is the highest letter
+                            // suffix.
+                            string sequence = conn.QueryFirstOrDefault<string>(sql, new { Number = number, NumberPrefix = number + "-_" }, tran);
                             if (!string.IsNullOrWhiteSpace(sequence))
                             {
                                 // The maximum equals the bare number only when this customer has
@@ -262,10 +262,13 @@ namespace MIROVIA.Services.LY.DAL
                                         rowIndex++;
                                     }
                                 }
-                                // Drops the trailing comma after the last values tuple.
-                                sql = sql.Substring(0, sql.Length - 1);
+                                if (rowIndex > 0)
+                                {
+                                    // Drops the trailing comma after the last values tuple.
+                                    sql = sql.Substring(0, sql.Length - 1);
 
-                                int ReceivableResult = conn.Execute(sql, receivableParams, tran);
+                                    int ReceivableResult = conn.Execute(sql, receivableParams, tran);
+                                }
                             }
 
                             if (StatementBanks != null && StatementBanks.Count > 0)
