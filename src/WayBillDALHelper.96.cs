@@ -54,6 +54,8 @@ namespace MIROVIA.Services.LY.DAL
                         {
                         throw new Exception($"应收单{string.Join(",", lsterror.ToArray())}已生成对账单");
                         }
+                    if (batchReceivable.CustomerStatementInfo == null || batchReceivable.CustomerStatementInfo.Count == 0)
+                        return url;
                     //判断选择的应收单是否在同一个客户中
                     if (batchReceivable.CustomerStatementInfo.Count() > 1)
                         {
