@@ -48,7 +48,7 @@ namespace MIROVIA.Services.LY.DAL
                 waybills_V = oDapper.Query<WayBillVolumeModel>(query, new { Ids = waybills.WaybillIds }).ToList();
 
                 query = "select FID as Id, FWAYBILLID as WaybillId, FEXPRESSID as ExpressId from T_SAL_WAYBILL_E where FWAYBILLID in @Ids";
-                deliveryExpressIds = oDapper.Query<WayBill_EModel>(query, new { Ids = waybills.WaybillIds }).ToList();
+                deliveryExpressIds = oDapper.Query<WayBill_EModel>(query, new { Ids = waybills.WaybillIds }).Where(e => waybillMs.Any(w => w.Id == e.WaybillId)).ToList();
 
                 query = $"select FID as Id,FNUMBER as Number from [{ waybills.TargetDatabase}].[dbo].T_BD_SUPPORTINFO where  FSUPPORTINFOTYPEID =(select FId from [{ waybills.TargetDatabase}].[dbo].T_BD_SUPPORTINFOTYPE where FNUMBER='ZCGJ')";
                 countrys = oDapper.Query<SupportInfoModel>(query).ToList();
@@ -107,6 +107,7 @@ namespace MIROVIA.Services.LY.DAL
                             //快递信息处理
                             ExecuteDeliveryExpress(deliveryExpressIds, oDapper, waybills.TargetDatabase, tran, item);
                         }
+                        var company = customer.Company;
                         //运单信息处理
                         ExecuteWaybill(item, countrys, waybills.TargetDatabase, oDapper, newWaybillId, shippingChannels, supportInfoModels, tran, customer);
                         //运单体积信息处理
@@ -117,6 +118,7 @@ namespace MIROVIA.Services.LY.DAL
                         ExecuteTrace(newWaybillId, oDapper, tran, item, waybills.TargetDatabase, customer, supportInfoId);
                         //运单汇总新增
                         ExecuteStatistics(newWaybillId, oDapper, tran, waybills.TargetDatabase);
+                        customer.Company = company;
                         // Point each link row at the new target waybill ID. ExecuteDeliveryExpress
                         // has already swapped its ExpressId to the new express ID, so after this
                         // loop the link row refers only to target-side keys.
@@ -129,8 +131,8 @@ namespace MIROVIA.Services.LY.DAL
                         }
                     }
                     // The link rows are inserted after every waybill has been processed, because
-                    // the remap above only completes per waybill. Any row whose waybill was not in
-                    // waybillMs keeps its source IDs.
+                    // the remap above only completes per waybill. Only rows whose waybill is in
+                    // waybillMs were loaded, so every row has been remapped.
                     foreach (var item in deliveryExpressIds)
                     {
                         var search = CommonFunctionHelper.GetSearchFormate<WayBill_EModel>(item);
@@ -277,10 +279,9 @@ namespace MIROVIA.Services.LY.DAL
         }
         public static void ExecuteWaybill(V_WayBillModel waybill, List<SupportInfoModel> countrys, string targetDatabase, SqlConnection oDapper, long newWaybillId, List<ShippingChannelModel> shippingChannels, List<SupportInfoModel> supportInfoModels, SqlTransaction tran, CustomerModel customer)
         {
-            // customer is the single instance shared by the whole batch. Setting Company here also
-            // changes the CompanyId used for every later waybill in the loop, in both the waybill
-            // and fee inserts.
-            if (waybill.PortNumber == "MY" && waybill.STOCKNAME.Contains("义乌"))
+            // customer is the single instance shared by the whole batch. Setting Company here
+            // applies to this waybill's waybill and fee inserts; the caller restores it afterwards.
+            if (waybill.PortNumber == "MY" && waybill.STOCKNAME != null && waybill.STOCKNAME.Contains("义乌"))
             {
                 waybill.PortNumber = "MY-YW";
                 customer.Company = "3";
