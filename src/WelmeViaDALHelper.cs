@@ -16,12 +16,10 @@ namespace MIROVIA.Services.LY.DAL
 {
     /// <summary>
     /// Static helpers for the coupon picture, the mini-program QR code and the sales staff list.
-    /// WxAppId and WxSecret are shared by every caller for the life of the process.
+    /// The mini-program credentials are looked up for the given company on every QR code call.
     /// </summary>
     public static class WelmeViaDALHelper
     {
-        private static string WxAppId = "";
-        private static string WxSecret = "" ;
         private static int _topMaxHeight = 288;
 
         /// <summary>
@@ -96,14 +94,10 @@ namespace MIROVIA.Services.LY.DAL
         /// <returns></returns>
         private static Image GenerateQrCode(long CustomerId, string loginCompany)
         {
-            // The first company to call fills the static credentials, and every later call reuses
-            // them even when loginCompany differs.
-            if (string.IsNullOrEmpty(WxAppId))
-            {
-                (WxAppId, WxSecret) = WxHelper.GetWxAppIdByCompany(loginCompany);
-            }
+            // The credentials are looked up for loginCompany on every call.
+            var (wxAppId, wxSecret) = WxHelper.GetWxAppIdByCompany(loginCompany);
 
-            var access_token = WxCode.GetAccessToken(WxAppId, WxSecret);
+            var access_token = WxCode.GetAccessToken(wxAppId, wxSecret);
             string CodeUrl = "https://api.weixin.qq.com/wxa/getwxacodeunlimit?access_token=" + access_token;
             System.Net.HttpWebRequest request = System.Net.WebRequest.Create(CodeUrl) as System.Net.HttpWebRequest;
             request.Method = "POST";
@@ -142,12 +136,9 @@ namespace MIROVIA.Services.LY.DAL
         /// </summary>
         public static byte[] GetWxQRCode(long CustomerId, string loginCompany)
         {
-            if (string.IsNullOrEmpty(WxAppId))
-            {
-                (WxAppId, WxSecret) = WxHelper.GetWxAppIdByCompany(loginCompany);
-            }
+            var (wxAppId, wxSecret) = WxHelper.GetWxAppIdByCompany(loginCompany);
 
-            var access_token = WxCode.GetAccessToken(WxAppId, WxSecret);
+            var access_token = WxCode.GetAccessToken(wxAppId, wxSecret);
             string CodeUrl = "https://api.weixin.qq.com/wxa/getwxacodeunlimit?access_token=" + access_token;
             System.Net.HttpWebRequest request = System.Net.WebRequest.Create(CodeUrl) as System.Net.HttpWebRequest;
             request.Method = "POST";
