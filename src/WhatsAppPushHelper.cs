@@ -24,7 +24,7 @@ namespace MIROVIA.Services.LY.DAL
                     using (var transaction = conn.BeginTransaction())
                     {
                         var sql = $@"SELECT TOP 1 a.FID as Id, a.FMessage as Message , b.FTEL as PushPhone
-                                                    FROM T_SAL_WAYBILL_WhatsAppPush a
+                                                    FROM T_SAL_WAYBILL_WhatsAppPush a WITH (UPDLOCK, READPAST, ROWLOCK)
                                                     LEFT JOIN T_SAL_WAYBILL b ON b.FID = a.FWAYBILLID 
                                                     WHERE FPushCount < 1 and b.FTEL <> '' and b.FTEL is not null and a.FMessage <> '' and a.FMessage is not null;";
                         whatsAppPushMsg = conn.QueryFirstOrDefault<WhatsAppPushMsgModel>(sql, transaction: transaction);
