@@ -36,7 +36,7 @@ namespace MIROVIA.Services.LY.DAL
                 if (customer == null || customer.Id == null || customer.Id <= 0) { throw new Exception($"传入的客户信息{writeOffByManualModel.CustomerId}不存在！"); }
 
                 //计算传入的核销金额总和
-                var userAmounts = writeOffByManualModel.WayBillCollection.Sum(i => i.WriteOffAmount.GetValueOrDefault());
+                var userAmounts = writeOffByManualModel.WayBillCollection.GroupBy(g => g.WayBillId).Select(s => s.FirstOrDefault()).Where(i => i.WriteOffAmount > 0).Sum(i => i.WriteOffAmount.GetValueOrDefault());
 
                 //根据客户id和单号获取客户当前可用额度
                 var writeOffModel = QueryWriteOffData(writeOffByManualModel.CustomerId.ToString(), writeOffByManualModel.FormNO).FirstOrDefault();
