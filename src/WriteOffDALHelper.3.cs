@@ -304,13 +304,14 @@ namespace MIROVIA.Services.LY.DAL
                             //获取单号
 
                             List<ReceiptModel> receiptModels = new List<ReceiptModel>();
-                            // The same receiptModel instance is added each time, so every list
-                            // entry carries the values of the last waybill.
+                            // Each waybill gets its own copy of receiptModel carrying that waybill's
+                            // amount and number.
                             foreach (var item3 in waterLists)
                             {
-                                receiptModel.RechargeAmount = item3.Amount;
-                                receiptModel.WaybillNumber = item3.Number;
-                                receiptModels.Add(receiptModel);
+                                var itemReceipt = receiptModel.DeepCopyJson();
+                                itemReceipt.RechargeAmount = item3.Amount;
+                                itemReceipt.WaybillNumber = item3.Number;
+                                receiptModels.Add(itemReceipt);
                             }
 
                             AddCustomerStatementByReceipt_WayBill(userSession, receiptModels, conn, trans);
