@@ -242,13 +242,12 @@ namespace MIROVIA.Services.LY.DAL
                             var refundForList = new List<ReceiptModel>();
                             foreach (var item in wayBillIds)
                             {
-                                // The same receiptModel instance is added once per waybill, so
-                                // every list entry is one object and ends up holding the last
-                                // waybill's Amount and Number; copy it per item if each entry must
-                                // keep its own values.
-                                receiptModel.RechargeAmount = item.Amount;
-                                receiptModel.WaybillNumber = item.Number;
-                                refundForList.Add(receiptModel);
+                                // Each waybill gets its own copy of receiptModel, so every list
+                                // entry keeps its own Amount and Number.
+                                var refundItem = receiptModel.DeepCopyJson();
+                                refundItem.RechargeAmount = item.Amount;
+                                refundItem.WaybillNumber = item.Number;
+                                refundForList.Add(refundItem);
                             }
                             AddCustomerStatementByReceipt_WayBill(userSession, refundForList, oDapper, odbTransaction);//添加账户退款的运单 报表流水信息(反审核收款)
 
