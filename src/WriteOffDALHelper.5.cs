@@ -71,6 +71,7 @@ namespace MIROVIA.Services.LY.DAL
                     // query returned a row.
                     sql += " delete T_AR_RECEIPT  where FREMARKS like '%给负责人的一级返佣%' and FWAYBILLID in @Ids and FRECHARGEMETHODID=@RechargeMethodId and FCUSTOMERID ='" + dts.Rows[0]["FID"]?.ToString() + "'";
                     sql += " delete T_AR_RECEIPT  where FREMARKS like '%给负责人的二级返佣%' and FWAYBILLID in @Ids and FRECHARGEMETHODID=@RechargeMethodId and FCUSTOMERID ='" + dts.Rows[0]["FID"]?.ToString() + "'";
+                    sql += " delete T_AR_RECEIPT  where FREMARKS like '%给负责人按申报价值返佣%' and FWAYBILLID in @Ids and FRECHARGEMETHODID=@RechargeMethodId and FCUSTOMERID ='" + dts.Rows[0]["FID"]?.ToString() + "'";
                 }
                 // The old rebate rows are deleted before the amounts are recomputed and
                 // reinserted, so running this again for the same waybills rebuilds the rows
@@ -95,6 +96,10 @@ namespace MIROVIA.Services.LY.DAL
                 sql = $@"update t1 set t1.FACTUALPAYMENT=t1.FTOTALAMOUNT-t1.FCOUPON-t1.FPointsAmount
                                                       from T_SAL_WAYBILL_FEE t1
                                                       where t1.FWaybillID in @Ids;";
+                if (userSession.LoginType == "代理")
+                {
+                    sql = sql.Replace("T_SAL_WAYBILL_FEE", "T_SAL_WAYBILL_FEE_A");
+                }
                 sqlConnection.Execute(sql, new { Ids = WayBillIdCollection }, dbTransaction);
 
                 //更新付款状态，核销状态
@@ -309,8 +314,8 @@ namespace MIROVIA.Services.LY.DAL
                     }
                     else if (storeSupplier.TYPE == "二级分销")
                     {
-                        // Either insert may be left out. If both Remarks and Name are blank, an
-                        // empty batch is executed.
+                        // Either insert may be left out. If both Remarks and Name are blank,
+                        // nothing is executed.
                         sql = "";
 
                         if (!string.IsNullOrWhiteSpace(storeSupplier.Remarks))
@@ -344,13 +349,16 @@ namespace MIROVIA.Services.LY.DAL
                         }
 
 
-                        sqlConnection.Execute(sql, new
+                        if (!string.IsNullOrEmpty(sql))
                         {
-                            CustomerId = CustomerId,
-                            CREATERID = userSession.UserId,
-                            RechargeMethodId = RechargeMethodId,
-                            Ids = WayBillIdCollection
-                        }, dbTransaction);
+                            sqlConnection.Execute(sql, new
+                            {
+                                CustomerId = CustomerId,
+                                CREATERID = userSession.UserId,
+                                RechargeMethodId = RechargeMethodId,
+                                Ids = WayBillIdCollection
+                            }, dbTransaction);
+                        }
 
                     }
                     else if (storeSupplier.TYPE == "赠送金额")
