@@ -133,7 +133,7 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     if (userSession.Company == CommonCache.GetHeadCompanyId())
                     {
-                        querysql += $"and isnull(a.CustomerType,'{CustomerType.customer}') = '{CustomerType.customer}'   and c.FCompany in ({userSession.AllCompany})";
+                        querysql += $" and isnull(a.CustomerType,'{CustomerType.customer}') = '{CustomerType.customer}'   and c.FCompany in ({userSession.AllCompany})";
                     }
                     else
                     {
