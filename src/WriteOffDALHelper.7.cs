@@ -143,8 +143,8 @@ namespace MIROVIA.Services.LY.DAL
                     else
                     {
                         sql = string.Format(@"select FWAYBILLID WaybillId,b.FAUDITSTATUS Auditstatus,a.FISDISABLE IsDisable from T_BD_CUSTOMER_COUPON a left join T_BD_COUPONINFO b on b.FID=a.FCOUPONID
-                                                where FCOUPONID=@CouponId and a.FCUSTOMERID = @CustomerId and isnull(b.FAUDITSTATUS,0)=0 and isnull(a.FISDISABLE,0)=1
-                                                and Isnull(FWAYBILLID,0)<>@WayBillId and Isnull(FWAYBILLID,0)>0  ");
+                                                where FCOUPONID=@CouponId and a.FCUSTOMERID = @CustomerId and (isnull(b.FAUDITSTATUS,0)=0 or isnull(a.FISDISABLE,0)=1
+                                                or (Isnull(FWAYBILLID,0)<>@WayBillId and Isnull(FWAYBILLID,0)>0))  ");
 
                         var listExisted = conn.Query<string>(sql, new { item.CouponId, customerId = writeOffByManualModel.CustomerId, item.WayBillId }, trans).ToList();
 
