@@ -379,7 +379,7 @@ namespace MIROVIA.Services.LY.DAL
                         receiptmodel.CurrencyId = wayBillInfo.CurrencyId.ToLong();
                         receiptmodel.CompanyId = wayBillInfo.CompanyId;
                         receiptmodel.WaybillNumber = wayBillInfo.Number;
-                        wayBillInfo = oDapper.Query<WayBillModel>("  select MAX(FId) Id from  T_AR_WRITEOFFRECORDS", null, oDbTransaction).FirstOrDefault();
+                        wayBillInfo = oDapper.Query<WayBillModel>("  select MAX(FId) Id from  T_AR_WRITEOFFRECORDS where FWRITEOFFSEQ=@WriteOffSeq and FSRCID=@SrcId", new { WriteOffSeq = writeOffSeq, SrcId = one.WayBillId }, oDbTransaction).FirstOrDefault();
                         receiptmodel.Id = wayBillInfo.Id;
                         addTotalAmountList.Add(receiptmodel);
                         #endregion
@@ -410,11 +410,11 @@ namespace MIROVIA.Services.LY.DAL
             string connectString=System.Configuration.ConfigurationManager.AppSettings["ConnectString"];
             if (!connectString.Contains("BRIVIVIO"))
              { 
-                logger.Info("动态记录消费金额，失败，ConnectString=="+ connectString);
+                logger.Info("动态记录消费金额，失败，ConnectString不匹配");
                 return false;
             }
             bool result = false;
-            logger.Info("开始执行，动态记录消费金额，ConnectString==" + connectString);
+            logger.Info("开始执行，动态记录消费金额");
             try
             {
 
