@@ -190,6 +190,7 @@ namespace MIROVIA.Services.LY.DAL.WstDAL
             if (seaResult.Result == ResultType.Success && stockResult.Result == ResultType.Success)
             {
                 result.Result = ResultType.Success;
+                result.SuccessNumber = seaResult.SuccessNumber.Union(stockResult.SuccessNumber).ToList();
                 result.FailNumberInfo = seaResult.FailNumberInfo.Union(stockResult.FailNumberInfo)
                              .ToDictionary(k => k.Key, k => k.Value);
             }
@@ -315,7 +316,7 @@ namespace MIROVIA.Services.LY.DAL.WstDAL
             }
             if (requestData.Count <= result.FailNumberInfo.Count)
             {
-                result.Result = ResultType.Success;
+                result.Result = ResultType.Error;
             }
             return result;
         }
@@ -353,7 +354,7 @@ namespace MIROVIA.Services.LY.DAL.WstDAL
             }
             if (requestData.Count <= result.FailNumberInfo.Count)
             {
-                result.Result = ResultType.Success;
+                result.Result = ResultType.Error;
             }
             return result;
         }
@@ -414,7 +415,7 @@ namespace MIROVIA.Services.LY.DAL.WstDAL
             }
             if (requestData.Count <= result.FailNumberInfo.Count)
             {
-                result.Result = ResultType.Success;
+                result.Result = ResultType.Error;
             }
             return result;
         }
@@ -756,7 +757,7 @@ namespace MIROVIA.Services.LY.DAL.WstDAL
                                          left join (select min(FId) as Vid,FWAYBILLID from T_SAL_WayBill_V group by FWAYBILLID) f on f.FWAYBILLID=a.Id
                                          left join (select FID,FLength,FWidth,FHeight from  T_SAL_WayBill_V ) e on e.FID=f.VId
                                          left join T_BD_CUStomer g on g.FId=a.CustomerId left join T_BD_CURRENCY h on h.FId=g.FCURRENCYID
-                                         where (j.FPushFailCount<0 or j.FPushFailCount is null) and ( j.FISPUSH<>1 or j.FISPUSH is null) and  a.CompanyId = 1  order by a.Id desc;";
+                                         where (j.FPushFailCount=0 or j.FPushFailCount is null) and ( j.FISPUSH<>1 or j.FISPUSH is null) and  a.CompanyId = 1  order by a.Id desc;";
                 var waybillModels = conn.Query<Model.Wst.WstWayBillModel>(sql).ToList();
                 if (waybillModels == null || !waybillModels.Any())
                 {
