@@ -157,7 +157,7 @@ namespace MIROVIA.Services.LY.DAL
                         var sqlstr = "";
                         sqlstr = string.Format(@"insert T_BD_CUSTOMER {0}
                                                             values {1};SELECT SCOPE_IDENTITY();", searchFormate.InsertField, searchFormate.InsertValue);
-                        logger.Info("WxLogin插入客户Sql=" + sqlstr + ",参数：" + StringUtils.JsonToString(customerModel));
+                        logger.Info("WxLogin插入客户Sql=" + sqlstr + ",参数：" + ToLogJson(customerModel));
                         var iResult = con.Execute(sqlstr, customerModel);
                         bIsSuccess = iResult > 0 ? true : false;
                         if (customerModel.Id != null && customerModel.Id > 0)
@@ -348,7 +348,7 @@ namespace MIROVIA.Services.LY.DAL
                                 {
                                     CustomerId = wxAccessTokenModel.CustomerId,
                                 }).FirstOrDefault();
-                                if ("好线鹿".LastIndexOf(userSession.LoginCompany) > -1)
+                                if (SaleerModel != null && "好线鹿".LastIndexOf(userSession.LoginCompany) > -1)
                                 {
                                     customerModel.ReturnId = SaleerModel.ReturnId;
                                 }
@@ -357,7 +357,7 @@ namespace MIROVIA.Services.LY.DAL
                             {
                                 long SaleerId = 0;
                                 //根据参数搜寻业务员
-                                if (!string.IsNullOrWhiteSpace(wxAccessTokenModel.CustomerId))
+                                if (!string.IsNullOrWhiteSpace(wxAccessTokenModel.CustomerId) && SaleerModel != null)
                                 {
                                     customerModel.SaleerId = SaleerModel.SaleerId;
                                     customerModel.Company = SaleerModel.Company;
@@ -454,7 +454,7 @@ namespace MIROVIA.Services.LY.DAL
                             string sqlstr = "";
                             sqlstr = string.Format(@"insert T_BD_CUSTOMER {0}
                                                             values {1};SELECT SCOPE_IDENTITY();", searchFormate.InsertField, searchFormate.InsertValue);
-                            logger.Info("WxGzhLogin插入客户Sql=" + sqlstr + ",参数：" + StringUtils.JsonToString(customerModel));
+                            logger.Info("WxGzhLogin插入客户Sql=" + sqlstr + ",参数：" + ToLogJson(customerModel));
                             iResult = con.Execute(sqlstr, customerModel,transaction: tran);
                             tran.Commit();
                             
@@ -466,7 +466,7 @@ namespace MIROVIA.Services.LY.DAL
                             }
                             if (IsSuccess)
                             {
-                                logger.Info("微信公众号注册，添加参数" + StringUtils.JsonToString(customerModel) + "传入参数：" + ToLogJson(wxAccessTokenModel));
+                                logger.Info("微信公众号注册，添加参数" + ToLogJson(customerModel) + "传入参数：" + ToLogJson(wxAccessTokenModel));
                             }
                             if (customerModel.Id != null && customerModel.Id > 0)
                             {
@@ -785,7 +785,7 @@ namespace MIROVIA.Services.LY.DAL
                                     {
                                         UnionId = user.unionid,
                                     }).ToList();
-                                    if (userSession.LoginCompany == "大猫")
+                                    if (userSession != null && userSession.LoginCompany == "大猫")
                                     {
                                         customersTmp = null;//需求屏蔽合并
                                     }
@@ -794,12 +794,12 @@ namespace MIROVIA.Services.LY.DAL
                                         var IsSuccess = false;//是否删除成功
                                         CustomerModel model = new CustomerModel()
                                         {
-                                            Id = customerList[0].Id,
+                                            Id = customersTmp[0].Id,
                                             OpenId = wxAccessTokenModel.openid,
-                                            PcOpenId = customerList[0].PcOpenId,
-                                            Name = customerList[0].Name,
-                                            ImageUrl = customerList[0].ImageUrl,
-                                            UnionId = customerList[0].UnionId,
+                                            PcOpenId = customersTmp[0].PcOpenId,
+                                            Name = customersTmp[0].Name,
+                                            ImageUrl = customersTmp[0].ImageUrl,
+                                            UnionId = customersTmp[0].UnionId,
                                             IsUpdate = "0",
                                             Remarks = "微信公众号用户"
                                         };
@@ -1063,7 +1063,7 @@ namespace MIROVIA.Services.LY.DAL
                             }
                             var sqlstr = string.Format(@"insert T_BD_CUSTOMER {0}
                                                             values {1};SELECT SCOPE_IDENTITY();", searchFormate.InsertField, searchFormate.InsertValue);
-                            logger.Info("WxPcLogin插入客户Sql=" + sqlstr + ",参数：" + StringUtils.JsonToString(customerModel));
+                            logger.Info("WxPcLogin插入客户Sql=" + sqlstr + ",参数：" + ToLogJson(customerModel));
                             var iResult = con.Execute(sqlstr, customerModel);
                             IsSuccess = iResult > 0 ? true : false;
                             if (customerModel.Id != null && customerModel.Id > 0)
@@ -1214,7 +1214,7 @@ namespace MIROVIA.Services.LY.DAL
                                                     CompanyId,CompanyName
                                                    From V_BD_ACTIVITY
                                                   Where BizType='首页公众号二维码' order by ID desc;");
-                var ad = con.QuerySingleOrDefault<ActivityModel>(sqlCustomerId);
+                var ad = con.QueryFirstOrDefault<ActivityModel>(sqlCustomerId);
                 if (ad != null) customerModel.publicImg = ad.PicUrl;
             }
             logger.Info("查出客户json" + Newtonsoft.Json.JsonConvert.SerializeObject(customerModel));
