@@ -358,7 +358,7 @@ namespace MIROVIA.Services.LY.DAL
 
         private static YellowDuckModel YellowDuckCreateOrderData(string CustomerId, string CustomerUserId, YellowDuckWayBillModel v_PackingListModel)
         {
-            var marks = v_PackingListModel.Marks;
+            var marks = v_PackingListModel.Marks ?? "";
             if (!marks.Contains(v_PackingListModel.Number))
             {
                 marks += "-" + v_PackingListModel.Number;
