@@ -223,9 +223,9 @@ namespace MIROVIA.Services.LY.DAL
                         }
                         blFlag = true;
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-                        throw new Exception("获取运单信息失败");
+                        throw new Exception("myGDEX已创建运单，但本地更新运单失败，请勿重复推送：" + ex.Message, ex);
                     }
 
                 }
@@ -423,7 +423,8 @@ namespace MIROVIA.Services.LY.DAL
             }
             catch (Exception ex)
             {
-                result = "错误：" + ex.Message;
+                logger.Error("获取myGDEX面单错误：" + ex.Message, ex);
+                result = string.Empty;
             }
 
             return result;
