@@ -241,7 +241,7 @@ namespace MIROVIA.Services.LY.DAL
                     // Day-level DATEDIFF makes both ends inclusive and ignores time of day. For
                     // example, 2020-01-01 - 2020-01-31 keeps every row created on any day in
                     // January.
-                    _conditionSql += @" and DATEDIFF(dd,bvu.CreateDate,@BegDate)<=0 and DATEDIFF(dd,bvu.CreateDate,@EndDate)>=0 ";
+                    _conditionSql += @" and DATEDIFF(dd,bvu.FCREATEDATE,@BegDate)<=0 and DATEDIFF(dd,bvu.FCREATEDATE,@EndDate)>=0 ";
                     parameters.Add("BegDate", array[0]);
                     parameters.Add("EndDate", array[1]);
                 }
