@@ -29,6 +29,14 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void MarkAreaBatchTakesWindowsLinesAndATrailingNewline()
+        {
+            var ex = Assert.Throws<Exception>(() => MarkAreaDALHelper.BatchAddMarkArea(new MarkAreaModel { Marks = "M1\r\nM2\r\n", Area = "A1" }));
+            Assert.StartsWith("批量添加失败,Error:", ex.Message);
+            Assert.DoesNotContain("不能为空", ex.Message);
+        }
+
+        [Fact]
         public void PortInsertReportsTheServerFailure()
         {
             string msg;

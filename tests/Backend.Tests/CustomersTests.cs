@@ -101,6 +101,12 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void Staff_list_without_a_session_goes_to_the_database()
+        {
+            Assert.Throws<SqlException>(() => UserDALHelper.QueryStaffList(new StaffModel { Name = "A" }));
+        }
+
+        [Fact]
         public void Coupons_are_checked_before_they_are_stored()
         {
             Assert.Equal("错误信息：优惠券的面值不可小于等于零！", Assert.Throws<Exception>(() => CouponInfoDALHelper.AddCoupon(new CouponInfoModel { CouponAmount = 0, Number = "5" })).Message);
