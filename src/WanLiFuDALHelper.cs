@@ -62,7 +62,7 @@ public static Root WanLiFuPush(WanLiFuModel WanLiFuModel)
     var ids = SafeIds(WanLiFuModel.ids);
     string queryPostSql = $@" select b.FACCOUNT,a.id,a.Number, a.PortNumber ,a.WEIGHT ,a.QTY ,GoodsName,ActualDeclaredValue ";
     queryPostSql += ",'' hs_code";
-    queryPostSql += $@",Address,Consignees,Tel,Postcode,City,Area,State,b.FACCOUNT,a.CHANNELSUPPLIERID";
+    queryPostSql += $@",Address,Consignees,Tel,Postcode,City,Area,State,b.FACCOUNT,b.FFULLNAME,a.CHANNELSUPPLIERID";
 
     queryPostSql += $@"  from V_SAL_WayBill a 
  left join T_BD_CHANNEL_SUPPLIER b on a.CHANNELSUPPLIERID=b.fid  
@@ -92,8 +92,7 @@ public static Root WanLiFuPush(WanLiFuModel WanLiFuModel)
     // matches; an empty FACCOUNT returns 0 and matches too.
     if ("116,117".LastIndexOf(FACCOUNT) > -1)
     {
-        // FFULLNAME is not in the select list, so reaching this line throws because the column
-        // does not exist in the row.
+        // FFULLNAME comes from the channel supplier in the select list.
         model.remark = dr["FFULLNAME"].ToString();
     }
     model.decValueCur = "CNY";
