@@ -158,9 +158,9 @@ namespace MIROVIA.Services.LY.DAL
                 group.reference_no = rows["Number"].ToString();  //单据单号
                 group.country_code = rows["PortNumber"].ToString();  //国际代码
                 group.order_weight = rows["WEIGHT"].ToDecimal(); //重量
-                // Shipping method is always read from the first result row, so every waybill in
-                // one push is sent with the first row's FACCOUNT.
-                group.shipping_method = table.Rows[0]["FACCOUNT"].ToString();
+                // Shipping method is read from each waybill's own row, so every waybill is sent
+                // with its own channel supplier's FACCOUNT.
+                group.shipping_method = rows["FACCOUNT"].ToString();
                 group.order_pieces = rows["QTY"].ToInt();
                 string chan = rows["GoodsName"].ToString();
                 string patt = "[\\u4e00-\\u9fa5]+";
@@ -268,10 +268,10 @@ namespace MIROVIA.Services.LY.DAL
 
         private static JObject turnOBJ(string postContent, string batchCreateOrder)
         {
-            // Every service call uses this one SOAP envelope; postContent is inserted raw into
+            // Every service call uses this one SOAP envelope; postContent is XML-escaped into
             // paramsJson, and the service name goes in the service element.
             postContent = "<?xml version=\"1.0\" encoding=\"utf-8\"?><SOAP-ENV:Envelope xmlns:SOAP-ENV=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:ns1=\"http://www.example.org/Ec/\">" +
-                    "    <SOAP-ENV:Body>     <ns1:callService>       <paramsJson>" + postContent + "</paramsJson>        <appToken>" + APIZH + "</appToken>        <appKey>" + APIMM + "</appKey>        <service>" + batchCreateOrder + "</service>     </ns1:callService>   </SOAP-ENV:Body> </SOAP-ENV:Envelope>";
+                    "    <SOAP-ENV:Body>     <ns1:callService>       <paramsJson>" + System.Security.SecurityElement.Escape(postContent) + "</paramsJson>        <appToken>" + APIZH + "</appToken>        <appKey>" + APIMM + "</appKey>        <service>" + batchCreateOrder + "</service>     </ns1:callService>   </SOAP-ENV:Body> </SOAP-ENV:Envelope>";
             string postType = "application/xml";
             string orderResData = CommonFun.HttpPostData(YCTrackUrl, postContent, Encoding.UTF8, postType);
 
