@@ -183,8 +183,9 @@ namespace MIROVIA.Services.LY.DAL
                     TrackList.Add(trackModel);
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                logger.Error("轨迹获取异常" + TrackNO, e);
             }
             return TrackList;
         }
