@@ -154,6 +154,29 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void SuNiaoTrackIsSignedWithTheProductionKey()
+        {
+            var (url, request) = Serve("{\"success\":true,\"data\":[]}");
+            string[] saved = { SuNiaoDALHelper.SuNiaoWebApiUrl, SuNiaoDALHelper.SuNiaoCusID, SuNiaoDALHelper.SuNiaoKey, SuNiaoDALHelper.SuNiaoKey_CS };
+            SuNiaoDALHelper.SuNiaoWebApiUrl = url + "/";
+            SuNiaoDALHelper.SuNiaoCusID = "C1";
+            SuNiaoDALHelper.SuNiaoKey = "PK";
+            SuNiaoDALHelper.SuNiaoKey_CS = "TK";
+            try
+            {
+                Assert.Empty(SuNiaoDALHelper.QueryOrderTracking(new WayBillModel { Id = 1, TrackNO = "SN1" }));
+            }
+            finally
+            {
+                SuNiaoDALHelper.SuNiaoWebApiUrl = saved[0]; SuNiaoDALHelper.SuNiaoCusID = saved[1];
+                SuNiaoDALHelper.SuNiaoKey = saved[2]; SuNiaoDALHelper.SuNiaoKey_CS = saved[3];
+            }
+            Assert.Equal("/order/track", request.Result.pathAndQuery);
+            using (var md5 = MD5.Create())
+                Assert.Equal(string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes("PK[\"SN1\"]")).Select(b => b.ToString("x2"))), (string)JObject.Parse(request.Result.body)["dataDigest"]);
+        }
+
+        [Fact]
         public void FlashExpressRoutesAreReadOnlyWhenTheCodeIsOne()
         {
             var request = LocalService.Serve("http://127.0.0.1:18733/", "{\"code\":1,\"message\":\"success\",\"data\":[{}]}");
@@ -367,6 +390,20 @@ namespace Backend.Tests
             finally { BsdexpDALHelper.OrderUrl = orderUrl; }
             Assert.Equal("Bearer K1", request.Result.headers["Authorization"]);
             Assert.StartsWith("keHuDanHaoList=BS1&", request.Result.body);
+        }
+
+        [Fact]
+        public void MyGdexLabelErrorIsNoLabel()
+        {
+            var (url, request) = Serve("{\"s\":\"fail\",\"e\":\"consignment not found\"}");
+            string saved = myGDEXDALHelper.url;
+            myGDEXDALHelper.url = url + "/";
+            try
+            {
+                Assert.Equal("", myGDEXDALHelper.GetSmallLabelFile_Single("GD1"));
+            }
+            finally { myGDEXDALHelper.url = saved; }
+            Assert.Equal("[\"GD1\"]", request.Result.body);
         }
 
         [Fact]
