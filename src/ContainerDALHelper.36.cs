@@ -260,10 +260,9 @@ namespace MIROVIA.Services.LY.DAL
 
                             // FNEWTRACK is rebuilt from the latest remaining tracking entry, in
                             // the form track name plus ',' plus the yyyy-mm-dd date. A container
-                            // that has no remaining entry is not matched by the inner join, so its
-                            // old value stays.
-                            sql += $@"update t1 set t1.FNEWTRACK = t2.track from T_SAL_CONTAINER t1
-                                    inner join (
+                            // that has no remaining entry gets an empty value.
+                            sql += $@"update t1 set t1.FNEWTRACK = isnull(t2.track,'') from T_SAL_CONTAINER t1
+                                    left join (
                                     select a.FCONTAINERID,c.FNAME + ',' + Convert(varchar(50), a.FCREATEDATE, 23) as track from T_SAL_CONTAINER_T a inner join
                                     (
                                     select FCONTAINERID,max(FCREATEDATE) as FCREATEDATE from T_SAL_CONTAINER_T group by FCONTAINERID
