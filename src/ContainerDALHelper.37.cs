@@ -157,10 +157,10 @@ namespace MIROVIA.Services.LY.DAL
                             sql += string.Format(@"delete T_SAL_Container_T where FTRACKID={0} and FCONTAINERID in ({1});", track.Id, idArrs);//删除相应轨迹
                             // Rebuilds FNEWTRACK as "name,yyyy-mm-dd" from each container's latest
                             // remaining track. For example, a track named X created on 2020-01-02
-                            // gives "X,2020-01-02". A container with no track left is not matched
-                            // by the inner join, so its FNEWTRACK keeps the old value.
-                            sql += string.Format(@"update t1 set t1.FNEWTRACK = t2.track from T_SAL_CONTAINER t1
-                                    inner join (
+                            // gives "X,2020-01-02". A container with no track left gets an empty
+                            // FNEWTRACK.
+                            sql += string.Format(@"update t1 set t1.FNEWTRACK = isnull(t2.track,'') from T_SAL_CONTAINER t1
+                                    left join (
                                     select a.FCONTAINERID,c.FNAME + ',' + Convert(varchar(50), a.FCREATEDATE, 23) as track from T_SAL_CONTAINER_T a inner join
                                     (
                                     select FCONTAINERID,max(FCREATEDATE) as FCREATEDATE from T_SAL_CONTAINER_T group by FCONTAINERID
