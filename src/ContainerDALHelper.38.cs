@@ -251,11 +251,10 @@ namespace MIROVIA.Services.LY.DAL
                         // container. All rows of that type on a container go, not just the newest.
                         stsql += string.Format(@"delete T_SAL_Container_T where FTRACKID={0} and FCONTAINERID in ({1});", supportInfoModel.Id, strId);
                         // The update runs after the delete, so the summary falls back to the
-                        // newest remaining event. A container whose last event was deleted has no
-                        // row in t2, so the inner join skips it and its old FNEWTRACK stays
-                        // unchanged.
-                        stsql += string.Format(@"update t1 set t1.FNEWTRACK = t2.track from T_SAL_CONTAINER t1
-                                    inner join (
+                        // newest remaining event. A container whose last event was deleted gets
+                        // an empty FNEWTRACK.
+                        stsql += string.Format(@"update t1 set t1.FNEWTRACK = isnull(t2.track,'') from T_SAL_CONTAINER t1
+                                    left join (
                                     select a.FCONTAINERID,c.FNAME + ',' + Convert(varchar(50), a.FCREATEDATE, 23) as track from T_SAL_CONTAINER_T a inner join
                                     (
                                     select FCONTAINERID,max(FCREATEDATE) as FCREATEDATE from T_SAL_CONTAINER_T group by FCONTAINERID
