@@ -220,9 +220,9 @@ namespace MIROVIA.Services.LY.DAL
         {
             bool result = false;
 
-            // LoginCompany is normalised to "" before the company tests below. This dereferences
-            // userSession, so a null session throws here, before the null checks that follow.
-            if (string.IsNullOrWhiteSpace(userSession.LoginCompany))
+            // LoginCompany is normalised to "" before the company tests below; a null session
+            // (a caller without a login) is left as it is.
+            if (userSession != null && string.IsNullOrWhiteSpace(userSession.LoginCompany))
             {
                 userSession.LoginCompany = "";
             }
@@ -302,11 +302,11 @@ namespace MIROVIA.Services.LY.DAL
                     string url = "https://api.tracking.example/api/Track/AddAllPushMessage";
                     string contentType = "application/json;charset=utf-8";
                     // Only norrevo and 飞鸟 take the login company as the company name.
-                    if (new[] { "norrevo", "飞鸟" }.Contains(userSession.LoginCompany))
+                    if (new[] { "norrevo", "飞鸟" }.Contains(userSession?.LoginCompany))
                     {
                         appletMessageModel.CompanyName = userSession.LoginCompany;
                     }
-                    else if (userSession.LoginCompany == "东马")
+                    else if (userSession?.LoginCompany == "东马")
                     {
                         // For 东马 the company name is replaced by the login company unless it is
                         // already ST. This lets ST items entered under 东马 keep the ST name, and so
