@@ -149,6 +149,18 @@ namespace Backend.Tests
             Assert.Equal(new[] { "WB-AIR-1" }, result.SuccessNumber);
         }
 
+        [Fact]
+        public void WstStockInWithEveryWaybillRefusedIsAnError()
+        {
+            // a total failure must not be labelled a success
+            MemoryCache.Default.Set(WstConstKey.WstTokenMemoryCacheKey, "Bearer T", DateTime.Now.AddMinutes(1));
+            var request = LocalService.Serve("http://127.0.0.1:18770/", "{\"success\":false,\"error\":[\"bad\"]}");
+            var stockIn = typeof(WstDALHelper).GetMethod("StockIn", BindingFlags.NonPublic | BindingFlags.Static);
+            var result = (WstRequstResult)stockIn.Invoke(null, new object[] { new List<WstStockInRequest> { new WstStockInRequest { tracking_number = new List<string> { "WB-AIR-2" } } } });
+            request.Wait();
+            Assert.Equal(ResultType.Error, result.Result);
+        }
+
         [Theory]
         [InlineData(typeof(GrabExchangeRate))]
         [InlineData(typeof(WxPushRpaReaperJob))]

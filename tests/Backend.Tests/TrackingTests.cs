@@ -75,6 +75,13 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void WaybillTrackWithoutASessionGoesToTheDatabase()
+        {
+            // the delivery-notice callback adds tracks without a logged-in user
+            Assert.ThrowsAny<SqlException>(() => TrackDALHelper.AddWayBillTrack(new SupportTrackModel { WayBillId = 1, TrackId = 2 }));
+        }
+
+        [Fact]
         public void WaybillTrackQueryNeedsAKeywordThenGoesToTheDatabase()
         {
             var session = new UserSession { UserId = 1, LoginCompany = "C" };
