@@ -86,9 +86,9 @@ namespace MIROVIA.Services.LY.DAL
 
                 if (!string.IsNullOrWhiteSpace(model.TrackNo))
                 {
-                    // Track numbers are split on commas and spaces. Empty parts are kept, so "A,
-                    // B" also sends an empty string into the IN list.
-                    string[] trackStr = model.TrackNo.Trim().Split(',', ' ');
+                    // Track numbers are split on commas and spaces, and empty parts are removed,
+                    // so "A, B" sends no empty string into the IN list.
+                    string[] trackStr = model.TrackNo.Trim().Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
                     parameters.Add("TrackNoList", trackStr);
                     whereStrR.Append(" and t1.FTRACKNO in @TrackNoList ");
                     whereStrB.Append(" and t1.FTRACKNO in @TrackNoList ");
