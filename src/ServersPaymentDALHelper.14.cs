@@ -379,7 +379,7 @@ namespace MIROVIA.Services.LY.DAL
                         "FROM #PD pd\r\n" +
                         "     LEFT JOIN #Agg a ON a.WaybillId = pd.WaybillId\r\n" +
                         "WHERE 1 = 1 " + sb2 + "\r\n" +
-                        "ORDER BY pd.LoadingDate, pd.ShippingMethod, pd.InsideNo, pd.Number";
+                        "ORDER BY pd.LoadingDate, pd.ShippingMethod, pd.InsideNo, pd.Number, pd.WaybillId, pd.ContainerId, pd.prn, pd.rrn";
 
                     // The count uses the same sb2 filter as the detail query, so the total matches
                     // the rows that paging can return.
