@@ -304,7 +304,7 @@ namespace MIROVIA.Services.LY.DAL
                                         left join T_BD_SUPPORTINFO shipMethod on sw.FSHIPPINGMETHODID=shipMethod.FID
                                         left join T_BD_SHIPPINGCHANNELENTRY shipChannel on sw.FSHIPPINGCHANNELID=shipChannel.FID
                                        ";
-                    string sqlWhere_ = string.Format(@" where  {0}  and sw.FStatus in ('处理中','待出货','已出货','部分出货','已出货', '待转大包', '已转大包','已签收','已扣货')  ", sqlWhere);
+                    string sqlWhere_ = string.Format(@" where  {0} and {{1}} and sw.FStatus in ('处理中','待出货','已出货','部分出货','已出货', '待转大包', '已转大包','已签收','已扣货')  ", sqlWhere);
                     string sqlOrderBy = " order by sw.FId desc, sw.FSTORAGEDATE desc";
 
                     if (waybillReceivable.page == 0 || waybillReceivable.limit == 0)
