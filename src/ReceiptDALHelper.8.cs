@@ -328,7 +328,7 @@ namespace MIROVIA.Services.LY.DAL
             foreach (var item in receiptModel.WaterList)
             {
                 var currentReceiver = sourceWaybillreceivableList.Where(w => w.ReceivableId == item.ReceivableId).FirstOrDefault();
-                if (currentReceiver.UnverifiedAmount > 0)//负金额除外
+                if (currentReceiver.UnverifiedAmount > 0 || currentReceiver.UnverifiedAmount == 0 && item.Amount > 0)//负金额除外
                 {
                     if (currentReceiver.UnverifiedAmount < item.Amount)
                     {
