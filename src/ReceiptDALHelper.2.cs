@@ -41,7 +41,8 @@ namespace MIROVIA.Services.LY.DAL
                 {
 
                     var amounts = receiptModel.AmountRange.Split('-').ToList();
-                    query += @$" and Amount>={SqlNumber(amounts[0])} and Amount<={SqlNumber(amounts[1])} ";
+                    if (amounts.Count > 1)
+                        query += @$" and Amount>={SqlNumber(amounts[0])} and Amount<={SqlNumber(amounts[1])} ";
                     receiptModel.AmountRange = null;
 
                 }
@@ -86,7 +87,7 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     receiptModel.Keywords = receiptModel.Keywords.Trim();
                     receiptModel.Keywords = string.Format("%{0}%", receiptModel.Keywords);
-                    query += @"and (CustomerId like @Keywords or CustomerName like @Keywords or CustomerNumber like @Keywords )";
+                    query += @" and (CustomerId like @Keywords or CustomerName like @Keywords or CustomerNumber like @Keywords )";
                 }
                 if (!string.IsNullOrWhiteSpace(receiptModel.BegEndDate))
                 {
