@@ -194,7 +194,7 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     receiptModel.Keywords = receiptModel.Keywords.Trim();
                     receiptModel.Keywords = string.Format("%{0}%", receiptModel.Keywords);
-                    sqlWhere += @"and (CustomerId like @Keywords or CustomerName like @Keywords or CustomerNumber like @Keywords )";
+                    sqlWhere += @" and (CustomerId like @Keywords or CustomerName like @Keywords or CustomerNumber like @Keywords )";
                 }
                 //日期
                 if (!string.IsNullOrWhiteSpace(receiptModel.BegEndDate))
