@@ -30,7 +30,7 @@ namespace MIROVIA.Services.LY.DAL
             {
                 if (writeOffByManualModel == null || writeOffByManualModel.CustomerId == 0 || writeOffByManualModel.WayBillCollection == null || writeOffByManualModel.WayBillCollection.Count == 0) throw new Exception("传入参数不对！");
 
-                var allWriteOffAmount = writeOffByManualModel.WayBillCollection.Sum(i => i.WriteOffAmount.GetValueOrDefault());
+                var allWriteOffAmount = writeOffByManualModel.WayBillCollection.Where(i => i.WriteOffAmount > 0).Sum(i => i.WriteOffAmount.GetValueOrDefault());
 
 
                 var customerWriteOff = WriteOffDALHelper.QueryWriteOffData(writeOffByManualModel.CustomerId.ToString(), writeOffByManualModel.FormNO).FirstOrDefault();
@@ -331,9 +331,12 @@ namespace MIROVIA.Services.LY.DAL
                 if (!string.IsNullOrWhiteSpace(expenditureModel.AmountRange))
                 {
                     var range = expenditureModel.AmountRange.Split('-').ToList();
-                    queryField += " and a.WriteOffAmount>=@QueryAmountFrom and a.WriteOffAmount<=@QueryAmountTo ";
-                    parameters.Add("QueryAmountFrom", range[0]);
-                    parameters.Add("QueryAmountTo", range[1]);
+                    if (range.Count > 1)
+                    {
+                        queryField += " and a.WriteOffAmount>=@QueryAmountFrom and a.WriteOffAmount<=@QueryAmountTo ";
+                        parameters.Add("QueryAmountFrom", range[0]);
+                        parameters.Add("QueryAmountTo", range[1]);
+                    }
                     expenditureModel.AmountRange = null;
                 }
                 SearchFormateModel searchModel = CommonFunctionHelper.GetSearchFormate(expenditureModel);
