@@ -296,7 +296,7 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     throw new Exception("传入参数不对！");
                 }
-                decimal singleWriteOffAmount = writeOffByManualModel.WayBillCollection.Sum(i => i.WriteOffAmount ?? 0);
+                decimal singleWriteOffAmount = writeOffByManualModel.WayBillCollection.GroupBy(g => g.WayBillId).Select(s => s.FirstOrDefault()).Where(i => i.WriteOffAmount > 0).Sum(i => i.WriteOffAmount ?? 0);
                 var customer = QueryWriteOffData(writeOffByManualModel.CustomerId.ToString(), writeOffByManualModel.FormNO).FirstOrDefault();
                
                 if (customer == null || customer.BalanceAmount < singleWriteOffAmount)
