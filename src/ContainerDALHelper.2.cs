@@ -120,6 +120,11 @@ namespace MIROVIA.Services.LY.DAL
                         throw new Exception("柜子不存在!不可修改");
                     }
 
+                    if (conn.State == ConnectionState.Closed) conn.Open();
+                    // Everything from the loading photos to the operation log runs in this one
+                    // transaction; any exception before the commit leaves the container, photos,
+                    // bindings and extension row unchanged.
+                    tran = conn.BeginTransaction();
                     List<object> containerFiles = new List<object>();
                     if (containerModel.PhotoCollection != null && containerModel.PhotoCollection.Count > 0)
                     {
@@ -139,19 +144,13 @@ namespace MIROVIA.Services.LY.DAL
                         }
                         // The loading photos are replaced as a set: all existing loading photos of
                         // this container are deleted and the first photo group's images are
-                        // inserted. These two statements run before the transaction starts, so
-                        // they stay applied even if a later step throws.
+                        // inserted.
                         string deleteSql = string.Format(@"delete T_BD_FILE where TABLEDATAID=@Number and FORTABLE ='T_SAL_CONTAINER' and TYPE = @Type  ;");
-                        conn.Execute(deleteSql, new { Number = containerModel.Id, Type = WayBillStatus.ContainerLoading });
+                        conn.Execute(deleteSql, new { Number = containerModel.Id, Type = WayBillStatus.ContainerLoading }, tran);
                         string insertSql = string.Format(@"insert T_BD_FILE(TABLEDATAID,FILEURL,TYPE,FORTABLE) values(@WaybillId,@ImageUri,@TYPE,@FORTABLE);");
-                        var count = conn.Execute(insertSql, containerFiles);
+                        var count = conn.Execute(insertSql, containerFiles, tran);
                     }
 
-                    if (conn.State == ConnectionState.Closed) conn.Open();
-                    // Everything from the container update to the operation log runs in this one
-                    // transaction; any exception before the commit leaves the container, bindings
-                    // and extension row unchanged.
-                    tran = conn.BeginTransaction();
                     //修改柜子信息
                     sql = string.Format(@"Update T_SAL_CONTAINER set {0}
                                                                 where  {1};",
