@@ -138,8 +138,9 @@ namespace MIROVIA.Services.LY.DAL
                 if (!string.IsNullOrWhiteSpace(receiptDeliveryModel.AmountRange))
                 {
                     List<string> amountRanges = receiptDeliveryModel.AmountRange.Split('-').ToList();
-                    condition += string.Format(CultureInfo.InvariantCulture, " and Amount>={0} and Amount<={1} ",
-                        Convert.ToDecimal(amountRanges[0], CultureInfo.InvariantCulture), Convert.ToDecimal(amountRanges[1], CultureInfo.InvariantCulture));
+                    if (amountRanges.Count > 1)
+                        condition += string.Format(CultureInfo.InvariantCulture, " and Amount>={0} and Amount<={1} ",
+                            Convert.ToDecimal(amountRanges[0], CultureInfo.InvariantCulture), Convert.ToDecimal(amountRanges[1], CultureInfo.InvariantCulture));
                     receiptDeliveryModel.AmountRange = null;
                 }
                 SearchFormateModel searchFormateModel = CommonFunctionHelper.GetSearchFormate<ReceiptDeliveryModel>(receiptDeliveryModel);
@@ -442,7 +443,7 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     throw new Exception("传入参数不对！");
                 }
-                var writeOffTotal = writeOffByManualModel.WayBillCollection.Sum(i => i.WriteOffAmount.GetValueOrDefault());
+                var writeOffTotal = writeOffByManualModel.WayBillCollection.Where(i => i.WriteOffAmount > 0).Sum(i => i.WriteOffAmount.GetValueOrDefault());
                 DeliveryWriteOffModel deliveryData = QueryDeliveryWriteOffData(writeOffByManualModel.DeliveryId.ToString()).FirstOrDefault();
                 if (deliveryData == null || deliveryData.BalanceAmount < writeOffTotal)
                 {
