@@ -79,10 +79,31 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void PaymentBalanceWriteOffRefusesANegativeAmountBeforeTheServer()
+        {
+            var ex = Assert.Throws<Exception>(() => ServersPaymentDALHelper.BalanceWriteOff(new PaymentReceiptModel { ServersId = 3, Amount = -50m }, Session));
+            Assert.Equal("新增付款记录金额必须填并且大于零！", ex.Message);
+        }
+
+        [Fact]
         public void PaymentDeAuditRereadsTheStoredReceiptFromTheServer()
         {
             Assert.ThrowsAny<SqlException>(() => ServersPaymentDALHelper.DeAuditReceiptPayment(Session, new PaymentReceiptModel { Id = 5, FormNO = "fkjl" }));
         }
+        [Fact]
+        public void ReceiptCountIgnoresAnAmountRangeWithoutADash()
+        {
+            string sql = Assert.Single(ReceiptDALHelper.QueryReceipt(Session, new ReceiptModel { platform = "count", AmountRange = "100" })).platform;
+            Assert.DoesNotContain("Amount>=", sql);
+        }
+
+        [Fact]
+        public void ReceiptCountSeparatesTheKeywordsFromTheIdFilter()
+        {
+            string sql = Assert.Single(ReceiptDALHelper.QueryReceipt(Session, new ReceiptModel { platform = "count", Id = 5, Keywords = "abc" })).platform;
+            Assert.Contains("Id=@Id and (CustomerId like @Keywords", sql);
+        }
+
         [Fact]
         public void ReceiptCountIsBuiltWithTheStatusesAsLiterals()
         {
