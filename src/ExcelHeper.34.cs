@@ -88,9 +88,10 @@ namespace MIROVIA.Services.LY.DAL
 									dataRow["UnitPrice"] = val.UnitPrice;
 									dataRow["typeName"] = val.FNAME;
 									dataRow["Freight"] = val.Amount;
-									// CalculateType 2 divides by the exchange rate; any other type
-									// multiplies. For an amount of 100 at rate 7, that gives
-									// 700.00, or 14.29 for type 2, rounded to two places.
+									// CalculateType 2 divides by the exchange rate, a zero rate
+									// counting as 1; any other type multiplies. For an amount of 100
+									// at rate 7, that gives 700.00, or 14.29 for type 2, rounded to
+									// two places.
 									if ((bool)(val.CalculateType != 2))
 									{
 										// The converted amount is written back onto the receivable
@@ -100,7 +101,7 @@ namespace MIROVIA.Services.LY.DAL
 									}
 									else
 									{
-										val.TotalAmount = Math.Round(val.Amount / val.ExchangeRate, 2);
+										val.TotalAmount = Math.Round(val.Amount / (val.ExchangeRate == 0 ? 1 : val.ExchangeRate), 2);
 									}
 									dataRow["TotalAmount"] = val.TotalAmount;
 									dataRow["Remarks"] = val.ReciveRemarks;
@@ -124,7 +125,7 @@ namespace MIROVIA.Services.LY.DAL
 									}
 									else
 									{
-										val.TotalAmount = Math.Round(val.Amount / val.ExchangeRate, 2);
+										val.TotalAmount = Math.Round(val.Amount / (val.ExchangeRate == 0 ? 1 : val.ExchangeRate), 2);
 									}
 									dataRow2["TotalAmount"] = val.TotalAmount;
 									dataRow2["Remarks"] = val.ReciveRemarks;
