@@ -243,6 +243,20 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void SandaStatementCountsAZeroRateAsOneForADividedCharge()
+        {
+            var model = new AccountStatementModel { v_WayBillModels = new List<V_WayBillModel> { new V_WayBillModel { Id = 1, CustomerName = "ACME", CurrencyNumber = "MYR" } } };
+            dynamic tax = new System.Dynamic.ExpandoObject();
+            tax.Id = 1L; tax.CurrencyNumber = "CNY"; tax.UnitPrice = 10m; tax.FNAME = "税金"; tax.Amount = 10m;
+            tax.CalculateType = 2; tax.ExchangeRate = 0m; tax.ReciveRemarks = "";
+            string path = NewExportPath("sanda-zero.xlsx");
+
+            ExcelHeper.ExportAccountStatement_Midedor(null, Template("AccountStatementTemplate_Sanda.xlsx"), path, model, new List<object> { tax });
+
+            Assert.Equal("10", Sheet(path)(11, 13));
+        }
+
+        [Fact]
         public void SharedStatementOfXinChengCountsAMissingChargeAsZeroAndTotalsTheRowsShown()
         {
             var model = new AccountStatementModel { v_WayBillModels = new List<V_WayBillModel>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
 using MIROVIA.Services.LY.DAL;
 using MIROVIA.Services.LY.Model;
 using Xunit;
@@ -99,6 +100,14 @@ namespace Backend.Tests
         {
             WayBillDALHelper.GenerateXml_WayBillInvoice(new UserSession(), new List<V_WayBillModel> { new V_WayBillModel { BillId = "9" } }, out string msg);
             Assert.False(string.IsNullOrEmpty(msg));
+        }
+
+        [Fact]
+        public void DeliveryOrderXmlStaysWellFormedWithAnAmpersandInTheCustomerName()
+        {
+            var order = new ContainerSendWayBillModel { DeliveryNo = "DO-1", ExportDoDate = "2026-12-01", Marks = "CO-M1", CustomerName = "A&B \"Trading\"" };
+            var row = System.Xml.Linq.XDocument.Parse(WayBillDALHelper.GetXml_WayBill(order, 1)).Descendants("ROW").Single();
+            Assert.Equal("A&B \"Trading\"", (string)row.Attribute("CODE"));
         }
 
         [Fact]
