@@ -58,7 +58,7 @@ namespace MIROVIA.Services.LY.DAL
                 // part of the waybill Id, or a consignee name ending with the keyword.
                 if (!string.IsNullOrWhiteSpace(v_WayBillModel.Keywords))
                 {//添加单号
-                    whereStr += $@"and (a.Id in (SELECT a.FWAYBILLID FROM T_SAL_WAYBILL_E a left join T_SAL_DELIVERYEXPRESS b on a.FEXPRESSID=b.FID
+                    whereStr += $@" and (a.Id in (SELECT a.FWAYBILLID FROM T_SAL_WAYBILL_E a left join T_SAL_DELIVERYEXPRESS b on a.FEXPRESSID=b.FID
                                 where FEXPRESSNO = @Keywords) or (a.Id like '%' + @Keywords + '%' or a.Consignees like'%' + @Keywords)) ";
                 }
 
