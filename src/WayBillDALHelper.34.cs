@@ -570,7 +570,7 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     // The subquery is compared with "=", so it must return at most one waybill ID
                     // for the given express number, or SQL Server raises an error.
-                    queryIn += $@"and ( a.Number like '%{ EscapeSql(v_WayBillModel.ExpressNoFindWillWay) }%' or a.Id = (SELECT a1.FWAYBILLID FROM T_SAL_WAYBILL_E a1 left join T_SAL_DELIVERYEXPRESS b1 on a1.FEXPRESSID=b1.FID
+                    queryIn += $@" and ( a.Number like '%{ EscapeSql(v_WayBillModel.ExpressNoFindWillWay) }%' or a.Id = (SELECT a1.FWAYBILLID FROM T_SAL_WAYBILL_E a1 left join T_SAL_DELIVERYEXPRESS b1 on a1.FEXPRESSID=b1.FID
                                   where FEXPRESSNO ='{ EscapeSql(v_WayBillModel.ExpressNoFindWillWay) }'))";
                 }
                 #endregion
