@@ -22,6 +22,13 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void EditingAWaybillWithoutASessionGoesToTheDatabase()
+        {
+            // the group waybill save calls this with no session
+            Assert.ThrowsAny<SqlException>(() => WayBillDALHelper.ModifyWayBill(new WayBillModel { Id = 5, PortId = 1, Postcode = "50000", Marks = "m1" }));
+        }
+
+        [Fact]
         public void ShippingMarksEditNeedsTheKeyThenGoesToTheDatabase()
         {
             var ex = Assert.Throws<Exception>(() => WayBillDALHelper.ModifyShippingMarks(new ShippingMarksModel { Number = "m1" }));
@@ -220,6 +227,13 @@ namespace Backend.Tests
             var ex = Assert.ThrowsAny<Exception>(() => WayBillDALHelper.AddWayBillByOperator(new UserSession { UserId = 1, LoginCompany = "东马" }, new WayBillModel { Number = "W1", Marks = "m1\r\n" }));
             Assert.Equal(Database.ConnectFailure(), ex.Message.Split('\n')[0]);
             Assert.ThrowsAny<SqlException>(() => WayBillDALHelper.AddWayBillByOperator_CB(new UserSession { UserId = 1 }, new WayBillModel { Marks = "m1", OrderType = "传统运单" }));
+        }
+
+        [Fact]
+        public void OperatorWaybillWithoutVolumeLinesReachesTheShippingMethodCheck()
+        {
+            var ex = Assert.Throws<Exception>(() => WayBillDALHelper.AddWayBillByOperator(new UserSession { UserId = 1, LoginCompany = "顺意达" }, new WayBillModel()));
+            Assert.Contains("请选择运输方式", ex.Message);
         }
 
         [Theory]
