@@ -179,9 +179,9 @@ namespace MIROVIA.Services.LY.DAL
                 // itself.
                 var liWhere = sbWhere.ToString().Split('&').ToList<string>();
                 liWhere.RemoveAt(liWhere.Count - 1);
-                // The fragments begin or end with spaces, so joining with a bare "and" still
-                // yields valid SQL.
-                strWhere = string.Format(string.Join("and", liWhere));
+                // Joining with " and " keeps the keyword apart even from fragments without
+                // surrounding spaces.
+                strWhere = string.Format(string.Join(" and ", liWhere));
             }
             else
             {
