@@ -114,7 +114,7 @@ namespace MIROVIA.Services.LY.DAL
                 }
                 if (dFromWeight < weight && weight <= dEndWeight)
                 {
-                    if (isFirstWeight && FirstWeight != "" && weight <= Convert.ToDecimal(FirstWeight))
+                    if (isFirstWeight && weight > wayBillFeeModel.FirstUnitWeight)
                     {
                         wayBillFeeModel.FirstWeight = FirstWeight;
                         wayBillFeeModel.ContinuationWeight = UnitPrice;
