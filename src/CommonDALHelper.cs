@@ -16,7 +16,7 @@ namespace MIROVIA.Services.LY.DAL
     {
         #region 操作日志
         /// <summary>
-        /// 写单据操作日志（T_BD_OPERATIONLOG）；conn 为空时自开连接
+        /// 写单据操作日志（T_BD_OPERATIONLOG）；conn 或 transaction 为空时自开连接
         /// </summary>
         public static void WriteOperateLog(OperationLogModel operationLog, IDbConnection conn = null, IDbTransaction transaction = null)
         {
@@ -57,7 +57,9 @@ namespace MIROVIA.Services.LY.DAL
             string sql = $@"insert {table}(FUSERID,FBILLID,FTABLENAME,FOPERATEDATE,FOPERATETYPE,FCONTENTS,FJSONDATA,FREMARKS)
                             values(@UserId,@BillId,@TableName,@OperateDate,@OperateType,@Contents,@JsonData,@Remarks);";
             List<OperationLogModel> rows = operationLogs.Where(l => l != null).ToList();
-            if (conn == null)
+            // Without the caller's transaction the log goes on its own connection: a command on a
+            // connection that holds a pending transaction must be enlisted in it or it throws.
+            if (conn == null || transaction == null)
             {
                 using (SqlConnection connection = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
