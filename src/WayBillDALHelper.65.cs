@@ -37,13 +37,14 @@ namespace MIROVIA.Services.LY.DAL
                     if (oDapper.State == ConnectionState.Closed) oDapper.Open();
                     oDbTransaction = oDapper.BeginTransaction();
                     // Counts other groups (FID <> @Id) on the same channel that are still
-                    // untruncated and whose period contains the new BegDate or the new EndDate.
+                    // untruncated and whose period contains the new BegDate or the new EndDate,
+                    // or lies inside the new period.
                     // For example, an existing group running 1–10 blocks a new period of 5–15,
                     // because 5 falls inside it. The channel is read from the stored row, not from
                     // groupModel.
                     string strSqlWhere = $@"select count(1) from T_SAL_GROUP   where FSTATUS='{GroupStatus.Untruncated}' and 
                     FSHIPPINGCHANNELID=(select FSHIPPINGCHANNELID from T_SAL_GROUP where FID=@Id) 
-                    and((FBEGDATE<=@BegDate and FENDDATE>=@BegDate) or  (FBEGDATE<=@EndDate and FENDDATE>=@EndDate)) and FID <>@Id ";
+                    and((FBEGDATE<=@BegDate and FENDDATE>=@BegDate) or  (FBEGDATE<=@EndDate and FENDDATE>=@EndDate) or (FBEGDATE>=@BegDate and FENDDATE<=@EndDate)) and FID <>@Id ";
                     var num = oDapper.QueryFirstOrDefault<long>(strSqlWhere, new { Id = groupModel.Id, BegDate = groupModel.BegDate, EndDate = groupModel.EndDate }, transaction: oDbTransaction);
                     if (num > 0)
                     {
