@@ -216,7 +216,7 @@ namespace MIROVIA.Services.LY.DAL
                         strWhere = strWhere.Replace("t1.FCustomerName", "t4.FNAME");
                         if (!string.IsNullOrWhiteSpace(strInsideNO))
                         {
-                            strWhere += string.Format("and t1.FID in(select FWAYBILLID from T_SAL_CONTAINER_W a left join  T_SAL_CONTAINER b on a.FCONTAINERID=b.FID  where b.FINSIDENO='{0}')", strInsideNO.Replace("'", "''"));
+                            strWhere += string.Format(" and t1.FID in(select FWAYBILLID from T_SAL_CONTAINER_W a left join  T_SAL_CONTAINER b on a.FCONTAINERID=b.FID  where b.FINSIDENO='{0}')", strInsideNO.Replace("'", "''"));
                         }
                         if (!string.IsNullOrWhiteSpace(v_WayBillModel.FormNO) && v_WayBillModel.FormNO.ToUpper().Contains("DL_"))
                         {
