@@ -132,6 +132,18 @@ namespace Backend.Tests
         {
             Assert.Throws<SqlException>(() => WayBillDALHelper.SetWayBillExpenses(new WayBillModel { Id = 5, Freight = 10m, TotalAmount = 10m }, new UserSession()));
         }
+
+        [Fact]
+        public void FreightListCountTakesADateAndReleaseNumberWithoutAFormNumber()
+        {
+            int count = 0;
+            var rows = WayBillDALHelper.QueryWayBillUpdateFreight(new UserSession { LoginCompany = "好线鹿" },
+                new V_WayBillModel { platform = "count", BegEndDate = "2024-01-01 - 2024-01-31", InsideNO = "C1" }, ref count);
+            string sql = Assert.Single(rows).platform;
+            // the release-number filter reads alias e, which the count query must join
+            Assert.Contains("e.InsideNO like '%C1%'", sql);
+            Assert.Contains("T_SAL_WAYBILL_STATISTICS) e on", sql);
+        }
     
 
         [Fact]
