@@ -242,7 +242,7 @@ namespace MIROVIA.Services.LY.DAL
                                                 SUM(CASE WHEN c2.FNUMBER = 'YDMJF' THEN ar.FAMOUNT ELSE 0 END) AS Amount_YDMJF,
                                                 SUM(CASE WHEN c2.FNUMBER NOT IN ('YDBGF','YDYF','YDCCF','YDXFS','YDPSF','YDMJF') 
                                                         THEN ar.FAMOUNT ELSE 0 END) AS Amount_YDQTF,
-                                                SUM(case when isnull(ar.FCALCULATETYPE,1)=1 then ar.FAMOUNT*ar.FEXCHANGERATE else ar.FAMOUNT/ar.FEXCHANGERATE end)  AS TotalAmount
+                                                SUM(case when isnull(ar.FCALCULATETYPE,1)=1 then ar.FAMOUNT*ar.FEXCHANGERATE else ar.FAMOUNT/isnull(nullif(ar.FEXCHANGERATE,0),1) end)  AS TotalAmount
                                             FROM T_AR_RECEIVABLE ar
                                             LEFT JOIN T_BD_SUPPORTINFO c2 ON c2.fid = ar.FEXPENSETYPEID
                                             where isnull(ar.FWAYBILLID,0)>0
