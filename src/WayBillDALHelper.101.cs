@@ -251,9 +251,7 @@ namespace MIROVIA.Services.LY.DAL
                     string seletSql = string.Format(@"select t1.FNUMBER StatementNumber,t1.FID StatementId from T_AR_STATEMENT t1 
                                                   where t1.FID = {0}", statementAccount.StatementId);
                     var receInfoList = sqlConnection.Query<ReceivableInfoModel>(seletSql, transaction: dbTran).ToList();
-                    // Count is never negative, so a statement that is not found does not stop the
-                    // update here.
-                    if (receInfoList == null && receInfoList.Count < 0)
+                    if (receInfoList == null || receInfoList.Count == 0)
                     {
                         throw new Exception($"对账单{statementAccount.StatementNumber}未找到。");
                     }
