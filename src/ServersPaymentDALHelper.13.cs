@@ -187,8 +187,8 @@ namespace MIROVIA.Services.LY.DAL
                             bs.FNAME AS SalerName,
                             sw.FNUMBER AS Number,sw.FREMARKS Remarks,sw.FID WaybillId,
                             Convert(varchar,isnull(sw.FSTORAGEDATE,sw.FCREATEDATE) ,23) StorageDate,
-                            shipChannel.FNAME ShippingMethodName,
-                            shipMethod.FNAME ShippingChannelName,
+                            shipMethod.FNAME ShippingMethodName,
+                            shipChannel.FNAME ShippingChannelName,
                             sw.FTRACKNO TrackNo,
                             sw.FMARKS Marks,
                             sw.FGOODSNAME GoodsName,
@@ -242,7 +242,7 @@ namespace MIROVIA.Services.LY.DAL
                                                 SUM(CASE WHEN c2.FNUMBER = 'YDMJF' THEN ar.FAMOUNT ELSE 0 END) AS Amount_YDMJF,
                                                 SUM(CASE WHEN c2.FNUMBER NOT IN ('YDBGF','YDYF','YDCCF','YDXFS','YDPSF','YDMJF') 
                                                         THEN ar.FAMOUNT ELSE 0 END) AS Amount_YDQTF,
-                                                SUM(case when isnull(ar.FCALCULATETYPE,1)=1 then ar.FAMOUNT*ar.FEXCHANGERATE else ar.FAMOUNT/ar.FEXCHANGERATE end)  AS TotalAmount
+                                                SUM(case when isnull(ar.FCALCULATETYPE,1)=1 then ar.FAMOUNT*ar.FEXCHANGERATE else ar.FAMOUNT/isnull(nullif(ar.FEXCHANGERATE,0),1) end)  AS TotalAmount
                                             FROM T_AR_RECEIVABLE ar
                                             LEFT JOIN T_BD_SUPPORTINFO c2 ON c2.fid = ar.FEXPENSETYPEID
                                             where isnull(ar.FWAYBILLID,0)>0
@@ -304,7 +304,7 @@ namespace MIROVIA.Services.LY.DAL
                                         left join T_BD_SUPPORTINFO shipMethod on sw.FSHIPPINGMETHODID=shipMethod.FID
                                         left join T_BD_SHIPPINGCHANNELENTRY shipChannel on sw.FSHIPPINGCHANNELID=shipChannel.FID
                                        ";
-                    string sqlWhere_ = string.Format(@" where  {0}  and sw.FStatus in ('处理中','待出货','已出货','部分出货','已出货', '待转大包', '已转大包','已签收','已扣货')  ", sqlWhere);
+                    string sqlWhere_ = string.Format(@" where  {0} and {{1}} and sw.FStatus in ('处理中','待出货','已出货','部分出货','已出货', '待转大包', '已转大包','已签收','已扣货')  ", sqlWhere);
                     string sqlOrderBy = " order by sw.FId desc, sw.FSTORAGEDATE desc";
 
                     if (waybillReceivable.page == 0 || waybillReceivable.limit == 0)

@@ -62,9 +62,9 @@ namespace MIROVIA.Services.LY.DAL
 				// TrackNo
 				if (!string.IsNullOrWhiteSpace(model.TrackNo))
 				{
-					// Track numbers are split on commas or spaces without removing empty entries.
-					// Two adjacent separators produce an empty string in the IN list.
-					string[] trackArry = model.TrackNo.Trim().Split(new[] { ',', ' ' });
+					// Track numbers are split on commas or spaces, and empty entries are removed,
+					// so adjacent separators do not put an empty string in the IN list.
+					string[] trackArry = model.TrackNo.Trim().Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
 					parameters.Add("TrackNoList", trackArry);
 					sb.Append(" and t1.FTRACKNO in @TrackNoList ");
 				}
@@ -379,7 +379,7 @@ namespace MIROVIA.Services.LY.DAL
                         "FROM #PD pd\r\n" +
                         "     LEFT JOIN #Agg a ON a.WaybillId = pd.WaybillId\r\n" +
                         "WHERE 1 = 1 " + sb2 + "\r\n" +
-                        "ORDER BY pd.LoadingDate, pd.ShippingMethod, pd.InsideNo, pd.Number";
+                        "ORDER BY pd.LoadingDate, pd.ShippingMethod, pd.InsideNo, pd.Number, pd.WaybillId, pd.ContainerId, pd.prn, pd.rrn";
 
                     // The count uses the same sb2 filter as the detail query, so the total matches
                     // the rows that paging can return.

@@ -179,9 +179,9 @@ namespace MIROVIA.Services.LY.DAL
                 // itself.
                 var liWhere = sbWhere.ToString().Split('&').ToList<string>();
                 liWhere.RemoveAt(liWhere.Count - 1);
-                // The fragments begin or end with spaces, so joining with a bare "and" still
-                // yields valid SQL.
-                strWhere = string.Format(string.Join("and", liWhere));
+                // Joining with " and " keeps the keyword apart even from fragments without
+                // surrounding spaces.
+                strWhere = string.Format(string.Join(" and ", liWhere));
             }
             else
             {
@@ -248,7 +248,7 @@ namespace MIROVIA.Services.LY.DAL
 						FOR XML PATH(''), TYPE
 					).value('.', 'NVARCHAR(MAX)'), 1, 1, '') AS Dimensions_M
 
-					 ,(SELECT SUM(CAST(t4_inner.FAMOUNT AS NUMERIC))
+					 ,(SELECT SUM(CAST(t4_inner.FAMOUNT AS MONEY))
 					 FROM T_SAL_WAYBILL_D t4_inner 
 					 WHERE t4_inner.FWAYBILLID = t1.FID) AS TotalDeclared
 

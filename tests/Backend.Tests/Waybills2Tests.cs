@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
 using MIROVIA.Services.LY.DAL;
 using MIROVIA.Services.LY.Model;
 using Xunit;
@@ -102,6 +103,14 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void DeliveryOrderXmlStaysWellFormedWithAnAmpersandInTheCustomerName()
+        {
+            var order = new ContainerSendWayBillModel { DeliveryNo = "DO-1", ExportDoDate = "2026-12-01", Marks = "CO-M1", CustomerName = "A&B \"Trading\"" };
+            var row = System.Xml.Linq.XDocument.Parse(WayBillDALHelper.GetXml_WayBill(order, 1)).Descendants("ROW").Single();
+            Assert.Equal("A&B \"Trading\"", (string)row.Attribute("CODE"));
+        }
+
+        [Fact]
         public void CarrierTrackQueryReportsAnUnreachableService()
         {
             var response = WayBillDALHelper.GetWayBillTrack(new V_WayBillModel { TrackNo = "T1", SupplierCode = "YAMEI" });
@@ -122,6 +131,18 @@ namespace Backend.Tests
         public void SettingFeesChecksTheWaybillInTheDatabase()
         {
             Assert.Throws<SqlException>(() => WayBillDALHelper.SetWayBillExpenses(new WayBillModel { Id = 5, Freight = 10m, TotalAmount = 10m }, new UserSession()));
+        }
+
+        [Fact]
+        public void FreightListCountTakesADateAndReleaseNumberWithoutAFormNumber()
+        {
+            int count = 0;
+            var rows = WayBillDALHelper.QueryWayBillUpdateFreight(new UserSession { LoginCompany = "好线鹿" },
+                new V_WayBillModel { platform = "count", BegEndDate = "2024-01-01 - 2024-01-31", InsideNO = "C1" }, ref count);
+            string sql = Assert.Single(rows).platform;
+            // the release-number filter reads alias e, which the count query must join
+            Assert.Contains("e.InsideNO like '%C1%'", sql);
+            Assert.Contains("T_SAL_WAYBILL_STATISTICS) e on", sql);
         }
     
 
