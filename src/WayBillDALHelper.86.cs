@@ -173,6 +173,17 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     strCompanyId = "31";
                 }
+                // The customer or company restriction of this login company, put on the query by id
+                // and on the fallback query by number alike.
+                var strRestriction = "";
+                if (!string.IsNullOrWhiteSpace(strCustomerNumber))
+                {
+                    strRestriction = string.Format(" and CustomerNumber in ({0});", strCustomerNumber);
+                }
+                if (!string.IsNullOrWhiteSpace(strCompanyId))
+                {
+                    strRestriction += string.Format(" and CompanyId in ({0});", strCompanyId);
+                }
                 using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
                     var strSqlCmdQuery = string.Format(@"select  PaymentStatus,Number,CustomerNumber,Id,ActualPayment,CompanyId from V_SAL_WAYBILL_FEE 
@@ -182,14 +193,7 @@ namespace MIROVIA.Services.LY.DAL
                         //表示必须是只能操作前置仓的才行
                         strSqlCmdQuery = strSqlCmdQuery.Replace("V_SAL_WAYBILL_FEE", "V_SAL_WAYBILL_FEE_A");
                     }
-                    if (!string.IsNullOrWhiteSpace(strCustomerNumber))
-                    {
-                        strSqlCmdQuery += string.Format(" and CustomerNumber in ({0});", strCustomerNumber);
-                    }
-                    if (!string.IsNullOrWhiteSpace(strCompanyId))
-                    {
-                        strSqlCmdQuery += string.Format(" and CompanyId in ({0});", strCompanyId);
-                    }
+                    strSqlCmdQuery += strRestriction;
                     List<V_WayBillModel> ListResult = conn.Query<V_WayBillModel>(strSqlCmdQuery, new { Ids = batchWaybillModel.WaybillIds }).ToList();
 
                     if (ListResult == null || ListResult.Count < 1)
@@ -205,14 +209,7 @@ namespace MIROVIA.Services.LY.DAL
                             //表示必须是只能操作前置仓的才行
                             strSqlCmdQuery = strSqlCmdQuery.Replace("V_SAL_WAYBILL_FEE", "V_SAL_WAYBILL_FEE_A");
                         }
-                        if (!string.IsNullOrWhiteSpace(strCustomerNumber))
-                        {
-                            strSqlCmdQuery += string.Format(" and CustomerNumber in ({0});", strCustomerNumber);
-                        }
-                        if (!string.IsNullOrWhiteSpace(strCompanyId))
-                        {
-                            strSqlCmdQuery += string.Format(" and CompanyId in ({0});", strCompanyId);
-                        }
+                        strSqlCmdQuery += strRestriction;
                         ListResult = conn.Query<V_WayBillModel>(strSqlCmdQuery, new { Numbers = batchWaybillModel.WaybillIds }).ToList();
                         if (ListResult != null && ListResult.Count > 0)
                         {
