@@ -1,4 +1,3 @@
-// Members of ReceiptDALHelper that the first commit calls but holds nowhere, written from their callers.
 using System;
 using System.Data;
 using System.Data.SqlClient;
