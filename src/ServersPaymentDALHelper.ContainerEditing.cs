@@ -214,7 +214,7 @@ namespace MIROVIA.Services.LY.DAL
                     // updated.
                     if (extendId > 0)
                     {
-                        var zgExtndSql = @"UPDATE T_SAL_CONTAINER_ZG_EXTEND
+                        var zgExtendSql = @"UPDATE T_SAL_CONTAINER_ZG_EXTEND
                                     SET 
                                         FBOOKINGCOMPANY = @FBOOKINGCOMPANY,
                                         FSONUMBER = @FSONUMBER,
@@ -243,7 +243,7 @@ namespace MIROVIA.Services.LY.DAL
                                         FShipments = @FShipments
                                     WHERE FCONTAINERID = @FCONTAINERID";
 
-                        con.Execute(zgExtndSql, new
+                        con.Execute(zgExtendSql, new
                         {
                             FCONTAINERID = containerModel.Id,
                             FBOOKINGCOMPANY = extendInfo.BookingCompany,

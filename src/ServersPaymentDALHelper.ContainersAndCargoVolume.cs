@@ -83,21 +83,21 @@ namespace MIROVIA.Services.LY.DAL
                     string templatePath = string.Format("{0}\\{1}", basepath,
                         "Template\\SendListTemplate_ZG.xlsx");
                     FileHelper.DeleteSpecialDirectoryData(newPath, 5);
-                    string sLoadNumer = "";
+                    string sLoadNumber = "";
                     if (!string.IsNullOrWhiteSpace(list[0].Marks))
                     {
-                        sLoadNumer = ExcelHeper.RemoveSpecialCharacter(list[0].Marks);
+                        sLoadNumber = ExcelHeper.RemoveSpecialCharacter(list[0].Marks);
                     }
                     //生成拼接后的订舱单号
                     if (containerModel.WayBillCollection != null)
                     {
                         //有勾选运单时，文件名不带记录数
-                        result = ExcelHeper.RemoveSpecialCharacter(sinsideNO, "-") + "_" + string.Format("{0}.xlsx", sLoadNumer);
+                        result = ExcelHeper.RemoveSpecialCharacter(sinsideNO, "-") + "_" + string.Format("{0}.xlsx", sLoadNumber);
                     }
                     else
                     {
                         //未勾选运单时，文件名带上记录数
-                        result = ExcelHeper.RemoveSpecialCharacter(sinsideNO, "-") + "_" + string.Format("{0}.xlsx", list.Count.ToString() + sLoadNumer);
+                        result = ExcelHeper.RemoveSpecialCharacter(sinsideNO, "-") + "_" + string.Format("{0}.xlsx", list.Count.ToString() + sLoadNumber);
                     }
                     string fileName = ExcelHeper.ExportSendList_ZG_ZT(userSession,
                         templatePath, string.Format("{0}\\{1}", newPath, result), list);
@@ -128,10 +128,10 @@ namespace MIROVIA.Services.LY.DAL
             List<ContainerModel> list = new List<ContainerModel>();
             try
             {
-                string foribdStatus = "";
+                string forbidStatus = "";
                 if (containerModel.Status == "预装柜")//forbidStatus
                 {
-                    foribdStatus = " ,装柜中,未完成";
+                    forbidStatus = " ,装柜中,未完成";
                     containerModel.Status = null;
                 }
                 string dRS = "";
@@ -243,9 +243,9 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     sSqlWhere += string.Format("  and STOCKID = {0}", StringHelper.ToLong(containerModel.STOCKID));
                 }
-                if (!string.IsNullOrWhiteSpace(foribdStatus))
+                if (!string.IsNullOrWhiteSpace(forbidStatus))
                 {
-                    sSqlWhere += string.Format(" and Status in ('{0}') ", foribdStatus.Replace(",", "','"));
+                    sSqlWhere += string.Format(" and Status in ('{0}') ", forbidStatus.Replace(",", "','"));
                 }
                 if (userSession != null && !string.IsNullOrWhiteSpace(userSession.AllCountry))
                 {

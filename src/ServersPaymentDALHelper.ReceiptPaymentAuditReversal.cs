@@ -48,12 +48,12 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     throw new Exception("充值类型为[微信]或[支付宝]的充值记录，不允许反审核");
                 }
-                using (SqlConnection conection = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
+                using (SqlConnection connection = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
-                    if (conection.State == ConnectionState.Closed) conection.Open();
+                    if (connection.State == ConnectionState.Closed) connection.Open();
                     // The transaction is not rolled back explicitly; an exception leaves it
                     // uncommitted, and disposing the connection discards the work.
-                    trans = conection.BeginTransaction();
+                    trans = connection.BeginTransaction();
                     if (receiptModel.ServersId == null || receiptModel.ServersId<=0)
                     {
                         throw new Exception("反审核的付款记录不能没有关联服务！");
@@ -62,7 +62,7 @@ namespace MIROVIA.Services.LY.DAL
                     // does not reflect the write-off reversals made below.
                     var serversBalanceModel = QueryServersBalanceV2(new V_ServersBalanceModel() { Id = StringHelper.ToStr(receiptModel.ServersId), CurrencyId = receiptModel.CurrencyId }).FirstOrDefault();
                     string queryPaymentSql = $@"select FID,FOFFSETID,FAMOUNT from T_AR_PAYMENT_RECEIPT where FId=@Id;";
-                    dynamic paymentModel = conection.QueryFirstOrDefault<dynamic>(queryPaymentSql, new { Id = receiptModel.Id }, trans);
+                    dynamic paymentModel = connection.QueryFirstOrDefault<dynamic>(queryPaymentSql, new { Id = receiptModel.Id }, trans);
                     if (paymentModel == null)
                     {
                         throw new Exception("对象不存在！");
@@ -75,20 +75,20 @@ namespace MIROVIA.Services.LY.DAL
                     }
                     // Write-offs are reversed before the receipt row is updated, so everything
                     // later runs on the same transaction.
-                    WriteOffPaymentRecordHelper.DeAudit(receiptModel.Id, userSession.UserId, conection, trans);
+                    WriteOffPaymentRecordHelper.DeAudit(receiptModel.Id, userSession.UserId, connection, trans);
                     string sql = $@"Update T_AR_PAYMENT_RECEIPT set {model.UpdateField}
                                                                 where  {model.PKField};";
-                    int nTRecord = conection.Execute(sql, receiptModel, trans);
+                    int nTRecord = connection.Execute(sql, receiptModel, trans);
 
                     // A receipt with an offset id gets its offset receipt reversed too, to the
                     // same audit status as the main one.
                     if (StringHelper.ToLong(paymentModel.FOFFSETID) > 0)
                     {
-                        WriteOffPaymentRecordHelper.DeAudit(StringHelper.ToLong(paymentModel.FOFFSETID), userSession.UserId, conection, trans);
+                        WriteOffPaymentRecordHelper.DeAudit(StringHelper.ToLong(paymentModel.FOFFSETID), userSession.UserId, connection, trans);
                         sql = @"Update T_AR_PAYMENT_RECEIPT set FAUDITSTATUS = @AuditStatus
                                                                 where  FID=@OffsetId;";
                         long offsetId = StringHelper.ToLong(paymentModel.FOFFSETID);
-                        conection.Execute(sql, new { AuditStatus = receiptModel.AuditStatus, OffsetId = offsetId }, trans);
+                        connection.Execute(sql, new { AuditStatus = receiptModel.AuditStatus, OffsetId = offsetId }, trans);
                     }
 
                     // Zero updated rows means the key matched nothing; the write-off and balance
@@ -97,9 +97,9 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         sql = $@"select FPAYMENTID as PaymentId,FRECEIPTID as ReceiptId,FWRITEOFFAmount as Amount,FWRITEOFFId as WriteOffSeq from 
                                                 T_AR_PAYMENT_R where  FRECEIPTID=@Id;";
-                        List<P_WaterListModel> writeOffmodels = conection.Query<P_WaterListModel>(sql, new { Id = receiptModel.Id }, trans, true).ToList();
+                        List<P_WaterListModel> writeOffmodels = connection.Query<P_WaterListModel>(sql, new { Id = receiptModel.Id }, trans, true).ToList();
                        
-                        WriteOffPaymentRecordHelper.DeReceiptUsed(receiptModel.Id, writeOffmodels, userSession.UserId, conection, trans);
+                        WriteOffPaymentRecordHelper.DeReceiptUsed(receiptModel.Id, writeOffmodels, userSession.UserId, connection, trans);
                         decimal balanceAmount = 0;
                         if (serversBalanceModel != null)
                         {
@@ -121,13 +121,13 @@ namespace MIROVIA.Services.LY.DAL
                         }
                         foreach (var item in writeOffmodels)
                         {
-                            conection.Execute($@"update  T_AR_PAYMENT_WRITEOFFRECORDS set FDISABLESTATUS=1,FREMARKS='反审核付款单' 
+                            connection.Execute($@"update  T_AR_PAYMENT_WRITEOFFRECORDS set FDISABLESTATUS=1,FREMARKS='反审核付款单' 
                                             where FId =@WriteOffId and FSRCID=@PaymentId;", new { WriteOffId = item.WriteOffSeq, PaymentId = item.PaymentId }, trans);
                             // Each payment's written-off amount drops by this write-off. The
                             // status becomes complete if the result equals the statement amount,
                             // empty if it reaches zero, and partial otherwise. Linked service
                             // statements are adjusted the same way, with verified at zero.
-                            conection.Execute($@"update t1 set FWRITEOFFAMOUNT=isnull(FWRITEOFFAMOUNT,0)-@Amount,
+                            connection.Execute($@"update t1 set FWRITEOFFAMOUNT=isnull(FWRITEOFFAMOUNT,0)-@Amount,
                                                     FWRITEOFFSTATUS=(case when tas.FAMOUNT=isnull(FWRITEOFFAMOUNT,0)-@Amount then @Complete else case when isnull(FWRITEOFFAMOUNT,0)-@Amount=0 then '' else @Portion END END) 
                                                     from T_AR_PAYMENT t1 
                                                     left join T_AR_STATEMENT_PAYMENT tas on tas.FPAYMENTID = t1.FID where t1.FID=@PaymentId;
@@ -146,7 +146,7 @@ namespace MIROVIA.Services.LY.DAL
                     receiptModel.AccountId = entity.AccountId;
                     receiptModel.CompanyId = entity.CompanyId;
                     receiptModel.RechargeAmount = entity.RechargeAmount;
-                    AddReceiptAccountStatement(userSession, receiptModel, conection, trans);
+                    AddReceiptAccountStatement(userSession, receiptModel, connection, trans);
                     trans.Commit();
                     result = true;
                 }

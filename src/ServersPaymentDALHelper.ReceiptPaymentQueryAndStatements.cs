@@ -51,10 +51,10 @@ namespace MIROVIA.Services.LY.DAL
                 else if (receiptModel.AuditStatus == "1")//添加
                 {
                     //充值，增加账号流水。
-                    SupportInfoModel suppormodel = CommonCache.GetSupportInfoBySupportInfoNumber("KHCZ");
+                    SupportInfoModel supportModel = CommonCache.GetSupportInfoBySupportInfoNumber("KHCZ");
                     // If the "KHCZ" support entry is not cached, approval books no statement and
                     // the balance stays unchanged.
-                    if (suppormodel != null)
+                    if (supportModel != null)
                     {
 
 
@@ -63,7 +63,7 @@ namespace MIROVIA.Services.LY.DAL
                             AccountId = receiptModel.AccountId,
                             CompanyId = receiptModel.CompanyId.ToString(),
                             Amount = receiptModel.RechargeAmount,
-                            StatementId = suppormodel.Id,
+                            StatementId = supportModel.Id,
                             ReceiptId = receiptModel.Id,
                             Remarks = "服务充值审核添加",
                         };
