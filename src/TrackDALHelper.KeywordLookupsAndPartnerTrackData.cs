@@ -26,24 +26,24 @@ namespace MIROVIA.Services.LY.DAL
                         where (FTrackNo = @TrackKeywords or a.FNumber = @TrackKeywords or a.FMarks=@TrackKeywords) and d.FNUMBER = 'YH' ";
                 // The first lookup only accepts waybills whose container carrier is YH. It matches
                 // on track number, waybill number or marks.
-                var reuslt = conn.QueryFirstOrDefault(sql, new { TrackKeywords });
+                var result = conn.QueryFirstOrDefault(sql, new { TrackKeywords });
                 // As a fallback, the keyword is treated as a waybill ID and only BH carrier rows
                 // are accepted.
-                if(reuslt  == null)
+                if(result  == null)
                 {
                     sql = @"select a.FMARKS as Marks,d.FNUMBER as LogisticsNumber ,d.FNAME as LogisticsName from T_SAL_WAYBILL a 
                         left join T_SAL_CONTAINER_W b on a.FID=b.FWaybillId 
                         left join T_SAL_CONTAINER c on c.FId=b.Fcontainerid 
                         left join T_BD_SUPPORTINFO d on c.FLOGISTICSID=d.FID 
                         where  d.FNUMBER = 'BH' and d.FNAME = '广州邦海' and convert(varchar, a.FID) = @TrackKeywords ";
-                    reuslt = conn.QueryFirstOrDefault(sql, new { TrackKeywords });
+                    result = conn.QueryFirstOrDefault(sql, new { TrackKeywords });
                 }
                 // The ref outputs change only when a carrier row is found. Otherwise the caller's
                 // values stay as they were and an empty string is returned.
-                if (reuslt != null && reuslt.LogisticsNumber != null) {
-                    status = reuslt.Marks;
-                    LogisticsNumber = reuslt.LogisticsNumber;
-                    LogisticsName= reuslt.LogisticsName;
+                if (result != null && result.LogisticsNumber != null) {
+                    status = result.Marks;
+                    LogisticsNumber = result.LogisticsNumber;
+                    LogisticsName= result.LogisticsName;
                 }                                                 
             }      
             return status;

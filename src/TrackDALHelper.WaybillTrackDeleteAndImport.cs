@@ -90,12 +90,12 @@ namespace MIROVIA.Services.LY.DAL
                 ExcelHeper.ReadExcelFileFromRow(destinationPath, ref dt, 0, 0);
                 if (dt == null || dt.Rows.Count == 0) throw new Exception("文件内容为空!");
                 
-                List<string> listExcelTtitle = new List<string>();
-                listExcelTtitle.Add("单号");               
-                listExcelTtitle.Add("轨迹名称");
-                listExcelTtitle.Add("轨迹日期");
+                List<string> listExcelTitle = new List<string>();
+                listExcelTitle.Add("单号");               
+                listExcelTitle.Add("轨迹名称");
+                listExcelTitle.Add("轨迹日期");
                 List<string> listErrorMsg = new List<string>();//--保存错误消息
-                foreach (var item in listExcelTtitle)//--检查标题是否匹配
+                foreach (var item in listExcelTitle)//--检查标题是否匹配
                 {
                     bool findTitle = false;
 

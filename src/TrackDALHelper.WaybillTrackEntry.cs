@@ -77,23 +77,23 @@ namespace MIROVIA.Services.LY.DAL
                         {
                             if (!String.IsNullOrWhiteSpace(wxInfo.OpenId))
                             {
-                                var ame = new AppletMessageModel() { Token = supportTrackModel.Token };
-                                ame.openid = wxInfo.OpenId;
-                                ame.OrderId = "" + waybillList[0].Id;
-                                ame.Freight = waybillList[0].TotalAmount;
+                                var appletMessage = new AppletMessageModel() { Token = supportTrackModel.Token };
+                                appletMessage.openid = wxInfo.OpenId;
+                                appletMessage.OrderId = "" + waybillList[0].Id;
+                                appletMessage.Freight = waybillList[0].TotalAmount;
 
-                                ame.OperationDate = DateTime.Now + "";
-                                ame.Marks = waybillList[0].Marks;
+                                appletMessage.OperationDate = DateTime.Now + "";
+                                appletMessage.Marks = waybillList[0].Marks;
                                 var trackInfo = CommonCache.GetSupportInfoById(System.Convert.ToInt64(supportTrackModel.TrackId));
-                                ame.Remarks = trackInfo.Name + " " + trackInfo.EName;
-                                ame.Status = "轨迹";
+                                appletMessage.Remarks = trackInfo.Name + " " + trackInfo.EName;
+                                appletMessage.Status = "轨迹";
                                 V_CompanyInfoModel company = CommonCache.GetCompanyInfo(wxInfo.Company);
-                                ame.CompanyName = company.ShortName;
+                                appletMessage.CompanyName = company.ShortName;
                                 // The mini-program message is queued only for these two company
                                 // short names. Other customers with an OpenId get nothing.
                                 if (company.ShortName.Trim() == "ENT" || company.ShortName.Trim() == "正奇")
                                 {
-                                    AppletMessageDALHelper.AddPushMessage(ame, userSession);
+                                    AppletMessageDALHelper.AddPushMessage(appletMessage, userSession);
                                 }
                             }
                             //发送微信推送

@@ -524,16 +524,16 @@ Request: {httpContext.Request.HttpMethod} {httpContext.Request.RawUrl};
                                     string restock_time_str = create_order_time.PackedDate != null && !string.IsNullOrWhiteSpace(create_order_time.PackedDate) ? create_order_time.PackedDate : "";
                                     if (!string.IsNullOrWhiteSpace(restock_time_str))
                                     {
-                                        V_SupportTrackModel restockTrackModelTrackModel = new V_SupportTrackModel();
-                                        restockTrackModelTrackModel.TrackEnName = "Restocking in progress".ToUpper();
-                                        restockTrackModelTrackModel.TrackName = "Restocking in progress".ToUpper();
-                                        restockTrackModelTrackModel.Remarks = "";
-                                        restockTrackModelTrackModel.CreateDate = restock_time_str;
-                                        restockTrackModelTrackModel.Code = "尾程";
-                                        restockTrackModelTrackModel.Number = lstTrackModel[0].Number;
-                                        restockTrackModelTrackModel.Marks = lstTrackModel[0].Marks;
-                                        restockTrackModelTrackModel.QTY = lstTrackModel[0].QTY;
-                                        lstTrackModel.Add(restockTrackModelTrackModel);
+                                        V_SupportTrackModel restockTrackModel = new V_SupportTrackModel();
+                                        restockTrackModel.TrackEnName = "Restocking in progress".ToUpper();
+                                        restockTrackModel.TrackName = "Restocking in progress".ToUpper();
+                                        restockTrackModel.Remarks = "";
+                                        restockTrackModel.CreateDate = restock_time_str;
+                                        restockTrackModel.Code = "尾程";
+                                        restockTrackModel.Number = lstTrackModel[0].Number;
+                                        restockTrackModel.Marks = lstTrackModel[0].Marks;
+                                        restockTrackModel.QTY = lstTrackModel[0].QTY;
+                                        lstTrackModel.Add(restockTrackModel);
                                     }
                                     #endregion
                                 }
@@ -1146,11 +1146,11 @@ Request: {httpContext.Request.HttpMethod} {httpContext.Request.RawUrl};
                             if (wayBill != null && wayBill.ChannelSupplierId != null && wayBill.ChannelSupplierId > 0)
                             {
                                 string DONumber = wayBill.Number;
-                                string detrackeToken = ConfigHelper.GetConfigValue("detrackToken");
+                                string detrackToken = ConfigHelper.GetConfigValue("detrackToken");
                                 // The waybill number is sent as both do_number and query.
                                 string getOrderTrackUrl = string.Format("https://app.detrack.com/api/v2/dn/jobs?assign_to=Driver%20A&status=completed%2Ccompleted_partial%2Cfailed&do_number={0}&query={1}", DONumber, DONumber);
                                 Dictionary<string, string> hd = new Dictionary<string, string>();
-                                hd.Add("X-API-KEY", detrackeToken);
+                                hd.Add("X-API-KEY", detrackToken);
                                 //获取运单detrack状态
                                 string resData = CommonFun.HttpGetUrl_NoUrlDecode(getOrderTrackUrl, Encoding.UTF8, hd);
                                 JObject resParam = Transformation.ToJObject(resData);
@@ -1227,8 +1227,8 @@ Request: {httpContext.Request.HttpMethod} {httpContext.Request.RawUrl};
                             queryWaybillSql = string.Format(@"select b.Id as ChannelSupplierId,FTrackNo as TrackNo,FTel Tel,FNumber as Number from T_SAL_WAYBILL c left join v_BD_CHANNEL_SUPPLIER b on c.FCHANNELSUPPLIERID=b.Id 
                                            where  b.SupplierCode='SF_SG'   and c.FID in @lstOrder  ",
                                                    v_SupportTrackModel.TrackKeywords);
-                            WayBillModel waywillorder = conn.QueryFirstOrDefault<WayBillModel>(queryWaybillSql, new { lstOrder });
-                            if (waywillorder != null && waywillorder.ChannelSupplierId != null && waywillorder.ChannelSupplierId > 0)
+                            WayBillModel waybillOrder = conn.QueryFirstOrDefault<WayBillModel>(queryWaybillSql, new { lstOrder });
+                            if (waybillOrder != null && waybillOrder.ChannelSupplierId != null && waybillOrder.ChannelSupplierId > 0)
                             {
                                 string insideNO = "";
                                 if (lstTrackModel.Count > 0)
@@ -1238,8 +1238,8 @@ Request: {httpContext.Request.HttpMethod} {httpContext.Request.RawUrl};
                                 List<object> track_lst = new List<object>();
                                 track_lst.Add(new
                                 {
-                                    telNumber = waywillorder.Tel,
-                                    waybillNo = waywillorder.TrackNO
+                                    telNumber = waybillOrder.Tel,
+                                    waybillNo = waybillOrder.TrackNO
                                 });
                                 DecryptMsgResult msgResult = SF_DALHelper.GetTrackList(track_lst);
                                 // Only entries whose msg is "success" contribute route events. The
@@ -1258,8 +1258,8 @@ Request: {httpContext.Request.HttpMethod} {httpContext.Request.RawUrl};
                                                 {
                                                     V_SupportTrackModel trackModel = new V_SupportTrackModel();
                                                     trackModel.InsideNO = insideNO;
-                                                    trackModel.Number = waywillorder.Number;
-                                                    trackModel.TrackNo = waywillorder.TrackNO;
+                                                    trackModel.Number = waybillOrder.Number;
+                                                    trackModel.TrackNo = waybillOrder.TrackNO;
                                                     trackModel.CreateDate = item.localTm;
                                                     trackModel.TrackName = item.trackOutRemark;
                                                     lstTrackModel.Add(trackModel);
