@@ -58,19 +58,19 @@ namespace MIROVIA.Services.LY.DAL
                     throw new Exception("余额充足，请联系客服扣款！");
                 }
 
-                using (SqlConnection mjcon = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
+                using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
-                    if (mjcon.State == ConnectionState.Closed) mjcon.Open();
+                    if (conn.State == ConnectionState.Closed) conn.Open();
                     // Every statement below passes this transaction, so a throw before Commit
                     // leaves the customer's data unchanged once the connection is disposed.
-                    var tran = mjcon.BeginTransaction();
+                    var tran = conn.BeginTransaction();
 
                     //1，需要判断该运单的金额是否已经完成核销，如果有，则不扣钱；不能重复核销
                     //这些只是运单的id 可以筛选
                     var Ids = writeOffByManualModel.WayBillCollection.Select(i => i.WayBillId).ToList();
                     var Idstr = $"select FSRCID from T_AR_WriteOffRecords where isnull(FDISABLESTATUS,0)=0 and FSRCID in @Ids";
                     //这里要使用select 查询  判断这个运单是否已经核销
-                    var matchedIds = mjcon.Query<string>(Idstr, new { Ids = Ids }, tran).ToList();
+                    var matchedIds = conn.Query<string>(Idstr, new { Ids = Ids }, tran).ToList();
                     if (matchedIds != null && matchedIds.Count > 0)
                     {
                         throw new Exception($"运单{string.Join(",", matchedIds.ToArray())}已核销，请核查！");
@@ -85,7 +85,7 @@ namespace MIROVIA.Services.LY.DAL
                         // no record, no coupon update and no log entry.
                         if (item.WriteOffAmount <= 0) { continue; }
                         //生成核销记录信息
-                        var writeOffSeq = CommonFunctionDALHelper.GetWriteOffSeq(mjcon, tran);
+                        var writeOffSeq = CommonFunctionDALHelper.GetWriteOffSeq(conn, tran);
                         string sql = $@"insert T_AR_WRITEOFFRECORDS(FWRITEOFFSEQ,FCUSTOMERID,FCURRENCYID,FSRCTYPE,FSRCID,FWRITEOFFAMOUNT,FWRITEOFFTYPE,FCREATERID)
                                                                                 values (@WriteOffSeq,@CustomerId,@CurrencyId,@SrcType,@SrcId,@WriteOffAmount,@WriteOffType,@CreaterId);";
                         var m = new { WriteOffSeq = writeOffSeq, CustomerId = writeOffByManualModel.CustomerId, CurrencyId = writeOffModel.CurrencyId, SrcType = WriteOffSrcType.WayBill, SrcId = item.WayBillId, WriteOffAmount = item.WriteOffAmount, WriteOffType = WriteOffType.Balance, CreaterId = userSession.UserId, PointsAmount = item.PointsAmount, Integral = -item.UserIntegral.ToInt() };
@@ -101,7 +101,7 @@ namespace MIROVIA.Services.LY.DAL
                         // cannot change the outcome.
                         if (userSession != null && userSession.LoginCompany == "jalvera")
                         {
-                            AddPoints_LY(userSession, mjcon, item, customer, tran);
+                            AddPoints_LY(userSession, conn, item, customer, tran);
                         }
 
                         //积分优惠归商家，客户不用扣除费用
@@ -110,21 +110,21 @@ namespace MIROVIA.Services.LY.DAL
                         {
                             // Points and coupon discounts are written to the waybill fee only. The
                             // settled amount is not reduced by them.
-                            mjcon.Execute("update T_SAL_WAYBILL_FEE set FPointsAmount=@PointsAmount where FWayBillId=@WayBillId", new { PointsAmount = item.PointsAmount, WayBillId = item.WayBillId }, tran);
+                            conn.Execute("update T_SAL_WAYBILL_FEE set FPointsAmount=@PointsAmount where FWayBillId=@WayBillId", new { PointsAmount = item.PointsAmount, WayBillId = item.WayBillId }, tran);
                         }
                         //优惠券优惠归商家，客户不用扣除费用
                         if (item.Coupon > 0 && item.CouponId > 0)
                         {
-                            mjcon.Execute("update T_SAL_WAYBILL_FEE set FCoupon=@Coupon where FWayBillId=@WayBillId", new { Coupon = item.Coupon, WayBillId = item.WayBillId }, tran);
+                            conn.Execute("update T_SAL_WAYBILL_FEE set FCoupon=@Coupon where FWayBillId=@WayBillId", new { Coupon = item.Coupon, WayBillId = item.WayBillId }, tran);
                             //更新客户优惠券记录表中运单号
-                            mjcon.Execute("update T_BD_CUSTOMER_COUPON set FWaybillId=@WayBillId where FCouponId=@CouponId and FCustomerId=@CustomerId", new { WayBillId = item.WayBillId, CouponId = item.CouponId, CustomerId = writeOffByManualModel.CustomerId }, tran);
+                            conn.Execute("update T_BD_CUSTOMER_COUPON set FWaybillId=@WayBillId where FCouponId=@CouponId and FCustomerId=@CustomerId", new { WayBillId = item.WayBillId, CouponId = item.CouponId, CustomerId = writeOffByManualModel.CustomerId }, tran);
                         }
                         // The waybill record and the optional points record are sent as one batch
                         // with the same parameters, so the points row reuses SrcId and CustomerId
                         // and stores the used integral as a negative value.
-                        int i = mjcon.Execute(sql, m, tran);
+                        int i = conn.Execute(sql, m, tran);
                         // 临时额度自动过期，去掉
-                        mjcon.Execute($"delete T_BD_CUSTOMERCREDIT_W where FWAYBILLID=@Id;", new { Id = item.WayBillId }, tran);
+                        conn.Execute($"delete T_BD_CUSTOMERCREDIT_W where FWAYBILLID=@Id;", new { Id = item.WayBillId }, tran);
                         //写运单操作记录
                         var operationLog = new OperationLogModel();
                         operationLog.UserId = userSession.UserId;
@@ -134,7 +134,7 @@ namespace MIROVIA.Services.LY.DAL
                         operationLog.OperateType = OperationLogType.Create;
                         operationLog.Contents = $"手工核销运单{item.WayBillId},使用积分:{item.UserIntegral},核销金额:{item.WriteOffAmount},积分优惠金额:{item.PointsAmount},优惠券优惠金额:{item.Coupon}";
                         operationLog.JsonData = JsonConvert.SerializeObject(item);
-                        CommonDALHelper.WriteOperateLog(operationLog, mjcon, tran);
+                        CommonDALHelper.WriteOperateLog(operationLog, conn, tran);
                     }
                     // Unlike the loop, this filter keeps zero amounts, so those waybills still
                     // reach UpdateWriteOffInfo without a settlement record. Null amounts are
@@ -149,8 +149,8 @@ namespace MIROVIA.Services.LY.DAL
                     }
                     // The account card is updated once for the whole batch after all records are
                     // inserted, not once per waybill.
-                    UpdateCustoemrCard(writeOffByManualModel.CustomerId.GetValueOrDefault(), mjcon, tran, userSession);
-                    UpdateWriteOffInfo(userSession, mjcon, ids, writeOffByManualModel.CustomerId.GetValueOrDefault(), tran);
+                    UpdateCustoemrCard(writeOffByManualModel.CustomerId.GetValueOrDefault(), conn, tran, userSession);
+                    UpdateWriteOffInfo(userSession, conn, ids, writeOffByManualModel.CustomerId.GetValueOrDefault(), tran);
                     tran.Commit();
                     result = true;
                 }

@@ -42,8 +42,8 @@ namespace MIROVIA.Services.LY.DAL
                     logger.Error("审核收款记录：当前充值金额不等于所关联的运单总金额不可核销！充值信息：" + JsonConvert.SerializeObject(receiptModel));
                     throw new Exception("审核的收款记录不能没有关联客户！");
                 }
-                var customerMode = CustomerDALHelper.QueryCustomer(new CustomerModel { Id = receiptModel.CustomerId }).FirstOrDefault();
-                if (customerMode == null || customerMode.Id == null || customerMode.Id <= 0)
+                var customerModel = CustomerDALHelper.QueryCustomer(new CustomerModel { Id = receiptModel.CustomerId }).FirstOrDefault();
+                if (customerModel == null || customerModel.Id == null || customerModel.Id <= 0)
                 {
                     throw new Exception(string.Format("传入的客户信息{0}不存在！", receiptModel.CustomerId));
                 }
@@ -181,7 +181,7 @@ namespace MIROVIA.Services.LY.DAL
                                         WayBillId = item4.WayBillId,
                                         WriteOffAmount = item4.Amount
                                     };
-                                    AddPoints_LY(userSession, conn, model, customerMode, trans);
+                                    AddPoints_LY(userSession, conn, model, customerModel, trans);
                                 }
                                 else
                                 {
@@ -215,12 +215,12 @@ namespace MIROVIA.Services.LY.DAL
                                 receiptModel.Amount = realReceiptModel.Amount;
                             //同时记录日志
                             CommonDALHelper.WriteOperateLog(new OperationLogModel { UserId = userSession.UserId, BillId = receiptModel.Id, TableName = DBTableName.WAYBILL, OperateDate = DateTime.Now.ToString(), OperateType = "更新审核结果", Contents = "充值金额：" + Convert.ToDecimal(receiptModel.Amount), JsonData = JsonConvert.SerializeObject(SupportInfos) }, conn, trans);
-                            string testsjk = System.Configuration.ConfigurationManager.AppSettings["ConnectString"];
+                            string connectString = System.Configuration.ConfigurationManager.AppSettings["ConnectString"];
                             // The recharge bonus applies only when the configured connection
                             // string contains "YDWL" or "YSSWL". The first support entry whose
                             // Name equals the amount wins. Its EName goes straight into the SELECT
                             // as the amount column.
-                            if (testsjk.LastIndexOf("YDWL") > -1 || testsjk.LastIndexOf("YSSWL") > -1)
+                            if (connectString.LastIndexOf("YDWL") > -1 || connectString.LastIndexOf("YSSWL") > -1)
                             {
                                 //循环该类型的表
                                 //系列 充值送起来

@@ -95,7 +95,7 @@ namespace MIROVIA.Services.LY.DAL
         /// <returns>成功失败</returns>
         public static bool DeAuditReceipt(UserSession userSession, ReceiptModel receiptModel)
         {
-            bool isSueecss = false;
+            bool isSuccess = false;
             IDbTransaction odbTransaction = null;
             try
             {
@@ -255,7 +255,7 @@ namespace MIROVIA.Services.LY.DAL
                     }
 
                     odbTransaction.Commit();
-                    isSueecss = true;
+                    isSuccess = true;
                 }
 
                 
@@ -277,7 +277,7 @@ namespace MIROVIA.Services.LY.DAL
 
 
 
-            return isSueecss;
+            return isSuccess;
         }
 
         /// <summary>
@@ -293,10 +293,10 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     string sql = "select FREMAINDERAMOUNT RemainderAmount from T_BD_CUSTOMERCREDIT where FCUSTOMERID=" + CustomerId.ToString();
 
-                    var dueRemainderAmout = InI.Query<decimal?>(sql).FirstOrDefault();
+                    var dueRemainderAmount = InI.Query<decimal?>(sql).FirstOrDefault();
                     // A missing credit row, zero or a negative remainder skips all waybills; each
                     // waybill is then checked and written off separately.
-                    if (dueRemainderAmout!=null && dueRemainderAmout>0)
+                    if (dueRemainderAmount!=null && dueRemainderAmount>0)
                     {
                         foreach (var item in WaybillIds)
                         {

@@ -253,7 +253,7 @@ namespace MIROVIA.Services.LY.DAL
                         decimal RebatePrice_W = 0;
                         decimal RebatePrice_V = 0;
                         decimal Param2 = 0;
-                        var falg = false;
+                        var flag = false;
                         // IsDefault "0" means a per-unit rate on ChargeVolume. Name holds the rate
                         // for billing method '1' and EName holds the rate for the others. Neither
                         // is divided by 100.
@@ -270,9 +270,9 @@ namespace MIROVIA.Services.LY.DAL
                                                     left join T_BD_Customer t2 on t2.FId=t1.FCUSTOMERID  ) b on b.FId=a.FEECUSTOMERID 
                                                     left join T_BD_SHIPPINGCHANNELENTRY c on c.FId=a.ShippingChannelId
                                                 where ActualPayment=WRITEOFFAMOUNT and ActualPayment>0 and CUSTOMERID=@CustomerId and isnull(b.FCUSTOMERID,0)>0 and a.Id in @Ids";
-                            // falg guards the Execute, because sql still holds the last UPDATE
+                            // flag guards the Execute, because sql still holds the last UPDATE
                             // text when no insert was built.
-                            falg = true;
+                            flag = true;
                         }
                         else
                         {
@@ -295,10 +295,10 @@ namespace MIROVIA.Services.LY.DAL
                                                         left join T_BD_Customer t2 on t2.FId=t1.FCUSTOMERID  ) b on b.FId=a.FEECUSTOMERID 
                                                     
                                                     where ActualPayment=WRITEOFFAMOUNT and ActualPayment>0 and CUSTOMERID=@CustomerId and isnull(b.FCUSTOMERID,0)>0 and a.Id in @Ids";
-                                falg = true;
+                                flag = true;
                             }
                         }
-                        if (falg)
+                        if (flag)
                         {
                             reInt = sqlConnection.Execute(sql, new
                             {

@@ -53,8 +53,8 @@ namespace MIROVIA.Services.LY.DAL
                             {
                                 string[] bhzs = item1.CompanyId.Split(',');
                                 string[] allCompany = customerCompany.Split(',');
-                                bool companyCanUpdat = bhzs.Any(c => allCompany.Contains(c));
-                                if (companyCanUpdat)
+                                bool companyCanUpdate = bhzs.Any(c => allCompany.Contains(c));
+                                if (companyCanUpdate)
                                 {
                                     //当前使用费用作为积分
                                     string sql1 = $@"INSERT INTO [dbo].[T_BD_POINTSRECORD] ([FWAYBILLID] ,[FTOTAL]  ,[FINTEGRAL] ,[FCUSTOMERID] ) VALUES (
