@@ -23,7 +23,7 @@ namespace MIROVIA.Services.LY.DAL
         /// <returns></returns>
         public static List<CustomerReportModel> QueryCustomerReport(CustomerModel customerModel, UserSession userSession, ref int iCount)
         {
-            List<CustomerReportModel> customerReportlList = new List<CustomerReportModel>();
+            List<CustomerReportModel> customerReportList = new List<CustomerReportModel>();
             try
             {
                 // IsTax is used only as a switch for the agent column set, not as a filter. It is
@@ -240,7 +240,7 @@ namespace MIROVIA.Services.LY.DAL
                     // into iCount. It runs before Query, so the SQL that actually executes is the
                     // paged text.
                     baseSql = SqlHelper.MakeSqlPage(baseSql, customerModel, ctx, ref iCount, "", "");
-                    customerReportlList = ctx.Query<CustomerReportModel>(baseSql, customerModel).ToList();
+                    customerReportList = ctx.Query<CustomerReportModel>(baseSql, customerModel).ToList();
                 }
             }
             catch (Exception ex)
@@ -249,7 +249,7 @@ namespace MIROVIA.Services.LY.DAL
                 // throw ex resets the stack trace to this line.
                 throw ex;
             }
-            return customerReportlList;
+            return customerReportList;
 
         }
 

@@ -230,8 +230,8 @@ namespace MIROVIA.Services.LY.DAL
                 var filePath = ConfigHelper.GetConfigValue(ConfigKey.ExportFilePath);
                 var exportPath = $@"{filePath}\{ExportFilePath.ExportPath}";
                 string msg = "";
-                var soucrxlspath = $@"{filePath}\{ExportFilePath.ExportCustomer}";
-                msg = ExcelHeper.CustomerExport(userSession, soucrxlspath, $@"{exportPath}\{result}", list);
+                var sourceXlsPath = $@"{filePath}\{ExportFilePath.ExportCustomer}";
+                msg = ExcelHeper.CustomerExport(userSession, sourceXlsPath, $@"{exportPath}\{result}", list);
             }
             catch (Exception ex)
             {
@@ -275,10 +275,10 @@ namespace MIROVIA.Services.LY.DAL
                     name = customerModel.Name;
                     customerModel.Name = null;
                 }
-                string createDat = "";
+                string createDate = "";
                 if (!string.IsNullOrWhiteSpace(customerModel.CreateDate))
                 {
-                    createDat = customerModel.CreateDate;
+                    createDate = customerModel.CreateDate;
                     customerModel.CreateDate = null;
                 }
                 string number = "";
@@ -330,10 +330,10 @@ namespace MIROVIA.Services.LY.DAL
                     customerModel.Keywords = $"%{customerModel.Keywords}%";
                     string keywordsSearch = CommonFunctionDALHelper.GetKeywordsSearchCondition(FormNumber.QueryCustomer, ref sql_where);
                 }
-                if (!string.IsNullOrWhiteSpace(createDat))
+                if (!string.IsNullOrWhiteSpace(createDate))
                 {
-                    var safeCreateDat = createDat.Replace("'", "''");
-                    sql_where = sql_where + $" and DATEDIFF(dd,CreateDate,'{safeCreateDat}')<=0 and DATEDIFF(dd,CreateDate,'{safeCreateDat}')>=0 ";
+                    var safeCreateDate = createDate.Replace("'", "''");
+                    sql_where = sql_where + $" and DATEDIFF(dd,CreateDate,'{safeCreateDate}')<=0 and DATEDIFF(dd,CreateDate,'{safeCreateDate}')>=0 ";
                 }
                 if (!string.IsNullOrWhiteSpace(name))
                 {

@@ -191,7 +191,7 @@ namespace MIROVIA.Services.LY.DAL
         /// <returns></returns>
         public static List<TransactionRecordsModel> QueryTransactionRecords(TransactionRecordsModel transactionRecords)
         {
-            List<TransactionRecordsModel> transactionRecordss = new List<TransactionRecordsModel>();
+            List<TransactionRecordsModel> transactionRecordList = new List<TransactionRecordsModel>();
             try
             {
                 // MethodTypeName is used as a switch between queries, not as a column filter. It
@@ -286,7 +286,7 @@ namespace MIROVIA.Services.LY.DAL
                                                               WHERE 1=1  and CustomerId =@CustomerId  ) a  where {0} order by PaidDate desc ;", whereClause);
                     }
 
-                    transactionRecordss = conn.Query<TransactionRecordsModel>(sqlcommand, parameters).ToList();
+                    transactionRecordList = conn.Query<TransactionRecordsModel>(sqlcommand, parameters).ToList();
 
                 }
             }
@@ -296,7 +296,7 @@ namespace MIROVIA.Services.LY.DAL
                 throw ex;
             }
 
-            return transactionRecordss;
+            return transactionRecordList;
         }
         /// <summary>
         /// 查询代理商收款记录

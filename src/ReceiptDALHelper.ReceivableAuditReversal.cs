@@ -104,17 +104,17 @@ namespace MIROVIA.Services.LY.DAL
                     //3、更改核销状态，取消收款单
                     WriteOff.WriteOffRecordHelper.DeReceiptUsed(receiptModel.Id, waterList, userSession.UserId, conn, tran);
                     //收款金额不能大于余额
-                    var tmpbalmount = backCustomer?.BalanceAmount??0;
+                    var balanceAmount = backCustomer?.BalanceAmount??0;
 
                     // Amounts already settled against bills come back to the customer's balance,
                     // so they count toward what may be reversed. Example: balance 100 and settled
                     // links of 30 and 20 allow reversing up to 150; a receipt of 160 is refused.
                     if (waterList !=null && waterList.Count>0)
-                        tmpbalmount += waterList.Sum(i => i.Amount) ?? 0;
+                        balanceAmount += waterList.Sum(i => i.Amount) ?? 0;
 
                     // Throwing here leaves the transaction uncommitted, so the write-off and
                     // receipt updates already made are not kept.
-                    if (receiptModel.Amount > tmpbalmount)
+                    if (receiptModel.Amount > balanceAmount)
                         throw new Exception("反审核的金额不可大于客户的余额，请先反核销！");
                     foreach (var i in waterList)
                     {
