@@ -304,7 +304,7 @@ namespace MIROVIA.Services.LY.DAL
             System.Data.IDbTransaction oTransaction = null;
             try
             {
-                if (receiptModel.ServersId == null || (long)receiptModel.ServersId <= 0)
+                if (receiptModel.ServersId == null || receiptModel.ServersId <= 0)
                 {
                     throw new Exception("新增付款记录服务必须选择！");
                 }

@@ -413,8 +413,7 @@ order by t.FCREATEDATE desc, t.FID desc", new { WaybillNumber = waybillNumber })
             long lTime = long.Parse(timeStamp + "0000000");
             TimeSpan toNow = new TimeSpan(lTime);
             // The +8 hours is added regardless of the machine's time zone.
-            DateTime targetDt = startTime.Add(toNow).AddHours(8);
-            return targetDt;
+            return startTime.Add(toNow).AddHours(8);
         }
 
         #region 基础-供应商追踪维护 SupportInfo

@@ -84,24 +84,21 @@ namespace MIROVIA.Services.LY.DAL
         private static object YNWayBillTrackdata(string Marks)
         {
             string s1 = "YOUR_YN_ACCESS_TOKEN";
-            var QY = new { Key = s1, Marks = Marks };
-            return QY;
+            return new { Key = s1, Marks = Marks };
         }
         /// <summary>
         /// For this and the following carriers, the key holds app key and secret joined by '&amp;'.
         /// </summary>
         private static object YHWayBillTrackdata(string Marks)
         {
-            var QY = new { Key = "YOUR_YH_APP_KEY&YOUR_YH_APP_SECRET", Marks = Marks };
-            return QY;
+            return new { Key = "YOUR_YH_APP_KEY&YOUR_YH_APP_SECRET", Marks = Marks };
         }
 
         #region ---------------------------------------------麓森---------------------------------------------  
 
         private static object ZTWayBillTrackdata(string Marks)
         {
-            var QY = new { Key = "YOUR_ZT_APP_KEY&YOUR_ZT_APP_SECRET", Marks = Marks };
-            return QY;
+            return new { Key = "YOUR_ZT_APP_KEY&YOUR_ZT_APP_SECRET", Marks = Marks };
         }
 
         #endregion
@@ -110,8 +107,7 @@ namespace MIROVIA.Services.LY.DAL
 
         private static object WDWayBillTrackdata(string Marks)
         {
-            var QY = new { Key = "YOUR_WD_APP_KEY&YOUR_SHARED_APP_SECRET", Marks = Marks };
-            return QY;
+            return new { Key = "YOUR_WD_APP_KEY&YOUR_SHARED_APP_SECRET", Marks = Marks };
         }
 
         #endregion
@@ -120,8 +116,7 @@ namespace MIROVIA.Services.LY.DAL
 
         private static object DGJWayBillTrackdata(string Marks)
         {
-            var QY = new { Key = "YOUR_DGJ_APP_KEY&YOUR_DGJ_APP_SECRET", Marks = Marks };
-            return QY;
+            return new { Key = "YOUR_DGJ_APP_KEY&YOUR_DGJ_APP_SECRET", Marks = Marks };
         }
 
         #endregion
@@ -129,8 +124,7 @@ namespace MIROVIA.Services.LY.DAL
 
         private static object ETAWayBillTrackdata(string Marks)
         {
-            var QY = new { Key = "YOUR_ETA_APP_KEY&YOUR_SHARED_APP_SECRET", Marks = Marks }; 
-            return QY;
+            return new { Key = "YOUR_ETA_APP_KEY&YOUR_SHARED_APP_SECRET", Marks = Marks };
         }
 
         #endregion
@@ -139,9 +133,7 @@ namespace MIROVIA.Services.LY.DAL
         private static object CBWayBillTrackdata(string Marks)
         {
             // This uses the same key text as the ETA builder.
-            var QY = new { Key = "YOUR_ETA_APP_KEY&YOUR_SHARED_APP_SECRET", Marks = Marks };
-
-            return QY;
+            return new { Key = "YOUR_ETA_APP_KEY&YOUR_SHARED_APP_SECRET", Marks = Marks };
         }
 
         #endregion

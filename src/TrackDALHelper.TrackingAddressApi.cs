@@ -385,8 +385,7 @@ namespace MIROVIA.Services.LY.DAL
             };
         private static HttpClient CreateHttpClient()
         {
-            var client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
-            return client;
+            return new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
         }
     }
 
