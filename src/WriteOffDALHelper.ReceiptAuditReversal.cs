@@ -289,11 +289,11 @@ namespace MIROVIA.Services.LY.DAL
         {
             try
             {
-                using (SqlConnection InI = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
+                using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
                     string sql = "select FREMAINDERAMOUNT RemainderAmount from T_BD_CUSTOMERCREDIT where FCUSTOMERID=" + CustomerId.ToString();
 
-                    var dueRemainderAmount = InI.Query<decimal?>(sql).FirstOrDefault();
+                    var dueRemainderAmount = conn.Query<decimal?>(sql).FirstOrDefault();
                     // A missing credit row, zero or a negative remainder skips all waybills; each
                     // waybill is then checked and written off separately.
                     if (dueRemainderAmount!=null && dueRemainderAmount>0)
