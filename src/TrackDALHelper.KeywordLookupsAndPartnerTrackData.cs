@@ -26,24 +26,24 @@ namespace MIROVIA.Services.LY.DAL
                         where (FTrackNo = @TrackKeywords or a.FNumber = @TrackKeywords or a.FMarks=@TrackKeywords) and d.FNUMBER = 'YH' ";
                 // The first lookup only accepts waybills whose container carrier is YH. It matches
                 // on track number, waybill number or marks.
-                var reuslt = conn.QueryFirstOrDefault(sql, new { TrackKeywords });
+                var result = conn.QueryFirstOrDefault(sql, new { TrackKeywords });
                 // As a fallback, the keyword is treated as a waybill ID and only BH carrier rows
                 // are accepted.
-                if(reuslt  == null)
+                if(result  == null)
                 {
                     sql = @"select a.FMARKS as Marks,d.FNUMBER as LogisticsNumber ,d.FNAME as LogisticsName from T_SAL_WAYBILL a 
                         left join T_SAL_CONTAINER_W b on a.FID=b.FWaybillId 
                         left join T_SAL_CONTAINER c on c.FId=b.Fcontainerid 
                         left join T_BD_SUPPORTINFO d on c.FLOGISTICSID=d.FID 
                         where  d.FNUMBER = 'BH' and d.FNAME = '广州邦海' and convert(varchar, a.FID) = @TrackKeywords ";
-                    reuslt = conn.QueryFirstOrDefault(sql, new { TrackKeywords });
+                    result = conn.QueryFirstOrDefault(sql, new { TrackKeywords });
                 }
                 // The ref outputs change only when a carrier row is found. Otherwise the caller's
                 // values stay as they were and an empty string is returned.
-                if (reuslt != null && reuslt.LogisticsNumber != null) {
-                    status = reuslt.Marks;
-                    LogisticsNumber = reuslt.LogisticsNumber;
-                    LogisticsName= reuslt.LogisticsName;
+                if (result != null && result.LogisticsNumber != null) {
+                    status = result.Marks;
+                    LogisticsNumber = result.LogisticsNumber;
+                    LogisticsName= result.LogisticsName;
                 }                                                 
             }      
             return status;
@@ -84,24 +84,21 @@ namespace MIROVIA.Services.LY.DAL
         private static object YNWayBillTrackdata(string Marks)
         {
             string s1 = "YOUR_YN_ACCESS_TOKEN";
-            var QY = new { Key = s1, Marks = Marks };
-            return QY;
+            return new { Key = s1, Marks = Marks };
         }
         /// <summary>
         /// For this and the following carriers, the key holds app key and secret joined by '&amp;'.
         /// </summary>
         private static object YHWayBillTrackdata(string Marks)
         {
-            var QY = new { Key = "YOUR_YH_APP_KEY&YOUR_YH_APP_SECRET", Marks = Marks };
-            return QY;
+            return new { Key = "YOUR_YH_APP_KEY&YOUR_YH_APP_SECRET", Marks = Marks };
         }
 
         #region ---------------------------------------------麓森---------------------------------------------  
 
         private static object ZTWayBillTrackdata(string Marks)
         {
-            var QY = new { Key = "YOUR_ZT_APP_KEY&YOUR_ZT_APP_SECRET", Marks = Marks };
-            return QY;
+            return new { Key = "YOUR_ZT_APP_KEY&YOUR_ZT_APP_SECRET", Marks = Marks };
         }
 
         #endregion
@@ -110,8 +107,7 @@ namespace MIROVIA.Services.LY.DAL
 
         private static object WDWayBillTrackdata(string Marks)
         {
-            var QY = new { Key = "YOUR_WD_APP_KEY&YOUR_SHARED_APP_SECRET", Marks = Marks };
-            return QY;
+            return new { Key = "YOUR_WD_APP_KEY&YOUR_SHARED_APP_SECRET", Marks = Marks };
         }
 
         #endregion
@@ -120,8 +116,7 @@ namespace MIROVIA.Services.LY.DAL
 
         private static object DGJWayBillTrackdata(string Marks)
         {
-            var QY = new { Key = "YOUR_DGJ_APP_KEY&YOUR_DGJ_APP_SECRET", Marks = Marks };
-            return QY;
+            return new { Key = "YOUR_DGJ_APP_KEY&YOUR_DGJ_APP_SECRET", Marks = Marks };
         }
 
         #endregion
@@ -129,8 +124,7 @@ namespace MIROVIA.Services.LY.DAL
 
         private static object ETAWayBillTrackdata(string Marks)
         {
-            var QY = new { Key = "YOUR_ETA_APP_KEY&YOUR_SHARED_APP_SECRET", Marks = Marks }; 
-            return QY;
+            return new { Key = "YOUR_ETA_APP_KEY&YOUR_SHARED_APP_SECRET", Marks = Marks };
         }
 
         #endregion
@@ -139,9 +133,7 @@ namespace MIROVIA.Services.LY.DAL
         private static object CBWayBillTrackdata(string Marks)
         {
             // This uses the same key text as the ETA builder.
-            var QY = new { Key = "YOUR_ETA_APP_KEY&YOUR_SHARED_APP_SECRET", Marks = Marks };
-
-            return QY;
+            return new { Key = "YOUR_ETA_APP_KEY&YOUR_SHARED_APP_SECRET", Marks = Marks };
         }
 
         #endregion
