@@ -19,7 +19,7 @@ namespace MIROVIA.Services.LY.DAL
         /// </summary>
         public static string PrintCabinetList_ETA(UserSession userSession, InsideNOCollectionModel insideNOCollectionModel)
         {
-            string xlFilenamed = "";
+            string xlFileName = "";
             string strWhere = " 1=1 ";
 
             try
@@ -93,10 +93,10 @@ namespace MIROVIA.Services.LY.DAL
                                 // The file name is the InsideNO with special characters replaced
                                 // by "-", then "_ZQD_" and a timestamp to the second. For example,
                                 // "AB/12" printed at 2024-01-02 03:04:05 would give
-                                // "AB-12_ZQD_20240102030405.xlsx". xlFilenamed is overwritten for
+                                // "AB-12_ZQD_20240102030405.xlsx". xlFileName is overwritten for
                                 // every container, so the method returns only the last container's
                                 // file name.
-                                xlFilenamed = ExcelHeper.RemoveSpecialCharacter(containerSendList[i].InsideNO, "-") + "_ZQD_" + string.Format(@"{0}.xlsx", DateTime.Now.ToString("yyyyMMddHHmmss"));
+                                xlFileName = ExcelHeper.RemoveSpecialCharacter(containerSendList[i].InsideNO, "-") + "_ZQD_" + string.Format(@"{0}.xlsx", DateTime.Now.ToString("yyyyMMddHHmmss"));
                                 bool isPutOn = false;
                                 // Any non-zero IsPrintExpress counts as printing express numbers,
                                 // not just 1.
@@ -108,7 +108,7 @@ namespace MIROVIA.Services.LY.DAL
                                 {
                                     isPutOn = true;
                                 }
-                                ExcelHeper.PrintCabinetList_ETA(userSession, xlModeFilePath, string.Format(@"{0}\{1}", xlSrcFilePath, xlFilenamed), containerSendList[i], isPutOn);
+                                ExcelHeper.PrintCabinetList_ETA(userSession, xlModeFilePath, string.Format(@"{0}\{1}", xlSrcFilePath, xlFileName), containerSendList[i], isPutOn);
                             }
                             else
                             {
@@ -131,7 +131,7 @@ namespace MIROVIA.Services.LY.DAL
             {
                 throw ex;
             }
-            return xlFilenamed;
+            return xlFileName;
         }
 
 
@@ -141,7 +141,7 @@ namespace MIROVIA.Services.LY.DAL
         /// </summary>
         public static string PrintCabinetList_Marge(UserSession userSession, InsideNOCollectionModel insideNOCollectionModel)
         {
-            string xlFilenamed = "";
+            string xlFileName = "";
             string strWhere = " 1=1 ";
 
             try
@@ -202,7 +202,7 @@ namespace MIROVIA.Services.LY.DAL
                             containerSendList[i].SendWayBillCollection = conn.Query<SendWaybillModel>(Sql, new { InsideNO = containerSendList[i].InsideNO }).ToList();
                             if (containerSendList[i].SendWayBillCollection.Count > 0)
                             {
-                                xlFilenamed = ExcelHeper.RemoveSpecialCharacter(containerSendList[i].InsideNO, "-") + "_ZQD_" + string.Format(@"{0}.xlsx", DateTime.Now.ToString("yyyyMMddHHmmss"));
+                                xlFileName = ExcelHeper.RemoveSpecialCharacter(containerSendList[i].InsideNO, "-") + "_ZQD_" + string.Format(@"{0}.xlsx", DateTime.Now.ToString("yyyyMMddHHmmss"));
                                 bool istotal = false;
                                 xlModeFilePath = string.Format(@"{0}\{1}", ExportFilePath, ExportFilePath_Model.CabinetListTemplate);
                                 // The destination port is read through SqlHelper rather than the
@@ -239,29 +239,29 @@ namespace MIROVIA.Services.LY.DAL
                                 // PrintCabinetList.
                                 if (userSession.LoginCompany == "ENT")
                                 {
-                                    // Each of these branches assigns xlFilenamed from the return
+                                    // Each of these branches assigns xlFileName from the return
                                     // value of the ExcelHeper call, so the name returned by this
                                     // method is whatever that call returns.
-                                    xlFilenamed = ExcelHeper.PrintCabinetList_ENT(userSession, xlModeFilePath, string.Format(@"{0}\{1}", xlSrcFilePath, xlFilenamed), containerSendList[i], isPutOn);
+                                    xlFileName = ExcelHeper.PrintCabinetList_ENT(userSession, xlModeFilePath, string.Format(@"{0}\{1}", xlSrcFilePath, xlFileName), containerSendList[i], isPutOn);
                                 }
                                 else if (userSession.LoginCompany == "lanrerio" || userSession.LoginCompany == "branetix")
                                 {
                                     // The QS list receives istotal, the Philippine-port flag,
                                     // instead of isPutOn. IsPrintExpress has no effect for these
                                     // two companies.
-                                    xlFilenamed = ExcelHeper.PrintCabinetList_QS(userSession, xlModeFilePath, string.Format(@"{0}\{1}", xlSrcFilePath, xlFilenamed), containerSendList[i], istotal);
+                                    xlFileName = ExcelHeper.PrintCabinetList_QS(userSession, xlModeFilePath, string.Format(@"{0}\{1}", xlSrcFilePath, xlFileName), containerSendList[i], istotal);
                                 }
                                 else if (userSession.LoginCompany == "alrania")
                                 {
-                                    xlFilenamed = ExcelHeper.PrintCabinetList_WD(userSession, xlModeFilePath, string.Format(@"{0}\{1}", xlSrcFilePath, xlFilenamed), containerSendList[i], isPutOn);
+                                    xlFileName = ExcelHeper.PrintCabinetList_WD(userSession, xlModeFilePath, string.Format(@"{0}\{1}", xlSrcFilePath, xlFileName), containerSendList[i], isPutOn);
                                 }
                                 else if (userSession.LoginCompany == "Quasadex")
                                 {
-                                    xlFilenamed = ExcelHeper.PrintCabinetList_Quasadex(userSession, xlModeFilePath, string.Format(@"{0}\{1}", xlSrcFilePath, xlFilenamed), containerSendList[i], isPutOn);
+                                    xlFileName = ExcelHeper.PrintCabinetList_Quasadex(userSession, xlModeFilePath, string.Format(@"{0}\{1}", xlSrcFilePath, xlFileName), containerSendList[i], isPutOn);
                                 }
                                 else
                                 {
-                                    xlFilenamed = ExcelHeper.PrintCabinetList(userSession, xlModeFilePath, string.Format(@"{0}\{1}", xlSrcFilePath, xlFilenamed), containerSendList[i], isPutOn);
+                                    xlFileName = ExcelHeper.PrintCabinetList(userSession, xlModeFilePath, string.Format(@"{0}\{1}", xlSrcFilePath, xlFileName), containerSendList[i], isPutOn);
                                 }
                             }
                             else
@@ -281,7 +281,7 @@ namespace MIROVIA.Services.LY.DAL
             {
                 throw ex;
             }
-            return xlFilenamed;
+            return xlFileName;
         }
 
 
@@ -290,7 +290,7 @@ namespace MIROVIA.Services.LY.DAL
         /// </summary>
         public static string PrintCabinetList_ZT(UserSession userSession, InsideNOCollectionModel insideNOCollectionModel)
         {
-            string xlFilenamed = "";
+            string xlFileName = "";
             string strWhere = " 1=1 ";
 
             try
@@ -362,7 +362,7 @@ namespace MIROVIA.Services.LY.DAL
                             containerSendList[i].SendWayBillCollection = conn.Query<SendWaybillModel>(Sql, new { InsideNO = containerSendList[i].InsideNO }).ToList();
                             if (containerSendList[i].SendWayBillCollection.Count > 0)
                             {
-                                xlFilenamed = ExcelHeper.RemoveSpecialCharacter(containerSendList[i].InsideNO, "-") + "_ZQD_" + string.Format(@"{0}.xlsx", DateTime.Now.ToString("yyyyMMddHHmmss"));
+                                xlFileName = ExcelHeper.RemoveSpecialCharacter(containerSendList[i].InsideNO, "-") + "_ZQD_" + string.Format(@"{0}.xlsx", DateTime.Now.ToString("yyyyMMddHHmmss"));
                                 bool isPutOn = false;
                                 if (insideNOCollectionModel.IsPrintExpress == 0)
                                 {
@@ -372,7 +372,7 @@ namespace MIROVIA.Services.LY.DAL
                                 {
                                     isPutOn = true;
                                 }
-                                ExcelHeper.PrintCabinetList_ZT(userSession, xlModeFilePath, string.Format(@"{0}\{1}", xlSrcFilePath, xlFilenamed), containerSendList[i], isPutOn);
+                                ExcelHeper.PrintCabinetList_ZT(userSession, xlModeFilePath, string.Format(@"{0}\{1}", xlSrcFilePath, xlFileName), containerSendList[i], isPutOn);
                             }
                             else
                             {
@@ -391,7 +391,7 @@ namespace MIROVIA.Services.LY.DAL
             {
                 throw ex;
             }
-            return xlFilenamed;
+            return xlFileName;
         }
 
         /// <summary>
@@ -399,7 +399,7 @@ namespace MIROVIA.Services.LY.DAL
         /// </summary>
         public static string PrintCabinetList_XH(UserSession userSession, InsideNOCollectionModel insideNOCollectionModel)
         {
-            string xlFilenamed = "";
+            string xlFileName = "";
             string strWhere = " 1=1 ";
 
             try
@@ -450,7 +450,7 @@ namespace MIROVIA.Services.LY.DAL
                             containerSendList[i].SendWayBillCollection = conn.Query<SendWaybillModel>(Sql, new { InsideNO = containerSendList[i].InsideNO }).ToList();
                             if (containerSendList[i].SendWayBillCollection.Count > 0)
                             {
-                                xlFilenamed = ExcelHeper.RemoveSpecialCharacter(containerSendList[i].InsideNO, "-") + "_ZQD_" + string.Format(@"{0}.xlsx", DateTime.Now.ToString("yyyyMMddHHmmss"));
+                                xlFileName = ExcelHeper.RemoveSpecialCharacter(containerSendList[i].InsideNO, "-") + "_ZQD_" + string.Format(@"{0}.xlsx", DateTime.Now.ToString("yyyyMMddHHmmss"));
                                 bool isPutOn = false;
                                 if (insideNOCollectionModel.IsPrintExpress == 0)
                                 {
@@ -460,7 +460,7 @@ namespace MIROVIA.Services.LY.DAL
                                 {
                                     isPutOn = true;
                                 }
-                                ExcelHeper.PrintCabinetList_XH(userSession, xlModeFilePath, string.Format(@"{0}\{1}", xlSrcFilePath, xlFilenamed), containerSendList[i], isPutOn);
+                                ExcelHeper.PrintCabinetList_XH(userSession, xlModeFilePath, string.Format(@"{0}\{1}", xlSrcFilePath, xlFileName), containerSendList[i], isPutOn);
                             }
                             else
                             {
@@ -478,7 +478,7 @@ namespace MIROVIA.Services.LY.DAL
             {
                 throw ex;
             }
-            return xlFilenamed;
+            return xlFileName;
         }
 
     }

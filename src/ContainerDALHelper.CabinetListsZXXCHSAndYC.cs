@@ -28,7 +28,7 @@ namespace MIROVIA.Services.LY.DAL
                     throw new Exception("请至少选择一个柜子！");
                 }
 
-                string sInsidenNO = string.Join(",", insideNOCollectionModel.InsideNOCollection.ToArray());//把一个数组转换为一个以逗号分隔的字符串
+                string sInsideNO = string.Join(",", insideNOCollectionModel.InsideNOCollection.ToArray());//把一个数组转换为一个以逗号分隔的字符串
                 // Dapper expands the array bound to @InsideNOCollection into one parameter per
                 // container number. The numbers are never spliced into the SQL text.
                 sqlWhere += "and d.InsideNO in @InsideNOCollection";
@@ -105,7 +105,7 @@ namespace MIROVIA.Services.LY.DAL
                     }
                     else
                     {
-                        throw new Exception($"{sInsidenNO}等柜未选择任何运单，不能打印清单！！");
+                        throw new Exception($"{sInsideNO}等柜未选择任何运单，不能打印清单！！");
                     }
                 }
             }
@@ -133,7 +133,7 @@ namespace MIROVIA.Services.LY.DAL
                     throw new Exception("请至少选择一个柜子！");
                 }
 
-                string sInsidenNO = string.Join(",", insideNOCollectionModel.InsideNOCollection.ToArray());//把一个数组转换为一个以逗号分隔的字符串
+                string sInsideNO = string.Join(",", insideNOCollectionModel.InsideNOCollection.ToArray());//把一个数组转换为一个以逗号分隔的字符串
                 sqlWhere += "and d.InsideNO in @InsideNOCollection";
                 List<ContainerSendModel> cslist = new List<ContainerSendModel>();
                 using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
@@ -187,7 +187,7 @@ namespace MIROVIA.Services.LY.DAL
                     }
                     else
                     {
-                        throw new Exception($"{sInsidenNO}等柜未选择任何运单，不能打印清单！！");
+                        throw new Exception($"{sInsideNO}等柜未选择任何运单，不能打印清单！！");
                     }
                 }
             }
@@ -213,7 +213,7 @@ namespace MIROVIA.Services.LY.DAL
                     throw new Exception("请至少选择一个柜子！");
                 }
 
-                string sInsidenNO = string.Join(",", insideNOCollectionModel.InsideNOCollection.ToArray());//把一个数组转换为一个以逗号分隔的字符串
+                string sInsideNO = string.Join(",", insideNOCollectionModel.InsideNOCollection.ToArray());//把一个数组转换为一个以逗号分隔的字符串
                 sqlWhere += "and d.InsideNO in @InsideNOCollection";
                 List<ContainerWaybillVolumeInfo> cslist = new List<ContainerWaybillVolumeInfo>();
                 using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
@@ -244,7 +244,7 @@ namespace MIROVIA.Services.LY.DAL
                     }
                     else
                     {
-                        throw new Exception($"{sInsidenNO}等柜未选择任何运单，不能打印清单！！");
+                        throw new Exception($"{sInsideNO}等柜未选择任何运单，不能打印清单！！");
                     }
                 }
             }
@@ -270,7 +270,7 @@ namespace MIROVIA.Services.LY.DAL
                     throw new Exception("请至少选择一个柜子！");
                 }
 
-                string sInsidenNO = string.Join(",", insideNOCollectionModel.InsideNOCollection.ToArray());//把一个数组转换为一个以逗号分隔的字符串
+                string sInsideNO = string.Join(",", insideNOCollectionModel.InsideNOCollection.ToArray());//把一个数组转换为一个以逗号分隔的字符串
                 sqlWhere += "and d.InsideNO in @InsideNOCollection";
                 List<ContainerSendModel> cslist = new List<ContainerSendModel>();
                 using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
@@ -351,7 +351,7 @@ namespace MIROVIA.Services.LY.DAL
                     }
                     else
                     {
-                        throw new Exception($"{sInsidenNO}等柜未选择任何运单，不能打印清单！！");
+                        throw new Exception($"{sInsideNO}等柜未选择任何运单，不能打印清单！！");
                     }
                 }
             }

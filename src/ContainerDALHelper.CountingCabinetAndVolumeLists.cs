@@ -24,7 +24,7 @@ namespace MIROVIA.Services.LY.DAL
             {
                 string insideNoCollectionStr = "";
                 string wherexnstr = "";
-                string templetName = ExportFilePath.CountingCabinetListTemplate;
+                string templateName = ExportFilePath.CountingCabinetListTemplate;
 
                 if (insideNOCollectionModel.IdCollection != null && insideNOCollectionModel.IdCollection.Count > 0)
                 {
@@ -44,7 +44,7 @@ f.FTOTALAMOUNT,'' 货柜序号";
 
                 if (insideNOCollectionModel.type == "集运PC客户端")
                 {
-                    templetName = ExportFilePath.WDCountingCabinetListTemplate;
+                    templateName = ExportFilePath.WDCountingCabinetListTemplate;
                     selectfields = @"isnull(b.FSTORAGEDATE,b.FCREATEDATE) FSTORAGEDATE,b.FREMARKS,FSHELFNO,b.FMARKS,b.FDELIVERYEXPRESSCOMPANY,b.FDELIVERYEXPRESSNO,b.FNUMBER,b.FGOODSNAME,c.FNAME PACKAGINGNAME,iif(isnull(b.FMATERIALQUALITY,'')='', d.FNAME, b.FMATERIALQUALITY) MATERIALQUALITYNAME,g.FQTY,0 as FLENGTH,0 as  FWIDTH,0 as FHEIGHT,g.FVOLUME,g.FWEIGHT,e.FNAME GOODSNATURENAME,f.FTOTALAMOUNT,h.FINSIDENO,h.FLOADINGDATE";
                     wherexnstr += " and b.FCUSTOMERID=" + userSession.UserId.ToString();
                 }
@@ -88,11 +88,11 @@ f.FTOTALAMOUNT,'' 货柜序号";
                 {
                     string exportFilePath = ConfigHelper.GetConfigValue(ConfigKey.ExportFilePath);
                     string savepath = string.Format("{0}\\{1}", exportFilePath, ExportFilePath.ExportPath);
-                    string templetPath = string.Format("{0}\\{1}", exportFilePath, templetName);
+                    string templatePath = string.Format("{0}\\{1}", exportFilePath, templateName);
                     filename = string.Format("{0}.xlsx", DateTime.Now.ToString("yyyyMMddHHmmss"));
 
                     FileHelper.DeleteSpecialDirectoryData(savepath, 5);
-                    ExcelHeper.PrintCountingCabinetList_WDNEW(userSession, templetPath, savepath + @"\" + filename, container, insideNOCollectionModel, ds);
+                    ExcelHeper.PrintCountingCabinetList_WDNEW(userSession, templatePath, savepath + @"\" + filename, container, insideNOCollectionModel, ds);
                 }
             }
             catch (Exception ex)
@@ -110,7 +110,7 @@ f.FTOTALAMOUNT,'' 货柜序号";
             {
                 string insideNoCollectionStr = "";
                 string wherexnstr = "";
-                string templetName = ExportFilePath.PrintPackingListTemplate;
+                string templateName = ExportFilePath.PrintPackingListTemplate;
 
                 if (insideNOCollectionModel.IdCollection != null && insideNOCollectionModel.IdCollection.Count > 0)
                 {
@@ -130,7 +130,7 @@ isnull(swv.FWEIGHT,0) FWEIGHT,ee.FNAME GOODSNATURENAME,f.FTOTALAMOUNT,f.FTOTALAM
 
                 if (insideNOCollectionModel.type == "集运PC客户端")
                 {
-                    templetName = ExportFilePath.WDCountingCabinetListTemplate;
+                    templateName = ExportFilePath.WDCountingCabinetListTemplate;
                     selectfields = @"isnull(b.FSTORAGEDATE,b.FCREATEDATE) FSTORAGEDATE,b.FREMARKS,FSHELFNO,b.FMARKS,b.FDELIVERYEXPRESSCOMPANY,b.FDELIVERYEXPRESSNO,b.FNUMBER,b.FGOODSNAME,c.FNAME PACKAGINGNAME,iif(isnull(b.FMATERIALQUALITY,'')='', d.FNAME, b.FMATERIALQUALITY) MATERIALQUALITYNAME,g.FQTY,0 as FLENGTH,0 as  FWIDTH,0 as FHEIGHT,g.FVOLUME,g.FWEIGHT,e.FNAME GOODSNATURENAME,f.FTOTALAMOUNT,h.FINSIDENO,h.FLOADINGDATE";
                     wherexnstr += " and b.FCUSTOMERID=" + userSession.UserId.ToString();
                 }
@@ -161,28 +161,28 @@ isnull(swv.FWEIGHT,0) FWEIGHT,ee.FNAME GOODSNATURENAME,f.FTOTALAMOUNT,f.FTOTALAM
                 {
                     string exportFilePath = ConfigHelper.GetConfigValue(ConfigKey.ExportFilePath);
                     string savepath = string.Format("{0}\\{1}", exportFilePath, ExportFilePath.ExportPath);
-                    string templetPath = string.Format("{0}\\{1}", exportFilePath, templetName);
+                    string templatePath = string.Format("{0}\\{1}", exportFilePath, templateName);
                     filename = string.Format("{0}.xlsx", DateTime.Now.ToString("yyyyMMddHHmmss"));
 
                     FileHelper.DeleteSpecialDirectoryData(savepath, 5);
                     if (insideNOCollectionModel.type == "集运PC客户端")
                     {
-                        ExcelHeper.PrintCountingCabinetList_WD(userSession, templetPath, savepath + @"\" + filename, ds, insideNOCollectionModel);
+                        ExcelHeper.PrintCountingCabinetList_WD(userSession, templatePath, savepath + @"\" + filename, ds, insideNOCollectionModel);
                     }
                     else if (!string.IsNullOrWhiteSpace(insideNOCollectionModel.type)
                             && insideNOCollectionModel.type?.ToLower() == "new")
                     {
-                        templetName = ExportFilePath.QuasadexPackingListTemplateNew;
-                        templetPath = string.Format("{0}\\{1}", exportFilePath, templetName);
+                        templateName = ExportFilePath.QuasadexPackingListTemplateNew;
+                        templatePath = string.Format("{0}\\{1}", exportFilePath, templateName);
                         filename = string.Format("{0}.xlsx", (ds.Tables[0].Rows.Count > 0 ? ExcelHeper.ConvertDBNull(ds.Tables[0].Rows[0]["FINSIDENO"],"") : "") + DateTime.Now.ToString("yyyyMMddHHmmss"));
-                        ExcelHeper.PrintCountingCabinetListNew_Quasadex(userSession, templetPath, savepath + @"\" + filename, ds, insideNOCollectionModel);
+                        ExcelHeper.PrintCountingCabinetListNew_Quasadex(userSession, templatePath, savepath + @"\" + filename, ds, insideNOCollectionModel);
                     }
                     else
                     {
-                        templetName = ExportFilePath.QuasadexPackingListTemplate;
-                        templetPath = string.Format("{0}\\{1}", exportFilePath, templetName);
+                        templateName = ExportFilePath.QuasadexPackingListTemplate;
+                        templatePath = string.Format("{0}\\{1}", exportFilePath, templateName);
                         filename = string.Format("{0}.xlsx", (ds.Tables[0].Rows.Count > 0 ? ExcelHeper.ConvertDBNull(ds.Tables[0].Rows[0]["FINSIDENO"],"") : "") + DateTime.Now.ToString("yyyyMMddHHmmss"));
-                        ExcelHeper.PrintCountingCabinetList_Quasadex(userSession, templetPath, savepath + @"\" + filename, ds, insideNOCollectionModel);
+                        ExcelHeper.PrintCountingCabinetList_Quasadex(userSession, templatePath, savepath + @"\" + filename, ds, insideNOCollectionModel);
                     }
                 }
                 else
@@ -207,7 +207,7 @@ isnull(swv.FWEIGHT,0) FWEIGHT,ee.FNAME GOODSNATURENAME,f.FTOTALAMOUNT,f.FTOTALAM
             {
                 string insideNoCollectionStr = "";
                 string wherexnstr = "";
-                string templetName = ExportFilePath.CountingCabinetListTemplate;
+                string templateName = ExportFilePath.CountingCabinetListTemplate;
 
                 if (insideNOCollectionModel.IdCollection != null && insideNOCollectionModel.IdCollection.Count > 0)
                 {
@@ -223,7 +223,7 @@ isnull(swv.FWEIGHT,0) FWEIGHT,ee.FNAME GOODSNATURENAME,f.FTOTALAMOUNT,f.FTOTALAM
 
                 if (insideNOCollectionModel.type == "集运PC客户端")
                 {
-                    templetName = ExportFilePath.WDCountingCabinetListTemplate;
+                    templateName = ExportFilePath.WDCountingCabinetListTemplate;
                     selectfields = @"isnull(b.FSTORAGEDATE,b.FCREATEDATE) FSTORAGEDATE,b.FREMARKS,FSHELFNO,b.FMARKS,b.FDELIVERYEXPRESSCOMPANY,b.FDELIVERYEXPRESSNO,b.FNUMBER,b.FGOODSNAME,c.FNAME PACKAGINGNAME,iif(isnull(b.FMATERIALQUALITY,'')='', d.FNAME, b.FMATERIALQUALITY) MATERIALQUALITYNAME,a.FQTY,a.FLENGTH,a.FWIDTH,a.FHEIGHT,a.FVOLUME,a.FWEIGHT,e.FNAME GOODSNATURENAME,f.FTOTALAMOUNT,h.FINSIDENO,h.FLOADINGDATE";
                     wherexnstr += " and b.FCUSTOMERID=" + userSession.UserId.ToString();
                 }
@@ -251,11 +251,11 @@ isnull(swv.FWEIGHT,0) FWEIGHT,ee.FNAME GOODSNATURENAME,f.FTOTALAMOUNT,f.FTOTALAM
                 {
                     string exportFilePath = ConfigHelper.GetConfigValue(ConfigKey.ExportFilePath);
                     string savepath = string.Format("{0}\\{1}", exportFilePath, ExportFilePath.ExportPath);
-                    string templetPath = string.Format("{0}\\{1}", exportFilePath, templetName);
+                    string templatePath = string.Format("{0}\\{1}", exportFilePath, templateName);
                     filename = string.Format("{0}.xlsx", DateTime.Now.ToString("yyyyMMddHHmmss"));
 
                     FileHelper.DeleteSpecialDirectoryData(savepath, 5);
-                    ExcelHeper.PrintCountingCabinetList_WD(userSession, templetPath, savepath + @"\" + filename, ds, insideNOCollectionModel);
+                    ExcelHeper.PrintCountingCabinetList_WD(userSession, templatePath, savepath + @"\" + filename, ds, insideNOCollectionModel);
                 }
                 else
                 {
@@ -276,7 +276,7 @@ isnull(swv.FWEIGHT,0) FWEIGHT,ee.FNAME GOODSNATURENAME,f.FTOTALAMOUNT,f.FTOTALAM
             try
             {
                 string wherexnstr = "";
-                string templetName = ExportFilePath.QSWaybillVolumeListTemplate;
+                string templateName = ExportFilePath.QSWaybillVolumeListTemplate;
                 string selectfields = @" isnull(b.FSTORAGEDATE,b.FCREATEDATE)FSTORAGEDATE,FMARKS,FNUMBER,a.FQTY,a.FLENGTH,a.FWIDTH,a.FHEIGHT,a.FVOLUME,a.FWEIGHT ";
 
                 if (insideNOCollectionModel.type == "集运PC客户端")
@@ -300,11 +300,11 @@ isnull(swv.FWEIGHT,0) FWEIGHT,ee.FNAME GOODSNATURENAME,f.FTOTALAMOUNT,f.FTOTALAM
                 {
                     string exportFilePath = ConfigHelper.GetConfigValue(ConfigKey.ExportFilePath);
                     string savepath = string.Format("{0}\\{1}", exportFilePath, ExportFilePath.ExportPath);
-                    string templetPath = string.Format("{0}\\{1}", exportFilePath, templetName);
+                    string templatePath = string.Format("{0}\\{1}", exportFilePath, templateName);
                     filename = string.Format("{0}.xlsx", DateTime.Now.ToString("yyyyMMddHHmmss"));
 
                     FileHelper.DeleteSpecialDirectoryData(savepath, 5);
-                    ExcelHeper.PrintWaybillVolumeList_QS(userSession, templetPath, savepath + @"\" + filename, ds, insideNOCollectionModel);
+                    ExcelHeper.PrintWaybillVolumeList_QS(userSession, templatePath, savepath + @"\" + filename, ds, insideNOCollectionModel);
                 }
                 else
                 {
@@ -378,12 +378,12 @@ isnull(swv.FWEIGHT,0) FWEIGHT,ee.FNAME GOODSNATURENAME,f.FTOTALAMOUNT,f.FTOTALAM
                     {
                         string exportFilePath = ConfigHelper.GetConfigValue(ConfigKey.ExportFilePath);
                         string savepath = string.Format("{0}\\{1}", exportFilePath, ExportFilePath.ExportPath);
-                        string templetPath = string.Format("{0}\\{1}", exportFilePath, ExportFilePath.CustomsDeclarationListTemplate);
+                        string templatePath = string.Format("{0}\\{1}", exportFilePath, ExportFilePath.CustomsDeclarationListTemplate);
                         FileHelper.DeleteSpecialDirectoryData(savepath, 5);
                         filename = ExcelHeper.RemoveSpecialCharacter(insideNoCollectionStr, "-") + "_DSD_" + string.Format("{0}.xlsx", DateTime.Now.ToString("yyyyMMddHHmmss"));
                         string templtename = "";
-                        templetPath = string.Format("{0}\\{1}", exportFilePath, ExportFilePath.CountingCabinetListTemplate);
-                        templtename = ExcelHeper.PrintCountingCabinetList_LorneVel(userSession, templetPath, string.Format("{0}\\{1}", savepath, filename), list);
+                        templatePath = string.Format("{0}\\{1}", exportFilePath, ExportFilePath.CountingCabinetListTemplate);
+                        templtename = ExcelHeper.PrintCountingCabinetList_LorneVel(userSession, templatePath, string.Format("{0}\\{1}", savepath, filename), list);
                     }
                     else
                     {

@@ -29,7 +29,7 @@ namespace MIROVIA.Services.LY.DAL
             bool result = false;
             IDbTransaction trans = null;
             List<ContainerModel> listContainer = new List<ContainerModel>();
-            List<DeliveryOrderModel> delivaryList = new List<DeliveryOrderModel>();
+            List<DeliveryOrderModel> deliveryList = new List<DeliveryOrderModel>();
             // Logged before validation with a null-conditional access, so a null model still
             // produces a log line instead of throwing here.
             logger.Info("按柜子删除派送订单,Sql0语句" + StringUtils.JsonToString(insideNOCollectionModel?.InsideNOCollection));
@@ -460,7 +460,7 @@ namespace MIROVIA.Services.LY.DAL
             bool result = false;
             IDbTransaction trans = null;
             List<NewContainerModel> listContainer = new List<NewContainerModel>();
-            List<DeliveryOrderModel> delivaryList = new List<DeliveryOrderModel>();
+            List<DeliveryOrderModel> deliveryList = new List<DeliveryOrderModel>();
             try
             {
                 string strContainerNos = "";
@@ -504,9 +504,9 @@ namespace MIROVIA.Services.LY.DAL
                     group by Address,Tel,Postcode,Consignees,vsw.Marks,vsw.CompanyId,vsw.State,vsw.PsRemarks,vsw.GoodsName
                     ,sc.FInsideNO,sc.FID,vsw.City,vsw.PortId,vsw.Id,vsw.Number,vsw.Marks,vsw.CustomerId,vsw.CompanyId ,sc.FExternalNO
                     order by vsw.Marks  ;");
-                    delivaryList = conn.Query<DeliveryOrderModel>(sql, new { InsideNOs = insideNOCollectionModel.InsideNOCollection }, transaction: trans).ToList();
+                    deliveryList = conn.Query<DeliveryOrderModel>(sql, new { InsideNOs = insideNOCollectionModel.InsideNOCollection }, transaction: trans).ToList();
                     #endregion
-                    if (delivaryList == null || delivaryList.Count <= 0)
+                    if (deliveryList == null || deliveryList.Count <= 0)
                     {
                         throw new Exception("请检查传入的柜号是否已推送或有装柜");
                     }
@@ -514,7 +514,7 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         #region 执行数据的处理
                         sql = string.Empty;
-                        foreach (var delivery in delivaryList)
+                        foreach (var delivery in deliveryList)
                         {
                             // Every order is sent as awaiting warehousing, company "1" and type
                             // YH. The container id is cleared before sending.
@@ -533,7 +533,7 @@ namespace MIROVIA.Services.LY.DAL
                         // a null BillId.
                         List<OperationLogModel> operationLogModel = new List<OperationLogModel>()
                             {
-                                new OperationLogModel(){ UserId=userSession.UserId,BillId=delivaryList[0].ContainerId,
+                                new OperationLogModel(){ UserId=userSession.UserId,BillId=deliveryList[0].ContainerId,
                                     TableName="T_SAL_Deliver",
                                     OperateDate=DateTime.Now.ToString(),
                                     OperateType="柜子推送到星桥派送",
@@ -544,7 +544,7 @@ namespace MIROVIA.Services.LY.DAL
                         CommonDALHelper.WriteOperateLog(operationLogModel, conn, trans);
                         #endregion
 
-                        logger.Info("柜子推送到星桥派送成功,参数：" + StringUtils.JsonToString(insideNOCollectionModel.InsideNOCollection) + "查询到的运单" + StringUtils.JsonToString(delivaryList));
+                        logger.Info("柜子推送到星桥派送成功,参数：" + StringUtils.JsonToString(insideNOCollectionModel.InsideNOCollection) + "查询到的运单" + StringUtils.JsonToString(deliveryList));
                         // Only the log is written in this transaction. The orders themselves are
                         // created by the remote delivery platform.
                         trans.Commit();
@@ -553,7 +553,7 @@ namespace MIROVIA.Services.LY.DAL
 
                 #region 调用派送接口处理运单数据
                 BatchReceiveDeliveryOrder batchReceiveDelivery = new BatchReceiveDeliveryOrder();
-                batchReceiveDelivery.deliveryOrders = delivaryList;
+                batchReceiveDelivery.deliveryOrders = deliveryList;
                 batchReceiveDelivery.ContainerNo = strContainerNos;
                 batchReceiveDelivery.Token = insideNOCollectionModel.Token;
                 #region 接口健壮性处理
@@ -582,7 +582,7 @@ namespace MIROVIA.Services.LY.DAL
             }
             catch (Exception ex)
             {
-                logger.Info("柜子推送到星桥派送失败,参数：" + StringUtils.JsonToString(insideNOCollectionModel?.InsideNOCollection) + "查询到的柜子" + StringUtils.JsonToString(delivaryList) + "错误：" + ex.Message);
+                logger.Info("柜子推送到星桥派送失败,参数：" + StringUtils.JsonToString(insideNOCollectionModel?.InsideNOCollection) + "查询到的柜子" + StringUtils.JsonToString(deliveryList) + "错误：" + ex.Message);
                 throw ex;
             }
             return result;

@@ -250,7 +250,7 @@ where sc.FSTATUS='已完成' and scwb.FID is null and DateDiff(dd,sc.FCREATEDATE
             }
             try
             {
-                IDbTransaction oTan = null;
+                IDbTransaction oTran = null;
                 using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
                     //根据id和付款申请id查询是否存在数据
@@ -264,7 +264,7 @@ where sc.FSTATUS='已完成' and scwb.FID is null and DateDiff(dd,sc.FCREATEDATE
                         // Matches on both the fee id and the request id, so a fee already moved to
                         // another payment request is left untouched.
                         sql = $@"update T_SAL_CONTAINER_FEE set FPAYMENTREQUESTID=0  where FID = {requestPaymentModelList[0].FID}  and FPAYMENTREQUESTID = {requestPaymentModelList[0].FPAYMENTREQUESTID} ";
-                        int res = conn.Execute(sql, null, oTan);
+                        int res = conn.Execute(sql, null, oTran);
                     }
 
                     // True even when no matching fee was found: an already-unlinked fee is not
@@ -361,12 +361,12 @@ where sc.FSTATUS='已完成' and scwb.FID is null and DateDiff(dd,sc.FCREATEDATE
                 {
                     if (conn.State == ConnectionState.Closed)
                         conn.Open();
-                    IDbTransaction oTan = conn.BeginTransaction();
+                    IDbTransaction oTran = conn.BeginTransaction();
 
                     //根据批次信息获取柜子列表
                     var sqlcommand = string.Format(@"select FID as Id ,FInsideNO as InsideNO ,FSTATUS as Status,FREMARKS Remarks from T_SAL_CONTAINER 
                                                 where FId = @ContainerId ;");
-                    var container = conn.Query<ContainerModel>(sqlcommand, new { ContainerId = cabinetPhotoModel.ContainerId }, oTan).FirstOrDefault();
+                    var container = conn.Query<ContainerModel>(sqlcommand, new { ContainerId = cabinetPhotoModel.ContainerId }, oTran).FirstOrDefault();
                     if (container == null)
                     {
 
@@ -392,7 +392,7 @@ where sc.FSTATUS='已完成' and scwb.FID is null and DateDiff(dd,sc.FCREATEDATE
                         sqlcommand = "delete T_BD_FILE where TABLEDATAID=@TableDataId and FORTABLE='T_SAL_CONTAINER' and TYPE=@Type;";
                         // Old files of the same annex type are removed before the new list is
                         // inserted, so the stored set is replaced, not appended to.
-                        res = conn.Execute(sqlcommand, new { TableDataId = container.Id, Type = cabinetPhotoModel.AnnexTypeNumber ?? "" }, oTan);
+                        res = conn.Execute(sqlcommand, new { TableDataId = container.Id, Type = cabinetPhotoModel.AnnexTypeNumber ?? "" }, oTran);
                         //整理送货回复图片数据
                         if (imageList != null && imageList.Count > 0)
                         {
@@ -406,7 +406,7 @@ where sc.FSTATUS='已完成' and scwb.FID is null and DateDiff(dd,sc.FCREATEDATE
                             sqlcommand = string.Format("insert T_BD_FILE(TABLEDATAID,FORTABLE,FILEURL,TYPE) values(@TableDataId,@ForTable,@ImageUri,@Type);");
                             // Dapper runs the insert once per element of the list, all inside the
                             // transaction.
-                            res = conn.Execute(sqlcommand, paramobj, oTan);
+                            res = conn.Execute(sqlcommand, paramobj, oTran);
                         }
                         // For a delete-only call this reflects the deleted row count, so deleting
                         // when nothing was stored returns false.
@@ -427,12 +427,12 @@ where sc.FSTATUS='已完成' and scwb.FID is null and DateDiff(dd,sc.FCREATEDATE
                         });
                         // The log is written in the same transaction as the file rows, so both
                         // commit together.
-                        CommonDALHelper.WriteOperateLog_E(operaLogList, conn, oTan);
+                        CommonDALHelper.WriteOperateLog_E(operaLogList, conn, oTran);
                         #endregion
 
                         // Commit is the last step. Any exception before it leaves the transaction
                         // uncommitted when the connection is disposed.
-                        oTan.Commit();
+                        oTran.Commit();
                     }
 
                 }

@@ -363,8 +363,8 @@ namespace MIROVIA.Services.LY.DAL
                             {
                                 //Skip 跳过前面数组的前 n 个元素。
                                 //Take 从指定的数据位置开始截取长度等于传入参数的数据
-                                var waybillIdSkippd = UpdatedWaybillId.Skip(i * 2000).Take(2000).ToList();
-                                UpdateContainerStatistics(waybillIdSkippd);
+                                var waybillIdBatch = UpdatedWaybillId.Skip(i * 2000).Take(2000).ToList();
+                                UpdateContainerStatistics(waybillIdBatch);
                             }
                         }
                     }

@@ -45,10 +45,10 @@ namespace MIROVIA.Services.LY.DAL
                 using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
                     //查询编辑前的柜子状态
-                    string CkeckContainerSql = @"select FId as Id,FINSIDENO AS InsideNO,FShippingMethodId as ShippingMethodId
+                    string CheckContainerSql = @"select FId as Id,FINSIDENO AS InsideNO,FShippingMethodId as ShippingMethodId
                                                                         ,FSTATUS Status,Convert(nvarchar, FMODIFYDATE,20) as ModifyDate from T_SAL_CONTAINER where FID=@Id ";
                     // The Status argument is not used by this query; only Id filters the row.
-                    var containerList = conn.Query<ContainerModel>(CkeckContainerSql, new { Id = containerModel.Id, Status = ContainerStatus.Finish }).ToList();
+                    var containerList = conn.Query<ContainerModel>(CheckContainerSql, new { Id = containerModel.Id, Status = ContainerStatus.Finish }).ToList();
                     if (containerList != null && containerList.Count > 0)
                     {
                         // A finished container can only be edited when the login company matches

@@ -148,9 +148,9 @@ namespace MIROVIA.Services.LY.DAL
                             decimal unitPrice = item.UnitPrice ?? 0;
                             // The price is rounded to cents first, then RoundToNearestCash is
                             // applied to that amount.
-                            decimal totolPrice = Math.Round((weight * unitPrice), 2);
-                            totolPrice = totolPrice.RoundToNearestCash();
-                            decimal freight = totolPrice;
+                            decimal totalPrice = Math.Round((weight * unitPrice), 2);
+                            totalPrice = totalPrice.RoundToNearestCash();
+                            decimal freight = totalPrice;
 
                             // This is the gap between the recomputed price and the stored freight.
                             // When stored freight is null the difference is null, the check below
@@ -345,13 +345,13 @@ left join (select sum(FQTY* FChargeableValue) ChargeableValue,FUNITPRICE UnitPri
 
                             //东马总价 向上进位
                             decimal unitPrice = item.UnitPrice ?? 0;
-                            decimal totolPrice = Math.Round((weight * unitPrice), 2);
-                            totolPrice = totolPrice.RoundToNearestCash();
+                            decimal totalPrice = Math.Round((weight * unitPrice), 2);
+                            totalPrice = totalPrice.RoundToNearestCash();
 
                             // A row is shown in KG only when the recomputed weight price matches
                             // the stored freight exactly and the chargeable value equals the
                             // weight.
-                            if (totolPrice == item.Freight && item.ChargeVolume == weight)
+                            if (totalPrice == item.Freight && item.ChargeVolume == weight)
                             {
                                 item.Unit = " KG";
                                 if (item.UnitPrice == weightPrice)//设置了以KG单位收费的价格

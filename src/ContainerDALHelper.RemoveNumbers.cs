@@ -180,8 +180,8 @@ namespace MIROVIA.Services.LY.DAL
 
                 // The counter drops by the number of distinct numbers in the newest month, not by
                 // the waybill count. With LastNumber 15 and 3 distinct numbers, it becomes 12.
-                long newRemaingNoCount = num3 - list2.Count;
-                if (newRemaingNoCount < 0)
+                long newRemainingNoCount = num3 - list2.Count;
+                if (newRemainingNoCount < 0)
                 {
                     throw new Exception("存在程序错误，请联系开发者检查，错误出处：Container.RemoveNo");
                 }
@@ -189,7 +189,7 @@ namespace MIROVIA.Services.LY.DAL
                 string sql6 = $@"UPDATE {sql4} SET FLastNumber = @NewNumber WHERE FYearMonth =  @YearMonth";
                 int num4 = conn.Execute(sql6, new
                 {
-                    NewNumber = newRemaingNoCount,
+                    NewNumber = newRemainingNoCount,
                     YearMonth = earlySerarteNoWithFormat
                 }, trans);
                 // The earlier month's counter is decremented relative to its stored value. With a
@@ -401,8 +401,8 @@ namespace MIROVIA.Services.LY.DAL
 
                 // For example, with LastNumber 20 and 4 distinct serials in the newest month, the
                 // counter becomes 16. A negative result throws before any update runs.
-                long newRemaingNoCount = num3 - list2.Count;
-                if (newRemaingNoCount < 0)
+                long newRemainingNoCount = num3 - list2.Count;
+                if (newRemainingNoCount < 0)
                 {
                     throw new Exception("存在程序错误，请联系开发者检查，错误出处：Container.RemoveNo..");
                 }
@@ -410,7 +410,7 @@ namespace MIROVIA.Services.LY.DAL
                 string sql6 = $@"UPDATE {sql4} SET FLastNumber = @NewNumber WHERE FYearMonth =  @YearMonth";
                 int num4 = conn.Execute(sql6, new
                 {
-                    NewNumber = newRemaingNoCount,
+                    NewNumber = newRemainingNoCount,
                     YearMonth = yearMonth
                 }, trans);
                 sql6 = $"UPDATE {sql4} SET FLastNumber = FLastNumber-@NewNumber WHERE FYearMonth =  @YearMonth";

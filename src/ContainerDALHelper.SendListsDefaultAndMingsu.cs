@@ -316,11 +316,11 @@ namespace MIROVIA.Services.LY.DAL
                         }
 
                         var filePath = ConfigHelper.GetConfigValue(ConfigKey.ExportFilePath);
-                        var exprtPath = string.Format("{0}\\{1}", filePath, ExportFilePath.ExportPath);
+                        var exportPath = string.Format("{0}\\{1}", filePath, ExportFilePath.ExportPath);
                         var templatePath = string.Format("{0}\\{1}", filePath, ExportFilePath.SendListTemplate);
                         // Old export files are cleared before the new one is written; the 5 is
                         // passed through to the helper as given.
-                        FileHelper.DeleteSpecialDirectoryData(exprtPath, 5);
+                        FileHelper.DeleteSpecialDirectoryData(exportPath, 5);
 
                         string markJoint = "";
                         if (!string.IsNullOrWhiteSpace(oReturn[0].Marks))
@@ -340,22 +340,22 @@ namespace MIROVIA.Services.LY.DAL
                         string Ret = "";
                         if (userSession.LoginCompany == "飞鸟")
                         {
-                            Ret = ExcelHeper.ExportSendList_FN(userSession, templatePath, string.Format("{0}\\{1}", exprtPath, fileName), oReturn);
+                            Ret = ExcelHeper.ExportSendList_FN(userSession, templatePath, string.Format("{0}\\{1}", exportPath, fileName), oReturn);
                         }
                         else if (userSession.LoginCompany == "威达" || userSession.LoginCompany== "Exteam")
                         {
-                            Ret = ExcelHeper.ExportSendList_WD(userSession, templatePath, string.Format("{0}\\{1}", exprtPath, fileName), oReturn);
+                            Ret = ExcelHeper.ExportSendList_WD(userSession, templatePath, string.Format("{0}\\{1}", exportPath, fileName), oReturn);
                         }
                         else if (userSession.LoginCompany == "陆特")
                         {
-                            Ret = ExcelHeper.ExportSendList_LUTE(userSession, templatePath, string.Format("{0}\\{1}", exprtPath, fileName), oReturn);
+                            Ret = ExcelHeper.ExportSendList_LUTE(userSession, templatePath, string.Format("{0}\\{1}", exportPath, fileName), oReturn);
                             // The 陆特 exporter is given an .xlsx path, but the name returned to the
                             // caller points at the .pdf beside it.
                             fileName= fileName.Replace(".xlsx",".pdf");
                         }
                         else if (userSession.LoginCompany == "蓝翼")
                         {
-                            Ret = ExcelHeper.ExportSendList_LY(userSession, templatePath, string.Format("{0}\\{1}", exprtPath, fileName), oReturn, exprtPath);
+                            Ret = ExcelHeper.ExportSendList_LY(userSession, templatePath, string.Format("{0}\\{1}", exportPath, fileName), oReturn, exportPath);
                             // The 蓝翼 and 骐盛 exporters can produce a zip in the export folder; the
                             // returned name switches extension only when their result mentions
                             // ".zip".
@@ -366,7 +366,7 @@ namespace MIROVIA.Services.LY.DAL
                         }
                         else if (userSession.LoginCompany == "骐盛")
                         {
-                            Ret = ExcelHeper.ExportSendList_QS(userSession, templatePath, string.Format("{0}\\{1}", exprtPath, fileName), oReturn, exprtPath);
+                            Ret = ExcelHeper.ExportSendList_QS(userSession, templatePath, string.Format("{0}\\{1}", exportPath, fileName), oReturn, exportPath);
                             if (Ret.Contains(".zip"))
                             {
                                 fileName = fileName.Replace(".xlsx", ".zip");
@@ -374,11 +374,11 @@ namespace MIROVIA.Services.LY.DAL
                         }
                         else if (userSession.LoginCompany == "大马物流")
                         {
-                            Ret = ExcelHeper.ExportSendList_DMWL(userSession, templatePath, string.Format("{0}\\{1}", exprtPath, fileName), oReturn);
+                            Ret = ExcelHeper.ExportSendList_DMWL(userSession, templatePath, string.Format("{0}\\{1}", exportPath, fileName), oReturn);
                         }
                         else
                         {
-                            Ret = ExcelHeper.ExportSendList(userSession, templatePath, string.Format("{0}\\{1}", exprtPath, fileName), oReturn);
+                            Ret = ExcelHeper.ExportSendList(userSession, templatePath, string.Format("{0}\\{1}", exportPath, fileName), oReturn);
                         }
                     }
                     else
@@ -491,9 +491,9 @@ namespace MIROVIA.Services.LY.DAL
                     List<WayBillModel> oReturn = conn.Query<WayBillModel>(sql, new {  Ids = wayBillIds ,InsideNO=containerModel.InsideNO, InsideNOList = containerNoList, Marks = marks?.Split(',')}).ToList();
 
                     var filePath = ConfigHelper.GetConfigValue(ConfigKey.ExportFilePath);
-                    var exprtPath = string.Format("{0}\\{1}", filePath, ExportFilePath.ExportPath);
+                    var exportPath = string.Format("{0}\\{1}", filePath, ExportFilePath.ExportPath);
                     var templatePath = string.Format("{0}\\{1}", filePath, ExportFilePath.SendListTemplate);
-                    FileHelper.DeleteSpecialDirectoryData(exprtPath, 5);
+                    FileHelper.DeleteSpecialDirectoryData(exportPath, 5);
 
                     string markJoint = "";                        
                     // oReturn[0] throws when the query finds no waybills; unlike the method above
@@ -508,7 +508,7 @@ namespace MIROVIA.Services.LY.DAL
                     fileName = ExcelHeper.RemoveSpecialCharacter(containerNo, "-") + "_" + string.Format("{0}.xlsx", oReturn.Count.ToString() + markJoint);
 
                     string Ret = "";                        
-                        Ret = ExcelHeper.ExportSendList_MINGSU(userSession, templatePath, string.Format("{0}\\{1}", exprtPath, fileName), oReturn);
+                        Ret = ExcelHeper.ExportSendList_MINGSU(userSession, templatePath, string.Format("{0}\\{1}", exportPath, fileName), oReturn);
                 }
             }
             catch (Exception ex)

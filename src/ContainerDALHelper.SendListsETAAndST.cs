@@ -24,7 +24,7 @@ namespace MIROVIA.Services.LY.DAL
         {
             // Holds the generated file name, which is returned to the caller, rather than a time
             // value.
-            string currtTime = "";
+            string fileName = "";
             string selectSql = "";
             try
             {
@@ -229,15 +229,15 @@ namespace MIROVIA.Services.LY.DAL
                         // selectSql always holds " 1=1 " here, so this branch is the one taken.
                         if (!string.IsNullOrWhiteSpace(selectSql))
                         {
-                            currtTime = ExcelHeper.RemoveSpecialCharacter(containerModel.InsideNO, "-") + "_派送单_" + string.Format("{0}.xlsx", marks);
+                            fileName = ExcelHeper.RemoveSpecialCharacter(containerModel.InsideNO, "-") + "_派送单_" + string.Format("{0}.xlsx", marks);
                         }
                         else
                         {
-                            currtTime = ExcelHeper.RemoveSpecialCharacter(containerModel.InsideNO, "-") + "_派送单_" + string.Format("{0}.xlsx", retObj.Count);
+                            fileName = ExcelHeper.RemoveSpecialCharacter(containerModel.InsideNO, "-") + "_派送单_" + string.Format("{0}.xlsx", retObj.Count);
                         }
                         // Writes every grouped row into a copy of the template at the export path.
                         // The returned value is the file name only, not the full path.
-                        ExcelHeper.ExportSendList_ETA(userSession, tempPath, string.Format(@"{0}\{1}", exportPath, currtTime), retObj);
+                        ExcelHeper.ExportSendList_ETA(userSession, tempPath, string.Format(@"{0}\{1}", exportPath, fileName), retObj);
                     }
                     else
                     {
@@ -246,7 +246,7 @@ namespace MIROVIA.Services.LY.DAL
                     }
                 }
 
-                return currtTime;
+                return fileName;
             }
             catch (Exception ex)
             {
@@ -265,7 +265,7 @@ namespace MIROVIA.Services.LY.DAL
         /// <returns></returns>
         public static string ExportSendListToMarks_ST(UserSession userSession, ContainerModel containerModel)
         {
-            string currtTime = "";
+            string fileName = "";
             string selectSql = "";
             try
             {
@@ -455,14 +455,14 @@ namespace MIROVIA.Services.LY.DAL
                         // selectSql is never blank, so this branch is the one taken.
                         if (!string.IsNullOrWhiteSpace(selectSql))
                         {
-                            currtTime = ExcelHeper.RemoveSpecialCharacter(containerModel.InsideNO, "-") + "_派送单_" + string.Format("{0}.xlsx", marks);
+                            fileName = ExcelHeper.RemoveSpecialCharacter(containerModel.InsideNO, "-") + "_派送单_" + string.Format("{0}.xlsx", marks);
                         }
                         else
                         {
-                            currtTime = ExcelHeper.RemoveSpecialCharacter(containerModel.InsideNO, "-") + "_派送单_" + string.Format("{0}.xlsx", retObj.Count);
+                            fileName = ExcelHeper.RemoveSpecialCharacter(containerModel.InsideNO, "-") + "_派送单_" + string.Format("{0}.xlsx", retObj.Count);
                         }
                         // Writes the rows using this variant's own export layout.
-                        ExcelHeper.ExportSendList_ObviVik(userSession, tempPath, string.Format(@"{0}\{1}", exportPath, currtTime), retObj);
+                        ExcelHeper.ExportSendList_ObviVik(userSession, tempPath, string.Format(@"{0}\{1}", exportPath, fileName), retObj);
                     }
                     else
                     {
@@ -471,7 +471,7 @@ namespace MIROVIA.Services.LY.DAL
 
                 }
 
-                return currtTime;
+                return fileName;
             }
             catch (Exception ex)
             {

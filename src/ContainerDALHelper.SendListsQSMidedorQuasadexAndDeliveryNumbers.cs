@@ -72,7 +72,7 @@ namespace MIROVIA.Services.LY.DAL
                 }
 
                 List<ContainerSendWayBillModel> lstData = new List<ContainerSendWayBillModel>();
-                using (var todolist = new System.Data.SqlClient.SqlConnection(ConfigHelper.GetDBConnectionValue()))
+                using (var conn = new System.Data.SqlClient.SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
                     // Rows are grouped per consignee, address and mark within each container
                     // entry, summing quantity, volume, weight and amount, then ordered by the
@@ -89,7 +89,7 @@ namespace MIROVIA.Services.LY.DAL
                                                         group by t1.Address,Tel,t1.Postcode,Consignees,t1.Remarks,t1.CustomerName,t1.Marks,t1.CustomerId,t3.InsideNO,t3.LoadingDate,t3.EstimatedArrivalDate,
                                                         t4.CompanyLogo,t4.CompanyName,t4.ShipToAddr,t4.ShipToTel,t1.Tax,t1.CustomsClearanceFee,t5.FNUMBER,t2.SerialNumber  order by t2.SerialNumber";
 
-                    lstData = todolist.Query<ContainerSendWayBillModel>(sqlSendWayBill, new { InsideNO = containerModel.InsideNO, Ids = Ids, InsideNOs = insideNO.Split(',') }).ToList();
+                    lstData = conn.Query<ContainerSendWayBillModel>(sqlSendWayBill, new { InsideNO = containerModel.InsideNO, Ids = Ids, InsideNOs = insideNO.Split(',') }).ToList();
                     if (lstData != null && lstData.Count > 0)
                     {
                         List<string> path = new List<string>();
@@ -241,7 +241,7 @@ namespace MIROVIA.Services.LY.DAL
                 }
 
                 List<ContainerSendWayBillModel> lstData = new List<ContainerSendWayBillModel>();
-                using (var todolist = new System.Data.SqlClient.SqlConnection(ConfigHelper.GetDBConnectionValue()))
+                using (var conn = new System.Data.SqlClient.SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
                     string sqlSendWayBill = $@" select Max(t1.Id) as Id,t1.CustomerId, t1.Address as ShipAddress,Tel as ShipToTel,t1.Postcode,Consignees as ShipToContact,t1.Tax,
                                                         t1.CustomerName,t1.Remarks,t1.Marks,sum(t1.QTY) as QTY ,t3.InsideNO,t3.LoadingDate,sum(t1.Volume) as Volume,sum(t1.Weight) as Weight,
@@ -257,7 +257,7 @@ namespace MIROVIA.Services.LY.DAL
 
                     // This runs the same query as ExportSendListToMarks_QS, with the same
                     // InsideNOs splitting.
-                    lstData = todolist.Query<ContainerSendWayBillModel>(sqlSendWayBill, new { InsideNO = containerModel.InsideNO, Ids = Ids, InsideNOs = insideNO.Split(',') }).ToList();
+                    lstData = conn.Query<ContainerSendWayBillModel>(sqlSendWayBill, new { InsideNO = containerModel.InsideNO, Ids = Ids, InsideNOs = insideNO.Split(',') }).ToList();
                     if (lstData != null && lstData.Count > 0)
                     {
                         List<string> path = new List<string>();
@@ -306,10 +306,10 @@ namespace MIROVIA.Services.LY.DAL
         public static string ExportSendListToMarks_Quasadex(UserSession userSession, ContainerModel containerModel)
         {
             //保存导出Id顺序
-            var waybillLise = containerModel.WayBillCollection;
+            var waybillList = containerModel.WayBillCollection;
             // The caller's order of waybill numbers is captured here so that the rows can be put
             // back into that order after the query sorts them.
-            var numberOrder = waybillLise?.Select(x => x.Number).ToList();
+            var numberOrder = waybillList?.Select(x => x.Number).ToList();
 
             string fileUrl = "";
             try
@@ -362,7 +362,7 @@ namespace MIROVIA.Services.LY.DAL
                 }
 
                 List<ContainerSendWayBillModel> lstData = new List<ContainerSendWayBillModel>();
-                using (var todolist = new System.Data.SqlClient.SqlConnection(ConfigHelper.GetDBConnectionValue()))
+                using (var conn = new System.Data.SqlClient.SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
                     //订单主表
                     string sqlSendWayBill = $@" select sw.FID Id,sw.FNUMBER Number,sw.FMARKS Marks,sw.FConsignees ShipToContact,sw.FTEL ShipToTel,sw.FADDRESS ShipAddress,sc.FLoadingDate as LoadingDate
@@ -383,7 +383,7 @@ namespace MIROVIA.Services.LY.DAL
                       
                         where  {condition}  order by sc.FInsideNO,sw.FCustomerId,sw.FMarks";
                     //设置查询面单导出的数据
-                    lstData = todolist.Query<ContainerSendWayBillModel>(sqlSendWayBill, new { InsideNO = containerModel.InsideNO, Ids = ids, Marks = containerModel.Marks?.TrimEnd(',').Split(','), InsideNOs = insideNo.Split(',') }).ToList();
+                    lstData = conn.Query<ContainerSendWayBillModel>(sqlSendWayBill, new { InsideNO = containerModel.InsideNO, Ids = ids, Marks = containerModel.Marks?.TrimEnd(',').Split(','), InsideNOs = insideNo.Split(',') }).ToList();
 
                     // A number missing from the caller's list gets IndexOf -1 and so sorts ahead
                     // of all listed numbers; ties keep the SQL order because OrderBy is stable.

@@ -226,11 +226,11 @@ namespace MIROVIA.Services.LY.DAL
                             }
                         }
                         var oReturn = new List<string>();
-                        string strEportDictionary = ConfigHelper.GetConfigValue(ConfigKey.ExportFilePath);
-                        string strEportPath = $@"{strEportDictionary}\{ExportFilePath.ExportPath}";//导出路径
-                        string strTemplateDictionary = $@"{strEportDictionary}\{ExportFilePath.SendListTemplate}";//模板路径
+                        string strExportDictionary = ConfigHelper.GetConfigValue(ConfigKey.ExportFilePath);
+                        string strExportPath = $@"{strExportDictionary}\{ExportFilePath.ExportPath}";//导出路径
+                        string strTemplateDictionary = $@"{strExportDictionary}\{ExportFilePath.SendListTemplate}";//模板路径
                         //先清空文件目录
-                        FileHelper.DeleteSpecialDirectoryData(strEportPath, 5);
+                        FileHelper.DeleteSpecialDirectoryData(strExportPath, 5);
                         string strMarks = "";
                         // The file name uses the marks of the first group only. Groups are ordered
                         // by Marks.
@@ -249,7 +249,7 @@ namespace MIROVIA.Services.LY.DAL
                         {
                             filePath = $"{ExcelHeper.RemoveSpecialCharacter(insideNO, "-")}" + "_" + $"{listReturn.Count.ToString() + strMarks}.xlsx"; //客户期望的文件名
                         }
-                        var invokeResult = ExcelHeper.ExportSendList_ZT(userSession, strTemplateDictionary, $"{strEportPath}\\{filePath}", listReturn);
+                        var invokeResult = ExcelHeper.ExportSendList_ZT(userSession, strTemplateDictionary, $"{strExportPath}\\{filePath}", listReturn);
                     }
                     else
                     {
@@ -478,9 +478,9 @@ namespace MIROVIA.Services.LY.DAL
                     
                     // ==================== 派送单导出 ====================
                     var listRegisterMarks = new List<string>();
-                    string strEportDictionary = ConfigHelper.GetConfigValue(ConfigKey.ExportFilePath);
-                    string strEportPath = $@"{strEportDictionary}\{ExportFilePath.ExportPath}";//导出路径
-                    string strTemplateDictionary = $@"{strEportDictionary}\{ExportFilePath.SendListTemplate}";//模板路径
+                    string strExportDictionary = ConfigHelper.GetConfigValue(ConfigKey.ExportFilePath);
+                    string strExportPath = $@"{strExportDictionary}\{ExportFilePath.ExportPath}";//导出路径
+                    string strTemplateDictionary = $@"{strExportDictionary}\{ExportFilePath.SendListTemplate}";//模板路径
                     // For this login company, a port name containing the Thailand text picks the
                     // Thai template, and any other port picks the Malay template. Other companies
                     // keep the default template.
@@ -492,16 +492,16 @@ namespace MIROVIA.Services.LY.DAL
                             portNames[0].Contains("泰国")
                         )
                         {
-                            strTemplateDictionary = $@"{strEportDictionary}\{ExportFilePath.SendListTemplate_SYD_TH}";//泰国模板
+                            strTemplateDictionary = $@"{strExportDictionary}\{ExportFilePath.SendListTemplate_SYD_TH}";//泰国模板
                         }
                         else
                         {
-                            strTemplateDictionary = $@"{strEportDictionary}\{ExportFilePath.SendListTemplate_SYD_ML}";//马来模板
+                            strTemplateDictionary = $@"{strExportDictionary}\{ExportFilePath.SendListTemplate_SYD_ML}";//马来模板
                         }
                     }
 
                     //先清空文件目录
-                    FileHelper.DeleteSpecialDirectoryData(strEportPath, 5);
+                    FileHelper.DeleteSpecialDirectoryData(strExportPath, 5);
                     string strInsideNOs = string.Join(",", insideNos);
                     string strMarks = "";
                     if (!string.IsNullOrWhiteSpace(listReturn[0].Marks))
@@ -523,8 +523,8 @@ namespace MIROVIA.Services.LY.DAL
                         // 根据目的地港口判断使用哪个模板
                         bool isThailand = portNames.Count > 0 && portNames[0].Contains("泰国");
                         strFilePath = isThailand
-                            ? ExcelHeper.ExportSendList_SYD_Thailand(userSession, strTemplateDictionary, $"{strEportPath}\\{strReturnValue}", listReturn)
-                            : ExcelHeper.ExportSendList_SYD_Malay(userSession, strTemplateDictionary, $"{strEportPath}\\{strReturnValue}", listReturn);
+                            ? ExcelHeper.ExportSendList_SYD_Thailand(userSession, strTemplateDictionary, $"{strExportPath}\\{strReturnValue}", listReturn)
+                            : ExcelHeper.ExportSendList_SYD_Malay(userSession, strTemplateDictionary, $"{strExportPath}\\{strReturnValue}", listReturn);
                     }
                 }
             }

@@ -285,8 +285,8 @@ namespace MIROVIA.Services.LY.DAL
             // This variant exports exactly one container. More than one comma-separated number is
             // rejected before any other check runs.
             string[] insideNos = containerModel.InsideNO.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-            bool oldvelt = insideNos.Length > 1;
-            if (oldvelt)
+            bool multipleContainers = insideNos.Length > 1;
+            if (multipleContainers)
             {
                 throw new Exception("不需导出多个柜子嗷");
             }
@@ -410,7 +410,7 @@ namespace MIROVIA.Services.LY.DAL
                         }
 
                         string id = "";
-                        string sJosn = JsonConvert.SerializeObject(oReturn);
+                        string sJson = JsonConvert.SerializeObject(oReturn);
                         // The rows are written with the dimension-based template filler for this
                         // variant.
                         id = ExcelHeper.ExportSendList_WQ(userSession, templatePath, $"{exportPath}\\{fileName}", oReturn);

@@ -245,20 +245,20 @@ namespace MIROVIA.Services.LY.DAL
                     whStr = string.Join(",", insideNOCollectionModel.InsideNOCollection.ToArray()).Replace("'", "''").Replace(",", "','");
                     whereStr = " and  h.FINSIDENO in('" + whStr + "') ";
                 }
-                string filedstr = @"isnull(t3.FSTORAGEDATE,isnull(b.FSTORAGEDATE,b.FCREATEDATE)) FSTORAGEDATE,t3.FREMARKS,t3.FSHELFNO,b.FMARKS,'' 箱号,
+                string fieldStr = @"isnull(t3.FSTORAGEDATE,isnull(b.FSTORAGEDATE,b.FCREATEDATE)) FSTORAGEDATE,t3.FREMARKS,t3.FSHELFNO,b.FMARKS,'' 箱号,
 '模板里折叠起来占位置用' 批次,b.FDELIVERYEXPRESSCOMPANY,t3.FEXPRESSNO,b.FNUMBER,t3.FGOODSNAME,
 c.FNAME PACKAGINGNAME, iif(isnull(b.FMATERIALQUALITY,'')='', d.FNAME, b.FMATERIALQUALITY) MATERIALQUALITYNAME, isnull( t4.FQTY,t3.FQTY) FQTY,isnull(t4.FLENGTH,0) FLENGTH,
 isnull(t4.FWIDTH,0) FWIDTH,isnull(t4.FHEIGHT,0) FHEIGHT,isnull(t4.FVOLUME,t3.FVOLUME) FVOLUME,
 isnull(t4.FWEIGHT,isnull(t3.FWEIGHT,0)) FWEIGHT,e.FNAME GOODSNATURENAME,
 f.FTOTALAMOUNT,'' 货柜序号";
-                string filedstr2 = @"isnull(b.FSTORAGEDATE,b.FCREATEDATE) FSTORAGEDATE,t3.FREMARKS,b.FSHELFNO,b.FMARKS,'' 箱号,
+                string fieldStr2 = @"isnull(b.FSTORAGEDATE,b.FCREATEDATE) FSTORAGEDATE,t3.FREMARKS,b.FSHELFNO,b.FMARKS,'' 箱号,
 '模板里折叠起来占位置用' 批次,b.FDELIVERYEXPRESSCOMPANY,t3.FEXPRESSNUMBER,b.FNUMBER,t3.FGOODSNAME,
 c.FNAME PACKAGINGNAME, iif(isnull(b.FMATERIALQUALITY,'')='', d.FNAME, b.FMATERIALQUALITY) MATERIALQUALITYNAME, t3.FQTY,t3.FLENGTH,t3.FWIDTH,t3.FHEIGHT,t3.FVOLUME,t3.FWEIGHT,e.FNAME GOODSNATURENAME,
 f.FTOTALAMOUNT,'' 货柜序号";
                 if (insideNOCollectionModel.type == "集运PC客户端")
                 {
                     excelpath = ExportFilePath.WDCountingCabinetListTemplate;
-                    filedstr = @"isnull(t3.FSTORAGEDATE,isnull(b.FSTORAGEDATE,b.FCREATEDATE)) FSTORAGEDATE,b.FREMARKS,FSHELFNO,b.FMARKS,b.FDELIVERYEXPRESSCOMPANY,b.FDELIVERYEXPRESSNO,b.FNUMBER,b.FGOODSNAME,c.FNAME PACKAGINGNAME,iif(isnull(b.FMATERIALQUALITY,'')='', d.FNAME, b.FMATERIALQUALITY) MATERIALQUALITYNAME,g.FQTY,0 as FLENGTH,0 as  FWIDTH,0 as FHEIGHT,g.FVOLUME,g.FWEIGHT,e.FNAME GOODSNATURENAME,f.FTOTALAMOUNT,h.FINSIDENO,h.FLOADINGDATE";
+                    fieldStr = @"isnull(t3.FSTORAGEDATE,isnull(b.FSTORAGEDATE,b.FCREATEDATE)) FSTORAGEDATE,b.FREMARKS,FSHELFNO,b.FMARKS,b.FDELIVERYEXPRESSCOMPANY,b.FDELIVERYEXPRESSNO,b.FNUMBER,b.FGOODSNAME,c.FNAME PACKAGINGNAME,iif(isnull(b.FMATERIALQUALITY,'')='', d.FNAME, b.FMATERIALQUALITY) MATERIALQUALITYNAME,g.FQTY,0 as FLENGTH,0 as  FWIDTH,0 as FHEIGHT,g.FVOLUME,g.FWEIGHT,e.FNAME GOODSNATURENAME,f.FTOTALAMOUNT,h.FINSIDENO,h.FLOADINGDATE";
                     whereStr += " and b.FCUSTOMERID=" + userSession.UserId;
                 }
                 if (!string.IsNullOrWhiteSpace(insideNOCollectionModel.time))
@@ -269,7 +269,7 @@ f.FTOTALAMOUNT,'' 货柜序号";
 
                 string sqlStr = "select * from T_SAL_CONTAINER a where a.FINSIDENO in('" + whStr + "');";
 
-                sqlStr += @"select " + filedstr + @"
+                sqlStr += @"select " + fieldStr + @"
                 from T_SAL_WAYBILL  b     
                 left join T_BD_SUPPORTINFO c on b.FPACKAGINGTYPEID=c.FID
                 left join T_BD_SUPPORTINFO d on b.FMATERIALQUALITYID=d.FID
@@ -288,7 +288,7 @@ f.FTOTALAMOUNT,'' 货柜序号";
                 }
                 else
                 {
-                    sqlStr += @" union select " + filedstr2 + @"
+                    sqlStr += @" union select " + fieldStr2 + @"
                     from T_SAL_WAYBILL  b     
                     left join T_BD_SUPPORTINFO c on b.FPACKAGINGTYPEID=c.FID
                     left join T_BD_SUPPORTINFO d on b.FMATERIALQUALITYID=d.FID

@@ -82,7 +82,7 @@ namespace MIROVIA.Services.LY.DAL
                                string.Join(",", lstNumber.ToArray()));
                     List<WayBillModel> orderNumbers = conn.Query<WayBillModel>(sql, null, transaction: trans, commandType: System.Data.CommandType.Text).ToList();
 
-                    var exsitMo = new List<ContainerWaybillModel>();
+                    var existMo = new List<ContainerWaybillModel>();
                     if (orderNumbers != null && orderNumbers.Count > 0)
                     {
                         foreach (var orderNumber in orderNumbers)
@@ -94,15 +94,15 @@ namespace MIROVIA.Services.LY.DAL
                                     containerModel.WayBillCollection[i].WayBillId = orderNumber.Id;
                                     containerModel.WayBillCollection[i].ContainerId = containerId;
 
-                                    exsitMo.Add(containerModel.WayBillCollection[i]);
+                                    existMo.Add(containerModel.WayBillCollection[i]);
                                 }
                             }
                         }
                     }
-                    var notExsitMo = containerModel.WayBillCollection.Except(exsitMo).ToList();
-                    if (notExsitMo != null && notExsitMo.Count > 0)
+                    var notExistMo = containerModel.WayBillCollection.Except(existMo).ToList();
+                    if (notExistMo != null && notExistMo.Count > 0)
                     {
-                        var lstCommands = notExsitMo.Select(i => i.WayBillId.GetValueOrDefault().ToString()).ToList();
+                        var lstCommands = notExistMo.Select(i => i.WayBillId.GetValueOrDefault().ToString()).ToList();
 
                         throw new System.Exception(string.Format("星联运单{0}还未推送到星联，请先推送再完成装柜",string.Join(",", lstCommands.ToArray())));
                     }
@@ -279,10 +279,10 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     v_WayBillModel.ShippingMethodNumber = null;
                 }
-                string mutileCompanyId = "";
+                string multiCompanyIds = "";
                 if (!string.IsNullOrWhiteSpace(v_WayBillModel.CompanyIds))
                 {
-                    mutileCompanyId = v_WayBillModel.CompanyIds;
+                    multiCompanyIds = v_WayBillModel.CompanyIds;
                     v_WayBillModel.CompanyIds = null;
                 }
 
@@ -322,9 +322,9 @@ namespace MIROVIA.Services.LY.DAL
                 
 
                 //公司
-                if (!string.IsNullOrWhiteSpace(mutileCompanyId))
+                if (!string.IsNullOrWhiteSpace(multiCompanyIds))
                 {
-                    string companyIds = string.Join(",", mutileCompanyId.Split(',').Select(s => s.Trim())
+                    string companyIds = string.Join(",", multiCompanyIds.Split(',').Select(s => s.Trim())
                         .Where(s => s.Length > 0 && s.All(char.IsDigit)).DefaultIfEmpty("0"));
                     strWhere += string.Format(" and t1.fCompanyId in ({0}) ", companyIds);
                 }
