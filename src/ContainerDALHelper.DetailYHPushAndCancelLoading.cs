@@ -1,6 +1,3 @@
-// Added: the ContainerDALHelper methods that the first commit calls (QueryContainerDetail from
-// pre-loading, the volume check and the file download; PushContainerToYH and CancelLoading from
-// FinishContainer) but does not hold. Written from those callers and the SQL beside them.
 using System;
 using System.Collections.Generic;
 using System.Data;
