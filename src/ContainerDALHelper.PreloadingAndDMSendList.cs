@@ -41,7 +41,7 @@ namespace MIROVIA.Services.LY.DAL
                     throw new Exception("运单信息不能为空！");
                 // Ids are compared as strings. A waybill with no Id becomes "0", so it can never
                 // match a waiting waybill and is reported by the Except check below.
-                list1 = ((IEnumerable<ContainerWaybillModel>)containerModel.WayBillCollection).Select<ContainerWaybillModel, string>((Func<ContainerWaybillModel, string>)(i => i.Id.GetValueOrDefault().ToString())).ToList<string>();
+                list1 = containerModel.WayBillCollection.Select<ContainerWaybillModel, string>(i => i.Id.GetValueOrDefault().ToString()).ToList<string>();
                 list2 = new List<V_WayBillModel>();
                 if (list1 != null && list1.Count > 0)
                 {
@@ -61,7 +61,7 @@ namespace MIROVIA.Services.LY.DAL
                         {
                             List<string> list13 = list1.Skip<string>(index * 2000).Take<string>(2000).ToList<string>();
                             List<V_WayBillModel> collection = ContainerDALHelper.QueryWaitLoadingWayBill(list13);
-                            list2.AddRange((IEnumerable<V_WayBillModel>)collection);
+                            list2.AddRange(collection);
                         }
                     }
                 }
@@ -86,23 +86,23 @@ namespace MIROVIA.Services.LY.DAL
                 // These are the ids the caller sent that the waiting-for-loading query did not
                 // return. Any such id aborts the whole operation, so no partial load is ever
                 // written.
-                list3 = ((IEnumerable<string>)list1).Except<string>((IEnumerable<string>)((IEnumerable<V_WayBillModel>)list2).Select<V_WayBillModel, string>((Func<V_WayBillModel, string>)(i => i.Id.GetValueOrDefault().ToString())).ToList<string>()).ToList<string>();
+                list3 = list1.Except<string>(list2.Select<V_WayBillModel, string>(i => i.Id.GetValueOrDefault().ToString()).ToList<string>()).ToList<string>();
                 if (list3 != null && list3.Count > 0)
-                    throw new Exception(string.Format("运单{0}不可预装柜！！请确认是否已装柜完成！", (object)string.Join<string>(",", (IEnumerable<string>)list3)));
+                    throw new Exception(string.Format("运单{0}不可预装柜！！请确认是否已装柜完成！", string.Join<string>(",", list3)));
                 // This is the same nullable-aware comparison, applied to destination port. A
                 // waybill with no port only matches a container with no end port.
-                list4 = ((IEnumerable<V_WayBillModel>)list2).Where<V_WayBillModel>((Func<V_WayBillModel, bool>)(i =>
+                list4 = list2.Where<V_WayBillModel>(i =>
                 {
                     long? portId = i.PortId;
                     long? endPortId = v_Container.EndPortId;
                     return !(portId.GetValueOrDefault() == endPortId.GetValueOrDefault() & portId.HasValue == endPortId.HasValue);
-                })).ToList<V_WayBillModel>();
+                }).ToList<V_WayBillModel>();
                 // The first exemption is a substring test against the literal, not an equality
                 // test, so any login company contained in that text is also exempt.
                 if (list4.Count > 0 && !"德羽".Contains(userSession.LoginCompany) && userSession.LoginCompany != "东马")
                 {
-                    List<string> list14 = ((IEnumerable<V_WayBillModel>)list4).Select<V_WayBillModel, string>((Func<V_WayBillModel, string>)(i => i.Id.GetValueOrDefault().ToString())).ToList<string>();
-                    throw new Exception(string.Format("传入运单{0}的目的港信息和柜子目的港信息不同，不可预装柜！", (object)string.Join<string>(",", (IEnumerable<string>)list14)));
+                    List<string> list14 = list4.Select<V_WayBillModel, string>(i => i.Id.GetValueOrDefault().ToString()).ToList<string>();
+                    throw new Exception(string.Format("传入运单{0}的目的港信息和柜子目的港信息不同，不可预装柜！", string.Join<string>(",", list14)));
                 }
                 // This comma-separated list is also tested with Contains as a substring. A company
                 // name that appears inside another listed name is exempt too.
@@ -113,16 +113,16 @@ namespace MIROVIA.Services.LY.DAL
                 // than 0. A container with no method, or 0, accepts waybills of any method.
                 if (shippingMethodId1.GetValueOrDefault() > nullable1.GetValueOrDefault() & shippingMethodId1.HasValue && !str1.Contains(userSession.LoginCompany))
                 {
-                    List<V_WayBillModel> list15 = ((IEnumerable<V_WayBillModel>)list2).Where<V_WayBillModel>((Func<V_WayBillModel, bool>)(i =>
+                    List<V_WayBillModel> list15 = list2.Where<V_WayBillModel>(i =>
                     {
                         long? shippingMethodId2 = i.ShippingMethodId;
                         long? shippingMethodId3 = v_Container.ShippingMethodId;
                         return !(shippingMethodId2.GetValueOrDefault() == shippingMethodId3.GetValueOrDefault() & shippingMethodId2.HasValue == shippingMethodId3.HasValue);
-                    })).ToList<V_WayBillModel>();
+                    }).ToList<V_WayBillModel>();
                     if (list15.Count > 0)
                     {
-                        List<string> list16 = ((IEnumerable<V_WayBillModel>)list15).Select<V_WayBillModel, string>((Func<V_WayBillModel, string>)(i => i.Id.GetValueOrDefault().ToString())).ToList<string>();
-                        throw new Exception(string.Format("传入运单{0}的运输方式和柜子运输方式不同，不可预装柜！", (object)string.Join<string>(",", (IEnumerable<string>)list16)));
+                        List<string> list16 = list15.Select<V_WayBillModel, string>(i => i.Id.GetValueOrDefault().ToString()).ToList<string>();
+                        throw new Exception(string.Format("传入运单{0}的运输方式和柜子运输方式不同，不可预装柜！", string.Join<string>(",", list16)));
                     }
                 }
                 // Every check above has already passed at this point, so failures before here
@@ -133,21 +133,21 @@ namespace MIROVIA.Services.LY.DAL
                         connection.Open();
                     idbTransaction = connection.BeginTransaction();
                     string str2 = string.Format("select FWAYBILLID  from T_SAL_CONTAINER_W where FContainerId=@ContainerId");
-                    IDbConnection idbConnection1 = (IDbConnection)connection;
+                    IDbConnection idbConnection1 = connection;
                     string sql3 = str2;
                     var data1 = new{ ContainerId = containerModel.Id };
                     IDbTransaction idbTransaction1 = idbTransaction;
                     int? nullable6 = new int?();
                     int? commandTimeout1 = nullable6;
-                    List<long> list17 = ((IEnumerable<long>)idbConnection1.Query<long>(sql3, (object)data1, idbTransaction1, true, commandTimeout1, new CommandType?())).ToList<long>();
-                    List<long> list18 = ((IEnumerable<ContainerWaybillModel>)containerModel.WayBillCollection).Select<ContainerWaybillModel, long>((Func<ContainerWaybillModel, long>)(i => i.Id.GetValueOrDefault())).ToList<long>();
+                    List<long> list17 = idbConnection1.Query<long>(sql3, data1, idbTransaction1, true, commandTimeout1, new CommandType?()).ToList<long>();
+                    List<long> list18 = containerModel.WayBillCollection.Select<ContainerWaybillModel, long>(i => i.Id.GetValueOrDefault()).ToList<long>();
                     // Waybills already linked to this container are rejected as a group, and
                     // nothing is inserted. For example, existing {5, 7} and incoming {7, 9} give
                     // 7.
-                    List<long> list19 = ((IEnumerable<long>)list17).Intersect<long>((IEnumerable<long>)list18).ToList<long>();
+                    List<long> list19 = list17.Intersect<long>(list18).ToList<long>();
                     if (list19 != null && list19.Count > 0)
-                        throw new Exception(string.Format("运单{0}已在所选柜子。如需继续装柜，请到柜子详情刷新运单体积信息！", (object)string.Join<long>(",", (IEnumerable<long>)list19)));
-                    foreach (ContainerWaybillModel containerWaybillModel in (IEnumerable<ContainerWaybillModel>)containerModel.WayBillCollection)
+                        throw new Exception(string.Format("运单{0}已在所选柜子。如需继续装柜，请到柜子详情刷新运单体积信息！", string.Join<long>(",", list19)));
+                    foreach (ContainerWaybillModel containerWaybillModel in containerModel.WayBillCollection)
                     {
                         // The incoming Id is the waybill's id. It is copied to WayBillId, and the
                         // container id is set, before the insert fields are built from this model.
@@ -157,23 +157,23 @@ namespace MIROVIA.Services.LY.DAL
                         // the model. The same cleared model is also serialized into the log
                         // JsonData.
                         containerWaybillModel.ShippingMethodId = null;
-                        containerWaybillModel.Number = (string)null;
+                        containerWaybillModel.Number = null;
                         SearchFormateModel searchFormate = CommonFunctionHelper.GetSearchFormate<ContainerWaybillModel>(containerWaybillModel);
-                        string str3 = string.Format("insert T_SAL_CONTAINER_W {0}\r\n                                                                values {1};", (object)searchFormate.InsertField, (object)searchFormate.InsertValue);
-                        IDbConnection idbConnection2 = (IDbConnection)connection;
+                        string str3 = string.Format("insert T_SAL_CONTAINER_W {0}\r\n                                                                values {1};", searchFormate.InsertField, searchFormate.InsertValue);
+                        IDbConnection idbConnection2 = connection;
                         string sql4 = str3;
                         ContainerWaybillModel containerWaybillModel1 = containerWaybillModel;
                         IDbTransaction idbTransaction2 = idbTransaction;
                         nullable3 = new int?();
                         int? nullable8 = nullable3;
                         int? commandTimeout2 = nullable8;
-                        idbConnection2.Execute(sql4, (object)containerWaybillModel1, idbTransaction2, commandTimeout2, new CommandType?());
+                        idbConnection2.Execute(sql4, containerWaybillModel1, idbTransaction2, commandTimeout2, new CommandType?());
                         long? userId = containerModel.CreaterId;
                         long? billId = containerWaybillModel.Id;
                         DateTime now = DateTime.Now;
                         string str4 = now.ToString();
-                        string str5 = string.Format("运单{0}预装柜", (object)containerWaybillModel.Id);
-                        string jsonData = JsonConvert.SerializeObject((object)containerWaybillModel);
+                        string str5 = string.Format("运单{0}预装柜", containerWaybillModel.Id);
+                        string jsonData = JsonConvert.SerializeObject(containerWaybillModel);
                         var operationLogModel = new OperationLogModel()
                         {
                             UserId = userId,
@@ -186,7 +186,7 @@ namespace MIROVIA.Services.LY.DAL
                         };
                         CommonDALHelper.WriteOperateLog(operationLogModel, connection, (IDbTransaction)null);
                     }
-                    IDbConnection idbConnection3 = (IDbConnection)connection;
+                    IDbConnection idbConnection3 = connection;
                     // The container moves to Containing and records the operator and the database
                     // time, in the same transaction as the link rows.
                     string sql5 = "Update T_SAL_CONTAINER set FESTIMATEDOPERATOR=@EstimatedOperator,\r\n                                                    FESTIMATEDDATE=getdate(),FSTATUS=@Status where FID=@Id";
@@ -200,19 +200,19 @@ namespace MIROVIA.Services.LY.DAL
                     int? nullable11 = new int?();
                     int? commandTimeout3 = nullable11;
                     int? commandTimeout4 = commandTimeout3;
-                    idbConnection3.Execute(sql5, (object)data2, idbTransaction3, commandTimeout4, new CommandType?());
+                    idbConnection3.Execute(sql5, data2, idbTransaction3, commandTimeout4, new CommandType?());
                     // Everything after this runs once the loading is committed. An exception later
                     // on still propagates to the caller, but the container rows stay saved.
                     idbTransaction.Commit();
                     if (userSession.LoginCompany == "扬城")
                     {
-                        foreach (ContainerWaybillModel waybillModel in (IEnumerable<ContainerWaybillModel>)containerModel.WayBillCollection)
+                        foreach (ContainerWaybillModel waybillModel in containerModel.WayBillCollection)
                         {
                             // A push record is created only for waybills whose customer belongs to
                             // the company with short name 'HFL'. Other waybills return null here
                             // and are skipped.
                             string str6 = " SELECT a.FNumber as WaybillNumber\r\n                                             FROM T_SAL_WAYBILL a\r\n                                             LEFT JOIN T_BD_CUSTOMER b ON a.FCUSTOMERID = b.FID\r\n                                             left JOIN T_BD_COMPANY c ON b.FCompany = c.FID\r\n                                             where a.FID=@Id AND c.FShortName = 'HFL'";
-                            IDbConnection idbConnection4 = (IDbConnection)connection;
+                            IDbConnection idbConnection4 = connection;
                             string sql6 = str6;
 
                             var data3 = new{ Id = waybillModel.Id };
@@ -220,13 +220,13 @@ namespace MIROVIA.Services.LY.DAL
                             int? nullable12 = new int?();
                             int? commandTimeout5 = nullable12;
                             int? commandTimeout6 = commandTimeout5;
-                            string waybillNumber = idbConnection4.QueryFirstOrDefault<string>(sql6, (object)data3, idbTransaction4, commandTimeout6, new CommandType?());
+                            string waybillNumber = idbConnection4.QueryFirstOrDefault<string>(sql6, data3, idbTransaction4, commandTimeout6, new CommandType?());
                             if (!string.IsNullOrEmpty(waybillNumber))
                             {
                                 // This reads the container inside number for the waybill through
                                 // its container link, which includes the link just committed.
                                 string str7 = "\r\n                                           SELECT d.FINSIDENO as InsideNo\r\n                                         FROM T_SAL_WAYBILL a\r\n                                         LEFT JOIN T_SAL_CONTAINER_W c on c.FWAYBILLID = a.FID\r\n                                         LEFT JOIN T_SAL_CONTAINER d on d.FID = c.FCONTAINERID\r\n                                        where a.FNUMBER=@Number";
-                                IDbConnection idbConnection5 = (IDbConnection)connection;
+                                IDbConnection idbConnection5 = connection;
                                 string sql7 = str7;
 
                                 var data4 = new{ Number = waybillNumber };
@@ -234,19 +234,19 @@ namespace MIROVIA.Services.LY.DAL
                                 int? nullable13 = new int?();
                                 int? commandTimeout7 = nullable13;
                                 int? commandTimeout8 = commandTimeout7;
-                                HFLPushContainerMsgDTO containerMsgDtO = idbConnection5.QueryFirstOrDefault<HFLPushContainerMsgDTO>(sql7, (object)data4, idbTransaction5, commandTimeout8, new CommandType?());
+                                HFLPushContainerMsgDTO containerMsgDtO = idbConnection5.QueryFirstOrDefault<HFLPushContainerMsgDTO>(sql7, data4, idbTransaction5, commandTimeout8, new CommandType?());
                                 // Each qualifying waybill queues one container-number push with
                                 // count 0. Missing values are stored as empty strings.
                                 string str8 = "insert into T_BD_WAYBILLPUSH (FWaybillNumber,FPUSHTYPE,ISPUSH,FFORMNO,FPUSHCOUNT,FPushContent) values(@WaybillNumber,'推送柜号','未推送',@FormNo,0,@PushContent) ";
-                                ContainerDALHelper.logger.Info((object)("HFL预装柜时推送柜号，SQL语句：" + str8));
-                                IDbConnection idbConnection6 = (IDbConnection)connection;
+                                ContainerDALHelper.logger.Info("HFL预装柜时推送柜号，SQL语句：" + str8);
+                                IDbConnection idbConnection6 = connection;
                                 var data5 = new
                                 {
                                     WaybillNumber = waybillNumber,
                                     FormNo = containerMsgDtO.InsideNo ?? "",
                                     PushContent = containerMsgDtO.ShippingChannelEname ?? ""
                                 };
-                                idbConnection6.Execute(str8, (object)data5, (IDbTransaction)null, new int?(), new CommandType?());
+                                idbConnection6.Execute(str8, data5, (IDbTransaction)null, new int?(), new CommandType?());
                             }
                         }
                     }
@@ -316,7 +316,7 @@ namespace MIROVIA.Services.LY.DAL
                     // Dapper expands the list into one parameter per id. A collection with no
                     // BillIds throws.
                     sql += string.Format("and t1.Id in @Ids");
-                    list1 = ((IEnumerable<ContainerWaybillModel>)containerModel.WayBillCollection).Select<ContainerWaybillModel, long?>((Func<ContainerWaybillModel, long?>)(i => i.BillId)).ToList<long?>();
+                    list1 = containerModel.WayBillCollection.Select<ContainerWaybillModel, long?>(i => i.BillId).ToList<long?>();
                     if (list1.Count < 1)
                         throw new Exception("导出运单数据不能为空！");
                 }
@@ -330,7 +330,7 @@ namespace MIROVIA.Services.LY.DAL
                 if (containerModel.Id.HasValue)
                 {
                     // The id is a long, so formatting it into the SQL adds only digits.
-                    sql += string.Format(" and t3.FID = {0} ", (object)containerModel.Id.Value);
+                    sql += string.Format(" and t3.FID = {0} ", containerModel.Id.Value);
                 }
                 else if (!string.IsNullOrEmpty(containerModel.InsideNO))
                 {
@@ -347,8 +347,8 @@ namespace MIROVIA.Services.LY.DAL
                 list2 = new List<SendWaybillModel>();
                 using (SqlConnection connection = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
-                    str2 = string.Format(" select  t1.CustomerName,t1.Marks,t1.Number, ii.FQTY as QTY ,t5.FTEL Tel,t5.FADDRESS Address,t3.FInsideNO InsideNO,t1.GoodsName,\r\n\t\t\t\t\t    ii.FLength Length,ii.FWidth Width,ii.FHeight Height,ii.FChargeableValue*ii.fQTY Volume , t5.FCORPORATENAME CompanyName,t2.FDELIVERYNO DeliveryNo,t2.FINVOICENO InvoiceNo,\r\n                        t2.FContainerId ContainerId,Convert(varchar,t3.FLoadingDate,23) LoadingDate,t5.FCONSIGNEES Consignees,t5.FCOMPANY AS CompanyId,\r\n                        t1.Id WaybillId,t5.FID AS CustomerId,t5.FWeightPrice Price,--重量单价\r\n                        iif(isnull(ChargeVolume,0)=0,ii.FChargeableValue*ii.fQTY,ChargeVolume)  ChargeVolume,ii.FTOTALFREIGHT Freight,ii.FUnitPrice UnitPrice,ii.FWeight Weight\r\n                        from V_SAL_WayBill t1 \r\n\t\t\t\t\t\tleft join T_SAL_WAYBILL_V ii on ii.FWAYBILLID=t1.Id\r\n\t\t\t\t\t\tleft join T_SAL_Container_W t2 on t1.Id =t2.FWAYBILLID  \r\n                        left join T_SAL_Container t3 on t2.FContainerId=t3.FId                                                    \r\n                        left join T_BD_Customer t5 on t5.FID=t1.CustomerId\r\n                        \r\n                        where  {0}  order by t1.Number  ", (object)sql);
-                    list2 = ((IEnumerable<SendWaybillModel>)connection.Query<SendWaybillModel>(str2, (object)new{ InsideNo = containerModel.InsideNO, Ids = list1, Marks = marks, InsideNos = insideNos }, (IDbTransaction)null, true, new int?(), new CommandType?())).ToList<SendWaybillModel>();
+                    str2 = string.Format(" select  t1.CustomerName,t1.Marks,t1.Number, ii.FQTY as QTY ,t5.FTEL Tel,t5.FADDRESS Address,t3.FInsideNO InsideNO,t1.GoodsName,\r\n\t\t\t\t\t    ii.FLength Length,ii.FWidth Width,ii.FHeight Height,ii.FChargeableValue*ii.fQTY Volume , t5.FCORPORATENAME CompanyName,t2.FDELIVERYNO DeliveryNo,t2.FINVOICENO InvoiceNo,\r\n                        t2.FContainerId ContainerId,Convert(varchar,t3.FLoadingDate,23) LoadingDate,t5.FCONSIGNEES Consignees,t5.FCOMPANY AS CompanyId,\r\n                        t1.Id WaybillId,t5.FID AS CustomerId,t5.FWeightPrice Price,--重量单价\r\n                        iif(isnull(ChargeVolume,0)=0,ii.FChargeableValue*ii.fQTY,ChargeVolume)  ChargeVolume,ii.FTOTALFREIGHT Freight,ii.FUnitPrice UnitPrice,ii.FWeight Weight\r\n                        from V_SAL_WayBill t1 \r\n\t\t\t\t\t\tleft join T_SAL_WAYBILL_V ii on ii.FWAYBILLID=t1.Id\r\n\t\t\t\t\t\tleft join T_SAL_Container_W t2 on t1.Id =t2.FWAYBILLID  \r\n                        left join T_SAL_Container t3 on t2.FContainerId=t3.FId                                                    \r\n                        left join T_BD_Customer t5 on t5.FID=t1.CustomerId\r\n                        \r\n                        where  {0}  order by t1.Number  ", sql);
+                    list2 = connection.Query<SendWaybillModel>(str2, new{ InsideNo = containerModel.InsideNO, Ids = list1, Marks = marks, InsideNos = insideNos }, (IDbTransaction)null, true, new int?(), new CommandType?()).ToList<SendWaybillModel>();
                     if (list2 != null && list2.Count > 0)
                     {
                         for (int index = 0; index < list2.Count; ++index)
@@ -357,7 +357,7 @@ namespace MIROVIA.Services.LY.DAL
                             sendWaybillModel.Unit = " CBM";
                             decimal num = Convert.ToDecimal(sendWaybillModel.UnitPrice);
                             string str7 = sendWaybillModel.CompanyId.ToString();
-                            decimal toDecimal = Transformation.ToDecimal((object)sendWaybillModel.Weight, 3);
+                            decimal toDecimal = Transformation.ToDecimal(sendWaybillModel.Weight, 3);
                             // For company 2, weight is rounded up to 0.01 (12.341 becomes 12.35).
                             // For company 1, the /1000 and *1000 cancel, so weight is rounded up
                             // to a whole number (12.341 becomes 13).
@@ -393,14 +393,14 @@ namespace MIROVIA.Services.LY.DAL
                         }
                         
                         sql1 = ConfigHelper.GetConfigValue(ConfigKey.ExportFilePath);
-                        str3 = string.Format("{0}\\{1}", (object)sql1, (object)ExportFilePath.ExportPath);
+                        str3 = string.Format("{0}\\{1}", sql1, ExportFilePath.ExportPath);
                         str4 = "";
                         // The "无体积" method type selects the template without volume columns.
-                        if (((BaseModel)containerModel).MethodTypeName == "无体积")
+                        if (containerModel.MethodTypeName == "无体积")
                             str4 = "Template\\东马派送单无体积模板.xlsx";
                         else
                             str4 = "Template\\东马_派送单.xlsx";
-                        str5 = string.Format("{0}\\{1}", (object)sql1, (object)str4);
+                        str5 = string.Format("{0}\\{1}", sql1, str4);
                         FileHelper.DeleteSpecialDirectoryData(str3, 5);
                         str6 = "";
                         if (!string.IsNullOrWhiteSpace(list2[0].Marks))
@@ -409,9 +409,9 @@ namespace MIROVIA.Services.LY.DAL
                         // Otherwise the row count is prefixed to the mark. str1 stays empty when
                         // the container was chosen by id.
                         if (containerModel.WayBillCollection != null)
-                            exportUrl = "DO_" + ExcelHeper.RemoveSpecialCharacter(str1, "-") + "_" + string.Format("{0}.xlsx", (object)str6);
+                            exportUrl = "DO_" + ExcelHeper.RemoveSpecialCharacter(str1, "-") + "_" + string.Format("{0}.xlsx", str6);
                         else
-                            exportUrl = "DO_" + ExcelHeper.RemoveSpecialCharacter(str1, "-") + "_" + string.Format("{0}.xlsx", (object)(list2.Count.ToString() + str6));
+                            exportUrl = "DO_" + ExcelHeper.RemoveSpecialCharacter(str1, "-") + "_" + string.Format("{0}.xlsx", list2.Count.ToString() + str6);
                         exportType = ExportType.Excel;
                         // A null or unrecognised export type falls back to Excel.
                         switch (containerModel.ExportType?.ToLower())
@@ -426,7 +426,7 @@ namespace MIROVIA.Services.LY.DAL
                                 exportType = ExportType.Excel;
                                 break;
                         }
-                        exportUrl = ExcelHeper.ExportSendList_DM(userSession, str5, string.Format("{0}\\{1}", (object)str3, (object)exportUrl), list2, exportType, ((BaseModel)containerModel).MethodTypeName);
+                        exportUrl = ExcelHeper.ExportSendList_DM(userSession, str5, string.Format("{0}\\{1}", str3, exportUrl), list2, exportType, containerModel.MethodTypeName);
                     }
                     else
                         throw new Exception("所选择的柜子还没有派送单信息！");
