@@ -70,7 +70,7 @@ namespace MIROVIA.Services.LY.DAL
                 // Numbers are grouped by their first four characters, the year-month prefix. One
                 // container can hold numbers from two adjacent months, for example "2405-…" and
                 // "2406-…".
-                Dictionary<string, List<string>> dictionary2 = (from no in (IEnumerable<string>)numbers
+                Dictionary<string, List<string>> dictionary2 = (from no in numbers
                                                                 group no by no.Substring(0, 4)).ToDictionary((g) => g.Key, (g) => g.ToList());
                 List<string> list = new();
                 List<string> list2 = new();
@@ -96,7 +96,7 @@ namespace MIROVIA.Services.LY.DAL
                 // Takes the highest integer after the last '-' among the newest month's numbers.
                 // For "2406-0012" and "2406-0015" it gives 15. DefaultIfEmpty makes an empty list
                 // give 0 rather than throw.
-                int nearTheNewestNoMaxId = (from s in (from no in (IEnumerable<string>)list2
+                int nearTheNewestNoMaxId = (from s in (from no in list2
                                                        select no.Split(new char[1] { '-' }).Last()).Select((string s) => int.Parse(s)).DefaultIfEmpty(0)
                                             select s).Max();
                 string earlySerarteNoWithFormat = "";
@@ -131,7 +131,7 @@ namespace MIROVIA.Services.LY.DAL
                     ContinarId = removeNo.ContianerId,
                     YearMonth = yearMonth
                 }).ToList();
-                int year_month_lastIndex = (from s in (from no in (IEnumerable<string>)source
+                int year_month_lastIndex = (from s in (from no in source
                                                         select no.Split(new char[1] { '-' }).Last()).Select((string s) => int.Parse(s)).DefaultIfEmpty(0)
                                             select s).Max();
                 // If another container has a later suffix in this month, lowering the counter
@@ -335,7 +335,7 @@ namespace MIROVIA.Services.LY.DAL
                     throw new Exception("此柜子中没有所需的No号");
                 }
 
-                Dictionary<string, List<string>> dictionary2 = (from no in (IEnumerable<string>)numbers
+                Dictionary<string, List<string>> dictionary2 = (from no in numbers
                                                                 group no by no.Substring(0, 4)).ToDictionary((g) => g.Key, (g) => g.ToList());
                 List<string> list = new();
                 List<string> list2 = new();
