@@ -174,20 +174,20 @@ namespace MIROVIA.Services.LY.DAL
                     if (ret)
                     {
                         //如果派送的物流支持了轨迹，有绑定过运单，保存产生的轨迹
-                        var virtualation = CommonCache.GetSupportInfoBySupportInfoNumber("YPS");
-                        // virtualation is used without a null check here, unlike the batch method;
+                        var supportInfo = CommonCache.GetSupportInfoBySupportInfoNumber("YPS");
+                        // supportInfo is used without a null check here, unlike the batch method;
                         // tracking runs only when the "YPS" support entry has a positive id.
-                        if (virtualation.Id != null && virtualation.Id > 0)
+                        if (supportInfo.Id != null && supportInfo.Id > 0)
                         {
                             if (trackWaybillIds != null && trackWaybillIds.Count > 0)
                             {
                                 //中转记录
-                                BatchAddDeliverTrack(trackWaybillIds, Convert.ToInt64(virtualation.Id), userSession);
+                                BatchAddDeliverTrack(trackWaybillIds, Convert.ToInt64(supportInfo.Id), userSession);
                             }
                             if (waybillIds != null && waybillIds.Count > 0)
                             {
                                 supportTrackModel = new SupportTrackModel();
-                                supportTrackModel.TrackId = virtualation.Id;
+                                supportTrackModel.TrackId = supportInfo.Id;
                                 supportTrackModel.ids = string.Join(",", waybillIds.ToArray());
                                 supportTrackModel.CreateDate = DateTime.Now.ToString();
                                 TrackDALHelper.BatchAddWayBillTrack(supportTrackModel, userSession);
@@ -353,12 +353,12 @@ namespace MIROVIA.Services.LY.DAL
 
                     // Tracking and logs run after commit and outside the transaction; a failure
                     // here is rethrown although the pickup is already stored.
-                    var virtualation = CommonCache.GetSupportInfoBySupportInfoNumber("YPS");
-                    if (virtualation != null && virtualation.Id != null && virtualation.Id > 0)
+                    var supportInfo = CommonCache.GetSupportInfoBySupportInfoNumber("YPS");
+                    if (supportInfo != null && supportInfo.Id != null && supportInfo.Id > 0)
                     {
                         var trackWaybillIds = deliveryOrderModelList.Where(d => !d.WaybillId.HasValue || d.WaybillId.Value <= 0).Select(d => d.Id ?? 0).ToList();
                         if (trackWaybillIds.Count > 0)
-                            BatchAddDeliverTrack(trackWaybillIds, virtualation.Id.Value, userSession);
+                            BatchAddDeliverTrack(trackWaybillIds, supportInfo.Id.Value, userSession);
 
                         // Only real waybill ids are used and duplicates removed, so several
                         // deliveries sharing one waybill add one track.
@@ -367,7 +367,7 @@ namespace MIROVIA.Services.LY.DAL
                         {
                             TrackDALHelper.BatchAddWayBillTrack(new SupportTrackModel
                             {
-                                TrackId = virtualation.Id,
+                                TrackId = supportInfo.Id,
                                 ids = string.Join(",", waybillIds),
                                 CreateDate = DateTime.Now.ToString()
                             }, userSession);

@@ -122,7 +122,7 @@ namespace MIROVIA.Services.LY.DAL
                 left join T_SAL_CONTAINER sc on sc.FINSIDENO = sd.FCONTAINERNO
                 left join T_SAL_CONTAINER_W scw on scw.FWAYBILLID = sw.FID and scw.FCONTAINERID = sc.FID
                 where dl.FLINEID = @LineId");
-                    var lineOder = conn.QueryFirstOrDefault(sql, new { LineId = v_DeliveryLineModel.Id }, trans);//被派送订单数，和体积
+                    var lineOrder = conn.QueryFirstOrDefault(sql, new { LineId = v_DeliveryLineModel.Id }, trans);//被派送订单数，和体积
                     decimal addressCount = 0;
                     decimal volume = 0;
                     //路线的单价+其他费用
@@ -131,11 +131,11 @@ namespace MIROVIA.Services.LY.DAL
                     decimal priceVolume = 0;//路线的总费用
                     // If the aggregate returns no row, count and volume stay 0 and the route is
                     // still updated.
-                    if (lineOder!=null)
+                    if (lineOrder!=null)
                     {
-                        addressCount = lineOder.AddressCount == null ? 0 : System.Convert.ToDecimal(lineOder.AddressCount);
+                        addressCount = lineOrder.AddressCount == null ? 0 : System.Convert.ToDecimal(lineOrder.AddressCount);
                         //体积保留三位小数
-                        volume = lineOder.Volume == null ? 0 : Math.Round(System.Convert.ToDecimal(lineOder.Volume), 3);
+                        volume = lineOrder.Volume == null ? 0 : Math.Round(System.Convert.ToDecimal(lineOrder.Volume), 3);
                     }
                     // Route total is unit price times the rounded remaining volume plus other
                     // expenses, rounded to two places. Example: unit price 12.5, volume 3.142,

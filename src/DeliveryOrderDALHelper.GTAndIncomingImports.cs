@@ -107,7 +107,7 @@ namespace MIROVIA.Services.LY.DAL
                 excelColumnList.Add("所属订单");
                 excelColumnList.Add("状态");
 
-                List<string> notExsitColumnNameList = new List<string>();
+                List<string> notExistColumnNameList = new List<string>();
 
                 // Header names are matched case-insensitively and all missing ones are reported
                 // together, so the user can fix the sheet in one pass.
@@ -124,12 +124,12 @@ namespace MIROVIA.Services.LY.DAL
                     }
                     if (!isExist)
                     {
-                        notExsitColumnNameList.Add(item);
+                        notExistColumnNameList.Add(item);
                     }
                 }
-                if (notExsitColumnNameList.Count > 0)
+                if (notExistColumnNameList.Count > 0)
                 {
-                    throw new Exception(string.Format("列{0} 没有找到! ", string.Join(";", notExsitColumnNameList)));
+                    throw new Exception(string.Format("列{0} 没有找到! ", string.Join(";", notExistColumnNameList)));
                 }
 
                 IDbTransaction transaction = null;
@@ -295,7 +295,7 @@ namespace MIROVIA.Services.LY.DAL
                 excelColumnList.Add("PC");//邮编
                 excelColumnList.Add("Remark");//备注
 
-                List<string> notExsitColumnNameList = new List<string>();
+                List<string> notExistColumnNameList = new List<string>();
 
                 foreach (string item in excelColumnList)
                 {
@@ -310,12 +310,12 @@ namespace MIROVIA.Services.LY.DAL
                     }
                     if (!isExist)
                     {
-                        notExsitColumnNameList.Add(item);
+                        notExistColumnNameList.Add(item);
                     }
                 }
-                if (notExsitColumnNameList.Count > 0)
+                if (notExistColumnNameList.Count > 0)
                 {
-                    throw new Exception(string.Format("列{0} 没有找到! ", string.Join(";", notExsitColumnNameList)));
+                    throw new Exception(string.Format("列{0} 没有找到! ", string.Join(";", notExistColumnNameList)));
                 }
                 // The postcode table is loaded only for the ENT company; other companies get an
                 // empty list.
@@ -392,8 +392,8 @@ namespace MIROVIA.Services.LY.DAL
                         // Incoming rows are unique by number alone, across all containers and
                         // order types, and rows earlier in the same file count too.
                         var sql = string.Format($"select FID from  T_SAL_DELIVER where FNUMBER=@Number ;");
-                        var delieryselect = conn.Query(sql, new { Number = dominationModel.Number }, transaction).ToList();
-                        if (delieryselect != null && delieryselect.Count > 0)
+                        var existingDeliveries = conn.Query(sql, new { Number = dominationModel.Number }, transaction).ToList();
+                        if (existingDeliveries != null && existingDeliveries.Count > 0)
                         {
                             throw new Exception(string.Format("单号:{0}重复，请核查！", dominationModel.Number));
                         }

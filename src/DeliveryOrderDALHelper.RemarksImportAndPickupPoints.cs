@@ -164,52 +164,52 @@ namespace MIROVIA.Services.LY.DAL
                         logger.Info("导入修改派送订单备注,原信息：" + StringUtils.JsonToString(lstDel) + "修改的信息" + StringUtils.JsonToString(deliveryModel) + ",操作人信息：" + StringUtils.JsonToString(userSession));
                         // Only non-blank cells overwrite columns, so an empty Address, PC or State
                         // cell keeps the stored value.
-                        var updateFileds = "";
+                        var updateFields = "";
                         if (!string.IsNullOrWhiteSpace(deliveryModel.Remarks))
                         {
-                            updateFileds += $" FREMARKS=@Remarks ";
+                            updateFields += $" FREMARKS=@Remarks ";
                             // A remark containing "HOLD" in any case, such as "on hold", also sets
                             // FISSHOWADDRESS to 1. Any other non-blank remark leaves that flag as
                             // it was.
                             if (deliveryModel.Remarks.ToUpper().Contains("HOLD"))
                             {
-                                updateFileds += ",FISSHOWADDRESS=1 ";
+                                updateFields += ",FISSHOWADDRESS=1 ";
                             }
                         }
                         else
                         {
                             // A blank remark keeps FREMARKS but resets FISSHOWADDRESS to 0, so the
                             // SET list is never empty on this path.
-                            updateFileds += " FISSHOWADDRESS=0 ";
+                            updateFields += " FISSHOWADDRESS=0 ";
                         }
                         if (!string.IsNullOrWhiteSpace(deliveryModel.ShipToADDR))
                         {
-                            if (!string.IsNullOrWhiteSpace(updateFileds))
+                            if (!string.IsNullOrWhiteSpace(updateFields))
                             {
-                                updateFileds += ",";
+                                updateFields += ",";
                             }
-                            updateFileds += " FSHIPTOADDR=@ShipToADDR ";
+                            updateFields += " FSHIPTOADDR=@ShipToADDR ";
                         }
                         if (!string.IsNullOrWhiteSpace(deliveryModel.ShipToPostCode))
                         {
-                            if (!string.IsNullOrWhiteSpace(updateFileds))
+                            if (!string.IsNullOrWhiteSpace(updateFields))
                             {
-                                updateFileds += ",";
+                                updateFields += ",";
                             }
-                            updateFileds += " FSHIPTOPOSTCODE=@ShipToPostCode ";
+                            updateFields += " FSHIPTOPOSTCODE=@ShipToPostCode ";
                         }
                         if (!string.IsNullOrWhiteSpace(deliveryModel.ShipToState))
                         {
-                            if (!string.IsNullOrWhiteSpace(updateFileds))
+                            if (!string.IsNullOrWhiteSpace(updateFields))
                             {
-                                updateFileds += ",";
+                                updateFields += ",";
                             }
-                            updateFileds += " FSHIPTOSTATE=@ShipToState ";
+                            updateFields += " FSHIPTOSTATE=@ShipToState ";
                         }
 
-                        if (!string.IsNullOrWhiteSpace(updateFileds))
+                        if (!string.IsNullOrWhiteSpace(updateFields))
                         {
-                            sql = $@"update T_SAL_Deliver set {updateFileds} 
+                            sql = $@"update T_SAL_Deliver set {updateFields} 
                                                          where FNUMBER=@Number and FContainerNo=@ContainerNo and FMARKS=@Marks and FExternalNO=@ExternalNO;";
                             // The whole model is bound as parameters, and Dapper picks up only the
                             // @names that appear in this SQL.
@@ -529,12 +529,12 @@ namespace MIROVIA.Services.LY.DAL
 
         private static void ApplyPickupPointHeaderStyle(Worksheet worksheet, int startColumn, int columnCount)
         {
-            var headerStyle = workbookStyle(worksheet.Workbook);
+            var headerStyle = CreatePickupPointHeaderStyle(worksheet.Workbook);
             var headerRange = worksheet.Cells.CreateRange(0, startColumn, 1, columnCount);
             headerRange.ApplyStyle(headerStyle, new StyleFlag { All = true });
         }
 
-        private static Style workbookStyle(Workbook workbook)
+        private static Style CreatePickupPointHeaderStyle(Workbook workbook)
         {
             var style = workbook.CreateStyle();
             style.Font.Name = "宋体";

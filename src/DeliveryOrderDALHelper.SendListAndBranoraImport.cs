@@ -140,7 +140,7 @@ namespace MIROVIA.Services.LY.DAL
                             }
                         }
                         //获取公司Logo
-                        PeersInfoModel peersInfohaed = lstResult1.FirstOrDefault();
+                        PeersInfoModel peersInfoHead = lstResult1.FirstOrDefault();
                         for (int i = 0; i < lstResult.Count; i++)
                         {
                             //通过源单号获取客户Id
@@ -174,20 +174,20 @@ namespace MIROVIA.Services.LY.DAL
                                     if (!string.IsNullOrWhiteSpace(lstResult[i].OrderType) && lstResult[i].OrderType == "YH")
                                     {
                                         logger.Info("OrderType值C：" + StringUtils.JsonToString(lstResult[i]));
-                                        peersInfohaed = lstYHResult
+                                        peersInfoHead = lstYHResult
                                                    .Where(x => x.CustomerId == lstResult[i].CustomerId.ToString())
                                                    .FirstOrDefault();
                                         // Clearing CompanyId keeps the company-name lookup below
                                         // from overriding the YH choice.
                                         lstResult[i].CompanyId = null;
-                                        if (peersInfohaed == null)
+                                        if (peersInfoHead == null)
                                         {
                                             PeersInfoModel ModelDefault = lstYHResult
                                                    .Where(x => x.Remarks == "默认地址")
                                                    .FirstOrDefault();
                                             if (ModelDefault != null)
                                             {
-                                                peersInfohaed = ModelDefault;
+                                                peersInfoHead = ModelDefault;
                                             }
                                             else
                                             {
@@ -201,7 +201,7 @@ namespace MIROVIA.Services.LY.DAL
                                         // A non-YH customer with no matching entry leaves null
                                         // here; unless the CompanyId branch below replaces it,
                                         // reading CompanyName fails.
-                                        peersInfohaed = lstResult1
+                                        peersInfoHead = lstResult1
                                                    .Where(x => x.CustomerId == lstResult[i].CustomerId.ToString())
                                                    .FirstOrDefault();
                                     }
@@ -213,18 +213,18 @@ namespace MIROVIA.Services.LY.DAL
                                     // miss falls back to the YH default address.
                                     if (lstResult[i].YHCompanyId != null && lstResult[i].YHCompanyId > 0)
                                     {
-                                        peersInfohaed = lstYHResult
+                                        peersInfoHead = lstYHResult
                                                .Where(x => x.Id == lstResult[i].YHCompanyId)
                                                .FirstOrDefault();
                                     }
-                                    if (peersInfohaed == null)
+                                    if (peersInfoHead == null)
                                     {
                                         PeersInfoModel ModelDefault = lstYHResult
                                                .Where(x => x.Remarks == "默认地址")
                                                .FirstOrDefault();
                                         if (ModelDefault != null)
                                         {
-                                            peersInfohaed = ModelDefault;
+                                            peersInfoHead = ModelDefault;
                                         }
                                         else
                                         {
@@ -242,18 +242,18 @@ namespace MIROVIA.Services.LY.DAL
                                     V_CompanyInfoModel ModelVcompany = CommonCache.GetCompanyInfo(lstResult[i].CompanyId.ToString());
                                     if (ModelVcompany != null)
                                     {
-                                        peersInfohaed = lstResult1
+                                        peersInfoHead = lstResult1
                                                         .Where(x => x.Remarks == ModelVcompany.ShortName)
                                                         .FirstOrDefault();
                                     }
-                                    if (peersInfohaed == null)
+                                    if (peersInfoHead == null)
                                     {
                                         PeersInfoModel ModelDefault = lstResult1
                                                .Where(x => x.Remarks == "默认地址")
                                                .FirstOrDefault();
                                         if (ModelDefault != null)
                                         {
-                                            peersInfohaed = ModelDefault;
+                                            peersInfoHead = ModelDefault;
                                         }
                                         else
                                         {
@@ -263,11 +263,11 @@ namespace MIROVIA.Services.LY.DAL
                                 }
                                 // Whichever entry was chosen supplies name, logo, address, phone
                                 // and display flag for this row of the export.
-                                lstResult[i].CompanyName = peersInfohaed.CompanyName;
-                                lstResult[i].CompanyLogo = peersInfohaed.CompanyLogo;
-                                lstResult[i].CompanyAddr = peersInfohaed.ShipToAddr;
-                                lstResult[i].CompanyTel = peersInfohaed.ShipToTel;
-                                lstResult[i].IsShow = peersInfohaed.IsShow;
+                                lstResult[i].CompanyName = peersInfoHead.CompanyName;
+                                lstResult[i].CompanyLogo = peersInfoHead.CompanyLogo;
+                                lstResult[i].CompanyAddr = peersInfoHead.ShipToAddr;
+                                lstResult[i].CompanyTel = peersInfoHead.ShipToTel;
+                                lstResult[i].IsShow = peersInfoHead.IsShow;
 
 
                             }

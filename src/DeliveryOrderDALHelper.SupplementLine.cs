@@ -19,7 +19,7 @@ namespace MIROVIA.Services.LY.DAL
         public static bool DeliverySupplementLine(UserSession userSession, V_DeliveryLineModel V_deliveryLineModel)
         {
             bool result = false;
-            List<string> ydh = new List<string>();
+            List<string> waybillNumbers = new List<string>();
             try
             {
                 if (string.IsNullOrWhiteSpace(V_deliveryLineModel.Number))
@@ -106,9 +106,9 @@ namespace MIROVIA.Services.LY.DAL
                         {
 
                             var add1Number = BaseDataDALHelper.ReplaceFirstOccurrence(item.Number, "YH", "");
-                            if (!ydh.Contains(add1Number))
+                            if (!waybillNumbers.Contains(add1Number))
                             {
-                                ydh.Add(add1Number);
+                                waybillNumbers.Add(add1Number);
                             }
                         }
                     }
@@ -164,19 +164,19 @@ namespace MIROVIA.Services.LY.DAL
                         left join T_SAL_CONTAINER sc on sc.FINSIDENO = sd.FCONTAINERNO
                         left join T_SAL_CONTAINER_W scw on scw.FWAYBILLID = sw.FID and scw.FCONTAINERID = sc.FID
                         where dl.FLINEID = @LineId";
-                    var dyddjh = conn.QueryFirstOrDefault(sql, new { LineId = deliverLine.Id }, idbTran);
+                    var lineOrder = conn.QueryFirstOrDefault(sql, new { LineId = deliverLine.Id }, idbTran);
 
                     decimal addressCount = 0;
                     decimal volume = 0;
                     // A null price or expense counts as 0, so the total stays defined.
                     decimal unitPrice = deliverLine.UnitPrice == null ? 0 : Convert.ToDecimal(deliverLine.UnitPrice);
                     decimal otherExpenses = deliverLine.OtherExpenses == null ? 0 : Convert.ToDecimal(deliverLine.OtherExpenses);
-                    if (dyddjh != null)
+                    if (lineOrder != null)
                     { 
-                        addressCount = dyddjh.AddressCount != null ? Convert.ToDecimal(dyddjh.AddressCount) : 0;
+                        addressCount = lineOrder.AddressCount != null ? Convert.ToDecimal(lineOrder.AddressCount) : 0;
                         // Volume is rounded to 3 decimals before it is used in the cost and stored
                         // on the route.
-                        volume = dyddjh.Volume == null ? 0 : Math.Round(Convert.ToDecimal(dyddjh.Volume), 3);
+                        volume = lineOrder.Volume == null ? 0 : Math.Round(Convert.ToDecimal(lineOrder.Volume), 3);
                     }
                     // Example: unit price 120, volume 2.345 and other expenses 30 give 120 * 2.345
                     // + 30 = 311.40.
@@ -238,11 +238,11 @@ namespace MIROVIA.Services.LY.DAL
                     result = true;
                     #region 推送跃单信息
                     // Status is pushed only for numbers derived from YH orders.
-                    if (ydh != null && ydh.Count > 0)
+                    if (waybillNumbers != null && waybillNumbers.Count > 0)
                     {
                         BatchDeliveryOrder batchDeliveryOrder = new BatchDeliveryOrder();
 
-                        batchDeliveryOrder.Number = string.Join(",", ydh);
+                        batchDeliveryOrder.Number = string.Join(",", waybillNumbers);
 
                         batchDeliveryOrder.OperationType = "YAPLX";//已安排路线
 

@@ -56,14 +56,14 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     if (conn.State == ConnectionState.Closed) conn.Open();
                     transaction = conn.BeginTransaction();
-                    string sqlExiteWayBill = @"select sw.FNUMBER Number,sw.FId Id,sw.FSTATUS Status
+                    string sqlExistWayBill = @"select sw.FNUMBER Number,sw.FId Id,sw.FSTATUS Status
                                                         from  T_SAL_WAYBILL sw 
                                                         where sw.FNUMBER in @Numbers ;";
 
                     // Dapper expands the Numbers array into a parameter list for "in". Numbers
                     // that match no waybill are silently dropped; the method fails only when none
                     // match.
-                    lstWayBills = conn.Query<WayBillModel>(sqlExiteWayBill, new { Numbers = sqlFindWayBillIds }, transaction, true).ToList();
+                    lstWayBills = conn.Query<WayBillModel>(sqlExistWayBill, new { Numbers = sqlFindWayBillIds }, transaction, true).ToList();
                     if (lstWayBills == null || lstWayBills.Count <= 0)
                     {
                         logger.Info("添加运单轨迹失败,未找到运单信息 参数：" + StringUtils.JsonToString(batchDeliveryOrder));
@@ -184,11 +184,11 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     if (conn.State == ConnectionState.Closed) conn.Open();
                     transaction = conn.BeginTransaction();
-                    string sqlExiteWayBill = @"select sw.FNumber Number,sw.FId Id,sw.FSTATUS Status
+                    string sqlExistWayBill = @"select sw.FNumber Number,sw.FId Id,sw.FSTATUS Status
                                                         from  T_SAL_WAYBILL sw 
                                                         where sw.FNumber in @Numbers ;";
 
-                    lstWayBills = conn.Query<WayBillModel>(sqlExiteWayBill, new { Numbers = sqlFindWayBillIds }, transaction, true).ToList();
+                    lstWayBills = conn.Query<WayBillModel>(sqlExistWayBill, new { Numbers = sqlFindWayBillIds }, transaction, true).ToList();
                     if (lstWayBills == null || lstWayBills.Count <= 0)
                     {
                         logger.Info("删除运单轨迹失败,未找到运单信息 参数：" + StringUtils.JsonToString(batchDeliveryOrder));
@@ -405,7 +405,7 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     throw new Exception($"轨迹信息不可为空");
                 }
-                string whereSerach = " 1=1 ";
+                string whereSearch = " 1=1 ";
                 string sql = "";
                 var si = CommonCache.GetSupportInfoBySupportInfoNumber("YJPS");
                 if(si==null)
@@ -420,11 +420,11 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         // LineId takes precedence. When it is positive, the delivery ids are
                         // ignored and only that line's orders get a track.
-                        whereSerach += $" and sdl.FID={deliverTrack.LineId}";
+                        whereSearch += $" and sdl.FID={deliverTrack.LineId}";
                     }
                     else if (!string.IsNullOrWhiteSpace(deliverTrack.DeliverIds) && IsIdList(deliverTrack.DeliverIds))
                     {
-                        whereSerach += $" and sd.FID in ({deliverTrack.DeliverIds})";
+                        whereSearch += $" and sd.FID in ({deliverTrack.DeliverIds})";
                     }
                     else
                     {
@@ -440,7 +440,7 @@ namespace MIROVIA.Services.LY.DAL
 									left join T_SAL_DELIVERLINE sdl on sd_l.FLINEID=sdl.FID
 									left join T_BD_SUPPORTINFO ztzd on sd.FPICKUPSITEID=ztzd.FId
 									left join T_BD_SUPPORTINFO kdgs on sd.FEXPRESSCOMPANYID=kdgs.FID     
-                                    where {whereSerach} ";
+                                    where {whereSearch} ";
                     // The connection object is passed as the parameter argument. The SQL has no
                     // parameters, so it has no effect.
                     var lstDelivery = conn.Query<DeliveryOrderLine>(sql, conn, transaction, true).ToList();

@@ -150,7 +150,7 @@ namespace MIROVIA.Services.LY.DAL
                      
                     
                     //预缓存 对象
-                    DeliveryOrderModel DeliveryOrdeModelYC  = cn.Query<DeliveryOrderModel>(@"select FShipToState ShipToState,FShipToPostCode ShipToPostCode,FShipToADDR ShipToADDR
+                    DeliveryOrderModel DeliveryOrderModelYC  = cn.Query<DeliveryOrderModel>(@"select FShipToState ShipToState,FShipToPostCode ShipToPostCode,FShipToADDR ShipToADDR
                                    from T_SAL_Deliver where FID=@Id "
                    , (new
                    {
@@ -181,32 +181,32 @@ namespace MIROVIA.Services.LY.DAL
                         string UpdateRemarks = "";
                         // Each changed field adds one line with its previous value. An empty
                         // previous value is written as "blank" so the line is still readable.
-                        if(DeliveryOrdeModelYC.ShipToState != DeliveryOrderModel.ShipToState)
+                        if(DeliveryOrderModelYC.ShipToState != DeliveryOrderModel.ShipToState)
                         {
-                            if (String.IsNullOrEmpty(DeliveryOrdeModelYC.ShipToState)) {
-                                DeliveryOrdeModelYC.ShipToState = "blank";
+                            if (String.IsNullOrEmpty(DeliveryOrderModelYC.ShipToState)) {
+                                DeliveryOrderModelYC.ShipToState = "blank";
                             }
-                            UpdateRemarks += $"last area :{DeliveryOrdeModelYC.ShipToState}   update time:{DateTime.Now}\r\n";
+                            UpdateRemarks += $"last area :{DeliveryOrderModelYC.ShipToState}   update time:{DateTime.Now}\r\n";
                         }
 
-                        if (DeliveryOrdeModelYC.ShipToPostCode != DeliveryOrderModel.ShipToPostCode)
+                        if (DeliveryOrderModelYC.ShipToPostCode != DeliveryOrderModel.ShipToPostCode)
                         {
-                            if (String.IsNullOrEmpty(DeliveryOrdeModelYC.ShipToPostCode))
+                            if (String.IsNullOrEmpty(DeliveryOrderModelYC.ShipToPostCode))
                             {
-                                DeliveryOrdeModelYC.ShipToPostCode = "blank";
+                                DeliveryOrderModelYC.ShipToPostCode = "blank";
                             }
 
-                            UpdateRemarks += $"last postCode :{DeliveryOrdeModelYC.ShipToPostCode}   update time:{DateTime.Now}\r\n";
+                            UpdateRemarks += $"last postCode :{DeliveryOrderModelYC.ShipToPostCode}   update time:{DateTime.Now}\r\n";
                         }
 
-                        if (DeliveryOrdeModelYC.ShipToADDR != DeliveryOrderModel.ShipToADDR)
+                        if (DeliveryOrderModelYC.ShipToADDR != DeliveryOrderModel.ShipToADDR)
                         {
-                            if (String.IsNullOrEmpty(DeliveryOrdeModelYC.ShipToADDR))
+                            if (String.IsNullOrEmpty(DeliveryOrderModelYC.ShipToADDR))
                             {
-                                DeliveryOrdeModelYC.ShipToADDR = "blank";
+                                DeliveryOrderModelYC.ShipToADDR = "blank";
                             }
 
-                            UpdateRemarks += $"last Address :{DeliveryOrdeModelYC.ShipToADDR}   update time:{DateTime.Now}\r\n";
+                            UpdateRemarks += $"last Address :{DeliveryOrderModelYC.ShipToADDR}   update time:{DateTime.Now}\r\n";
                         }
 
 

@@ -47,8 +47,8 @@ namespace MIROVIA.Services.LY.DAL
                         //检查快递是否允许预报
                         sql = string.Format(@"select FID as Id,FCUSTOMERID as CustomerId from T_SAL_DELIVERYEXPRESS where FEXPRESSNO=@ExpressNO and (FSTATUS in ('已下单','已拣货') 
                                             or (isnull(FCUSTOMERID,0)>0 and FCUSTOMERID<>@CustomerId) or (isnull(FGRoupID,0)>0)) ;");
-                        ExpressModel temodel = connection.QueryFirstOrDefault<ExpressModel>(sql, new { ExpressNO = ExpressDALHelper.UpdateExpressNO(Num, userSession, connection, trans), CustomerId = batchExpressModel.CustomerId }, trans);
-                        if (temodel != null)
+                        ExpressModel existingExpress = connection.QueryFirstOrDefault<ExpressModel>(sql, new { ExpressNO = ExpressDALHelper.UpdateExpressNO(Num, userSession, connection, trans), CustomerId = batchExpressModel.CustomerId }, trans);
+                        if (existingExpress != null)
                         {
                             throw new Exception(string.Format("快递单号{0}已预报。", Num.Trim().ToUpper()));
                         }

@@ -25,7 +25,7 @@ namespace MIROVIA.Services.LY.DAL
         public static bool BachMoveExpressToRecycleBin(UserSession userSession, ToolClass.Conditions c)
         {
             bool result = false;
-            IDbTransaction tans = null;
+            IDbTransaction trans = null;
             try
             {
                 using (SqlConnection con = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
@@ -33,7 +33,7 @@ namespace MIROVIA.Services.LY.DAL
                     if (con.State == ConnectionState.Closed)
                         con.Open();
                     //开启事物
-                    tans = con.BeginTransaction();
+                    trans = con.BeginTransaction();
 
                     // Only the numeric ids from ToSafeIdList are concatenated into every statement
                     // below. If none remain, the IN () lists are empty and SQL Server rejects the
@@ -129,14 +129,14 @@ namespace MIROVIA.Services.LY.DAL
 
                     // The deletes and waybill status updates in sql run before the recalculations
                     // in sqlsb, in one batch on the same transaction.
-                    con.Execute(sql+sqlsb,null,tans);
+                    con.Execute(sql+sqlsb,null,trans);
 
                     //有移动仓的情况
                     if (userSession.LoginCompany== "志通" || userSession.LoginCompany == "中运" || userSession.LoginCompany == "六象")
                     {
                         for (int i=0;i< expressids.Length;i++)
                         {
-                            long ReturnValue = RestoreSplitExpress(Convert.ToInt64(expressids[i]),con,tans);
+                            long ReturnValue = RestoreSplitExpress(Convert.ToInt64(expressids[i]),con,trans);
                         }
                       
                     }
@@ -152,10 +152,10 @@ namespace MIROVIA.Services.LY.DAL
                         OperateType = OperationLogType.DelExpress,
                         Contents = string.Format("删除到货快递{0}", haveDL),
                         JsonData = StringUtils.JsonToString(c)
-                    }, con, tans);
+                    }, con, trans);
                     logger.Info("删除到货快递：" + StringUtils.JsonToString(c));
                     //当所有操作都执行成功，则执行commit()方法提交事务
-                    tans.Commit();
+                    trans.Commit();
                     result = true;
 
                 }

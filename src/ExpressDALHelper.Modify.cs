@@ -255,13 +255,13 @@ namespace MIROVIA.Services.LY.DAL
                                 // nothing. billId is set only when a row actually changed, so the
                                 // waybill track event is added once.
                                 sql = string.Format(@"update T_SAL_WAYBILL set FSTATUS=@Status  where FId=@WayBillId and FSTATUS=@NotArrived");
-                                var dwsu = conn.Execute(sql, new
+                                var updatedCount = conn.Execute(sql, new
                                 {
                                     Status = WayBillStatus.Arrived,
                                     WayBillId = outputList[0].WayBillId,
                                     NotArrived = WayBillStatus.NotArrived
                                 }, transaction);
-                                if (dwsu > 0)
+                                if (updatedCount > 0)
                                 {
                                     billId = Convert.ToString(outputList[0].WayBillId);
                                 }
@@ -294,7 +294,7 @@ namespace MIROVIA.Services.LY.DAL
                             #region ShiftVolume
 
                             //2、重新进行拷贝
-                            var epVoprd = new List<ExpressVModel>();
+                            var volumesToInsert = new List<ExpressVModel>();
                             // Every non-null line weight is added, even from lines that are not
                             // inserted because a dimension is missing. Example: lines weighing 2
                             // and 3, where the second has no height, give Weight 5 but store only
@@ -322,7 +322,7 @@ namespace MIROVIA.Services.LY.DAL
                                     dic.Length != null)
 
                                 {
-                                    epVoprd.Add(dic);
+                                    volumesToInsert.Add(dic);
                                 }
 
                                 if (dic.Weight != null)
@@ -347,7 +347,7 @@ namespace MIROVIA.Services.LY.DAL
                                 expressModel.Weight != null ? expressModel.Weight : 0;
                             expressModel.Volume =
                                 expressModel.Volume != null ? expressModel.Volume : 0;
-                            if (epVoprd != null && epVoprd.Count > 0)
+                            if (volumesToInsert != null && volumesToInsert.Count > 0)
                             {
                                 // For this company a zero weight and zero volume means no lines
                                 // are inserted, so the delete above leaves the express empty of
@@ -372,7 +372,7 @@ namespace MIROVIA.Services.LY.DAL
                                                                    values (@ExpressId,@Length,@Width,@Height,@Volume,@Weight,@QTY,@IsFullVolume);");
                                     }
 
-                                    conn.Execute(sql, epVoprd, transaction);
+                                    conn.Execute(sql, volumesToInsert, transaction);
                                 }
                             }
 

@@ -122,13 +122,13 @@ namespace MIROVIA.Services.LY.DAL
                     expressModel.IsOrder = null;
                 }
 
-                var serachFormate = CommonFunctionHelper.GetSearchFormate<ExpressModel>(expressModel);
-                if (!string.IsNullOrWhiteSpace(serachFormate.PKField))
+                var searchFormate = CommonFunctionHelper.GetSearchFormate<ExpressModel>(expressModel);
+                if (!string.IsNullOrWhiteSpace(searchFormate.PKField))
                 {
                     defaultWhere += string.Format(" and Id=@Id");
                 }
                 else
-                    if (!string.IsNullOrWhiteSpace(serachFormate.QueryField)) defaultWhere += " and " + serachFormate.QueryField;
+                    if (!string.IsNullOrWhiteSpace(searchFormate.QueryField)) defaultWhere += " and " + searchFormate.QueryField;
 
                 //日期
                 if (!string.IsNullOrWhiteSpace(expressModel.Keywords))

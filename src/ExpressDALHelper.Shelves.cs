@@ -23,9 +23,9 @@ namespace MIROVIA.Services.LY.DAL
             // These companies skip the shelf-existence check. Membership is a substring test on
             // this comma-joined text, so any login company whose name appears inside it also skips
             // the check.
-            string necompany = "银合,ENT,蓝翼,鑫宏,大管家,飞鸟,威达,Exteam,鑫成";
+            string shelfCheckExemptCompanies = "银合,ENT,蓝翼,鑫宏,大管家,飞鸟,威达,Exteam,鑫成";
             string cmdShelfNO = "";
-            if (!necompany.Contains(userSession.LoginCompany))
+            if (!shelfCheckExemptCompanies.Contains(userSession.LoginCompany))
             {
                 string sqlShelfNO = string.Format("select FLOCATION from T_BD_SHELF where FLOCATION=@ShelfNo");
                 if (oDapper != null)

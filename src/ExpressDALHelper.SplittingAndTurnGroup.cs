@@ -186,10 +186,10 @@ namespace MIROVIA.Services.LY.DAL
                         var expressNOs = nullGroupexps.Select(d => d.ExpressNO).ToList();
                         throw new Exception($@"快递{string.Join(",", expressNOs.ToArray())}未加入过拼团，不可做转团操作");
                     }
-                    var nullNGroupNul = express.Where(i => i.NGroupId == null || i.NGroupId <= 0).ToList();
-                    if (nullNGroupNul != null && nullNGroupNul.Count > 0)
+                    var nullNGroupexps = express.Where(i => i.NGroupId == null || i.NGroupId <= 0).ToList();
+                    if (nullNGroupexps != null && nullNGroupexps.Count > 0)
                     {
-                        var expressNOs = nullNGroupNul.Select(d => d.ExpressNO).ToList();
+                        var expressNOs = nullNGroupexps.Select(d => d.ExpressNO).ToList();
                         throw new Exception($@"快递{string.Join(",", expressNOs.ToArray())}未找可转拼团，不可做转团操作");
                     }
                     //update

@@ -42,12 +42,12 @@ namespace MIROVIA.Services.LY.DAL
                     string QueryString = string.Format(@"select Distinct FStatus as Status, FWAYBILLID as WayBillId from T_SAL_DELIVERYEXPRESS a left join T_SAL_WAYBILL_E b on a.FId=b.FEXPRESSID where FWAYBILLID in 
                                 (select FWAYBILLID from  T_SAL_WAYBILL_E  where FEXPRESSID=@ExpressId) and a.FId<>@ExpressId ");
                     var dynamicInfos = connection.Query<dynamic>(QueryString, new { ExpressId = expressModel.Id }, dbTran).ToList();
-                    long wayBillId = 0; long statistiicsWayBillId = 0;
+                    long wayBillId = 0; long statisticsWayBillId = 0;
                     if (dynamicInfos != null && dynamicInfos.Count > 0)
                     {
                         // The first waybill found is kept for the statistics refresh, even when
                         // the waybill status below is left unchanged.
-                        statistiicsWayBillId = Convert.ToInt64(dynamicInfos[0].WayBillId);
+                        statisticsWayBillId = Convert.ToInt64(dynamicInfos[0].WayBillId);
                     }
                     // Exactly one distinct row in stock means every other parcel on that single
                     // waybill is in stock. Once this parcel leaves, the waybill is treated as
@@ -81,11 +81,11 @@ namespace MIROVIA.Services.LY.DAL
                     // The operation log and the status changes are committed together.
                     dbTran.Commit();
                     //如果有运单，更新运单统计信息
-                    if (statistiicsWayBillId > 0)
+                    if (statisticsWayBillId > 0)
                     {
                         // This runs only after the commit, so a failure here does not undo the
                         // return. The caller still sees the exception.
-                        WayBillDALHelper.UpdateWayBillStatistics(Convert.ToInt64(statistiicsWayBillId));
+                        WayBillDALHelper.UpdateWayBillStatistics(Convert.ToInt64(statisticsWayBillId));
                     }
                     isSucceed = true;
                 }

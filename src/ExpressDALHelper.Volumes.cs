@@ -128,10 +128,10 @@ namespace MIROVIA.Services.LY.DAL
                     // "expressno":"<number>". That key is the one produced when WuKongPushData is
                     // serialized below. If no row is found, or ISPUSH is blank, the express counts
                     // as not yet pushed.
-                    string kids = oDapper.QueryFirstOrDefault<string>(sqlPush, new { Content = "%\"expressno\":\"" + myExpressModel.ExpressNO + "\"%" }, trans);
-                    if (string.IsNullOrWhiteSpace(kids))
+                    string pushStatus = oDapper.QueryFirstOrDefault<string>(sqlPush, new { Content = "%\"expressno\":\"" + myExpressModel.ExpressNO + "\"%" }, trans);
+                    if (string.IsNullOrWhiteSpace(pushStatus))
                     {
-                        kids = "未推送";
+                        pushStatus = "未推送";
                     }
 
                     // The commit comes before the push queueing, the statistics update and the
@@ -143,7 +143,7 @@ namespace MIROVIA.Services.LY.DAL
                     // The in-stock notice is queued only when all of these hold: the parcel is in
                     // stock, no earlier push record exists, its weight is above zero, and the
                     // account matches. Together these keep the notice to one per express number.
-                    if (myExpressModel.Status == ExpressStatus.Instock && kids == "未推送" && Convert.ToDecimal(myExpressModel.Weight) > 0 && userSession.LoginCompany == "集豹")
+                    if (myExpressModel.Status == ExpressStatus.Instock && pushStatus == "未推送" && Convert.ToDecimal(myExpressModel.Weight) > 0 && userSession.LoginCompany == "集豹")
                     {
                         res3 = 99;
                         WuKongPushData wpdd = new WuKongPushData();
@@ -167,12 +167,12 @@ namespace MIROVIA.Services.LY.DAL
                             // fill totals only on waybills whose weight and volume are both still
                             // 0. Last, they set the arrival time of complete waybills to the
                             // latest storage date among their parcels.
-                            string sql5122262windowswaybillvolume = @"INSERT INTO T_SAL_WAYBILL_V (FWAYBILLID, FLENGTH,FWIDTH,FWEIGHT,FHEIGHT,FVOLUME,FQTY,FEXPRESSNUMBER)
+                            string waybillVolumeSql = @"INSERT INTO T_SAL_WAYBILL_V (FWAYBILLID, FLENGTH,FWIDTH,FWEIGHT,FHEIGHT,FVOLUME,FQTY,FEXPRESSNUMBER)
 select b.FWAYBILLID,a.FLENGTH,a.FWIDTH,a.FWEIGHT,a.FHEIGHT,a.FVOLUME,a.FQTY,c.FEXPRESSNO from T_SAL_DELIVERYEXPRESS_V a 
 left join T_SAL_WAYBILL_E b on a.FEXPRESSID=b.FEXPRESSID
 left join T_SAL_DELIVERYEXPRESS c on c.fid= b.FEXPRESSID
 where FWAYBILLID in(select a.fid from T_SAL_WAYBILL a left join T_SAL_WAYBILL_V b on a.FID=b.FWAYBILLID where   a.FSTATUS<>'已取消' and b.FID is null and a.FSTATUS!='已出货');";//插入运单体积表
-                            sql5122262windowswaybillvolume += @"
+                            waybillVolumeSql += @"
  update t1  set 
             t1.FQTY =case when ISNULL(t2.qty,0)= 0 then 1 else t2.qty end,
             t1.FWEIGHT = ISNULL(t2.FWEIGHT, 0),
@@ -187,14 +187,14 @@ where FWAYBILLID in(select a.fid from T_SAL_WAYBILL a left join T_SAL_WAYBILL_V 
  left join (select FWAYBILLID,SUM(b.FGOODSVALUE) FGOODSVALUE from T_SAL_WAYBILL_E a left join T_SAL_DELIVERYEXPRESS b on a.FEXPRESSID = b.FID group by a.FWAYBILLID) t3 on t1.FID = t3.FWAYBILLID
  where t1.FWEIGHT=0 and t1.FVOLUME=0 and t1.FSTATUS in('已到齐','处理中','待出货');";//更新运单合计体积
 
-                            sql5122262windowswaybillvolume += @"update t1 set t1.FARRIVALTIME=t2.STORAGEDATE   from t_sal_waybill t1 
+                            waybillVolumeSql += @"update t1 set t1.FARRIVALTIME=t2.STORAGEDATE   from t_sal_waybill t1 
 left join (select a.FWAYBILLID,MAX(FSTORAGEDATE) STORAGEDATE from T_SAL_WAYBILL_E a left join T_SAL_DELIVERYEXPRESS b on a.FEXPRESSID=b.FID group by a.FWAYBILLID)  t2 on t1.FID=t2.FWAYBILLID 
 where t1.FSTATUS='已到齐'";
 
                             // This batch has no parameters and is not limited to the current
                             // express. It runs through SqlHelper rather than the open connection,
                             // so it is outside the transaction above.
-                            SqlHelper.ExecuteSQL(sql5122262windowswaybillvolume);
+                            SqlHelper.ExecuteSQL(waybillVolumeSql);
                         }
                         #endregion
 
