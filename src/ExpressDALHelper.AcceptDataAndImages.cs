@@ -139,7 +139,7 @@ namespace MIROVIA.Services.LY.DAL
                     result = id > 0 ? true : false;
                     if (result)
                     {
-                        //2022-06-07 添加快递信息到acs
+                        //添加快递信息到acs
                         if (userSession.LoginCompany == "alrania")
                             EvmedorDALHelper.InsertPushData(id, expressModel.ExpressNO, "", trans, conn);
                         if (expressModel.VolumeCollection != null && expressModel.VolumeCollection.Count > 0)
@@ -428,7 +428,7 @@ namespace MIROVIA.Services.LY.DAL
                 using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
                     string sql = "";
-                    //增加OCR更改客户功能 2024-02-26
+                    //OCR更改客户功能
                     sql = string.Format("select FId Id,FCUSTOMERID CustomerId from T_SAL_DELIVERYEXPRESS where FEXPRESSNO =@ExpressNO;" , expressModel.ExpressNO);
                     var _exp = conn.QueryFirstOrDefault<ExpressModel>(sql,new { @ExpressNO = expressModel.ExpressNO });
                     if (_exp == null || _exp.Id <= 0)

@@ -273,10 +273,10 @@ namespace MIROVIA.Services.LY.DAL
                         // has no weight also keeps the stored weight and skips the rewrite.
                         if (expressModel.VolumeCollection == null && exOld.Weight > 0)
                         {
-                            expressModel.Weight = exOld.Weight; //BUG #11155 在线客服-筛选出来泡重抛的都是0
+                            expressModel.Weight = exOld.Weight; //在线客服-筛选出来泡重抛的都是0
                         }
                         else if (expressModel.VolumeCollection != null && expressModel.VolumeCollection.Count > 0 && expressModel.FormNO == "PDA-JYRK" &&
-                                 exOld.Weight > 0 && (expressModel.VolumeCollection[0].Weight==0 || expressModel.VolumeCollection[0].Weight == null))  //BUG #27035 标记易碎品小程序打包入库生成订单实重为0
+                                 exOld.Weight > 0 && (expressModel.VolumeCollection[0].Weight==0 || expressModel.VolumeCollection[0].Weight == null))  //标记易碎品小程序打包入库生成订单实重为0
                         { 
                             expressModel.Weight = exOld.Weight; 
                         }        
@@ -659,7 +659,7 @@ namespace MIROVIA.Services.LY.DAL
                             ExpressStatus.Instock + ";IsPush" + hasStatus + ";expressModel.CustomerId=" +
                             expressModel.CustomerId + ";userSession.LoginCompany=" + userSession.LoginCompany);
 
-                //BUG #410048 【单号推送】快递更新推送
+                //【单号推送】快递更新推送
                 if (userSession.LoginCompany == "dalsalix" && expressModel.CustomerId != modelOld.CustomerId)
                 {
                     CourierUpdate courierUpdate = new CourierUpdate();
@@ -669,7 +669,7 @@ namespace MIROVIA.Services.LY.DAL
                     WuKongDALHelper.InsertPushData(message, "快递更新", expressModel.ExpressNO, userSession.Company.ToString());
                 }
 
-                // BUG #493965 平台推送报关费用到两端 将关税费用增加到快递表FCustomsClearanceFee字段，
+                // 平台推送报关费用到两端 将关税费用增加到快递表FCustomsClearanceFee字段，
                 // 同步更新运单费用表的清关费用FCustomsClearanceFee
                 // （FCustomsClearanceFee）字段，
                 // 计算条件是运单费用记录单据支付状态是待更新运费并且关联的快递清关费用>0的所有关联快递的和
