@@ -339,8 +339,7 @@ namespace MIROVIA.Services.LY.DAL
             System.Drawing.Image result1 = System.Drawing.Image.FromStream(new MemoryStream(image));
             fs.Close();
 
-            System.Drawing.Bitmap map = new System.Drawing.Bitmap(result1);
-            return map;
+            return new System.Drawing.Bitmap(result1);
         }
 
         /// <summary>

@@ -126,8 +126,8 @@ namespace MIROVIA.Services.LY.DAL
                     decimal addressCount = 0;
                     decimal volume = 0;
                     //路线的单价+其他费用
-                    decimal unitPrice = deliveryLineModel.UnitPrice == null ? System.Convert.ToDecimal(0) : System.Convert.ToDecimal(deliveryLineModel.UnitPrice);
-                    decimal otherExpenses = deliveryLineModel.OtherExpenses == null ? System.Convert.ToDecimal(0) : System.Convert.ToDecimal(deliveryLineModel.OtherExpenses);
+                    decimal unitPrice = deliveryLineModel.UnitPrice == null ? 0 : System.Convert.ToDecimal(deliveryLineModel.UnitPrice);
+                    decimal otherExpenses = deliveryLineModel.OtherExpenses == null ? 0 : System.Convert.ToDecimal(deliveryLineModel.OtherExpenses);
                     decimal priceVolume = 0;//路线的总费用
                     // If the aggregate returns no row, count and volume stay 0 and the route is
                     // still updated.

@@ -313,8 +313,7 @@ namespace MIROVIA.Services.LY.DAL
                             var idSource = con.Query(sql, new { ExpressNO = entry.ExpressNO, Status = ExpressStatus.Waitstock }, transaction).ToList();
                             if (idSource != null && idSource.Count > 0)
                             {
-                                var errFormmate = $@"快递单{entry.ExpressNO}已入库！";
-                                throw new Exception(errFormmate);
+                                throw new Exception($@"快递单{entry.ExpressNO}已入库！");
                             }
                             expressDataModel.ExpressNO = entry.ExpressNO;
                             expressDataModel.Status = ExpressStatus.Instock;

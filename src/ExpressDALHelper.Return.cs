@@ -70,8 +70,7 @@ namespace MIROVIA.Services.LY.DAL
 
                             if (model != null)
                             {
-                              string  equationYard = "delete T_SAL_WAYBILL_V where FEXPRESSNUMBER=(select FExpressNO from T_SAL_DELIVERYEXPRESS where FId=" + expressModel.Id + ") and FWAYBILLID=" + Convert.ToInt64(wayBillList[0].WayBillId) + ";";
-                                sqlNew = equationYard;
+                                sqlNew = "delete T_SAL_WAYBILL_V where FEXPRESSNUMBER=(select FExpressNO from T_SAL_DELIVERYEXPRESS where FId=" + expressModel.Id + ") and FWAYBILLID=" + Convert.ToInt64(wayBillList[0].WayBillId) + ";";
                                 // Totals are re-summed from the remaining lines after the delete
                                 // in the same batch, so the delete must come first; ISNULL makes a
                                 // shipment with no lines left get 0 rather than NULL.

@@ -85,7 +85,7 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         // This runs only after the commit, so a failure here does not undo the
                         // return. The caller still sees the exception.
-                        WayBillDALHelper.UpdateWayBillStatistics(Convert.ToInt64(statisticsWayBillId));
+                        WayBillDALHelper.UpdateWayBillStatistics(statisticsWayBillId);
                     }
                     isSucceed = true;
                 }
