@@ -231,7 +231,7 @@ namespace MIROVIA.Services.LY.DAL
                     }
                 }
                 //悟空推送待发货
-                int weightresult = 100;
+                int wuKongResult = 100;
                 // Only dalsalix parcels with a positive total box weight are pushed; 100 is what
                 // gets logged when no push is made.
                 if (sumWeight > 0 && userSession.LoginCompany == "dalsalix")
@@ -241,10 +241,10 @@ namespace MIROVIA.Services.LY.DAL
                     wukongdata.expressno = expressModel.ExpressNO;
                     wukongdata.status = "已入库";
                     var weightapi = JsonConvert.SerializeObject(wukongdata);
-                    weightresult = WuKongDALHelper.InsertPushData(weightapi, "入库", expressModel.ExpressNO, expressModel.CompanyId.ToString());
+                    wuKongResult = WuKongDALHelper.InsertPushData(weightapi, "入库", expressModel.ExpressNO, expressModel.CompanyId.ToString());
                 }
 
-                logger.Info("方法AcceptExpressData，1253行代码添加快递,看信息。Weight：" + sumWeight + ";WukongReuslt:" + weightresult + ";ExpressNO" + expressModel.ExpressNO + ";CompanyId" + expressModel.CompanyId + ";userSession.LoginCompany=" + userSession.LoginCompany);
+                logger.Info("方法AcceptExpressData，1253行代码添加快递,看信息。Weight：" + sumWeight + ";WukongReuslt:" + wuKongResult + ";ExpressNO" + expressModel.ExpressNO + ";CompanyId" + expressModel.CompanyId + ";userSession.LoginCompany=" + userSession.LoginCompany);
                 WayBillDALHelper.updateWayBill(expressModel.ExpressNO);
             }
             catch (Exception ex)

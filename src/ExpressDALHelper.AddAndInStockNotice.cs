@@ -326,7 +326,7 @@ namespace MIROVIA.Services.LY.DAL
 						}
 
 				}
-				int wkmsg = 100;
+				int wuKongResult = 100;
 				if (weight > 0 && userSession.LoginCompany == "集豹")
 				{
 					WuKongPushData wk = new WuKongPushData();
@@ -334,10 +334,10 @@ namespace MIROVIA.Services.LY.DAL
 					wk.expressno = expressModel.ExpressNO;
 					wk.status = "已入库";
 					var data = JsonConvert.SerializeObject(wk);
-					wkmsg =WuKongDALHelper.InsertPushData(data,"入库",expressModel.ExpressNO,expressModel.CompanyId.ToString());
+					wuKongResult =WuKongDALHelper.InsertPushData(data,"入库",expressModel.ExpressNO,expressModel.CompanyId.ToString());
 
 				}
-				logger.Info($"方法AddExpress，代码935行添加快递,看信息。Weight：" + weight+ ";WukongReuslt:" + wkmsg + ";ExpressNO"+ expressModel.ExpressNO + ";CompanyId"+ expressModel.CompanyId+ ";userSession.LoginCompany=" +userSession.LoginCompany);
+				logger.Info($"方法AddExpress，代码935行添加快递,看信息。Weight：" + weight+ ";WukongReuslt:" + wuKongResult + ";ExpressNO"+ expressModel.ExpressNO + ";CompanyId"+ expressModel.CompanyId+ ";userSession.LoginCompany=" +userSession.LoginCompany);
 				WayBillDALHelper.updateWayBill(expressModel.ExpressNO);
 				string connectedString = ConfigurationManager.AppSettings["ConnectString"];
 				if (connectedString.LastIndexOf("YCWL") > -1 || connectedString.LastIndexOf("ZQZN") > -1)

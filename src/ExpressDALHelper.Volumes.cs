@@ -122,7 +122,7 @@ namespace MIROVIA.Services.LY.DAL
 
 
                     //查询该快递的入库推送记录，防止重复推送
-                    int res3 = 100;
+                    int wuKongResult = 100;
                     string sqlPush = "select ISPUSH from T_BD_PUSH where  FCONTENT like @Content and FPUSHTYPE='入库'";
                     // The pattern matches push records whose serialized JSON holds
                     // "expressno":"<number>". That key is the one produced when WuKongPushData is
@@ -145,7 +145,7 @@ namespace MIROVIA.Services.LY.DAL
                     // account matches. Together these keep the notice to one per express number.
                     if (myExpressModel.Status == ExpressStatus.Instock && pushStatus == "未推送" && Convert.ToDecimal(myExpressModel.Weight) > 0 && userSession.LoginCompany == "集豹")
                     {
-                        res3 = 99;
+                        wuKongResult = 99;
                         WuKongPushData wpdd = new WuKongPushData();
                         wpdd.customerid = myExpressModel.CustomerId;
                         wpdd.expressno = myExpressModel.ExpressNO;
@@ -153,7 +153,7 @@ namespace MIROVIA.Services.LY.DAL
                         string httpPostDatastr2 = Newtonsoft.Json.JsonConvert.SerializeObject(wpdd);
                         string pushType = "入库";
                         string hkey = myExpressModel.ExpressNO;
-                        res3 = WuKongDALHelper.InsertPushData(httpPostDatastr2, pushType, hkey, userSession.Company.ToString());
+                        wuKongResult = WuKongDALHelper.InsertPushData(httpPostDatastr2, pushType, hkey, userSession.Company.ToString());
                     }
                   
                         //录体积时，因为体积表是动态插入的，所以用快递表的总体积更新快递体积统计表的总体积和件数
