@@ -139,7 +139,7 @@ namespace MIROVIA.Services.LY.DAL
                     result = id > 0 ? true : false;
                     if (result)
                     {
-                        //2022-06-07 添加快递信息到acs
+                        //添加快递信息到acs
                         if (userSession.LoginCompany == "alrania")
                             EvmedorDALHelper.InsertPushData(id, expressModel.ExpressNO, "", trans, conn);
                         if (expressModel.VolumeCollection != null && expressModel.VolumeCollection.Count > 0)
@@ -231,7 +231,7 @@ namespace MIROVIA.Services.LY.DAL
                     }
                 }
                 //悟空推送待发货
-                int weightresult = 100;
+                int wuKongResult = 100;
                 // Only dalsalix parcels with a positive total box weight are pushed; 100 is what
                 // gets logged when no push is made.
                 if (sumWeight > 0 && userSession.LoginCompany == "dalsalix")
@@ -241,10 +241,10 @@ namespace MIROVIA.Services.LY.DAL
                     wukongdata.expressno = expressModel.ExpressNO;
                     wukongdata.status = "已入库";
                     var weightapi = JsonConvert.SerializeObject(wukongdata);
-                    weightresult = WuKongDALHelper.InsertPushData(weightapi, "入库", expressModel.ExpressNO, expressModel.CompanyId.ToString());
+                    wuKongResult = WuKongDALHelper.InsertPushData(weightapi, "入库", expressModel.ExpressNO, expressModel.CompanyId.ToString());
                 }
 
-                logger.Info("方法AcceptExpressData，1253行代码添加快递,看信息。Weight：" + sumWeight + ";WukongReuslt:" + weightresult + ";ExpressNO" + expressModel.ExpressNO + ";CompanyId" + expressModel.CompanyId + ";userSession.LoginCompany=" + userSession.LoginCompany);
+                logger.Info("方法AcceptExpressData，1253行代码添加快递,看信息。Weight：" + sumWeight + ";WukongReuslt:" + wuKongResult + ";ExpressNO" + expressModel.ExpressNO + ";CompanyId" + expressModel.CompanyId + ";userSession.LoginCompany=" + userSession.LoginCompany);
                 WayBillDALHelper.updateWayBill(expressModel.ExpressNO);
             }
             catch (Exception ex)
@@ -428,7 +428,7 @@ namespace MIROVIA.Services.LY.DAL
                 using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
                     string sql = "";
-                    //增加OCR更改客户功能 2024-02-26
+                    //OCR更改客户功能
                     sql = string.Format("select FId Id,FCUSTOMERID CustomerId from T_SAL_DELIVERYEXPRESS where FEXPRESSNO =@ExpressNO;" , expressModel.ExpressNO);
                     var _exp = conn.QueryFirstOrDefault<ExpressModel>(sql,new { @ExpressNO = expressModel.ExpressNO });
                     if (_exp == null || _exp.Id <= 0)

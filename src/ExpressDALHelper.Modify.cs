@@ -255,13 +255,13 @@ namespace MIROVIA.Services.LY.DAL
                                 // nothing. billId is set only when a row actually changed, so the
                                 // waybill track event is added once.
                                 sql = string.Format(@"update T_SAL_WAYBILL set FSTATUS=@Status  where FId=@WayBillId and FSTATUS=@NotArrived");
-                                var dwsu = conn.Execute(sql, new
+                                var updatedCount = conn.Execute(sql, new
                                 {
                                     Status = WayBillStatus.Arrived,
                                     WayBillId = outputList[0].WayBillId,
                                     NotArrived = WayBillStatus.NotArrived
                                 }, transaction);
-                                if (dwsu > 0)
+                                if (updatedCount > 0)
                                 {
                                     billId = Convert.ToString(outputList[0].WayBillId);
                                 }
@@ -273,10 +273,10 @@ namespace MIROVIA.Services.LY.DAL
                         // has no weight also keeps the stored weight and skips the rewrite.
                         if (expressModel.VolumeCollection == null && exOld.Weight > 0)
                         {
-                            expressModel.Weight = exOld.Weight; //BUG #11155 在线客服-筛选出来泡重抛的都是0
+                            expressModel.Weight = exOld.Weight; //在线客服-筛选出来泡重抛的都是0
                         }
                         else if (expressModel.VolumeCollection != null && expressModel.VolumeCollection.Count > 0 && expressModel.FormNO == "PDA-JYRK" &&
-                                 exOld.Weight > 0 && (expressModel.VolumeCollection[0].Weight==0 || expressModel.VolumeCollection[0].Weight == null))  //BUG #27035 标记易碎品小程序打包入库生成订单实重为0
+                                 exOld.Weight > 0 && (expressModel.VolumeCollection[0].Weight==0 || expressModel.VolumeCollection[0].Weight == null))  //标记易碎品小程序打包入库生成订单实重为0
                         { 
                             expressModel.Weight = exOld.Weight; 
                         }        
@@ -294,7 +294,7 @@ namespace MIROVIA.Services.LY.DAL
                             #region ShiftVolume
 
                             //2、重新进行拷贝
-                            var epVoprd = new List<ExpressVModel>();
+                            var volumesToInsert = new List<ExpressVModel>();
                             // Every non-null line weight is added, even from lines that are not
                             // inserted because a dimension is missing. Example: lines weighing 2
                             // and 3, where the second has no height, give Weight 5 but store only
@@ -322,7 +322,7 @@ namespace MIROVIA.Services.LY.DAL
                                     dic.Length != null)
 
                                 {
-                                    epVoprd.Add(dic);
+                                    volumesToInsert.Add(dic);
                                 }
 
                                 if (dic.Weight != null)
@@ -347,7 +347,7 @@ namespace MIROVIA.Services.LY.DAL
                                 expressModel.Weight != null ? expressModel.Weight : 0;
                             expressModel.Volume =
                                 expressModel.Volume != null ? expressModel.Volume : 0;
-                            if (epVoprd != null && epVoprd.Count > 0)
+                            if (volumesToInsert != null && volumesToInsert.Count > 0)
                             {
                                 // For this company a zero weight and zero volume means no lines
                                 // are inserted, so the delete above leaves the express empty of
@@ -372,7 +372,7 @@ namespace MIROVIA.Services.LY.DAL
                                                                    values (@ExpressId,@Length,@Width,@Height,@Volume,@Weight,@QTY,@IsFullVolume);");
                                     }
 
-                                    conn.Execute(sql, epVoprd, transaction);
+                                    conn.Execute(sql, volumesToInsert, transaction);
                                 }
                             }
 
@@ -659,7 +659,7 @@ namespace MIROVIA.Services.LY.DAL
                             ExpressStatus.Instock + ";IsPush" + hasStatus + ";expressModel.CustomerId=" +
                             expressModel.CustomerId + ";userSession.LoginCompany=" + userSession.LoginCompany);
 
-                //BUG #410048 【单号推送】快递更新推送
+                //【单号推送】快递更新推送
                 if (userSession.LoginCompany == "dalsalix" && expressModel.CustomerId != modelOld.CustomerId)
                 {
                     CourierUpdate courierUpdate = new CourierUpdate();
@@ -669,7 +669,7 @@ namespace MIROVIA.Services.LY.DAL
                     WuKongDALHelper.InsertPushData(message, "快递更新", expressModel.ExpressNO, userSession.Company.ToString());
                 }
 
-                // BUG #493965 平台推送报关费用到两端 将关税费用增加到快递表FCustomsClearanceFee字段，
+                // 平台推送报关费用到两端 将关税费用增加到快递表FCustomsClearanceFee字段，
                 // 同步更新运单费用表的清关费用FCustomsClearanceFee
                 // （FCustomsClearanceFee）字段，
                 // 计算条件是运单费用记录单据支付状态是待更新运费并且关联的快递清关费用>0的所有关联快递的和
