@@ -14,7 +14,7 @@ namespace MIROVIA.Services.LY.DAL
         /// <summary>
         /// 订单修改总金额以系统计算为准
         /// </summary>
-        private static void UpdateFeight(UserSession userSession, WayBillModel wayBillModel)
+        private static void UpdateFreight(UserSession userSession, WayBillModel wayBillModel)
         {
             if (userSession != null && userSession.LoginCompany == "客户甲")
             {
@@ -83,8 +83,8 @@ namespace MIROVIA.Services.LY.DAL
                                 throw new Exception(string.Format("不同仓库的快递包裹不能申请打包！"));
                             }
                         }
-                        List<string> expresss = new List<string>();
-                        List<string> expresss2 = new List<string>();
+                        List<string> appliedExpressNos = new List<string>();
+                        List<string> notInStockExpressNos = new List<string>();
 
                         foreach (var item in expressList)
                         {
@@ -93,22 +93,22 @@ namespace MIROVIA.Services.LY.DAL
                             // lists all parcels already applied for, not just the first.
                             if (item.IsOrder == ExpressStatus.ApplyforShipment)
                             {
-                                expresss.Add(item.ExpressNO);
+                                appliedExpressNos.Add(item.ExpressNO);
                             }
                             // Only these login companies require every parcel to be in stock
                             // before packing.
                             if (item.Status != ExpressStatus.Instock && (userSession.LoginCompany == "客户乙" || userSession.LoginCompany == "客户丙"))
                             {
-                                expresss2.Add(item.ExpressNO);
+                                notInStockExpressNos.Add(item.ExpressNO);
                             }
                         }
-                        if (expresss != null && expresss.Count > 0)
+                        if (appliedExpressNos != null && appliedExpressNos.Count > 0)
                         {
-                            throw new Exception(string.Format("单号{0}已申请打包，不能重复申请打包！", string.Join(",", expresss.ToArray())));
+                            throw new Exception(string.Format("单号{0}已申请打包，不能重复申请打包！", string.Join(",", appliedExpressNos.ToArray())));
                         }
-                        if (expresss2 != null && expresss2.Count > 0)
+                        if (notInStockExpressNos != null && notInStockExpressNos.Count > 0)
                         {
-                            throw new Exception(string.Format("单号{0}未入库，不能申请打包！", string.Join(",", expresss2.ToArray())));
+                            throw new Exception(string.Format("单号{0}未入库，不能申请打包！", string.Join(",", notInStockExpressNos.ToArray())));
                         }
                         //根据快递信息判断是否需要改变运单信息
                         if (!status.Contains(ExpressStatus.Waitstock))
