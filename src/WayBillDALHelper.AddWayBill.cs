@@ -314,13 +314,13 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         // 获取快递渠道对应的快递主键 
                         strInsertSql = $@"select ShippingMethodId,ChannelSupplierId  from V_BD_AllShippingChannel where ShippingChannelId =@ChannelId; ";
-                        var qiu = conn.QueryFirstOrDefault<V_AllShippingChannelModel>(strInsertSql, new
+                        var shippingChannel = conn.QueryFirstOrDefault<V_AllShippingChannelModel>(strInsertSql, new
                         {
                             ChannelId = wayBillModel.ShippingChannelId
                         }, tran);
 
-                        wayBillModel.ShippingMethodId = qiu.ShippingMethodId;
-                        wayBillModel.ChannelSupplierId = qiu.ChannelSupplierId;
+                        wayBillModel.ShippingMethodId = shippingChannel.ShippingMethodId;
+                        wayBillModel.ChannelSupplierId = shippingChannel.ChannelSupplierId;
                     }
                     #endregion
 
@@ -837,17 +837,17 @@ namespace MIROVIA.Services.LY.DAL
                             SupportInfoModel s = new SupportInfoModel();
                             s.ForbidStatus = "0";
                             s.SupportInfoTypeId = 4;
-                            var z2 = CommonDALHelper.QuerySupportInfo(s, userSession);
-                            if (z2.Count > 0)
+                            var goodsNatures = CommonDALHelper.QuerySupportInfo(s, userSession);
+                            if (goodsNatures.Count > 0)
                             {
                                 // SingleOrDefault throws if two goods-nature entries share the id.
-                                var zc = z2.Where(a => a.Id == wayBillModel.GoodsNatureId).SingleOrDefault();
-                                if (zc != null)
+                                var goodsNature = goodsNatures.Where(a => a.Id == wayBillModel.GoodsNatureId).SingleOrDefault();
+                                if (goodsNature != null)
                                 {
 
-                                    if (ToolClass.Transformation.ToDecimal(zc.Code) > 0)
+                                    if (ToolClass.Transformation.ToDecimal(goodsNature.Code) > 0)
                                     {
-                                        wayBillModel.InsuranceCost = ToolClass.Transformation.ToDecimal(zc.Code) * wayBillModel.TotalDeclaredValue;
+                                        wayBillModel.InsuranceCost = ToolClass.Transformation.ToDecimal(goodsNature.Code) * wayBillModel.TotalDeclaredValue;
                                     }
                                 }
                             }
@@ -890,13 +890,13 @@ namespace MIROVIA.Services.LY.DAL
                         {
                            // The carrier booking runs before commit, so a failing booking undoes
                            // the waybill.
-                           var resultq = CommonDALHelper.QuerySupportInfo(new SupportInfoModel() { Id = wayBillModel.ChannelSupplierId }, userSession)?.FirstOrDefault();
+                           var channelSupplier = CommonDALHelper.QuerySupportInfo(new SupportInfoModel() { Id = wayBillModel.ChannelSupplierId }, userSession)?.FirstOrDefault();
 
-                            if (resultq == null)
+                            if (channelSupplier == null)
                             {
                                 throw new Exception("运单已保存成功,但物流商渠道异常,请联系相关人员");
                             }
-                            switch (resultq.Number)
+                            switch (channelSupplier.Number)
                             {
                                 case "DHL":
                                     DHLDALHelper.BatchCreateShipment(new JunChuanWayBillModel { Id = result_id }, userSession, conn, tran);

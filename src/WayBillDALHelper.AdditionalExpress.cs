@@ -43,7 +43,7 @@ namespace MIROVIA.Services.LY.DAL
 
                 // Splits on '\n' only; a trailing '\r' from CRLF input is removed by Trim. Blank
                 // lines are dropped, and numbers are upper-cased so they match stored values.
-                List<string> pacakgeExpressNoList = //包裹列表
+                List<string> packageExpressNoList = //包裹列表
                     additionalPackageModel.BatchExpressNO.Split('\n').ToList()
                     .Where(i => !string.IsNullOrWhiteSpace(i))
                     .Select(i => i.Trim().ToUpper()).ToList();
@@ -139,31 +139,31 @@ namespace MIROVIA.Services.LY.DAL
                                             and  FId not in (select FExpressId from  T_SAL_WAYBILL_E where FWAYBILLID=@WaybillId) and FISORDER=@Status ";
                     List<WayBillExpressModel> exists_WayBillExpressList = //已经存在于运单中的快递
                        conn.Query<WayBillExpressModel>(strSql,
-                          new { ExpressNo = pacakgeExpressNoList, WaybillId = additionalPackageModel.WayBillId, Status = ExpressStatus.ApplyforShipment },
+                          new { ExpressNo = packageExpressNoList, WaybillId = additionalPackageModel.WayBillId, Status = ExpressStatus.ApplyforShipment },
                           tran).ToList();
                     if (exists_WayBillExpressList != null && exists_WayBillExpressList.Count > 0)
                     {
-                        string exsitsExpressNO = "";
+                        string existsExpressNO = "";
                         for (int i = 0; i < exists_WayBillExpressList.Count; i++)
                         {
                             if (i == 0)
                             {
-                                exsitsExpressNO += exists_WayBillExpressList[i].ExpressNO;
+                                existsExpressNO += exists_WayBillExpressList[i].ExpressNO;
                             }
                             else if (i > 0)
                             {
-                                exsitsExpressNO = exsitsExpressNO + "," + exists_WayBillExpressList[i].ExpressNO;
+                                existsExpressNO = existsExpressNO + "," + exists_WayBillExpressList[i].ExpressNO;
                             }
                         }
-                        throw new Exception($"快递单{exsitsExpressNO}已关联其他订单，不可重复关联运单！");
+                        throw new Exception($"快递单{existsExpressNO}已关联其他订单，不可重复关联运单！");
                     }
                     //查询已存在的快递
                     List<string> NotExists_WayBillExpressNOList = new List<string>();
                     strSql = $@"select FEXPRESSNO as ExpressNo from T_SAL_DELIVERYEXPRESS where FEXPRESSNO in @ExpressNo ";
-                    NotExists_WayBillExpressNOList = conn.Query<string>(strSql, new { ExpressNo = pacakgeExpressNoList }, tran).ToList();
+                    NotExists_WayBillExpressNOList = conn.Query<string>(strSql, new { ExpressNo = packageExpressNoList }, tran).ToList();
 
                     ///快递不存在的 先增加
-                    var Express_Not_Exists_List = pacakgeExpressNoList.Except(NotExists_WayBillExpressNOList).ToList();
+                    var Express_Not_Exists_List = packageExpressNoList.Except(NotExists_WayBillExpressNOList).ToList();
                     foreach (var ItemCode in Express_Not_Exists_List)
                     {
                         // SCOPE_IDENTITY returns the new FID from this insert; the value is not
@@ -191,9 +191,9 @@ namespace MIROVIA.Services.LY.DAL
                     //查询快递明细
                     strSql = $@"select a.FID as Id,FStatus as Status,FEXPRESSTYPE ExpressType from T_SAL_DELIVERYEXPRESS a left join T_SAL_WAYBILL_E b on a.FID=b.FEXPRESSID
                                                 where FEXPRESSNO in @ExpressNo  and isnull(b.FEXPRESSID,'')='' ; ";
-                    var exists_ExpressList = conn.Query<ExpressModel>(strSql, new { ExpressNo = pacakgeExpressNoList }, tran).ToList();
+                    var exists_ExpressList = conn.Query<ExpressModel>(strSql, new { ExpressNo = packageExpressNoList }, tran).ToList();
                     //保存包裹关系
-                    List<WayBillExpressModel> voloumeList = exists_ExpressList.Select(item => new WayBillExpressModel
+                    List<WayBillExpressModel> wayBillExpressList = exists_ExpressList.Select(item => new WayBillExpressModel
                     {
                         WayBillId = Convert.ToInt32(additionalPackageModel.WayBillId),
                         ExpressId = item.Id
@@ -201,7 +201,7 @@ namespace MIROVIA.Services.LY.DAL
 
                     // Dapper runs this insert once per list item; an empty list inserts nothing.
                     conn.Execute(@"insert T_SAL_WAYBILL_E(FWAYBILLID,FEXPRESSID)
-                                                            values(@WayBillId,@ExpressId)", voloumeList, tran);
+                                                            values(@WayBillId,@ExpressId)", wayBillExpressList, tran);
 
                     ///修改包裹状态
                     conn.Execute(@"update T_SAL_DELIVERYEXPRESS set FISORDER=@Status
@@ -211,7 +211,7 @@ namespace MIROVIA.Services.LY.DAL
                            {
                                Status = ExpressStatus.ApplyforShipment,
                                UserId = userSession.UserId,
-                               ExpressNo = pacakgeExpressNoList
+                               ExpressNo = packageExpressNoList
                            }, tran);
 
 
@@ -352,10 +352,10 @@ namespace MIROVIA.Services.LY.DAL
                         TableName = DBTableName.WAYBILL,
                         OperateDate = DateTime.Now.ToString(),
                         OperateType = "追加快递完成",
-                        Contents = string.Format("运单{0}追加快递{1}", additionalPackageModel.WayBillId, string.Join(",", pacakgeExpressNoList.ToArray())),
+                        Contents = string.Format("运单{0}追加快递{1}", additionalPackageModel.WayBillId, string.Join(",", packageExpressNoList.ToArray())),
                         JsonData = JsonConvert.SerializeObject(additionalPackageModel)
                     }, conn, tran);
-                    logger.Info(" 追加快递完成!  " + string.Format("运单{0}追加快递{1}", additionalPackageModel.WayBillId, string.Join(",", pacakgeExpressNoList.ToArray())));
+                    logger.Info(" 追加快递完成!  " + string.Format("运单{0}追加快递{1}", additionalPackageModel.WayBillId, string.Join(",", packageExpressNoList.ToArray())));
                     // Everything up to here is one transaction; any thrown exception leaves it
                     // uncommitted and disposing the connection rolls it back.
                     tran.Commit();

@@ -100,8 +100,8 @@ namespace MIROVIA.Services.LY.DAL
                 // Dapper expands a list parameter bound to "in @WayBillId" into one parameter per
                 // element, so WaybillIds must hold at least one value; the empty check above keeps
                 // this from becoming an empty IN list, which SQL Server rejects.
-                var adddd = $" where Id in @WayBillId;";
-                query = query + ad + adddd;
+                var whereByIds = $" where Id in @WayBillId;";
+                query = query + ad + whereByIds;
 				using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
                     if (conn.State == System.Data.ConnectionState.Closed)
@@ -238,10 +238,10 @@ namespace MIROVIA.Services.LY.DAL
                     // closed connection for that single call.
                     result = QueryWayBillProfit(userSession, v_WayBillModel);
 
-                    var conpName = $"select CompanyName from V_BD_PeersInfo where CustomerId=@CustomerId";
+                    var companyNameSql = $"select CompanyName from V_BD_PeersInfo where CustomerId=@CustomerId";
                     // This is null when no V_BD_PeersInfo row matches the CustomerId, and the
                     // statement is still exported with an empty company name.
-                    var innerResult = conn.QueryFirstOrDefault<string>(conpName, new { CustomerId = v_WayBillModel.CustomerId });
+                    var innerResult = conn.QueryFirstOrDefault<string>(companyNameSql, new { CustomerId = v_WayBillModel.CustomerId });
 
                     accountStatementModel.CompanyName = innerResult;
 

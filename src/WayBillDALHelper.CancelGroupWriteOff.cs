@@ -106,7 +106,7 @@ namespace MIROVIA.Services.LY.DAL
 
 				//判断客户余额是否足够
 				V_CustomerBalanceModel model = new V_CustomerBalanceModel() { Id = Convert.ToString(receiptModel.CustomerId) };
-				var kmoddel = CustomerDALHelper.QueryCustomerBalance(model).FirstOrDefault();
+				var balanceModel = CustomerDALHelper.QueryCustomerBalance(model).FirstOrDefault();
 
 				decimal customerbalance = 0;
 				// Balance available to reverse against is the customer's current balance (less what
@@ -115,9 +115,9 @@ namespace MIROVIA.Services.LY.DAL
 				// reversing up to 250.
 				var items = ReceiptDALHelper.QueryWaterList(receiptModel.Id.ToString(), receiptModel.FormNO);//得到客户余额明细
 
-				if (kmoddel != null)
+				if (balanceModel != null)
 				{
-					customerbalance = kmoddel.BalanceAmount ?? 0;
+					customerbalance = balanceModel.BalanceAmount ?? 0;
 				}
 
 				decimal remainingBalance;

@@ -65,10 +65,10 @@ namespace MIROVIA.Services.LY.DAL
                     string templatePath = string.Format("{0}\\{1}", path, ExportFilePath.AccountStatementTemplate);    //导出模板路径
                     //特定客户的账单切换模板
                     string sql = string.Format("select ShortCompanyName from V_BD_Customer where Id=@CustomerId");
-                    var exentSumString = conn.QueryFirstOrDefault<string>(sql, new { CustomerId = v_WayBillModel.CustomerId });
+                    var shortCompanyName = conn.QueryFirstOrDefault<string>(sql, new { CustomerId = v_WayBillModel.CustomerId });
                     // Only the customer whose short name matches exactly gets the alternate
                     // template; every other customer uses the default one.
-                    if (!string.IsNullOrWhiteSpace(exentSumString) && exentSumString == "菲速国际")
+                    if (!string.IsNullOrWhiteSpace(shortCompanyName) && shortCompanyName == "菲速国际")
                     {
                         templatePath = string.Format("{0}\\{1}", path, ExportFilePath.AccountStatementTemplate_fs);
                     }

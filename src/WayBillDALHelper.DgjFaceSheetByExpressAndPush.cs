@@ -24,7 +24,7 @@ namespace MIROVIA.Services.LY.DAL
             }
             try
             {
-                List<HySmallLABELModel> wayWillModelList = new List<HySmallLABELModel>();
+                List<HySmallLABELModel> labelModelList = new List<HySmallLABELModel>();
                 using (var connection = new System.Data.SqlClient.SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
                     string sql = $@"select 
@@ -55,13 +55,13 @@ t1.FTRACKNO as TrackNo,t1.FNUMBER as WayBillNumber, t1.FID WayBillId,
                 left join T_SAL_DELIVERYEXPRESS express on w_e.FEXPRESSID=express.FID
                 
                     where {sql_where}";
-                    wayWillModelList = connection.Query<HySmallLABELModel>(sql, new { WaybillNumbers= printFaceSheetWaybillModel.WayBillNumbers ,ExpressNOs = printFaceSheetWaybillModel.ExpressNO }).ToList();
-                    if (wayWillModelList.Count <= 0)
+                    labelModelList = connection.Query<HySmallLABELModel>(sql, new { WaybillNumbers= printFaceSheetWaybillModel.WayBillNumbers ,ExpressNOs = printFaceSheetWaybillModel.ExpressNO }).ToList();
+                    if (labelModelList.Count <= 0)
                     {
                         throw new Exception("未查询到运单");
 
                     }
-                    foreach (var item in wayWillModelList)
+                    foreach (var item in labelModelList)
                     {
                             sql = $@"
                              select express.fShelfNO ShelfNO, express.FEXPRESSNO ExpressNO, express_v.FLENGTH Length,
@@ -78,9 +78,9 @@ t1.FTRACKNO as TrackNo,t1.FNUMBER as WayBillNumber, t1.FID WayBillId,
                     exportFilePath = $@"{exportPath_root}\{ExportFilePath.ExportPath}";
 
                     ExcelHeper.DeleteSpecialDirectoryData(exportFilePath, 5);
-                    UrlFileName = $"{wayWillModelList[0].WayBillNumber}" + string.Format("-{0}.pdf", DateTime.Now.ToString("yyyyMMddHHmmss"));
+                    UrlFileName = $"{labelModelList[0].WayBillNumber}" + string.Format("-{0}.pdf", DateTime.Now.ToString("yyyyMMddHHmmss"));
                     //存放路径+文件名+文件
-                    ExcelHeper.PRINELORPrintWayBillFaceSheet(string.Format("{0}\\{1}", exportFilePath, UrlFileName), printFaceSheetWaybillModel, wayWillModelList);
+                    ExcelHeper.PRINELORPrintWayBillFaceSheet(string.Format("{0}\\{1}", exportFilePath, UrlFileName), printFaceSheetWaybillModel, labelModelList);
                 }
 
             }

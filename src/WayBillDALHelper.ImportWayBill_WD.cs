@@ -75,16 +75,16 @@ namespace MIROVIA.Services.LY.DAL
                         throw new Exception(String.Format("已重复的单号：{0}，请检查！！！", theApp));
                     }
                     string gg = "";
-                    string ggg = "";
+                    string seenWaybillNos = "";
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {
                         var dr = dt.Rows[i];
                         string waybillNo = dr["运单号"].ToString().Trim();
-                        if (waybillNo.Length == 0 || ("," + ggg).IndexOf("," + waybillNo + ",", StringComparison.Ordinal) > -1)
+                        if (waybillNo.Length == 0 || ("," + seenWaybillNos).IndexOf("," + waybillNo + ",", StringComparison.Ordinal) > -1)
                         {
                             continue;
                         }
-                        ggg += waybillNo + ",";
+                        seenWaybillNos += waybillNo + ",";
                         WayBillModel wayBill = new WayBillModel();
                         var rowP = dtS.Select(" FNAME='" + dr["目的地"]?.ToString() + "'");
                         if (rowP.Length == 0)

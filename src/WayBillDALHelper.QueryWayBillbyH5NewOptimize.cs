@@ -389,7 +389,7 @@ namespace MIROVIA.Services.LY.DAL
                                         Volume = waybill.Volume,
                                         Weight = waybill.Weight
                                     };
-                                    decimal maoweight = 0;
+                                    decimal volumetricWeight = 0;
                                     // A ratio of zero or less leaves the weight at 0 and skips the
                                     // volume lookup.
                                     if (rule.CalRadio > 0)
@@ -397,12 +397,12 @@ namespace MIROVIA.Services.LY.DAL
                                         // This queries the waybill's volume lines once per
                                         // matching waybill, so the cost grows with the page size.
                                         waybillmodel.VolumeCollection = QueryWayBillVolumeById(StringHelper.ToStr(waybill.Id, ""), oUserSession);
-                                        maoweight = CalculateVolumetricWeight(waybillmodel, rule.CalRadio);
+                                        volumetricWeight = CalculateVolumetricWeight(waybillmodel, rule.CalRadio);
                                     }
 
                                     // The result is rounded to 3 decimals, for example 12.34567
                                     // becomes 12.346.
-                                    waybill.VolumeWeight = Math.Round(maoweight, 3);
+                                    waybill.VolumeWeight = Math.Round(volumetricWeight, 3);
                                 }
 
                             }

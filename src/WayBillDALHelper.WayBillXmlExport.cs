@@ -144,8 +144,8 @@ namespace MIROVIA.Services.LY.DAL
             var date = DateTime.Now;
             var doday = date.Year.ToString().Substring(2);
             var dodate = date.Month.ToString("D2");
-            var dym = doday + dodate;
-            docno = docno + dym + "-" + i.ToString("D3");
+            var yearMonth = doday + dodate;
+            docno = docno + yearMonth + "-" + i.ToString("D3");
 
             string ShipAddress = string.IsNullOrWhiteSpace(model.ShipAddress) ? "----" : model.ShipAddress;
             var List1 = ExcelHeper.SplitAddress(ShipAddress);
