@@ -43,10 +43,10 @@ namespace MIROVIA.Services.LY.DAL
             #endregion
 
             //货物类型编码检查
-            SupportInfoModel suppor = CommonCache.GetSupportInfoBySupportInfoNumber(wayBillModel.GoodsNatureNumber);
-            if (suppor != null)
+            SupportInfoModel supportInfo = CommonCache.GetSupportInfoBySupportInfoNumber(wayBillModel.GoodsNatureNumber);
+            if (supportInfo != null)
             {
-                wayBillModel.GoodsNatureId = suppor.Id;
+                wayBillModel.GoodsNatureId = supportInfo.Id;
             }
             else { throw new Exception("未找到货物类型编码为" + wayBillModel.GoodsNatureNumber + "的数据"); }
 
@@ -66,10 +66,10 @@ namespace MIROVIA.Services.LY.DAL
             else { throw new Exception("未找到出货渠道编码为" + wayBillModel.ShippingChannelNumber + "的数据"); }
 
             //国家ID获取
-            suppor = CommonCache.GetSupportInfoBySupportInfoNumber(wayBillModel.PortNumber);
-            if (suppor != null)
+            supportInfo = CommonCache.GetSupportInfoBySupportInfoNumber(wayBillModel.PortNumber);
+            if (supportInfo != null)
             {
-                wayBillModel.PortId = suppor.Id;
+                wayBillModel.PortId = supportInfo.Id;
             }
             else { throw new Exception("未找到国家二字编码为" + wayBillModel.PortNumber + "的数据"); }
 

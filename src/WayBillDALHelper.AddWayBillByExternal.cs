@@ -207,10 +207,10 @@ namespace MIROVIA.Services.LY.DAL
                     // Ports live in the shared support-info table under type 3; the first matching
                     // FID is used, and a missing name or FID of zero or less rejects the waybill.
                     sql = string.Format(@"select FID from T_BD_SUPPORTINFO where FSUPPORTINFOTYPEID=3 and FNAME=@Name");
-                    long? prot_id = conn.QueryFirstOrDefault<long?>(sql, new { Name = v_WayBillModel.PortName });
-                    if ((prot_id != null && prot_id > 0))
+                    long? portId = conn.QueryFirstOrDefault<long?>(sql, new { Name = v_WayBillModel.PortName });
+                    if ((portId != null && portId > 0))
                     {
-                        oWayBillModel.PortId = prot_id;
+                        oWayBillModel.PortId = portId;
                     }
                     else
                     {

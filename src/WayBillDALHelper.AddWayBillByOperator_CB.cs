@@ -271,18 +271,18 @@ namespace MIROVIA.Services.LY.DAL
                         // This takes the unused channel number with the lowest FID and marks it
                         // used inside the same transaction. A rollback therefore releases the
                         // number again. When no unused row exists, TrackNO stays as supplied.
-                        var channeleLNo = Connection.QueryFirstOrDefault(sqlStr, new { ChannelSupplierId = wayBillModel.ChannelSupplierId }, transaction);
+                        var channelNo = Connection.QueryFirstOrDefault(sqlStr, new { ChannelSupplierId = wayBillModel.ChannelSupplierId }, transaction);
 
 
-                        if (channeleLNo != null)
+                        if (channelNo != null)
                         {
-                            if (channeleLNo.Used == 1)
+                            if (channelNo.Used == 1)
                                 throw new Exception("成本渠道单号已经用完或者没设置，请检查！");
 
-                            wayBillModel.TrackNO = channeleLNo.ExpressNO;
-                            trackNO = channeleLNo.ExpressNO;
+                            wayBillModel.TrackNO = channelNo.ExpressNO;
+                            trackNO = channelNo.ExpressNO;
 
-                            Connection.Execute("update T_BD_CHANNELNO set FUSED='1',FMODIFIERID=@ModifierId,FMODIFYDATE=GETDATE() where FEXPRESSNO=@ExpressNO;", new { ModifierId = wayBillModel.CreaterId, ExpressNO = channeleLNo.ExpressNO }, transaction);
+                            Connection.Execute("update T_BD_CHANNELNO set FUSED='1',FMODIFIERID=@ModifierId,FMODIFYDATE=GETDATE() where FEXPRESSNO=@ExpressNO;", new { ModifierId = wayBillModel.CreaterId, ExpressNO = channelNo.ExpressNO }, transaction);
                         }
                     }
 

@@ -47,10 +47,10 @@ namespace MIROVIA.Services.LY.DAL
                 {
 
                     var WaybillNumber = dtWaybill.Rows[0]["WaybillNumber"].ToString();
-                    var IntelkReason = dtWaybill.Rows[0]["Reason"].ToString();
+                    var InterceptReason = dtWaybill.Rows[0]["Reason"].ToString();
                     if (!string.IsNullOrEmpty(WaybillNumber))
                     {
-                        throw new Exception("此运单已被拦截，拦截原因:" + IntelkReason);
+                        throw new Exception("此运单已被拦截，拦截原因:" + InterceptReason);
                     }
                 }
                 // The mark is normalised after the intercept check and before any customer or
@@ -226,8 +226,8 @@ namespace MIROVIA.Services.LY.DAL
                     //验证海外仓库信息有效性
                     wayBillModel = CheckedWaybill(wayBillModel, userSession);
 
-                    var ForklifFee = new long?();
-                    ForklifFee = 0;
+                    var ForkliftFee = new long?();
+                    ForkliftFee = 0;
                     var search = CommonFunctionHelper.GetSearchFormate<WayBillModel>(wayBillModel);
                     if (search == null)
                         throw new Exception("插入内容不能为空！");
@@ -476,16 +476,16 @@ namespace MIROVIA.Services.LY.DAL
                         }
 
                         wayBillModel.Id = iResult;
-                        // actualPayment and ForklifFee are still 0 here, so neither branch changes
+                        // actualPayment and ForkliftFee are still 0 here, so neither branch changes
                         // the model.
                         if (actualPayment > 0)
                         {
                             wayBillModel.ActualPayment = actualPayment;
                         }
 
-                        if (ForklifFee > 0)
+                        if (ForkliftFee > 0)
                         {
-                            wayBillModel.ForkliftFee = ForklifFee;
+                            wayBillModel.ForkliftFee = ForkliftFee;
                         }
 
                         // If the fee insert fails, the exception rolls the whole waybill back when

@@ -252,17 +252,17 @@ namespace MIROVIA.Services.LY.DAL
                     }
 
                     sql = $@"select FID as Id from T_BD_SUPPORTINFO where FNUMBER =@Number";
-                    List<dynamic> shippingMeathodIdList = null;
+                    List<dynamic> shippingMethodIdList = null;
                     // The first small waybill decides the method. "LYXB" maps to the land
                     // large-parcel code, and anything else maps to the sea code.
                     if (wayBillList[0].ShippingMethodNumber == "LYXB")
                     {
                         // This lookup does not take the transaction.
-                        shippingMeathodIdList = CommonDALHelper.QueryData(sql, new { Number = WaybillType.LandBigParcel }).ToList();
+                        shippingMethodIdList = CommonDALHelper.QueryData(sql, new { Number = WaybillType.LandBigParcel }).ToList();
                     }
                     else
                     {
-                        shippingMeathodIdList = CommonDALHelper.QueryData(sql, new { Number = WaybillType.SeaBigParcel }).ToList();
+                        shippingMethodIdList = CommonDALHelper.QueryData(sql, new { Number = WaybillType.SeaBigParcel }).ToList();
                     }
 
                     var goodsNameList = wayBillList.Select(s => s.GoodsName).Distinct().ToList();
@@ -290,10 +290,10 @@ namespace MIROVIA.Services.LY.DAL
 
                     // A missing large-parcel code in T_BD_SUPPORTINFO aborts before anything is
                     // inserted.
-                    if (shippingMeathodIdList == null || shippingMeathodIdList.Count == 0)
+                    if (shippingMethodIdList == null || shippingMethodIdList.Count == 0)
                         throw new Exception("系统没有预设大包编码，请联系系统管理员！");
 
-                    wayBillModel.ShippingMethodId = shippingMeathodIdList[0].Id;
+                    wayBillModel.ShippingMethodId = shippingMethodIdList[0].Id;
                     // The stock is taken from the first small waybill only.
                     wayBillModel.STOCKID = wayBillList[0].STOCKID;
 

@@ -109,7 +109,7 @@ namespace MIROVIA.Services.LY.DAL
                         string customerName = Convert.ToString(row["客户名字"]).Trim();
                         string marks = Convert.ToString(row["唛头"]).Trim();
                         string goodsNature = Convert.ToString(row["货物性质"]).Trim();
-                        string contryName = Convert.ToString(row["国家"]).Trim();
+                        string countryName = Convert.ToString(row["国家"]).Trim();
                         string consignees = Convert.ToString(row["收货人"]);
                         string tel = Convert.ToString(row["电话"]);
                         string postcode = Convert.ToString(row["邮编"]);
@@ -125,7 +125,7 @@ namespace MIROVIA.Services.LY.DAL
                         // the row number.
                         if (string.IsNullOrWhiteSpace(customerName) || string.IsNullOrWhiteSpace(marks)
                             || string.IsNullOrWhiteSpace(goodsNature)
-                            || string.IsNullOrWhiteSpace(contryName)
+                            || string.IsNullOrWhiteSpace(countryName)
                             || string.IsNullOrWhiteSpace(outShippingChannelName)
                             || string.IsNullOrWhiteSpace(shippingMethod))
                         {
@@ -205,14 +205,14 @@ namespace MIROVIA.Services.LY.DAL
                         //目的国家
                         sqlCustomer = string.Format("select FID from T_BD_SUPPORTINFO where FSUPPORTINFOTYPEID=3 and FNAME=@Name");
 
-                        var portId = SqlMapper.QueryFirstOrDefault<long?>(ordersContext, sqlCustomer, new { Name = contryName }, tran);
+                        var portId = SqlMapper.QueryFirstOrDefault<long?>(ordersContext, sqlCustomer, new { Name = countryName }, tran);
                         if (portId != null && portId > 0)
                         {
                             model.PortId = portId;
                         }
                         else
                         {
-                            throw new Exception(string.Format("没有找到国家名称为{0}的国家，请检查！！！", contryName));
+                            throw new Exception(string.Format("没有找到国家名称为{0}的国家，请检查！！！", countryName));
                         }
                         model.GoodsName = goodsName;
                         model.Consignees = consignees;

@@ -14,7 +14,7 @@ namespace MIROVIA.Services.LY.DAL
     {
         public static bool ImportWayBill_DGJ(UserSession userSession, ImportWayBillModel importWayBill)
         {
-            bool isSuccessed = false;
+            bool isSuccess = false;
             try
             {
                 if (string.IsNullOrWhiteSpace(importWayBill.FilePath))
@@ -320,13 +320,13 @@ namespace MIROVIA.Services.LY.DAL
                         { throw new Exception("添加运单运费信息失败"); }
                     }
                     tran.Commit();
-                    isSuccessed = true;
+                    isSuccess = true;
                 }
                 #endregion
             }
             catch (Exception ex)
             { throw ex; }
-            return isSuccessed;
+            return isSuccess;
         }
     }
 }

@@ -238,10 +238,10 @@ namespace MIROVIA.Services.LY.DAL
                         {
 
                             var strsql = "select FWAREHOUSEID from T_BD_WAREHOUSECOMPANY where FCOMPANYID=" + waybill.CompanyId;
-                            var warheouslst = conn.Query<Int64>(strsql).ToList();
-                            if (warheouslst != null && warheouslst.Count > 0)
+                            var warehouseIds = conn.Query<Int64>(strsql).ToList();
+                            if (warehouseIds != null && warehouseIds.Count > 0)
                             {
-                                waybill.STOCKID = Convert.ToInt32(warheouslst[0]);
+                                waybill.STOCKID = Convert.ToInt32(warehouseIds[0]);
                             }
                             else
                             {

@@ -158,9 +158,9 @@ namespace MIROVIA.Services.LY.DAL
 
                     // 4. 获取默认仓库ID
                     sql = "SELECT FWAREHOUSEID FROM T_BD_WAREHOUSECOMPANY WHERE FCOMPANYID=@CompanyId";
-                    var warehoudIdList = conn.Query<long>(sql, new { CompanyId = userSession.Company }, tran, true).ToList();
+                    var warehouseIdList = conn.Query<long>(sql, new { CompanyId = userSession.Company }, tran, true).ToList();
                     // Uses the company's first configured warehouse, else the user's stock id.
-                    var defaultStockId = warehoudIdList.Count > 0 ? warehoudIdList[0] : stockId;
+                    var defaultStockId = warehouseIdList.Count > 0 ? warehouseIdList[0] : stockId;
 
                     // 5. 获取支持信息ID
                     var trackId = CommonCache.GetSupportInfoBySupportInfoNumber("YDRK").Id;

@@ -119,13 +119,13 @@ namespace MIROVIA.Services.LY.DAL
                             string shipType = Convert.ToString(r1["运输方式"]).Trim();
                             string goodName = Convert.ToString(r1["货物品名"]);
                             string custNumber = Convert.ToString(r1["客户单号"]);
-                            string shipChanel = Convert.ToString(r1["出货渠道"]).Trim();
+                            string shipChannel = Convert.ToString(r1["出货渠道"]).Trim();
                             string remark = Convert.ToString(r1["备注"]);
                             string stockName = Convert.ToString(r1["仓库"]);
                             // Only the first row of a waybill is checked for required fields.
                             // Package rows below it are read only for quantity, volume and weight.
                             // The row number shown in the message counts data rows from 1.
-                            if (cusNO == "" || cusMark == "" || goodNature == "" || country == "" || shipChanel == "" || shipType == "")
+                            if (cusNO == "" || cusMark == "" || goodNature == "" || country == "" || shipChannel == "" || shipType == "")
                             {
                                 throw new Exception(string.Format("第{0}行：唛头，客户名字，货物性质，国家，运输方式和出货渠道必填！", i + 1));
                             }
@@ -271,11 +271,11 @@ namespace MIROVIA.Services.LY.DAL
                             // The channel named in the spreadsheet replaces the default channel
                             // set by the shipping method.
                             sql = "select FID from T_BD_SHIPPINGCHANNELENTRY where FNAME=@Name";
-                            long? id = SqlMapper.QueryFirstOrDefault<long?>(con, sql, new { Name = shipChanel }, transaction);
+                            long? id = SqlMapper.QueryFirstOrDefault<long?>(con, sql, new { Name = shipChannel }, transaction);
                             if (id > 0)
                                 w1.ShippingChannelId = id;
                             else
-                                throw new Exception("没有找到出货渠道名称为" + shipChanel + "的出货渠道，请检查！！！");
+                                throw new Exception("没有找到出货渠道名称为" + shipChannel + "的出货渠道，请检查！！！");
                             sql = "select FID from T_BD_SUPPORTINFO where FSUPPORTINFOTYPEID=3 and FNAME=@Name";
                             long? pId = SqlMapper.QueryFirstOrDefault<long?>(con, sql, new { Name = country }, transaction);
                             if (pId > 0)

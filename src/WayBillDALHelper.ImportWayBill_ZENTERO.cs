@@ -40,11 +40,11 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     throw new Exception("找不到上传文件!");
                 }
-                DataTable dtEclxels = new DataTable();
+                DataTable dtExcels = new DataTable();
                 List<BatchWaybillImage> batchWaybillImageList = new List<BatchWaybillImage>();
-                ExcelHeper.ReadExcelFileFromRow(filePath, ref dtEclxels, 1, 0);
+                ExcelHeper.ReadExcelFileFromRow(filePath, ref dtExcels, 1, 0);
 
-                if (dtEclxels == null || dtEclxels.Rows.Count == 0)
+                if (dtExcels == null || dtExcels.Rows.Count == 0)
                     throw new Exception("文件内容为空!");
                 var channelList = BaseDataDALHelper.QueryChannelSupplier(new ChannelSupplier { ForbidStatus = "0" }, userSession);
                 var shippingChannel = CommonDALHelper.QueryAllShippingChannel(new V_AllShippingChannelModel());
@@ -60,12 +60,12 @@ namespace MIROVIA.Services.LY.DAL
                     // Blank mark cells inherit the most recent mark that was seen for the first
                     // time, so continuation rows join the group above them. Blank rows before any
                     // mark get "" and are skipped when grouping.
-                    for (int k = 0; k < dtEclxels.Rows.Count; k++)
+                    for (int k = 0; k < dtExcels.Rows.Count; k++)
                     {
-                        string fMarks = dtEclxels.Rows[k]["唛头"].ToString();
+                        string fMarks = dtExcels.Rows[k]["唛头"].ToString();
                         if (string.IsNullOrWhiteSpace(fMarks))
                         {
-                            dtEclxels.Rows[k]["唛头"] = Marks;
+                            dtExcels.Rows[k]["唛头"] = Marks;
                         }
                         else
                         {
@@ -94,7 +94,7 @@ namespace MIROVIA.Services.LY.DAL
                     sqlSelect += " select * from T_SAL_WAYBILL where fmarks in('" + fMarksUp + "') ;";
                     sqlSelect += " select * from T_BD_COMPANY where fForbidStatus=0; ";
                     DataSet ds = MIROVIA.Services.LY.DAL.ToolClass.SqlHelper.Query(sqlSelect);
-                    DataTable dtEclxelsCustomers = ds.Tables[0];
+                    DataTable dtExcelsCustomers = ds.Tables[0];
                     DataTable dtServiceType = ds.Tables[1];
                     DataTable dtWayBill = ds.Tables[2];
                     DataTable dtCompany = ds.Tables[3];
@@ -135,15 +135,15 @@ namespace MIROVIA.Services.LY.DAL
                     string fNumberUp = "";
                     // Trimming every row first lets the per-mark Select below match rows whose
                     // mark had stray spaces.
-                    for (int i = 0; i < dtEclxels.Rows.Count; i++)
+                    for (int i = 0; i < dtExcels.Rows.Count; i++)
                     {
-                        var _row = dtEclxels.Rows[i];
+                        var _row = dtExcels.Rows[i];
                         _row["唛头"] = _row["唛头"].ToString().Trim();
                     }
                     //以唛头分组
-                    for (int j = 0; j < dtEclxels.Rows.Count; j++)
+                    for (int j = 0; j < dtExcels.Rows.Count; j++)
                     {
-                        var row = dtEclxels.Rows[j];
+                        var row = dtExcels.Rows[j];
                         row["唛头"] = row["唛头"].ToString().Trim();
                         string nNumber = row["唛头"].ToString().Trim();
                         // Only the first row of each mark builds a waybill, and later rows with
@@ -186,13 +186,13 @@ namespace MIROVIA.Services.LY.DAL
                         DataRow[] drs;
                         // This match by mark is used only when no creator customer was loaded
                         // above. If nothing matches, CustomerId and SalerId stay unset.
-                        drs = dtEclxelsCustomers.Select(" FNUMBER='" + row["唛头"]?.ToString() + "'");
+                        drs = dtExcelsCustomers.Select(" FNUMBER='" + row["唛头"]?.ToString() + "'");
 
                         Model.Marks = row["唛头"].ToString().Trim();
                         Model.Number = row["唛头"].ToString().Trim();
                         Model.CreaterId = importWayBill.CreaterId;
                         //这样写是考虑了有一些客户反馈过来的数据没有EXCELL格式那样会报错
-                        if (dtEclxels.Columns.Contains("国际单号"))
+                        if (dtExcels.Columns.Contains("国际单号"))
                         {
                             var vtn = row["国际单号"];
                             if (vtn != null && vtn != DBNull.Value)
@@ -201,7 +201,7 @@ namespace MIROVIA.Services.LY.DAL
                             }
                         }
 
-                        if (dtEclxels.Columns.Contains("成本渠道"))
+                        if (dtExcels.Columns.Contains("成本渠道"))
                         {
                             var existModel = channelList.FirstOrDefault(c => c.ChannelName == row["成本渠道"].ToString().Trim());
                             if (existModel != null && existModel.Id > 0)
@@ -210,7 +210,7 @@ namespace MIROVIA.Services.LY.DAL
                             }
                         }
 
-                        if (dtEclxels.Columns.Contains("出货渠道"))
+                        if (dtExcels.Columns.Contains("出货渠道"))
                         {
                             var shipmodel = shippingChannel.FirstOrDefault(c => c.Name == row["出货渠道"].ToString().Trim());
                             if (shipmodel != null && shipmodel.Id > 0)
@@ -254,7 +254,7 @@ namespace MIROVIA.Services.LY.DAL
                         System.Data.DataRow[] drVs;
                         // Collects every row of this mark. Its weight, pieces and volume are
                         // summed into the waybill, and each row becomes a detail line below.
-                        drVs = dtEclxels.Select(" 唛头='" + nNumber + "' ");
+                        drVs = dtExcels.Select(" 唛头='" + nNumber + "' ");
                         decimal Weight = 0;
                         decimal Volume = 0;
                         int QTY = 0;

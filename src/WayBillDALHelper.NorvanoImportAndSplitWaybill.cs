@@ -23,7 +23,7 @@ namespace MIROVIA.Services.LY.DAL
         /// <returns></returns>
         public static bool ImportWayBill_NORVANO(UserSession userSession, ImportWayBillModel importWayBill)
         {
-            bool isSucess = false;
+            bool isSuccess = false;
             try
             {
                 if (string.IsNullOrWhiteSpace(importWayBill.FilePath))
@@ -168,7 +168,7 @@ namespace MIROVIA.Services.LY.DAL
                             decimal Weight = Qty * Unitweight;
                             string sdate = Convert.ToString(dr["DATE"]);
                             string img = Convert.ToString(dr["（PICS）"]).Trim();
-                            string remart = Convert.ToString(dr["note1"]);
+                            string remark = Convert.ToString(dr["note1"]);
                             string TrackingNumber = Convert.ToString(dr["TRACKINGNUMBER"]);
                             string PIC = "";
                             var waybillPic = Imgs.Where(item => item.row == (j + 1)).ToList();
@@ -203,7 +203,7 @@ namespace MIROVIA.Services.LY.DAL
                                 GoodsName = PieceGoodsName,
                                 GoodsEnName = PieceGoodsEnName,
                                 Picture = PICStr,
-                                Remarks = remart,
+                                Remarks = remark,
                                 UnitWeight = Unitweight,
                                 StorageDate = sdate
                             }, transaction);
@@ -212,14 +212,14 @@ namespace MIROVIA.Services.LY.DAL
                     }
                     transaction.Commit();
                     #endregion
-                    isSucess = true;
+                    isSuccess = true;
                 }
             }
             catch (Exception ex)
             {
                 throw ex;
             }
-            return isSucess;
+            return isSuccess;
         }
         /// <summary>
         /// 另存为图片
@@ -232,9 +232,9 @@ namespace MIROVIA.Services.LY.DAL
             string error = "";
             try
             {
-                string fliePath = System.Web.HttpContext.Current.Server.MapPath("~/Image/");
+                string imageFolder = System.Web.HttpContext.Current.Server.MapPath("~/Image/");
                 error = $"{Marks}_{DateTime.Now.ToString("yyyyMMddHHmmssff")}.png";
-                string baseDir = Path.GetFullPath(fliePath);
+                string baseDir = Path.GetFullPath(imageFolder);
                 if (!baseDir.EndsWith(Path.DirectorySeparatorChar.ToString()))
                 {
                     baseDir += Path.DirectorySeparatorChar;
@@ -244,9 +244,9 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     throw new ArgumentException("图片文件名无效!");
                 }
-                if (!Directory.Exists(fliePath))
+                if (!Directory.Exists(imageFolder))
                 {
-                    Directory.CreateDirectory(fliePath);
+                    Directory.CreateDirectory(imageFolder);
                 }
                 image.Save(imagePath);
                 OSSHelper.PutObject(error, imagePath);

@@ -229,7 +229,7 @@ t3.FGoodsValue GoodsValue,t1.FID as WayBillId,t3.FEXPRESSNO as ExpressNO,Convert
                           left join (select FEXPRESSID, max(FID) as ImageId from T_SAL_DELIVERYEXPRESS_I group by FEXPRESSID) as t5 on t3.FId=t5.FEXPRESSID 
                           
                                                         where t1.FID=@Id order by t3.FID desc;";
-                    List<WayBillExpressModel> expreesList = conn.Query<WayBillExpressModel>(sql, new { Id }).ToList();
+                    List<WayBillExpressModel> expressList = conn.Query<WayBillExpressModel>(sql, new { Id }).ToList();
                     #endregion
                     #region 海运集装箱关联
                     // Container rows are grouped per container and waybill, with quantity, volume
@@ -287,7 +287,7 @@ t3.FGoodsValue GoodsValue,t1.FID as WayBillId,t3.FEXPRESSNO as ExpressNO,Convert
                     model.DeclareCollection = declareList;
                     model.VolumeCollection = volumeList;
                     model.CVolumeCollection = cvolumeList;
-                    model.ExpressCollection = expreesList;
+                    model.ExpressCollection = expressList;
                     model.ContainerCollection = containerList;
                     model.SupportTrackCollection = trackList;
                     model.FeeCollection = feeList;

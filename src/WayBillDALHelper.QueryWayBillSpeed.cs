@@ -1095,11 +1095,11 @@ namespace MIROVIA.Services.LY.DAL
                                   and b.FCOUNTRYID in @PortIds";
                                 // Dapper expands each list into an IN list. The lists are never
                                 // empty here because at least one row qualified.
-                                var lisRules = connection.Query<AirVolumeRule>(sqlVol_Rule, new { CustomerIds = listCustomerIds, ChannelIds = listchannelIds, PortIds = listPortIds }).ToList();
+                                var rules = connection.Query<AirVolumeRule>(sqlVol_Rule, new { CustomerIds = listCustomerIds, ChannelIds = listchannelIds, PortIds = listPortIds }).ToList();
                                 // The key must be built the same way as the lookup key below. When
                                 // there are several rules for one key, the first one returned is
                                 // used.
-                                var dictionary = lisRules
+                                var dictionary = rules
                                     .GroupBy(x => $"{x.CustomerId}_{x.ShippingChannelId}_{x.PortId}")
                                     .ToDictionary(x => x.Key, x => x.First());
                                 foreach (var item in listCustomerShippingChannelId)

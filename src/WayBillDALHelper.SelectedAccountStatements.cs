@@ -75,15 +75,15 @@ namespace MIROVIA.Services.LY.DAL
                     string ExportFileName = "";
                     // The file name comes from the first waybill's CustomerName, not from the
                     // CompanyName looked up above.
-                    string ExporCompanyName = ExcelHeper.RemoveSpecialCharacter(v_ExportWayBillProfits[0].CustomerName, "-");
+                    string ExportCompanyName = ExcelHeper.RemoveSpecialCharacter(v_ExportWayBillProfits[0].CustomerName, "-");
                     // Makes sure there is exactly one '-' between the name and the timestamp, even
                     // when the cleaned name already ends in '-'.
-                    if (ExporCompanyName.LastOrDefault() != '-')
-                        ExporCompanyName = ExporCompanyName + "-";
+                    if (ExportCompanyName.LastOrDefault() != '-')
+                        ExportCompanyName = ExportCompanyName + "-";
                     // The result is the cleaned name, then '-', then a 14-digit yyyyMMddHHmmss
                     // timestamp and ".xlsx". Two exports for the same customer within one second
                     // produce the same name.
-                    ExportFileName = ExporCompanyName + string.Format(@"{0}.xlsx", DateTime.Now.ToString("yyyyMMddHHmmss"));
+                    ExportFileName = ExportCompanyName + string.Format(@"{0}.xlsx", DateTime.Now.ToString("yyyyMMddHHmmss"));
                     accountStatementModel.v_WayBillModels = v_ExportWayBillProfits;
                     ExcelHeper.ExportAccountStatement_YC(userSession, WayBillModelExcelTemplate, string.Format(@"{0}\{1}", ExportPath, ExportFileName), accountStatementModel);
 
@@ -154,10 +154,10 @@ namespace MIROVIA.Services.LY.DAL
                     //保存到根目录文件夹下Export
                     FileHelper.DeleteSpecialDirectoryData(ExportPath, 5);
                     string ExportFileName = "";
-                    string ExporCompanyName = ExcelHeper.RemoveSpecialCharacter(v_ExportWayBillProfits[0].CustomerName, "-");
-                    if (ExporCompanyName.LastOrDefault() != '-')
-                        ExporCompanyName = ExporCompanyName + "-";
-                    ExportFileName = ExporCompanyName + string.Format(@"{0}.xlsx", DateTime.Now.ToString("yyyyMMddHHmmss"));
+                    string ExportCompanyName = ExcelHeper.RemoveSpecialCharacter(v_ExportWayBillProfits[0].CustomerName, "-");
+                    if (ExportCompanyName.LastOrDefault() != '-')
+                        ExportCompanyName = ExportCompanyName + "-";
+                    ExportFileName = ExportCompanyName + string.Format(@"{0}.xlsx", DateTime.Now.ToString("yyyyMMddHHmmss"));
                     accountStatementModel.v_WayBillModels = v_ExportWayBillProfits;
                     ExcelHeper.ExportAccountStatement_BT(userSession, WayBillModelExcelTemplate, string.Format(@"{0}\{1}", ExportPath, ExportFileName), accountStatementModel);
 
@@ -235,7 +235,7 @@ namespace MIROVIA.Services.LY.DAL
                     //保存到根目录文件夹下Export
                     FileHelper.DeleteSpecialDirectoryData(ExportPath, 5);
                     string ExportFileName = "";
-                    string ExporCompanyName = "";
+                    string ExportCompanyName = "";
                     // File naming reads from whichever list the company's query filled.
                     if (userSession.LoginCompany == "WQ" || userSession.LoginCompany == "泛亚")
                     {
@@ -245,18 +245,18 @@ namespace MIROVIA.Services.LY.DAL
                         {
                             throw new Exception("所选运单没有体积明细，不支持导出");
                         }
-                        ExporCompanyName = ExcelHeper.RemoveSpecialCharacter(v_ExportWayBillProfits_WQ[0].CustomerName, "-");
+                        ExportCompanyName = ExcelHeper.RemoveSpecialCharacter(v_ExportWayBillProfits_WQ[0].CustomerName, "-");
                     }
                     else
                     {
-                        ExporCompanyName = ExcelHeper.RemoveSpecialCharacter(v_ExportWayBillProfits[0].CustomerName, "-");
+                        ExportCompanyName = ExcelHeper.RemoveSpecialCharacter(v_ExportWayBillProfits[0].CustomerName, "-");
                     }
-                    if (ExporCompanyName.LastOrDefault() != '-')
-                        ExporCompanyName = ExporCompanyName + "-";
+                    if (ExportCompanyName.LastOrDefault() != '-')
+                        ExportCompanyName = ExportCompanyName + "-";
                     // "/" is replaced after the trailing '-' has been added, so it never
                     // interferes with the separator check.
-                    ExporCompanyName = ExporCompanyName.Replace("/", "_");
-                    ExportFileName = ExporCompanyName + string.Format(@"{0}.xlsx", DateTime.Now.ToString("yyyyMMddHHmmss"));
+                    ExportCompanyName = ExportCompanyName.Replace("/", "_");
+                    ExportFileName = ExportCompanyName + string.Format(@"{0}.xlsx", DateTime.Now.ToString("yyyyMMddHHmmss"));
                     // For WQ and 泛亚 this stays the empty main list. Their rows are passed to the
                     // writer as a separate argument.
                     accountStatementModel.v_WayBillModels = v_ExportWayBillProfits;
@@ -490,13 +490,13 @@ namespace MIROVIA.Services.LY.DAL
                     //保存到根目录文件夹下Export
                     FileHelper.DeleteSpecialDirectoryData(ExportPath, 5);
                     string ExportFileName = "";
-                    string ExporCompanyName = ExcelHeper.RemoveSpecialCharacter(v_ExportWayBillProfits[0].CustomerName, "-");
-                    if (ExporCompanyName.LastOrDefault() != '-')
-                        ExporCompanyName = ExporCompanyName + "-";
+                    string ExportCompanyName = ExcelHeper.RemoveSpecialCharacter(v_ExportWayBillProfits[0].CustomerName, "-");
+                    if (ExportCompanyName.LastOrDefault() != '-')
+                        ExportCompanyName = ExportCompanyName + "-";
                     // Replaces "/" after the separator has been ensured, as in the selected
                     // export.
-                    ExporCompanyName = ExporCompanyName.Replace("/", "_");
-                    ExportFileName = ExporCompanyName + string.Format(@"{0}.xlsx", DateTime.Now.ToString("yyyyMMddHHmmss"));
+                    ExportCompanyName = ExportCompanyName.Replace("/", "_");
+                    ExportFileName = ExportCompanyName + string.Format(@"{0}.xlsx", DateTime.Now.ToString("yyyyMMddHHmmss"));
                     accountStatementModel.v_WayBillModels = v_ExportWayBillProfits;
                     // First-match chain: these three companies use the YC template, 陆特 uses its
                     // own writer, and everyone else gets the generic one.
@@ -600,10 +600,10 @@ namespace MIROVIA.Services.LY.DAL
                     //保存到根目录文件夹下Export
                     FileHelper.DeleteSpecialDirectoryData(ExportPath, 5);
                     string ExportFileName = "";
-                    string ExporCompanyName = ExcelHeper.RemoveSpecialCharacter(v_ExportWayBillProfits[0].CustomerName, "-");
-                    if (ExporCompanyName.LastOrDefault() != '-')
-                        ExporCompanyName = ExporCompanyName + "-";
-                    ExportFileName = ExporCompanyName + string.Format(@"{0}.xlsx", DateTime.Now.ToString("yyyyMMddHHmmss"));
+                    string ExportCompanyName = ExcelHeper.RemoveSpecialCharacter(v_ExportWayBillProfits[0].CustomerName, "-");
+                    if (ExportCompanyName.LastOrDefault() != '-')
+                        ExportCompanyName = ExportCompanyName + "-";
+                    ExportFileName = ExportCompanyName + string.Format(@"{0}.xlsx", DateTime.Now.ToString("yyyyMMddHHmmss"));
                     accountStatementModel.v_WayBillModels = v_ExportWayBillProfits;
 
                     // Remarks are overwritten in place on the queried rows before writing, so the

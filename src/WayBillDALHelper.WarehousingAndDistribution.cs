@@ -282,7 +282,7 @@ namespace MIROVIA.Services.LY.DAL
                         sqlStr1 = string.Format(@"insert T_SAL_WAYBILL_T (FWAYBILLID,FTRACKID,FCREATERID,FCREATEDATE)
                                                                 values (@WayBillId,@TrackId,@CreaterID,getdate());SELECT SCOPE_IDENTITY();");
 
-                        int InsterID = Connection.QueryFirstOrDefault<int>(sqlStr1, new { WayBillId = waybillIdAsInt, TrackId = supportInfoId, CreaterID = userSession.UserId }, dbTransaction);//插入一开始的追踪信息
+                        int InsertID = Connection.QueryFirstOrDefault<int>(sqlStr1, new { WayBillId = waybillIdAsInt, TrackId = supportInfoId, CreaterID = userSession.UserId }, dbTransaction);//插入一开始的追踪信息
                         sqlStr1 = UpdateWaybillNumberSql(waybillIdAsInt, userSession, Connection, dbTransaction);
 
                         Connection.Execute(sqlStr1, null, dbTransaction);

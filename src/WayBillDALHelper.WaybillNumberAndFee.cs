@@ -232,7 +232,7 @@ namespace MIROVIA.Services.LY.DAL
 
         public static bool AddWaybillFee(WayBillModel wayBillModel, IDbTransaction oDbTransaction, SqlConnection oDapper, UserSession userSession = null)
         {
-            bool exexResult = false;
+            bool execResult = false;
             try
             {
                 List<WayBillFeeDetailsModel> wayBillFeeDetailsModels = new List<WayBillFeeDetailsModel>();
@@ -306,7 +306,7 @@ namespace MIROVIA.Services.LY.DAL
                 // summed row count. The SCOPE_IDENTITY result is not read. The insert runs on the
                 // caller's connection and transaction.
                 int newLimitaryId = oDapper.Execute(sql, wayBillFeeDetailsModels, oDbTransaction);
-                exexResult = newLimitaryId > 0 ? true : false;
+                execResult = newLimitaryId > 0 ? true : false;
 
             }
             catch (Exception ex)
@@ -314,13 +314,13 @@ namespace MIROVIA.Services.LY.DAL
             }
             // Any exception above is swallowed, so false covers both "nothing inserted" and
             // "insert failed".
-            return exexResult;
+            return execResult;
         }
 
         //标杆--用于t单历史运单生成费用
         public static bool AddWaybillFee_T(List<V_WayBillModel> wayBillModels)
         {
-            bool exexResult = false;
+            bool execResult = false;
             try
             {
                 List<WayBillFeeDetailsModel> wayBillFeeDetailsModels = new List<WayBillFeeDetailsModel>();
@@ -356,14 +356,14 @@ namespace MIROVIA.Services.LY.DAL
 
                     // An empty list inserts nothing and returns false.
                     int newLimitaryId = connection.Execute(sql, wayBillFeeDetailsModels);
-                    exexResult = newLimitaryId > 0 ? true : false;
+                    execResult = newLimitaryId > 0 ? true : false;
                 }
 
             }
             catch (Exception ex)
             {
             }
-            return exexResult;
+            return execResult;
         }
 
 
