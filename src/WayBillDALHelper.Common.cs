@@ -1,4 +1,4 @@
-// Members of WayBillDALHelper that the first commit calls but holds nowhere, written from their callers.
+// Members of WayBillDALHelper that its pieces share: the logger, text-to-number helpers and plain waybill queries.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -12,7 +12,7 @@ namespace MIROVIA.Services.LY.DAL
 {
     public partial class WayBillDALHelper
     {
-        // The one logger of the class (.15, .24, .25, .26 and .45 each declared it).
+        // The one logger of the class.
         private static readonly log4net.ILog logger = log4net.LogManager.GetLogger("logger");
 
         /// <summary>
