@@ -74,7 +74,6 @@ namespace MIROVIA.Services.LY.DAL
                         theApp = theApp.Substring(0, theApp.Length - 1);
                         throw new Exception(String.Format("已重复的单号：{0}，请检查！！！", theApp));
                     }
-                    string gg = "";
                     string seenWaybillNos = "";
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {

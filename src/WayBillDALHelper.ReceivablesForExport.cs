@@ -99,7 +99,6 @@ namespace MIROVIA.Services.LY.DAL
                             // rather than null.
                             item.ReceivableInfos = ReceivableInfos.Where(e => e.WayBillId == item.WaybillId).ToList();
                         }
-                        var ComnapnIds = new List<string>();
 
                         var outPutPath = ConfigHelper.GetConfigValue(ConfigKey.ExportFilePath);
                         var distPath = $@"{outPutPath}\{ExportFilePath.ExportPath}";
