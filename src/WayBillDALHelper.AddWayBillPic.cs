@@ -299,7 +299,7 @@ namespace MIROVIA.Services.LY.DAL
                         // The name is made of the waybill number and a timestamp to the second, so
                         // two calls for the same number within one second produce the same file
                         // name.
-                        filename = $"{head.WayBillNumber}"+string.Format("-{0}.pdf", DateTime.Now.ToString("yyyyMMddHHmmss").ToString());
+                        filename = $"{head.WayBillNumber}"+string.Format("-{0}.pdf", DateTime.Now.ToString("yyyyMMddHHmmss"));
                         ExcelHeper.GeneratePelvoLinWayBillPDF($"{exportPath}\\{filename}", head);
                     }
                 }

@@ -168,7 +168,7 @@ namespace MIROVIA.Services.LY.DAL
                                     var d1 = (Volume * 1000000) / QTY;
                                     // Takes the cube root so that a package can be modelled as a
                                     // near-cube. For example, 50000 gives about 36.84.
-                                    var d2 = (decimal)Math.Pow((double)(double)d1, 1 / 3.0);
+                                    var d2 = (decimal)Math.Pow((double)d1, 1 / 3.0);
                                     // Length and width are rounded to whole centimetres and never
                                     // go below 2. For example, 36.84 gives 37 for both.
                                     Length = Math.Max(2, Math.Round(d2, 0));

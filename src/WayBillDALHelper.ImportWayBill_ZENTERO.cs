@@ -167,7 +167,7 @@ namespace MIROVIA.Services.LY.DAL
                         }
                         // All rows of a mark take their destination, transport mode, goods name
                         // and address from the first row of the group.
-                        Model.PortId = (long)drCity[0]["FID"].ToInt();
+                        Model.PortId = drCity[0]["FID"].ToInt();
 
                         //运输方式
                         DataRow[] dr;
@@ -176,13 +176,13 @@ namespace MIROVIA.Services.LY.DAL
                         {
                             throw new Exception($"没有找到运输方式:{row["运输方式"]}，请检查！！！");
                         }
-                        Model.ShippingMethodId = (long)dr[0]["FID"].ToInt();
+                        Model.ShippingMethodId = dr[0]["FID"].ToInt();
                         //发货公司
                         DataRow[] drCompany = dtCompany.Select(" FCOMPANYNAME='obredex'  ");
                         // The company row is looked up by fixed name. If it is missing, indexing
                         // [0] throws IndexOutOfRangeException and the transaction is never
                         // committed.
-                        Model.CompanyId = (long)drCompany[0]["FID"].ToInt();
+                        Model.CompanyId = drCompany[0]["FID"].ToInt();
                         DataRow[] drs;
                         // This match by mark is used only when no creator customer was loaded
                         // above. If nothing matches, CustomerId and SalerId stay unset.
