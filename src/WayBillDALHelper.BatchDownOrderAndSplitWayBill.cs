@@ -99,7 +99,7 @@ namespace MIROVIA.Services.LY.DAL
                             GoodsName = ba.GoodsName ?? "",
                             PaymentMethod = ba.PaymentMethod
                         });
-                        ba.Id = Convert.ToInt64(index);
+                        ba.Id = index;
 
 
                         IDbTransaction Trans = Con.BeginTransaction();

@@ -418,7 +418,7 @@ namespace MIROVIA.Services.LY.DAL
                         // 添加录入记录
                         InsertWayBillStatistics(waybillID);
                         // 更新大包重量、体积、件数
-                        UpdateWayBillStatistics(Convert.ToInt64(waybillID));
+                        UpdateWayBillStatistics(waybillID);
                     }
                 }
             }
