@@ -276,12 +276,12 @@ namespace MIROVIA.Services.LY.DAL
                                 item.Length = Math.Round(item.Length.ToDecimal() / 10, MidpointRounding.AwayFromZero);
                                 item.Width = Math.Round(item.Width.ToDecimal() / 10, MidpointRounding.AwayFromZero);
                                 item.Height = Math.Round(item.Height.ToDecimal() / 10, MidpointRounding.AwayFromZero);
-                                var length = item.Length * item.Width;
-                                var height = length * item.Height;
-                                var yeji = height.ToDecimal();
+                                var area = item.Length * item.Width;
+                                var volume = area * item.Height;
+                                var volumeCm3 = volume.ToDecimal();
                                 //计算得出的体积向上取整保留三位小数
-                                var yejikg = yeji / 1000000;
-                                decimal TotalVolume = (yejikg * item.QTY).ToDecimal();
+                                var volumeM3 = volumeCm3 / 1000000;
+                                decimal TotalVolume = (volumeM3 * item.QTY).ToDecimal();
                                 // The total for the row is multiplied by QTY and then rounded up
                                 // to three decimals. For example 0.024 × 3 = 0.072 stays 0.072,
                                 // while 0.0721 becomes 0.073. Zero or null dimensions give a

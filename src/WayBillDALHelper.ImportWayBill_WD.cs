@@ -63,16 +63,15 @@ namespace MIROVIA.Services.LY.DAL
                     var dtW = setC.Tables[2];
                     var dtWa = setC.Tables[3];
 
-                    string theApp = "";
-                    string theApp1 = "";
+                    string duplicateExpressNos = "";
                     for (int j = 0; j < dtW.Rows.Count; j++)
                     {
-                        theApp += dtW.Rows[j]["FDELIVERYEXPRESSNO"]?.ToString() + "、";
+                        duplicateExpressNos += dtW.Rows[j]["FDELIVERYEXPRESSNO"]?.ToString() + "、";
                     }
-                    if (theApp != "")
+                    if (duplicateExpressNos != "")
                     {
-                        theApp = theApp.Substring(0, theApp.Length - 1);
-                        throw new Exception(String.Format("已重复的单号：{0}，请检查！！！", theApp));
+                        duplicateExpressNos = duplicateExpressNos.Substring(0, duplicateExpressNos.Length - 1);
+                        throw new Exception(String.Format("已重复的单号：{0}，请检查！！！", duplicateExpressNos));
                     }
                     string seenWaybillNos = "";
                     for (int i = 0; i < dt.Rows.Count; i++)

@@ -183,11 +183,11 @@ EstimatedArrivalDate
                     sql = string.Format(
                     @"select TABLEDATAID as Id,FILEURL as ImageUri,TYPE Type from T_BD_FILE  
                                              where TABLEDATAID=@Id and FORTABLE ='T_SAL_WAYBILL' ;");
-                    var _tem = con.Query<SignForModel>(sql, new { Id = Id }).ToList();
+                    var signForRecords = con.Query<SignForModel>(sql, new { Id = Id }).ToList();
                     // T_BD_FILE holds files of several types for the waybill. Only rows whose Type
                     // equals WayBillStatus.SignFor are kept as sign-for records.
-                    var _temList = _tem.Where(w => w.Type == WayBillStatus.SignFor);
-                    model.SignForCollection = _temList.ToList();
+                    var signedRecords = signForRecords.Where(w => w.Type == WayBillStatus.SignFor);
+                    model.SignForCollection = signedRecords.ToList();
                     if (model.DeclareCollection == null) model.DeclareCollection = new List<WayBillDeclareModel>();
                     if (model.VolumeCollection == null) model.VolumeCollection = new List<WayBillVolumeModel>();
                     if (model.ExpressCollection == null) model.ExpressCollection = new List<WayBillExpressModel>();

@@ -148,9 +148,9 @@ namespace MIROVIA.Services.LY.DAL
             docno = docno + yearMonth + "-" + i.ToString("D3");
 
             string ShipAddress = string.IsNullOrWhiteSpace(model.ShipAddress) ? "----" : model.ShipAddress;
-            var List1 = ExcelHeper.SplitAddress(ShipAddress);
+            var shipAddressParts = ExcelHeper.SplitAddress(ShipAddress);
             string B_ADDRESS = string.IsNullOrWhiteSpace(model.CustomerAddress) ? "----" : model.CustomerAddress;
-            var List2 = ExcelHeper.SplitAddress(B_ADDRESS);
+            var customerAddressParts = ExcelHeper.SplitAddress(B_ADDRESS);
             if (string.IsNullOrWhiteSpace(model.DeliveryNo))
             {
                 //生成收货单
@@ -170,20 +170,20 @@ namespace MIROVIA.Services.LY.DAL
                 model.ExportDoDate, //订单配货时间
                 model.Marks, //订单唛头
                 model.ShipToContact,//菲律宾联系人
-                List2[0], //B方国家
-                List2[1], //B州
-                List2[2], //B城市
-                List2[3], //B地区,
+                customerAddressParts[0], //B方国家
+                customerAddressParts[1], //B州
+                customerAddressParts[2], //B城市
+                customerAddressParts[3], //B地区,
                 model.CustomerTel,//菲律宾电话
                 model.InsideNO,//小包单号,
                 model.Volume,//体积
                 model.TotalAmount,//金额
                 model.Marks,//唛头
                 model.QTY,//件数
-                List1[0], //S方国家
-                List1[1], //S州
-                List1[2], //S城市
-                List1[3], //S地区
+                shipAddressParts[0], //S方国家
+                shipAddressParts[1], //S州
+                shipAddressParts[2], //S城市
+                shipAddressParts[3], //S地区
                 model.ShipToContact,//发件人
                 model.ShipToTel,//菲律宾电话
                 model.ReceveCompany,//菲律宾公司
