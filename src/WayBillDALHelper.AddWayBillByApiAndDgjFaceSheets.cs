@@ -275,8 +275,8 @@ namespace MIROVIA.Services.LY.DAL
                         throw new Exception("未查询到运单");
                     }
 
-                    string fileExcuteFolders = ConfigHelper.GetConfigValue(ConfigKey.ExportFilePath);
-                    excelExportFolderDir = String.Format("{0}\\{1}", fileExcuteFolders, ExportFilePath.ExportPath);
+                    string exportFileFolder = ConfigHelper.GetConfigValue(ConfigKey.ExportFilePath);
+                    excelExportFolderDir = String.Format("{0}\\{1}", exportFileFolder, ExportFilePath.ExportPath);
 
                     // Clears old files from the export folder before writing a new one, so the
                     // folder does not keep growing.
@@ -381,8 +381,8 @@ t1.FTRACKNO as TrackNo,t1.FNUMBER as WayBillNumber, t1.FID WayBillId,
                         model.ExpressModels = expressModels;
                     }
 
-                    string fileExcuteFolders = ConfigHelper.GetConfigValue(ConfigKey.ExportFilePath);
-                    excelExportFolderDir = String.Format("{0}\\{1}", fileExcuteFolders, ExportFilePath.ExportPath);
+                    string exportFileFolder = ConfigHelper.GetConfigValue(ConfigKey.ExportFilePath);
+                    excelExportFolderDir = String.Format("{0}\\{1}", exportFileFolder, ExportFilePath.ExportPath);
 
                     ExcelHeper.DeleteSpecialDirectoryData(excelExportFolderDir, 5);
 

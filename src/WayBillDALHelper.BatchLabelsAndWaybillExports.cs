@@ -260,17 +260,17 @@ namespace MIROVIA.Services.LY.DAL
 
                     // The file name is built from the first row's CustomerName, with special
                     // characters replaced by "-". The rows are assumed to belong to one customer.
-                    string fileNameName = ExcelHeper.RemoveSpecialCharacter(result[0].CustomerName, "-");
+                    string fileNamePrefix = ExcelHeper.RemoveSpecialCharacter(result[0].CustomerName, "-");
 
                     // This makes sure exactly one "-" separates the name from the timestamp, so
                     // "ABC" becomes "ABC-20240301140509.xlsx". A name that already ends in "-" is
                     // left as it is.
-                    if (fileNameName.LastOrDefault() !='-')
+                    if (fileNamePrefix.LastOrDefault() !='-')
                     {
-                        fileNameName += "-";
+                        fileNamePrefix += "-";
                     }
 
-                    fileName = fileNameName + $"{DateTime.Now.ToString("yyyyMMddHHmmss")}" + ".xlsx";
+                    fileName = fileNamePrefix + $"{DateTime.Now.ToString("yyyyMMddHHmmss")}" + ".xlsx";
 
                     accountStatementModel.v_WayBillModels = result;
 

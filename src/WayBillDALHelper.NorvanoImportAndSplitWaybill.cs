@@ -60,13 +60,13 @@ namespace MIROVIA.Services.LY.DAL
                         list1.Add(l[m].Item1 ?? "");
                     }
                     var sqlitemsql = "select fCustNumer from T_SAL_WAYBILL where fCustNumer in @CustNumers";
-                    List<string> poststr = conn.Query<string>(sqlitemsql, new { CustNumers = list1 }, transaction).ToList();
-                    if (poststr.Count > 0)
+                    List<string> existingCustNumbers = conn.Query<string>(sqlitemsql, new { CustNumers = list1 }, transaction).ToList();
+                    if (existingCustNumbers.Count > 0)
                     {
                         string str = "";
-                        for (int o = 0; o < poststr.Count; o++)
+                        for (int o = 0; o < existingCustNumbers.Count; o++)
                         {
-                            str += poststr[o] + ",";
+                            str += existingCustNumbers[o] + ",";
                         }
                         throw new Exception("这些编号都已存在：" + str);
                     }
