@@ -116,10 +116,7 @@ namespace MIROVIA.Services.LY.DAL
                     sql += $@"update t1 set t1.FARRIVALTIME=t2.STORAGEDATE   from t_sal_waybill t1 
 left join (select a.FWAYBILLID,MAX(FSTORAGEDATE) STORAGEDATE from T_SAL_WAYBILL_E a left join T_SAL_DELIVERYEXPRESS b on a.FEXPRESSID=b.FID group by a.FWAYBILLID)  t2 on t1.FID=t2.FWAYBILLID 
 where t1.FSTATUS='已到齐'";
-                    int result = SqlHelper.ExecuteSQL(sql, null);
-
-
-                    return result;
+                    return SqlHelper.ExecuteSQL(sql, null);
                 }
 
             }

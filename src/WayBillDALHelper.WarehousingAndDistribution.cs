@@ -417,9 +417,7 @@ namespace MIROVIA.Services.LY.DAL
                 sqlStr = "BEGIN TRANSACTION;" + sqlStr + ";COMMIT;";
             }
 
-            int i = SqlHelper.ExecuteSQL(sqlStr);
-
-            return i;
+            return SqlHelper.ExecuteSQL(sqlStr);
         }
 
         private static string ToIdList(string ids)
