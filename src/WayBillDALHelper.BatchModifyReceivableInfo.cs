@@ -181,7 +181,7 @@ namespace MIROVIA.Services.LY.DAL
                             // name lacks this text.
                             if (userSession.LoginCompany.IndexOf("志通") == -1)
                             {
-                                CheckReceiveableExists(receivableInfoModel, connection, transaction, false);
+                                CheckReceivableExists(receivableInfoModel, connection, transaction, false);
                             }
                             if (receivableInfoModel.Id != null && receivableInfoModel.Id > 0)
                             {

@@ -13,7 +13,7 @@ namespace MIROVIA.Services.LY.DAL
         /// </summary>
         /// <param name="oDbTransaction">事务</param>
         /// <returns></returns>
-        private static void CheckReceiveableExists(ReceivableData receivableInfoModel, SqlConnection oDapper, IDbTransaction oDbTransaction = null, bool allowSame = false)
+        private static void CheckReceivableExists(ReceivableData receivableInfoModel, SqlConnection oDapper, IDbTransaction oDbTransaction = null, bool allowSame = false)
         {
             // All matching rows are fetched, so every charge of this expense type already on the
             // waybill is compared below. The LEFT JOIN keeps a row even when no expense-type

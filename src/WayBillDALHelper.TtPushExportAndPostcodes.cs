@@ -23,7 +23,7 @@ namespace MIROVIA.Services.LY.DAL
         /// <param name="oDapper"></param>
         /// <param name="v_WayBill">运单模型</param>
         /// <returns></returns>
-        private static V_WayBillModel QueryExpresssDetails(SqlConnection oDapper, V_WayBillModel v_WayBill)
+        private static V_WayBillModel QueryExpressDetails(SqlConnection oDapper, V_WayBillModel v_WayBill)
         {
 
             try

@@ -400,7 +400,7 @@ namespace MIROVIA.Services.LY.DAL
                         var vw = conn.Query<WayBillVolumeModel>(strSqlCmd, new { Id = s.Id }).ToList();
                         if (vw != null && vw.Count > 0) s.VolumeCollection = vw;
 
-                        var c = QueryExpresssDetails(conn, s);
+                        var c = QueryExpressDetails(conn, s);
                         if (c != null && c.ExpressDetailsCollection != null && c.ExpressDetailsCollection.Count > 0)
                         {
                             s.ExpressDetailsCollection = c.ExpressDetailsCollection;
