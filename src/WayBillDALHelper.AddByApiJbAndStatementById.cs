@@ -25,11 +25,11 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     throw new Exception("快递单号不能为空");
                 }
-                string[] expresss = wayBillModel.ExpressNo.Split(',');
-                string param = string.Join(",", expresss.Select((no, index) => string.Format("@ExpressNo{0}", index)));
-                SqlParameter[] paratest = expresss.Select((no, index) => new SqlParameter(string.Format("@ExpressNo{0}", index), no.Trim())).ToArray();//这个快递号列表
-                string chksqlstrtest = @"SELECT t1.FID FROM T_SAL_DELIVERYEXPRESS t1 left join T_SAL_WAYBILL_E AS t5 ON t1.FID = t5.FEXPRESSID  WHERE FEXPRESSNO IN (" + param + ") AND t5.FWAYBILLID is not null";
-                DataTable chktable = SqlHelper.Query(chksqlstrtest, paratest).Tables[0];
+                string[] expressNos = wayBillModel.ExpressNo.Split(',');
+                string param = string.Join(",", expressNos.Select((no, index) => string.Format("@ExpressNo{0}", index)));
+                SqlParameter[] expressNoParams = expressNos.Select((no, index) => new SqlParameter(string.Format("@ExpressNo{0}", index), no.Trim())).ToArray();//这个快递号列表
+                string checkSql = @"SELECT t1.FID FROM T_SAL_DELIVERYEXPRESS t1 left join T_SAL_WAYBILL_E AS t5 ON t1.FID = t5.FEXPRESSID  WHERE FEXPRESSNO IN (" + param + ") AND t5.FWAYBILLID is not null";
+                DataTable chktable = SqlHelper.Query(checkSql, expressNoParams).Tables[0];
                 if (chktable.Rows.Count > 0)
                 {
                     throw new Exception("已下单的快递单号不能再次下单");
@@ -87,7 +87,7 @@ namespace MIROVIA.Services.LY.DAL
                 int result = 0;
                 using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
-                    wayBillModel.ExpressNo = expresss[0];
+                    wayBillModel.ExpressNo = expressNos[0];
                     wayBillModel.OrderType = "集运运单";
                     wayBillModel.Status = "未到齐";
                     //以下判断生成数据及处理
@@ -155,7 +155,7 @@ namespace MIROVIA.Services.LY.DAL
                     string id = wayBillModel.Id.ToString();
                     Id = wayBillModel.Id.Value;
                     NumberResult = "";
-                    foreach (string expressNo in expresss)
+                    foreach (string expressNo in expressNos)
                     {
                         sql = @"select FID from T_SAL_DELIVERYEXPRESS where fExpressNO = @ExpressNo;";
                         var expressId = conn.QueryFirstOrDefault<int>(sql, new { ExpressNo = expressNo.Trim().ToUpper() }, transaction: tran);

@@ -180,8 +180,7 @@ namespace MIROVIA.Services.LY.DAL
 
                     int qty = 1;
                     decimal weight = 0;
-                    // juweight holds the volume and feeds the default line's Volume, not a weight.
-                    decimal juweight = 0;
+                    decimal volume = 0;
                     decimal length = 0;
                     decimal width = 0;
                     decimal height = 0;
@@ -208,7 +207,7 @@ namespace MIROVIA.Services.LY.DAL
                         throw new Exception("请传入运单体积！");
                     }
 
-                    juweight = (decimal)v_WayBillModel.Volume;
+                    volume = (decimal)v_WayBillModel.Volume;
 
 
                     // Default dimensions are chosen so that length × width × height ÷ 1,000,000
@@ -251,7 +250,7 @@ namespace MIROVIA.Services.LY.DAL
                         v_WayBillModel.VolumeCollection = new List<WayBillVolumeModel>();
                         v_WayBillModel.VolumeCollection.Add(new WayBillVolumeModel()
                         {
-                            Volume = juweight,
+                            Volume = volume,
                             Length = length,
                             Width = width,
                             Height = height,

@@ -52,13 +52,13 @@ namespace MIROVIA.Services.LY.DAL
                     dbTran = sqlConnection.BeginTransaction();
 
                     //查询应收发票信息
-                    string seletSql = @"select t1.FNUMBER WayBillNumber,t1.FId WayBillId,t3.FSTATEMENTID StatementId from T_SAL_WAYBILL t1 
+                    string strSql = @"select t1.FNUMBER WayBillNumber,t1.FId WayBillId,t3.FSTATEMENTID StatementId from T_SAL_WAYBILL t1 
                                                 left join T_AR_RECEIVABLE t2 on t2.FWAYBILLID=t1.FID 
                                                 left join T_AR_STATEMENTRECEIVABLE t3 on t3.FRECEIVABLEID=t2.FID
                                                 where t1.FID in @Ids";
                     // Dapper expands the list bound to @Ids into one parameter per element, so the
                     // IN clause matches every id that was passed in.
-                    var receInfoList = sqlConnection.Query<ReceivableInfoModel>(seletSql, param: new { Ids = batchWaybillVolumeModel.IdList }, transaction: dbTran).ToList();
+                    var receInfoList = sqlConnection.Query<ReceivableInfoModel>(strSql, param: new { Ids = batchWaybillVolumeModel.IdList }, transaction: dbTran).ToList();
                     if (receInfoList == null || !(receInfoList?.Count > 0))
                     {
                         throw new Exception($"未找到发票{string.Join("','", batchWaybillVolumeModel.IdList.ToArray())}");
@@ -83,8 +83,8 @@ namespace MIROVIA.Services.LY.DAL
                     var wayBillIds = receInfoList.Select(s => s.WayBillId.GetValueOrDefault()).Distinct().ToList();
                     // The ids are written straight into the SQL text. This works only because
                     // every element is a numeric value and the list is not empty.
-                    seletSql = $@"delete T_AR_RECEIVABLE where FWAYBILLID in ({string.Join(",", wayBillIds.ToArray())});";
-                    int row = sqlConnection.Execute(seletSql, transaction: dbTran);
+                    strSql = $@"delete T_AR_RECEIVABLE where FWAYBILLID in ({string.Join(",", wayBillIds.ToArray())});";
+                    int row = sqlConnection.Execute(strSql, transaction: dbTran);
 
                     // The connection closes at the end of the using block, and any open
                     // transaction is rolled back then. That leaves no partial delete when an
@@ -150,11 +150,11 @@ namespace MIROVIA.Services.LY.DAL
                     dbTran = sqlConnection.BeginTransaction();
 
                     //查询应收发票信息
-                    string seletSql = @"select t2.FID Id, t2.FNUMBER Number,t2.FWAYBILLID WayBillId,t1.FId ContainerId,t3.FSTATEMENTID StatementId from T_SAL_CONTAINER t1 
+                    string strSql = @"select t2.FID Id, t2.FNUMBER Number,t2.FWAYBILLID WayBillId,t1.FId ContainerId,t3.FSTATEMENTID StatementId from T_SAL_CONTAINER t1 
                                                 left join T_AR_RECEIVABLE t2 on t2.FCONTAINERID=t1.FID 
                                                 left join T_AR_STATEMENTRECEIVABLE t3 on t3.FRECEIVABLEID=t2.FID
                                                 where t1.FID in @ids";
-                    var receInfoList = sqlConnection.Query<ReceivableInfoModel>(seletSql, transaction: dbTran, param: new { ids = batchWaybillVolumeModel.IdList }).ToList();
+                    var receInfoList = sqlConnection.Query<ReceivableInfoModel>(strSql, transaction: dbTran, param: new { ids = batchWaybillVolumeModel.IdList }).ToList();
                     if (receInfoList == null || !(receInfoList?.Count > 0))
                     {
                         throw new Exception($"未找到发票{string.Join("','", batchWaybillVolumeModel.IdList.ToArray())}");
@@ -180,8 +180,8 @@ namespace MIROVIA.Services.LY.DAL
                     var wayBillIds = receInfoList.Select(s => s.Id.GetValueOrDefault()).Distinct().ToList();
                     // Deletes by receivable FID, so only the rows the container query found are
                     // removed.
-                    seletSql = $@"delete T_AR_RECEIVABLE where FID in ({string.Join(",", wayBillIds.ToArray())});";
-                    int row = sqlConnection.Execute(seletSql, transaction: dbTran);
+                    strSql = $@"delete T_AR_RECEIVABLE where FID in ({string.Join(",", wayBillIds.ToArray())});";
+                    int row = sqlConnection.Execute(strSql, transaction: dbTran);
 
                     dbTran.Commit();
                     result = true;
@@ -248,9 +248,9 @@ namespace MIROVIA.Services.LY.DAL
                     dbTran = sqlConnection.BeginTransaction();
 
                     // StatementId is formatted straight into the SQL text.
-                    string seletSql = string.Format(@"select t1.FNUMBER StatementNumber,t1.FID StatementId from T_AR_STATEMENT t1 
+                    string strSql = string.Format(@"select t1.FNUMBER StatementNumber,t1.FID StatementId from T_AR_STATEMENT t1 
                                                   where t1.FID = {0}", statementAccount.StatementId);
-                    var receInfoList = sqlConnection.Query<ReceivableInfoModel>(seletSql, transaction: dbTran).ToList();
+                    var receInfoList = sqlConnection.Query<ReceivableInfoModel>(strSql, transaction: dbTran).ToList();
                     if (receInfoList == null || receInfoList.Count == 0)
                     {
                         throw new Exception($"对账单{statementAccount.StatementNumber}未找到。");
@@ -261,10 +261,10 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         // This is a replace, not a merge. Every existing bank link of the
                         // statement is removed before the new set goes in, all in one transaction.
-                        seletSql = $"delete T_AR_STATEMENT_BANK where FSTATEMENTID=@StatementId";
-                        sqlConnection.Execute(seletSql, transaction: dbTran, param: new { StatementId = statementAccount.StatementId });
+                        strSql = $"delete T_AR_STATEMENT_BANK where FSTATEMENTID=@StatementId";
+                        sqlConnection.Execute(strSql, transaction: dbTran, param: new { StatementId = statementAccount.StatementId });
 
-                        seletSql = $"insert T_AR_STATEMENT_BANK(FSTATEMENTID,FACCOUNTID) values ";
+                        strSql = $"insert T_AR_STATEMENT_BANK(FSTATEMENTID,FACCOUNTID) values ";
 
                         foreach (var ids in lstAccounts)
                         {
@@ -275,12 +275,12 @@ namespace MIROVIA.Services.LY.DAL
                             {
                                 // Statement 12 with "3,5" builds "values (12,3),(12,5),". This is
                                 // a single multi-row insert.
-                                seletSql += $"({statementAccount.StatementId},{ids}),";
+                                strSql += $"({statementAccount.StatementId},{ids}),";
                             }
                         }
                         // Drops the trailing comma left by the loop.
-                        seletSql = seletSql.Substring(0, seletSql.Length - 1);
-                        int row = sqlConnection.Execute(seletSql, transaction: dbTran);
+                        strSql = strSql.Substring(0, strSql.Length - 1);
+                        int row = sqlConnection.Execute(strSql, transaction: dbTran);
                     }
 
                     dbTran.Commit();
@@ -315,15 +315,15 @@ namespace MIROVIA.Services.LY.DAL
         {
             // This is the quantity of the paid-on-behalf line. That line is priced as one unit at
             // the summed paid amount.
-            int mjh = 1;
-            var responesModel = new HttpResponseModel();
-            responesModel.code = HttpResponseCode.Fail;
+            int paidOnBehalfQty = 1;
+            var responseModel = new HttpResponseModel();
+            responseModel.code = HttpResponseCode.Fail;
             // A missing waybill, or an id that is 0 or below, gets Fail with a message and never
             // reaches the database.
             if (objWayBill == null || objWayBill.Id <= 0)
             {
-                responesModel.msg = "请传入参数";
-                return responesModel;
+                responseModel.msg = "请传入参数";
+                return responseModel;
             }
             try
             {
@@ -353,7 +353,7 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         // The chargeable volume is derived from the waybill's shipping channel. It
                         // becomes both the freight line's quantity and the Volume in the result.
-                        decimal calWaybillVolumne = CalWaybillBillingValueFromChannel(wayBillModel, userSession);
+                        decimal calWaybillVolume = CalWaybillBillingValueFromChannel(wayBillModel, userSession);
                         WaybillReceivableDetails waybillReceivableDetails = new WaybillReceivableDetails();
                         //费用类型
                         var ExpenseTypeinfo = CommonCache.GetSupportInfoByNumber("YDFYLX");
@@ -410,7 +410,7 @@ namespace MIROVIA.Services.LY.DAL
                                                                               ExchangeRate = currencyModel.ExchangeRate,
                                                                               Amount = 0,
                                                                               Id = 0,
-                                                                              ChargeQuantity = Math.Round(calWaybillVolumne, CommonDALHelper.DecimalDigitLength),
+                                                                              ChargeQuantity = Math.Round(calWaybillVolume, CommonDALHelper.DecimalDigitLength),
                                                                               CreateDate = DateTime.Now.ToString("yyyy-MM-dd")
                                                                           }
 
@@ -468,7 +468,7 @@ namespace MIROVIA.Services.LY.DAL
                                             UnitPrice = sumDev,
                                             Amount = sumDev,
                                             Id = -1,
-                                            ChargeQuantity = mjh,
+                                            ChargeQuantity = paidOnBehalfQty,
                                             CreateDate = DateTime.Now.ToString("yyyy-MM-dd")
                                         });
                                     }
@@ -484,21 +484,21 @@ namespace MIROVIA.Services.LY.DAL
 
                         // Set outside the swallowing try, so the volume is returned even when
                         // building the lines failed.
-                        waybillReceivableDetails.Volume = calWaybillVolumne;
+                        waybillReceivableDetails.Volume = calWaybillVolume;
 
-                        responesModel.data = waybillReceivableDetails;
-                        responesModel.code = HttpResponseCode.Success;
-                        return responesModel;
+                        responseModel.data = waybillReceivableDetails;
+                        responseModel.code = HttpResponseCode.Success;
+                        return responseModel;
                     }
                 }
             }
             catch (Exception ee)
             {
-                responesModel.msg = ee.Message;
-                return responesModel;
+                responseModel.msg = ee.Message;
+                return responseModel;
             }
 
-            return responesModel;
+            return responseModel;
         }
 
         #endregion

@@ -91,27 +91,27 @@ namespace MIROVIA.Services.LY.DAL
             {
                 sb.Append("-" + objModel.Coupon.ToString());
             }
-            string strFormual = string.Empty;
+            string strFormula = string.Empty;
             if (sb.Length > 0)
             {
                 // Every term is written with a leading sign, so dropping the first character
                 // removes the leading "+". A waybill with only a negative term still starts with
                 // "-" after that, because a "-" term yields a string like "-5".
-                strFormual = StringHelper.ToStr(sb).Substring(1);
+                strFormula = StringHelper.ToStr(sb).Substring(1);
 
                 DataTable table = new DataTable();
                 // DataTable.Compute evaluates the sign-joined string as an arithmetic expression.
                 // The result is rounded to two places by formatting with "0.00", so 12.345 becomes
                 // 12.35 before the comparison.
-                decimal objj = (decimal)(table.Compute(strFormual, string.Empty)).ToDecimal().ToString("0.00").ToDecimal();
+                decimal formulaTotal = (decimal)(table.Compute(strFormula, string.Empty)).ToDecimal().ToString("0.00").ToDecimal();
                 // ActualPayment is rounded the same way. If the formula does not reproduce it
                 // exactly, the caller gets an empty string instead of a formula.
-                if (objj != objModel.ActualPayment.ToDecimal().ToString("0.00").ToDecimal())
+                if (formulaTotal != objModel.ActualPayment.ToDecimal().ToString("0.00").ToDecimal())
                 {
                     return string.Empty;
                 }
                 // The result has the form "a+b-c=total", for example "100+20-5=115.00".
-                return strFormual + "=" + objj.ToString("0.00");
+                return strFormula + "=" + formulaTotal.ToString("0.00");
             }
 
             // This is reached only when every fee is zero, so the builder is empty and an empty

@@ -174,18 +174,18 @@ namespace MIROVIA.Services.LY.DAL
                     List<string> listPlateId = oConn.Query<string>(sql, new { wayBillModel.Id, Status = statusArraySql }, dbTransaction, true).ToList();
                     delModelCount = listPlateId.Count<string>();
                     delModelIds = string.Join(",", listPlateId);
-                    string sUdateSql = "";
+                    string sUpdateSql = "";
                     if (delModelCount > 0)
                     {
                         // The ids come from the query above and are joined into the IN list as
                         // text. When there are none, the update is left as an empty string.
-                        sUdateSql = string.Format("update T_SAL_DELIVERYEXPRESS set FSTATUS = {0}  WHERE FID IN ({1});", "'已入库'", delModelIds);
+                        sUpdateSql = string.Format("update T_SAL_DELIVERYEXPRESS set FSTATUS = {0}  WHERE FID IN ({1});", "'已入库'", delModelIds);
                     }
                     #endregion
 
                     // The batch is wrapped in its own BEGIN/COMMIT, nested inside dbTransaction.
                     // Parameters are shared across all statements, so @Status here means Instock.
-                    strsql = $"BEGIN TRANSACTION;{strsql};{sUdateSql};COMMIT;";
+                    strsql = $"BEGIN TRANSACTION;{strsql};{sUpdateSql};COMMIT;";
                     int iResult = oConn.Execute(strsql, new { wayBillModel.Id, Status = ExpressStatus.Instock, ExpressStatus.FinishPacking, ExpressStatus.ApplyforShipment }, dbTransaction);
                     // The log is written with a null transaction while dbTransaction is still open
                     // on the same connection.

@@ -143,11 +143,11 @@ namespace MIROVIA.Services.LY.DAL
                             strsql = $@"select a.FID as Id,a.FStatus Status,a.FCustomerId CustomerId,a.FIsOrder IsOrder,b.FCOMPANY as CompanyId,FSALEERID as SaleerId,b.FNumber as Marks from T_SAL_DeliveryExpress a
                                                         left join T_BD_CUSTOMER b on b.FId=a.FCustomerId
                                                         where FGROUPID=@GroupId order by a.FCustomerId";
-                            var expresss = oDapper.Query<ExpressModel>(strsql, new { GroupId = group.Id },transaction: oDbTransaction, buffered: true).ToList();
+                            var groupExpresses = oDapper.Query<ExpressModel>(strsql, new { GroupId = group.Id },transaction: oDbTransaction, buffered: true).ToList();
                             #region 快递延滞
                             // Parcels still waiting for stock and not yet applied for shipment are
                             // only flagged as delayed. They get no waybill.
-                            var delayExpress = expresss.Where(item => item.Status == ExpressStatus.Waitstock && item.IsOrder != ExpressStatus.ApplyforShipment).ToList();
+                            var delayExpress = groupExpresses.Where(item => item.Status == ExpressStatus.Waitstock && item.IsOrder != ExpressStatus.ApplyforShipment).ToList();
                             if (delayExpress != null && delayExpress.Count > 0)
                             {
                                 var Ids = delayExpress.Select(e => e.Id.GetValueOrDefault()).ToList();
@@ -157,7 +157,7 @@ namespace MIROVIA.Services.LY.DAL
 
                             #endregion  
                             // Only in-stock parcels not yet applied for shipment go onto waybills.
-                            var express = expresss.Where(item => item.Status == ExpressStatus.Instock  && item.IsOrder != ExpressStatus.ApplyforShipment).ToList();
+                            var express = groupExpresses.Where(item => item.Status == ExpressStatus.Instock  && item.IsOrder != ExpressStatus.ApplyforShipment).ToList();
                             if (express != null && express.Count > 0)
                             {
                                 var lstWaybillExpress = new List<WayBillExpressModel>();
@@ -235,14 +235,14 @@ namespace MIROVIA.Services.LY.DAL
                             }
                             else
                             {
-                                logger.Error("拼团修改状态失败！传入的拼团信息：" + JsonConvert.SerializeObject(groupModel) + "\n 加入拼团快递信息："+JsonConvert.SerializeObject(expresss) + "\n 可以加入拼团的快递信息 "+ JsonConvert.SerializeObject(express));
+                                logger.Error("拼团修改状态失败！传入的拼团信息：" + JsonConvert.SerializeObject(groupModel) + "\n 加入拼团快递信息："+JsonConvert.SerializeObject(groupExpresses) + "\n 可以加入拼团的快递信息 "+ JsonConvert.SerializeObject(express));
                                 // A group with no eligible in-stock parcel aborts the whole call,
                                 // so no group in the batch is changed.
                                 throw new Exception("拼团的快递都未入库或者拼团未加入快递，不可截团");
                             }
                                 // Success is logged per group, together with all parcels and the
                                 // eligible ones, before the transaction commits.
-                                logger.Info("拼团修改状态成功！拼团参数：" + JsonConvert.SerializeObject(groupModel) + "\n 加入拼团快递信息：" + JsonConvert.SerializeObject(expresss) + "\n 可以加入拼团的快递信息 " + JsonConvert.SerializeObject(express));
+                                logger.Info("拼团修改状态成功！拼团参数：" + JsonConvert.SerializeObject(groupModel) + "\n 加入拼团快递信息：" + JsonConvert.SerializeObject(groupExpresses) + "\n 可以加入拼团的快递信息 " + JsonConvert.SerializeObject(express));
                             #endregion
                         }
                         else if (groupModel.Status == GroupStatus.OutOfWarehouse)

@@ -168,8 +168,8 @@ namespace MIROVIA.Services.LY.DAL
                     sheet.Cells[rowIndex , 1].PutValue(itemGroup.FirstOrDefault()?["ZYDH"]?.ToString() ?? "NULL");
                     sheet.Cells[rowIndex , 3].PutValue("件数：");
                     sheet.Cells[rowIndex , 4].PutValue(itemGroup.FirstOrDefault()?["ExpressBill"]?.ToString() ?? "NULL");
-                    var tmp_rkh = (itemGroup.FirstOrDefault()?["KDKHID"]?.ToString() ?? "NULL") + "(" + itemGroup.FirstOrDefault()?["ZYDKHM"]?.ToString() + ")";
-                    sheet.Cells[rowIndex, 7].PutValue(tmp_rkh);//客户编号
+                    var customerNumber = (itemGroup.FirstOrDefault()?["KDKHID"]?.ToString() ?? "NULL") + "(" + itemGroup.FirstOrDefault()?["ZYDKHM"]?.ToString() + ")";
+                    sheet.Cells[rowIndex, 7].PutValue(customerNumber);//客户编号
                     
                     sheet.Cells[rowIndex, 6].PutValue("参团人：");
                     sheet.Cells[++rowIndex , 0].PutValue("序号");

@@ -312,29 +312,29 @@ namespace MIROVIA.Services.LY.DAL
                         wayBillFee.ChargeVolume = StringHelper.ToDecimall(chargeVolume);
                         // For example, 12.5 × 3.20 gives 40.00, rounded to 2 decimals.
                         wayBillFee.Freight = Math.Round( wayBillFee.ChargeVolume.Value * wayBillFee.UnitPrice.Value,2);
-                        var totalMounts = default(decimal);
+                        var totalAmount = default(decimal);
                         // A positive CNY amount wins, then a positive MYR amount, and only then
                         // freight plus other fees. The two imported amounts are rounded to whole
                         // units, with midpoint values going to the even neighbour, so 10.5 becomes
                         // 10.
                         if (StringHelper.ToDecimall(AmountCny) > 0)
                         {
-                            totalMounts = Math.Round(StringHelper.ToDecimall(AmountCny));
+                            totalAmount = Math.Round(StringHelper.ToDecimall(AmountCny));
                         }
                         else if (StringHelper.ToDecimall(AmountMyr) > 0)
                         {
-                            totalMounts = Math.Round(StringHelper.ToDecimall(AmountMyr));
+                            totalAmount = Math.Round(StringHelper.ToDecimall(AmountMyr));
                         }
                         else 
                         {
                             // Freight here has already been rounded to 2 decimals, so the computed
                             // total is the rounded freight plus the other fees.
-                            totalMounts =  wayBillFee.ExtrasAmount + wayBillFee.Freight ?? 0;//自行计算的必须计算 收费信息-运费+其他费用
+                            totalAmount =  wayBillFee.ExtrasAmount + wayBillFee.Freight ?? 0;//自行计算的必须计算 收费信息-运费+其他费用
                         }
                         // The actual payment and the total amount are always set to the same value
                         // at import time.
-                        wayBillFee.ActualPayment= Math.Round(totalMounts, 2);
-                        wayBillFee.TotalAmount =   Math.Round(totalMounts, 2);
+                        wayBillFee.ActualPayment= Math.Round(totalAmount, 2);
+                        wayBillFee.TotalAmount =   Math.Round(totalAmount, 2);
 
 
                         // The statement updates the existing fee row by waybill id and never

@@ -134,12 +134,12 @@ namespace MIROVIA.Services.LY.DAL
                     saler = v_WayBillModel.SalerId.ToString();
                     v_WayBillModel.SalerId = null;
                 }
-                string orderrcode = "";
+                string pushStatus = "";
                 // OrderId is moved out the same way and holds a push-status word rather than an
                 // id. The caller's model comes back with OrderId null.
                 if (v_WayBillModel != null && !string.IsNullOrWhiteSpace(v_WayBillModel.OrderId))
                 {
-                    orderrcode = v_WayBillModel.OrderId.ToString();
+                    pushStatus = v_WayBillModel.OrderId.ToString();
                     v_WayBillModel.OrderId = null;
                 }
                 var Formate = CommonFunctionHelper.GetSearchFormate<V_WayBillModel>(v_WayBillModel);
@@ -200,14 +200,14 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     if (v_WayBillModel.FormNO == "myGDEX")
                     {
-                        if (!string.IsNullOrWhiteSpace(orderrcode))
+                        if (!string.IsNullOrWhiteSpace(pushStatus))
                         {
                             // For myGDEX, the OrderId text chooses pushed ("已推送", OrderId
                             // non-empty) or not pushed ("未推送", OrderId empty). Any other text adds
                             // no filter.
-                            if (orderrcode == "已推送")
+                            if (pushStatus == "已推送")
                                 strWhere += " and isnull(a.OrderId,'') <> '' ";
-                            else if (orderrcode == "未推送")
+                            else if (pushStatus == "未推送")
                                 strWhere += string.Format(" and isnull(a.OrderId,'')=''");
                         }
                     }
@@ -283,10 +283,10 @@ namespace MIROVIA.Services.LY.DAL
                     saler = v_WayBillModel.SalerId.ToString();
                     v_WayBillModel.SalerId = null;
                 }
-                string orderrcode = "";
+                string pushStatus = "";
                 if (v_WayBillModel != null && !string.IsNullOrWhiteSpace(v_WayBillModel.OrderId))
                 {
-                    orderrcode = v_WayBillModel.OrderId.ToString();
+                    pushStatus = v_WayBillModel.OrderId.ToString();
                     v_WayBillModel.OrderId = null;
                 }
                 var Formate = CommonFunctionHelper.GetSearchFormate<V_WayBillModel>(v_WayBillModel);
@@ -333,11 +333,11 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     if (v_WayBillModel.FormNO == "myGDEX")
                     {
-                        if (!string.IsNullOrWhiteSpace(orderrcode))
+                        if (!string.IsNullOrWhiteSpace(pushStatus))
                         {
-                            if (orderrcode == "已推送")
+                            if (pushStatus == "已推送")
                                 strWhere += " and isnull(a.OrderId,'') <> '' ";
-                            else if (orderrcode == "未推送")
+                            else if (pushStatus == "未推送")
                                 strWhere += string.Format(" and isnull(a.OrderId,'')=''");
                         }
                     }

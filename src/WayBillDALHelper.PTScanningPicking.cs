@@ -82,7 +82,7 @@ namespace MIROVIA.Services.LY.DAL
                         LEFT JOIN  T_SAL_WAYBILL t5 ON t0.FWAYBILLID = t5.FID
                         WHERE  t0.FID in @Ids";
                     var failList = conn.Query(sql, new { Ids = failIds }).ToList();
-                    var fialzydh = string.Join(",", failList.Select(r => r.TDDH?.ToString()).Where(x => !string.IsNullOrWhiteSpace(x)));
+                    var failZydh = string.Join(",", failList.Select(r => r.TDDH?.ToString()).Where(x => !string.IsNullOrWhiteSpace(x)));
 
                     if (list.Any())
                     {
@@ -139,7 +139,7 @@ namespace MIROVIA.Services.LY.DAL
                         if (failList.Any())
                         {
                             result.code = 206;
-                            result.msg = $"部分转{wayBillModel.Status}成功，下面运单非{fevent}不能{wayBillModel.Status}：{fialzydh}";
+                            result.msg = $"部分转{wayBillModel.Status}成功，下面运单非{fevent}不能{wayBillModel.Status}：{failZydh}";
                         }
                         else
                         {
@@ -150,7 +150,7 @@ namespace MIROVIA.Services.LY.DAL
                     else
                     {
                         // No order qualified, so nothing was updated and the code stays Fail.
-                        result.msg = $"转{wayBillModel.Status}失败，下面运单非{fevent}不能{wayBillModel.Status}：{fialzydh}";
+                        result.msg = $"转{wayBillModel.Status}失败，下面运单非{fevent}不能{wayBillModel.Status}：{failZydh}";
                     }
                 }
 

@@ -366,20 +366,20 @@ namespace MIROVIA.Services.LY.DAL
 
                         // Estimation errors are swallowed per channel, so one channel that cannot
                         // be priced does not abort the loop.
-                        var oFeight = CalWaybillBillingValue(wayBillModel1, 3, oUserSession);
-                        if (!oFeight.Freight.HasValue)
+                        var oFreight = CalWaybillBillingValue(wayBillModel1, 3, oUserSession);
+                        if (!oFreight.Freight.HasValue)
                         {
                             // A missing freight is treated as 0 before .Value is read.
-                            oFeight.Freight = 0;
+                            oFreight.Freight = 0;
                         }
                         var Reward = new TryFreightResultModel
                         {
 
                             ChannelName = tryFreightResultModels[i].ChannelName,
                             ChannelId = tryFreightResultModels[i].ChannelId,
-                            Freight = oFeight.Freight.Value,
+                            Freight = oFreight.Freight.Value,
                             Coin= coin,
-                            Discount=oFeight.Discount
+                            Discount=oFreight.Discount
 
                         };
                         channelResults.Add(Reward);

@@ -257,17 +257,17 @@ namespace MIROVIA.Services.LY.DAL
                 if (userSession != null && userSession.LoginCompany == "集豹")
                 {
 
-                    var dutiabilitita = new OrderWeightInfo();
+                    var orderWeightInfo = new OrderWeightInfo();
                     string expressno = "";
                     using (SqlConnection connection = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                     {
                         // Only the first parcel row's dimensions are sent; with no rows the
                         // payload keeps an empty OrderWeightInfo.
-                        string sqlss = "select flength length,fwidth width,fheight height,fvolume volume from T_SAL_WAYBILL_v where fwaybillid=" + wayBillModel.Id;
-                        var parcelVoidList = connection.Query<OrderWeightInfo>(sqlss).ToList();
+                        string volumeSql = "select flength length,fwidth width,fheight height,fvolume volume from T_SAL_WAYBILL_v where fwaybillid=" + wayBillModel.Id;
+                        var parcelVoidList = connection.Query<OrderWeightInfo>(volumeSql).ToList();
                         if (parcelVoidList.Count > 0)
                         {
-                            dutiabilitita = parcelVoidList.FirstOrDefault();
+                            orderWeightInfo = parcelVoidList.FirstOrDefault();
 
                         }
                     }
@@ -278,18 +278,18 @@ namespace MIROVIA.Services.LY.DAL
                     // for this to succeed.
                     expressno = res.Rows[0]["FEXPRESSNO"].ToString();
                     wayBillModel.ShippingChannelId = Convert.ToInt64(res.Rows[0]["fshippingchannelid"]);
-                    dutiabilitita.orderid = wayBillModel.Id;
-                    dutiabilitita.amount = wayBillModel.TotalAmount.ToString();
-                    dutiabilitita.chargeweight = wayBillModel.ChargeVolume.ToString();
-                    dutiabilitita.feecollection = feecollection;
+                    orderWeightInfo.orderid = wayBillModel.Id;
+                    orderWeightInfo.amount = wayBillModel.TotalAmount.ToString();
+                    orderWeightInfo.chargeweight = wayBillModel.ChargeVolume.ToString();
+                    orderWeightInfo.feecollection = feecollection;
 
-                    dutiabilitita.shippingchannelid = wayBillModel.ShippingChannelId;
+                    orderWeightInfo.shippingchannelid = wayBillModel.ShippingChannelId;
 
-                    dutiabilitita.weight = wayBillModel.Weight.ToString();
-                    var duticaliatin = JsonConvert.SerializeObject(dutiabilitita);
+                    orderWeightInfo.weight = wayBillModel.Weight.ToString();
+                    var orderWeightInfoJson = JsonConvert.SerializeObject(orderWeightInfo);
                     // Partner order data is queued keyed by the express number, together with the
                     // session's company.
-                    WuKongDALHelper.InsertPushData(duticaliatin, "订单信息", expressno, userSession.Company.ToString());
+                    WuKongDALHelper.InsertPushData(orderWeightInfoJson, "订单信息", expressno, userSession.Company.ToString());
 
                 }
 
@@ -304,8 +304,8 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         using (SqlConnection connection = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                         {
-                            string sqlss = "select FREMAINDERAMOUNT RemainderAmount from T_BD_CUSTOMERCREDIT where FCUSTOMERID=" + wayBillModel.CustomerId;
-                            var remainderamount = connection.Query<decimal?>(sqlss).FirstOrDefault();
+                            string creditSql = "select FREMAINDERAMOUNT RemainderAmount from T_BD_CUSTOMERCREDIT where FCUSTOMERID=" + wayBillModel.CustomerId;
+                            var remainderamount = connection.Query<decimal?>(creditSql).FirstOrDefault();
                             // The write-off is attempted only when the customer has a positive
                             // remaining credit balance.
                             if (remainderamount != null && remainderamount > 0)

@@ -281,15 +281,15 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         try
                         {
-                            string _complute = oTryFreightResultModel.CalculationFormula.Substring(0, oTryFreightResultModel.CalculationFormula.IndexOf("="));
+                            string computeExpression = oTryFreightResultModel.CalculationFormula.Substring(0, oTryFreightResultModel.CalculationFormula.IndexOf("="));
                             if (oTryFreightResultModel.PROCESSINGFEE > 0)
                             {
-                                _complute += "+" + oTryFreightResultModel.PROCESSINGFEE;
+                                computeExpression += "+" + oTryFreightResultModel.PROCESSINGFEE;
                             }
                             // DataTable.Compute evaluates the arithmetic string. It throws if the
                             // expression is not a valid DataTable expression.
                             DataTable dt = new DataTable();
-                            oTryFreightResultModel.CalculationFormulaToShow = _complute + "=" + Transformation.ToDecimal(dt.Compute(_complute, string.Empty)).ToString("0.00");
+                            oTryFreightResultModel.CalculationFormulaToShow = computeExpression + "=" + Transformation.ToDecimal(dt.Compute(computeExpression, string.Empty)).ToString("0.00");
                         }
                         catch (Exception)
                         {
