@@ -92,8 +92,7 @@ namespace MIROVIA.Services.LY.DAL
                         wayBillFeeModel.CustomerId = wayBillModel.CustomerId;
                         // On the sea path this method returns the first tier's VolumeWeight. On
                         // the air path it returns the first row's CalRadio.
-                        decimal vwheight = (decimal)list[0].VolumeWeight;
-                        return vwheight;
+                        return (decimal)list[0].VolumeWeight;
                     }
                 }
                 else

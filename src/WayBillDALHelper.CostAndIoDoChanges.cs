@@ -103,7 +103,7 @@ namespace MIROVIA.Services.LY.DAL
                 // DataTable.Compute evaluates the sign-joined string as an arithmetic expression.
                 // The result is rounded to two places by formatting with "0.00", so 12.345 becomes
                 // 12.35 before the comparison.
-                decimal formulaTotal = (decimal)(table.Compute(strFormula, string.Empty)).ToDecimal().ToString("0.00").ToDecimal();
+                decimal formulaTotal = table.Compute(strFormula, string.Empty).ToDecimal().ToString("0.00").ToDecimal();
                 // ActualPayment is rounded the same way. If the formula does not reproduce it
                 // exactly, the caller gets an empty string instead of a formula.
                 if (formulaTotal != objModel.ActualPayment.ToDecimal().ToString("0.00").ToDecimal())
@@ -132,25 +132,25 @@ namespace MIROVIA.Services.LY.DAL
             decimal residualFreight = 1m;//以免计算	小数计算误差导致无法更新	，仅允许部分精度缺失	
 
             decimal tipFreight = Math.Round((decimal)wayBillModel.Freight, 2);//提货费
-            decimal sst = wayBillModel.SST.HasValue ? Convert.ToDecimal(wayBillModel.SST.Value) : 0;
-            decimal tax = wayBillModel.Tax.HasValue ? Convert.ToDecimal(wayBillModel.Tax.Value) : 0;
-            decimal extra = wayBillModel.ExtrasAmount.HasValue ? Convert.ToDecimal(wayBillModel.ExtrasAmount.Value) : 0;
-            decimal delivery = wayBillModel.DeliveryCharge.HasValue && wayBillModel.DeliveryCharge.HasValue ? Convert.ToDecimal(wayBillModel.DeliveryCharge.Value) : 0;
-            decimal packing = wayBillModel.PackingCharge.HasValue && wayBillModel.PackingCharge.HasValue ? Convert.ToDecimal(wayBillModel.PackingCharge.Value) : 0;
-            decimal specialOperation = wayBillModel.SpecialOperationFee.HasValue && wayBillModel.SpecialOperationFee.HasValue ? Convert.ToDecimal(wayBillModel.SpecialOperationFee.Value) : 0;
-            decimal payment = wayBillModel.PayCharge.HasValue && wayBillModel.PayCharge.HasValue ? Convert.ToDecimal(wayBillModel.PayCharge.Value) : 0;
-            decimal fumigation = wayBillModel.FumigationCost.HasValue ? Convert.ToDecimal(wayBillModel.FumigationCost.Value) : 0;
-            decimal insurance = wayBillModel.InsuranceCost.HasValue ? Convert.ToDecimal(wayBillModel.InsuranceCost.Value) : 0;
-            decimal customsClearance = wayBillModel.CustomsClearanceFee.HasValue ? Convert.ToDecimal(wayBillModel.CustomsClearanceFee.Value) : 0;
-            decimal preferential = wayBillModel.PreferentialAmount.HasValue ? Convert.ToDecimal(wayBillModel.PreferentialAmount.Value) : 0;
-            decimal extralongfee = wayBillModel.EXTRALONGFEE.HasValue ? Convert.ToDecimal(wayBillModel.EXTRALONGFEE.Value) : 0;
-            decimal surcharge = wayBillModel.SURCHARGE.HasValue ? Convert.ToDecimal(wayBillModel.SURCHARGE.Value) : 0;
-            decimal overweightfee = wayBillModel.OVERWEIGHTFEE.HasValue ? Convert.ToDecimal(wayBillModel.OVERWEIGHTFEE.Value) : 0;
+            decimal sst = wayBillModel.SST.HasValue ? wayBillModel.SST.Value : 0;
+            decimal tax = wayBillModel.Tax.HasValue ? wayBillModel.Tax.Value : 0;
+            decimal extra = wayBillModel.ExtrasAmount.HasValue ? wayBillModel.ExtrasAmount.Value : 0;
+            decimal delivery = wayBillModel.DeliveryCharge.HasValue && wayBillModel.DeliveryCharge.HasValue ? wayBillModel.DeliveryCharge.Value : 0;
+            decimal packing = wayBillModel.PackingCharge.HasValue && wayBillModel.PackingCharge.HasValue ? wayBillModel.PackingCharge.Value : 0;
+            decimal specialOperation = wayBillModel.SpecialOperationFee.HasValue && wayBillModel.SpecialOperationFee.HasValue ? wayBillModel.SpecialOperationFee.Value : 0;
+            decimal payment = wayBillModel.PayCharge.HasValue && wayBillModel.PayCharge.HasValue ? wayBillModel.PayCharge.Value : 0;
+            decimal fumigation = wayBillModel.FumigationCost.HasValue ? wayBillModel.FumigationCost.Value : 0;
+            decimal insurance = wayBillModel.InsuranceCost.HasValue ? wayBillModel.InsuranceCost.Value : 0;
+            decimal customsClearance = wayBillModel.CustomsClearanceFee.HasValue ? wayBillModel.CustomsClearanceFee.Value : 0;
+            decimal preferential = wayBillModel.PreferentialAmount.HasValue ? wayBillModel.PreferentialAmount.Value : 0;
+            decimal extralongfee = wayBillModel.EXTRALONGFEE.HasValue ? wayBillModel.EXTRALONGFEE.Value : 0;
+            decimal surcharge = wayBillModel.SURCHARGE.HasValue ? wayBillModel.SURCHARGE.Value : 0;
+            decimal overweightfee = wayBillModel.OVERWEIGHTFEE.HasValue ? wayBillModel.OVERWEIGHTFEE.Value : 0;
             decimal membershipAmount = (wayBillModel.MembershipAmount ?? 0);
             decimal forkliftFee = (decimal)(wayBillModel.ForkliftFee ?? 0);//叉车费
             //验算运费
 
-            decimal verifyAmount = (decimal)(overweightfee + surcharge + extralongfee + tipFreight + tax + sst + extra + delivery + packing + specialOperation + payment + fumigation + insurance + customsClearance - preferential - membershipAmount + forkliftFee);
+            decimal verifyAmount = overweightfee + surcharge + extralongfee + tipFreight + tax + sst + extra + delivery + packing + specialOperation + payment + fumigation + insurance + customsClearance - preferential - membershipAmount + forkliftFee;
             // A missing total is rejected before comparing, because arithmetic with a null
             // TotalAmount would yield null and both comparisons would be false, letting any value
             // pass.

@@ -211,13 +211,13 @@ namespace MIROVIA.Services.LY.DAL
                         int VolumeWeight = modelPrice.VolumeWeight.Value;
 
                         // 客户体积                    
-                        decimal CostFromVolume = Convert.ToDecimal(modelPrice.FromVolume.Value);
+                        decimal CostFromVolume = modelPrice.FromVolume.Value;
                         // 商品重量
-                        decimal Weight = Convert.ToDecimal(wayBillModel.Weight.Value);
+                        decimal Weight = wayBillModel.Weight.Value;
 
-                        decimal Volume = Convert.ToDecimal(wayBillModel.Volume.Value);
+                        decimal Volume = wayBillModel.Volume.Value;
 
-                        decimal UnitPrice = Convert.ToDecimal(modelPrice.Price.Value);
+                        decimal UnitPrice = modelPrice.Price.Value;
 
 
                         // 如果开启泡比，且体积重大于重量，则用体积重作为计费重，若体积重小于重量，则以重量作为计费重
@@ -261,11 +261,11 @@ namespace MIROVIA.Services.LY.DAL
                     //免去抛重
                     decimal FreeWeight = list[0].FreeWeight;
 
-                    decimal Volume = Convert.ToDecimal(wayBillModel.Volume.Value);
+                    decimal Volume = wayBillModel.Volume.Value;
 
                     decimal CalVolume;
                     CalVolume = decimal.Zero;
-                    decimal Weight = Convert.ToDecimal(wayBillModel.Weight.Value);
+                    decimal Weight = wayBillModel.Weight.Value;
                     if (CalRadio > decimal.Zero)
                     {
                         CalVolume = Volume * 100 * 100 * 100 / CalRadio;//材积=体积换算成厘米/材积比；
@@ -407,14 +407,14 @@ namespace MIROVIA.Services.LY.DAL
                         int VolumeWeight = modelPrice.VolumeWeight.Value;
 
                         // 客户体积                    
-                        decimal CustomerVolume = Convert.ToDecimal(wayBillModel.Volume.Value);
+                        decimal CustomerVolume = wayBillModel.Volume.Value;
                         // 商品重量
-                        decimal Weight = Convert.ToDecimal(wayBillModel.Weight.Value);
+                        decimal Weight = wayBillModel.Weight.Value;
 
                         //最低体积
-                        decimal CostFromVolume = Convert.ToDecimal(modelPrice.FromVolume.Value);
+                        decimal CostFromVolume = modelPrice.FromVolume.Value;
 
-                        decimal UnitPrice = Convert.ToDecimal(modelPrice.Price.Value);
+                        decimal UnitPrice = modelPrice.Price.Value;
 
 
                         // 如果开启泡比，且体积重大于重量，则用体积重作为计费重，若体积重小于重量，则以重量作为计费重
@@ -470,10 +470,10 @@ namespace MIROVIA.Services.LY.DAL
                     decimal UnitWeight = list[0].UnitWeight;
 
                     // 计算体积重
-                    decimal Volume = Convert.ToDecimal(wayBillModel.Volume.Value);
+                    decimal Volume = wayBillModel.Volume.Value;
                     decimal CalVolume;
                     CalVolume = decimal.Zero;
-                    decimal Weight = Convert.ToDecimal(wayBillModel.Weight.Value);
+                    decimal Weight = wayBillModel.Weight.Value;
                     if (CalRadio > decimal.Zero)
                     {
                         CalVolume = Volume * 100 * 100 * 100 / CalRadio;//材积=体积换算成厘米/材积比；
