@@ -139,7 +139,7 @@ namespace MIROVIA.Services.LY.DAL
                 // id. The caller's model comes back with OrderId null.
                 if (v_WayBillModel != null && !string.IsNullOrWhiteSpace(v_WayBillModel.OrderId))
                 {
-                    pushStatus = v_WayBillModel.OrderId.ToString();
+                    pushStatus = v_WayBillModel.OrderId;
                     v_WayBillModel.OrderId = null;
                 }
                 var Formate = CommonFunctionHelper.GetSearchFormate<V_WayBillModel>(v_WayBillModel);
@@ -286,7 +286,7 @@ namespace MIROVIA.Services.LY.DAL
                 string pushStatus = "";
                 if (v_WayBillModel != null && !string.IsNullOrWhiteSpace(v_WayBillModel.OrderId))
                 {
-                    pushStatus = v_WayBillModel.OrderId.ToString();
+                    pushStatus = v_WayBillModel.OrderId;
                     v_WayBillModel.OrderId = null;
                 }
                 var Formate = CommonFunctionHelper.GetSearchFormate<V_WayBillModel>(v_WayBillModel);
