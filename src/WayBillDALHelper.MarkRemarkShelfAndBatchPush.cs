@@ -155,8 +155,8 @@ namespace MIROVIA.Services.LY.DAL
                     where t1.FID in @WayBillId;");
 
                 using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
-                {//@20220702 #26021
-                    if (conn.State == ConnectionState.Closed) conn.Open();//@20220702 #26021
+                {
+                    if (conn.State == ConnectionState.Closed) conn.Open();
 
                     // Dapper expands the list into an IN clause. An empty or null list gives no
                     // usable IN, so callers should pass at least one id.
