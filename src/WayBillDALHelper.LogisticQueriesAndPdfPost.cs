@@ -394,7 +394,7 @@ namespace MIROVIA.Services.LY.DAL
             // This reads the base tables by wb.Id, not the view. Marks is built as mark + "-" +
             // number. The inner joins mean a waybill without a matching port or channel supplier
             // row yields null and stops the push.
-            string pusql = $@"
+            string pushSql = $@"
             SELECT  V.FRemarks AS PortName,C.FNUMBER AS ChannelSupplierNumber,W.FActualDeclaredValue ActualDeclaredValue,
 		            W.FMARKS+'-'+W.FNUMBER AS Marks,W.FQTY AS QTY,
 		            W.FCONSIGNEES AS Consignees,W.FADDRESS AS [Address],
@@ -405,11 +405,11 @@ namespace MIROVIA.Services.LY.DAL
             WHERE   
                     W.FID={wb.Id} AND W.FPORTID=V.FID  AND W.FCHANNELSUPPLIERID=C.FID";
 
-            V_WayBillModel pustedWaybill = GetWayBillModel(pusql);
+            V_WayBillModel pushedWaybill = GetWayBillModel(pushSql);
 
             // Null here covers both a missing row and a query error, because GetWayBillModel
             // swallows exceptions.
-            if (pustedWaybill == null)
+            if (pushedWaybill == null)
             {
                 response.msg = "未查询到该运单信息";
                 throw new Exception(response.msg);
@@ -418,43 +418,43 @@ namespace MIROVIA.Services.LY.DAL
             // All missing fields are collected first so one exception names every problem, for
             // example "重量,件数,为空或者不正确".
             string errmsg = "";
-            if (string.IsNullOrEmpty(pustedWaybill.Marks))
+            if (string.IsNullOrEmpty(pushedWaybill.Marks))
             {
                 errmsg += "唛头号,";
             }
-            if (string.IsNullOrEmpty(pustedWaybill.ChannelSupplierNumber))
+            if (string.IsNullOrEmpty(pushedWaybill.ChannelSupplierNumber))
             {
                 errmsg += "运输编号,";
             }
             // Weight and QTY must be non-zero. QTY is also the divisor for the item unit price
             // below.
-            if (pustedWaybill.Weight == 0)
+            if (pushedWaybill.Weight == 0)
             {
                 errmsg += "重量,";
             }
-            if (pustedWaybill.QTY == 0)
+            if (pushedWaybill.QTY == 0)
             {
                 errmsg += "件数,";
             }
-            if (string.IsNullOrEmpty(pustedWaybill.Consignees))
+            if (string.IsNullOrEmpty(pushedWaybill.Consignees))
             {
                 errmsg += "收货人姓名,";
             }
             // PortName holds the port's FRemarks and is sent as the receiver country code, so it
             // must be filled for the port.
-            if (string.IsNullOrEmpty(pustedWaybill.PortName))
+            if (string.IsNullOrEmpty(pushedWaybill.PortName))
             {
                 errmsg += "收件人国家代码,";
             }
-            if (string.IsNullOrEmpty(pustedWaybill.Address))
+            if (string.IsNullOrEmpty(pushedWaybill.Address))
             {
                 errmsg += "收件人地址,";
             }
-            if (string.IsNullOrEmpty(pustedWaybill.Postcode))
+            if (string.IsNullOrEmpty(pushedWaybill.Postcode))
             {
                 errmsg += "收件人邮编,";
             }
-            if (string.IsNullOrEmpty(pustedWaybill.Tel))
+            if (string.IsNullOrEmpty(pushedWaybill.Tel))
             {
                 errmsg += "收件人电话,";
             }
@@ -524,10 +524,10 @@ namespace MIROVIA.Services.LY.DAL
                     // divided by pieces, so 100 over 4 pieces gives 25.
                     sku = "",
                     cnGoodsName = "enGoodsName",
-                    enGoodsName = pustedWaybill.GoodsName??"", //品名英文
-                    amount = pustedWaybill.QTY, // 商品数量
+                    enGoodsName = pushedWaybill.GoodsName??"", //品名英文
+                    amount = pushedWaybill.QTY, // 商品数量
                     unit = "PCE",
-                    unitPriceTax = pustedWaybill.ActualDeclaredValue / pustedWaybill.QTY, //单价
+                    unitPriceTax = pushedWaybill.ActualDeclaredValue / pushedWaybill.QTY, //单价
                     currency = "",
                     barcode = "",
                     itemNumber = "",
@@ -544,31 +544,31 @@ namespace MIROVIA.Services.LY.DAL
             var obj = new
             {
 
-                sendingID = pustedWaybill.Marks, //唛头
-                customNumber = pustedWaybill.ChannelSupplierNumber,//运输编号
+                sendingID = pushedWaybill.Marks, //唛头
+                customNumber = pushedWaybill.ChannelSupplierNumber,//运输编号
                 is_event_notify = "",
-                order_weight = pustedWaybill.Weight,
-                order_pieces = pustedWaybill.QTY,
+                order_weight = pushedWaybill.Weight,
+                order_pieces = pushedWaybill.QTY,
                 transportation_method = "W",
                 payment_method = "4",
                 transit_id = "",
-                remark = pustedWaybill.Remarks,
+                remark = pushedWaybill.Remarks,
                 hawbcode = "",
                 channel_hawbcode = "",
                 sender = wb.CompanyName=="志通"?sender1:sender,
                 receiver = new 
                 {
-                    sender = pustedWaybill.Consignees,
+                    sender = pushedWaybill.Consignees,
                     camp = "",
-                    country_code = pustedWaybill.PortName,
+                    country_code = pushedWaybill.PortName,
                     province = "",
                     city = "",
                     county = "",
-                    address =pustedWaybill.Address,
-                    postalcode = pustedWaybill.Postcode,
+                    address =pushedWaybill.Address,
+                    postalcode = pushedWaybill.Postcode,
                     place = "",
                     email = "",
-                    phone = pustedWaybill.Tel,
+                    phone = pushedWaybill.Tel,
                     mobile = "",
                     identitycardno = "",
                     street = "",
@@ -616,7 +616,7 @@ namespace MIROVIA.Services.LY.DAL
                                 TrackNo = res.data.shipping_method_no,
                                 OrderId = res.data.order_id,
                                 ChannelHawbcode = res.data.channel_hawbcode,
-                                Id = pustedWaybill.Id
+                                Id = pushedWaybill.Id
                             });
                             // Zero rows updated means the carrier already created the order but
                             // nothing was saved locally.

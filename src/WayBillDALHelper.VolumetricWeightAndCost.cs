@@ -38,19 +38,19 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         T_Volume = decimal.Zero;
                         //循环计算每行计费体积重
-                        foreach (WayBillVolumeModel volumStr in wayBillModel.VolumeCollection)
+                        foreach (WayBillVolumeModel volumeLine in wayBillModel.VolumeCollection)
                         {
                             //每行计费长宽高 / 材积比
-                            decimal CCFeeVOL = StringHelper.ToDecimall(volumStr.Length) * StringHelper.ToDecimall(volumStr.Width) * StringHelper.ToDecimall(volumStr.Height) / CalRadio;
+                            decimal CCFeeVOL = StringHelper.ToDecimall(volumeLine.Length) * StringHelper.ToDecimall(volumeLine.Width) * StringHelper.ToDecimall(volumeLine.Height) / CalRadio;
 
                             //非整体积 且 件数大于1 时，计费体积重 = 每行长宽高 * 件数 / 材积比
-                            if (volumStr.IsFullVolume != "1" && Transformation.ToInt(volumStr.QTY) > 1)
+                            if (volumeLine.IsFullVolume != "1" && Transformation.ToInt(volumeLine.QTY) > 1)
                             {
-                                CCFeeVOL = StringHelper.ToDecimall(volumStr.Length) * StringHelper.ToDecimall(volumStr.Width) * StringHelper.ToDecimall(volumStr.Height) * Transformation.ToInt(volumStr.QTY) / CalRadio;
+                                CCFeeVOL = StringHelper.ToDecimall(volumeLine.Length) * StringHelper.ToDecimall(volumeLine.Width) * StringHelper.ToDecimall(volumeLine.Height) * Transformation.ToInt(volumeLine.QTY) / CalRadio;
                             }
 
                             //比较每行体积重和每行重量大小 循环累加                        
-                            decimal BZVOL = (!volumStr.Weight.HasValue ? decimal.Zero : Convert.ToDecimal(volumStr.Weight));
+                            decimal BZVOL = (!volumeLine.Weight.HasValue ? decimal.Zero : Convert.ToDecimal(volumeLine.Weight));
                             if (CCFeeVOL > BZVOL)
                             {
                                 T_Volume += CCFeeVOL;
