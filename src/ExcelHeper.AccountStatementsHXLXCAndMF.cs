@@ -218,16 +218,16 @@ namespace MIROVIA.Services.LY.DAL
                 }
                 
 
-                int ReceveCompanyIndex = 0;
+                int ReceiveCompanyIndex = 0;
                 if (userSession.LoginCompany == "旭晨" || userSession.LoginCompany == "铭盛" || userSession.LoginCompany == "利昇")
                 {
                     // For these companies the totals row sits one row lower, leaving room for the
                     // acceptance-company line.
-                    ReceveCompanyIndex = 1;//金额汇总添加承兑公司时整体打印下移
+                    ReceiveCompanyIndex = 1;//金额汇总添加承兑公司时整体打印下移
                 }
                 //货币简称及总金额
-                sheet.Cells[6 + ReceveCompanyIndex + accountStatementModel.v_WayBillModels.Count, RowType + 11].PutValue(accountStatementModel.v_WayBillModels[0].CurrencyNumber);
-                sheet.Cells[6 + ReceveCompanyIndex + accountStatementModel.v_WayBillModels.Count, RowType + 12].PutValue(TotalAmount);
+                sheet.Cells[6 + ReceiveCompanyIndex + accountStatementModel.v_WayBillModels.Count, RowType + 11].PutValue(accountStatementModel.v_WayBillModels[0].CurrencyNumber);
+                sheet.Cells[6 + ReceiveCompanyIndex + accountStatementModel.v_WayBillModels.Count, RowType + 12].PutValue(TotalAmount);
                 string FileName = Path.GetFileName(ExportPath);
                 string XLSorPDF = Path.GetExtension(ExportPath);
                 // The output is always written as .xlsx, whatever extension ExportPath has.

@@ -408,10 +408,10 @@ namespace MIROVIA.Services.LY.DAL
 				{
 					// Accounts with a blank description are left out, and each remaining account
 					// becomes one cell with a heading line.
-					var BankAccounLists = BankAccountList.Where(e => !string.IsNullOrWhiteSpace(e.BankDescribe)).Select(e => { return "公司账户信息：\n " + e.BankDescribe.Trim(); }).ToList();
+					var bankAccountTexts = BankAccountList.Where(e => !string.IsNullOrWhiteSpace(e.BankDescribe)).Select(e => { return "公司账户信息：\n " + e.BankDescribe.Trim(); }).ToList();
 
 					int _BankAccountStartRowIndex = 11;
-					for (int i = 0; i < BankAccounLists.Count; i++)
+					for (int i = 0; i < bankAccountTexts.Count; i++)
 					{
 						int rowIndex = _BankAccountStartRowIndex + i;
 
@@ -422,7 +422,7 @@ namespace MIROVIA.Services.LY.DAL
 							worksheet.Cells.CopyRow(worksheet.Cells, _BankAccountStartRowIndex, rowIndex);
 						}
 
-						worksheet.Cells[rowIndex, 0].PutValue(BankAccounLists[i]);
+						worksheet.Cells[rowIndex, 0].PutValue(bankAccountTexts[i]);
 					}
 				}
 				

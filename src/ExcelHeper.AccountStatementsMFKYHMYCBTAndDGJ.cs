@@ -599,7 +599,7 @@ namespace MIROVIA.Services.LY.DAL
         {
             try
             {
-                int ColInex = 0;
+                int ColIndex = 0;
                 Workbook excel = new Workbook(FilePath);
                 Worksheet workSheet = excel.Worksheets[0];
                 Cells cells = workSheet.Cells;
@@ -609,7 +609,7 @@ namespace MIROVIA.Services.LY.DAL
                 // ExportColumnName makes the first exported row the header. The count runs from
                 // RowInex to the last data row inclusive. For example, RowInex 3 and MaxDataRow 10
                 // read 8 rows, a header and 7 data rows. All cells come back as strings.
-                Table = cells.ExportDataTable(RowInex, ColInex, cells.MaxDataRow - RowInex + 1, MaxColumn, option);
+                Table = cells.ExportDataTable(RowInex, ColIndex, cells.MaxDataRow - RowInex + 1, MaxColumn, option);
                 Table = RemoveEmpty(Table);
                 // The sheet must have a column headed 收货单号 and at least one non-empty data row.
                 // Otherwise this line throws.

@@ -44,7 +44,7 @@ namespace MIROVIA.Services.LY.DAL
                 }
 
                 //赋值
-                int dataTableCloumCount = 0;
+                int dataTableColumnCount = 0;
                 // Row index 7, column 1 is cell B8. The header always uses the first waybill's
                 // customer, even if later waybills differ.
                 sheet.Cells[7, 1].PutValue("TO : " + accountStatementModel.v_WayBillModels[0].CustomerName);
@@ -196,19 +196,19 @@ namespace MIROVIA.Services.LY.DAL
                 // The data block starts at row index 11 and column B, with no header row. Row i of
                 // the table lands on row index 11 + i.
                 sheet.Cells.ImportDataTable(dt, false, "B12");
-                int count = dataTableCloumCount = 20;
+                int count = dataTableColumnCount = 20;
                 if (userSession.LoginCompany == "松树" || userSession.LoginCompany == "WQ" || userSession.LoginCompany == "泛亚")
                 {
-                    dataTableCloumCount = 21;
+                    dataTableColumnCount = 21;
                 }
                 else if (userSession.LoginCompany == "诚邦")
-                { dataTableCloumCount = 22; }
+                { dataTableColumnCount = 22; }
 
                 // The grand total goes two rows below the last data row, in column index 20, 21 or
                 // 22 depending on the company's column count. Example: 3 waybills put it at row
                 // index 16 (Excel row 17). The currency code is prefixed, so the cell holds text,
                 // not a number.
-                sheet.Cells[13 + accountStatementModel.v_WayBillModels.Count, dataTableCloumCount].PutValue(accountStatementModel.v_WayBillModels[0].CurrencyNumber + sum.ToString());
+                sheet.Cells[13 + accountStatementModel.v_WayBillModels.Count, dataTableColumnCount].PutValue(accountStatementModel.v_WayBillModels[0].CurrencyNumber + sum.ToString());
 
                 #region 银行账户
                 int bankCount = 0;
@@ -396,7 +396,7 @@ namespace MIROVIA.Services.LY.DAL
                     accountStatementModel.CompanyName = accountStatementModel.v_WayBillModels[0].CustomerName;
                 }
                 //赋值
-                int dataTableCloumCount = 0;
+                int dataTableColumnCount = 0;
                 sheet.Cells[7, 1].PutValue("TO : " + accountStatementModel.v_WayBillModels[0].CustomerName);
 
                 sheet.Cells[8, 13].PutValue("出账日期:" + DateTime.Now.ToString("yyyy/MM/dd"));

@@ -105,11 +105,11 @@ namespace MIROVIA.Services.LY.DAL
                 ws.Cells["Q" + a.ToString()].Value = jz;
                 ws.Cells["R" + a.ToString()].Value = mb;
 
-                string _FilExtension = Path.GetExtension(ExportPath);
+                string fileExtension = Path.GetExtension(ExportPath);
                 // The saved file always gets an .xlsx extension, whatever extension ExportPath
                 // carries.
-                string FilPath = ExportPath.Replace(_FilExtension, ".xlsx");
-                wb.Save(FilPath);
+                string xlsxPath = ExportPath.Replace(fileExtension, ".xlsx");
+                wb.Save(xlsxPath);
             }
             catch (Exception ex)
             {
@@ -170,9 +170,9 @@ namespace MIROVIA.Services.LY.DAL
                 // TotalAmount.
                 ws.Cells["k" + (2 + dt.Rows.Count + 1).ToString()].PutValue(dt.AsEnumerable().Sum(s => (decimal)s["AllPrice"]));//合计金额
 
-                string _FilExtension = Path.GetExtension(ExportPath);
-                string FilPath = ExportPath.Replace(_FilExtension, ".xlsx");
-                wb.Save(FilPath);
+                string fileExtension = Path.GetExtension(ExportPath);
+                string xlsxPath = ExportPath.Replace(fileExtension, ".xlsx");
+                wb.Save(xlsxPath);
             }
             catch (Exception ex)
             {
@@ -253,9 +253,9 @@ namespace MIROVIA.Services.LY.DAL
                 ws.Cells.ImportDataTable(dt, false, "A8");
 
 
-                string _FilExtension = Path.GetExtension(ExportPath);
-                string FilPath = ExportPath.Replace(_FilExtension, ".xlsx");
-                wb.Save(FilPath);
+                string fileExtension = Path.GetExtension(ExportPath);
+                string xlsxPath = ExportPath.Replace(fileExtension, ".xlsx");
+                wb.Save(xlsxPath);
             }
             catch (Exception ex)
             {
@@ -335,9 +335,9 @@ namespace MIROVIA.Services.LY.DAL
 
                 ws.Cells.ImportDataTable(dt, false, "A8");
 
-                string _FilExtension = Path.GetExtension(ExportPath);
-                string FilPath = ExportPath.Replace(_FilExtension, ".xlsx");
-                wb.Save(FilPath);
+                string fileExtension = Path.GetExtension(ExportPath);
+                string xlsxPath = ExportPath.Replace(fileExtension, ".xlsx");
+                wb.Save(xlsxPath);
             }
             catch (Exception ex)
             {

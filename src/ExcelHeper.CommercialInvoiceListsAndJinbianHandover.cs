@@ -111,11 +111,11 @@ namespace MIROVIA.Services.LY.DAL
                 worksheet.Cells[3 + I, 6].PutValue(Weight.ToString("0.###")); 
 
                 string fileName = Path.GetFileName(ExportPath);
-                string extention = Path.GetExtension(ExportPath);
+                string extension = Path.GetExtension(ExportPath);
                 // ExportPath must carry an extension, because Replace throws when the old value is
                 // empty. Every occurrence of that extension text in the path is swapped, and the
                 // file always gets the .xlsx suffix.
-                k = ExportPath.Replace(extention, ".xlsx");
+                k = ExportPath.Replace(extension, ".xlsx");
                 workbook.Save(k);
 
             }
@@ -346,8 +346,8 @@ namespace MIROVIA.Services.LY.DAL
               
 
                 string fileName = Path.GetFileName(ExportPath);
-                string extention = Path.GetExtension(ExportPath);
-                k = ExportPath.Replace(extention, ".xlsx");
+                string extension = Path.GetExtension(ExportPath);
+                k = ExportPath.Replace(extension, ".xlsx");
                 // Sheet 0 is removed only after filling, because the j+1 indexing above depends on
                 // it still being present.
                 workbook.Worksheets.RemoveAt(0);
@@ -442,8 +442,8 @@ namespace MIROVIA.Services.LY.DAL
             
 
                 string fileName = Path.GetFileName(ExportPath);
-                string extention = Path.GetExtension(ExportPath);
-                k = ExportPath.Replace(extention, ".xlsx");
+                string extension = Path.GetExtension(ExportPath);
+                k = ExportPath.Replace(extension, ".xlsx");
                 workbook.Save(k);
 
             }
@@ -744,8 +744,8 @@ namespace MIROVIA.Services.LY.DAL
                 }
 
                 string fileName = Path.GetFileName(ExportPath);
-                string extention = Path.GetExtension(ExportPath);
-                k = ExportPath.Replace(extention, ".xlsx");
+                string extension = Path.GetExtension(ExportPath);
+                k = ExportPath.Replace(extension, ".xlsx");
                 workbook.Save(k);
 
             }
@@ -851,8 +851,8 @@ namespace MIROVIA.Services.LY.DAL
                 }
 
                 string fileName = Path.GetFileName(ExportPath);
-                string extention = Path.GetExtension(ExportPath);
-                k = ExportPath.Replace(extention, ".xlsx");
+                string extension = Path.GetExtension(ExportPath);
+                k = ExportPath.Replace(extension, ".xlsx");
                 workbook.Save(k);
 
             }

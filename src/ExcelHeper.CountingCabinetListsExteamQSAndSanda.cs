@@ -378,8 +378,8 @@ namespace MIROVIA.Services.LY.DAL
                 Workbook book = new Workbook(TemplatePath);
 
                 Aspose.Cells.Worksheet sheet = book.Worksheets[0];
-                string heardevalue = string.Format("No:{0}    {1}装柜   柜号:{2}    封号:{3}", containerSendModels.InsideNO, containerSendModels.LoadingDate, containerSendModels.ExternalNO, containerSendModels.TitleNO);
-                sheet.Cells[0, 0].PutValue(heardevalue);
+                string headerValue = string.Format("No:{0}    {1}装柜   柜号:{2}    封号:{3}", containerSendModels.InsideNO, containerSendModels.LoadingDate, containerSendModels.ExternalNO, containerSendModels.TitleNO);
+                sheet.Cells[0, 0].PutValue(headerValue);
                 #region 添加数据
                 DataTable table = new DataTable();
 
@@ -469,8 +469,8 @@ namespace MIROVIA.Services.LY.DAL
                 Workbook book = new Workbook(TemplatePath);
 
                 Aspose.Cells.Worksheet sheet = book.Worksheets[0];
-                string heardevalue = string.Format("No:{0}    {1}装柜   柜号:{2}    封号:{3}", containerSendModels.InsideNO, containerSendModels.LoadingDate, containerSendModels.ExternalNO, containerSendModels.TitleNO);
-                sheet.Cells[0, 0].PutValue(heardevalue);
+                string headerValue = string.Format("No:{0}    {1}装柜   柜号:{2}    封号:{3}", containerSendModels.InsideNO, containerSendModels.LoadingDate, containerSendModels.ExternalNO, containerSendModels.TitleNO);
+                sheet.Cells[0, 0].PutValue(headerValue);
                 #region 添加数据
                 DataTable table = new DataTable();
 

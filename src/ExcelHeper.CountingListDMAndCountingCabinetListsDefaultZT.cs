@@ -46,7 +46,7 @@ namespace MIROVIA.Services.LY.DAL
                 // Rows are grouped by waybill number so each item row can carry its waybill's
                 // totals. Convert.ToDecimal turns a null QTY, Volume or Weight into 0, so missing
                 // values add nothing to a sum.
-                var groupWayBillNunber = sendWayBillCollection.GroupBy(w => w.Number).Select(g => new
+                var groupWayBillNumber = sendWayBillCollection.GroupBy(w => w.Number).Select(g => new
                 {
                     Number = g.Key,
                     TotalQty = g.Sum(x => Convert.ToDecimal(x.QTY)),
@@ -57,7 +57,7 @@ namespace MIROVIA.Services.LY.DAL
 
                 decimal TotalVolume = 0;       //总体积
                 decimal TotalWeight = 0;       //总重量
-                foreach (var WayBillGroup in groupWayBillNunber)
+                foreach (var WayBillGroup in groupWayBillNumber)
                 {
                     foreach (var WayBillRow in WayBillGroup.Items)
                     {

@@ -202,10 +202,10 @@ namespace MIROVIA.Services.LY.DAL
                 // A GUID name keeps temporary downloads from colliding when exports run at the
                 // same time.
                 string localFileTempPath = System.IO.Path.Combine(exportPath, Guid.NewGuid().ToString() + ".jpg");
-                var isSucess = OSSHelper.GetObject(localFilePath, localFileTempPath);
+                var isSuccess = OSSHelper.GetObject(localFilePath, localFileTempPath);
                 // A failed download leaves an empty slot in the layout instead of stopping the
                 // export.
-                if (!isSucess) continue;
+                if (!isSuccess) continue;
 
                 int imageSerialNo = sheet1.Pictures.Add(row, col, localFileTempPath);
                 var currPicture = sheet1.Pictures[imageSerialNo];
@@ -448,8 +448,8 @@ namespace MIROVIA.Services.LY.DAL
                 string objectFile = man.ImageUri;// 要下载的OSS文件的完整路径
                 string localFilePath = System.IO.Path.GetFileName(objectFile);// 获取文件名
                 string localFileTempPath = System.IO.Path.Combine(exportPath, Guid.NewGuid().ToString() + ".jpg");
-                var isSucess = OSSHelper.GetObject(localFilePath, localFileTempPath);
-                if (!isSucess) continue;
+                var isSuccess = OSSHelper.GetObject(localFilePath, localFileTempPath);
+                if (!isSuccess) continue;
 
                 int imageSerialNo = sheet1.Pictures.Add(row, col, localFileTempPath);
                 var currPicture = sheet1.Pictures[imageSerialNo];

@@ -588,9 +588,9 @@ namespace MIROVIA.Services.LY.DAL
 
                 for (int i = 0; i < exportModel._columnInfos.Count; i++)
                 {
-                    Cell celll = workSheet.Cells[0, i];
-                    celll.PutValue(exportModel._columnInfos[i].Description);
-                    celll.SetStyle(header);
+                    Cell headerCell = workSheet.Cells[0, i];
+                    headerCell.PutValue(exportModel._columnInfos[i].Description);
+                    headerCell.SetStyle(header);
                 }
 
                 var style = workbook.CreateStyle();

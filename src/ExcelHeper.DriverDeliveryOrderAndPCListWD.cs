@@ -77,7 +77,7 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         long ctns = 0;
                         decimal vol = 0;
-                        decimal wegth = 0;
+                        decimal totalWeight = 0;
                         var deliveryOrders = v_DeliveryLines[ool].deliveryOrders;
                         var pickupList = new List<V_DeliveryOrderModel>();
                         for (int i = 0; i < deliveryOrders.Count; i++)
@@ -105,7 +105,7 @@ namespace MIROVIA.Services.LY.DAL
                                 vol += Math.Round(tjVolume, 3);
                                 decimal tjWeight = deliveryOrders[i].Weight == null ? 0 : Convert.ToDecimal(deliveryOrders[i].Weight);
                                 addNewRow["KGS"] = Math.Round(tjWeight, 2);
-                                wegth += Math.Round(tjWeight, 2);
+                                totalWeight += Math.Round(tjWeight, 2);
                                 addNewRow["ADDRESS"] = deliveryOrders[i].ShipToADDR;
                                 addNewRow["STATE"] = BaseDataDALHelper.PostCodeArea(deliveryOrders[i].ShipToPostCode, deliveryOrders[i].ShipToState, postcodeStateModels);
                                 addNewRow["POSTCODE"] = deliveryOrders[i].ShipToPostCode;
@@ -155,7 +155,7 @@ namespace MIROVIA.Services.LY.DAL
                                             vol += Math.Round(tjVolume, 3);
                                             decimal tjWeight = pickupLists[i].Weight == null ? 0 : Convert.ToDecimal(pickupLists[i].Weight);
                                             addNewRow2["KGS"] = Math.Round(tjWeight, 2);
-                                            wegth += Math.Round(tjWeight, 2);
+                                            totalWeight += Math.Round(tjWeight, 2);
                                             addNewRow2["ADDRESS"] = pickupLists[i].ShipToADDR;
                                             addNewRow2["STATE"] = BaseDataDALHelper.PostCodeArea(pickupLists[i].ShipToPostCode, pickupLists[i].ShipToState, postcodeStateModels);
                                             addNewRow2["POSTCODE"] = pickupLists[i].ShipToPostCode;
@@ -179,7 +179,7 @@ namespace MIROVIA.Services.LY.DAL
                         sheet.Cells.ImportDataTable(dtPacking, false, "A10");
                         sheet.Cells[dtPacking.Rows.Count + 10, 4].PutValue(ctns);
                         sheet.Cells[dtPacking.Rows.Count + 10, 5].PutValue(Math.Round(vol, 3));
-                        sheet.Cells[dtPacking.Rows.Count + 10, 6].PutValue(Math.Round(wegth, 2));
+                        sheet.Cells[dtPacking.Rows.Count + 10, 6].PutValue(Math.Round(totalWeight, 2));
                     }
                 }
                 string fileName = System.IO.Path.GetFileName(ExportPath);//获取文件名string
@@ -237,9 +237,9 @@ namespace MIROVIA.Services.LY.DAL
                     //单号不等的时候合并
                     Range range = worksheet.Cells.CreateRange("J" + startIndex.ToString(), "L" + endIndex.ToString());
                     range.Merge();
-                    Style tempSyles = worksheet.Cells["J" + startIndex.ToString()].GetStyle();
-                    tempSyles.IsTextWrapped = true;
-                    worksheet.Cells["J" + startIndex.ToString()].SetStyle(tempSyles);
+                    Style tempStyle = worksheet.Cells["J" + startIndex.ToString()].GetStyle();
+                    tempStyle.IsTextWrapped = true;
+                    worksheet.Cells["J" + startIndex.ToString()].SetStyle(tempStyle);
                     // AutoFitRow takes a 0-based index, hence the minus 1; only the group's first
                     // row is fitted to the wrapped text.
                     worksheet.AutoFitRow(startIndex - 1);

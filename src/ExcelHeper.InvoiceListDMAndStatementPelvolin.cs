@@ -77,7 +77,7 @@ namespace MIROVIA.Services.LY.DAL
                     && (w.CompanyId ?? 0) == newList[i].CompanyId).OrderBy(o => o.WaybillId).ToList(); // 符合条件的每个柜台
 
                     //需定义柜子总货值，sst,计费重，QTY等
-                    decimal totalVolume = 0; decimal totalWight = 0; decimal totalPrice = 0; decimal totalSST = 0;
+                    decimal totalVolume = 0; decimal totalWeight = 0; decimal totalPrice = 0; decimal totalSST = 0;
                     long totalQTY = 0;
                     // A group can only be empty if the filter finds no match, in which case the
                     // copied template sheet is left unfilled.
@@ -127,7 +127,7 @@ namespace MIROVIA.Services.LY.DAL
                                 newRow["QTY"] = Transformation.ToInt(item.QTY);
                                 newRow["UNITPRICE"] = Transformation.ToDecimal(item.UnitPrice, 2);
                                 totalVolume += Transformation.SafeRoundUp(item.Volume);
-                                totalWight += Transformation.SafeRoundUp(item.Weight);
+                                totalWeight += Transformation.SafeRoundUp(item.Weight);
 
                                 // Rows arrive ordered by WaybillId, so a waybill spanning several
                                 // parcel rows is met consecutively; fees and SST are counted once
@@ -181,7 +181,7 @@ namespace MIROVIA.Services.LY.DAL
                             // the data fills rows 13 to 17, volume, weight and QTY go to row 19,
                             // fees to K21, SST to K25 and the grand total to K27.
                             ws.Cells[$"G{14 + dtReceivable.Rows.Count}"].Value = totalVolume;
-                            ws.Cells[$"H{14 + dtReceivable.Rows.Count}"].Value = totalWight;
+                            ws.Cells[$"H{14 + dtReceivable.Rows.Count}"].Value = totalWeight;
                             ws.Cells[$"I{14 + dtReceivable.Rows.Count}"].Value = totalQTY; 
                             ws.Cells[$"K{16 + dtReceivable.Rows.Count}"].Value = totalPrice;
                             ws.Cells[$"K{20 + dtReceivable.Rows.Count}"].Value = totalSST;
@@ -216,7 +216,7 @@ namespace MIROVIA.Services.LY.DAL
                                 newRow["TOTAL"] = Transformation.SafeRoundUp(item.Volume).ToString() + "/" + Transformation.SafeRoundUp(item.Weight).ToString();
 
                                 totalVolume += Transformation.SafeRoundUp(item.Volume);
-                                totalWight += Transformation.SafeRoundUp(item.Weight);
+                                totalWeight += Transformation.SafeRoundUp(item.Weight);
 
                                 if (tempWayBillId != item.WaybillId)
                                 {

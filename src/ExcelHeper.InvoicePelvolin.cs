@@ -284,22 +284,22 @@ namespace MIROVIA.Services.LY.DAL
                                 //1.1 各发票 当前价格 与 第一条 或 billTable最后行unitPrice 不 一样 需要新增数据
                                 if (priceChanged)
                                 {
-                                    DataRow noew = billTable.NewRow();
+                                    DataRow freightRow = billTable.NewRow();
                                     // The index is incremented before use, so numbering starts at
                                     // 1 and continues after any extra-charge rows already
                                     // numbered.
-                                    noew["No"] = ++detailsIndex;
-                                    noew["ItemCode"] = "";
-                                    noew["Description"] = $"OVERSEA FREIGHT \n" + currentInvoice.Marks;
+                                    freightRow["No"] = ++detailsIndex;
+                                    freightRow["ItemCode"] = "";
+                                    freightRow["Description"] = $"OVERSEA FREIGHT \n" + currentInvoice.Marks;
 
 
-                                    noew["Qty"] = "";
+                                    freightRow["Qty"] = "";
 
-                                    noew["TaxRate"] = (currentInvoice.SST ?? 0) == 0 ? "" : "6%";
-                                    noew["PriceUnit"] = currentInvoice.UnitPrice;
-                                    noew["Amount"] = 0;
-                                    noew["Remarks"] = currentInvoice.BillRemarks;
-                                    billTable.Rows.Add(noew);
+                                    freightRow["TaxRate"] = (currentInvoice.SST ?? 0) == 0 ? "" : "6%";
+                                    freightRow["PriceUnit"] = currentInvoice.UnitPrice;
+                                    freightRow["Amount"] = 0;
+                                    freightRow["Remarks"] = currentInvoice.BillRemarks;
+                                    billTable.Rows.Add(freightRow);
                                 }
                                 //计算金额
                                 deSST += (currentInvoice.SST ?? 0) == 0 ? decimal.Zero : (currentInvoice.Freight ?? 0) * 0.06M;

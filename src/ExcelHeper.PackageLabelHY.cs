@@ -32,8 +32,8 @@ namespace MIROVIA.Services.LY.DAL
                 // Saved images and PDFs go under the export folder, while the template is read
                 // from a sibling path under the same root.
                 string SavePath = string.Format("{0}\\{1}", Path, ExportFilePath.ExportPath);
-                string TempletePath = string.Format("{0}\\{1}", Path, ExportFilePath.WayHYBillPackageLabel);
-                Workbook Wb = new Workbook(TempletePath);
+                string TemplatePath = string.Format("{0}\\{1}", Path, ExportFilePath.WayHYBillPackageLabel);
+                Workbook Wb = new Workbook(TemplatePath);
                 Worksheet Sheet = Wb.Worksheets[0];
                 //填充Excel
                 Sheet.Cells[1, 0].PutValue(Data.Mark);

@@ -168,8 +168,8 @@ namespace MIROVIA.Services.LY.DAL
                 sheetTable.Columns.Add("Volume", typeof(string));
                 sheetTable.Columns.Add("CBM", typeof(string));
                 sheetTable.Columns.Add("FREIGHT", typeof(string));
-                int toatlPackages = 0;
-                decimal toatlPackageVolume = 0;
+                int totalPackages = 0;
+                decimal totalPackageVolume = 0;
 
                 if (ToatlExpress != null && ToatlExpress.Count > 0)
                 {
@@ -184,14 +184,14 @@ namespace MIROVIA.Services.LY.DAL
                         sheetTable.Rows.Add(row);
                         // Unlike sheet 1, every row here adds its QTY, because ToatlExpress rows
                         // are summarised per customer and not per express item.
-                        toatlPackages += ToatlExpress[i].QTY ?? 0;
-                        toatlPackageVolume += ToatlExpress[i].Volume ?? 0;
+                        totalPackages += ToatlExpress[i].QTY ?? 0;
+                        totalPackageVolume += ToatlExpress[i].Volume ?? 0;
                     }
 
                     DataRow endRow = sheetTable.NewRow();
                     endRow["Marks"] = "TOTAL";
-                    endRow["QTY"] = toatlPackages;
-                    endRow["Volume"] = toatlPackageVolume;
+                    endRow["QTY"] = totalPackages;
+                    endRow["Volume"] = totalPackageVolume;
                     sheetTable.Rows.Add(endRow);
                 }
 
@@ -282,7 +282,7 @@ namespace MIROVIA.Services.LY.DAL
                 // TOTAL row.
                 sheet2.Cells.CreateRange(5, 0, count, num).ApplyStyle(sty, new StyleFlag() { All = true });
 
-                var wookName = Path.GetFileName(ExportPath);
+                var workbookName = Path.GetFileName(ExportPath);
                 var ext = Path.GetExtension(ExportPath);
                 // string.Replace swaps every occurrence of the extension text in the path, not
                 // only the trailing one.
@@ -375,7 +375,7 @@ namespace MIROVIA.Services.LY.DAL
                 // The table column order must match the template columns from A onward.
                 wksheet.Cells.ImportDataTable(table, false, "A2");
 
-                String wookName = Path.GetFileName(ExportPath);
+                String workbookName = Path.GetFileName(ExportPath);
                 var ext = Path.GetExtension(ExportPath);
                 MakeFilePath = ExportPath.Replace(ext, ".xlsx");
                 wkbook.Save(MakeFilePath);
@@ -456,7 +456,7 @@ namespace MIROVIA.Services.LY.DAL
                 }
                 wksheet.Cells.ImportDataTable(table, false, "A3");
 
-                String wookName = Path.GetFileName(ExportPath);
+                String workbookName = Path.GetFileName(ExportPath);
                 var ext = Path.GetExtension(ExportPath);
                 MakeFilePath = ExportPath.Replace(ext, ".xlsx");
                 wkbook.Save(MakeFilePath);
@@ -615,7 +615,7 @@ namespace MIROVIA.Services.LY.DAL
                 wksheet.Cells[3 + RowIndex, 2 + dif].PutValue(ShippingMarksCount);
                 wksheet.Cells[3 + RowIndex, 3 + dif].PutValue(VolumeCount);
 
-                String wookName = Path.GetFileName(ExportPath);
+                String workbookName = Path.GetFileName(ExportPath);
                 var ext = Path.GetExtension(ExportPath);
                 MakeFilePath = ExportPath.Replace(ext, ".xlsx");
                 wkbook.Save(MakeFilePath);
@@ -730,7 +730,7 @@ namespace MIROVIA.Services.LY.DAL
                 wksheet.Cells[3 + RowIndex, 3].PutValue(VolumeCount);
                 wksheet.Cells[3 + RowIndex, 4].PutValue(WeightCount);
 
-                String wookName = Path.GetFileName(ExportPath);
+                String workbookName = Path.GetFileName(ExportPath);
                 var ext = Path.GetExtension(ExportPath);
                 MakeFilePath = ExportPath.Replace(ext, ".xlsx");
                 wkbook.Save(MakeFilePath);

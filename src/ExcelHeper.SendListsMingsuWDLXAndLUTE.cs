@@ -23,8 +23,8 @@ namespace MIROVIA.Services.LY.DAL
 
                 Dictionary<string, int> dic = new Dictionary<string, int>();
 
-                string temParh = ConfigHelper.GetConfigValue(ConfigKey.ImportFilePath);
-                string peerspath = string.Format("{0}\\{1}", temParh, ExportFilePath.PeersPath);
+                string importFilePath = ConfigHelper.GetConfigValue(ConfigKey.ImportFilePath);
+                string peerspath = string.Format("{0}\\{1}", importFilePath, ExportFilePath.PeersPath);
 
                 var groups = WayBillCollection
                 .GroupBy(e => new
@@ -110,8 +110,8 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     int sindex = wk.Worksheets.AddCopy(0);
                 }
-                string temParh = ConfigHelper.GetConfigValue(ConfigKey.ImportFilePath);
-                string peerspath = string.Format("{0}\\{1}", temParh, ExportFilePath.PeersPath);
+                string importFilePath = ConfigHelper.GetConfigValue(ConfigKey.ImportFilePath);
+                string peerspath = string.Format("{0}\\{1}", importFilePath, ExportFilePath.PeersPath);
                 for (int i = 0; i < containerSendWayBills.Count; i++)
                 {
                     Worksheet ws = wk.Worksheets[i];
@@ -494,8 +494,8 @@ namespace MIROVIA.Services.LY.DAL
                     int sindex = wk.Worksheets.AddCopy(0);
                 }
 
-                string temParh = ConfigHelper.GetConfigValue(ConfigKey.ImportFilePath);
-                string peerspath = string.Format("{0}\\{1}", temParh, ExportFilePath.PeersPath);
+                string importFilePath = ConfigHelper.GetConfigValue(ConfigKey.ImportFilePath);
+                string peerspath = string.Format("{0}\\{1}", importFilePath, ExportFilePath.PeersPath);
                 for (int i = 0; i < containerSendWayBills.Count; ++i)
                 {
                     Worksheet ws = wk.Worksheets[i];

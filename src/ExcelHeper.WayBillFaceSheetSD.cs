@@ -68,8 +68,8 @@ namespace MIROVIA.Services.LY.DAL
 
                     // The width is measured at size 12, but the text is drawn with fBarcode at
                     // size 13, so the centering is a little off.
-                    var lableWidth = baseFont.GetWidthPoint(labels.ExpressNo, 12);
-                    float LabelX = (141.73F - lableWidth) / 2;
+                    var labelWidth = baseFont.GetWidthPoint(labels.ExpressNo, 12);
+                    float LabelX = (141.73F - labelWidth) / 2;
                     AddTextToDocument(content, labels.ExpressNo, LabelX, 8, fBarcode);
 
                     // The document has to be closed before ms.ToArray(), so the PDF is complete

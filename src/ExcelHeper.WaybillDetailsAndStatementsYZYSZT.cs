@@ -217,11 +217,11 @@ namespace MIROVIA.Services.LY.DAL
                 }
 
                 Sheet.Cells.ImportDataTable(dt, false, "A6");
-                int intertRow = 0;
+                int insertRow = 0;
                 // Data occupies zero-based rows 5 to 4 + count, so row 7 + count is three rows
                 // below the last one. For example, with 3 waybills the data fills rows 5–7 and the
                 // sum goes to row 10 (sheet row 11).
-                Sheet.Cells[7 + intertRow + accountStatementModel.v_WayBillModels.Count, index + 8].PutValue(SumTotalMoney);
+                Sheet.Cells[7 + insertRow + accountStatementModel.v_WayBillModels.Count, index + 8].PutValue(SumTotalMoney);
 
                 string filename = Path.GetFileName(ExportPath);
                 string exs = Path.GetExtension(ExportPath);
@@ -325,7 +325,7 @@ namespace MIROVIA.Services.LY.DAL
                 // example, with 2 waybills the data fills rows 11–12 and the total goes to row 15.
                 Sheet.Cells[13 + accountStatementModel.v_WayBillModels.Count, 15]
                     .PutValue(accountStatementModel.v_WayBillModels[0].SysmBOL + SumTotalMoney.ToString());
-                int intertRow = 0;
+                int insertRow = 0;
 
                 string filename = Path.GetFileName(ExportPath);
                 string exs = Path.GetExtension(ExportPath);
@@ -564,7 +564,7 @@ namespace MIROVIA.Services.LY.DAL
                     Sheet.Cells[13 + accountStatementModel.v_WayBillModels.Count, TotalAmountIndex]
                         .PutValue(accountStatementModel.v_WayBillModels[0].CurrencyNumber + SumTotalMoney.ToString());
                 }
-                int intertRow = 0;
+                int insertRow = 0;
 
 
                 var dtb = new DataTable();
