@@ -48,7 +48,7 @@ namespace MIROVIA.Services.LY.DAL
                     // distinct sheet names, such as "ABC-1" and "ABC-2".
                     worksheet.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), "-" + (i + 1));
                     // 循环拼接重新拼接
-                    int zreo = 0;
+                    int rowOffset = 0;
                     // Rows 0-4 by columns 0-8 form the company header block. Company name, phone
                     // and address go into its top-left cell on separate lines.
                     worksheet.Cells.Merge(0, 0, 5, 9);
@@ -82,10 +82,10 @@ namespace MIROVIA.Services.LY.DAL
                     else
                     {
                         // Without a header the five header rows are removed and everything below
-                        // moves up. zreo = -5 shifts every fixed row index that follows, so the
+                        // moves up. rowOffset = -5 shifts every fixed row index that follows, so the
                         // ship address moves from row 7 to row 2.
                         worksheet.Cells.DeleteRows(0, 5);
-                        zreo = -5;
+                        rowOffset = -5;
                     }
 
 
@@ -131,7 +131,7 @@ namespace MIROVIA.Services.LY.DAL
                         codeBitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Bmp);
                         // The QR picture is anchored at row 48 plus the header shift, in column 6.
                         // LeftCM and TopCM nudge it within that cell.
-                        int k = worksheet.Pictures.Add(48 + zreo + index, 6, ms);
+                        int k = worksheet.Pictures.Add(48 + rowOffset + index, 6, ms);
 
                         Picture p1 = worksheet.Pictures[k];
                         p1.Placement = PlacementType.FreeFloating;
@@ -142,24 +142,24 @@ namespace MIROVIA.Services.LY.DAL
                         p1.TopCM = -0.2;
                     }
 
-                    // Every fixed row index below is adjusted by zreo so that it lands in the same
+                    // Every fixed row index below is adjusted by rowOffset so that it lands in the same
                     // template row whether or not the header was kept.
-                    worksheet.Cells[7 + zreo, 1].PutValue(containerSendWayBills[i].ShipAddress);
-                    worksheet.Cells[11 + zreo, 1].PutValue(containerSendWayBills[i].ShipToContact);
-                    worksheet.Cells[12 + zreo, 1].PutValue(containerSendWayBills[i].ShipToTel);
+                    worksheet.Cells[7 + rowOffset, 1].PutValue(containerSendWayBills[i].ShipAddress);
+                    worksheet.Cells[11 + rowOffset, 1].PutValue(containerSendWayBills[i].ShipToContact);
+                    worksheet.Cells[12 + rowOffset, 1].PutValue(containerSendWayBills[i].ShipToTel);
 
-                    worksheet.Cells[15 + zreo, 0].PutValue(containerSendWayBills[i].PsRemarks);
+                    worksheet.Cells[15 + rowOffset, 0].PutValue(containerSendWayBills[i].PsRemarks);
 
 
                     // The inside number carries the same 1-based suffix as the sheet name.
-                    worksheet.Cells[7 + zreo, 7].PutValue(containerSendWayBills[i].InsideNO + "-" + (i + 1));
-                    worksheet.Cells[9 + zreo, 7].PutValue(containerSendWayBills[i].LoadingDate);
-                    worksheet.Cells[10 + zreo, 7].PutValue(containerSendWayBills[i].Marks);
-                    worksheet.Cells[12 + zreo, 6].PutValue(marksCode);
-                    worksheet.Cells[16 + zreo, 7].PutValue(ctns.ToString() + " CTN");
-                    worksheet.Cells[17 + zreo, 7].PutValue(VQty.ToString() + " M³");
-                    worksheet.Cells[18 + zreo, 7].PutValue(WQty.ToString() + " KG");
-                    worksheet.Cells[19 + zreo, 7].PutValue(containerSendWayBills[i].JobNo);
+                    worksheet.Cells[7 + rowOffset, 7].PutValue(containerSendWayBills[i].InsideNO + "-" + (i + 1));
+                    worksheet.Cells[9 + rowOffset, 7].PutValue(containerSendWayBills[i].LoadingDate);
+                    worksheet.Cells[10 + rowOffset, 7].PutValue(containerSendWayBills[i].Marks);
+                    worksheet.Cells[12 + rowOffset, 6].PutValue(marksCode);
+                    worksheet.Cells[16 + rowOffset, 7].PutValue(ctns.ToString() + " CTN");
+                    worksheet.Cells[17 + rowOffset, 7].PutValue(VQty.ToString() + " M³");
+                    worksheet.Cells[18 + rowOffset, 7].PutValue(WQty.ToString() + " KG");
+                    worksheet.Cells[19 + rowOffset, 7].PutValue(containerSendWayBills[i].JobNo);
                 }
                 //保存
 

@@ -417,7 +417,7 @@ namespace MIROVIA.Services.LY.DAL
                     DocumentBuilder docbuilder = new DocumentBuilder(doc);
                     // Volume and weight are added up here, but only qty is written into the note.
                     int qty = 0; double vol = 0; double weight = 0;
-                    string Reenos = "";
+                    string reeNos = "";
                     if (containerSendWayBills[i].WayBillCollection.Count > 0)
                     {
                         string nos = "";
@@ -426,11 +426,11 @@ namespace MIROVIA.Services.LY.DAL
                             // Each entry is written as number*quantity followed by a comma, and a
                             // line break comes after every fourth entry. For example five waybills
                             // give "A*2,B*1,C*3,D*1,\nE*2".
-                            Reenos += containerSendWayBills[i].WayBillCollection[j].Number + "*" + containerSendWayBills[i].WayBillCollection[j].QTY.ToString() + ",";
+                            reeNos += containerSendWayBills[i].WayBillCollection[j].Number + "*" + containerSendWayBills[i].WayBillCollection[j].QTY.ToString() + ",";
                             nos += containerSendWayBills[i].WayBillCollection[j].Number + ",";
                             if ((j + 1) % 4 == 0)
                             {
-                                Reenos += "\n";
+                                reeNos += "\n";
                             }
                             qty += Convert.ToInt32(containerSendWayBills[i].WayBillCollection[j].QTY);
                             vol += Convert.ToDouble(containerSendWayBills[i].WayBillCollection[j].Volume);
@@ -439,7 +439,7 @@ namespace MIROVIA.Services.LY.DAL
                         // The newline is trimmed first and then the comma, so a count that is a
                         // multiple of four, which ends in ",\n", also loses both marks. With five
                         // entries the ending is just ",", and only the comma comes off.
-                        Reenos = Reenos.TrimEnd('\n').TrimEnd(',');
+                        reeNos = reeNos.TrimEnd('\n').TrimEnd(',');
 
                     }
 
@@ -448,9 +448,9 @@ namespace MIROVIA.Services.LY.DAL
                     dic.Add("Address", m.ShipAddress != null ? m.ShipAddress : "");//地址
                     dic.Add("CustomerRemarks", m.PsRemarks != null ? m.PsRemarks : "");//备注
                     dic.Add("Tel", m.ShipToTel != null ? m.ShipToTel : "");//电话
-                    // Reenos is never null at this point, so the label is always followed by the
+                    // reeNos is never null at this point, so the label is always followed by the
                     // joined list. The list is empty when the shipment has no waybills.
-                    dic.Add("ReeNo", Reenos != null ? ("REE NO    : " + Reenos) : ("REE NO    : "));//REE NO
+                    dic.Add("ReeNo", reeNos != null ? ("REE NO    : " + reeNos) : ("REE NO    : "));//REE NO
                     dic.Add("COMMODITY", !string.IsNullOrWhiteSpace(m.GoodsName) ? ("COMMODITY : " + m.GoodsName) : ("COMMODITY : "));
                     dic.Add("Marks", m.Marks != null ? m.Marks : "");//Marks
                     // Only the part before the first space is kept, so "2020-01-02 08:00:00"
