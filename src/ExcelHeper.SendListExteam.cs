@@ -69,7 +69,7 @@ namespace MIROVIA.Services.LY.DAL
                         // Logs the whole input batch once, before any delivery numbers are
                         // created, so generated numbers can be traced back to their source
                         // waybills.
-                        logger.Info(string.Format("生成DO号码，查出运单json：{0} ", JsonConvert.SerializeObject((object)containerSendWayBills)));
+                        logger.Info(string.Format("生成DO号码，查出运单json：{0} ", JsonConvert.SerializeObject(containerSendWayBills)));
                         for (int index1 = 0; index1 < list.Count; ++index1)
                         {
                             Aspose.Cells.Workbook workbook2 = new Aspose.Cells.Workbook();
@@ -116,15 +116,15 @@ namespace MIROVIA.Services.LY.DAL
                             // removed.
                             if (string.IsNullOrWhiteSpace(str6) || list2.Count == 0)
                             {
-                                logger.Info(string.Format("生成DO号码，匹配到的运单json：{0} ", JsonConvert.SerializeObject((object)list2)));
+                                logger.Info(string.Format("生成DO号码，匹配到的运单json：{0} ", JsonConvert.SerializeObject(list2)));
                                 string str8 = string.Join(",", list2.Select<ContainerSendWayBillModel, long>(w => w.Id.GetValueOrDefault()).Distinct<long>().ToArray<long>());
                                 DateTime target = DateTime.ParseExact(list2[0].LoadingDate, "MM/dd/yyyy HH:mm:ss", (IFormatProvider)CultureInfo.InvariantCulture);
-                                str6 = ContainerDALHelper.GenerateDeliveryNumber(DateTime.Now, str8, Transformation.ToInt((object)list2[0].ContainerId), null);
+                                str6 = ContainerDALHelper.GenerateDeliveryNumber(DateTime.Now, str8, Transformation.ToInt(list2[0].ContainerId), null);
                             }
                             else if (!string.IsNullOrWhiteSpace(str6) && string.IsNullOrWhiteSpace(list[index1].ExportDoDate))
                             {
                                 string str8 = string.Join(",", list2.Select<ContainerSendWayBillModel, long>(w => w.Id.GetValueOrDefault()).Distinct<long>().ToArray<long>());
-                                str7 = ContainerDALHelper.UpdateExportDoDate(str8, Transformation.ToInt((object)list2[0].ContainerId), null);
+                                str7 = ContainerDALHelper.UpdateExportDoDate(str8, Transformation.ToInt(list2[0].ContainerId), null);
                             }
                             Aspose.Cells.Drawing.ShapeCollection shapes = worksheet.Shapes;
                             // This text fills the red header box: delivery number, date, P/O
@@ -176,7 +176,7 @@ namespace MIROVIA.Services.LY.DAL
                                                 shape.Text = "TEL:" + list2[0].ShipToTel;
                                                 shape.Font.Size = 16;
                                                 shape.Width = shape.Width *
-                                                        Transformation.ToInt((object)1.5);
+                                                        Transformation.ToInt(1.5);
                                                 shape.IsTextWrapped = false;
                                                 break;
                                             case "Textbox 20": //收货公司人员
@@ -207,11 +207,11 @@ namespace MIROVIA.Services.LY.DAL
                                 {
                                     DataRow row = dt.NewRow();
                                     ContainerSendWayBillModel waybill = list2[index]; //带着索引循环出对应的运单
-                                    row["No"] = (object)(index + 1);//序号
-                                    row["Marks"] = (object)"";
-                                    row["Description"] = (object)("TRANSPORT FEE\n" + waybill.Marks + "\n*" + waybill.QTY.ToString() + " CTNS"); //货物描述
+                                    row["No"] = index + 1;//序号
+                                    row["Marks"] = "";
+                                    row["Description"] = "TRANSPORT FEE\n" + waybill.Marks + "\n*" + waybill.QTY.ToString() + " CTNS"; //货物描述
                                     num++;
-                                    sum += (decimal)StringHelper.ToLong((object)waybill.QTY);  //件数
+                                    sum += StringHelper.ToLong(waybill.QTY);  //件数
                                     // Adjacent waybills with the same Marks are merged into the
                                     // previous row, and its carton text is rewritten from the
                                     // running sum. Only adjacent waybills merge, so the same mark
@@ -220,7 +220,7 @@ namespace MIROVIA.Services.LY.DAL
                                     {
                                         if (str10 == waybill.Marks)
                                         {
-                                            dt.Rows[dt.Rows.Count - 1]["Description"] = (object)("TRANSPORT FEE\n" + waybill.Marks + "\n*" + sum.ToString() + " CTNS");
+                                            dt.Rows[dt.Rows.Count - 1]["Description"] = "TRANSPORT FEE\n" + waybill.Marks + "\n*" + sum.ToString() + " CTNS";
                                             --num;
                                         }
                                         else
@@ -241,16 +241,16 @@ namespace MIROVIA.Services.LY.DAL
                                     for (int index = 0; index < 2; ++index)
                                     {
                                         DataRow row = dt.NewRow();
-                                        row["Marks"] = (object)"";
-                                        row["Description"] = (object)"";
+                                        row["Marks"] = "";
+                                        row["Description"] = "";
                                         dt.Rows.Add(row);
                                     }
                                 }
                                 else if (dt.Rows.Count == 2)
                                 {
                                     DataRow row = dt.NewRow();
-                                    row["Marks"] = (object)"";
-                                    row["Description"] = (object)"";
+                                    row["Marks"] = "";
+                                    row["Description"] = "";
                                     dt.Rows.Add(row);
                                 }
                                 // Data starts at A22, the first line-item row of the template,
