@@ -101,7 +101,7 @@ namespace MIROVIA.Services.LY.DAL
 
                             // The totals are summed from the raw field values, not from the
                             // rounded strings written into the rows below.
-                            ctnstotal += Convert.ToInt32(ConvertDBNull(drows["FQTY"], 0));
+                            ctnstotal += ConvertDBNull(drows["FQTY"], 0);
 
                             string volumeStr = ConvertDBNull(drows["FVOLUME"], "0");
                             M3total += Convert.ToDecimal(ConvertDBNull(drows["FVOLUME"], "0"));
@@ -253,7 +253,7 @@ namespace MIROVIA.Services.LY.DAL
 
                         DataRow drows = result.Rows[j];
 
-                        ctnstotal += Convert.ToInt32(ConvertDBNull(drows["FQTY"], 0));
+                        ctnstotal += ConvertDBNull(drows["FQTY"], 0);
 
                         string volumeStr = ConvertDBNull(drows["FVOLUME"], "0");
                         M3total += Convert.ToDecimal(ConvertDBNull(drows["FVOLUME"], "0"));

@@ -534,7 +534,7 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {
-                        totalQty = totalQty + Convert.ToInt32(ConvertDBNull<int>(dt.Rows[i]["FQTY"], 0));//==数量加起来==
+                        totalQty = totalQty + ConvertDBNull<int>(dt.Rows[i]["FQTY"], 0);//==数量加起来==
                         totalVolume = totalVolume + Convert.ToDecimal(ConvertDBNull<int>(dt.Rows[i]["FVOLUME"], 0));//==体积加起来==
                         totalWeight = totalWeight + Convert.ToDecimal(ConvertDBNull<int>(dt.Rows[i]["FWEIGHT"], 0));//==重量加起来==
                     }
@@ -543,7 +543,7 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {
-                        totalQty = totalQty + Convert.ToInt32(ConvertDBNull<int>(dt.Rows[i]["FQTY"], 0));//==数量加起来==
+                        totalQty = totalQty + ConvertDBNull<int>(dt.Rows[i]["FQTY"], 0);//==数量加起来==
                         // In this branch the values are used without the null check. A DBNull in
                         // FVOLUME or FWEIGHT makes Convert.ToDecimal throw.
                         totalVolume = totalVolume + Convert.ToDecimal(dt.Rows[i]["FVOLUME"]);//体积加起来=
@@ -631,7 +631,7 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {
-                        totalQty = totalQty + Convert.ToInt32(ConvertDBNull<int>(dt.Rows[i]["FQTY"], 0));//==数量加起来==
+                        totalQty = totalQty + ConvertDBNull<int>(dt.Rows[i]["FQTY"], 0);//==数量加起来==
                         totalVolume = totalVolume + Convert.ToDecimal(ConvertDBNull<int>(dt.Rows[i]["FVOLUME"], 0));//==体积加起来==
                         totalWeight = totalWeight + Convert.ToDecimal(ConvertDBNull<int>(dt.Rows[i]["FWEIGHT"], 0));//==重量加起来==
                     }
@@ -640,7 +640,7 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {
-                        totalQty = totalQty + Convert.ToInt32(ConvertDBNull<int>(dt.Rows[i]["FQTY"], 0));//==数量加起来==
+                        totalQty = totalQty + ConvertDBNull<int>(dt.Rows[i]["FQTY"], 0);//==数量加起来==
                         // In this branch the values are used without the null check. A DBNull in
                         // FVOLUME or FWEIGHT makes Convert.ToDecimal throw.
                         totalVolume = totalVolume + Convert.ToDecimal(dt.Rows[i]["FVOLUME"]);//体积加起来=

@@ -29,7 +29,7 @@ namespace MIROVIA.Services.LY.DAL
             {
                 Workbook workbook = new Workbook(TemplatePath);
                 Worksheet worksheet = workbook.Worksheets[0];
-                string No = v_WayBillModel.Number != null ? v_WayBillModel.Number.ToString() : "";
+                string No = v_WayBillModel.Number != null ? v_WayBillModel.Number : "";
                 worksheet.Cells[7, 1].PutValue(v_WayBillModel.CustomerName);
                 worksheet.Cells[8, 1].PutValue(v_WayBillModel.Consignees);
                 worksheet.Cells[9, 1].PutValue(v_WayBillModel.Tel);
@@ -92,7 +92,7 @@ namespace MIROVIA.Services.LY.DAL
             {
                 Workbook workbook = new Workbook(TemplatePath);
                 Worksheet worksheet = workbook.Worksheets[0];
-                string No = v_WayBillModel.Number != null ? v_WayBillModel.Number.ToString() : "";
+                string No = v_WayBillModel.Number != null ? v_WayBillModel.Number : "";
                 worksheet.Cells[1, 3].PutValue(v_WayBillModel.ShippingChannelName);
                 // Without a loading date the delivery date is shown instead. Both go through
                 // ToDate before formatting.
@@ -409,7 +409,7 @@ namespace MIROVIA.Services.LY.DAL
             {
                 Workbook workbook = new Workbook(TemplatePath);
                 Worksheet worksheet = workbook.Worksheets[0];
-                string No = v_WayBillModel.Number != null ? v_WayBillModel.Number.ToString() : "";
+                string No = v_WayBillModel.Number != null ? v_WayBillModel.Number : "";
                 worksheet.Cells[7, 1].PutValue(v_WayBillModel.CustomerName);
                 worksheet.Cells[8, 1].PutValue(v_WayBillModel.Consignees);
                 worksheet.Cells[9, 1].PutValue(No);

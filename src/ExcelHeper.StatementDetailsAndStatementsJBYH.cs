@@ -33,7 +33,7 @@ namespace MIROVIA.Services.LY.DAL
                 Worksheet ws = wb.Worksheets[0];
                 // Cells use zero-based indexes, so [7, 1] is B8 in the template. Moving a field in
                 // the template means changing these indexes.
-                string number = v_WayBillModel.Number != null ? v_WayBillModel.Number.ToString() : ""; 
+                string number = v_WayBillModel.Number != null ? v_WayBillModel.Number : ""; 
                 ws.Cells[7, 1].PutValue(v_WayBillModel.CustomerName);
                 ws.Cells[8, 1].PutValue(v_WayBillModel.Consignees);
                 ws.Cells[9, 1].PutValue(v_WayBillModel.Tel);
@@ -501,7 +501,7 @@ namespace MIROVIA.Services.LY.DAL
             {
                 Aspose.Words.Document doc = new Aspose.Words.Document(TemplatePath);
                 DocumentBuilder docbuilder = new DocumentBuilder(doc);
-                string number = v_WayBillModel.Number != null ? v_WayBillModel.Number.ToString() : "";
+                string number = v_WayBillModel.Number != null ? v_WayBillModel.Number : "";
                 // The customer's own reference is added in brackets after the number. For example
                 // 123 with C9 gives "123(C9)".
                 if (!string.IsNullOrWhiteSpace(v_WayBillModel.CustNumer))
@@ -558,7 +558,7 @@ namespace MIROVIA.Services.LY.DAL
             {
                 Workbook wb = new Workbook(TemplatePath);
                 Worksheet ws = wb.Worksheets[0];
-                string number = v_WayBillModel.Number != null ? v_WayBillModel.Number.ToString() : "";
+                string number = v_WayBillModel.Number != null ? v_WayBillModel.Number : "";
                 ws.Cells[7, 1].PutValue(v_WayBillModel.CustomerName);
                 ws.Cells[8, 1].PutValue(v_WayBillModel.Consignees);
                 ws.Cells[9, 1].PutValue(v_WayBillModel.Tel);
