@@ -627,8 +627,7 @@ namespace MIROVIA.Services.LY.DAL
             pic.ToImage(ms, imgOption);
             // A Bitmap built from a stream needs that stream for its whole lifetime, so the
             // MemoryStream is left open here.
-            Bitmap bmp = new Bitmap(ms);
-            return bmp;
+            return new Bitmap(ms);
         } //end of ChangeToImg 
 
         /// <summary>

@@ -75,8 +75,7 @@ namespace MIROVIA.Services.LY.DAL
                     // The document has to be closed before ms.ToArray(), so the PDF is complete
                     // before it is encoded.
                     doc.Close();
-                    var base64Str = Convert.ToBase64String(ms.ToArray());
-                    return base64Str;
+                    return Convert.ToBase64String(ms.ToArray());
                 }
             }
             catch (Exception ex)
