@@ -24,7 +24,7 @@ namespace MIROVIA.Services.LY.DAL
         /// <returns></returns>
         public static string PrintPackingList_JC(UserSession userSession, string TemplatePath, string ExportPath, List<JCWayBillModel> wayBillModel)
         {
-            string exclname = "";
+            string excelName = "";
             try
             {               
                 Workbook workbook = new Workbook(TemplatePath);//工作簿
@@ -107,14 +107,14 @@ namespace MIROVIA.Services.LY.DAL
                 // String.Replace swaps every occurrence of the extension text in the path, not
                 // only the one at the end. It also throws when ExportPath has no extension,
                 // because ext is then empty.
-                exclname = ExportPath.Replace(ext, ".xlsx");
-                workbook.Save(exclname);
+                excelName = ExportPath.Replace(ext, ".xlsx");
+                workbook.Save(excelName);
             }
             catch (Exception ex)
             {
                 throw ex;
             }
-            return exclname;
+            return excelName;
         }
         #endregion
 
@@ -129,7 +129,7 @@ namespace MIROVIA.Services.LY.DAL
         /// <returns></returns>
         public static string PrintCustomsDeclarationList_DGJ(UserSession userSession, string TemplatePath, string ExportPath, List<DGJPrintWayBillModel> wayBillVolumeModels)
         {
-            string exclname = "";
+            string excelName = "";
             try
             {
                 Workbook workbook = new Workbook(TemplatePath);//工作簿
@@ -177,14 +177,14 @@ namespace MIROVIA.Services.LY.DAL
                 // The data starts at Excel row 4, directly under the template's header rows.
                 sheet.Cells.ImportDataTable(dl, false, "A" + (4));
                 string ext = Path.GetExtension(ExportPath);//文件拓展名  
-                exclname = ExportPath.Replace(ext, ".xlsx");
-                workbook.Save(exclname);
+                excelName = ExportPath.Replace(ext, ".xlsx");
+                workbook.Save(excelName);
             }
             catch (Exception ex)
             {
                 throw ex;
             }
-            return exclname;
+            return excelName;
         }
         #endregion
 
@@ -199,7 +199,7 @@ namespace MIROVIA.Services.LY.DAL
         /// <returns></returns>
         public static string PrintCustomsDeclarationList_DM(UserSession userSession, string TemplatePath, string ExportPath, List<DMCustomsClearanceWayBillModel> wayBillVolumeModels)
         {
-            string exclname = "";
+            string excelName = "";
             try
             {
                 Workbook workbook = new Workbook(TemplatePath);//工作簿
@@ -397,20 +397,20 @@ namespace MIROVIA.Services.LY.DAL
 
 
                 string ext = Path.GetExtension(ExportPath);//文件拓展名  
-                exclname = ExportPath.Replace(ext, ".xlsx");
-                workbook.Save(exclname);
+                excelName = ExportPath.Replace(ext, ".xlsx");
+                workbook.Save(excelName);
             }
             catch (Exception ex)
             {
                 throw ex;
             }
-            return exclname;
+            return excelName;
         }
         #endregion
         #region 打印报关单
         public static string PrintCustomsDeclarationList_MINGSU(UserSession userSession, string TemplatePath, string ExportPath, List<WayBillVolumeModel> wayBillVolumeModels)
         {
-            string exclname = "";
+            string excelName = "";
             try
             {
                 Workbook workbook = new Workbook(TemplatePath);//工作簿
@@ -440,20 +440,20 @@ namespace MIROVIA.Services.LY.DAL
                 // columns a–d map to A–D.
                 sheet.Cells.ImportDataTable(dl, false, "A" + (2));
                 string ext = Path.GetExtension(ExportPath);//文件拓展名  
-                exclname = ExportPath.Replace(ext, ".xlsx");
-                workbook.Save(exclname);
+                excelName = ExportPath.Replace(ext, ".xlsx");
+                workbook.Save(excelName);
             }
             catch (Exception ex)
             {
                 throw ex;
             }
-            return exclname;
+            return excelName;
         }
         #endregion
         #region 打印报关单
         public static string PrintCustomsDeclarationList(UserSession userSession, string TemplatePath, string ExportPath, List<WayBillVolumeModel> wayBillVolumeModels)
         {
-            string exclname = "";
+            string excelName = "";
             try
             {
                 Workbook workbook = new Workbook(TemplatePath);//工作簿
@@ -553,9 +553,9 @@ namespace MIROVIA.Services.LY.DAL
                         string ext = Path.GetExtension(ExportPath);//文件拓展名  
                         // The image is downloaded to a .png beside the export path. The same file
                         // name is reused for every row and removed once the picture is placed.
-                        exclname = ExportPath.Replace(ext, ".png");
+                        excelName = ExportPath.Replace(ext, ".png");
 
-                        bool isTrue = OSSHelper.GetObject(str[str.Length - 1], exclname);
+                        bool isTrue = OSSHelper.GetObject(str[str.Length - 1], excelName);
                         // The link text is set to the URL before the download result is checked.
                         // If the download fails, the cell shows a clickable URL instead of the
                         // image.
@@ -566,7 +566,7 @@ namespace MIROVIA.Services.LY.DAL
                             {
                                 // The picture is anchored to the same cell as the hyperlink.
                                 // MoveAndSize keeps it with that row if rows are resized or moved.
-                                int index = sheet.Pictures.Add(i, 2, exclname);
+                                int index = sheet.Pictures.Add(i, 2, excelName);
                                 Picture picture = sheet.Pictures[index];
                                 picture.Placement = PlacementType.MoveAndSize;//随单元格移动和调整大小  
                                 picture.BorderLineColor = Color.White; // 图片的边线颜色  
@@ -575,10 +575,10 @@ namespace MIROVIA.Services.LY.DAL
                                 picture.TopCM = 0.2;   //图片的顶端位置  
                                 picture.Height = 60; //图片的高度  
                                 picture.Width = 60;    //图片的宽度  
-                                if (File.Exists(exclname))
+                                if (File.Exists(excelName))
                                 {
                                     //删除文件
-                                    File.Delete(exclname);
+                                    File.Delete(excelName);
                                 }
                                 // The cell text is cleared so that only the image shows over the
                                 // link.
@@ -591,16 +591,16 @@ namespace MIROVIA.Services.LY.DAL
                 #endregion
                 
                 string ext1 = Path.GetExtension(ExportPath);//文件拓展名  
-                // exclname was last set to the temporary .png path, so it is rebuilt here with the
+                // excelName was last set to the temporary .png path, so it is rebuilt here with the
                 // .xlsx name before saving and returning.
-                exclname = ExportPath.Replace(ext1, ".xlsx");
-                workbook.Save(exclname);
+                excelName = ExportPath.Replace(ext1, ".xlsx");
+                workbook.Save(excelName);
             }
             catch (Exception ex)
             {
                 throw ex;
             }
-            return exclname;
+            return excelName;
         }
         #endregion
 

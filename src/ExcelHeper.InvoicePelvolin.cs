@@ -495,8 +495,8 @@ namespace MIROVIA.Services.LY.DAL
                             if (exportType == ToolClass.ExportType.JPG)
                             {
                                 listtemp.Add(manifestexcel);
-                                var tempsheelist = TranferExcelToImage(manifestexcel, 0);
-                                foreach (var item in tempsheelist)
+                                var tempSheetList = TranferExcelToImage(manifestexcel, 0);
+                                foreach (var item in tempSheetList)
                                 {
                                     archive.CreateEntryFromFile(item, Path.GetFileName(item));
                                     listtemp.Add(item);

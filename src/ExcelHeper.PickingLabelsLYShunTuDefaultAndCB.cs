@@ -128,7 +128,7 @@ namespace MIROVIA.Services.LY.DAL
                                 decimal length = 0;
                                 decimal width = 0;
                                 decimal height = 0;
-                                decimal weigh = 0;
+                                decimal expressWeight = 0;
                                 if (waybillPickingModels[i].ExpressCollection[j].Length != null)
                                 {
                                     length = waybillPickingModels[i].ExpressCollection[j].Length.Value;
@@ -146,9 +146,9 @@ namespace MIROVIA.Services.LY.DAL
                                 // when it is zero or negative.
                                 if (waybillPickingModels[i].ExpressCollection[j].Weight != null && waybillPickingModels[i].ExpressCollection[j].Weight > 0)
                                 {
-                                    weigh = waybillPickingModels[i].ExpressCollection[j].Weight.Value;
+                                    expressWeight = waybillPickingModels[i].ExpressCollection[j].Weight.Value;
                                 }
-                                weight = weight + weigh;
+                                weight = weight + expressWeight;
                                 if (dt.Columns.Contains("Size"))
                                 {
                                     // "{0:0}" rounds each dimension to a whole number, so 30.6, 20
@@ -353,12 +353,12 @@ namespace MIROVIA.Services.LY.DAL
                                 {
                                     height = waybillPickingModels[i].ExpressCollection[j].Height.Value;
                                 }
-                                decimal weigh = 0;
+                                decimal expressWeight = 0;
                                 if (waybillPickingModels[i].ExpressCollection[j].Weight != null && waybillPickingModels[i].ExpressCollection[j].Weight > 0)
                                 {
-                                    weigh = waybillPickingModels[i].ExpressCollection[j].Weight.Value;
+                                    expressWeight = waybillPickingModels[i].ExpressCollection[j].Weight.Value;
                                 }
-                                weight = weight + weigh;
+                                weight = weight + expressWeight;
                                 if (dt.Columns.Contains("Size"))
                                 {
                                     dataRow["Size"] = string.Format("{0:0}", length) + "*" + string.Format("{0:0}", width) + "*" + string.Format("{0:0}", height);
@@ -490,7 +490,7 @@ namespace MIROVIA.Services.LY.DAL
                                 decimal length = 0;
                                 decimal width = 0;
                                 decimal height = 0;
-                                decimal weigh = 0;
+                                decimal expressWeight = 0;
                                 if (waybillPickingModels[i].ExpressCollection[j].Length != null)
                                 {
                                     length = waybillPickingModels[i].ExpressCollection[j].Length.Value;
@@ -505,10 +505,10 @@ namespace MIROVIA.Services.LY.DAL
                                 }
                                 if (waybillPickingModels[i].ExpressCollection[j].Weight != null && waybillPickingModels[i].ExpressCollection[j].Weight > 0)
                                 {
-                                    weigh = waybillPickingModels[i].ExpressCollection[j].Weight.Value;
+                                    expressWeight = waybillPickingModels[i].ExpressCollection[j].Weight.Value;
                                 }
                                 // The total only sums parcels with a positive weight.
-                                weight = weight + weigh;
+                                weight = weight + expressWeight;
                                 if (dt.Columns.Contains("Size"))
                                 {
                                     dataRow["Size"] = string.Format("{0:0}", length) + "*" + string.Format("{0:0}", width) + "*" + string.Format("{0:0}", height);

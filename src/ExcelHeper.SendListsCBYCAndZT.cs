@@ -65,12 +65,12 @@ namespace MIROVIA.Services.LY.DAL
                         }
                         if (!string.IsNullOrWhiteSpace(containerSendWayBills[i].CompanyLogo))
                         {
-                            string PeersPa = string.Format("{0}\\{1}", PeersPath, containerSendWayBills[i].CompanyLogo);
-                            logger.Info(containerSendWayBills[i].Number + "的完整图片链接" + PeersPa);
+                            string logoPath = string.Format("{0}\\{1}", PeersPath, containerSendWayBills[i].CompanyLogo);
+                            logger.Info(containerSendWayBills[i].Number + "的完整图片链接" + logoPath);
                             // The logo file is read from the peers folder under the configured
                             // import path. It floats over the merged header at a fixed 110 x 107
                             // size.
-                            int j = worksheet.Pictures.Add(0, 0, PeersPa);
+                            int j = worksheet.Pictures.Add(0, 0, logoPath);
                             Picture p = worksheet.Pictures[j];
                             p.Placement = PlacementType.FreeFloating;
                             p.LeftCM = width;
