@@ -473,7 +473,7 @@ namespace MIROVIA.Services.LY.DAL
                     if (signfor.Imageuri != null)
                     {
                         string fileUrl = signfor.Imageuri;
-                        string fileName = signfor.Imageuri.Split('/')[signfor.Imageuri.Split('/').Length - 1].ToString();
+                        string fileName = signfor.Imageuri.Split('/')[signfor.Imageuri.Split('/').Length - 1];
                         int hindex = ws.Hyperlinks.Add(SignFor_row, SignFor_col, 1, 1, fileUrl);
                         Hyperlink hyperlink = ws.Hyperlinks[hindex];
                         hyperlink.ScreenTip = string.Format("提示：这是第{0}行，第24列", SignFor_row);

@@ -503,7 +503,7 @@ namespace MIROVIA.Services.LY.DAL
                                 //添加超链接
                                 string sqlurl = wayBillPhotos.ImageUri;
                                 // The last segment of the URL is used as the storage object key.
-                                string filenameP = sqlurl.Split('/')[sqlurl.Split('/').Length - 1].ToString();
+                                string filenameP = sqlurl.Split('/')[sqlurl.Split('/').Length - 1];
 
                                 int hlIndex = worksheet.Hyperlinks.Add(dtId, colIndex, 1, 1, sqlurl);
                                 Hyperlink hyperlink = worksheet.Hyperlinks[hlIndex];
