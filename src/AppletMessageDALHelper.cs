@@ -1286,7 +1286,7 @@ namespace MIROVIA.Services.LY.DAL
             {
                 var template_id = appletMessageModel.ReminderTemplate;
                 appletMessageModel.templateId = template_id.Trim();
-                data = ToBePickeUp(appletMessageModel);
+                data = ToBePickedUp(appletMessageModel);
                 url_w = applet.DTHUrl;
             }
             else if (appletMessageModel.Status == "YJPS" && appletMessageModel.CompanyName == "elnelor")
@@ -1437,7 +1437,7 @@ namespace MIROVIA.Services.LY.DAL
             return null;
         }
 
-        private static dynamic ToBePickeUp(AppletMessageModel appletMessageModel)
+        private static dynamic ToBePickedUp(AppletMessageModel appletMessageModel)
         {
 
             if (!string.IsNullOrWhiteSpace(appletMessageModel.openid))
@@ -1961,11 +1961,11 @@ namespace MIROVIA.Services.LY.DAL
             // are used. If either is still blank, the call throws.
             if (null == appid && null == appSecret)
             {
-                var wHRCompnay = BaseDataDALHelper.QueryCompany(new V_CompanyInfoModel { Id = CommonCache.GetHeadCompanyId() }, null).FirstOrDefault();
-                if (null != wHRCompnay)
+                var wHRCompany = BaseDataDALHelper.QueryCompany(new V_CompanyInfoModel { Id = CommonCache.GetHeadCompanyId() }, null).FirstOrDefault();
+                if (null != wHRCompany)
                 {
-                    appid = wHRCompnay.GzhAppid;
-                    appSecret = wHRCompnay.GzhAppKey;
+                    appid = wHRCompany.GzhAppid;
+                    appSecret = wHRCompany.GzhAppKey;
                 }
             }
 

@@ -111,14 +111,14 @@ namespace MIROVIA.Services.LY.DAL
                     if (BadatongWayBill.FormNO.EndsWith("_WAIT_PUSH"))
                     {
                         whereSql += " and isnull(a.OrderId,'') = '' ";
-                        int postion = BadatongWayBill.FormNO.IndexOf("_WAIT_PUSH");
-                        BadatongWayBill.FormNO = BadatongWayBill.FormNO.Substring(0, postion);
+                        int position = BadatongWayBill.FormNO.IndexOf("_WAIT_PUSH");
+                        BadatongWayBill.FormNO = BadatongWayBill.FormNO.Substring(0, position);
                     }
                     else if (BadatongWayBill.FormNO.EndsWith("_DONE_PUSH"))
                     {
                         whereSql += " and isnull(a.OrderId,'') <> '' ";
-                        int postion = BadatongWayBill.FormNO.IndexOf("_DONE_PUSH");
-                        BadatongWayBill.FormNO = BadatongWayBill.FormNO.Substring(0, postion);
+                        int position = BadatongWayBill.FormNO.IndexOf("_DONE_PUSH");
+                        BadatongWayBill.FormNO = BadatongWayBill.FormNO.Substring(0, position);
                     }
                     whereSql += " and b.SupplierCode =@QuerySupplierCode ";
                     parameters.Add("QuerySupplierCode", BadatongWayBill.FormNO);

@@ -78,16 +78,16 @@ namespace MIROVIA.Services.LY.DAL
                 }
                 if (!string.IsNullOrWhiteSpace(ComoneWayBill.Keywords))//多单号查询
                 {
-                    var trackNoes = ComoneWayBill.Keywords;
-                    if (trackNoes.EndsWith(","))//前端参数 如果最后面带，截取
+                    var trackNos = ComoneWayBill.Keywords;
+                    if (trackNos.EndsWith(","))//前端参数 如果最后面带，截取
                     {
                         // One trailing comma is dropped so Split does not produce an empty number.
                         // For example, "A1,B2," gives {"A1","B2"}. Each number is matched against
                         // both Number and Marks.
-                        trackNoes = trackNoes.Substring(0, trackNoes.Length - 1);
+                        trackNos = trackNos.Substring(0, trackNos.Length - 1);
                     }
                     where += " and (a.Number in @QueryTrackNos or a.Marks in @QueryTrackNos)";
-                    queryParams.Add("QueryTrackNos", trackNoes.Split(','));
+                    queryParams.Add("QueryTrackNos", trackNos.Split(','));
                 }
                 if (!string.IsNullOrWhiteSpace(CustomerName))
                 {

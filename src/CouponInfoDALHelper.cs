@@ -281,12 +281,12 @@ namespace MIROVIA.Services.LY.DAL
                     //修改优惠券信息
                     var couponModel = new CouponInfoModel();
                     couponModel.Id = CouponInfo.Id;
-                    var couponModlOld = QueryCoupon(couponModel, null).FirstOrDefault();
-                    if (couponModlOld == null)
+                    var couponModelOld = QueryCoupon(couponModel, null).FirstOrDefault();
+                    if (couponModelOld == null)
                     {
                         throw new Exception("优惠券已删除");
                     }
-                    CouponInfo.UseTimeLimit = couponModlOld.UseTimeLimit;
+                    CouponInfo.UseTimeLimit = couponModelOld.UseTimeLimit;
                 }
                 customerIds = CouponInfo.CustomerIds ?? "";
                 CouponInfo.CustomerIds = null;
@@ -439,8 +439,8 @@ namespace MIROVIA.Services.LY.DAL
                     var auditCouponInfoList = couponInfoList.Where(i => i.AuditStatus == 1).ToList();
                     if (auditCouponInfoList != null && auditCouponInfoList.Count > 0)
                     {
-                        var auditCoupnName = auditCouponInfoList.Select(i => i.Name).ToList();
-                        throw new Exception($"所选择的优惠券{string.Join(",", auditCoupnName.ToArray())}已发放不可删除！");
+                        var auditCouponName = auditCouponInfoList.Select(i => i.Name).ToList();
+                        throw new Exception($"所选择的优惠券{string.Join(",", auditCouponName.ToArray())}已发放不可删除！");
                     }
                     // Only coupon definitions are deleted here.
                     strSql = string.Format(@"delete T_BD_CouponINFO where FId in @CouponIds; ");

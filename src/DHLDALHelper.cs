@@ -476,7 +476,7 @@ namespace MIROVIA.Services.LY.DAL
                 Id = JunChuanWayBill.Id
             });
             Dictionary<string, object> body = new Dictionary<string, object>();
-            var manifestRequest = GetOrderRequst(JunChuanWayBill, userSession);
+            var manifestRequest = GetOrderRequest(JunChuanWayBill, userSession);
             manifestRequest.hdr.accessToken = token;
             body.Add("labelRequest", manifestRequest);
             // Null properties are left out of the JSON, so the unused fields of the shared request
@@ -626,7 +626,7 @@ namespace MIROVIA.Services.LY.DAL
                     Id = JunChuanWayBill.Id
                 }, true, oDapper, transaction);
                 // Shipment valid v3 推送 /rest/v3/Shipment
-                ManifestRequest manifestRequest = GetOrderRequst(JunChuanWayBill, userSession);
+                ManifestRequest manifestRequest = GetOrderRequest(JunChuanWayBill, userSession);
                 manifestRequest.hdr.accessToken = token;
                 Dictionary<string, object> body = new Dictionary<string, object>();
                 // The root key is "manifestRequest" here, while BatchCreateOrder uses
@@ -767,7 +767,7 @@ namespace MIROVIA.Services.LY.DAL
             {
                 // The request is rebuilt only to reuse its body as print data. Nothing is sent to
                 // DHL.
-                ManifestRequest manifestRequest = GetOrderRequst(e, userSession);
+                ManifestRequest manifestRequest = GetOrderRequest(e, userSession);
                 res.Add(new V_WayBillLabelModel()
                 {
                     Marks = e.Marks,
@@ -1053,7 +1053,7 @@ namespace MIROVIA.Services.LY.DAL
         /// </summary>
         /// <param name="model"></param>
         /// <returns></returns>
-        private static ManifestRequest GetOrderRequst(V_WayBillModel model, UserSession userSession)
+        private static ManifestRequest GetOrderRequest(V_WayBillModel model, UserSession userSession)
         {
             ManifestRequest requstModel = new ManifestRequest();
             // The sender profile depends on the login company. An empty value stops the request

@@ -173,7 +173,7 @@ namespace MIROVIA.Services.LY.DAL
                 // Removes the trailing comma left by the loop.
                 vols = vols.Substring(0, vols.Length - 1);
             }
-            decimal? amunt = 0;
+            decimal? amount = 0;
             string cnent = "", engnet = "";
 
             for (int i = 0; i < goodsDT.Rows.Count; i++)
@@ -182,7 +182,7 @@ namespace MIROVIA.Services.LY.DAL
                 if (drs["FWAYBILLID"].ToString() != dr["id"].ToString()) continue;
                 // The declared value is the sum of FAMOUNT over all declaration rows; it is 0 when
                 // there are none, which the check below rejects.
-                amunt = amunt + Transformation.ToDecimal(drs["FAMOUNT"]);
+                amount = amount + Transformation.ToDecimal(drs["FAMOUNT"]);
                 cnent = cnent + drs["FDECLARENAME"].ToString() + ",";
                 engnet = engnet + drs["FDECLAREENNAME"].ToString() + ",";
             }
@@ -194,7 +194,7 @@ namespace MIROVIA.Services.LY.DAL
             {
                 engnet = engnet.Substring(0, engnet.Length - 1);
             }
-            wbddata.DeclValue = amunt;
+            wbddata.DeclValue = amount;
             wbddata.GoodsChn = cnent;
             wbddata.GoodsEng = engnet;
             // Validation runs after the token has been fetched but before anything is posted, so a
@@ -203,7 +203,7 @@ namespace MIROVIA.Services.LY.DAL
             {
                 throw new Exception("请输入唛头");
             }
-            if (amunt == 0)
+            if (amount == 0)
             {
                 throw new Exception("请输入申报金额");
             }

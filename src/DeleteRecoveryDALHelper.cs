@@ -64,10 +64,10 @@ namespace MIROVIA.Services.LY.DAL
             }
 
             // 剩余时间
-            long? remaimTime = null;
+            long? remainTime = null;
             if (recoveryExpress.RemainTime != null && recoveryExpress.RemainTime > 0)
             {
-                remaimTime = recoveryExpress.RemainTime;
+                remainTime = recoveryExpress.RemainTime;
             }
 
             string queryConditions = "where 1=1";
@@ -75,7 +75,7 @@ namespace MIROVIA.Services.LY.DAL
             {
                 queryConditions += string.Format(" and a.FCUSTOMERID = @CustomerId");
             }
-            if (remaimTime != null)
+            if (remainTime != null)
             {
                 queryConditions += string.Format(" and DATEDIFF(SECOND, GETDATE(), DATEADD(DAY, a.FRETENTIONDAYS, a.FDELETEDATE)) < @RemainTime");
             }

@@ -106,10 +106,10 @@ namespace MIROVIA.Services.LY.DAL
                     // The set and where parts come from GetSearchFormate and are put into the text
                     // directly; the values are bound as parameters from the DeliverySpending
                     // object.
-                    string sqlModfiy = string.Format(@"Update T_AR_DELIVERYSPENDING set {0}
+                    string sqlModify = string.Format(@"Update T_AR_DELIVERYSPENDING set {0}
                                                             where  {1};", commonSearchFormate.UpdateField, commonSearchFormate.PKField);
 
-                    int result = dbcon.Execute(sqlModfiy, DeliverySpending, transaction: transaction);
+                    int result = dbcon.Execute(sqlModify, DeliverySpending, transaction: transaction);
                     // Zero updated rows means no record matched the key, and the method returns
                     // false without touching T_BD_FILE.
                     if (result > 0)
@@ -128,10 +128,10 @@ namespace MIROVIA.Services.LY.DAL
                                 };
                                 insertList.Add(_photo);
                             }
-                            var sqlDelectPhoto = string.Format(@"delete T_BD_FILE where TABLEDATAID=@Number and FORTABLE ='T_AR_DELIVERYSPENDING' and TYPE = 'DeliverySpending'  ;");
+                            var sqlDeletePhoto = string.Format(@"delete T_BD_FILE where TABLEDATAID=@Number and FORTABLE ='T_AR_DELIVERYSPENDING' and TYPE = 'DeliverySpending'  ;");
                             // The old photos are deleted by DeliverySpending.Id, and each new row
                             // is linked to the same record key.
-                            int deleteDeliverySpendingPhotoResult = dbcon.Execute(sqlDelectPhoto, new { Number = DeliverySpending.Id }, transaction: transaction);
+                            int deleteDeliverySpendingPhotoResult = dbcon.Execute(sqlDeletePhoto, new { Number = DeliverySpending.Id }, transaction: transaction);
                             var sqlInsertPhoto = string.Format(@"insert T_BD_FILE(TABLEDATAID,FILEURL,TYPE,FORTABLE) values(@DeliverySpendingId,@ImageUri,@TYPE,@FORTABLE);");
                             int insertDeliverySpendingPhotoResult = dbcon.Execute(sqlInsertPhoto, insertList, transaction: transaction);
                         }
@@ -140,8 +140,8 @@ namespace MIROVIA.Services.LY.DAL
                             // An empty or null photo collection removes every photo of this
                             // record. Sending no photos therefore clears them rather than keeping
                             // the old ones.
-                            var sqlDelectPhoto = string.Format(@"delete T_BD_FILE where TABLEDATAID=@Number and FORTABLE ='T_AR_DELIVERYSPENDING' and TYPE = 'DeliverySpending'  ;");
-                            int deleteDeliverySpendingPhotoResult = dbcon.Execute(sqlDelectPhoto, new { Number = DeliverySpending.Id }, transaction: transaction);
+                            var sqlDeletePhoto = string.Format(@"delete T_BD_FILE where TABLEDATAID=@Number and FORTABLE ='T_AR_DELIVERYSPENDING' and TYPE = 'DeliverySpending'  ;");
+                            int deleteDeliverySpendingPhotoResult = dbcon.Execute(sqlDeletePhoto, new { Number = DeliverySpending.Id }, transaction: transaction);
                         }
                         transaction.Commit();
                         return true;
@@ -266,14 +266,14 @@ namespace MIROVIA.Services.LY.DAL
                 if (forbiddenModel == null || forbiddenModel.IdCollection.Count == 0) throw new Exception("Id不允许为空！");
                 using (var dbcon = new System.Data.SqlClient.SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
-                    var sqlModfiy = string.Format(@"Update T_AR_DELIVERYSPENDING set FFORBIDSTATUS=@ForbidStatus
+                    var sqlModify = string.Format(@"Update T_AR_DELIVERYSPENDING set FFORBIDSTATUS=@ForbidStatus
                                                                 ,FFORBIDDERID=@ForbidderId,FFORBIDDATE=getdate()
                                                                 ,FMODIFIERID=@ForbidderId,FMODIFYDATE=getdate()
                                                                 where  FID in @Ids;");
 
                     // Dapper expands @Ids into one parameter per id. The same user is stored as
                     // forbidder and modifier, and both dates come from the server clock.
-                    int deleteOrderPlanResult = dbcon.Execute(sqlModfiy, new { ForbidderId = userSession.UserId, Ids = forbiddenModel.IdCollection, ForbidStatus = forbiddenModel.Status });
+                    int deleteOrderPlanResult = dbcon.Execute(sqlModify, new { ForbidderId = userSession.UserId, Ids = forbiddenModel.IdCollection, ForbidStatus = forbiddenModel.Status });
                     result = deleteOrderPlanResult > 0;
                 }
             }

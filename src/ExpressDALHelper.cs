@@ -144,12 +144,12 @@ isnull(CAST(b.FLENGTH as int ),0) FLENGTH,isnull(CAST(b.FWIDTH as int),0) FWIDTH
                         //m3=厘米*厘米*厘米/5000
                         double flength = 0;
                         double fwidth = 0;
-                        double fheigth = 0;
+                        double fheight = 0;
                         double fvoluem = 0;
                         flength = Convert.ToDouble(dt.Rows[i]["FLENGTH"]);
                         fwidth = Convert.ToDouble(dt.Rows[i]["FWIDTH"]);
-                        fheigth = Convert.ToDouble(dt.Rows[i]["FHEIGHT"]);
-                        fvoluem = flength * fwidth * fheigth;
+                        fheight = Convert.ToDouble(dt.Rows[i]["FHEIGHT"]);
+                        fvoluem = flength * fwidth * fheight;
                         fvoluem = fvoluem / 5000;
                         fvoluem = Math.Round(fvoluem, 2);
                         dt.Rows[i]["FVOLUME"] = fvoluem;

@@ -174,7 +174,7 @@ namespace MIROVIA.Services.LY.DAL
             // rows of every id in the list.
             DataRow wb = ds.Tables[0].Rows[0];
             DataTable wayBillVT = ds.Tables[1];//取得运单体积
-            DataTable DecalreInfoDT= ds.Tables[2];//获取申报信息
+            DataTable DeclareInfoDT= ds.Tables[2];//获取申报信息
             List<FBWayBillData> fbl = new List<FBWayBillData>();
             var waybill = new FBWayBillData();
             waybill.orderId = wb["Number"].ToString();
@@ -193,10 +193,10 @@ namespace MIROVIA.Services.LY.DAL
 
           
             List<GoodsItem> glist = new List<GoodsItem>();
-            for (int i=0;i< DecalreInfoDT.Rows.Count;i++)
+            for (int i=0;i< DeclareInfoDT.Rows.Count;i++)
             {
                 GoodsItem g = new GoodsItem();
-                DataRow r= DecalreInfoDT.Rows[i];
+                DataRow r= DeclareInfoDT.Rows[i];
                 g.goodNameCn = r["FDECLARENAME"].ToString();
                 g.goodNameEn = r["FDECLAREENNAME"].ToString();
                 g.priceCurrency = r["CurrencyNumber"].ToString();

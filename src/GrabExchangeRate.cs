@@ -50,7 +50,7 @@ namespace MIROVIA.Services.LY.DAL
         public static String Main()
         {
             String querys = "currency=CNY";
-            String bodys = null;
+            String body = null;
             String url = host + path;
             HttpWebRequest httpRequest = null;
             HttpWebResponse httpResponse = null;
@@ -74,9 +74,9 @@ namespace MIROVIA.Services.LY.DAL
             httpRequest.Method = method;
             httpRequest.Headers.Add("Authorization", "APPCODE " + appcode);
             httpRequest.ContentType = "application/json; charset=UTF-8";
-            if (null != bodys && 0 < bodys.Length)
+            if (null != body && 0 < body.Length)
             {
-                byte[] data = Encoding.UTF8.GetBytes(bodys);
+                byte[] data = Encoding.UTF8.GetBytes(body);
                 using (Stream stream = httpRequest.GetRequestStream())
                 {
                     stream.Write(data, 0, data.Length);

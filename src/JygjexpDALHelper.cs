@@ -506,16 +506,16 @@ namespace MIROVIA.Services.LY.DAL
 
             result = CommonFun.HttpPostData(url, body, Encoding.UTF8, contentType, heads);
 
-            JObject pushResultOjb = JsonConvert.DeserializeObject<JObject>(result);
+            JObject pushResultObj = JsonConvert.DeserializeObject<JObject>(result);
             // Success needs both code "1" and message "success", compared case-insensitively. A
             // response missing either key fails on the null lookup instead of reaching the else
             // branch.
-            if (pushResultOjb["code"].ToString().ToLower().Equals("1") && pushResultOjb["message"].ToString().ToLower().Equals("success"))
+            if (pushResultObj["code"].ToString().ToLower().Equals("1") && pushResultObj["message"].ToString().ToLower().Equals("success"))
             {
-                JObject dataOjb = JsonConvert.DeserializeObject<JObject>(pushResultOjb["data"].ToString());
-                String referenceNo = dataOjb["referenceNo"].ToString();
-                String trackingNo = dataOjb["trackingNo"].ToString();
-                String orderId = dataOjb["orderId"].ToString();
+                JObject dataObj = JsonConvert.DeserializeObject<JObject>(pushResultObj["data"].ToString());
+                String referenceNo = dataObj["referenceNo"].ToString();
+                String trackingNo = dataObj["trackingNo"].ToString();
+                String orderId = dataObj["orderId"].ToString();
 
                 //更新本系统内运单的追踪信息
                 using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
@@ -535,7 +535,7 @@ namespace MIROVIA.Services.LY.DAL
             {
                 // The courier's own message is passed up as the error, and nothing in the database
                 // is changed.
-                throw new Exception(pushResultOjb.Value<String>("message"));
+                throw new Exception(pushResultObj.Value<String>("message"));
             }
 
 
@@ -585,14 +585,14 @@ namespace MIROVIA.Services.LY.DAL
             result = CommonFun.HttpPostData(url, body, Encoding.UTF8, contentType, heads);
 
 
-            JObject pushResultOjb = JsonConvert.DeserializeObject<JObject>(result);
-            if (pushResultOjb["code"].ToString().ToLower().Equals("1") && pushResultOjb["message"].ToString().ToLower().Equals("success"))
+            JObject pushResultObj = JsonConvert.DeserializeObject<JObject>(result);
+            if (pushResultObj["code"].ToString().ToLower().Equals("1") && pushResultObj["message"].ToString().ToLower().Equals("success"))
             {
-                JArray dataOjbs = pushResultOjb.Value<JArray>("data");
+                JArray dataObjs = pushResultObj.Value<JArray>("data");
                 // An empty data array is treated as a failure, not as an empty result.
-                if (dataOjbs.Count > 0)
+                if (dataObjs.Count > 0)
                 {
-                    foreach (JToken labelPdfObj in dataOjbs)
+                    foreach (JToken labelPdfObj in dataObjs)
                     {
                         // Every entry overwrites the previous one, so only the last labelPath is
                         // returned.
@@ -606,7 +606,7 @@ namespace MIROVIA.Services.LY.DAL
             }
             else
             {
-                throw new Exception(pushResultOjb.Value<String>("message"));
+                throw new Exception(pushResultObj.Value<String>("message"));
             }
 
 
@@ -668,12 +668,12 @@ namespace MIROVIA.Services.LY.DAL
             {
                 //获取pod等信息
                 JygjexpFindPod pod = GetOrderfindPod(wayBill, jygjexpWayBill);
-                JArray dataOjbs = json.Value<JArray>("data");
-                if (dataOjbs.Count > 0)
+                JArray dataObjs = json.Value<JArray>("data");
+                if (dataObjs.Count > 0)
                 {
-                    foreach (JToken dataOjb in dataOjbs)
+                    foreach (JToken dataObj in dataObjs)
                     {
-                        var fromDetails = dataOjb.Value<JArray>("fromDetail");
+                        var fromDetails = dataObj.Value<JArray>("fromDetail");
                         for (int i = 0; i < fromDetails.Count; i++)
                         {
                             // Each event is re-parsed into a JObject; pathInfo and pathTime must

@@ -494,11 +494,11 @@ namespace MIROVIA.Services.LY.DAL
                                                         ,FSTATUS=@Status,FCHECKOUTDATE=getdate(),FCHECKOUTOPERAERID=@ModifierId
                                                         where FId = @Id;";
 
-                    int tabUpadte = con.Execute(strSql, new { ModifierId = userSession.UserId, Status = ContainerStatus.SignFor, Id = currentWaybillModel.Id }, transaction: transaction);
+                    int tabUpdate = con.Execute(strSql, new { ModifierId = userSession.UserId, Status = ContainerStatus.SignFor, Id = currentWaybillModel.Id }, transaction: transaction);
 
 
 
-                    returnValue = tabUpadte > 0 ? true : false;
+                    returnValue = tabUpdate > 0 ? true : false;
 
                     List<OperationLogModel> lstOperteLogModel = new List<OperationLogModel>();
                     lstOperteLogModel.Add(new OperationLogModel()

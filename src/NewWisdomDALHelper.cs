@@ -42,14 +42,14 @@ namespace MIROVIA.Services.LY.DAL
 
                 string ContentType = "application/json";
                 Dictionary<string, string> heads = new Dictionary<string, string> { { "Authorization", "Bearer " + Token } };
-                string accpet = "application/json";
+                string accept = "application/json";
                 logger.Info("请求前" + TrackNO);
-                string responn = MIROVIA.Services.LY.Model.CommonFun.HttpPostData(Url + "api/v5/shipment/get_tracking",
-                    post, Encoding.UTF8, ContentType, heads, accpet);
-                logger.Info("请求后" + responn);
+                string response = MIROVIA.Services.LY.Model.CommonFun.HttpPostData(Url + "api/v5/shipment/get_tracking",
+                    post, Encoding.UTF8, ContentType, heads, accept);
+                logger.Info("请求后" + response);
                 // Each level is reparsed from its string form; a missing key makes the indexer
                 // return null and ToString throw.
-                JObject r = JsonConvert.DeserializeObject<JObject>(responn);//json转集合  
+                JObject r = JsonConvert.DeserializeObject<JObject>(response);//json转集合  
                 JObject dataJson = JsonConvert.DeserializeObject<JObject>(r["data"].ToString());
 
                 JObject shipmentJson = JsonConvert.DeserializeObject<JObject>(dataJson["shipment"].ToString());
@@ -94,12 +94,12 @@ namespace MIROVIA.Services.LY.DAL
 
                 string ContentType = "application/json";
                 Dictionary<string, string> heads = new Dictionary<string, string> { { "Authorization", "Bearer " + Token } };
-                string accpet = "application/json";
+                string accept = "application/json";
                 logger.Info("请求前" + TrackNO);
-                string responn = MIROVIA.Services.LY.Model.CommonFun.HttpPostData(Url + "api/v5/shipment/get_tracking",
-                    post, Encoding.UTF8, ContentType, heads, accpet);
-                logger.Info("请求后" + responn);
-                JObject r = JsonConvert.DeserializeObject<JObject>(responn);//json转集合  
+                string response = MIROVIA.Services.LY.Model.CommonFun.HttpPostData(Url + "api/v5/shipment/get_tracking",
+                    post, Encoding.UTF8, ContentType, heads, accept);
+                logger.Info("请求后" + response);
+                JObject r = JsonConvert.DeserializeObject<JObject>(response);//json转集合  
                 JObject dataJson = JsonConvert.DeserializeObject<JObject>(r["data"].ToString());
 
                 JObject shipmentJson = JsonConvert.DeserializeObject<JObject>(dataJson["shipment"].ToString());

@@ -502,9 +502,9 @@ namespace MIROVIA.Services.LY.DAL
                                 m.OperationDate=DateTime.Now.ToString();
                                 m.Status = WayBillStatus.SignFor;
                                 //获取公司的AppName简称
-                                var commanyModel = CommonCache.GetCompanyInfo(m.CompanyName);
+                                var companyModel = CommonCache.GetCompanyInfo(m.CompanyName);
                                 //重置这次推送的对象公司
-                                m.CompanyName = commanyModel.ShortName;
+                                m.CompanyName = companyModel.ShortName;
                                 AppletMessageDALHelper.AddPushMessage(m, userSession);
                             }
 

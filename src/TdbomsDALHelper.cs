@@ -110,10 +110,10 @@ namespace MIROVIA.Services.LY.DAL
 
             // Blocks until the service answers. A non-success HTTP status throws here, before any
             // database write.
-            string post_reuslt = TdbPost_HttpResponse("CREATE_ORDER", paramJson, signature, timestamp);
+            string post_result = TdbPost_HttpResponse("CREATE_ORDER", paramJson, signature, timestamp);
             // A code of "1" means success. The data length check rejects empty payloads such as
             // "{}" or "[]", which are only 2 characters long.
-            JObject json = JsonConvert.DeserializeObject<JObject>(post_reuslt);
+            JObject json = JsonConvert.DeserializeObject<JObject>(post_result);
 
 
            
@@ -469,8 +469,8 @@ namespace MIROVIA.Services.LY.DAL
 
 
 
-            string post_reuslt = TdbPost_HttpResponse("QUERY_ORDER", paramJson, signature, timestamp);
-            JObject json = JsonConvert.DeserializeObject<JObject>(post_reuslt);
+            string post_result = TdbPost_HttpResponse("QUERY_ORDER", paramJson, signature, timestamp);
+            JObject json = JsonConvert.DeserializeObject<JObject>(post_result);
 
 
            

@@ -819,8 +819,8 @@ namespace MIROVIA.Services.LY.DAL
         public static void GetAllCompanyId(ref UserSession oUserSession)
         {
             //获取主账套信息
-            V_CompanyInfoModel compangModel = CommonCache.GetCompanyInfo("艾文娜");
-            if (compangModel != null)
+            V_CompanyInfoModel companyModel = CommonCache.GetCompanyInfo("艾文娜");
+            if (companyModel != null)
             {
 
                 if (oUserSession.LoginCompany == "集豹" || oUserSession.LoginCompany == "正奇" || oUserSession.LoginCompany == "艾文娜" )
@@ -828,12 +828,12 @@ namespace MIROVIA.Services.LY.DAL
                     if (!string.IsNullOrWhiteSpace(oUserSession.AllCompany))
                     {
                         //如果不是只属于主账套的人
-                        if (oUserSession.AllCompany != compangModel.Id.ToString())
+                        if (oUserSession.AllCompany != companyModel.Id.ToString())
                         {  //将公司表达式中的主账套删除
                             List<string> StrList = oUserSession.AllCompany.Split(',').ToList();
                             foreach (string s in StrList)
                             {
-                                if (s == compangModel.Id.ToString())
+                                if (s == companyModel.Id.ToString())
                                 {
                                     StrList.Remove(s);
                                     break;
@@ -841,9 +841,9 @@ namespace MIROVIA.Services.LY.DAL
                             }
                             oUserSession.AllCompany = string.Join(",", StrList.ToArray());
                         }
-                        else if (oUserSession.AllCompany == compangModel.Id.ToString())
+                        else if (oUserSession.AllCompany == companyModel.Id.ToString())
                         {
-                            oUserSession.LoginCompany = compangModel.ShortName;
+                            oUserSession.LoginCompany = companyModel.ShortName;
                         }
                     }
                 }

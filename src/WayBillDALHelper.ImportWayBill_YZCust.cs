@@ -297,10 +297,10 @@ namespace MIROVIA.Services.LY.DAL
                     {
 
                         //检查导入文件重复
-                        var repeatGrops = successWaybills.GroupBy(x => x.Number).Where(xx => xx.Count() > 1).ToList();
-                        if (repeatGrops != null && repeatGrops.Count > 0)
+                        var repeatGroups = successWaybills.GroupBy(x => x.Number).Where(xx => xx.Count() > 1).ToList();
+                        if (repeatGroups != null && repeatGroups.Count > 0)
                         {
-                            foreach (var item in repeatGrops)
+                            foreach (var item in repeatGroups)
                             {
                                 foreach (var item2 in item)
                                 {

@@ -123,11 +123,11 @@ namespace MIROVIA.Services.LY.DAL
                 list.Add((byte)bt);
                 bt = retStream.ReadByte();
             }
-            byte[] retBypes = list.ToArray();
+            byte[] retBytes = list.ToArray();
 
             // The MemoryStream stays open because GDI+ needs the stream for the whole life of the
             // returned Image.
-            System.IO.MemoryStream ms = new System.IO.MemoryStream(retBypes);
+            System.IO.MemoryStream ms = new System.IO.MemoryStream(retBytes);
             return System.Drawing.Image.FromStream(ms);
         }
         /// <summary>
@@ -160,8 +160,8 @@ namespace MIROVIA.Services.LY.DAL
                 list.Add((byte)bt);
                 bt = retStream.ReadByte();
             }
-            byte[] retBypes = list.ToArray();
-            return retBypes;
+            byte[] retBytes = list.ToArray();
+            return retBytes;
         }
         /// <summary>
         /// Reads the whole file into memory. A single Read call may return fewer bytes than

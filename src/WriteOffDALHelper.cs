@@ -319,11 +319,11 @@ namespace MIROVIA.Services.LY.DAL
                     #region 判断运单是否已经核销
 
                     var Ids = writeOffByManualModel.WayBillCollection.Select(i => i.WayBillId).ToList();
-                    string quuerstr = $@"select FSRCID from T_AR_WriteOffRecords where isnull(FDISABLESTATUS,0)=0 and FSRCID in @Ids";
-                    var writeOffRocordIds = oDapper.Query<string>(quuerstr, new { Ids }, oDbTransaction).ToList();
-                    if (writeOffRocordIds != null && writeOffRocordIds.Count > 0)
+                    string queryStr = $@"select FSRCID from T_AR_WriteOffRecords where isnull(FDISABLESTATUS,0)=0 and FSRCID in @Ids";
+                    var writeOffRecordIds = oDapper.Query<string>(queryStr, new { Ids }, oDbTransaction).ToList();
+                    if (writeOffRecordIds != null && writeOffRecordIds.Count > 0)
                     {
-                        throw new Exception($"运单{string.Join(",", writeOffRocordIds.ToArray())}已核销，请核查！");
+                        throw new Exception($"运单{string.Join(",", writeOffRecordIds.ToArray())}已核销，请核查！");
                     }
                     //重复id 去除重复
                     writeOffByManualModel.WayBillCollection = writeOffByManualModel.WayBillCollection.GroupBy(g => g.WayBillId).Select(s => s.FirstOrDefault()).ToList();

@@ -192,7 +192,7 @@ namespace MIROVIA.Services.LY.DAL
 
         public static string PrintLabel(string TrackNO)
         {
-            string resPonse = "";
+            string response = "";
             try
             {
                 NewWisdomModel.Data dataItem = new NewWisdomModel.Data();
@@ -217,13 +217,13 @@ namespace MIROVIA.Services.LY.DAL
                 Newtonsoft.Json.Linq.JArray jsonArray_parcels= Newtonsoft.Json.JsonConvert.DeserializeObject<Newtonsoft.Json.Linq.JArray>(json_shipment["parcels"].ToString());
                 foreach (Newtonsoft.Json.Linq.JObject item in jsonArray_parcels)
                 {
-                    resPonse = resPonse + item["label_url"].ToString();
+                    response = response + item["label_url"].ToString();
                 }
             }
             catch (Exception)
             {
             }
-            return resPonse;
+            return response;
         }
     }
 }
