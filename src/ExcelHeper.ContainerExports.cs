@@ -1,5 +1,4 @@
-// Added: the ExcelHeper writers that the container exports (ContainerDALHelper .9, .11, .14, .16,
-// .19, .23, .24, .25, .38) call but the first commit does not hold. Plainest working form: each
+// The ExcelHeper writers that ContainerDALHelper's container exports call: each
 // opens the template its caller names, writes the records it is given on the first sheet (a header
 // row of the field names, then one row a record; a DataSet gets a sheet a table), saves the
 // workbook at the path given and returns the file name.

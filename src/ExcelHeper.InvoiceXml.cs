@@ -9,7 +9,7 @@ namespace MIROVIA.Services.LY.DAL
     public partial class ExcelHeper
     {
         /// <summary>
-        /// 销售发票 XML（由 GenerateXml_WayBillInvoice 补写）：同一唛头的运单一张发票，单号为 年月-流水号，
+        /// 销售发票 XML（GenerateXml_WayBillInvoice 用）：同一唛头的运单一张发票，单号为 年月-流水号，
         /// 每张运单一行明细（运单号、柜号、计费量、单价、运费、税、应收合计）
         /// </summary>
         public static string GetXml_WayBillInvoice(List<dynamic> wayBills, int serialNumber, UserSession userSession)

@@ -4,7 +4,7 @@ using MIROVIA.Services.LY.Library;
 namespace MIROVIA.Services.LY.DAL
 {
     /// <summary>
-    /// 非标准需求：按部署配置开启的客户定制（由调用处 ExportReceiptForm 补写）
+    /// 非标准需求：按部署配置开启的客户定制（ExportReceiptForm 用）
     /// </summary>
     public static class NotStandardRequirementHelper
     {

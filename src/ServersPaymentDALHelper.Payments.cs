@@ -12,7 +12,7 @@ using MIROVIA.Services.LY.Library;
 namespace MIROVIA.Services.LY.DAL
 {
     /// <summary>
-    /// 应付与对账单的检查（由调用处补写：BatchModifyContainerPaymentInfo），整柜扩展信息的添加（由 .10 调用），散柜/整柜利润报表（由 .16 的导出调用）
+    /// 应付与对账单的检查（BatchModifyContainerPaymentInfo 用），整柜扩展信息的添加，散柜/整柜利润报表
     /// </summary>
     public partial class ServersPaymentDALHelper
     {

@@ -1,4 +1,4 @@
-// AddWaybillFee in the form the API waybill callers (.24, .26) use, written from them: it hands on to the WayBillModel form in .23.
+// AddWaybillFee in the form the API waybill callers use: it hands on to the WayBillModel form.
 using System.Data;
 using System.Data.SqlClient;
 using MIROVIA.Services.LY.Model;

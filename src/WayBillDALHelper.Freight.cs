@@ -11,7 +11,7 @@ namespace MIROVIA.Services.LY.DAL
     public partial class WayBillDALHelper
     {
         /// <summary>
-        /// 按分区价目表计算运费（分区公司用，由 TryFreight 调用处补写）：与 CalWaybillBillingValue 的按重计费相同，
+        /// 按分区价目表计算运费（分区公司用，TryFreight 调用）：与 CalWaybillBillingValue 的按重计费相同，
         /// 只是价目表明细按分区 FZONEID 取，而不按国家取
         /// </summary>
         public static WayBillFeeModel CalFreight_JC(WayBillModel wayBillModel, int Accuracy, UserSession oUserSession, List<long> zones)

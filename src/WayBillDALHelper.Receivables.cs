@@ -9,7 +9,7 @@ using MIROVIA.Services.LY.Model;
 namespace MIROVIA.Services.LY.DAL
 {
     /// <summary>
-    /// 应收与对账单、运单锁定的检查（由调用处补写：BatchModifyReceivableInfo、DeleteReceivableInfo、发票回退、整柜应收）
+    /// 应收与对账单、运单锁定的检查（BatchModifyReceivableInfo、DeleteReceivableInfo、发票回退、整柜应收用）
     /// </summary>
     public partial class WayBillDALHelper
     {

@@ -8,7 +8,7 @@ using Newtonsoft.Json.Linq;
 namespace MIROVIA.Services.LY.DAL
 {
     /// <summary>
-    /// 个推 App 消息推送（由调用处补写）：按 ClientId 推单条通知，先取鉴权 token 再推送。
+    /// 个推 App 消息推送：按 ClientId 推单条通知，先取鉴权 token 再推送。
     /// 应用参数取自配置 GeTuiAppId、GeTuiAppKey、GeTuiMasterSecret；未配置时不推送，返回 false。
     /// </summary>
     public static class getuiAPi

@@ -1,4 +1,3 @@
-// File helper that the first commit calls (fileoperate.DeleteFile) but holds nowhere, written from its callers.
 using System.IO;
 
 namespace MIROVIA.Services.LY.DAL.JYWMS

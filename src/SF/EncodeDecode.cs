@@ -1,4 +1,4 @@
-// Written for this build: SF's message encryption, from SF_DALHelper's calls (new EncodeDecode(token,
+// SF's message encryption, as SF_DALHelper uses it (new EncodeDecode(token,
 // encodingAESKey, appKey), EncryptMsg, DecryptMsg, m_sAppKey, m_sToken). The body is AES-256-CBC with the
 // Base64 EncodingAESKey (IV = its first 16 bytes) over random(16) + length(4, big-endian) + message + appKey,
 // PKCS#7 padded to 32 bytes; the signature is the SHA-1 hex of token, timestamp, nonce and body sorted.

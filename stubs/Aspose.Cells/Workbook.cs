@@ -1,6 +1,6 @@
 // Replacement written for this project (Aspose.Cells is not served): the members the project calls,
 // handing the real work on to NPOI - .xlsx/.xls workbooks are read and written through NPOI.
-// Saving as PDF is rendering: a plain stand-in (see Rendering/PdfStandIn.cs).
+// Saving as PDF is rendering: a plain stand-in (see PdfStandIn in Rendering.cs).
 using System.Collections.Generic;
 using System.IO;
 using NPOI.HSSF.UserModel;
