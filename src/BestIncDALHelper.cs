@@ -825,8 +825,7 @@ namespace MIROVIA.Services.LY.DAL
                 locale = "en-US",
                 billCodes = new { code = new[] { new { billCode = TrackNo } } },
             };
-            string jsonstr = JsonConvert.SerializeObject(data);
-            return jsonstr;
+            return JsonConvert.SerializeObject(data);
         }
 
         private static string BestIncTrackOrderData_DGJ(string TrackNo)
@@ -836,8 +835,7 @@ namespace MIROVIA.Services.LY.DAL
                 locale = "en-US",
                 billCodes = new { code = new[] { TrackNo } },
             };
-            string jsonstr = JsonConvert.SerializeObject(data);
-            return jsonstr;
+            return JsonConvert.SerializeObject(data);
         }
 
 

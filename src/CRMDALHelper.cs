@@ -142,8 +142,7 @@ namespace MIROVIA.Services.LY.DAL
                      left join (select MAX(FId) Fid, FPOTENTIALID from  T_BD_POTENTIALSTATUS group by FPOTENTIALID )t4 on t4.FPOTENTIALID=t1.FId
 					 left join T_BD_POTENTIALSTATUS t5 on t5.FID=t4.Fid
                     where  {0} order by t1.FID desc ", filterSql);
-                List<PotentialModel> robj = oDapper.Query<PotentialModel>(sqlText, parameters).ToList();
-                return robj;
+                return oDapper.Query<PotentialModel>(sqlText, parameters).ToList();
             }
         }
 
@@ -773,8 +772,7 @@ namespace MIROVIA.Services.LY.DAL
                     left join (select MAX(FId) Fid, FSERVICEID from  T_BD_POTENTIALSTATUS group by FSERVICEID )t5 on t5.FSERVICEID=t2.FId
 					left join T_BD_POTENTIALSTATUS t6 on t6.FID=t5.Fid left join T_BD_SUPPORTINFO t7 on t7.FId=t6.FReasonId
                     where {0} order by t1.FID desc ", filterSql);
-                List<ServiceModel> robj = oDapper.Query<ServiceModel>(sqlText, parameters).ToList();
-                return robj;
+                return oDapper.Query<ServiceModel>(sqlText, parameters).ToList();
             }
         }
 

@@ -680,8 +680,7 @@ namespace MIROVIA.Services.LY.DAL
                 lstBasicData = CommonDALHelper.QuerySupportInfo(new SupportInfoModel() { ForbidStatus = "0" }, null);
             }
             // An unknown type number gives an empty list, not null.
-            List<SupportInfoModel> lstData = lstBasicData.Where(i => i.SupporInfoTypeNumber == SupporInfoTypeNumber).ToList();
-            return lstData;
+            return lstBasicData.Where(i => i.SupporInfoTypeNumber == SupporInfoTypeNumber).ToList();
         }
 
         /// <summary>
@@ -696,8 +695,7 @@ namespace MIROVIA.Services.LY.DAL
                 lstBasicData = CommonDALHelper.QuerySupportInfo(new SupportInfoModel() { ForbidStatus = "0" }, null);
             }
             // The first match is returned, or null when no row has this Id.
-            var model = lstBasicData.Where(i => i.Id == Id).FirstOrDefault();
-            return model;
+            return lstBasicData.Where(i => i.Id == Id).FirstOrDefault();
         }
 
         /// <summary>
@@ -712,8 +710,7 @@ namespace MIROVIA.Services.LY.DAL
                 lstBasicData = CommonDALHelper.QuerySupportInfo(new SupportInfoModel() { ForbidStatus = "0" }, null);
             }
             // The first match is returned, or null when no row has this Number.
-            var model = lstBasicData.Where(i => i.Number == Number).FirstOrDefault();
-            return model;
+            return lstBasicData.Where(i => i.Number == Number).FirstOrDefault();
         }
 
         /// <summary>
@@ -730,8 +727,7 @@ namespace MIROVIA.Services.LY.DAL
                 memberCards = MemberCardInfoDALHelper.QueryMemberCard(new MemberCardInfoModel() { ForbidStatus = "0" }, null);
             }
             // The first card with this Number is returned, or null when there is none.
-            var model = memberCards.Where(i => i.Number == Number).FirstOrDefault();
-            return model;
+            return memberCards.Where(i => i.Number == Number).FirstOrDefault();
         }
 
         /// <summary>
@@ -746,8 +742,7 @@ namespace MIROVIA.Services.LY.DAL
                 memberCards = MemberCardInfoDALHelper.QueryMemberCard(new MemberCardInfoModel() { ForbidStatus = "0" }, null);
             }
             // The first card with this Id is returned, or null when there is none.
-            var model = memberCards.Where(i => i.Id == Id).FirstOrDefault();
-            return model;
+            return memberCards.Where(i => i.Id == Id).FirstOrDefault();
         }
 
         #region 公司域名服务器

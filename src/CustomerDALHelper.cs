@@ -150,8 +150,7 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         parameters.Add("NameFilter", "%" + name + "%");
                     }
-                    var countryName = conn.Query<dynamic>(innerSql, parameters).FirstOrDefault();
-                    return countryName;
+                    return conn.Query<dynamic>(innerSql, parameters).FirstOrDefault();
                 }
             }
             catch (Exception ex)

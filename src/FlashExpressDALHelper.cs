@@ -364,9 +364,7 @@ namespace MIROVIA.Services.LY.DAL
             var sign = Sign(data_sign, "utf-8").ToUpper();
 
             var others = os.ToString();
-            var request_body = others.Remove(others.Length - 1, 1) + "&sign=" + sign;
-
-            return request_body;
+            return others.Remove(others.Length - 1, 1) + "&sign=" + sign;
         }
 
         /// <summary>

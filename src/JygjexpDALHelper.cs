@@ -765,9 +765,7 @@ namespace MIROVIA.Services.LY.DAL
             {
                 // The data node is mapped straight onto JygjexpFindPod; the caller enumerates its
                 // images list, so that list must be present when this returns.
-                JygjexpFindPod findPod = JsonConvert.DeserializeObject<JygjexpFindPod>(pushResultObj["data"].ToString());
-
-                return findPod;
+                return JsonConvert.DeserializeObject<JygjexpFindPod>(pushResultObj["data"].ToString());
 
             }
             else

@@ -852,9 +852,7 @@ namespace MIROVIA.Services.LY.DAL
             try
             {
                 // 核心转换：字节数组 → Base64字符串
-                string base64Str = Convert.ToBase64String(pdfBytes);
-
-                return base64Str;
+                return Convert.ToBase64String(pdfBytes);
             }
             catch (Exception ex)
             {

@@ -131,8 +131,7 @@ namespace MIROVIA.Services.LY.DAL
                     // creation date wins. Style 20 formats the date as yyyy-mm-dd hh:mi:ss.
                     string sql = string.Format(@"select top(1) FID as Id,FCNTITLE as CnTitle,FCNCONTENT as CnContent,FENTITLE as EnTitle,FENCONTENT as EnContent,Convert(nvarchar,FCREATEDATE,20) as CreateDate,FCompanyId as CompanyId from T_BD_NOTICE where  FFORBIDSTATUS<>1 and {0} order by FCREATEDATE desc", filterSql);
                     // Returns null when no notice qualifies.
-                    Notice newModel = conn.QueryFirstOrDefault<Notice>(sql, parameters);
-                    return newModel;
+                    return conn.QueryFirstOrDefault<Notice>(sql, parameters);
                 }
             }
             catch (Exception er)
@@ -176,8 +175,7 @@ namespace MIROVIA.Services.LY.DAL
                     // This list uses date style 22, a different text format from the style 20 used
                     // by QueryNotice, so the two CreateDate strings are not interchangeable.
                     string sql = string.Format(@"select FForbidStatus ForbidStatus, FID as Id,FCNTITLE as CnTitle,FCNCONTENT as CnContent,FENTITLE as EnTitle,FENCONTENT as EnContent,Convert(nvarchar,FCREATEDATE,22) as CreateDate,FCompanyId as CompanyId from T_BD_NOTICE where {0} order by FCREATEDATE desc", filterSql);
-                    List<Notice> newModel = conn.Query<Notice>(sql, parameters).ToList();
-                    return newModel;
+                    return conn.Query<Notice>(sql, parameters).ToList();
                 }
             }
             catch (Exception er)

@@ -79,8 +79,7 @@ namespace MIROVIA.Services.LY.DAL
                 string sql = string.Format(@"select p.FID as Id, s.FNAME as PortName,p.FNUMBER as Number,p.FNAME as Name,
 p.FENNAME as EnName,p.FSEQ as Seq,p.FREMARKS as Remarks, p.FCREATERID as CreateDate 
 from T_BD_PORTINFO p,T_BD_SUPPORTINFO s where p.FPORTID=s.FID and p.FPORTID={0} order by p.FSEQ ",FPORTID);
-                var list = oDapper.Query<PortInfoModel>(sql).ToList();
-                return list;
+                return oDapper.Query<PortInfoModel>(sql).ToList();
             }
         }
 

@@ -67,13 +67,11 @@ namespace MIROVIA.Services.LY.DAL
                 System.Web.Script.Serialization.JavaScriptSerializer js = new System.Web.Script.Serialization.JavaScriptSerializer();
                 // Raises the serializer's length limit so large response arrays can still be read.
                 js.MaxJsonLength = Int32.MaxValue;
-                T userModel1 = js.Deserialize<T>(Value);
-                return userModel1;
+                return js.Deserialize<T>(Value);
             }
             catch (Exception)
             {
-                T userModel1 = default(T); 
-                return userModel1;
+                return default(T);
             }
         }
         /// <summary>

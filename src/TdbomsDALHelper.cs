@@ -530,9 +530,7 @@ namespace MIROVIA.Services.LY.DAL
                 response.EnsureSuccessStatusCode();
 
                 // 读取响应内容
-                var result = response.Content.ReadAsStringAsync().Result;
-
-                return result;
+                return response.Content.ReadAsStringAsync().Result;
             }
         }
 

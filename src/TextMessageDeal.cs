@@ -25,9 +25,7 @@ namespace MIROVIA.Services.LY.DAL
         /// <returns></returns>
         public string DealResult(string weixinXML, UserSession userSession)
         {
-            string weiXinXml = DealText(weixinXML, userSession);
-
-            return weiXinXml;
+            return DealText(weixinXML, userSession);
         }
 
         public string DealText(string weixinXML, UserSession userSession)
@@ -104,9 +102,7 @@ namespace MIROVIA.Services.LY.DAL
         /// <returns></returns>
         public string DealPicTextResult(string weixinXML, UserSession userSession)
         {
-            string weiXinXml = DealPicText(weixinXML, userSession);
-
-            return weiXinXml;
+            return DealPicText(weixinXML, userSession);
 
         }
 

@@ -916,13 +916,11 @@ namespace MIROVIA.Services.LY.DAL
             }
             catch (ServerException e)
             {
-                var res = e.ToString();
-                return res;
+                return e.ToString();
             }
             catch (ClientException e)
             {
-                var res = e.ToString();
-                return res;
+                return e.ToString();
             }
         }
     }

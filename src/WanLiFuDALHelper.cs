@@ -44,8 +44,7 @@ public static object GetProductList(WanLiFuModel WanLiFuModel)
     var result = req.request(WanLiFuPostUrl + "ois/order/getProductList",
          "POST");
     // The deserialized Root is returned as-is; the result code is not checked here.
-    Root root = JsonConvert.DeserializeObject<Root>(result);
-    return root; //返回JSON结果
+    return JsonConvert.DeserializeObject<Root>(result); //返回JSON结果
 }
 
 #region 推送万里富

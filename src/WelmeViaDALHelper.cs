@@ -84,8 +84,7 @@ namespace MIROVIA.Services.LY.DAL
 
             // Staff with no company, or with several companies joined by commas, are dropped, so
             // only staff tied to exactly one company are returned.
-            var teachs = userList.Where(p => p.CompanyName != null && !p.CompanyName.Contains(',') ).ToList() ;
-            return teachs;
+            return userList.Where(p => p.CompanyName != null && !p.CompanyName.Contains(',') ).ToList() ;
         }
         /// <summary>
         /// 生成小程序二维码
@@ -160,8 +159,7 @@ namespace MIROVIA.Services.LY.DAL
                 list.Add((byte)bt);
                 bt = retStream.ReadByte();
             }
-            byte[] retBytes = list.ToArray();
-            return retBytes;
+            return list.ToArray();
         }
         /// <summary>
         /// Reads the whole file into memory. A single Read call may return fewer bytes than

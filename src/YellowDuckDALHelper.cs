@@ -173,8 +173,7 @@ namespace MIROVIA.Services.LY.DAL
             string POSTDATA = string.Format("/selectAuth.htm?username={0}&password={1}", userName, pwd);
             string url = orderUrl + POSTDATA;
             string getStr = CommonFun.HttpGetUrl(url, System.Text.Encoding.Default);
-            var jo = JsonConvert.DeserializeObject<JObject>(getStr);
-            return jo;
+            return JsonConvert.DeserializeObject<JObject>(getStr);
         }
 
         public static List<V_SupportTrackModel> HuaLeiGetTrack(string orderUrl, string TrackNo)

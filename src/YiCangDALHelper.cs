@@ -281,8 +281,7 @@ namespace MIROVIA.Services.LY.DAL
             var resres = rString[1];
             var result = resres.Split(new string[] { "</response>" }, StringSplitOptions.None);
             var responseString = result[0];
-            JObject jsonO = JsonConvert.DeserializeObject<JObject>(responseString);
-            return jsonO;
+            return JsonConvert.DeserializeObject<JObject>(responseString);
         }
 
         private static string SqlSafe(string value)

@@ -444,8 +444,7 @@ namespace MIROVIA.Services.LY.DAL
             var trackOrderRequest = new[] { pnos };
             string json = JsonConvert.SerializeObject(trackOrderRequest);
 
-            string strReturn = CommonFun.HttpPostData(url, json, Encoding.UTF8, "application/json", dic);
-            return strReturn;
+            return CommonFun.HttpPostData(url, json, Encoding.UTF8, "application/json", dic);
         }
 
         /// <summary>

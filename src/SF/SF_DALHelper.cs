@@ -164,8 +164,7 @@ namespace MIROVIA.Services.LY.DAL.SF
                     // decrypt would surface as a JSON deserialization error or a null result.
                     int dRes = encodeDecode.DecryptMsg(timestamp, nonce, apiResult.apiResultData, out Decrypt);
 
-                    var pasre = Decrypt;
-                    var reject = Newtonsoft.Json.JsonConvert.DeserializeObject<DecryptMsgResult>(pasre);
+                    var reject = Newtonsoft.Json.JsonConvert.DeserializeObject<DecryptMsgResult>(Decrypt);
                     if (reject.success)
                     {
                         //处理顺丰返回子运单号
@@ -417,8 +416,7 @@ select  ',' +vv.FREFERENCENUMBER  from T_SAL_WAYBILL_V  vv where  vv.FWAYBILLID=
                 var _accessToken = apiResponse.ApiResultData.AccessToken;
                 SF_Token_Cache.token = _accessToken;
                 SF_Token_Cache.time = DateTime.Now;
-                var __encodeDecode = new EncodeDecode(_accessToken, sEncodingAESKey, sAppKey);
-                return __encodeDecode;
+                return new EncodeDecode(_accessToken, sEncodingAESKey, sAppKey);
             }
 
             return null;
@@ -480,9 +478,7 @@ select  ',' +vv.FREFERENCENUMBER  from T_SAL_WAYBILL_V  vv where  vv.FWAYBILLID=
 
                     int dRes = encodeDecode.DecryptMsg(timestamp, nonce, apiResult.apiResultData, out Decrypt);
 
-                    var pasre = Decrypt;
-                    var reject = Newtonsoft.Json.JsonConvert.DeserializeObject<DecryptMsgResult>(pasre);
-                    return reject;
+                    return Newtonsoft.Json.JsonConvert.DeserializeObject<DecryptMsgResult>(Decrypt);
                 }
                 return null;
             }
@@ -539,9 +535,7 @@ select  ',' +vv.FREFERENCENUMBER  from T_SAL_WAYBILL_V  vv where  vv.FWAYBILLID=
 
                 int dRes = encodeDecode.DecryptMsg(timestamp, nonce, apiResult.apiResultData, out Decrypt);
 
-                var pasre = Decrypt;
-                var reject = Newtonsoft.Json.JsonConvert.DeserializeObject<DecryptMsgResult>(pasre);
-                return reject;
+                return Newtonsoft.Json.JsonConvert.DeserializeObject<DecryptMsgResult>(Decrypt);
             }
             return null;
         }

@@ -73,8 +73,7 @@ namespace MIROVIA.Services.LY.DAL.ToolClass
                 OrderBy = " order by " + OrderBy;
             }
             string sql = withTable + "select " + SearchField + " from " + TableName + " where  1=1 " + Where + Groupby + OrderBy;
-            DataTable dt = Query(sql).Tables[0];
-            return dt;
+            return Query(sql).Tables[0];
         }
 
         /// <summary>
@@ -343,8 +342,7 @@ namespace MIROVIA.Services.LY.DAL.ToolClass
                                 cmd.Parameters.AddRange(new System.Data.SqlClient.SqlParameter[] { new System.Data.SqlClient.SqlParameter("@File", _byte) });
                             }
                             conn.Open();
-                            int i = cmd.ExecuteNonQuery();
-                            return i;
+                            return cmd.ExecuteNonQuery();
                         }
                         catch (System.Data.SqlClient.SqlException E)
                         {

@@ -22,8 +22,7 @@ select  sum(FAMOUNT) 本位币总额,FCURRENCYID 本位币别id
 from T_AR_RECEIPT a  where FCUSTOMERID = {1} and a.FCANCELSTATUS=0 and a.FAUDITSTATUS=1 group by FCURRENCYID
       )
 c left join T_BD_CURRENCY cu on 本位币别id=cu.fid", inputMoney, customerFid);
-            var ds = SqlHelper.Query(sql).Tables[0];
-            return ds;
+            return SqlHelper.Query(sql).Tables[0];
         }
 
         public static DataTable GetConversion(string customerid)
@@ -41,8 +40,7 @@ select
 , a.FCURRENCYID 本位币别id
 ,b.FNUMBER 本位币名称
 from T_BD_CUSTOMER a left join T_BD_CURRENCY b  on  a.FCURRENCYID=b.FID where a.fid={0}", customerFid);
-            var ds = SqlHelper.Query(sql).Tables[0];
-            return ds;
+            return SqlHelper.Query(sql).Tables[0];
         }
 
     }

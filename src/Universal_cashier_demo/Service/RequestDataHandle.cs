@@ -75,8 +75,7 @@ namespace Universal_cashier_demo.Service
         {
             // The certificate path comes from configuration, and only its public key is used.
             X509Certificate2 x509Certificate2 = new X509Certificate2(ConfigHelper.GetConfigValue("hlbrsapublickeypath"));
-            byte[] publicKey = x509Certificate2.GetPublicKey();
-            return publicKey;
+            return x509Certificate2.GetPublicKey();
         }
 
         /// <summary>
