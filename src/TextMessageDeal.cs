@@ -196,7 +196,7 @@ namespace MIROVIA.Services.LY.DAL
             string respone = "";//返回结果
 
            //运单ID
-            long? WayBillId = Convert.ToInt64("0");
+            long? WayBillId = 0;
 
             List<String> ImageList = new List<string>();//图片内容
 

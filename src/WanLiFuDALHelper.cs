@@ -177,7 +177,7 @@ public static string Print(WanLiFuModel WanLiFuModel)
         // A NULL count becomes 1, otherwise it is incremented; every row sharing the tracking
         // number is counted once per successful label fetch.
         var sql = " update T_SAL_WAYBILL set fprintcount=case when fprintcount is null then 1 else fprintcount+1 end where FTRACKNO=@TrackNo";
-        SqlHelper.Query(sql, new SqlParameter[] { new SqlParameter("@TrackNo", Convert.ToString(WanLiFuModel.FTRACKNO)) });
+        SqlHelper.Query(sql, new SqlParameter[] { new SqlParameter("@TrackNo", WanLiFuModel.FTRACKNO) });
         // A non-zero result_code throws with the provider message and leaves the print count
         // unchanged.
         return root.body.labelUrl;

@@ -124,7 +124,7 @@ namespace MIROVIA.Services.LY.DAL
         {
             List<YiCangPush> list = new List<YiCangPush>();
             bool isBatch = false;
-            string ids = SafeIdList(Convert.ToString(YiCangModel.ids));
+            string ids = SafeIdList(YiCangModel.ids);
             string sql = @" select a.id,a.Number,' 'shipping_method, PortNumber ,WEIGHT ,QTY ";
             sql += ",GoodsName,ActualDeclaredValue,'' hs_code,Address,Consignees,Tel,Postcode,City,State,b.FACCOUNT";
             sql += (" from V_SAL_WayBill a left join T_BD_CHANNEL_SUPPLIER b on a.CHANNELSUPPLIERID=b.fid  left join V_BD_SupportInfo c " +
