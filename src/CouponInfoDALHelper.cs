@@ -677,8 +677,8 @@ namespace MIROVIA.Services.LY.DAL
                         // A coupon cannot be withdrawn once customers have claimed it.
                         // Customer-specified coupons are exempt, because their copies are created
                         // when the coupon is created.
-                        var unRearchCouponInfo = couponInfoList.Where(i => i.ReceivedCount > 0 && i.ClaimantLimit != ClaimantLimit.CustomerSpecified).ToList();
-                        if (unRearchCouponInfo != null && unRearchCouponInfo.Count > 0)
+                        var claimedCouponInfo = couponInfoList.Where(i => i.ReceivedCount > 0 && i.ClaimantLimit != ClaimantLimit.CustomerSpecified).ToList();
+                        if (claimedCouponInfo != null && claimedCouponInfo.Count > 0)
                         {
                             throw new Exception("优惠券已有客户领取，不可取消发放");
                         }

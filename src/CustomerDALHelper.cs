@@ -26,16 +26,16 @@ namespace MIROVIA.Services.LY.DAL
             {
                 string innerSql = @"select FID AS Id from T_BD_CUSTOMER where FFORBIDSTATUS=0 and  (FID=@CustomerId)";
 
-                var dcom = conn.Query<CustomerModel>(innerSql, new { customerModel.CustomerId }).ToList();
+                var customers = conn.Query<CustomerModel>(innerSql, new { customerModel.CustomerId }).ToList();
 
-                if (dcom.Count > 0)
+                if (customers.Count > 0)
                 {
                     innerSql = string.Format(
                         @"select ShortCompanyName,Country,Id,Number,Name,Tel,Address,WeiXinNO,CurrencyId,CurrencyName,SaleerId,SaleerName,Remarks,AdditionCoefficient,Company
                                                                     ,ForbidStatus,ForbidderName,Forbiddate,ModiferName,ModifyDate,CreaterName,CreateDate,IsLock,Consignees
                                                                     ,ImageUrl,b.FDOMAINNAME as DomainName,FWEBSITE as Website,IsUpdate,Email
                                                                     from V_BD_Customer a left join T_BD_Company b on a.Company=b.FId
-                                                                    where Id={0} order by Id desc;", dcom.FirstOrDefault().Id);
+                                                                    where Id={0} order by Id desc;", customers.FirstOrDefault().Id);
                     cModel = conn.Query<CustomerModel>(innerSql).ToList()[0];
                 }
 

@@ -526,14 +526,14 @@ namespace MIROVIA.Services.LY.DAL
                                     // hundredths of a second. The same name is used locally and as
                                     // the cloud storage key.
                                     string dynamicNum = $"{JunChuanWayBill.Number}_{DateTime.Now.ToString("yyyyMMddHHmmssff")}.png";
-                                    Bitmap bitimgsy = CommonFunctionDALHelper.ImageBase64ConvertBitMap(imgbase64);
+                                    Bitmap bitmap = CommonFunctionDALHelper.ImageBase64ConvertBitMap(imgbase64);
                                     if (!Directory.Exists(path))
                                     {
                                         Directory.CreateDirectory(path);
                                     }
                                     // The image is written locally first because PutObject uploads
                                     // from a file path. The local copy is then deleted.
-                                    bitimgsy.Save($"{path}{dynamicNum}");
+                                    bitmap.Save($"{path}{dynamicNum}");
                                     // 上传文件  阿里OSS
                                     OSSHelper.PutObject(dynamicNum, $"{path}{dynamicNum}");
                                     // 删除本地图片
@@ -896,12 +896,12 @@ namespace MIROVIA.Services.LY.DAL
                 imgbase64 = imgbase64.Replace(" ", "");
                 string path = HttpContext.Current.Server.MapPath("~/Image/");
                 string dynamicNum = $"{jun.Number}_{DateTime.Now.ToString("yyyyMMddHHmmssff")}.png";
-                Bitmap bitimgsy = CommonFunctionDALHelper.ImageBase64ConvertBitMap(imgbase64);
+                Bitmap bitmap = CommonFunctionDALHelper.ImageBase64ConvertBitMap(imgbase64);
                 if (!Directory.Exists(path))
                 {
                     Directory.CreateDirectory(path);
                 }
-                bitimgsy.Save($"{path}{dynamicNum}");
+                bitmap.Save($"{path}{dynamicNum}");
                 OSSHelper.PutObject(dynamicNum, $"{path}{dynamicNum}");
                 // 删除本地图片
                 fileoperate.DeleteFile($"{path}{dynamicNum}");

@@ -609,7 +609,7 @@ namespace MIROVIA.Services.LY.DAL
                                 }
                                 var fields = string.Join(",", fieldNameList);
                                 var paramsSql = string.Join(",", fieldParamList);
-                                int proveed = 0;
+                                int restored = 0;
 
 
                                 string resumeSql = $@"
@@ -617,8 +617,8 @@ namespace MIROVIA.Services.LY.DAL
                                     INSERT INTO T_SAL_DELIVERYEXPRESS ({fields}) VALUES ({paramsSql});
                                     SET IDENTITY_INSERT T_SAL_DELIVERYEXPRESS OFF;
                                 ";
-                                proveed = conn.Execute(resumeSql, param, transaction: transaction);
-                                if (proveed > 0)
+                                restored = conn.Execute(resumeSql, param, transaction: transaction);
+                                if (restored > 0)
                                 {
                                     int deleteNum = 0;
                                     string deleteSql = $@"DELETE T_SAL_DELIVERYEXPRESS_DELETE WHERE FEXPRESSID = @ExpressId;";
@@ -743,14 +743,14 @@ namespace MIROVIA.Services.LY.DAL
                                 }
                                 var fields = string.Join(",", fieldNameList);
                                 var paramsSql = string.Join(",", fieldParamList);
-                                int proveed = 0;
+                                int restored = 0;
 
 
                                 string resumeSql = $@"
                                     INSERT INTO T_SAL_WAYBILL ({fields}) VALUES ({paramsSql});
                                 ";
-                                proveed = conn.Execute(resumeSql, param, transaction: transaction);
-                                if (proveed > 0)
+                                restored = conn.Execute(resumeSql, param, transaction: transaction);
+                                if (restored > 0)
                                 {
                                     int deleteNum = 0;
                                     string deleteSql = $@"DELETE T_SAL_WAYBILL_DELETE WHERE FWAYBILLID = @WaybillId;";

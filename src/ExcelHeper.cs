@@ -212,9 +212,9 @@ namespace MIROVIA.Services.LY.DAL
             FileHelper.DeleteSpecialDirectoryData(filePath, 5);
 
 
-            Workbook readme = new Workbook(fileMuBan);
+            Workbook workbook = new Workbook(fileMuBan);
              
-            Worksheet WorksheetBook = readme.Worksheets[0];
+            Worksheet WorksheetBook = workbook.Worksheets[0];
 
             DataTable dt1 = new DataTable();
             dt1.Columns.Add("a", typeof(string));
@@ -286,7 +286,7 @@ namespace MIROVIA.Services.LY.DAL
             // produce the same name.
             string newFileName = DateTime.Now.ToString("yyyyMMddHHmmss") + "清关单.xlsx";
             string savePath = filePath + "\\" + newFileName;
-            readme.Save(savePath);
+            workbook.Save(savePath);
 
             return newFileName;
 
@@ -308,8 +308,8 @@ namespace MIROVIA.Services.LY.DAL
 
             FileHelper.DeleteSpecialDirectoryData(filePath, 5);
 
-            Workbook readme = new Workbook(fileMuBan);
-            Worksheet WorksheetBook = readme.Worksheets[0];
+            Workbook workbook = new Workbook(fileMuBan);
+            Worksheet WorksheetBook = workbook.Worksheets[0];
             // 重量和体积为小数型
             DataTable dt1 = new DataTable();
             dt1.Columns.Add("Number", typeof(string));
@@ -599,7 +599,7 @@ namespace MIROVIA.Services.LY.DAL
                 #endregion
             }
             #endregion
-            readme.Save(savePath);
+            workbook.Save(savePath);
 
             return newFileName;
         }

@@ -219,7 +219,7 @@ namespace MIROVIA.Services.LY.DAL
 
         public static bool BatchCreateOrder(JunChuanWayBillModel JunChuanWayBill, UserSession userSession)
         {
-            bool resu = false;
+            bool isSuccess = false;
             string url = Url;
             // Reloads the waybill from the database. Only the caller's Id is used; the other
             // passed-in fields are replaced.
@@ -287,8 +287,8 @@ namespace MIROVIA.Services.LY.DAL
                         int count = conn.Execute(strSql1, new { TrackNo = trackingNumber, Number = JunChuanWayBill.Number.ToString() });
                         // True only when at least one row was updated. The operation log is
                         // written only then.
-                        resu = count > 0;
-                        if (resu)
+                        isSuccess = count > 0;
+                        if (isSuccess)
                         {
                             CommonDALHelper.WriteOperateLog(new OperationLogModel()
                             {
@@ -300,7 +300,7 @@ namespace MIROVIA.Services.LY.DAL
                                 Contents = string.Format("软通宝推送,打包单号为{0},国际运输单号为{1}", JunChuanWayBill.Number, trackingNumber),
                                 JsonData = JsonConvert.SerializeObject(JunChuanWayBill)
                             });
-                            return resu;
+                            return isSuccess;
                         }
                     }
                 }
@@ -320,7 +320,7 @@ namespace MIROVIA.Services.LY.DAL
                     throw new Exception(result["cnmessage"].ToString());
                 }
             }
-            return resu;
+            return isSuccess;
         }
         public static string RTBPrint(JunChuanWayBillModel JunChuanWayBill, UserSession userSession)
         {

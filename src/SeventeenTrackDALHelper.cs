@@ -255,30 +255,30 @@ namespace MIROVIA.Services.LY.DAL
                                             // one, arrDate[1] throws and the error is logged by
                                             // the inner catch.
                                             string[] arrDate = strCreateDate.Split(' ');
-                                            string strd = arrDate[0];
-                                            string strt = arrDate[1];
-                                            if (strd.Length <10)
+                                            string datePart = arrDate[0];
+                                            string timePart = arrDate[1];
+                                            if (datePart.Length <10)
                                         {
-                                                for(int k=0;k< strd.Split('-').Length; k++)
+                                                for(int k=0;k< datePart.Split('-').Length; k++)
                                                 {
-                                                    if(strd.Split('-')[k].Length < 2)
+                                                    if(datePart.Split('-')[k].Length < 2)
                                                     {
-                                                        strd.Split('-')[k] = "0"+ strd.Split('-')[k];
+                                                        datePart.Split('-')[k] = "0"+ datePart.Split('-')[k];
                                                     }
                                                 }
                                         }
-                                            if (strt.Length < 8)
+                                            if (timePart.Length < 8)
                                             {
-                                                for (int k = 0; k < strt.Split(':').Length; k++)
+                                                for (int k = 0; k < timePart.Split(':').Length; k++)
                                                 {
-                                                    if (strt.Split(':')[k].Length < 2)
+                                                    if (timePart.Split(':')[k].Length < 2)
                                                     {
-                                                        strt.Split(':')[k] = "0" + strt.Split(':')[k];
+                                                        timePart.Split(':')[k] = "0" + timePart.Split(':')[k];
                                                     }
                                                 }
                                             }
                                             // The parse uses the cleaned full string and the
-                                            // current culture, not the strd and strt pieces.
+                                            // current culture, not the datePart and timePart pieces.
                                             DateTime utcTime = Convert.ToDateTime((strCreateDate.Trim()));  //得到的是 UTC 时间
                                                                                                             //转换为北京时间
                                             logger.Info("转换后时间：" + utcTime.ToString() + "插入时间" + utcTime.AddHours(8.0).ToString("yyyy-MM-dd HH:mm:ss"));

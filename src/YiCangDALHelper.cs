@@ -162,7 +162,7 @@ namespace MIROVIA.Services.LY.DAL
                 // with its own channel supplier's FACCOUNT.
                 group.shipping_method = rows["FACCOUNT"].ToString();
                 group.order_pieces = rows["QTY"].ToInt();
-                string chan = rows["GoodsName"].ToString();
+                string goodsName = rows["GoodsName"].ToString();
                 string patt = "[\\u4e00-\\u9fa5]+";
                 Regex re = new Regex(patt);
 
@@ -174,13 +174,13 @@ namespace MIROVIA.Services.LY.DAL
                 // Chinese name keeps the goods name with Latin letters removed, and the English
                 // name keeps it with Chinese runs removed. Names with neither kind of character
                 // keep the "无" / "nothing" defaults.
-                if (re.IsMatch(chan))
+                if (re.IsMatch(goodsName))
                 {
-                        item.invoice_cnname = Regex.Replace(chan, "[a-zA-Z]", "");
+                        item.invoice_cnname = Regex.Replace(goodsName, "[a-zA-Z]", "");
                 }
-                if (re1.IsMatch(chan))
+                if (re1.IsMatch(goodsName))
                 {
-                        item.invoice_enname = Regex.Replace(chan, patt, "");
+                        item.invoice_enname = Regex.Replace(goodsName, patt, "");
                 }
                 item.sku = rows["id"].ToString();
                 item.invoice_weight = rows["WEIGHT"].ToString();//重量
@@ -278,8 +278,8 @@ namespace MIROVIA.Services.LY.DAL
             // The JSON payload is taken from between the first <response> and the following
             // </response>. A reply without <response> throws IndexOutOfRange at rString[1].
             var rString = orderResData.Split(new string[] { "<response>" }, StringSplitOptions.None);
-            var resres = rString[1];
-            var result = resres.Split(new string[] { "</response>" }, StringSplitOptions.None);
+            var responseTail = rString[1];
+            var result = responseTail.Split(new string[] { "</response>" }, StringSplitOptions.None);
             var responseString = result[0];
             return JsonConvert.DeserializeObject<JObject>(responseString);
         }
