@@ -281,13 +281,13 @@ namespace MIROVIA.Services.LY.DAL
             string str01 = CommonFun.HttpPostData(url, strData, Encoding.UTF8, ContentType, tokens);
             JObject returnJson = JsonConvert.DeserializeObject<JObject>(str01);
             JArray jrarsucc = JArray.Parse(returnJson["SUCCEED"].ToString());
-            JArray jrarExsit = JArray.Parse(returnJson["ALREADY_EXIST"].ToString());
+            JArray alreadyExist = JArray.Parse(returnJson["ALREADY_EXIST"].ToString());
             JArray jrarerr = JArray.Parse(returnJson["BAD_PARAMETER"].ToString());
             // An order the service already knows counts as success, so pushing again after a lost
             // response still saves the tracking and order numbers.
-            if (jrarExsit != null && jrarExsit.Count > 0)
+            if (alreadyExist != null && alreadyExist.Count > 0)
             {
-                jrarsucc = jrarExsit;
+                jrarsucc = alreadyExist;
             }
             if (jrarsucc != null && jrarsucc.Count > 0)
             {
@@ -360,10 +360,10 @@ namespace MIROVIA.Services.LY.DAL
 
             string str01 = CommonFun.HttpPostData(url, strData, Encoding.UTF8, ContentType, tokens);
             JObject returnJson = JsonConvert.DeserializeObject<JObject>(str01);
-            JArray jrarExsit = JArray.Parse(returnJson["ALREADY_EXIST"].ToString());
-            if (jrarExsit != null && jrarExsit.Count > 0)
+            JArray alreadyExist = JArray.Parse(returnJson["ALREADY_EXIST"].ToString());
+            if (alreadyExist != null && alreadyExist.Count > 0)
             {
-                JObject one = JObject.Parse(jrarExsit[0].ToString());
+                JObject one = JObject.Parse(alreadyExist[0].ToString());
                 string labelUrl = one["waybillLink"].ToString();
                 pdfPath = DownloadPDF(labelUrl, AlfredWayBill);
             }

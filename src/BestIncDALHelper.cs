@@ -93,15 +93,15 @@ namespace MIROVIA.Services.LY.DAL
                 }
                 if (!string.IsNullOrWhiteSpace(BestIncWayBill.Keywords))
                 {
-                    string starwWtih = BestIncWayBill.Keywords;
-                    if (starwWtih.EndsWith(","))
+                    string keywords = BestIncWayBill.Keywords;
+                    if (keywords.EndsWith(","))
                     {
-                        starwWtih = starwWtih.Substring(0, starwWtih.Length - 1);
+                        keywords = keywords.Substring(0, keywords.Length - 1);
                     }
-                    starwWtih = starwWtih.Replace("'", "''");
-                    starwWtih = starwWtih.Replace(",", "','");
-                    starwWtih = "'" + starwWtih + "'";
-                    whereSql += string.Format(" and (a.Number in({0}) or a.Marks in({0}))", starwWtih);
+                    keywords = keywords.Replace("'", "''");
+                    keywords = keywords.Replace(",", "','");
+                    keywords = "'" + keywords + "'";
+                    whereSql += string.Format(" and (a.Number in({0}) or a.Marks in({0}))", keywords);
                 }
                 if (!string.IsNullOrWhiteSpace(status))
                 {

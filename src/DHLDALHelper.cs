@@ -792,23 +792,23 @@ namespace MIROVIA.Services.LY.DAL
         public static string DHLPrint(JunChuanWayBillModel JunChuanWayBill, UserSession userSession)
         {
 
-            string urlIimage = "";
+            string urlImage = "";
             using (SqlConnection oDapper = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
             {
                 // A stored image URI is returned as it is. Only when none exists is the label
                 // fetched again from DHL.
                 var sql = "select FIMAGEURI from  T_SAL_WayBill_I  where fwaybillId=@Id and FWAYBILLNUMBER='DHL'; ";
-                urlIimage = oDapper.QueryFirstOrDefault<string>(sql, new { Id = JunChuanWayBill.Id });
-                if (string.IsNullOrWhiteSpace(urlIimage))
+                urlImage = oDapper.QueryFirstOrDefault<string>(sql, new { Id = JunChuanWayBill.Id });
+                if (string.IsNullOrWhiteSpace(urlImage))
                 {
                     //数据库没有重新请求
 
-                    urlIimage = ReprintLabel(JunChuanWayBill, userSession);
+                    urlImage = ReprintLabel(JunChuanWayBill, userSession);
                 }
             }
 
 
-            return urlIimage;
+            return urlImage;
         }
 
 
@@ -876,7 +876,7 @@ namespace MIROVIA.Services.LY.DAL
             {
                 throw new Exception("DHL重打面单返回数据为空");
             }
-            string urlIimage = "";
+            string urlImage = "";
             // Only the first shipment item is used, because the loop breaks after it.
             foreach (JObject item in reprintData)
             {
@@ -905,7 +905,7 @@ namespace MIROVIA.Services.LY.DAL
                 OSSHelper.PutObject(dynamicNum, $"{path}{dynamicNum}");
                 // 删除本地图片
                 fileoperate.DeleteFile($"{path}{dynamicNum}");
-                urlIimage = (OSSHelper.GetUrl() + dynamicNum).Trim();
+                urlImage = (OSSHelper.GetUrl() + dynamicNum).Trim();
                 //通过打包单号ID，判断图片表是否有数据。有就更新，没有就插入
                 using (SqlConnection oDapper2 = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
@@ -916,7 +916,7 @@ namespace MIROVIA.Services.LY.DAL
                     else 
                     insert T_sal_waybill_I (FWAYBILLID,FWAYBILLNUMBER,FIMAGEURI,FCREATERID,FCREATEDATE,FMODIFYDATE) 
                     values(@Id,'DHL',@ImageUri,'0',getdate(),getdate())";
-                    oDapper2.Execute(addOrUpdateSql, new { Id = jun.Id, ImageUri = urlIimage });
+                    oDapper2.Execute(addOrUpdateSql, new { Id = jun.Id, ImageUri = urlImage });
                 }
                 //操作日志处理↓↓↓
                 CommonDALHelper.WriteOperateLog(new OperationLogModel
@@ -933,7 +933,7 @@ namespace MIROVIA.Services.LY.DAL
                 break;
             }
 
-            return urlIimage;
+            return urlImage;
         }
 
         /// <summary>

@@ -1035,7 +1035,7 @@ namespace MIROVIA.Services.LY.DAL
                 columnNames.Add("Weight-A");
                 columnNames.Add("CTN");
                 columnNames.Add("CBM");
-                List<string> notConexistColNames = new List<string>();
+                List<string> notExistColNames = new List<string>();
                 foreach (string columnName in columnNames)
                 {
                     bool con = false;
@@ -1049,12 +1049,12 @@ namespace MIROVIA.Services.LY.DAL
                     }
                     if (!con)
                     {
-                        notConexistColNames.Add(columnName);
+                        notExistColNames.Add(columnName);
                     }
                 }
-                if (notConexistColNames.Count > 0)
+                if (notExistColNames.Count > 0)
                 {
-                    throw new Exception(string.Format("The columns field：{0} not found! ", string.Join(";", notConexistColNames)));
+                    throw new Exception(string.Format("The columns field：{0} not found! ", string.Join(";", notExistColNames)));
                 }
                 #endregion
                 for (int i = 1; i < dataTable.Rows.Count; i++)
@@ -1314,7 +1314,7 @@ namespace MIROVIA.Services.LY.DAL
                 columnNames.Add("地址");
                 columnNames.Add("姓名");
                 columnNames.Add("邮编");
-                List<string> notConexistColNames = new List<string>();
+                List<string> notExistColNames = new List<string>();
                 List<string> xx = new List<string>();
                 foreach (string columnName in columnNames)
                 {
@@ -1330,12 +1330,12 @@ namespace MIROVIA.Services.LY.DAL
                     }
                     if (!con)
                     {
-                        notConexistColNames.Add(columnName);
+                        notExistColNames.Add(columnName);
                     }
                 }
-                if (notConexistColNames.Count > 0)
+                if (notExistColNames.Count > 0)
                 {
-                    throw new Exception(string.Format("The columns field：{0} not found! ", string.Join(";", notConexistColNames)));
+                    throw new Exception(string.Format("The columns field：{0} not found! ", string.Join(";", notExistColNames)));
                 }
                 #endregion
                 for (int i = 0; i < dataTable.Rows.Count; i++)

@@ -84,8 +84,8 @@ namespace MIROVIA.Services.LY.DAL
                 // inside the try block and surfaces only as the generic message below.
                 JobOrderInfo.CreateUserID = JobOrderInfo.UpdateUserID = userSession.UserId;
                 JobOrderInfo.CompanyName = userSession.LoginCompany;
-                SearchFormateModel formater = JobOrderInfo.GetSearchFormate<DockingConfigurationModel>();
-                if (formater == null)
+                SearchFormateModel formatter = JobOrderInfo.GetSearchFormate<DockingConfigurationModel>();
+                if (formatter == null)
                 {
                     // A null formatter means there are no fields to insert, so no connection is
                     // opened.
@@ -100,7 +100,7 @@ namespace MIROVIA.Services.LY.DAL
                     tran = conn.BeginTransaction();
                     //插入对接配置表
 
-                    string sqlStr = string.Format(@"insert T_BD_DockingConfiguration {0} values {1};SELECT SCOPE_IDENTITY()", formater.InsertField, formater.InsertValue);
+                    string sqlStr = string.Format(@"insert T_BD_DockingConfiguration {0} values {1};SELECT SCOPE_IDENTITY()", formatter.InsertField, formatter.InsertValue);
 
                     int num = conn.Execute(sqlStr, JobOrderInfo, tran);
                     // Execute returns the number of rows affected. The SCOPE_IDENTITY value is not
@@ -134,21 +134,21 @@ namespace MIROVIA.Services.LY.DAL
             JobOrderInfo.UpdateUserID = userSession.UserId;
             try
             {
-                SearchFormateModel formater = JobOrderInfo.GetSearchFormate<DockingConfigurationModel>();
-                if (formater == null)
+                SearchFormateModel formatter = JobOrderInfo.GetSearchFormate<DockingConfigurationModel>();
+                if (formatter == null)
                 {
                     throw new Exception("数据不能为空");
                 }
                 // An update without a key condition would rewrite every row, so it is refused
                 // before any connection is opened.
-                if (string.IsNullOrWhiteSpace(formater.PKField)) throw new Exception("更新时不能没有主键！");
+                if (string.IsNullOrWhiteSpace(formatter.PKField)) throw new Exception("更新时不能没有主键！");
 
                 using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
                     if (conn.State == ConnectionState.Closed) conn.Open();
                     tran = conn.BeginTransaction();
                     string sqlStr = string.Format(@"Update T_BD_DockingConfiguration set {0}
-                                                            where  {1};", formater.UpdateField, formater.PKField);
+                                                            where  {1};", formatter.UpdateField, formatter.PKField);
 
 
                     // Dapper binds the SET and WHERE parameters by name from the model's
@@ -181,7 +181,7 @@ namespace MIROVIA.Services.LY.DAL
 
             try
             {
-                SearchFormateModel formater = JobOrderInfo.GetSearchFormate<DockingConfigurationModel>();
+                SearchFormateModel formatter = JobOrderInfo.GetSearchFormate<DockingConfigurationModel>();
                 string PKFields = @" 1=1 ";
                 // A provider ID of 0 means no filter, so every settings row is returned.
                 if (JobOrderInfo.LogisticsProvidersID != 0)

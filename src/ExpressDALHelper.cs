@@ -145,14 +145,14 @@ isnull(CAST(b.FLENGTH as int ),0) FLENGTH,isnull(CAST(b.FWIDTH as int),0) FWIDTH
                         double flength = 0;
                         double fwidth = 0;
                         double fheight = 0;
-                        double fvoluem = 0;
+                        double fvolume = 0;
                         flength = Convert.ToDouble(dt.Rows[i]["FLENGTH"]);
                         fwidth = Convert.ToDouble(dt.Rows[i]["FWIDTH"]);
                         fheight = Convert.ToDouble(dt.Rows[i]["FHEIGHT"]);
-                        fvoluem = flength * fwidth * fheight;
-                        fvoluem = fvoluem / 5000;
-                        fvoluem = Math.Round(fvoluem, 2);
-                        dt.Rows[i]["FVOLUME"] = fvoluem;
+                        fvolume = flength * fwidth * fheight;
+                        fvolume = fvolume / 5000;
+                        fvolume = Math.Round(fvolume, 2);
+                        dt.Rows[i]["FVOLUME"] = fvolume;
                     }
                 }
             }

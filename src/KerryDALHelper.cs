@@ -152,12 +152,12 @@ namespace MIROVIA.Services.LY.DAL
             string ContentType = "application/json";
 
             string returnData = CommonFun.HttpPostData(url, postData1, Encoding.UTF8, ContentType, null, "");
-            var jubjet = JsonConvert.DeserializeObject<JObject>(returnData);
-            if (jubjet["code"].ToString() == "200")
+            var jObject = JsonConvert.DeserializeObject<JObject>(returnData);
+            if (jObject["code"].ToString() == "200")
             {
                 // The body field is parsed again as its own JSON object before token is read from
                 // it.
-                var body = JsonConvert.DeserializeObject<JObject>(jubjet["body"].ToString());
+                var body = JsonConvert.DeserializeObject<JObject>(jObject["body"].ToString());
                 result = body["token"].ToString();
             }
             return result;
@@ -375,13 +375,13 @@ namespace MIROVIA.Services.LY.DAL
             string ContentType = "application/json;charset=UTF-8";
 
             string returnData = CommonFun.NewHttpPostData(MethodName, postData, System.Text.Encoding.UTF8, ContentType, headers);
-            var jubjet = JsonConvert.DeserializeObject<JObject>(returnData);
-            string code = jubjet["code"].ToString();
+            var jObject = JsonConvert.DeserializeObject<JObject>(returnData);
+            string code = jObject["code"].ToString();
             // Creation succeeds only with code "201". The get-style calls in this class expect
             // "200".
-            if (jubjet["code"].ToString() == "201")
+            if (jObject["code"].ToString() == "201")
             {
-                var data = JsonConvert.DeserializeObject<JObject>(jubjet["data"].ToString());
+                var data = JsonConvert.DeserializeObject<JObject>(jObject["data"].ToString());
                 string package_number = data["package_number"].ToString();
                 string tracking_number = data["tracking_number"].ToString();
                 // The new tracking number is appended to any existing ones, so a multi-package
@@ -423,9 +423,9 @@ namespace MIROVIA.Services.LY.DAL
             {
                 // The error is saved before the throw so the failure stays visible in the list
                 // query. The saved message and the exception text are the same carrier message.
-                string msg = InsertErrorMessage(KerryWayBill, jubjet.Value<string>("message"));
+                string msg = InsertErrorMessage(KerryWayBill, jObject.Value<string>("message"));
                 logger.Error("对接参数：" + postData + "对接链接：" + MethodName + "传入参数：" + JsonConvert.SerializeObject(KerryWayBill) + "回写错误" + msg);
-                throw new Exception(jubjet.Value<string>("message"));
+                throw new Exception(jObject.Value<string>("message"));
             }
             return result;
         }
@@ -488,10 +488,10 @@ namespace MIROVIA.Services.LY.DAL
             string ContentType = "application/json";
 
             string returnData = HttpPostHelper.HttpGet(url, ContentType, headers);
-            var jubjet = JsonConvert.DeserializeObject<JObject>(returnData);
-            if (jubjet["code"].ToString() == "200")
+            var jObject = JsonConvert.DeserializeObject<JObject>(returnData);
+            if (jObject["code"].ToString() == "200")
             {
-                var data = JsonConvert.DeserializeObject<JObject>(jubjet["data"].ToString());
+                var data = JsonConvert.DeserializeObject<JObject>(jObject["data"].ToString());
                 // A successful label fetch clears any error left by an earlier push or print.
                 InsertErrorMessage(KerryWayBill, "");
                 logger.Info("打单成功，对接参数：" + KerryWayBill.TrackingNumber + "对接链接：" + WebApiUrl + "传入参数：" + JsonConvert.SerializeObject(KerryWayBill));
@@ -502,9 +502,9 @@ namespace MIROVIA.Services.LY.DAL
             }
             else
             {
-                InsertErrorMessage(KerryWayBill, jubjet.Value<string>("message"));
+                InsertErrorMessage(KerryWayBill, jObject.Value<string>("message"));
                 logger.Error("打单失败，对接参数：" + KerryWayBill.TrackNO + "对接链接：" + WebApiUrl + "传入参数：" + JsonConvert.SerializeObject(KerryWayBill));
-                throw new Exception(jubjet.Value<string>("message"));
+                throw new Exception(jObject.Value<string>("message"));
             }
             return result;
         }
@@ -616,10 +616,10 @@ namespace MIROVIA.Services.LY.DAL
             string ContentType = "application/json";
 
             string returnData = HttpPostHelper.HttpGet(url, ContentType, headers);
-            var jubjet = JsonConvert.DeserializeObject<JObject>(returnData);
-            if (jubjet["code"].ToString() == "200")
+            var jObject = JsonConvert.DeserializeObject<JObject>(returnData);
+            if (jObject["code"].ToString() == "200")
             {
-                JArray status = jubjet["data"].Value<JArray>("status");
+                JArray status = jObject["data"].Value<JArray>("status");
                 for (int i = 0; i < status.Count; i++)
                 {
                     var trackJubjet = JsonConvert.DeserializeObject<JObject>(status[i].ToString());

@@ -235,7 +235,7 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         //说明是找到了
                         //查看运单是否是已卸柜的订单
-                        List<string> lstOperteDono = new List<string>();
+                        List<string> lstOperateDono = new List<string>();
                         foreach (CabinetWaybillModel cWaybillModel in currentWaybillList)
                         {
                             // Every found waybill must be Unloaded. One waybill in another status
@@ -243,14 +243,14 @@ namespace MIROVIA.Services.LY.DAL
                             if (cWaybillModel.Status != ContainerStatus.Unloaded)
                             {
                                 //说明不是已卸柜的订单
-                                lstOperteDono.Add(cWaybillModel.DONO);
+                                lstOperateDono.Add(cWaybillModel.DONO);
 
                             }
                         }
 
-                        if (lstOperteDono != null && lstOperteDono.Count > 0)
+                        if (lstOperateDono != null && lstOperateDono.Count > 0)
                             //说明有的不是已卸柜订单
-                            throw new Exception($"已卸柜的运单才可以进仓，运单{string.Join(",", lstOperteDono)}不是已卸柜状态");
+                            throw new Exception($"已卸柜的运单才可以进仓，运单{string.Join(",", lstOperateDono)}不是已卸柜状态");
 
                     }
                     else

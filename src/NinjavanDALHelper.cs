@@ -170,7 +170,7 @@ namespace MIROVIA.Services.LY.DAL
         public static JObject Ninjavan_CreateOrder(NinjavanModel ninjavanModel)
         {
             JObject result = new JObject();
-            JArray MesArry = new JArray();
+            JArray MesArray = new JArray();
             result["SuccessCount"] = 0;
             result["FailureCount"] = 0;
             result["ErrorMessages"] = "";
@@ -260,9 +260,9 @@ namespace MIROVIA.Services.LY.DAL
                 string msg = "";
                 if (!Ninjavan_Token(ref token, ref msg))
                 {
-                    MesArry.Add($"{dr["Number"].ToString()}推送失败:{msg}");
+                    MesArray.Add($"{dr["Number"].ToString()}推送失败:{msg}");
                     result["FailureCount"] = int.Parse(result["FailureCount"].ToString()) + 1;
-                    result["ErrorMessages"] = MesArry;
+                    result["ErrorMessages"] = MesArray;
                     return result;
                 }
                 string htmlData = string.Empty;
@@ -319,9 +319,9 @@ namespace MIROVIA.Services.LY.DAL
                 else
                 {
                     result["FailureCount"] = int.Parse(result["FailureCount"].ToString()) + 1;
-                    MesArry.Add($"{dr["Number"].ToString()}推送失败:{OBJ["error"]["message"].ToString()}{"\r\n"}");
+                    MesArray.Add($"{dr["Number"].ToString()}推送失败:{OBJ["error"]["message"].ToString()}{"\r\n"}");
                 }
-                result["ErrorMessages"] = MesArry;
+                result["ErrorMessages"] = MesArray;
 
 
 
@@ -345,7 +345,7 @@ namespace MIROVIA.Services.LY.DAL
         public static JObject Ninjavan_CreateOrder_SG(NinjavanModel ninjavanModel)
         {
             JObject result = new JObject();
-            JArray MesArry = new JArray();
+            JArray MesArray = new JArray();
             result["SuccessCount"] = 0;
             result["FailureCount"] = 0;
             result["ErrorMessages"] = "";
@@ -459,9 +459,9 @@ namespace MIROVIA.Services.LY.DAL
                 string msg = "";
                 if (!Ninjavan_Token(ref token, ref msg))
                 {
-                    MesArry.Add($"{dr["Number"].ToString()}推送失败:{msg}");
+                    MesArray.Add($"{dr["Number"].ToString()}推送失败:{msg}");
                     result["FailureCount"] = int.Parse(result["FailureCount"].ToString()) + 1;
-                    result["ErrorMessages"] = MesArry;
+                    result["ErrorMessages"] = MesArray;
                     return result;
                 }
                 string htmlData = string.Empty;
@@ -549,9 +549,9 @@ namespace MIROVIA.Services.LY.DAL
                 else
                 {
                     result["FailureCount"] = int.Parse(result["FailureCount"].ToString()) + 1;
-                    MesArry.Add($"{dr["Number"].ToString()}推送失败:{OBJ["error"]["message"].ToString()}{"\r\n"}{OBJ["error"]["details"].ToString()}");
+                    MesArray.Add($"{dr["Number"].ToString()}推送失败:{OBJ["error"]["message"].ToString()}{"\r\n"}{OBJ["error"]["details"].ToString()}");
                 }
-                result["ErrorMessages"] = MesArry;
+                result["ErrorMessages"] = MesArray;
                 #endregion
                 #endregion
             }

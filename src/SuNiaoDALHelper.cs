@@ -279,7 +279,7 @@ namespace MIROVIA.Services.LY.DAL
             var postData = GetJson(SuNiao_AddOrders,getCusInfo());
             //返回值
             var result = Post(url, Encoding.UTF8, postData);
-            string errpr = "";
+            string errorMsg = "";
             // If the body does not parse into the return model, resReturnModel may be null and the
             // success check throws.
             SuNiaoReturnModel resReturnModel = Newtonsoft.Json.JsonConvert.DeserializeObject<SuNiaoReturnModel>(result);
@@ -288,9 +288,9 @@ namespace MIROVIA.Services.LY.DAL
             {
                 if (resReturnModel.retMsg != null)
                 {
-                    errpr = resReturnModel.retMsg;
+                    errorMsg = resReturnModel.retMsg;
                 }
-                throw new Exception("请求对接发送异常：" + errpr);
+                throw new Exception("请求对接发送异常：" + errorMsg);
             }
             SuniaoOrders = resReturnModel.data;
             return SuniaoOrders;
@@ -318,7 +318,7 @@ namespace MIROVIA.Services.LY.DAL
             var url = SuNiaoWebApiUrl + "order/track";
             var result = Post(url, Encoding.UTF8, postData);
             SuNiaoReturnModel resReturnModel = Newtonsoft.Json.JsonConvert.DeserializeObject<SuNiaoReturnModel>(result);
-            string errpr = "";
+            string errorMsg = "";
             List<SuniaoOrder> SuniaoOrders = new List<SuniaoOrder>();
             // Unlike create and print, a failed tracking call does not throw. It returns an empty
             // list, so callers see "no tracking" rather than an error.
@@ -326,7 +326,7 @@ namespace MIROVIA.Services.LY.DAL
             {
                 if (resReturnModel.retMsg != null)
                 {
-                    errpr = resReturnModel.retMsg;
+                    errorMsg = resReturnModel.retMsg;
                 }
             }
             else {
@@ -350,17 +350,17 @@ namespace MIROVIA.Services.LY.DAL
             var url = SuNiaoWebApiUrl + "order/print";
             var result = Post(url, Encoding.UTF8, postData);
             SuNiaoReturnModel resReturnModel = Newtonsoft.Json.JsonConvert.DeserializeObject<SuNiaoReturnModel>(result);
-            string errpr = "";
+            string errorMsg = "";
             List<SuniaoOrder> SuniaoOrders = new List<SuniaoOrder>();
             if (!resReturnModel.success)
             {
                 if (resReturnModel.retMsg != null)
                 {
-                    errpr = resReturnModel.retMsg;
+                    errorMsg = resReturnModel.retMsg;
                 }
                 // Print failures throw with the courier's message, which may be empty when retMsg
                 // is null.
-                throw new Exception("请求对接发送异常：" + errpr);
+                throw new Exception("请求对接发送异常：" + errorMsg);
             }
             else
             {

@@ -193,7 +193,7 @@ namespace MIROVIA.Services.LY.DAL
             // ImageList is never null: it is empty when nothing was fetched.
             WxResponseModel wxResponse = new WxResponseModel();
 
-            string respone = "";//返回结果
+            string response = "";//返回结果
 
            //运单ID
             long? WayBillId = 0;
@@ -273,9 +273,9 @@ namespace MIROVIA.Services.LY.DAL
 
                 // Each part ends with "\n", so every field shows on its own line in the chat
                 // reply.
-                respone = respone + "公司名称：" + waybill.CompanyName + "\n";
+                response = response + "公司名称：" + waybill.CompanyName + "\n";
 
-                respone = respone + "运单号：" + waybill.Number + "\n";
+                response = response + "运单号：" + waybill.Number + "\n";
 
                 //运单追踪信息
                 if (waybill.SupportTrackCollection != null && waybill.SupportTrackCollection.Count > 0)
@@ -290,15 +290,15 @@ namespace MIROVIA.Services.LY.DAL
                         foreach (var item in waybill.SupportTrackCollection)
                         {
 
-                            respone = respone + item.CreateDate + "\n";
+                            response = response + item.CreateDate + "\n";
 
                             // The stock name goes only in front of the first (oldest) step, e.g.
                             // "2024… \nAreaA,Received\n".
                             if (i == 0 && !ToolClass.Transformation.IsEmpty(waybill.STOCKNAME))//获取第一条追踪信息的货区
                             {
-                                respone = respone + StringHelper.ToStr(waybill.STOCKNAME, "") +","; 
+                                response = response + StringHelper.ToStr(waybill.STOCKNAME, "") +","; 
                             }
-                            respone = respone + item.TrackName + "\n";
+                            response = response + item.TrackName + "\n";
 
                             i++;
                         }
@@ -308,7 +308,7 @@ namespace MIROVIA.Services.LY.DAL
 
                 // The divider is always added once a waybill is found, even when there are no
                 // tracking steps or goods lines.
-                respone += "------------------\n";
+                response += "------------------\n";
 
                 //运单明细信息
                 if (waybill.VolumeCollection != null && waybill.VolumeCollection.Count > 0)
@@ -318,17 +318,17 @@ namespace MIROVIA.Services.LY.DAL
                         // Goods names and express numbers are left out for the two login companies
                         // named here; volume and piece count are still shown.
                         if(!string.IsNullOrWhiteSpace(item.GoodsName) && userSession.LoginCompany != "东马" && userSession.LoginCompany != "菲律宾测试")
-                            respone = respone + (item.GoodsName + "  ");
+                            response = response + (item.GoodsName + "  ");
                         if (!string.IsNullOrWhiteSpace(item.ExpressNumber) && userSession.LoginCompany != "东马" && userSession.LoginCompany != "菲律宾测试")
-                            respone = respone + (item.ExpressNumber + " ");
+                            response = response + (item.ExpressNumber + " ");
                         // Zero or negative volumes and quantities are left out. A full line looks
                         // like "GoodsA  EXP1 2.5立方  3件".
                         if (item.Volume > 0)
-                            respone = respone + (item.Volume + "立方  ");
+                            response = response + (item.Volume + "立方  ");
                         if (item.QTY > 0)
-                            respone = respone + (item.QTY + "件");
+                            response = response + (item.QTY + "件");
 
-                        respone += "\n";
+                        response += "\n";
                         
                     }
                 }
@@ -337,10 +337,10 @@ namespace MIROVIA.Services.LY.DAL
             {
                 // Also the reply when the content is empty or only whitespace, since no lookup
                 // runs then.
-                respone = "无信息";
+                response = "无信息";
             }
 
-            wxResponse.Content = respone;
+            wxResponse.Content = response;
             wxResponse.ImageList = ImageList;
 
             return wxResponse;

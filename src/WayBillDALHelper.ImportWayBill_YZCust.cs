@@ -123,7 +123,7 @@ namespace MIROVIA.Services.LY.DAL
                         // row 1 and data starts at row 2. For example, i = 0 is reported as row 2.
                         int rowIndex = i + 2;
                         List<string> errorsInfo = new List<string>();
-                        string shipingWarehouseName = Convert.ToString(row["仓库"]).Trim();
+                        string shippingWarehouseName = Convert.ToString(row["仓库"]).Trim();
                        
                         string country = Convert.ToString(row["国家"]).Trim();
                         string waybillNumber = Convert.ToString(row["送货单号"]).Trim();
@@ -144,8 +144,8 @@ namespace MIROVIA.Services.LY.DAL
                         string receiveCompanyName = Convert.ToString(row["收件公司"]).Trim();
                         string consigneeName = Convert.ToString(row["收件人"]).Trim();
                         string reveiveTel = Convert.ToString(row["收件电话"]).Trim();
-                        string reveiveAddress = Convert.ToString(row["收件地址"]).Trim(); 
-                        if (string.IsNullOrWhiteSpace(shipingWarehouseName)) errorsInfo.Add("仓库不能为空");
+                        string receiveAddress = Convert.ToString(row["收件地址"]).Trim(); 
+                        if (string.IsNullOrWhiteSpace(shippingWarehouseName)) errorsInfo.Add("仓库不能为空");
                         if (string.IsNullOrWhiteSpace(country)) errorsInfo.Add("国家不能为空");
                         if (string.IsNullOrWhiteSpace(chineseName)) errorsInfo.Add("中文品名不能为空");
                         if (string.IsNullOrWhiteSpace(englishName)) errorsInfo.Add("英文品名不能为空");
@@ -162,12 +162,12 @@ namespace MIROVIA.Services.LY.DAL
                         if (string.IsNullOrWhiteSpace(goodsNatureName)) errorsInfo.Add("货物性质不能为空");
                         if (string.IsNullOrWhiteSpace(shippingMethod)) errorsInfo.Add("运输方式不能为空");
                         if (string.IsNullOrWhiteSpace(reveiveTel)) errorsInfo.Add("收件电话不能为空");
-                        if (string.IsNullOrWhiteSpace(reveiveAddress)) errorsInfo.Add("收件地址不能为空");
+                        if (string.IsNullOrWhiteSpace(receiveAddress)) errorsInfo.Add("收件地址不能为空");
                         // These length limits apply to the trimmed values. An empty company name
                         // is allowed.
                         if (receiveCompanyName.Length > 200) errorsInfo.Add("收件公司长度不能超过200个字符");
                         if (reveiveTel.Length > 100) errorsInfo.Add("收件电话长度不能超过100个字符");
-                        if (reveiveAddress.Length > 500) errorsInfo.Add("收件地址长度不能超过500个字符");
+                        if (receiveAddress.Length > 500) errorsInfo.Add("收件地址长度不能超过500个字符");
                  
                         //校验运输方式
                         long shippingMethodId = 0;
@@ -194,10 +194,10 @@ namespace MIROVIA.Services.LY.DAL
 
                         }
                         //校验发货仓库
-                        long shipingWarehouseId = 0;
-                        if (!string.IsNullOrWhiteSpace(shipingWarehouseName) && !supportInfoDict2.TryGetValue(shipingWarehouseName, out shipingWarehouseId))
+                        long shippingWarehouseId = 0;
+                        if (!string.IsNullOrWhiteSpace(shippingWarehouseName) && !supportInfoDict2.TryGetValue(shippingWarehouseName, out shippingWarehouseId))
                         {
-                            errorsInfo.Add($"仓库【{shipingWarehouseName}】不存在");
+                            errorsInfo.Add($"仓库【{shippingWarehouseName}】不存在");
                         }
 
                         //校验货物性质
@@ -251,7 +251,7 @@ namespace MIROVIA.Services.LY.DAL
                             TrackNO = waybillNumber,
                             PortId = countryId,
                             MaterialQuality = materialQuality,
-                            STOCKID = shipingWarehouseId,
+                            STOCKID = shippingWarehouseId,
                             CompanyId = userSession.Company,
                             CustomerId = customer.Id,
                             SalerId = customer.SaleerId,
@@ -265,7 +265,7 @@ namespace MIROVIA.Services.LY.DAL
                             GoodsNatureId = goodsNatureId,
                             ShippingChannelId = shippingChannelId,
                             Tel = reveiveTel,
-                            Address = reveiveAddress,
+                            Address = receiveAddress,
 
                             BatchWaybillImageCollection = batchWaybillImages.Where(p => p.AlternativeWaybillImagePath == imageName).ToList(),
                         };
@@ -342,8 +342,6 @@ namespace MIROVIA.Services.LY.DAL
                     foreach (var wayBill in allWaybills)
                     {
                       
-                            var innserTrans = trans;
-                            var conection= sqlCon;
                             var sql = "";
 
                             var searchFormate = Library.CommonFunctionHelper.GetSearchFormate(wayBill);
@@ -361,7 +359,7 @@ namespace MIROVIA.Services.LY.DAL
                                 $@"insert T_SAL_WAYBILL {searchFormate.InsertField}
                                                                 values {searchFormate.InsertValue};SELECT SCOPE_IDENTITY();";
 
-                            int iResult = conection.Execute(sql, wayBill,innserTrans);
+                            int iResult = sqlCon.Execute(sql, wayBill,trans);
                             // From this point iResult holds the generated FID, not the number of
                             // affected rows. It is truncated to int for the child tables.
                             iResult = Convert.ToInt32(iD);
@@ -377,7 +375,7 @@ namespace MIROVIA.Services.LY.DAL
                                 JsonData = "",
 
 
-                            }, conection, innserTrans);
+                            }, sqlCon, trans);
                             
                             logger.Info($"ImportWayBill样例客户端新增运单{Newtonsoft.Json.JsonConvert.SerializeObject(wayBill)}");
 
@@ -392,7 +390,7 @@ namespace MIROVIA.Services.LY.DAL
 
                                 // A tracking entry is added at the "YDRK" process node, with the
                                 // same creator as the operation log.
-                                int wayBillTId = conection.QueryFirstOrDefault<int>(sql, new { WayBillId = iResult, TrackId = processNodeId, CreaterID = importWayBill.CreaterId }, innserTrans);
+                                int wayBillTId = sqlCon.QueryFirstOrDefault<int>(sql, new { WayBillId = iResult, TrackId = processNodeId, CreaterID = importWayBill.CreaterId }, trans);
 
 
                                 if (wayBill.BatchWaybillImageCollection != null && wayBill.BatchWaybillImageCollection.Count() > 0)
@@ -451,7 +449,7 @@ namespace MIROVIA.Services.LY.DAL
 
                                         // Dapper runs the insert once for each element of the
                                         // list.
-                                        conection.Execute(sql, listAdd, innserTrans);
+                                        sqlCon.Execute(sql, listAdd, trans);
                                     }
 
                                 }
@@ -461,13 +459,13 @@ namespace MIROVIA.Services.LY.DAL
                                 {
                                     // Waybills without an order number get a generated number
                                     // after insert, since the generated SQL depends on the new id.
-                                    sql=UpdateWaybillNumberSql(iResult, userSession,conection,innserTrans, wayBill);
-                                    conection.Execute(sql,null, innserTrans);
+                                    sql=UpdateWaybillNumberSql(iResult, userSession,sqlCon,trans, wayBill);
+                                    sqlCon.Execute(sql,null, trans);
                                 }
 
                                 wayBill.Id = iResult;
                                 //写运费信息
-                                var insertFeeSuc = AddWaybillFee(wayBill,trans, conection, null);
+                                var insertFeeSuc = AddWaybillFee(wayBill,trans, sqlCon, null);
                             if (!insertFeeSuc)
                             {
                                 throw new Exception("添加运单运费信息失败");
