@@ -275,10 +275,10 @@ namespace MIROVIA.Services.LY.DAL
                     // True means at least one row changed, not that every requested number did.
                     returnValue = tab > 0 ? true : false;
 
-                    List<OperationLogModel> lstOperteLogModel = new List<OperationLogModel>();
+                    List<OperationLogModel> lstOperateLogModel = new List<OperationLogModel>();
                     foreach (CabinetWaybillModel cWaybillModel in currentWaybillList)
                     {
-                        lstOperteLogModel.Add(new OperationLogModel()
+                        lstOperateLogModel.Add(new OperationLogModel()
                         {
                             UserId = userSession.UserId,
                             BillId = cWaybillModel.Id,
@@ -292,7 +292,7 @@ namespace MIROVIA.Services.LY.DAL
                     }
                     // The log is written after the update, outside any transaction. A logging
                     // failure throws, but the shelf update stays.
-                    CommonDALHelper.WriteOperateLog_E(lstOperteLogModel, con);
+                    CommonDALHelper.WriteOperateLog_E(lstOperateLogModel, con);
 
                 }
 
@@ -363,8 +363,8 @@ namespace MIROVIA.Services.LY.DAL
 
                     returnValue = tab > 0 ? true : false;
 
-                    List<OperationLogModel> lstOperteLogModel = new List<OperationLogModel>();
-                    lstOperteLogModel.Add(new OperationLogModel()
+                    List<OperationLogModel> lstOperateLogModel = new List<OperationLogModel>();
+                    lstOperateLogModel.Add(new OperationLogModel()
                     {
                         UserId = userSession.UserId,
                         BillId = currentWaybillModel.Id,
@@ -375,7 +375,7 @@ namespace MIROVIA.Services.LY.DAL
                         JsonData = JsonConvert.SerializeObject(cabinetWaybillModel),
                         Remarks = ""
                     });
-                    CommonDALHelper.WriteOperateLog_E(lstOperteLogModel, con);
+                    CommonDALHelper.WriteOperateLog_E(lstOperateLogModel, con);
 
                 }
 
@@ -500,8 +500,8 @@ namespace MIROVIA.Services.LY.DAL
 
                     returnValue = tabUpdate > 0 ? true : false;
 
-                    List<OperationLogModel> lstOperteLogModel = new List<OperationLogModel>();
-                    lstOperteLogModel.Add(new OperationLogModel()
+                    List<OperationLogModel> lstOperateLogModel = new List<OperationLogModel>();
+                    lstOperateLogModel.Add(new OperationLogModel()
                     {
                         UserId = userSession.UserId,
                         BillId = currentWaybillModel.Id,
@@ -514,7 +514,7 @@ namespace MIROVIA.Services.LY.DAL
                     });
                     // The log shares the transaction, so a logging failure rolls back the photos
                     // and the status change too.
-                    CommonDALHelper.WriteOperateLog_E(lstOperteLogModel, con, transaction);
+                    CommonDALHelper.WriteOperateLog_E(lstOperateLogModel, con, transaction);
 
                     transaction.Commit();
 
@@ -562,13 +562,13 @@ namespace MIROVIA.Services.LY.DAL
                         {
                             //说明是找到了
                             //查看运单是否是已安排线路的订单
-                            string strOperteDono = "";
+                            string strOperateDono = "";
                             foreach (CabinetWaybillModel currentWaybillModel in lstCurrentWaybillModel)
                             {
                                 if (currentWaybillModel.Status != ContainerStatus.Routed)
                                 {
                                     //说明不是已安排线路的订单
-                                    strOperteDono += $"{currentWaybillModel.DONO},";
+                                    strOperateDono += $"{currentWaybillModel.DONO},";
 
                                 }
                                 else
@@ -582,10 +582,10 @@ namespace MIROVIA.Services.LY.DAL
 
                             // One waybill that is not Planned rejects the whole batch. The
                             // trailing comma is trimmed from the list in the message.
-                            if (!string.IsNullOrWhiteSpace(strOperteDono))
+                            if (!string.IsNullOrWhiteSpace(strOperateDono))
                             {
                                 //说明有的不是已安排线路的订单
-                                throw new Exception($"The status of waybill [{strOperteDono.Substring(0, strOperteDono.Length - 1)}] is not 'Planned'");
+                                throw new Exception($"The status of waybill [{strOperateDono.Substring(0, strOperateDono.Length - 1)}] is not 'Planned'");
                             }
                         }
                     }

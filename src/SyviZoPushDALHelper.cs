@@ -70,10 +70,10 @@ namespace MIROVIA.Services.LY.DAL
                     }).ToArray()
                 };
 
-                PackgeList packgeList = new PackgeList();
-                packgeList.package_list.Add(packageModel);
+                PackgeList packageList = new PackgeList();
+                packageList.package_list.Add(packageModel);
 
-                string validatestr = JsonConvert.SerializeObject(packgeList);
+                string validatestr = JsonConvert.SerializeObject(packageList);
                 byte[] bytes = Encoding.UTF8.GetBytes(validatestr);
 
                 //使用SHA256生成一个散列码

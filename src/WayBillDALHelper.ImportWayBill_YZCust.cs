@@ -143,7 +143,7 @@ namespace MIROVIA.Services.LY.DAL
                         string shippingMethod = Convert.ToString(row["运输方式"]).Trim();
                         string receiveCompanyName = Convert.ToString(row["收件公司"]).Trim();
                         string consigneeName = Convert.ToString(row["收件人"]).Trim();
-                        string reveiveTel = Convert.ToString(row["收件电话"]).Trim();
+                        string receiveTel = Convert.ToString(row["收件电话"]).Trim();
                         string receiveAddress = Convert.ToString(row["收件地址"]).Trim(); 
                         if (string.IsNullOrWhiteSpace(shippingWarehouseName)) errorsInfo.Add("仓库不能为空");
                         if (string.IsNullOrWhiteSpace(country)) errorsInfo.Add("国家不能为空");
@@ -161,12 +161,12 @@ namespace MIROVIA.Services.LY.DAL
                         if (!decimal.TryParse(sVolume, out volume)) errorsInfo.Add("体积必须是数字");
                         if (string.IsNullOrWhiteSpace(goodsNatureName)) errorsInfo.Add("货物性质不能为空");
                         if (string.IsNullOrWhiteSpace(shippingMethod)) errorsInfo.Add("运输方式不能为空");
-                        if (string.IsNullOrWhiteSpace(reveiveTel)) errorsInfo.Add("收件电话不能为空");
+                        if (string.IsNullOrWhiteSpace(receiveTel)) errorsInfo.Add("收件电话不能为空");
                         if (string.IsNullOrWhiteSpace(receiveAddress)) errorsInfo.Add("收件地址不能为空");
                         // These length limits apply to the trimmed values. An empty company name
                         // is allowed.
                         if (receiveCompanyName.Length > 200) errorsInfo.Add("收件公司长度不能超过200个字符");
-                        if (reveiveTel.Length > 100) errorsInfo.Add("收件电话长度不能超过100个字符");
+                        if (receiveTel.Length > 100) errorsInfo.Add("收件电话长度不能超过100个字符");
                         if (receiveAddress.Length > 500) errorsInfo.Add("收件地址长度不能超过500个字符");
                  
                         //校验运输方式
@@ -264,7 +264,7 @@ namespace MIROVIA.Services.LY.DAL
                             ReceveCompany = receiveCompanyName,
                             GoodsNatureId = goodsNatureId,
                             ShippingChannelId = shippingChannelId,
-                            Tel = reveiveTel,
+                            Tel = receiveTel,
                             Address = receiveAddress,
 
                             BatchWaybillImageCollection = batchWaybillImages.Where(p => p.AlternativeWaybillImagePath == imageName).ToList(),

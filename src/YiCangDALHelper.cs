@@ -104,7 +104,7 @@ namespace MIROVIA.Services.LY.DAL
                 YiCangModel.page = 1;
             }
 
-            string fileds =
+            string fields =
                     @"a.orderid, a.Id,a.Number,CustomerNumber,a.CustomerName,a.QTY,a.Weight,CombineNO,CustomerId,ActualDeclaredValue
                                                 ,a.Volume,a.GoodsName,ShippingMethodNumber,ShippingMethodName,ShippingMethodId,a.GoodsNatureName,a.Status,a.Remarks
                                                 ,a.GoodsNatureId,IsCombine,a.CreateDate,ShippingChannelId,ShippingChannelNumber,ShippingChannelName
@@ -115,7 +115,7 @@ namespace MIROVIA.Services.LY.DAL
                                                 ,SupplierCode ,Account,PrintCount,PortName";
             string tables = " V_SAL_WayBill a left join V_BD_Channel_supplier b on a.ChannelSupplierId=b.Id ";
             where += @"   and supplierCode='YiCang' and a.PaymentStatus='已付款' ";
-            DataTable table = ToolDAL.CurrencyDALHelper.GetPageList(fileds, tables, where, out count, page: YiCangModel.page, limit: YiCangModel.limit,
+            DataTable table = ToolDAL.CurrencyDALHelper.GetPageList(fields, tables, where, out count, page: YiCangModel.page, limit: YiCangModel.limit,
                 sidx: "  a.id desc");
             return table;
         }
