@@ -14,7 +14,7 @@ using Xunit;
 namespace Backend.Tests
 {
     /// <summary>
-    /// The excel part: ExcelHeper exports run on rows made here, from the templates shipped in src/ExportFile.
+    /// Excel exports: ExcelHeper exports run on rows made here, from the templates shipped in src/ExportFile.
     /// </summary>
     public class ExcelTests
     {

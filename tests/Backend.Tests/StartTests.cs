@@ -18,7 +18,7 @@ using Xunit;
 namespace Backend.Tests
 {
     /// <summary>
-    /// The start part: which jobs each config schedules, the RPA queue's checks, and the push jobs
+    /// The scheduler service: which jobs each config schedules, the RPA queue's checks, and the push jobs
     /// up to the database (none listens here).
     /// </summary>
     [Collection("scheduler")]
