@@ -476,7 +476,7 @@ namespace MIROVIA.Services.LY.DAL
                 Id = JunChuanWayBill.Id
             });
             Dictionary<string, object> body = new Dictionary<string, object>();
-            var manifestRequest = GetOrderRequst(JunChuanWayBill, userSession);
+            var manifestRequest = GetOrderRequest(JunChuanWayBill, userSession);
             manifestRequest.hdr.accessToken = token;
             body.Add("labelRequest", manifestRequest);
             // Null properties are left out of the JSON, so the unused fields of the shared request
@@ -526,14 +526,14 @@ namespace MIROVIA.Services.LY.DAL
                                     // hundredths of a second. The same name is used locally and as
                                     // the cloud storage key.
                                     string dynamicNum = $"{JunChuanWayBill.Number}_{DateTime.Now.ToString("yyyyMMddHHmmssff")}.png";
-                                    Bitmap bitimgsy = CommonFunctionDALHelper.ImageBase64ConvertBitMap(imgbase64);
+                                    Bitmap bitmap = CommonFunctionDALHelper.ImageBase64ConvertBitMap(imgbase64);
                                     if (!Directory.Exists(path))
                                     {
                                         Directory.CreateDirectory(path);
                                     }
                                     // The image is written locally first because PutObject uploads
                                     // from a file path. The local copy is then deleted.
-                                    bitimgsy.Save($"{path}{dynamicNum}");
+                                    bitmap.Save($"{path}{dynamicNum}");
                                     // 上传文件  阿里OSS
                                     OSSHelper.PutObject(dynamicNum, $"{path}{dynamicNum}");
                                     // 删除本地图片
@@ -626,7 +626,7 @@ namespace MIROVIA.Services.LY.DAL
                     Id = JunChuanWayBill.Id
                 }, true, oDapper, transaction);
                 // Shipment valid v3 推送 /rest/v3/Shipment
-                ManifestRequest manifestRequest = GetOrderRequst(JunChuanWayBill, userSession);
+                ManifestRequest manifestRequest = GetOrderRequest(JunChuanWayBill, userSession);
                 manifestRequest.hdr.accessToken = token;
                 Dictionary<string, object> body = new Dictionary<string, object>();
                 // The root key is "manifestRequest" here, while BatchCreateOrder uses
@@ -767,7 +767,7 @@ namespace MIROVIA.Services.LY.DAL
             {
                 // The request is rebuilt only to reuse its body as print data. Nothing is sent to
                 // DHL.
-                ManifestRequest manifestRequest = GetOrderRequst(e, userSession);
+                ManifestRequest manifestRequest = GetOrderRequest(e, userSession);
                 res.Add(new V_WayBillLabelModel()
                 {
                     Marks = e.Marks,
@@ -792,23 +792,23 @@ namespace MIROVIA.Services.LY.DAL
         public static string DHLPrint(JunChuanWayBillModel JunChuanWayBill, UserSession userSession)
         {
 
-            string urlIimage = "";
+            string urlImage = "";
             using (SqlConnection oDapper = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
             {
                 // A stored image URI is returned as it is. Only when none exists is the label
                 // fetched again from DHL.
                 var sql = "select FIMAGEURI from  T_SAL_WayBill_I  where fwaybillId=@Id and FWAYBILLNUMBER='DHL'; ";
-                urlIimage = oDapper.QueryFirstOrDefault<string>(sql, new { Id = JunChuanWayBill.Id });
-                if (string.IsNullOrWhiteSpace(urlIimage))
+                urlImage = oDapper.QueryFirstOrDefault<string>(sql, new { Id = JunChuanWayBill.Id });
+                if (string.IsNullOrWhiteSpace(urlImage))
                 {
                     //数据库没有重新请求
 
-                    urlIimage = ReprintLabel(JunChuanWayBill, userSession);
+                    urlImage = ReprintLabel(JunChuanWayBill, userSession);
                 }
             }
 
 
-            return urlIimage;
+            return urlImage;
         }
 
 
@@ -876,7 +876,7 @@ namespace MIROVIA.Services.LY.DAL
             {
                 throw new Exception("DHL重打面单返回数据为空");
             }
-            string urlIimage = "";
+            string urlImage = "";
             // Only the first shipment item is used, because the loop breaks after it.
             foreach (JObject item in reprintData)
             {
@@ -896,16 +896,16 @@ namespace MIROVIA.Services.LY.DAL
                 imgbase64 = imgbase64.Replace(" ", "");
                 string path = HttpContext.Current.Server.MapPath("~/Image/");
                 string dynamicNum = $"{jun.Number}_{DateTime.Now.ToString("yyyyMMddHHmmssff")}.png";
-                Bitmap bitimgsy = CommonFunctionDALHelper.ImageBase64ConvertBitMap(imgbase64);
+                Bitmap bitmap = CommonFunctionDALHelper.ImageBase64ConvertBitMap(imgbase64);
                 if (!Directory.Exists(path))
                 {
                     Directory.CreateDirectory(path);
                 }
-                bitimgsy.Save($"{path}{dynamicNum}");
+                bitmap.Save($"{path}{dynamicNum}");
                 OSSHelper.PutObject(dynamicNum, $"{path}{dynamicNum}");
                 // 删除本地图片
                 fileoperate.DeleteFile($"{path}{dynamicNum}");
-                urlIimage = (OSSHelper.GetUrl() + dynamicNum).Trim();
+                urlImage = (OSSHelper.GetUrl() + dynamicNum).Trim();
                 //通过打包单号ID，判断图片表是否有数据。有就更新，没有就插入
                 using (SqlConnection oDapper2 = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
@@ -916,7 +916,7 @@ namespace MIROVIA.Services.LY.DAL
                     else 
                     insert T_sal_waybill_I (FWAYBILLID,FWAYBILLNUMBER,FIMAGEURI,FCREATERID,FCREATEDATE,FMODIFYDATE) 
                     values(@Id,'DHL',@ImageUri,'0',getdate(),getdate())";
-                    oDapper2.Execute(addOrUpdateSql, new { Id = jun.Id, ImageUri = urlIimage });
+                    oDapper2.Execute(addOrUpdateSql, new { Id = jun.Id, ImageUri = urlImage });
                 }
                 //操作日志处理↓↓↓
                 CommonDALHelper.WriteOperateLog(new OperationLogModel
@@ -933,7 +933,7 @@ namespace MIROVIA.Services.LY.DAL
                 break;
             }
 
-            return urlIimage;
+            return urlImage;
         }
 
         /// <summary>
@@ -1053,7 +1053,7 @@ namespace MIROVIA.Services.LY.DAL
         /// </summary>
         /// <param name="model"></param>
         /// <returns></returns>
-        private static ManifestRequest GetOrderRequst(V_WayBillModel model, UserSession userSession)
+        private static ManifestRequest GetOrderRequest(V_WayBillModel model, UserSession userSession)
         {
             ManifestRequest requstModel = new ManifestRequest();
             // The sender profile depends on the login company. An empty value stops the request

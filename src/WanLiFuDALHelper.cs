@@ -44,8 +44,7 @@ public static object GetProductList(WanLiFuModel WanLiFuModel)
     var result = req.request(WanLiFuPostUrl + "ois/order/getProductList",
          "POST");
     // The deserialized Root is returned as-is; the result code is not checked here.
-    Root root = JsonConvert.DeserializeObject<Root>(result);
-    return root; //返回JSON结果
+    return JsonConvert.DeserializeObject<Root>(result); //返回JSON结果
 }
 
 #region 推送万里富
@@ -178,7 +177,7 @@ public static string Print(WanLiFuModel WanLiFuModel)
         // A NULL count becomes 1, otherwise it is incremented; every row sharing the tracking
         // number is counted once per successful label fetch.
         var sql = " update T_SAL_WAYBILL set fprintcount=case when fprintcount is null then 1 else fprintcount+1 end where FTRACKNO=@TrackNo";
-        SqlHelper.Query(sql, new SqlParameter[] { new SqlParameter("@TrackNo", Convert.ToString(WanLiFuModel.FTRACKNO)) });
+        SqlHelper.Query(sql, new SqlParameter[] { new SqlParameter("@TrackNo", WanLiFuModel.FTRACKNO) });
         // A non-zero result_code throws with the provider message and leaves the print count
         // unchanged.
         return root.body.labelUrl;

@@ -104,7 +104,7 @@ namespace MIROVIA.Services.LY.DAL
                 YiCangModel.page = 1;
             }
 
-            string fileds =
+            string fields =
                     @"a.orderid, a.Id,a.Number,CustomerNumber,a.CustomerName,a.QTY,a.Weight,CombineNO,CustomerId,ActualDeclaredValue
                                                 ,a.Volume,a.GoodsName,ShippingMethodNumber,ShippingMethodName,ShippingMethodId,a.GoodsNatureName,a.Status,a.Remarks
                                                 ,a.GoodsNatureId,IsCombine,a.CreateDate,ShippingChannelId,ShippingChannelNumber,ShippingChannelName
@@ -115,7 +115,7 @@ namespace MIROVIA.Services.LY.DAL
                                                 ,SupplierCode ,Account,PrintCount,PortName";
             string tables = " V_SAL_WayBill a left join V_BD_Channel_supplier b on a.ChannelSupplierId=b.Id ";
             where += @"   and supplierCode='YiCang' and a.PaymentStatus='已付款' ";
-            DataTable table = ToolDAL.CurrencyDALHelper.GetPageList(fileds, tables, where, out count, page: YiCangModel.page, limit: YiCangModel.limit,
+            DataTable table = ToolDAL.CurrencyDALHelper.GetPageList(fields, tables, where, out count, page: YiCangModel.page, limit: YiCangModel.limit,
                 sidx: "  a.id desc");
             return table;
         }
@@ -124,7 +124,7 @@ namespace MIROVIA.Services.LY.DAL
         {
             List<YiCangPush> list = new List<YiCangPush>();
             bool isBatch = false;
-            string ids = SafeIdList(Convert.ToString(YiCangModel.ids));
+            string ids = SafeIdList(YiCangModel.ids);
             string sql = @" select a.id,a.Number,' 'shipping_method, PortNumber ,WEIGHT ,QTY ";
             sql += ",GoodsName,ActualDeclaredValue,'' hs_code,Address,Consignees,Tel,Postcode,City,State,b.FACCOUNT";
             sql += (" from V_SAL_WayBill a left join T_BD_CHANNEL_SUPPLIER b on a.CHANNELSUPPLIERID=b.fid  left join V_BD_SupportInfo c " +
@@ -162,7 +162,7 @@ namespace MIROVIA.Services.LY.DAL
                 // with its own channel supplier's FACCOUNT.
                 group.shipping_method = rows["FACCOUNT"].ToString();
                 group.order_pieces = rows["QTY"].ToInt();
-                string chan = rows["GoodsName"].ToString();
+                string goodsName = rows["GoodsName"].ToString();
                 string patt = "[\\u4e00-\\u9fa5]+";
                 Regex re = new Regex(patt);
 
@@ -174,13 +174,13 @@ namespace MIROVIA.Services.LY.DAL
                 // Chinese name keeps the goods name with Latin letters removed, and the English
                 // name keeps it with Chinese runs removed. Names with neither kind of character
                 // keep the "无" / "nothing" defaults.
-                if (re.IsMatch(chan))
+                if (re.IsMatch(goodsName))
                 {
-                        item.invoice_cnname = Regex.Replace(chan, "[a-zA-Z]", "");
+                        item.invoice_cnname = Regex.Replace(goodsName, "[a-zA-Z]", "");
                 }
-                if (re1.IsMatch(chan))
+                if (re1.IsMatch(goodsName))
                 {
-                        item.invoice_enname = Regex.Replace(chan, patt, "");
+                        item.invoice_enname = Regex.Replace(goodsName, patt, "");
                 }
                 item.sku = rows["id"].ToString();
                 item.invoice_weight = rows["WEIGHT"].ToString();//重量
@@ -278,11 +278,10 @@ namespace MIROVIA.Services.LY.DAL
             // The JSON payload is taken from between the first <response> and the following
             // </response>. A reply without <response> throws IndexOutOfRange at rString[1].
             var rString = orderResData.Split(new string[] { "<response>" }, StringSplitOptions.None);
-            var resres = rString[1];
-            var result = resres.Split(new string[] { "</response>" }, StringSplitOptions.None);
+            var responseTail = rString[1];
+            var result = responseTail.Split(new string[] { "</response>" }, StringSplitOptions.None);
             var responseString = result[0];
-            JObject jsonO = JsonConvert.DeserializeObject<JObject>(responseString);
-            return jsonO;
+            return JsonConvert.DeserializeObject<JObject>(responseString);
         }
 
         private static string SqlSafe(string value)
