@@ -32,7 +32,6 @@ namespace MIROVIA.Services.LY.DAL
             List<V_WayBillModel> list4;
             string str1;
             long? nullable1;
-            int? nullable3;
             try
             {
                 if (containerModel == null || containerModel.Id == 0L)
@@ -133,13 +132,8 @@ namespace MIROVIA.Services.LY.DAL
                         connection.Open();
                     idbTransaction = connection.BeginTransaction();
                     string str2 = string.Format("select FWAYBILLID  from T_SAL_CONTAINER_W where FContainerId=@ContainerId");
-                    IDbConnection idbConnection1 = connection;
-                    string sql3 = str2;
                     var data1 = new{ ContainerId = containerModel.Id };
-                    IDbTransaction idbTransaction1 = idbTransaction;
-                    int? nullable6 = new int?();
-                    int? commandTimeout1 = nullable6;
-                    List<long> list17 = idbConnection1.Query<long>(sql3, data1, idbTransaction1, true, commandTimeout1, new CommandType?()).ToList<long>();
+                    List<long> list17 = connection.Query<long>(str2, data1, idbTransaction, true, new int?(), new CommandType?()).ToList<long>();
                     List<long> list18 = containerModel.WayBillCollection.Select<ContainerWaybillModel, long>(i => i.Id.GetValueOrDefault()).ToList<long>();
                     // Waybills already linked to this container are rejected as a group, and
                     // nothing is inserted. For example, existing {5, 7} and incoming {7, 9} give
@@ -160,14 +154,7 @@ namespace MIROVIA.Services.LY.DAL
                         containerWaybillModel.Number = null;
                         SearchFormateModel searchFormate = CommonFunctionHelper.GetSearchFormate<ContainerWaybillModel>(containerWaybillModel);
                         string str3 = string.Format("insert T_SAL_CONTAINER_W {0}\r\n                                                                values {1};", searchFormate.InsertField, searchFormate.InsertValue);
-                        IDbConnection idbConnection2 = connection;
-                        string sql4 = str3;
-                        ContainerWaybillModel containerWaybillModel1 = containerWaybillModel;
-                        IDbTransaction idbTransaction2 = idbTransaction;
-                        nullable3 = new int?();
-                        int? nullable8 = nullable3;
-                        int? commandTimeout2 = nullable8;
-                        idbConnection2.Execute(sql4, containerWaybillModel1, idbTransaction2, commandTimeout2, new CommandType?());
+                        connection.Execute(str3, containerWaybillModel, idbTransaction, new int?(), new CommandType?());
                         long? userId = containerModel.CreaterId;
                         long? billId = containerWaybillModel.Id;
                         DateTime now = DateTime.Now;
@@ -186,7 +173,6 @@ namespace MIROVIA.Services.LY.DAL
                         };
                         CommonDALHelper.WriteOperateLog(operationLogModel, connection, (IDbTransaction)null);
                     }
-                    IDbConnection idbConnection3 = connection;
                     // The container moves to Containing and records the operator and the database
                     // time, in the same transaction as the link rows.
                     string sql5 = "Update T_SAL_CONTAINER set FESTIMATEDOPERATOR=@EstimatedOperator,\r\n                                                    FESTIMATEDDATE=getdate(),FSTATUS=@Status where FID=@Id";
@@ -196,11 +182,7 @@ namespace MIROVIA.Services.LY.DAL
                         Status = ContainerStatus.Containing,
                         Id = containerModel.Id
                     };
-                    IDbTransaction idbTransaction3 = idbTransaction;
-                    int? nullable11 = new int?();
-                    int? commandTimeout3 = nullable11;
-                    int? commandTimeout4 = commandTimeout3;
-                    idbConnection3.Execute(sql5, data2, idbTransaction3, commandTimeout4, new CommandType?());
+                    connection.Execute(sql5, data2, idbTransaction, new int?(), new CommandType?());
                     // Everything after this runs once the loading is committed. An exception later
                     // on still propagates to the caller, but the container rows stay saved.
                     idbTransaction.Commit();
@@ -212,41 +194,26 @@ namespace MIROVIA.Services.LY.DAL
                             // the company with short name 'HFL'. Other waybills return null here
                             // and are skipped.
                             string str6 = " SELECT a.FNumber as WaybillNumber\r\n                                             FROM T_SAL_WAYBILL a\r\n                                             LEFT JOIN T_BD_CUSTOMER b ON a.FCUSTOMERID = b.FID\r\n                                             left JOIN T_BD_COMPANY c ON b.FCompany = c.FID\r\n                                             where a.FID=@Id AND c.FShortName = 'HFL'";
-                            IDbConnection idbConnection4 = connection;
-                            string sql6 = str6;
-
                             var data3 = new{ Id = waybillModel.Id };
-                            IDbTransaction idbTransaction4 = idbTransaction;
-                            int? nullable12 = new int?();
-                            int? commandTimeout5 = nullable12;
-                            int? commandTimeout6 = commandTimeout5;
-                            string waybillNumber = idbConnection4.QueryFirstOrDefault<string>(sql6, data3, idbTransaction4, commandTimeout6, new CommandType?());
+                            string waybillNumber = connection.QueryFirstOrDefault<string>(str6, data3, idbTransaction, new int?(), new CommandType?());
                             if (!string.IsNullOrEmpty(waybillNumber))
                             {
                                 // This reads the container inside number for the waybill through
                                 // its container link, which includes the link just committed.
                                 string str7 = "\r\n                                           SELECT d.FINSIDENO as InsideNo\r\n                                         FROM T_SAL_WAYBILL a\r\n                                         LEFT JOIN T_SAL_CONTAINER_W c on c.FWAYBILLID = a.FID\r\n                                         LEFT JOIN T_SAL_CONTAINER d on d.FID = c.FCONTAINERID\r\n                                        where a.FNUMBER=@Number";
-                                IDbConnection idbConnection5 = connection;
-                                string sql7 = str7;
-
                                 var data4 = new{ Number = waybillNumber };
-                                IDbTransaction idbTransaction5 = idbTransaction;
-                                int? nullable13 = new int?();
-                                int? commandTimeout7 = nullable13;
-                                int? commandTimeout8 = commandTimeout7;
-                                HFLPushContainerMsgDTO containerMsgDtO = idbConnection5.QueryFirstOrDefault<HFLPushContainerMsgDTO>(sql7, data4, idbTransaction5, commandTimeout8, new CommandType?());
+                                HFLPushContainerMsgDTO containerMsgDtO = connection.QueryFirstOrDefault<HFLPushContainerMsgDTO>(str7, data4, idbTransaction, new int?(), new CommandType?());
                                 // Each qualifying waybill queues one container-number push with
                                 // count 0. Missing values are stored as empty strings.
                                 string str8 = "insert into T_BD_WAYBILLPUSH (FWaybillNumber,FPUSHTYPE,ISPUSH,FFORMNO,FPUSHCOUNT,FPushContent) values(@WaybillNumber,'推送柜号','未推送',@FormNo,0,@PushContent) ";
                                 ContainerDALHelper.logger.Info("HFL预装柜时推送柜号，SQL语句：" + str8);
-                                IDbConnection idbConnection6 = connection;
                                 var data5 = new
                                 {
                                     WaybillNumber = waybillNumber,
                                     FormNo = containerMsgDtO.InsideNo ?? "",
                                     PushContent = containerMsgDtO.ShippingChannelEname ?? ""
                                 };
-                                idbConnection6.Execute(str8, data5, (IDbTransaction)null, new int?(), new CommandType?());
+                                connection.Execute(str8, data5, (IDbTransaction)null, new int?(), new CommandType?());
                             }
                         }
                     }
