@@ -25,7 +25,7 @@ namespace MIROVIA.Services.LY.DAL
         public static HttpResponseModel EditExpress(ExpressModel expressModel, UserSession oUserSession)
         {
             HttpResponseModel res = new HttpResponseModel();
-            res.code = HttpResponseCode.Success;
+            res.code = 1;
             IDbTransaction tran = null;
             try
             {

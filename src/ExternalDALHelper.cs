@@ -32,7 +32,7 @@ namespace MIROVIA.Services.LY.DAL
         public static HttpResponseModel OpenSwitch(CustomerModel customerModel)
         {
             HttpResponseModel httpResponseModel = new HttpResponseModel();
-            httpResponseModel.code = HttpResponseCode.Success;
+            httpResponseModel.code = 1;
             using (var conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
             {
                 string sql = string.Empty;
@@ -54,12 +54,12 @@ namespace MIROVIA.Services.LY.DAL
                 int res = conn.Execute(sql, customerModel);
                 if (res > 0)
                 {
-                    httpResponseModel.code = HttpResponseCode.Fail;
+                    httpResponseModel.code = 0;
                     httpResponseModel.msg = customer == null ? string.Empty : customer.CustomerToken + "&" + customer.Pwd;
                 }
                 else
                 {
-                    httpResponseModel.code = HttpResponseCode.Success;
+                    httpResponseModel.code = 1;
                     httpResponseModel.msg = "失败";
                 }
             }

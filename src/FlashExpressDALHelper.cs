@@ -70,7 +70,7 @@ namespace MIROVIA.Services.LY.DAL
         public static HttpResponseModel CreateOrder(WayBillModel wayBillModel)
         {
             HttpResponseModel response = new HttpResponseModel();
-            response.code = HttpResponseCode.Success;
+            response.code = 1;
             // Id is nullable, so null, zero and negative ids are all rejected before any lookup.
             if (wayBillModel == null || wayBillModel.Id == null || wayBillModel.Id <= 0)
             {
@@ -167,7 +167,7 @@ namespace MIROVIA.Services.LY.DAL
                         if (a > 0)
                         {
                             response.msg = "订单推送成功";
-                            response.code = HttpResponseCode.Fail;
+                            response.code = 0;
                             return response;
                         }
                         else
@@ -186,7 +186,7 @@ namespace MIROVIA.Services.LY.DAL
                 }
                 else
                 {
-                    response.code = HttpResponseCode.Success;
+                    response.code = 1;
                     response.msg = "推送失败，失败原因（接口返回）:" + createResult.message + ", " + responBody;
                 }
             }

@@ -26,7 +26,7 @@ namespace MIROVIA.Services.LY.DAL
         public static HttpResponseModel SelectSignForMsg(V_WayBillModel_SignFor vwb,UserSession us)
         {
             HttpResponseModel oHttpResponseModel = new HttpResponseModel();
-            oHttpResponseModel.code = HttpResponseCode.Success;
+            oHttpResponseModel.code = 1;
             try
             {
                 using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
@@ -61,7 +61,7 @@ namespace MIROVIA.Services.LY.DAL
                     List<SignForModel> vms = conn.Query<SignForModel>(sql1).ToList();
                     vW.ImageUri = vms.Select(x => x.Imageuri).ToList();
                     #endregion
-                    oHttpResponseModel.code = HttpResponseCode.Fail;
+                    oHttpResponseModel.code = 0;
                     oHttpResponseModel.data = vW;
                     return oHttpResponseModel;
                 }
@@ -81,7 +81,7 @@ namespace MIROVIA.Services.LY.DAL
         public static HttpResponseModel InsertSignForMsg(V_WayBillModel_SignFor _WayBillModel_SignFor, UserSession oUserSession)
         {
             HttpResponseModel oHttpResponseModel = new HttpResponseModel();
-            oHttpResponseModel.code = HttpResponseCode.Success;
+            oHttpResponseModel.code = 1;
             try
             {
                 if (!string.IsNullOrWhiteSpace(_WayBillModel_SignFor.Ids))
@@ -178,7 +178,7 @@ namespace MIROVIA.Services.LY.DAL
                         // rows to detect a repeat sign-off.
                         c5 = conn.Execute(sql, supportTracks);
                         oHttpResponseModel.msg = "签收信息添加成功";
-                        oHttpResponseModel.code = HttpResponseCode.Fail;
+                        oHttpResponseModel.code = 0;
                         return oHttpResponseModel;
 
                     }
@@ -203,7 +203,7 @@ namespace MIROVIA.Services.LY.DAL
         public static HttpResponseModel QuerySignForMsg(V_WayBillModel_SignFor vwb, UserSession us)
         {
             HttpResponseModel oHttpResponseModel = new HttpResponseModel();
-            oHttpResponseModel.code = HttpResponseCode.Success;
+            oHttpResponseModel.code = 1;
             try
             {
                 using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
@@ -233,7 +233,7 @@ namespace MIROVIA.Services.LY.DAL
                     List<SignForModel> vms = conn.Query<SignForModel>(sql1, vW).ToList();
                     vW.ImageUri = vms.Select(x => x.Imageuri).ToList();
                     #endregion
-                    oHttpResponseModel.code = HttpResponseCode.Fail;
+                    oHttpResponseModel.code = 0;
                     oHttpResponseModel.data = vW;
                     return oHttpResponseModel;
                 }
@@ -253,7 +253,7 @@ namespace MIROVIA.Services.LY.DAL
         public static HttpResponseModel InsertWaybillSignForMsg(V_WayBillModel_SignFor _WayBillModel_SignFor, UserSession oUserSession)
         {
             HttpResponseModel oHttpResponseModel = new HttpResponseModel();
-            oHttpResponseModel.code = HttpResponseCode.Success;
+            oHttpResponseModel.code = 1;
             try
             {
                 using (SqlConnection conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
@@ -390,7 +390,7 @@ namespace MIROVIA.Services.LY.DAL
                         {
                             oHttpResponseModel.msg = "签收信息重复添加成功";
                         }
-                        oHttpResponseModel.code = HttpResponseCode.Fail;
+                        oHttpResponseModel.code = 0;
                         return oHttpResponseModel;
 
                     }
@@ -529,7 +529,7 @@ namespace MIROVIA.Services.LY.DAL
         public static HttpResponseModel DeliveryScan(V_WayBillModel_SignFor _WayBillModel_SignFor, UserSession oUserSession)
         {
             HttpResponseModel oHttpResponseModel = new HttpResponseModel();
-            oHttpResponseModel.code = HttpResponseCode.Success;
+            oHttpResponseModel.code = 1;
             try
             {
                 // Uses the same "InsideNO_Marks" form as InsideNO/Marks in InsertSignForMsg. This
@@ -598,7 +598,7 @@ namespace MIROVIA.Services.LY.DAL
 
                         c5 = conn.Execute(sql, supportTracks);
                         oHttpResponseModel.msg = "派送开始成功";
-                        oHttpResponseModel.code = HttpResponseCode.Fail;
+                        oHttpResponseModel.code = 0;
                         return oHttpResponseModel;
 
                     }

@@ -246,7 +246,7 @@ namespace MIROVIA.Services.LY.DAL
         public static string GetSmallLabelFile(string TrackNO)
         {
             HttpResponseModel resp = new HttpResponseModel();
-            resp.code = HttpResponseCode.Success;
+            resp.code = 1;
             NameValueCollection queryString = HttpUtility.ParseQueryString(string.Empty);
             queryString["accountNo"] = accountNo;
 
@@ -299,7 +299,7 @@ namespace MIROVIA.Services.LY.DAL
         public static string GetSmallLabelFile_Single(string TrackNO)
         {
             HttpResponseModel resp = new HttpResponseModel();
-            resp.code = HttpResponseCode.Success;
+            resp.code = 1;
             NameValueCollection queryString = HttpUtility.ParseQueryString(string.Empty);
             queryString["accountNo"] = accountNo;
 
