@@ -202,7 +202,7 @@ namespace MIROVIA.Services.LY.DAL
                                 // its container link, which includes the link just committed.
                                 string str7 = "\r\n                                           SELECT d.FINSIDENO as InsideNo\r\n                                         FROM T_SAL_WAYBILL a\r\n                                         LEFT JOIN T_SAL_CONTAINER_W c on c.FWAYBILLID = a.FID\r\n                                         LEFT JOIN T_SAL_CONTAINER d on d.FID = c.FCONTAINERID\r\n                                        where a.FNUMBER=@Number";
                                 var data4 = new{ Number = waybillNumber };
-                                HFLPushContainerMsgDTO containerMsgDtO = connection.QueryFirstOrDefault<HFLPushContainerMsgDTO>(str7, data4, idbTransaction, new int?(), new CommandType?());
+                                HFLPushContainerMsgDTO containerMsgDto = connection.QueryFirstOrDefault<HFLPushContainerMsgDTO>(str7, data4, idbTransaction, new int?(), new CommandType?());
                                 // Each qualifying waybill queues one container-number push with
                                 // count 0. Missing values are stored as empty strings.
                                 string str8 = "insert into T_BD_WAYBILLPUSH (FWaybillNumber,FPUSHTYPE,ISPUSH,FFORMNO,FPUSHCOUNT,FPushContent) values(@WaybillNumber,'推送柜号','未推送',@FormNo,0,@PushContent) ";
@@ -210,8 +210,8 @@ namespace MIROVIA.Services.LY.DAL
                                 var data5 = new
                                 {
                                     WaybillNumber = waybillNumber,
-                                    FormNo = containerMsgDtO.InsideNo ?? "",
-                                    PushContent = containerMsgDtO.ShippingChannelEname ?? ""
+                                    FormNo = containerMsgDto.InsideNo ?? "",
+                                    PushContent = containerMsgDto.ShippingChannelEname ?? ""
                                 };
                                 connection.Execute(str8, data5, (IDbTransaction)null, new int?(), new CommandType?());
                             }
@@ -261,7 +261,7 @@ namespace MIROVIA.Services.LY.DAL
             string str1;
             List<long?> list1;
             List<SendWaybillModel> list2;
-            string sql1;
+            string exportFolder;
             string str2;
             string str3;
             string str4;
@@ -359,15 +359,15 @@ namespace MIROVIA.Services.LY.DAL
                             }
                         }
                         
-                        sql1 = ConfigHelper.GetConfigValue(ConfigKey.ExportFilePath);
-                        str3 = string.Format("{0}\\{1}", sql1, ExportFilePath.ExportPath);
+                        exportFolder = ConfigHelper.GetConfigValue(ConfigKey.ExportFilePath);
+                        str3 = string.Format("{0}\\{1}", exportFolder, ExportFilePath.ExportPath);
                         str4 = "";
                         // The "无体积" method type selects the template without volume columns.
                         if (containerModel.MethodTypeName == "无体积")
                             str4 = "Template\\东马派送单无体积模板.xlsx";
                         else
                             str4 = "Template\\东马_派送单.xlsx";
-                        str5 = string.Format("{0}\\{1}", sql1, str4);
+                        str5 = string.Format("{0}\\{1}", exportFolder, str4);
                         FileHelper.DeleteSpecialDirectoryData(str3, 5);
                         str6 = "";
                         if (!string.IsNullOrWhiteSpace(list2[0].Marks))

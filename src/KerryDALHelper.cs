@@ -622,16 +622,16 @@ namespace MIROVIA.Services.LY.DAL
                 JArray status = jObject["data"].Value<JArray>("status");
                 for (int i = 0; i < status.Count; i++)
                 {
-                    var trackJubjet = JsonConvert.DeserializeObject<JObject>(status[i].ToString());
+                    var trackJObject = JsonConvert.DeserializeObject<JObject>(status[i].ToString());
                     V_SupportTrackModel track = new V_SupportTrackModel();
 
-                    string[] status_code = GetStatus(trackJubjet["status_code"].ToString());//换成中文已经跟踪的状态即可
+                    string[] status_code = GetStatus(trackJObject["status_code"].ToString());//换成中文已经跟踪的状态即可
                     if (status_code == null || status_code.Length == 0)
                     {
                         continue;
                     }
-                    string remark = trackJubjet["remark"].ToString();
-                    string location = trackJubjet["location"] ==null? "":trackJubjet["location"].ToString();
+                    string remark = trackJObject["remark"].ToString();
+                    string location = trackJObject["location"] ==null? "":trackJObject["location"].ToString();
                     // A location, when present, is appended after a comma, e.g. "到达目的国,Sydney".
                     // Without a location only the Chinese status text is used.
                     track.TrackName = status_code[0] + string.Format(string.IsNullOrWhiteSpace(location)?"":","+ location);
@@ -640,7 +640,7 @@ namespace MIROVIA.Services.LY.DAL
                     track.TrackEnName = string.IsNullOrWhiteSpace(status_code[1])?string.IsNullOrEmpty(remark)?"":remark: status_code[1];//如果英文不存在，再获取接口返回的英文内容就好了。
                     track.Location = location;
                     // The event date is kept as the carrier's string, without parsing.
-                    track.CreateDate = trackJubjet["event_date"].ToString();
+                    track.CreateDate = trackJObject["event_date"].ToString();
                     result.Add(track);
                 }
             }
