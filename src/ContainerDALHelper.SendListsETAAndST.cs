@@ -22,8 +22,7 @@ namespace MIROVIA.Services.LY.DAL
         /// <returns></returns>
         public static string ExportSendListToMarks_ETA(UserSession userSession, ContainerModel containerModel)
         {
-            // Holds the generated file name, which is returned to the caller, rather than a time
-            // value.
+            // Holds the generated file name, which is returned to the caller.
             string fileName = "";
             string selectSql = "";
             try
