@@ -1,4 +1,4 @@
-// Members of WayBillDALHelper that its pieces share: the logger, text-to-number helpers and plain waybill queries.
+// Members of WayBillDALHelper that its pieces and other helpers call: the logger, text-to-number helpers, two plain waybill queries and waybill receiving.
 using System;
 using System.Collections.Generic;
 using System.Data;
