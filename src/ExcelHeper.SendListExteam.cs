@@ -118,7 +118,7 @@ namespace MIROVIA.Services.LY.DAL
                             {
                                 logger.Info(string.Format("生成DO号码，匹配到的运单json：{0} ", JsonConvert.SerializeObject(list2)));
                                 string str8 = string.Join(",", list2.Select<ContainerSendWayBillModel, long>(w => w.Id.GetValueOrDefault()).Distinct<long>().ToArray<long>());
-                                DateTime target = DateTime.ParseExact(list2[0].LoadingDate, "MM/dd/yyyy HH:mm:ss", (IFormatProvider)CultureInfo.InvariantCulture);
+                                DateTime target = DateTime.ParseExact(list2[0].LoadingDate, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
                                 str6 = ContainerDALHelper.GenerateDeliveryNumber(DateTime.Now, str8, Transformation.ToInt(list2[0].ContainerId), null);
                             }
                             else if (!string.IsNullOrWhiteSpace(str6) && string.IsNullOrWhiteSpace(list[index1].ExportDoDate))
