@@ -25,12 +25,12 @@ namespace MIROVIA.Services.LY.DAL
             // The container link rows, the operation log and the container status update are
             // written before a single commit. Push records and statistics follow the commit.
             bool flag = false;
-            IDbTransaction idbTransaction = null;
-            List<string> list1;
-            List<V_WayBillModel> list2;
-            List<string> list3;
-            List<V_WayBillModel> list4;
-            string str1;
+            IDbTransaction transaction = null;
+            List<string> waybillIds;
+            List<V_WayBillModel> waitingWaybills;
+            List<string> missingWaybillIds;
+            List<V_WayBillModel> portMismatchWaybills;
+            string methodExemptCompanies;
             long? nullable1;
             try
             {
@@ -40,57 +40,57 @@ namespace MIROVIA.Services.LY.DAL
                     throw new Exception("运单信息不能为空！");
                 // Ids are compared as strings. A waybill with no Id becomes "0", so it can never
                 // match a waiting waybill and is reported by the Except check below.
-                list1 = containerModel.WayBillCollection.Select<ContainerWaybillModel, string>(i => i.Id.GetValueOrDefault().ToString()).ToList<string>();
-                list2 = new List<V_WayBillModel>();
-                if (list1 != null && list1.Count > 0)
+                waybillIds = containerModel.WayBillCollection.Select<ContainerWaybillModel, string>(i => i.Id.GetValueOrDefault().ToString()).ToList<string>();
+                waitingWaybills = new List<V_WayBillModel>();
+                if (waybillIds != null && waybillIds.Count > 0)
                 {
                     // Lookups run in batches of at most 2000 ids. For example, 4500 ids give
                     // Ceiling(4500 / 2000) = 3 batches of 2000, 2000 and 500.
-                    if (list1.Count <= 2000)
+                    if (waybillIds.Count <= 2000)
                     {
-                        list2 = ContainerDALHelper.QueryWaitLoadingWayBill(list1);
+                        waitingWaybills = ContainerDALHelper.QueryWaitLoadingWayBill(waybillIds);
                     }
                     else
                     {
                         // The Ceiling keeps a partial last batch. Without it, the trailing ids
                         // past the last full 2000 would never be looked up and would be reported
                         // as not loadable.
-                        int num1 = (int)Math.Ceiling((double)list1.Count / 2000.0);
-                        for (int index = 0; index < num1; ++index)
+                        int batchCount = (int)Math.Ceiling((double)waybillIds.Count / 2000.0);
+                        for (int index = 0; index < batchCount; ++index)
                         {
-                            List<string> list13 = list1.Skip<string>(index * 2000).Take<string>(2000).ToList<string>();
-                            List<V_WayBillModel> collection = ContainerDALHelper.QueryWaitLoadingWayBill(list13);
-                            list2.AddRange(collection);
+                            List<string> batchIds = waybillIds.Skip<string>(index * 2000).Take<string>(2000).ToList<string>();
+                            List<V_WayBillModel> batchWaybills = ContainerDALHelper.QueryWaitLoadingWayBill(batchIds);
+                            waitingWaybills.AddRange(batchWaybills);
                         }
                     }
                 }
                 // The container detail is loaded once. Every later check compares against its
                 // warehouse, destination port and shipping method.
                 V_ContainerModel v_Container = ContainerDALHelper.QueryContainerDetail(containerModel.Id.ToString(), "");
-                for (int index = 0; index < list2.Count; ++index)
+                for (int index = 0; index < waitingWaybills.Count; ++index)
                 {
-                    long? stockid2 = v_Container.STOCKID;
-                    int? stockid1 = list2[index].STOCKID;
-                    long? nullable5 = stockid1.HasValue ? new long?((long)stockid1.GetValueOrDefault()) : new long?();
+                    long? containerStockId = v_Container.STOCKID;
+                    int? waybillStockId = waitingWaybills[index].STOCKID;
+                    long? waybillStockIdLong = waybillStockId.HasValue ? new long?((long)waybillStockId.GetValueOrDefault()) : new long?();
                     // This is a nullable-aware equality test. Two missing warehouses count as
                     // equal, but a missing value never equals 0. The listed login companies skip
                     // the warehouse check entirely.
-                    if (!(stockid2.GetValueOrDefault() == nullable5.GetValueOrDefault() & stockid2.HasValue == nullable5.HasValue) && userSession.LoginCompany != "骐盛" && userSession.LoginCompany != "威达" && userSession.LoginCompany != "陆特" && userSession.LoginCompany != "Exteam" && userSession.LoginCompany != "顺意达")
-                        throw new Exception("柜子的仓库和运单" + list2[index].Number + "不一致，不能预装！");
+                    if (!(containerStockId.GetValueOrDefault() == waybillStockIdLong.GetValueOrDefault() & containerStockId.HasValue == waybillStockIdLong.HasValue) && userSession.LoginCompany != "骐盛" && userSession.LoginCompany != "威达" && userSession.LoginCompany != "陆特" && userSession.LoginCompany != "Exteam" && userSession.LoginCompany != "顺意达")
+                        throw new Exception("柜子的仓库和运单" + waitingWaybills[index].Number + "不一致，不能预装！");
                     // For one login company, this customer's waybills must be marked complete
                     // ("1") before they can be pre-loaded.
-                    if (userSession.LoginCompany == "集豹" && list2[index].CustomerId == "75006" && list2[index].IsComplete == "0")
-                        throw new Exception("客户[" + list2[index].CustomerName + "]在柜子的运单[" + list2[index].Number + "]未截单，不能预装！");
+                    if (userSession.LoginCompany == "集豹" && waitingWaybills[index].CustomerId == "75006" && waitingWaybills[index].IsComplete == "0")
+                        throw new Exception("客户[" + waitingWaybills[index].CustomerName + "]在柜子的运单[" + waitingWaybills[index].Number + "]未截单，不能预装！");
                 }
                 // These are the ids the caller sent that the waiting-for-loading query did not
                 // return. Any such id aborts the whole operation, so no partial load is ever
                 // written.
-                list3 = list1.Except<string>(list2.Select<V_WayBillModel, string>(i => i.Id.GetValueOrDefault().ToString()).ToList<string>()).ToList<string>();
-                if (list3 != null && list3.Count > 0)
-                    throw new Exception(string.Format("运单{0}不可预装柜！！请确认是否已装柜完成！", string.Join<string>(",", list3)));
+                missingWaybillIds = waybillIds.Except<string>(waitingWaybills.Select<V_WayBillModel, string>(i => i.Id.GetValueOrDefault().ToString()).ToList<string>()).ToList<string>();
+                if (missingWaybillIds != null && missingWaybillIds.Count > 0)
+                    throw new Exception(string.Format("运单{0}不可预装柜！！请确认是否已装柜完成！", string.Join<string>(",", missingWaybillIds)));
                 // This is the same nullable-aware comparison, applied to destination port. A
                 // waybill with no port only matches a container with no end port.
-                list4 = list2.Where<V_WayBillModel>(i =>
+                portMismatchWaybills = waitingWaybills.Where<V_WayBillModel>(i =>
                 {
                     long? portId = i.PortId;
                     long? endPortId = v_Container.EndPortId;
@@ -98,30 +98,30 @@ namespace MIROVIA.Services.LY.DAL
                 }).ToList<V_WayBillModel>();
                 // The first exemption is a substring test against the literal, not an equality
                 // test, so any login company contained in that text is also exempt.
-                if (list4.Count > 0 && !"德羽".Contains(userSession.LoginCompany) && userSession.LoginCompany != "东马")
+                if (portMismatchWaybills.Count > 0 && !"德羽".Contains(userSession.LoginCompany) && userSession.LoginCompany != "东马")
                 {
-                    List<string> list14 = list4.Select<V_WayBillModel, string>(i => i.Id.GetValueOrDefault().ToString()).ToList<string>();
-                    throw new Exception(string.Format("传入运单{0}的目的港信息和柜子目的港信息不同，不可预装柜！", string.Join<string>(",", list14)));
+                    List<string> portMismatchIds = portMismatchWaybills.Select<V_WayBillModel, string>(i => i.Id.GetValueOrDefault().ToString()).ToList<string>();
+                    throw new Exception(string.Format("传入运单{0}的目的港信息和柜子目的港信息不同，不可预装柜！", string.Join<string>(",", portMismatchIds)));
                 }
                 // This comma-separated list is also tested with Contains as a substring. A company
                 // name that appears inside another listed name is exempt too.
-                str1 = "扬城,顺意达,菲立扬,大马物流,志通,威达,Exteam,六象,东马";
-                long? shippingMethodId1 = v_Container.ShippingMethodId;
+                methodExemptCompanies = "扬城,顺意达,菲立扬,大马物流,志通,威达,Exteam,六象,东马";
+                long? containerShippingMethodId = v_Container.ShippingMethodId;
                 nullable1 = new long?(0L);
                 // The shipping-method check applies only when the container has a method greater
                 // than 0. A container with no method, or 0, accepts waybills of any method.
-                if (shippingMethodId1.GetValueOrDefault() > nullable1.GetValueOrDefault() & shippingMethodId1.HasValue && !str1.Contains(userSession.LoginCompany))
+                if (containerShippingMethodId.GetValueOrDefault() > nullable1.GetValueOrDefault() & containerShippingMethodId.HasValue && !methodExemptCompanies.Contains(userSession.LoginCompany))
                 {
-                    List<V_WayBillModel> list15 = list2.Where<V_WayBillModel>(i =>
+                    List<V_WayBillModel> methodMismatchWaybills = waitingWaybills.Where<V_WayBillModel>(i =>
                     {
-                        long? shippingMethodId2 = i.ShippingMethodId;
-                        long? shippingMethodId3 = v_Container.ShippingMethodId;
-                        return !(shippingMethodId2.GetValueOrDefault() == shippingMethodId3.GetValueOrDefault() & shippingMethodId2.HasValue == shippingMethodId3.HasValue);
+                        long? waybillMethodId = i.ShippingMethodId;
+                        long? containerMethodId = v_Container.ShippingMethodId;
+                        return !(waybillMethodId.GetValueOrDefault() == containerMethodId.GetValueOrDefault() & waybillMethodId.HasValue == containerMethodId.HasValue);
                     }).ToList<V_WayBillModel>();
-                    if (list15.Count > 0)
+                    if (methodMismatchWaybills.Count > 0)
                     {
-                        List<string> list16 = list15.Select<V_WayBillModel, string>(i => i.Id.GetValueOrDefault().ToString()).ToList<string>();
-                        throw new Exception(string.Format("传入运单{0}的运输方式和柜子运输方式不同，不可预装柜！", string.Join<string>(",", list16)));
+                        List<string> methodMismatchIds = methodMismatchWaybills.Select<V_WayBillModel, string>(i => i.Id.GetValueOrDefault().ToString()).ToList<string>();
+                        throw new Exception(string.Format("传入运单{0}的运输方式和柜子运输方式不同，不可预装柜！", string.Join<string>(",", methodMismatchIds)));
                     }
                 }
                 // Every check above has already passed at this point, so failures before here
@@ -130,17 +130,17 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     if (connection.State == ConnectionState.Closed)
                         connection.Open();
-                    idbTransaction = connection.BeginTransaction();
-                    string str2 = string.Format("select FWAYBILLID  from T_SAL_CONTAINER_W where FContainerId=@ContainerId");
-                    var data1 = new{ ContainerId = containerModel.Id };
-                    List<long> list17 = connection.Query<long>(str2, data1, idbTransaction, true, new int?(), new CommandType?()).ToList<long>();
-                    List<long> list18 = containerModel.WayBillCollection.Select<ContainerWaybillModel, long>(i => i.Id.GetValueOrDefault()).ToList<long>();
+                    transaction = connection.BeginTransaction();
+                    string linkedIdsSql = string.Format("select FWAYBILLID  from T_SAL_CONTAINER_W where FContainerId=@ContainerId");
+                    var containerIdParam = new{ ContainerId = containerModel.Id };
+                    List<long> linkedWaybillIds = connection.Query<long>(linkedIdsSql, containerIdParam, transaction, true, new int?(), new CommandType?()).ToList<long>();
+                    List<long> incomingWaybillIds = containerModel.WayBillCollection.Select<ContainerWaybillModel, long>(i => i.Id.GetValueOrDefault()).ToList<long>();
                     // Waybills already linked to this container are rejected as a group, and
                     // nothing is inserted. For example, existing {5, 7} and incoming {7, 9} give
                     // 7.
-                    List<long> list19 = list17.Intersect<long>(list18).ToList<long>();
-                    if (list19 != null && list19.Count > 0)
-                        throw new Exception(string.Format("运单{0}已在所选柜子。如需继续装柜，请到柜子详情刷新运单体积信息！", string.Join<long>(",", list19)));
+                    List<long> alreadyLinkedIds = linkedWaybillIds.Intersect<long>(incomingWaybillIds).ToList<long>();
+                    if (alreadyLinkedIds != null && alreadyLinkedIds.Count > 0)
+                        throw new Exception(string.Format("运单{0}已在所选柜子。如需继续装柜，请到柜子详情刷新运单体积信息！", string.Join<long>(",", alreadyLinkedIds)));
                     foreach (ContainerWaybillModel containerWaybillModel in containerModel.WayBillCollection)
                     {
                         // The incoming Id is the waybill's id. It is copied to WayBillId, and the
@@ -153,13 +153,13 @@ namespace MIROVIA.Services.LY.DAL
                         containerWaybillModel.ShippingMethodId = null;
                         containerWaybillModel.Number = null;
                         SearchFormateModel searchFormate = CommonFunctionHelper.GetSearchFormate<ContainerWaybillModel>(containerWaybillModel);
-                        string str3 = string.Format("insert T_SAL_CONTAINER_W {0}\r\n                                                                values {1};", searchFormate.InsertField, searchFormate.InsertValue);
-                        connection.Execute(str3, containerWaybillModel, idbTransaction, new int?(), new CommandType?());
+                        string insertSql = string.Format("insert T_SAL_CONTAINER_W {0}\r\n                                                                values {1};", searchFormate.InsertField, searchFormate.InsertValue);
+                        connection.Execute(insertSql, containerWaybillModel, transaction, new int?(), new CommandType?());
                         long? userId = containerModel.CreaterId;
                         long? billId = containerWaybillModel.Id;
                         DateTime now = DateTime.Now;
                         string str4 = now.ToString();
-                        string str5 = string.Format("运单{0}预装柜", containerWaybillModel.Id);
+                        string logContents = string.Format("运单{0}预装柜", containerWaybillModel.Id);
                         string jsonData = JsonConvert.SerializeObject(containerWaybillModel);
                         var operationLogModel = new OperationLogModel()
                         {
@@ -168,24 +168,24 @@ namespace MIROVIA.Services.LY.DAL
                             TableName = DBTableName.WAYBILL,
                             OperateDate = str4,
                             OperateType = "预装柜",
-                            Contents = str5,
+                            Contents = logContents,
                             JsonData = jsonData
                         };
                         CommonDALHelper.WriteOperateLog(operationLogModel, connection, (IDbTransaction)null);
                     }
                     // The container moves to Containing and records the operator and the database
                     // time, in the same transaction as the link rows.
-                    string sql5 = "Update T_SAL_CONTAINER set FESTIMATEDOPERATOR=@EstimatedOperator,\r\n                                                    FESTIMATEDDATE=getdate(),FSTATUS=@Status where FID=@Id";
-                    var data2 = new
+                    string updateStatusSql = "Update T_SAL_CONTAINER set FESTIMATEDOPERATOR=@EstimatedOperator,\r\n                                                    FESTIMATEDDATE=getdate(),FSTATUS=@Status where FID=@Id";
+                    var statusParams = new
                     {
                         EstimatedOperator = containerModel.CreaterId,
                         Status = ContainerStatus.Containing,
                         Id = containerModel.Id
                     };
-                    connection.Execute(sql5, data2, idbTransaction, new int?(), new CommandType?());
+                    connection.Execute(updateStatusSql, statusParams, transaction, new int?(), new CommandType?());
                     // Everything after this runs once the loading is committed. An exception later
                     // on still propagates to the caller, but the container rows stay saved.
-                    idbTransaction.Commit();
+                    transaction.Commit();
                     if (userSession.LoginCompany == "扬城")
                     {
                         foreach (ContainerWaybillModel waybillModel in containerModel.WayBillCollection)
@@ -193,45 +193,45 @@ namespace MIROVIA.Services.LY.DAL
                             // A push record is created only for waybills whose customer belongs to
                             // the company with short name 'HFL'. Other waybills return null here
                             // and are skipped.
-                            string str6 = " SELECT a.FNumber as WaybillNumber\r\n                                             FROM T_SAL_WAYBILL a\r\n                                             LEFT JOIN T_BD_CUSTOMER b ON a.FCUSTOMERID = b.FID\r\n                                             left JOIN T_BD_COMPANY c ON b.FCompany = c.FID\r\n                                             where a.FID=@Id AND c.FShortName = 'HFL'";
-                            var data3 = new{ Id = waybillModel.Id };
-                            string waybillNumber = connection.QueryFirstOrDefault<string>(str6, data3, idbTransaction, new int?(), new CommandType?());
+                            string hflNumberSql = " SELECT a.FNumber as WaybillNumber\r\n                                             FROM T_SAL_WAYBILL a\r\n                                             LEFT JOIN T_BD_CUSTOMER b ON a.FCUSTOMERID = b.FID\r\n                                             left JOIN T_BD_COMPANY c ON b.FCompany = c.FID\r\n                                             where a.FID=@Id AND c.FShortName = 'HFL'";
+                            var waybillIdParam = new{ Id = waybillModel.Id };
+                            string waybillNumber = connection.QueryFirstOrDefault<string>(hflNumberSql, waybillIdParam, transaction, new int?(), new CommandType?());
                             if (!string.IsNullOrEmpty(waybillNumber))
                             {
                                 // This reads the container inside number for the waybill through
                                 // its container link, which includes the link just committed.
-                                string str7 = "\r\n                                           SELECT d.FINSIDENO as InsideNo\r\n                                         FROM T_SAL_WAYBILL a\r\n                                         LEFT JOIN T_SAL_CONTAINER_W c on c.FWAYBILLID = a.FID\r\n                                         LEFT JOIN T_SAL_CONTAINER d on d.FID = c.FCONTAINERID\r\n                                        where a.FNUMBER=@Number";
-                                var data4 = new{ Number = waybillNumber };
-                                HFLPushContainerMsgDTO containerMsgDto = connection.QueryFirstOrDefault<HFLPushContainerMsgDTO>(str7, data4, idbTransaction, new int?(), new CommandType?());
+                                string insideNoSql = "\r\n                                           SELECT d.FINSIDENO as InsideNo\r\n                                         FROM T_SAL_WAYBILL a\r\n                                         LEFT JOIN T_SAL_CONTAINER_W c on c.FWAYBILLID = a.FID\r\n                                         LEFT JOIN T_SAL_CONTAINER d on d.FID = c.FCONTAINERID\r\n                                        where a.FNUMBER=@Number";
+                                var numberParam = new{ Number = waybillNumber };
+                                HFLPushContainerMsgDTO containerMsgDto = connection.QueryFirstOrDefault<HFLPushContainerMsgDTO>(insideNoSql, numberParam, transaction, new int?(), new CommandType?());
                                 // Each qualifying waybill queues one container-number push with
                                 // count 0. Missing values are stored as empty strings.
-                                string str8 = "insert into T_BD_WAYBILLPUSH (FWaybillNumber,FPUSHTYPE,ISPUSH,FFORMNO,FPUSHCOUNT,FPushContent) values(@WaybillNumber,'推送柜号','未推送',@FormNo,0,@PushContent) ";
-                                ContainerDALHelper.logger.Info("HFL预装柜时推送柜号，SQL语句：" + str8);
-                                var data5 = new
+                                string pushInsertSql = "insert into T_BD_WAYBILLPUSH (FWaybillNumber,FPUSHTYPE,ISPUSH,FFORMNO,FPUSHCOUNT,FPushContent) values(@WaybillNumber,'推送柜号','未推送',@FormNo,0,@PushContent) ";
+                                ContainerDALHelper.logger.Info("HFL预装柜时推送柜号，SQL语句：" + pushInsertSql);
+                                var pushParams = new
                                 {
                                     WaybillNumber = waybillNumber,
                                     FormNo = containerMsgDto.InsideNo ?? "",
                                     PushContent = containerMsgDto.ShippingChannelEname ?? ""
                                 };
-                                connection.Execute(str8, data5, (IDbTransaction)null, new int?(), new CommandType?());
+                                connection.Execute(pushInsertSql, pushParams, (IDbTransaction)null, new int?(), new CommandType?());
                             }
                         }
                     }
                     // Statistics are refreshed for every incoming waybill, in batches of 2000,
                     // following the same batching rule as the lookup above.
-                    if (list18 != null && list18.Count > 0)
+                    if (incomingWaybillIds != null && incomingWaybillIds.Count > 0)
                     {
-                        if (list18.Count <= 2000)
+                        if (incomingWaybillIds.Count <= 2000)
                         {
-                            ContainerDALHelper.UpdateContainerStatistics(list18);
+                            ContainerDALHelper.UpdateContainerStatistics(incomingWaybillIds);
                         }
                         else
                         {
-                            int num2 = (int)Math.Ceiling((double)list18.Count / 2000.0);
-                            for (int index = 0; index < num2; ++index)
+                            int batchCount = (int)Math.Ceiling((double)incomingWaybillIds.Count / 2000.0);
+                            for (int index = 0; index < batchCount; ++index)
                             {
-                                List<long> list20 = list18.Skip<long>(index * 2000).Take<long>(2000).ToList<long>();
-                                ContainerDALHelper.UpdateContainerStatistics(list20);
+                                List<long> batchIds = incomingWaybillIds.Skip<long>(index * 2000).Take<long>(2000).ToList<long>();
+                                ContainerDALHelper.UpdateContainerStatistics(batchIds);
                             }
                         }
                     }
