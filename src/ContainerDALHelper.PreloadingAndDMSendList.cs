@@ -31,7 +31,6 @@ namespace MIROVIA.Services.LY.DAL
             List<string> missingWaybillIds;
             List<V_WayBillModel> portMismatchWaybills;
             string methodExemptCompanies;
-            long? nullable1;
             try
             {
                 if (containerModel == null || containerModel.Id == 0L)
@@ -107,10 +106,9 @@ namespace MIROVIA.Services.LY.DAL
                 // name that appears inside another listed name is exempt too.
                 methodExemptCompanies = "扬城,顺意达,菲立扬,大马物流,志通,威达,Exteam,六象,东马";
                 long? containerShippingMethodId = v_Container.ShippingMethodId;
-                nullable1 = new long?(0L);
                 // The shipping-method check applies only when the container has a method greater
                 // than 0. A container with no method, or 0, accepts waybills of any method.
-                if (containerShippingMethodId.GetValueOrDefault() > nullable1.GetValueOrDefault() & containerShippingMethodId.HasValue && !methodExemptCompanies.Contains(userSession.LoginCompany))
+                if (containerShippingMethodId.GetValueOrDefault() > 0L & containerShippingMethodId.HasValue && !methodExemptCompanies.Contains(userSession.LoginCompany))
                 {
                     List<V_WayBillModel> methodMismatchWaybills = waitingWaybills.Where<V_WayBillModel>(i =>
                     {
@@ -157,8 +155,7 @@ namespace MIROVIA.Services.LY.DAL
                         connection.Execute(insertSql, containerWaybillModel, transaction, new int?(), new CommandType?());
                         long? userId = containerModel.CreaterId;
                         long? billId = containerWaybillModel.Id;
-                        DateTime now = DateTime.Now;
-                        string str4 = now.ToString();
+                        string operateDate = DateTime.Now.ToString();
                         string logContents = string.Format("运单{0}预装柜", containerWaybillModel.Id);
                         string jsonData = JsonConvert.SerializeObject(containerWaybillModel);
                         var operationLogModel = new OperationLogModel()
@@ -166,7 +163,7 @@ namespace MIROVIA.Services.LY.DAL
                             UserId = userId,
                             BillId = billId,
                             TableName = DBTableName.WAYBILL,
-                            OperateDate = str4,
+                            OperateDate = operateDate,
                             OperateType = "预装柜",
                             Contents = logContents,
                             JsonData = jsonData
