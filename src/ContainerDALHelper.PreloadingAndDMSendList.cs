@@ -254,16 +254,16 @@ namespace MIROVIA.Services.LY.DAL
             // otherwise by marks. The container is chosen by id, otherwise by a comma-separated
             // list of inside numbers.
             string exportUrl = "";
-            string sql;
-            string str1;
-            List<long?> list1;
-            List<SendWaybillModel> list2;
+            string sqlWhere;
+            string insideNo;
+            List<long?> waybillIds;
+            List<SendWaybillModel> sendWaybills;
             string exportFolder;
-            string str2;
-            string str3;
-            string str4;
-            string str5;
-            string str6;
+            string querySql;
+            string exportPath;
+            string templateFile;
+            string templatePath;
+            string marksNumber;
             List<string> marks = new List<string>();
             List<string> insideNos = new List<string>();
             ExportType exportType;
@@ -272,16 +272,16 @@ namespace MIROVIA.Services.LY.DAL
                 // At least one of container id or inside number is required.
                 if (containerModel == null || !containerModel.Id.HasValue && string.IsNullOrWhiteSpace(containerModel.InsideNO))
                     throw new Exception("柜号不允许为空，请选择柜子信息！");
-                sql = " 1=1 ";
-                str1 = "";
-                list1 = new List<long?>();
+                sqlWhere = " 1=1 ";
+                insideNo = "";
+                waybillIds = new List<long?>();
                 if (containerModel.WayBillCollection != null && containerModel.WayBillCollection.Count > 0)
                 {
                     // Dapper expands the list into one parameter per id. A collection with no
                     // BillIds throws.
-                    sql += string.Format("and t1.Id in @Ids");
-                    list1 = containerModel.WayBillCollection.Select<ContainerWaybillModel, long?>(i => i.BillId).ToList<long?>();
-                    if (list1.Count < 1)
+                    sqlWhere += string.Format("and t1.Id in @Ids");
+                    waybillIds = containerModel.WayBillCollection.Select<ContainerWaybillModel, long?>(i => i.BillId).ToList<long?>();
+                    if (waybillIds.Count < 1)
                         throw new Exception("导出运单数据不能为空！");
                 }
                 else if (!string.IsNullOrEmpty(containerModel.Marks))
@@ -289,65 +289,65 @@ namespace MIROVIA.Services.LY.DAL
                     // The trailing commas are trimmed, and the string is split into separate marks.
                     // For example, "A,B," binds the marks [A, B].
                     marks = containerModel.Marks.TrimEnd(',').Split(',').ToList<string>();
-                    sql += "and t1.Marks in @Marks ";
+                    sqlWhere += "and t1.Marks in @Marks ";
                 }
                 if (containerModel.Id.HasValue)
                 {
                     // The id is a long, so formatting it into the SQL adds only digits.
-                    sql += string.Format(" and t3.FID = {0} ", containerModel.Id.Value);
+                    sqlWhere += string.Format(" and t3.FID = {0} ", containerModel.Id.Value);
                 }
                 else if (!string.IsNullOrEmpty(containerModel.InsideNO))
                 {
-                    str1 = containerModel.InsideNO;
-                    // One leading comma is dropped. For example, ",C1,C2" gives str1 "C1,C2" and
+                    insideNo = containerModel.InsideNO;
+                    // One leading comma is dropped. For example, ",C1,C2" gives insideNo "C1,C2" and
                     // the inside numbers [C1, C2].
                     if (containerModel.InsideNO.Substring(0, 1) == ",")
-                        str1 = str1.Substring(1);
-                    containerModel.InsideNO = "(" + str1 + ")";
+                        insideNo = insideNo.Substring(1);
+                    containerModel.InsideNO = "(" + insideNo + ")";
                     containerModel.InsideNO = containerModel.InsideNO.Replace("(", "('").Replace(")", "')").Replace(",", "','");
-                    insideNos = str1.Split(',').ToList<string>();
-                    sql += " and t3.FInsideNO in @InsideNos   ";
+                    insideNos = insideNo.Split(',').ToList<string>();
+                    sqlWhere += " and t3.FInsideNO in @InsideNos   ";
                 }
-                list2 = new List<SendWaybillModel>();
+                sendWaybills = new List<SendWaybillModel>();
                 using (SqlConnection connection = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
-                    str2 = string.Format(" select  t1.CustomerName,t1.Marks,t1.Number, ii.FQTY as QTY ,t5.FTEL Tel,t5.FADDRESS Address,t3.FInsideNO InsideNO,t1.GoodsName,\r\n\t\t\t\t\t    ii.FLength Length,ii.FWidth Width,ii.FHeight Height,ii.FChargeableValue*ii.fQTY Volume , t5.FCORPORATENAME CompanyName,t2.FDELIVERYNO DeliveryNo,t2.FINVOICENO InvoiceNo,\r\n                        t2.FContainerId ContainerId,Convert(varchar,t3.FLoadingDate,23) LoadingDate,t5.FCONSIGNEES Consignees,t5.FCOMPANY AS CompanyId,\r\n                        t1.Id WaybillId,t5.FID AS CustomerId,t5.FWeightPrice Price,--重量单价\r\n                        iif(isnull(ChargeVolume,0)=0,ii.FChargeableValue*ii.fQTY,ChargeVolume)  ChargeVolume,ii.FTOTALFREIGHT Freight,ii.FUnitPrice UnitPrice,ii.FWeight Weight\r\n                        from V_SAL_WayBill t1 \r\n\t\t\t\t\t\tleft join T_SAL_WAYBILL_V ii on ii.FWAYBILLID=t1.Id\r\n\t\t\t\t\t\tleft join T_SAL_Container_W t2 on t1.Id =t2.FWAYBILLID  \r\n                        left join T_SAL_Container t3 on t2.FContainerId=t3.FId                                                    \r\n                        left join T_BD_Customer t5 on t5.FID=t1.CustomerId\r\n                        \r\n                        where  {0}  order by t1.Number  ", sql);
-                    list2 = connection.Query<SendWaybillModel>(str2, new{ InsideNo = containerModel.InsideNO, Ids = list1, Marks = marks, InsideNos = insideNos }, (IDbTransaction)null, true, new int?(), new CommandType?()).ToList<SendWaybillModel>();
-                    if (list2 != null && list2.Count > 0)
+                    querySql = string.Format(" select  t1.CustomerName,t1.Marks,t1.Number, ii.FQTY as QTY ,t5.FTEL Tel,t5.FADDRESS Address,t3.FInsideNO InsideNO,t1.GoodsName,\r\n\t\t\t\t\t    ii.FLength Length,ii.FWidth Width,ii.FHeight Height,ii.FChargeableValue*ii.fQTY Volume , t5.FCORPORATENAME CompanyName,t2.FDELIVERYNO DeliveryNo,t2.FINVOICENO InvoiceNo,\r\n                        t2.FContainerId ContainerId,Convert(varchar,t3.FLoadingDate,23) LoadingDate,t5.FCONSIGNEES Consignees,t5.FCOMPANY AS CompanyId,\r\n                        t1.Id WaybillId,t5.FID AS CustomerId,t5.FWeightPrice Price,--重量单价\r\n                        iif(isnull(ChargeVolume,0)=0,ii.FChargeableValue*ii.fQTY,ChargeVolume)  ChargeVolume,ii.FTOTALFREIGHT Freight,ii.FUnitPrice UnitPrice,ii.FWeight Weight\r\n                        from V_SAL_WayBill t1 \r\n\t\t\t\t\t\tleft join T_SAL_WAYBILL_V ii on ii.FWAYBILLID=t1.Id\r\n\t\t\t\t\t\tleft join T_SAL_Container_W t2 on t1.Id =t2.FWAYBILLID  \r\n                        left join T_SAL_Container t3 on t2.FContainerId=t3.FId                                                    \r\n                        left join T_BD_Customer t5 on t5.FID=t1.CustomerId\r\n                        \r\n                        where  {0}  order by t1.Number  ", sqlWhere);
+                    sendWaybills = connection.Query<SendWaybillModel>(querySql, new{ InsideNo = containerModel.InsideNO, Ids = waybillIds, Marks = marks, InsideNos = insideNos }, (IDbTransaction)null, true, new int?(), new CommandType?()).ToList<SendWaybillModel>();
+                    if (sendWaybills != null && sendWaybills.Count > 0)
                     {
-                        for (int index = 0; index < list2.Count; ++index)
+                        for (int index = 0; index < sendWaybills.Count; ++index)
                         {
-                            SendWaybillModel sendWaybillModel = list2[index];
+                            SendWaybillModel sendWaybillModel = sendWaybills[index];
                             sendWaybillModel.Unit = " CBM";
-                            decimal num = Convert.ToDecimal(sendWaybillModel.UnitPrice);
-                            string str7 = sendWaybillModel.CompanyId.ToString();
-                            decimal toDecimal = Transformation.ToDecimal(sendWaybillModel.Weight, 3);
+                            decimal unitPrice = Convert.ToDecimal(sendWaybillModel.UnitPrice);
+                            string companyId = sendWaybillModel.CompanyId.ToString();
+                            decimal weight = Transformation.ToDecimal(sendWaybillModel.Weight, 3);
                             // For company 2, weight is rounded up to 0.01 (12.341 becomes 12.35).
                             // For company 1, the /1000 and *1000 cancel, so weight is rounded up
                             // to a whole number (12.341 becomes 13).
-                            if (str7 == "2")
-                                toDecimal = Math.Ceiling(toDecimal * new Decimal(100)) / new Decimal(100);
-                            else if (str7 == "1")
-                                toDecimal = Math.Ceiling(toDecimal / new Decimal(1000) * new Decimal(1000)) / new Decimal(1000) * new Decimal(1000);
+                            if (companyId == "2")
+                                weight = Math.Ceiling(weight * new Decimal(100)) / new Decimal(100);
+                            else if (companyId == "1")
+                                weight = Math.Ceiling(weight / new Decimal(1000) * new Decimal(1000)) / new Decimal(1000) * new Decimal(1000);
                             // The recomputed freight is rounded weight times unit price, rounded
                             // to 2 places and then passed to RoundToNearestCash. For example, 13 ×
                             // 2.5 = 32.50.
-                            decimal num1 = Math.Round(toDecimal * num, 2);
-                            decimal num2 = Transformation.RoundToNearestCash(num1);
+                            decimal freight = Math.Round(weight * unitPrice, 2);
+                            decimal cashFreight = Transformation.RoundToNearestCash(freight);
                             decimal? nullable1;
-                            int num3;
+                            int kgPricing;
                             // A row switches to KG pricing only when the recomputed freight equals
                             // the stored freight and ChargeVolume equals the rounded weight. A
                             // null Freight or null ChargeVolume keeps CBM.
-                            if (num2 == (nullable1 = sendWaybillModel.Freight).GetValueOrDefault() & nullable1.HasValue)
+                            if (cashFreight == (nullable1 = sendWaybillModel.Freight).GetValueOrDefault() & nullable1.HasValue)
                             {
                                 nullable1 = sendWaybillModel.ChargeVolume;
-                                decimal num4 = toDecimal;
-                                num3 = nullable1.GetValueOrDefault() == num4 & nullable1.HasValue ? 1 : 0;
+                                decimal num4 = weight;
+                                kgPricing = nullable1.GetValueOrDefault() == num4 & nullable1.HasValue ? 1 : 0;
                             }
                             else
-                                num3 = 0;
-                            if (num3 != 0)
+                                kgPricing = 0;
+                            if (kgPricing != 0)
                             {
                                 sendWaybillModel.Unit = " KG";
                                 // In KG mode, the unit price is shown per kilogram. For example,
@@ -357,25 +357,25 @@ namespace MIROVIA.Services.LY.DAL
                         }
                         
                         exportFolder = ConfigHelper.GetConfigValue(ConfigKey.ExportFilePath);
-                        str3 = string.Format("{0}\\{1}", exportFolder, ExportFilePath.ExportPath);
-                        str4 = "";
+                        exportPath = string.Format("{0}\\{1}", exportFolder, ExportFilePath.ExportPath);
+                        templateFile = "";
                         // The "无体积" method type selects the template without volume columns.
                         if (containerModel.MethodTypeName == "无体积")
-                            str4 = "Template\\东马派送单无体积模板.xlsx";
+                            templateFile = "Template\\东马派送单无体积模板.xlsx";
                         else
-                            str4 = "Template\\东马_派送单.xlsx";
-                        str5 = string.Format("{0}\\{1}", exportFolder, str4);
-                        FileHelper.DeleteSpecialDirectoryData(str3, 5);
-                        str6 = "";
-                        if (!string.IsNullOrWhiteSpace(list2[0].Marks))
-                            str6 = ExcelHeper.RemoveSpecialCharacter(list2[0].Marks, "-");
+                            templateFile = "Template\\东马_派送单.xlsx";
+                        templatePath = string.Format("{0}\\{1}", exportFolder, templateFile);
+                        FileHelper.DeleteSpecialDirectoryData(exportPath, 5);
+                        marksNumber = "";
+                        if (!string.IsNullOrWhiteSpace(sendWaybills[0].Marks))
+                            marksNumber = ExcelHeper.RemoveSpecialCharacter(sendWaybills[0].Marks, "-");
                         // With explicit waybills, the file name uses the first row's mark.
-                        // Otherwise the row count is prefixed to the mark. str1 stays empty when
+                        // Otherwise the row count is prefixed to the mark. insideNo stays empty when
                         // the container was chosen by id.
                         if (containerModel.WayBillCollection != null)
-                            exportUrl = "DO_" + ExcelHeper.RemoveSpecialCharacter(str1, "-") + "_" + string.Format("{0}.xlsx", str6);
+                            exportUrl = "DO_" + ExcelHeper.RemoveSpecialCharacter(insideNo, "-") + "_" + string.Format("{0}.xlsx", marksNumber);
                         else
-                            exportUrl = "DO_" + ExcelHeper.RemoveSpecialCharacter(str1, "-") + "_" + string.Format("{0}.xlsx", list2.Count.ToString() + str6);
+                            exportUrl = "DO_" + ExcelHeper.RemoveSpecialCharacter(insideNo, "-") + "_" + string.Format("{0}.xlsx", sendWaybills.Count.ToString() + marksNumber);
                         exportType = ExportType.Excel;
                         // A null or unrecognised export type falls back to Excel.
                         switch (containerModel.ExportType?.ToLower())
@@ -390,7 +390,7 @@ namespace MIROVIA.Services.LY.DAL
                                 exportType = ExportType.Excel;
                                 break;
                         }
-                        exportUrl = ExcelHeper.ExportSendList_DM(userSession, str5, string.Format("{0}\\{1}", str3, exportUrl), list2, exportType, containerModel.MethodTypeName);
+                        exportUrl = ExcelHeper.ExportSendList_DM(userSession, templatePath, string.Format("{0}\\{1}", exportPath, exportUrl), sendWaybills, exportType, containerModel.MethodTypeName);
                     }
                     else
                         throw new Exception("所选择的柜子还没有派送单信息！");
