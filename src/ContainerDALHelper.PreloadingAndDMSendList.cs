@@ -342,8 +342,7 @@ namespace MIROVIA.Services.LY.DAL
                             if (cashFreight == (nullable1 = sendWaybillModel.Freight).GetValueOrDefault() & nullable1.HasValue)
                             {
                                 nullable1 = sendWaybillModel.ChargeVolume;
-                                decimal num4 = weight;
-                                kgPricing = nullable1.GetValueOrDefault() == num4 & nullable1.HasValue ? 1 : 0;
+                                kgPricing = nullable1.GetValueOrDefault() == weight & nullable1.HasValue ? 1 : 0;
                             }
                             else
                                 kgPricing = 0;
