@@ -168,7 +168,7 @@ namespace MIROVIA.Services.LY.DAL
                             Contents = logContents,
                             JsonData = jsonData
                         };
-                        CommonDALHelper.WriteOperateLog(operationLogModel, connection, (IDbTransaction)null);
+                        CommonDALHelper.WriteOperateLog(operationLogModel, connection, null);
                     }
                     // The container moves to Containing and records the operator and the database
                     // time, in the same transaction as the link rows.
@@ -210,7 +210,7 @@ namespace MIROVIA.Services.LY.DAL
                                     FormNo = containerMsgDto.InsideNo ?? "",
                                     PushContent = containerMsgDto.ShippingChannelEname ?? ""
                                 };
-                                connection.Execute(pushInsertSql, pushParams, (IDbTransaction)null, new int?(), new CommandType?());
+                                connection.Execute(pushInsertSql, pushParams, null, new int?(), new CommandType?());
                             }
                         }
                     }
@@ -312,7 +312,7 @@ namespace MIROVIA.Services.LY.DAL
                 using (SqlConnection connection = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
                     querySql = string.Format(" select  t1.CustomerName,t1.Marks,t1.Number, ii.FQTY as QTY ,t5.FTEL Tel,t5.FADDRESS Address,t3.FInsideNO InsideNO,t1.GoodsName,\r\n\t\t\t\t\t    ii.FLength Length,ii.FWidth Width,ii.FHeight Height,ii.FChargeableValue*ii.fQTY Volume , t5.FCORPORATENAME CompanyName,t2.FDELIVERYNO DeliveryNo,t2.FINVOICENO InvoiceNo,\r\n                        t2.FContainerId ContainerId,Convert(varchar,t3.FLoadingDate,23) LoadingDate,t5.FCONSIGNEES Consignees,t5.FCOMPANY AS CompanyId,\r\n                        t1.Id WaybillId,t5.FID AS CustomerId,t5.FWeightPrice Price,--重量单价\r\n                        iif(isnull(ChargeVolume,0)=0,ii.FChargeableValue*ii.fQTY,ChargeVolume)  ChargeVolume,ii.FTOTALFREIGHT Freight,ii.FUnitPrice UnitPrice,ii.FWeight Weight\r\n                        from V_SAL_WayBill t1 \r\n\t\t\t\t\t\tleft join T_SAL_WAYBILL_V ii on ii.FWAYBILLID=t1.Id\r\n\t\t\t\t\t\tleft join T_SAL_Container_W t2 on t1.Id =t2.FWAYBILLID  \r\n                        left join T_SAL_Container t3 on t2.FContainerId=t3.FId                                                    \r\n                        left join T_BD_Customer t5 on t5.FID=t1.CustomerId\r\n                        \r\n                        where  {0}  order by t1.Number  ", sqlWhere);
-                    sendWaybills = connection.Query<SendWaybillModel>(querySql, new{ InsideNo = containerModel.InsideNO, Ids = waybillIds, Marks = marks, InsideNos = insideNos }, (IDbTransaction)null, true, new int?(), new CommandType?()).ToList<SendWaybillModel>();
+                    sendWaybills = connection.Query<SendWaybillModel>(querySql, new{ InsideNo = containerModel.InsideNO, Ids = waybillIds, Marks = marks, InsideNos = insideNos }, null, true, new int?(), new CommandType?()).ToList<SendWaybillModel>();
                     if (sendWaybills != null && sendWaybills.Count > 0)
                     {
                         for (int index = 0; index < sendWaybills.Count; ++index)
