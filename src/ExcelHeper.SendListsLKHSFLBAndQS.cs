@@ -63,7 +63,7 @@ namespace MIROVIA.Services.LY.DAL
                 // the summary layout.
                 for (int i = 1; i < containerSendWayBills.Count; i++)
                 {
-                    int num = workbook.Worksheets.AddCopy(1);//不需要复制 Sheet1
+                    int sheetIndex = workbook.Worksheets.AddCopy(1);//不需要复制 Sheet1
                 }
                 string importPath = ConfigHelper.GetConfigValue(ConfigKey.ImportFilePath);
                 string filePath = string.Format(@"{0}\{1}", importPath, ExportFilePath.PeersPath);
@@ -225,7 +225,7 @@ namespace MIROVIA.Services.LY.DAL
                 // only the blank template.
                 for (int i = 1; i < containerSendWayBills.Count; i++)
                 {
-                    int num = workbook.Worksheets.AddCopy(0);
+                    int sheetIndex = workbook.Worksheets.AddCopy(0);
                 }
 
                 string importPath = ConfigHelper.GetConfigValue(ConfigKey.ImportFilePath);
@@ -340,7 +340,7 @@ namespace MIROVIA.Services.LY.DAL
                 Workbook workbook = new Workbook(TemplatePath);
                 for (int i = 1; i < containerSendWayBills.Count; i++)
                 {
-                    int num = workbook.Worksheets.AddCopy(0);
+                    int sheetIndex = workbook.Worksheets.AddCopy(0);
                 }
                 for (int index = 0; index < containerSendWayBills.Count; index++)
                 {
@@ -446,7 +446,7 @@ namespace MIROVIA.Services.LY.DAL
                 Workbook workbook = new Workbook(TemplatePath);
                 for (int i = 1; i < containerSendWayBills.Count; i++)
                 {
-                    int num = workbook.Worksheets.AddCopy(0);
+                    int sheetIndex = workbook.Worksheets.AddCopy(0);
                 }
                 for (int index = 0; index < containerSendWayBills.Count; index++)
                 {
