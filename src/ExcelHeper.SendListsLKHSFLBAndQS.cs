@@ -92,10 +92,10 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     // Nothing reads rowNumber.
                     int rowNumber = 1;
-                    Worksheet worksheet1 = workbook.Worksheets[(i + 1)];
+                    Worksheet consignmentSheet = workbook.Worksheets[(i + 1)];
                     // The sheet name joins Marks and Id. Every name in the workbook has to differ
                     // from the others, so two consignments with the same Marks and Id would clash.
-                    worksheet1.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), $"{containerSendWayBills[i].Id}");
+                    consignmentSheet.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[i].Marks, "-"), $"{containerSendWayBills[i].Id}");
 
                     // A consignment with no lines keeps its copied sheet, renamed but unfilled,
                     // and adds nothing to the summary or the totals.
@@ -161,32 +161,32 @@ namespace MIROVIA.Services.LY.DAL
                             childrenDataTable.Rows.Add(dataRow_C);
                         }
                         //填充文件模板数据
-                        worksheet1.Cells[1, 2].PutValue(containerSendWayBills[i].Marks);
-                        worksheet1.Cells[1, 7].PutValue("");//Invoice
-                        worksheet1.Cells[3, 2].PutValue(containerSendWayBills[i].ShipToContact);
-                        worksheet1.Cells[3, 8].PutValue(containerSendWayBills[i].ShippingMethodName);
-                        worksheet1.Cells[4, 2].PutValue(containerSendWayBills[i].ShipToTel);
-                        worksheet1.Cells[4, 8].PutValue("");//Customs Broker
-                        worksheet1.Cells[5, 1].PutValue(containerSendWayBills[i].ShipAddress);
-                        worksheet1.Cells[5, 7].PutValue("0");//Tariff Amt
+                        consignmentSheet.Cells[1, 2].PutValue(containerSendWayBills[i].Marks);
+                        consignmentSheet.Cells[1, 7].PutValue("");//Invoice
+                        consignmentSheet.Cells[3, 2].PutValue(containerSendWayBills[i].ShipToContact);
+                        consignmentSheet.Cells[3, 8].PutValue(containerSendWayBills[i].ShippingMethodName);
+                        consignmentSheet.Cells[4, 2].PutValue(containerSendWayBills[i].ShipToTel);
+                        consignmentSheet.Cells[4, 8].PutValue("");//Customs Broker
+                        consignmentSheet.Cells[5, 1].PutValue(containerSendWayBills[i].ShipAddress);
+                        consignmentSheet.Cells[5, 7].PutValue("0");//Tariff Amt
                         int rowCount = wayBillVolumeCollection.Count;
                         // The import writes no header row, so the lines start at A9 directly under
                         // the template's own headings.
-                        worksheet1.Cells.ImportDataTable(childrenDataTable, false, $"A9");
+                        consignmentSheet.Cells.ImportDataTable(childrenDataTable, false, $"A9");
                     }
                 }
-                Worksheet worksheet = workbook.Worksheets[0];
+                Worksheet summarySheet = workbook.Worksheets[0];
                 // The summary sheet takes its name from the first consignment's InsideNO.
-                worksheet.Name = RemoveSpecialCharacter(containerSendWayBills[0].InsideNO, "-");
+                summarySheet.Name = RemoveSpecialCharacter(containerSendWayBills[0].InsideNO, "-");
                 int sheetCount = containerSendWayBills.Count;
-                worksheet.Cells.ImportDataTable(parentDataTable, false, $"A2");
+                summarySheet.Cells.ImportDataTable(parentDataTable, false, $"A2");
                 // The totals row sits at row index 8 + the number of consignments, or below the
                 // last imported summary row when the summary runs past that.
                 int totalRow = Math.Max(8 + sheetCount, 1 + parentDataTable.Rows.Count);
-                worksheet.Cells[totalRow, 6].PutValue(totalQTY);
-                worksheet.Cells[totalRow, 8].PutValue(totalVolume);
-                worksheet.Cells[totalRow, 9].PutValue(totalVolume * ChargeVolumeWeight);
-                worksheet.Cells[totalRow, 7].PutValue(totalWeight);
+                summarySheet.Cells[totalRow, 6].PutValue(totalQTY);
+                summarySheet.Cells[totalRow, 8].PutValue(totalVolume);
+                summarySheet.Cells[totalRow, 9].PutValue(totalVolume * ChargeVolumeWeight);
+                summarySheet.Cells[totalRow, 7].PutValue(totalWeight);
 
                 string fileName = System.IO.Path.GetFileName(ExportPath);
                 string ext = System.IO.Path.GetExtension(ExportPath);
@@ -233,11 +233,11 @@ namespace MIROVIA.Services.LY.DAL
 
                 for (int index = 0; index < containerSendWayBills.Count; index++)
                 {
-                    Worksheet worksheet1 = workbook.Worksheets[index];
-                    worksheet1.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[index].Marks, "-"), $"{containerSendWayBills[index].Id}");
+                    Worksheet consignmentSheet = workbook.Worksheets[index];
+                    consignmentSheet.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[index].Marks, "-"), $"{containerSendWayBills[index].Id}");
 
-                    worksheet1.Cells[2, 0].PutValue($"客户代码：{containerSendWayBills[index].Marks}" + $"    装柜日期：{containerSendWayBills[index].LoadingDate}" + $"  柜号：{containerSendWayBills[index].ExternalNO}");
-                    worksheet1.Cells[3, 0].PutValue(($"ADDRESS：{containerSendWayBills[index].ShipAddress}" + $"\nATTN：{containerSendWayBills[index].ShipToContact}" + $"\nTel：{containerSendWayBills[index].ShipToTel}"));//display tel
+                    consignmentSheet.Cells[2, 0].PutValue($"客户代码：{containerSendWayBills[index].Marks}" + $"    装柜日期：{containerSendWayBills[index].LoadingDate}" + $"  柜号：{containerSendWayBills[index].ExternalNO}");
+                    consignmentSheet.Cells[3, 0].PutValue(($"ADDRESS：{containerSendWayBills[index].ShipAddress}" + $"\nATTN：{containerSendWayBills[index].ShipToContact}" + $"\nTel：{containerSendWayBills[index].ShipToTel}"));//display tel
 
                     DataTable dataTable = new DataTable();
                     dataTable.Columns.Add("SEQ", typeof(string));
@@ -304,10 +304,10 @@ namespace MIROVIA.Services.LY.DAL
                     int rowCount = containerSendWayBills[index].WayBillVolumeCollection?.Count ?? 0;
                     // Details start at A7 (row index 6), so row index 6 + rowCount is the first
                     // row after the last line.
-                    worksheet1.Cells.ImportDataTable(dataTable, false, $"A7");//写入明细
-                    worksheet1.Cells[6 + rowCount, 3].PutValue(allQTY);//总件数
-                    worksheet1.Cells[6 + rowCount, 7].PutValue(allVolume);//总体积
-                    worksheet1.Cells[6 + rowCount, 9].PutValue(allWeight);//总重量
+                    consignmentSheet.Cells.ImportDataTable(dataTable, false, $"A7");//写入明细
+                    consignmentSheet.Cells[6 + rowCount, 3].PutValue(allQTY);//总件数
+                    consignmentSheet.Cells[6 + rowCount, 7].PutValue(allVolume);//总体积
+                    consignmentSheet.Cells[6 + rowCount, 9].PutValue(allWeight);//总重量
                 }
 
                 string fileName = System.IO.Path.GetFileName(ExportPath);
@@ -344,43 +344,43 @@ namespace MIROVIA.Services.LY.DAL
                 }
                 for (int index = 0; index < containerSendWayBills.Count; index++)
                 {
-                    Worksheet worksheet1 = workbook.Worksheets[index];
-                    worksheet1.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[index].Marks, "-"), $"({(index + 1)})");
+                    Worksheet consignmentSheet = workbook.Worksheets[index];
+                    consignmentSheet.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[index].Marks, "-"), $"({(index + 1)})");
 
                     // The "QS" prefix shows picture 0 and "RS" hides it, and any other prefix
                     // shows it. Picture 1 is hidden in every case. The Count checks let templates
                     // with fewer pictures through.
                     if (containerSendWayBills[index].Marks.Substring(0, 2) == "QS")
                     {
-                        if (worksheet1.Pictures.Count > 0)
+                        if (consignmentSheet.Pictures.Count > 0)
                         {
-                            worksheet1.Pictures[0].IsHidden = false;
+                            consignmentSheet.Pictures[0].IsHidden = false;
                         }
-                        if (worksheet1.Pictures.Count > 1)
+                        if (consignmentSheet.Pictures.Count > 1)
                         {
-                            worksheet1.Pictures[1].IsHidden = true;
+                            consignmentSheet.Pictures[1].IsHidden = true;
                         }
                     }
                     else if (containerSendWayBills[index].Marks.Substring(0, 2) == "RS")
                     {
-                        if (worksheet1.Pictures.Count > 0)
+                        if (consignmentSheet.Pictures.Count > 0)
                         {
-                            worksheet1.Pictures[0].IsHidden = true;
+                            consignmentSheet.Pictures[0].IsHidden = true;
                         }
-                        if (worksheet1.Pictures.Count > 1)
+                        if (consignmentSheet.Pictures.Count > 1)
                         {
-                            worksheet1.Pictures[1].IsHidden = true;
+                            consignmentSheet.Pictures[1].IsHidden = true;
                         }
                     }
                     else
                     {
-                        if (worksheet1.Pictures.Count > 0)
+                        if (consignmentSheet.Pictures.Count > 0)
                         {
-                            worksheet1.Pictures[0].IsHidden = false;
+                            consignmentSheet.Pictures[0].IsHidden = false;
                         }
-                        if (worksheet1.Pictures.Count > 1)
+                        if (consignmentSheet.Pictures.Count > 1)
                         {
-                            worksheet1.Pictures[1].IsHidden = true;
+                            consignmentSheet.Pictures[1].IsHidden = true;
                         }
                     }
 
@@ -395,26 +395,26 @@ namespace MIROVIA.Services.LY.DAL
                     // indexes Pictures[0] with no count check.
                     if (Marks.StartsWith("PHT") || Marks.StartsWith("SPHT") || Marks.StartsWith("NPHT") || Marks.StartsWith("CEBUT") || Marks.Contains("-PHT-") || Marks.Contains("-SPHT-") || Marks.Contains("-NPHT-") || Marks.Contains("-CEBUT-"))
                     {
-                        worksheet1.Pictures[0].IsHidden = true;
-                        worksheet1.Cells[0, 0].PutValue($"{Marks}派送单");
+                        consignmentSheet.Pictures[0].IsHidden = true;
+                        consignmentSheet.Cells[0, 0].PutValue($"{Marks}派送单");
                     }
 
-                    worksheet1.Cells[3, 1].PutValue(containerSendWayBills[index].ShipAddress);
-                    worksheet1.Cells[2, 1].PutValue(containerSendWayBills[index].ShipToContact);
-                    worksheet1.Cells[6, 1].PutValue(containerSendWayBills[index].Remarks);
-                    worksheet1.Cells[5, 1].PutValue(containerSendWayBills[index].ShipToTel);
-                    worksheet1.Cells[8, 7].PutValue(containerSendWayBills[index].EstimatedArrivalDate); //Estimated Arrival Date
-                    worksheet1.Cells[9, 0].PutValue(containerSendWayBills[index].Marks);//Code
-                    worksheet1.Cells[9, 2].PutValue(containerSendWayBills[index].GoodsName);
+                    consignmentSheet.Cells[3, 1].PutValue(containerSendWayBills[index].ShipAddress);
+                    consignmentSheet.Cells[2, 1].PutValue(containerSendWayBills[index].ShipToContact);
+                    consignmentSheet.Cells[6, 1].PutValue(containerSendWayBills[index].Remarks);
+                    consignmentSheet.Cells[5, 1].PutValue(containerSendWayBills[index].ShipToTel);
+                    consignmentSheet.Cells[8, 7].PutValue(containerSendWayBills[index].EstimatedArrivalDate); //Estimated Arrival Date
+                    consignmentSheet.Cells[9, 0].PutValue(containerSendWayBills[index].Marks);//Code
+                    consignmentSheet.Cells[9, 2].PutValue(containerSendWayBills[index].GoodsName);
                     // Amounts that are zero, negative or missing are written as empty text rather
                     // than 0.
-                    worksheet1.Cells[9, 5].PutValue((containerSendWayBills[index].QTY > 0 ? containerSendWayBills[index].QTY.ToString() : ""));//Qty
-                    worksheet1.Cells[16, 6].PutValue((containerSendWayBills[index].TotalAmount > 0 ? containerSendWayBills[index].TotalAmount.ToString() : ""));
-                    worksheet1.Cells[17, 6].PutValue((containerSendWayBills[index].Tax > 0 ? containerSendWayBills[index].Tax.ToString() : ""));
-                    worksheet1.Cells[18, 6].PutValue((containerSendWayBills[index].CustomsClearanceFee > 0 ? containerSendWayBills[index].CustomsClearanceFee.ToString() : ""));
+                    consignmentSheet.Cells[9, 5].PutValue((containerSendWayBills[index].QTY > 0 ? containerSendWayBills[index].QTY.ToString() : ""));//Qty
+                    consignmentSheet.Cells[16, 6].PutValue((containerSendWayBills[index].TotalAmount > 0 ? containerSendWayBills[index].TotalAmount.ToString() : ""));
+                    consignmentSheet.Cells[17, 6].PutValue((containerSendWayBills[index].Tax > 0 ? containerSendWayBills[index].Tax.ToString() : ""));
+                    consignmentSheet.Cells[18, 6].PutValue((containerSendWayBills[index].CustomsClearanceFee > 0 ? containerSendWayBills[index].CustomsClearanceFee.ToString() : ""));
                     //总金额
                     decimal? totalCost = containerSendWayBills[index].TotalAmount + containerSendWayBills[index].Tax + containerSendWayBills[index].CustomsClearanceFee;
-                    worksheet1.Cells[19, 6].PutValue(totalCost > 0 ? totalCost.ToString() : "");//Total
+                    consignmentSheet.Cells[19, 6].PutValue(totalCost > 0 ? totalCost.ToString() : "");//Total
                 }
                 string fileName = System.IO.Path.GetFileName(ExportPath);
                 string ext = System.IO.Path.GetExtension(ExportPath);
@@ -450,25 +450,25 @@ namespace MIROVIA.Services.LY.DAL
                 }
                 for (int index = 0; index < containerSendWayBills.Count; index++)
                 {
-                    Worksheet worksheet1 = workbook.Worksheets[index];
-                    worksheet1.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[index].Marks, "-"), $"({(index + 1)})");
+                    Worksheet consignmentSheet = workbook.Worksheets[index];
+                    consignmentSheet.Name = CutSheetName(RemoveSpecialCharacter(containerSendWayBills[index].Marks, "-"), $"({(index + 1)})");
 
                     // The "QS" prefix shows picture 1, "RS" hides both, and any other prefix shows
                     // picture 2. Picture 0 is never touched.
                     if (containerSendWayBills[index].Marks.Substring(0, 2) == "QS")
                     {
-                        worksheet1.Pictures[2].IsHidden = true;
-                        worksheet1.Pictures[1].IsHidden = false;
+                        consignmentSheet.Pictures[2].IsHidden = true;
+                        consignmentSheet.Pictures[1].IsHidden = false;
                     }
                     else if (containerSendWayBills[index].Marks.Substring(0, 2) == "RS")
                     {
-                        worksheet1.Pictures[2].IsHidden = true;
-                        worksheet1.Pictures[1].IsHidden = true;
+                        consignmentSheet.Pictures[2].IsHidden = true;
+                        consignmentSheet.Pictures[1].IsHidden = true;
                     }
                     else
                     {
-                        worksheet1.Pictures[2].IsHidden = false;
-                        worksheet1.Pictures[1].IsHidden = true;
+                        consignmentSheet.Pictures[2].IsHidden = false;
+                        consignmentSheet.Pictures[1].IsHidden = true;
                     }
 
                     ////主单没有查到 预计到达日期为空
@@ -477,26 +477,26 @@ namespace MIROVIA.Services.LY.DAL
                         containerSendWayBills[index].EstimatedArrivalDate = "";
                     }
 
-                    worksheet1.Cells[8, 0].PutValue(containerSendWayBills[index].ShipAddress);
-                    worksheet1.Cells[6, 0].PutValue(containerSendWayBills[index].ShipToContact);
-                    worksheet1.Cells[7, 0].PutValue(containerSendWayBills[index].ShipToTel);
-                    worksheet1.Cells[6, 7].PutValue(containerSendWayBills[index].LoadingDate); //出发日期
+                    consignmentSheet.Cells[8, 0].PutValue(containerSendWayBills[index].ShipAddress);
+                    consignmentSheet.Cells[6, 0].PutValue(containerSendWayBills[index].ShipToContact);
+                    consignmentSheet.Cells[7, 0].PutValue(containerSendWayBills[index].ShipToTel);
+                    consignmentSheet.Cells[6, 7].PutValue(containerSendWayBills[index].LoadingDate); //出发日期
                     // Only the text before any '.' is kept, padded to two digits. For example,
                     // "3.0" becomes "03" and "12" stays "12".
                     string serialNumber = containerSendWayBills[index].SerialNumber.ToString().Split('.')[0];
                     serialNumber = serialNumber.Length < 2 ? "0" + serialNumber : serialNumber;
-                    worksheet1.Cells[5, 7].PutValue($"{containerSendWayBills[index].InsideNO}" + "_" + $"{serialNumber}");//Loading No._SEQ
-                    worksheet1.Cells[8, 7].PutValue(containerSendWayBills[index].EstimatedArrivalDate); //Estimated Arrival Date
-                    worksheet1.Cells[7, 7].PutValue($"CHINA / {containerSendWayBills[index].PortNumber}");//CHINA / Port Number
-                    worksheet1.Cells[9, 7].PutValue(containerSendWayBills[index].Marks);//Code
-                    worksheet1.Cells[10, 7].PutValue(containerSendWayBills[index].GoodsName);
-                    worksheet1.Cells[11, 7].PutValue((containerSendWayBills[index].QTY > 0 ? containerSendWayBills[index].QTY.ToString() : ""));//Qty
-                    worksheet1.Cells[16, 6].PutValue((containerSendWayBills[index].TotalAmount > 0 ? containerSendWayBills[index].TotalAmount.ToString() : ""));
-                    worksheet1.Cells[17, 6].PutValue((containerSendWayBills[index].Tax > 0 ? containerSendWayBills[index].Tax.ToString() : ""));
-                    worksheet1.Cells[18, 6].PutValue((containerSendWayBills[index].CustomsClearanceFee > 0 ? containerSendWayBills[index].CustomsClearanceFee.ToString() : ""));
+                    consignmentSheet.Cells[5, 7].PutValue($"{containerSendWayBills[index].InsideNO}" + "_" + $"{serialNumber}");//Loading No._SEQ
+                    consignmentSheet.Cells[8, 7].PutValue(containerSendWayBills[index].EstimatedArrivalDate); //Estimated Arrival Date
+                    consignmentSheet.Cells[7, 7].PutValue($"CHINA / {containerSendWayBills[index].PortNumber}");//CHINA / Port Number
+                    consignmentSheet.Cells[9, 7].PutValue(containerSendWayBills[index].Marks);//Code
+                    consignmentSheet.Cells[10, 7].PutValue(containerSendWayBills[index].GoodsName);
+                    consignmentSheet.Cells[11, 7].PutValue((containerSendWayBills[index].QTY > 0 ? containerSendWayBills[index].QTY.ToString() : ""));//Qty
+                    consignmentSheet.Cells[16, 6].PutValue((containerSendWayBills[index].TotalAmount > 0 ? containerSendWayBills[index].TotalAmount.ToString() : ""));
+                    consignmentSheet.Cells[17, 6].PutValue((containerSendWayBills[index].Tax > 0 ? containerSendWayBills[index].Tax.ToString() : ""));
+                    consignmentSheet.Cells[18, 6].PutValue((containerSendWayBills[index].CustomsClearanceFee > 0 ? containerSendWayBills[index].CustomsClearanceFee.ToString() : ""));
                     //总金额
                     decimal? totalCost = containerSendWayBills[index].TotalAmount + containerSendWayBills[index].Tax + containerSendWayBills[index].CustomsClearanceFee;
-                    worksheet1.Cells[19, 6].PutValue(totalCost > 0 ? totalCost.ToString() : "");//Total
+                    consignmentSheet.Cells[19, 6].PutValue(totalCost > 0 ? totalCost.ToString() : "");//Total
                 }
                 string fileName = System.IO.Path.GetFileName(ExportPath);
                 string ext = System.IO.Path.GetExtension(ExportPath);
