@@ -36,7 +36,7 @@ namespace MIROVIA.Services.LY.DAL
                 // each distinct combination of marks, P/O, customer, address, contacts, remarks
                 // and export date becomes one delivery order. Waybills without Marks are dropped
                 // before grouping.
-                var deliveryOrders = (from item in (IEnumerable<ContainerSendWayBillModel>)containerSendWayBills
+                var deliveryOrders = (from item in containerSendWayBills
                             where item.Marks != null
                             select new
                             {
@@ -62,7 +62,7 @@ namespace MIROVIA.Services.LY.DAL
                 // The zip is opened before any PDF is produced. Each PDF is written to filePath
                 // first, then copied into the archive, and the loose files are deleted only after
                 // the archive is disposed.
-                using (ZipStream = (Stream)new FileStream(zipPath, FileMode.Create))
+                using (ZipStream = new FileStream(zipPath, FileMode.Create))
                 {
                     using (ZipArchive archive = new ZipArchive(ZipStream, ZipArchiveMode.Create))
                     {
@@ -90,7 +90,7 @@ namespace MIROVIA.Services.LY.DAL
                                 sheetName = sheetName.Substring(0, 31);
                             worksheet.Name = sheetName;
                             //找到对应运单
-                            List<ContainerSendWayBillModel> matchedWaybills = (from w in (IEnumerable<ContainerSendWayBillModel>)containerSendWayBills
+                            List<ContainerSendWayBillModel> matchedWaybills = (from w in containerSendWayBills
                                                                      where (w.CustomerName ?? string.Empty) == deliveryOrders[orderIndex].CustomerName && (w.Marks ?? string.Empty) == deliveryOrders[orderIndex].Marks && (w.InsideNO ?? string.Empty) == deliveryOrders[orderIndex].InsideNO && (w.ShipAddress ?? string.Empty) == deliveryOrders[orderIndex].Address && (w.ShipToTel ?? string.Empty) == deliveryOrders[orderIndex].Tel && (w.ShipToContact ?? string.Empty) == deliveryOrders[orderIndex].Contact && (w.Remarks ?? string.Empty) == deliveryOrders[orderIndex].Remarks && (w.ExportDoDate ?? string.Empty) == deliveryOrders[orderIndex].ExportDoDate
                                                                      select w).ToList<ContainerSendWayBillModel>();
                             string deliveryNo = "";
@@ -142,7 +142,7 @@ namespace MIROVIA.Services.LY.DAL
                             {
                                 if (shapes != null)
                                 {
-                                    foreach (Aspose.Cells.Drawing.Shape shape in (Aspose.Cells.CollectionBase<Aspose.Cells.Drawing.Shape>)shapes)
+                                    foreach (Aspose.Cells.Drawing.Shape shape in shapes)
                                     {
                                         // Shapes are matched by their names in the template, so
                                         // renaming a text box there leaves it blank on the form.
