@@ -36,16 +36,16 @@ namespace MIROVIA.Services.LY.DAL
                 }
 
                 string column = "";
-                int num = 8;
+                int noTailLength = 8;
                 switch (removeNo.NoType)
                 {
                     case "DO":
                         column = "FDELIVERYNO";
-                        num = 8;
+                        noTailLength = 8;
                         break;
                     case "IO":
                         column = "FINVOICENO";
-                        num = 9;
+                        noTailLength = 9;
                         break;
                     default:
                         throw new Exception("请输入合理的No类型");
@@ -53,14 +53,14 @@ namespace MIROVIA.Services.LY.DAL
 
                 using SqlConnection conn = new(ConfigHelper.GetDBConnectionValue());
                 conn.Open();
-                // RIGHT keeps only the trailing num characters, so every later step assumes that
+                // RIGHT keeps only the trailing noTailLength characters, so every later step assumes that
                 // tail starts with a four-character year-month prefix and ends in a '-'-separated
                 // integer suffix.
-                string sql = $@"SELECT FWayBillId as WayBillId,RIGHT({column}, {num}) AS Last3Digits
+                string sql = $@"SELECT FWayBillId as WayBillId,RIGHT({column}, {noTailLength}) AS Last3Digits
                                                     FROM T_SAL_CONTAINER_W
                                                     WHERE FCONTAINERID = @ContinarId and {column} is not null;";
-                Dictionary<int, string> dictionary = conn.Query(sql, new { ContinarId = removeNo.ContianerId }).ToDictionary((dynamic row) => (int)row.WayBillId, (dynamic row) => (string)row.Last3Digits);
-                List<string> numbers = dictionary.Values.ToList();
+                Dictionary<int, string> noByWaybillId = conn.Query(sql, new { ContinarId = removeNo.ContianerId }).ToDictionary((dynamic row) => (int)row.WayBillId, (dynamic row) => (string)row.Last3Digits);
+                List<string> numbers = noByWaybillId.Values.ToList();
                 numbers = numbers.Distinct().ToList();
                 if (numbers == null || numbers.Count == 0)
                 {
@@ -70,33 +70,33 @@ namespace MIROVIA.Services.LY.DAL
                 // Numbers are grouped by their first four characters, the year-month prefix. One
                 // container can hold numbers from two adjacent months, for example "2405-…" and
                 // "2406-…".
-                Dictionary<string, List<string>> dictionary2 = (from no in numbers
+                Dictionary<string, List<string>> numbersByPrefix = (from no in numbers
                                                                 group no by no.Substring(0, 4)).ToDictionary((g) => g.Key, (g) => g.ToList());
-                List<string> list = new();
-                List<string> list2 = new();
-                int key = 0;
-                int key2 = 0;
+                List<string> earlierMonthNumbers = new();
+                List<string> newestMonthNumbers = new();
+                int earlierPrefix = 0;
+                int newestPrefix = 0;
                 // Prefixes are parsed and sorted so the earlier month comes first. int.Parse
                 // throws if a prefix is not numeric.
-                List<int> list3 = dictionary2.Keys.Select((string k) => int.Parse(k)).OrderBy((int k) => k).ToList();
-                // With one prefix, all numbers count as the newest month, and key stays 0. With
-                // two, list holds the earlier month and list2 the later one.
-                if (list3.Count == 1)
+                List<int> sortedPrefixes = numbersByPrefix.Keys.Select((string k) => int.Parse(k)).OrderBy((int k) => k).ToList();
+                // With one prefix, all numbers count as the newest month, and earlierPrefix stays 0. With
+                // two, earlierMonthNumbers holds the earlier month and newestMonthNumbers the later one.
+                if (sortedPrefixes.Count == 1)
                 {
-                    list2 = dictionary2[list3[0].ToString()];
+                    newestMonthNumbers = numbersByPrefix[sortedPrefixes[0].ToString()];
                 }
-                else if (list3.Count == 2)
+                else if (sortedPrefixes.Count == 2)
                 {
-                    key = list3[0];
-                    key2 = list3[1];
-                    list = dictionary2[key.ToString()];
-                    list2 = dictionary2[key2.ToString()];
+                    earlierPrefix = sortedPrefixes[0];
+                    newestPrefix = sortedPrefixes[1];
+                    earlierMonthNumbers = numbersByPrefix[earlierPrefix.ToString()];
+                    newestMonthNumbers = numbersByPrefix[newestPrefix.ToString()];
                 }
 
                 // Takes the highest integer after the last '-' among the newest month's numbers.
                 // For "2406-0012" and "2406-0015" it gives 15. DefaultIfEmpty makes an empty list
                 // give 0 rather than throw.
-                int nearTheNewestNoMaxId = (from s in (from no in list2
+                int nearTheNewestNoMaxId = (from s in (from no in newestMonthNumbers
                                                        select no.Split(new char[1] { '-' }).Last()).Select((string s) => int.Parse(s)).DefaultIfEmpty(0)
                                             select s).Max();
                 string earlySerarteNoWithFormat = "";
@@ -105,16 +105,16 @@ namespace MIROVIA.Services.LY.DAL
                 switch (removeNo.NoType)
                 {
                     case "DO":
-                        yearMonth = list2[0].Substring(0, 4);
+                        yearMonth = newestMonthNumbers[0].Substring(0, 4);
                         // The DO tracker keys months with a "20" century prefix and the IO tracker
                         // does not. For DO, "2406" is looked up as "202406", and for IO as "2406".
-                        earlySerarteNoWithFormat = "20" + list2[0].Substring(0, 4);
-                        earlySerarteNoString = "20" + key;
+                        earlySerarteNoWithFormat = "20" + newestMonthNumbers[0].Substring(0, 4);
+                        earlySerarteNoString = "20" + earlierPrefix;
                         break;
                     case "IO":
-                        yearMonth = list2[0].Substring(0, 4);
-                        earlySerarteNoWithFormat = list2[0].Substring(0, 4);
-                        earlySerarteNoString = key.ToString();
+                        yearMonth = newestMonthNumbers[0].Substring(0, 4);
+                        earlySerarteNoWithFormat = newestMonthNumbers[0].Substring(0, 4);
+                        earlySerarteNoString = earlierPrefix.ToString();
                         break;
                     default:
                         throw new Exception("请输入合理的No类型");
@@ -123,15 +123,15 @@ namespace MIROVIA.Services.LY.DAL
                 // Collects same-month numbers held by every other container, so the reset cannot
                 // reuse a suffix that is still taken.
                 string sql2 = $@"
-                                SELECT RIGHT({column}, {num}) AS Last3Digits
+                                SELECT RIGHT({column}, {noTailLength}) AS Last3Digits
                                 FROM T_SAL_CONTAINER_W
                                 WHERE {column} like '%' + @YearMonth + '%' AND FCONTAINERID <> @ContinarId;";
-                List<string> source = conn.Query<string>(sql2, new
+                List<string> otherContainerNumbers = conn.Query<string>(sql2, new
                 {
                     ContinarId = removeNo.ContianerId,
                     YearMonth = yearMonth
                 }).ToList();
-                int year_month_lastIndex = (from s in (from no in source
+                int year_month_lastIndex = (from s in (from no in otherContainerNumbers
                                                         select no.Split(new char[1] { '-' }).Last()).Select((string s) => int.Parse(s)).DefaultIfEmpty(0)
                                             select s).Max();
                 // If another container has a later suffix in this month, lowering the counter
@@ -145,18 +145,18 @@ namespace MIROVIA.Services.LY.DAL
                 // Clears the column on every numbered waybill of this container, inside the
                 // transaction, so it is undone if a later step throws.
                 string sql3 = $@"UPDATE T_SAL_CONTAINER_W set {column} = null WHERE FCONTAINERID = @ContianerId and {column} is not null";
-                int num2 = conn.Execute(sql3, new
+                int clearedCount = conn.Execute(sql3, new
                 {
                     ContianerId = removeNo.ContianerId
                 }, trans);
-                string sql4 = "";
+                string trackerTable = "";
                 switch (removeNo.NoType)
                 {
                     case "DO":
-                        sql4 = "T_BD_SERIALNUMBERTRACKER";
+                        trackerTable = "T_BD_SERIALNUMBERTRACKER";
                         break;
                     case "IO":
-                        sql4 = "T_BD_INVOICE_SERIALNUMBERTRACKER";
+                        trackerTable = "T_BD_INVOICE_SERIALNUMBERTRACKER";
                         break;
                     default:
                         throw new Exception("请输入合理的No类型");
@@ -165,51 +165,51 @@ namespace MIROVIA.Services.LY.DAL
                 // UPDLOCK holds the tracker row until commit or rollback. Concurrent number
                 // assignment for that month cannot read the counter between this read and the
                 // update below.
-                string sql5 = $@"SELECT FYearMonth YearMonth,FLastNumber LastNumber,FLastUpdateTime LastUpdateTime FROM {sql4} WITH (UPDLOCK) WHERE FYearMonth = @YearMonth";
+                string sql5 = $@"SELECT FYearMonth YearMonth,FLastNumber LastNumber,FLastUpdateTime LastUpdateTime FROM {trackerTable} WITH (UPDLOCK) WHERE FYearMonth = @YearMonth";
                 SerialNumberTracker serialNumberTracker = conn.QueryFirstOrDefault<SerialNumberTracker>(sql5, new
                 {
                     YearMonth = earlySerarteNoWithFormat
                 }, trans);
-                long num3 = 0L;
+                long lastNumber = 0L;
                 if (serialNumberTracker != null)
                 {
                     // A missing tracker row or a null LastNumber is treated as 0. That makes the
                     // next check throw whenever any numbers exist.
-                    num3 = serialNumberTracker.LastNumber.GetValueOrDefault();
+                    lastNumber = serialNumberTracker.LastNumber.GetValueOrDefault();
                 }
 
                 // The counter drops by the number of distinct numbers in the newest month, not by
                 // the waybill count. With LastNumber 15 and 3 distinct numbers, it becomes 12.
-                long newRemainingNoCount = num3 - list2.Count;
+                long newRemainingNoCount = lastNumber - newestMonthNumbers.Count;
                 if (newRemainingNoCount < 0)
                 {
                     throw new Exception("存在程序错误，请联系开发者检查，错误出处：Container.RemoveNo");
                 }
 
-                string sql6 = $@"UPDATE {sql4} SET FLastNumber = @NewNumber WHERE FYearMonth =  @YearMonth";
-                int num4 = conn.Execute(sql6, new
+                string sql6 = $@"UPDATE {trackerTable} SET FLastNumber = @NewNumber WHERE FYearMonth =  @YearMonth";
+                int newestMonthUpdateCount = conn.Execute(sql6, new
                 {
                     NewNumber = newRemainingNoCount,
                     YearMonth = earlySerarteNoWithFormat
                 }, trans);
                 // The earlier month's counter is decremented relative to its stored value. With a
-                // single prefix, key is 0, so this targets the month "200" (DO) or "0" (IO).
-                sql6 = $"UPDATE {sql4} SET FLastNumber = FLastNumber-@NewNumber WHERE FYearMonth =  @YearMonth";
-                int num5 = conn.Execute(sql6, new
+                // single prefix, earlierPrefix is 0, so this targets the month "200" (DO) or "0" (IO).
+                sql6 = $"UPDATE {trackerTable} SET FLastNumber = FLastNumber-@NewNumber WHERE FYearMonth =  @YearMonth";
+                int earlierMonthUpdateCount = conn.Execute(sql6, new
                 {
-                    NewNumber = list.Count,
+                    NewNumber = earlierMonthNumbers.Count,
                     YearMonth = earlySerarteNoString
                 }, trans);
                 // The commit depends only on the newest month's update touching a row. The
                 // earlier-month update count is not checked.
-                if (num4 > 0)
+                if (newestMonthUpdateCount > 0)
                 {
                     returnValue = true;
                     trans.Commit();
                     // The log lists each waybill with the number it held before the reset.
-                    List<string> source2 = dictionary.Select((KeyValuePair<int, string> kv) => $"[WayBillId=\"{kv.Key}\", No=\"{kv.Value}\"]").ToList();
-                    string text = string.Join(",", source2);
-                    logger.Info($"用户{userSession.UserName}重置{removeNo.NoType}成功,重置列表：{text}");
+                    List<string> resetEntries = noByWaybillId.Select((KeyValuePair<int, string> kv) => $"[WayBillId=\"{kv.Key}\", No=\"{kv.Value}\"]").ToList();
+                    string resetList = string.Join(",", resetEntries);
+                    logger.Info($"用户{userSession.UserName}重置{removeNo.NoType}成功,重置列表：{resetList}");
                 }
                 else
                 {
