@@ -327,38 +327,38 @@ namespace MIROVIA.Services.LY.DAL
                 string sql = $@"SELECT FWayBillId as WayBillId,FIVDOSERIALNUMBER AS SerialNumber
                                                     FROM T_SAL_CONTAINER_W
                                                     WHERE FCONTAINERID = @ContinarId and isnull(FIVDOSERIALNUMBER, '') != '';";
-                Dictionary<int, string> dictionary = conn.Query(sql, new { ContinarId = removeNo.ContianerId }).ToDictionary((dynamic row) => (int)row.WayBillId, (dynamic row) => (string)row.SerialNumber);
-                List<string> numbers = dictionary.Values.ToList();
+                Dictionary<int, string> noByWaybillId = conn.Query(sql, new { ContinarId = removeNo.ContianerId }).ToDictionary((dynamic row) => (int)row.WayBillId, (dynamic row) => (string)row.SerialNumber);
+                List<string> numbers = noByWaybillId.Values.ToList();
                 numbers = numbers.Distinct().ToList();
                 if (numbers == null || numbers.Count == 0)
                 {
                     throw new Exception("此柜子中没有所需的No号");
                 }
 
-                Dictionary<string, List<string>> dictionary2 = (from no in numbers
+                Dictionary<string, List<string>> numbersByPrefix = (from no in numbers
                                                                 group no by no.Substring(0, 4)).ToDictionary((g) => g.Key, (g) => g.ToList());
-                List<string> list = new();
-                List<string> list2 = new();
-                int key = 0;
-                int key2 = 0;
-                List<int> list3 = dictionary2.Keys.Select((string k) => int.Parse(k)).OrderBy((int k) => k).ToList();
-                if (list3.Count == 1)
+                List<string> earlierMonthNumbers = new();
+                List<string> newestMonthNumbers = new();
+                int earlierPrefix = 0;
+                int newestPrefix = 0;
+                List<int> sortedPrefixes = numbersByPrefix.Keys.Select((string k) => int.Parse(k)).OrderBy((int k) => k).ToList();
+                if (sortedPrefixes.Count == 1)
                 {
-                    list2 = dictionary2[list3[0].ToString()];
+                    newestMonthNumbers = numbersByPrefix[sortedPrefixes[0].ToString()];
                 }
-                else if (list3.Count == 2)
+                else if (sortedPrefixes.Count == 2)
                 {
-                    key = list3[0];
-                    key2 = list3[1];
-                    list = dictionary2[key.ToString()];
-                    list2 = dictionary2[key2.ToString()];
+                    earlierPrefix = sortedPrefixes[0];
+                    newestPrefix = sortedPrefixes[1];
+                    earlierMonthNumbers = numbersByPrefix[earlierPrefix.ToString()];
+                    newestMonthNumbers = numbersByPrefix[newestPrefix.ToString()];
                 }
 
 
                 // The tracker month here is the raw four-character prefix, without the "20" used
                 // for DO.
-                string yearMonth = list2[0].Substring(0, 4);
-                string str = key.ToString();
+                string yearMonth = newestMonthNumbers[0].Substring(0, 4);
+                string str = earlierPrefix.ToString();
                 string queryCurrentMaxSql = $@"
                                 SELECT Max(FIVDOSERIALNUMBER) as SerialNumber
                                 FROM T_SAL_CONTAINER_W
@@ -382,50 +382,50 @@ namespace MIROVIA.Services.LY.DAL
                 // The serial, invoice and delivery numbers are cleared together, so no waybill
                 // keeps a number whose serial was taken back.
                 string sql3 = $@"UPDATE T_SAL_CONTAINER_W set FIVDOSERIALNUMBER = null ,FINVOICENO = null ,FDELIVERYNO = null WHERE FCONTAINERID = @ContianerId and FIVDOSERIALNUMBER is not null";
-                int num2 = conn.Execute(sql3, new
+                int clearedCount = conn.Execute(sql3, new
                 {
                     ContianerId = removeNo.ContianerId
                 }, trans);
-                string sql4 = "T_BD_INVOICE_SERIALNUMBERTRACKER";
+                string trackerTable = "T_BD_INVOICE_SERIALNUMBERTRACKER";
 
-                string sql5 = $@"SELECT FYearMonth YearMonth,FLastNumber LastNumber,FLastUpdateTime LastUpdateTime FROM {sql4} WITH (UPDLOCK) WHERE FYearMonth = @YearMonth";
+                string sql5 = $@"SELECT FYearMonth YearMonth,FLastNumber LastNumber,FLastUpdateTime LastUpdateTime FROM {trackerTable} WITH (UPDLOCK) WHERE FYearMonth = @YearMonth";
                 SerialNumberTracker serialNumberTracker = conn.QueryFirstOrDefault<SerialNumberTracker>(sql5, new
                 {
                     YearMonth = yearMonth
                 }, trans);
-                long num3 = 0L;
+                long lastNumber = 0L;
                 if (serialNumberTracker != null)
                 {
-                    num3 = serialNumberTracker.LastNumber.GetValueOrDefault();
+                    lastNumber = serialNumberTracker.LastNumber.GetValueOrDefault();
                 }
 
                 // For example, with LastNumber 20 and 4 distinct serials in the newest month, the
                 // counter becomes 16. A negative result throws before any update runs.
-                long newRemainingNoCount = num3 - list2.Count;
+                long newRemainingNoCount = lastNumber - newestMonthNumbers.Count;
                 if (newRemainingNoCount < 0)
                 {
                     throw new Exception("存在程序错误，请联系开发者检查，错误出处：Container.RemoveNo..");
                 }
 
-                string sql6 = $@"UPDATE {sql4} SET FLastNumber = @NewNumber WHERE FYearMonth =  @YearMonth";
-                int num4 = conn.Execute(sql6, new
+                string sql6 = $@"UPDATE {trackerTable} SET FLastNumber = @NewNumber WHERE FYearMonth =  @YearMonth";
+                int newestMonthUpdateCount = conn.Execute(sql6, new
                 {
                     NewNumber = newRemainingNoCount,
                     YearMonth = yearMonth
                 }, trans);
-                sql6 = $"UPDATE {sql4} SET FLastNumber = FLastNumber-@NewNumber WHERE FYearMonth =  @YearMonth";
-                int num5 = conn.Execute(sql6, new
+                sql6 = $"UPDATE {trackerTable} SET FLastNumber = FLastNumber-@NewNumber WHERE FYearMonth =  @YearMonth";
+                int earlierMonthUpdateCount = conn.Execute(sql6, new
                 {
-                    NewNumber = list.Count,
+                    NewNumber = earlierMonthNumbers.Count,
                     YearMonth = str
                 }, trans);
-                if (num4 > 0)
+                if (newestMonthUpdateCount > 0)
                 {
                     returnValue = true;
                     trans.Commit();
-                    List<string> source2 = dictionary.Select((KeyValuePair<int, string> kv) => $"[WayBillId=\"{kv.Key}\", No=\"{kv.Value}\"]").ToList();
-                    string text = string.Join(",", source2);
-                    logger.Info($"用户{userSession.UserName}重置{removeNo.NoType}成功,重置列表：{text}");
+                    List<string> resetEntries = noByWaybillId.Select((KeyValuePair<int, string> kv) => $"[WayBillId=\"{kv.Key}\", No=\"{kv.Value}\"]").ToList();
+                    string resetList = string.Join(",", resetEntries);
+                    logger.Info($"用户{userSession.UserName}重置{removeNo.NoType}成功,重置列表：{resetList}");
                 }
                 else
                 {
