@@ -99,8 +99,8 @@ namespace MIROVIA.Services.LY.DAL
                 int nearTheNewestNoMaxId = (from s in (from no in newestMonthNumbers
                                                        select no.Split(new char[1] { '-' }).Last()).Select((string s) => int.Parse(s)).DefaultIfEmpty(0)
                                             select s).Max();
-                string earlySerarteNoWithFormat = "";
-                string earlySerarteNoString = "";
+                string newestTrackerYearMonth = "";
+                string earlierTrackerYearMonth = "";
                 string yearMonth = "";
                 switch (removeNo.NoType)
                 {
@@ -108,13 +108,13 @@ namespace MIROVIA.Services.LY.DAL
                         yearMonth = newestMonthNumbers[0].Substring(0, 4);
                         // The DO tracker keys months with a "20" century prefix and the IO tracker
                         // does not. For DO, "2406" is looked up as "202406", and for IO as "2406".
-                        earlySerarteNoWithFormat = "20" + newestMonthNumbers[0].Substring(0, 4);
-                        earlySerarteNoString = "20" + earlierPrefix;
+                        newestTrackerYearMonth = "20" + newestMonthNumbers[0].Substring(0, 4);
+                        earlierTrackerYearMonth = "20" + earlierPrefix;
                         break;
                     case "IO":
                         yearMonth = newestMonthNumbers[0].Substring(0, 4);
-                        earlySerarteNoWithFormat = newestMonthNumbers[0].Substring(0, 4);
-                        earlySerarteNoString = earlierPrefix.ToString();
+                        newestTrackerYearMonth = newestMonthNumbers[0].Substring(0, 4);
+                        earlierTrackerYearMonth = earlierPrefix.ToString();
                         break;
                     default:
                         throw new Exception("请输入合理的No类型");
@@ -138,7 +138,7 @@ namespace MIROVIA.Services.LY.DAL
                 // would hand out duplicate numbers. The method stops before anything is changed.
                 if (year_month_lastIndex > nearTheNewestNoMaxId)
                 {
-                    throw new Exception($"时间：{earlySerarteNoWithFormat}，前面还有柜子，占据了序号，截取会导致序号错乱，请先处理前面的柜子");
+                    throw new Exception($"时间：{newestTrackerYearMonth}，前面还有柜子，占据了序号，截取会导致序号错乱，请先处理前面的柜子");
                 }
 
                 using SqlTransaction trans = conn.BeginTransaction();
@@ -168,7 +168,7 @@ namespace MIROVIA.Services.LY.DAL
                 string sql5 = $@"SELECT FYearMonth YearMonth,FLastNumber LastNumber,FLastUpdateTime LastUpdateTime FROM {trackerTable} WITH (UPDLOCK) WHERE FYearMonth = @YearMonth";
                 SerialNumberTracker serialNumberTracker = conn.QueryFirstOrDefault<SerialNumberTracker>(sql5, new
                 {
-                    YearMonth = earlySerarteNoWithFormat
+                    YearMonth = newestTrackerYearMonth
                 }, trans);
                 long lastNumber = 0L;
                 if (serialNumberTracker != null)
@@ -190,7 +190,7 @@ namespace MIROVIA.Services.LY.DAL
                 int newestMonthUpdateCount = conn.Execute(sql6, new
                 {
                     NewNumber = newRemainingNoCount,
-                    YearMonth = earlySerarteNoWithFormat
+                    YearMonth = newestTrackerYearMonth
                 }, trans);
                 // The earlier month's counter is decremented relative to its stored value. With a
                 // single prefix, earlierPrefix is 0, so this targets the month "200" (DO) or "0" (IO).
@@ -198,7 +198,7 @@ namespace MIROVIA.Services.LY.DAL
                 int earlierMonthUpdateCount = conn.Execute(sql6, new
                 {
                     NewNumber = earlierMonthNumbers.Count,
-                    YearMonth = earlySerarteNoString
+                    YearMonth = earlierTrackerYearMonth
                 }, trans);
                 // The commit depends only on the newest month's update touching a row. The
                 // earlier-month update count is not checked.
@@ -358,7 +358,7 @@ namespace MIROVIA.Services.LY.DAL
                 // The tracker month here is the raw four-character prefix, without the "20" used
                 // for DO.
                 string yearMonth = newestMonthNumbers[0].Substring(0, 4);
-                string str = earlierPrefix.ToString();
+                string earlierTrackerYearMonth = earlierPrefix.ToString();
                 string queryCurrentMaxSql = $@"
                                 SELECT Max(FIVDOSERIALNUMBER) as SerialNumber
                                 FROM T_SAL_CONTAINER_W
@@ -417,7 +417,7 @@ namespace MIROVIA.Services.LY.DAL
                 int earlierMonthUpdateCount = conn.Execute(sql6, new
                 {
                     NewNumber = earlierMonthNumbers.Count,
-                    YearMonth = str
+                    YearMonth = earlierTrackerYearMonth
                 }, trans);
                 if (newestMonthUpdateCount > 0)
                 {
