@@ -512,7 +512,6 @@ namespace MIROVIA.Services.LY.DAL
                 var content = new FormUrlEncodedContent(new[]
                 {
                     new KeyValuePair<string, string>("appKey", AppKey),
-                    new KeyValuePair<string, string>("appSecret", AppSecret),
                     new KeyValuePair<string, string>("serviceMethod", serviceMethod),
                     new KeyValuePair<string, string>("paramsJson", paramsJson),
                     new KeyValuePair<string, string>("signature", signature),
