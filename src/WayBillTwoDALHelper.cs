@@ -159,7 +159,7 @@ namespace MIROVIA.Services.LY.DAL
         public static string CreateSeeImageSign(string waybillNumber)
         {
             string bucket = GetTenMinuteBucket();
-            return GetMd5(bucket + waybillNumber).Substring(0, 10);
+            return GetSeeImageHmac(bucket + waybillNumber).Substring(0, 10);
         }
 
         public static bool CheckSeeImageSign(string waybillNumber, string sign)
@@ -185,14 +185,14 @@ namespace MIROVIA.Services.LY.DAL
             string prevBucket = prevBucketTime.ToString("yyyyMMddHHmm");
 
             // 当前桶
-            string curSign = GetMd5(curBucket + waybillNumber).Substring(0, 10);
+            string curSign = GetSeeImageHmac(curBucket + waybillNumber).Substring(0, 10);
             if (string.Equals(sign, curSign, StringComparison.OrdinalIgnoreCase))
             {
                 return true;
             }
 
             // 上一个桶
-            string prevSign = GetMd5(prevBucket + waybillNumber).Substring(0, 10);
+            string prevSign = GetSeeImageHmac(prevBucket + waybillNumber).Substring(0, 10);
             return string.Equals(sign, prevSign, StringComparison.OrdinalIgnoreCase);
         }
 
@@ -210,6 +210,17 @@ namespace MIROVIA.Services.LY.DAL
             DateTime now = DateTime.UtcNow.AddHours(8);
             DateTime bucketTime = new DateTime(now.Year, now.Month, now.Day, now.Hour, (now.Minute / 10) * 10, 0);
             return bucketTime.ToString("yyyyMMddHHmm");
+        }
+
+        /// <summary>
+        /// 以配置项SeeImageSignKey为密钥计算查看图片签名(HMAC-SHA256)
+        /// </summary>
+        private static string GetSeeImageHmac(string input)
+        {
+            using (var hmac = new System.Security.Cryptography.HMACSHA256(Encoding.UTF8.GetBytes(ConfigHelper.GetConfigValue("SeeImageSignKey"))))
+            {
+                return BitConverter.ToString(hmac.ComputeHash(Encoding.UTF8.GetBytes(input))).Replace("-", "").ToLower();
+            }
         }
 
         /// <summary>

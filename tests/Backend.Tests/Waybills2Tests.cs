@@ -208,6 +208,9 @@ namespace Backend.Tests
             MonoWebConfig.Keep();
             var stale = Assert.Throws<Exception>(() => WayBillTwoDALHelper.SeeImage(new UserSession(), new SeeImageModel { WaybillNumber = "W1", Sign = "0000000000" }));
             Assert.Contains("请求过期请重新查询", stale.Message);
+            // a sign made without the configured key is refused
+            string keyless = WayBillTwoDALHelper.GetMd5(WayBillTwoDALHelper.GetTenMinuteBucket() + "W1").Substring(0, 10);
+            Assert.Contains("请求过期", Assert.Throws<Exception>(() => WayBillTwoDALHelper.SeeImage(new UserSession(), new SeeImageModel { WaybillNumber = "W1", Sign = keyless })).Message);
             // a sign made now passes, and the waybill is looked up as the WeChat reply does
             var ex = Assert.Throws<Exception>(() => WayBillTwoDALHelper.SeeImage(new UserSession(), new SeeImageModel { WaybillNumber = "W1", Sign = WayBillTwoDALHelper.CreateSeeImageSign("W1") }));
             Assert.StartsWith("查询失败,错误：", ex.Message);
