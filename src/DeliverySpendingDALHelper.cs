@@ -227,9 +227,8 @@ namespace MIROVIA.Services.LY.DAL
                     // written back onto the caller's object.
                     v_DeliverySpending.Keywords = string.Format(@"%{0}%", v_DeliverySpending.Keywords);
                     parms.Add("Keywords", v_DeliverySpending.Keywords);
-                    // This filter names the aliases bvu and bs, which are not joined in the query
-                    // below.
-                    whereStr += @" and (bvu.FVEHICLENO like @Keywords or bs.FNAME like @Keywords)";
+                    // Either the subject or the payer may match.
+                    whereStr += @" and (ads.FSUBJECTS like @Keywords or ads.FPAYER like @Keywords)";
                 }
                 using (var dbcon = new System.Data.SqlClient.SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
