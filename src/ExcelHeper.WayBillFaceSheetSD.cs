@@ -197,14 +197,13 @@ namespace MIROVIA.Services.LY.DAL
                         else
                         {
                             dataRow["Amount"] = Math.Round(amount, 2);
-                            // This reassigns the method-level exchangeRate, so after the loop it
-                            // holds the last non-RMB fee's rate (or 1 if that fee has none), and
-                            // every later use of exchangeRate sees that value.
-                            exchangeRate = !feeList[i].ExchangeRate.HasValue ? 1 : feeList[i].ExchangeRate.Value;
+                            // The fee's own rate (or 1 if it has none) is kept apart from the
+                            // container's exchangeRate, which the freight below still uses.
+                            var feeExchangeRate = !feeList[i].ExchangeRate.HasValue ? 1 : feeList[i].ExchangeRate.Value;
                             // Non-RMB fees are divided by their own rate and rounded per fee to 2
                             // places before summing, so the total is a sum of rounded values.
                             // Example: 100 at rate 3 adds 33.33.
-                            ActualPayment_t += Math.Round(amount / exchangeRate, 2);
+                            ActualPayment_t += Math.Round(amount / feeExchangeRate, 2);
                         }
 
                     }
@@ -213,8 +212,7 @@ namespace MIROVIA.Services.LY.DAL
                     worksheet.Cells.ImportDataTable(tableT, false, "A" + (wayBillList.Count + 10));
                     worksheet.Cells[wayBillList.Count + 9 + feeList.Count, 2].PutValue(ActualPayment_t);
                     worksheet.Cells[wayBillList.Count + 9 + feeList.Count, 1].PutValue("人民币");
-                    // Written once after the loop, so this cell shows the rate left by the last
-                    // non-RMB fee, or the container rate if every fee was RMB.
+                    // Written once after the loop: this cell shows the container rate.
                     worksheet.Cells[wayBillList.Count + 8, 4].PutValue(exchangeRate);
                 }
                 #endregion

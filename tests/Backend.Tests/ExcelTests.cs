@@ -436,5 +436,25 @@ namespace Backend.Tests
             Assert.Equal(new[] { "", "6" }, new[] { cell(2, 7) ?? "", cell(3, 7) });
             Assert.Equal(new[] { "5", "6", "0.8" }, new[] { cell(4, 5), cell(4, 7), cell(4, 12) });
         }
+
+        [Fact]
+        public void CabinetReportConvertsTheFreightAtTheContainerRateAndEachFeeAtItsOwn()
+        {
+            string template = NewExportPath("cabinet-template.xlsx");
+            var book = new XSSFWorkbook();
+            book.CreateSheet("Sheet1");
+            using (var fs = File.Create(template)) book.Write(fs);
+            var container = new V_ContainerModel
+            {
+                ExchangeRate = 5m,
+                WayBillCollection = new List<ContainerWayBillVolumeModel> { new ContainerWayBillVolumeModel { InsideNO = "IN1", Number = "WB1", QTY = 1,
+                    BillingMethod = "1", UnitPrice = 100m, ChargeVolume = 1m, Volume = 1m, TVolume = 1m, Weight = 1m, TWeight = 1m, CurrencyNumber = "MYR" } },
+                FeeCollection = new List<ContainerFeeModel> { new ContainerFeeModel { FeeTypeName = "清关费", CurrencyName = "MYR", CurrencyNumber = "MYR", Amount = 20m, ExchangeRate = 4m } }
+            };
+
+            var cell = Sheet(ExcelHeper.ExportCabinetReport(null, template, NewExportPath("cabinet.xls"), container, false));
+
+            Assert.Equal(new[] { "15", "5", "20", "5" }, new[] { cell(13, 1), cell(13, 3), cell(14, 1), cell(15, 1) });
+        }
     }
 }
