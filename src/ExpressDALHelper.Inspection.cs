@@ -455,6 +455,7 @@ namespace MIROVIA.Services.LY.DAL
                     }
                 }
                 transaction.Commit();
+                result = true;
                 // waybillId stays 0 when the query finds no rows, and then UpdateSubOrder is not
                 // called. It runs after Commit, so it sees the new totals, but it is not part of
                 // the transaction.
@@ -463,8 +464,8 @@ namespace MIROVIA.Services.LY.DAL
                     WayBillDALHelper.UpdateSubOrder(waybillId, userSession);
                 }
             }
-            // result is never set to true, so this method returns false even after a successful
-            // sync. Callers learn about failure only through an exception.
+            // result is true once the sync is committed; a failure reaches the caller as an
+            // exception.
             return result;
         }
     }
