@@ -232,6 +232,12 @@ namespace MIROVIA.Services.LY.DAL
                                                         where t1.FID=@Id order by t3.FID desc;";
                 // Declarations come back newest first; an empty list is allowed here.
                 JygjexpWayBill.ExpressCollection = conn.Query<WayBillExpressModel>(sql, new { JygjexpWayBill.Id }).ToList();
+
+                //查询报关信息
+                sql = $@"select FDECLARENAME as DeclareName,FDECLAREENNAME as DeclareEnName,FPRICE as Price,FQTY as QTY
+                                from T_SAL_WAYBILL_D where FWAYBILLID=@Id;";
+                // Each declaration line becomes one goods item of the order.
+                JygjexpWayBill.DeclareCollection = conn.Query<WayBillDeclareModel>(sql, new { JygjexpWayBill.Id }).ToList();
             }
 
             return JygjexpWayBill;
@@ -300,10 +306,9 @@ namespace MIROVIA.Services.LY.DAL
             };
 
             var apiOrderItems = new List<ApiOrderItem>();
-            // CheckWaybill fills VolumeCollection and ExpressCollection but not DeclareCollection,
-            // so an order built from its result takes the else branch and sends the three fixed
-            // items below.
-            if (JygjexpWayBillModel.DeclareCollection != null)
+            // CheckWaybill fills DeclareCollection from the waybill's declaration lines; a waybill
+            // with none takes the else branch and sends the three fixed items below.
+            if (JygjexpWayBillModel.DeclareCollection != null && JygjexpWayBillModel.DeclareCollection.Count > 0)
             {
                 foreach (WayBillDeclareModel obj in JygjexpWayBillModel.DeclareCollection)
                 {
