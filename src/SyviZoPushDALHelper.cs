@@ -95,7 +95,9 @@ namespace MIROVIA.Services.LY.DAL
                 string resultStr = CommonFun.HttpPostData_SF(url, validatestr, System.Text.Encoding.UTF8, httpMethod, headerList, "");
 
                 logger.Info("HLF杨成推送单号：" + wayBillModel.Number + "结果：" + resultStr + ",数据" + JsonConvert.SerializeObject(wayBillModel.Remarks) + "," + JsonConvert.SerializeObject(wayBillModel) + "");
-                return true;
+                // Read like the container update's reply: only a package marked success counts; an
+                // HTTP error body (HttpPostData_SF returns it) or a rejection gives false.
+                return (JObject.Parse(resultStr)["message"]?[0]?["success"]?.Value<int>() ?? 0) == 1;
             }
             catch (Exception ex)
             {
