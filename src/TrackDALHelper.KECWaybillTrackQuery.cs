@@ -142,7 +142,8 @@ order by t.FCREATEDATE desc, t.FID desc", new { WaybillNumber = waybillNumber })
 
                     // The carrier feed is chosen by the login company. Each branch first checks
                     // that the waybill's channel supplier carries the matching SupplierCode and a
-                    // positive ID. Only then is the external feed called.
+                    // positive ID. Only then is the external feed called. 天齐 and 正奇 try YTO,
+                    // then TianHui, and 正奇 then FuKaLe, until one finds its supplier row and returns.
                     if (userSession != null && !string.IsNullOrWhiteSpace(userSession.LoginCompany) && userSession.LoginCompany == "KEC")
                     {
                         //获取轨道需要的表中的Id
@@ -204,7 +205,7 @@ order by t.FCREATEDATE desc, t.FID desc", new { WaybillNumber = waybillNumber })
                     #endregion
                     #region YellowDuck
 
-                    else if (userSession != null && !string.IsNullOrWhiteSpace(userSession.LoginCompany) && (userSession.LoginCompany == "天齐" || userSession.LoginCompany == "正奇"))
+                    if (userSession != null && !string.IsNullOrWhiteSpace(userSession.LoginCompany) && (userSession.LoginCompany == "天齐" || userSession.LoginCompany == "正奇"))
                     {
                         //获取轨道需要的表中的Id
                         sql = string.Format(@" select b.Id as ChannelSupplierId,FTrackNo as TrackNo,b.SupplierCode from T_SAL_WAYBILL c left join v_BD_CHANNEL_SUPPLIER b on c.FCHANNELSUPPLIERID=b.Id 
@@ -278,7 +279,7 @@ order by t.FCREATEDATE desc, t.FID desc", new { WaybillNumber = waybillNumber })
                     #endregion
                     #region YellowDuck福咔乐
 
-                    else if (userSession != null && !string.IsNullOrWhiteSpace(userSession.LoginCompany) && (userSession.LoginCompany == "福咔乐" || userSession.LoginCompany == "正奇"))
+                    if (userSession != null && !string.IsNullOrWhiteSpace(userSession.LoginCompany) && (userSession.LoginCompany == "福咔乐" || userSession.LoginCompany == "正奇"))
                     {
                         //获取轨道需要的表中的Id
                         sql = string.Format(@" select b.Id as ChannelSupplierId,FTrackNo as TrackNo,b.SupplierCode from T_SAL_WAYBILL c left join v_BD_CHANNEL_SUPPLIER b on c.FCHANNELSUPPLIERID=b.Id 
