@@ -150,7 +150,7 @@ namespace MIROVIA.Services.LY.DAL
                     var warehouseDict = conn.Query(sql, null, tran, true).ToDictionary(x => ((string)x.FNAME).Trim(), x => (long)x.FId);
 
                     // 3. 批量查询客户信息
-                    sql = "SELECT FID as Id,FNAME as Name,FSALEERID as SaleerId FROM T_BD_CUSTOMER WHERE FNAME IN @CustomerNames";
+                    sql = "SELECT FID as Id,FNAME as Name,FSALEERID as SaleerId,FTEL as Tel FROM T_BD_CUSTOMER WHERE FNAME IN @CustomerNames";
                     // Distinct names go into one IN query, which Dapper expands from the list.
                     // Names are matched exactly, with no trimming on the database side.
                     var customerNames = dt.AsEnumerable().Select(row => Convert.ToString(row["CustomerName"]).Trim()).Distinct().ToList();
