@@ -592,6 +592,7 @@ namespace MIROVIA.Services.LY.DAL
                             // This company's template is written with the Thailand layout writer.
                             sReturn = ExcelHeper.ExportSendList_GALDEVEL_Thailand(userSession, sSendListTemplate, $"{sDirectory}\\{outFileName}", oReturn);
                         }
+                        else throw new Exception("当前公司没有此派送单模板！");
                     }
                     else
                     {
