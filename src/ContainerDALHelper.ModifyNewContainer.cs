@@ -83,6 +83,10 @@ namespace MIROVIA.Services.LY.DAL
                         }
                     }
 
+                    // The connection must be open before BeginTransaction; Dapper opens it on its
+                    // own for the earlier calls only while they run.
+                    if (conn.State == ConnectionState.Closed) conn.Open();
+                    transaction = conn.BeginTransaction();
                     #region 照片
                     List<object> waybillImageArgs = new List<object>();
                     // Only the image list of the first photo entry is used; when photos are sent,
@@ -102,9 +106,8 @@ namespace MIROVIA.Services.LY.DAL
                             };
                             waybillImageArgs.Add(args);
                         }
-                        // These statements run before the transaction is begun, so the photo
-                        // replacement persists even if a later step throws and the transaction
-                        // rolls back.
+                        // These statements run in the transaction, so the photo replacement is
+                        // rolled back with the rest if a later step throws.
                         string delsql = @"delete T_BD_FILE where TABLEDATAID=@Number and FORTABLE ='T_SAL_CONTAINER' and TYPE = @Type  ;";
                         conn.Execute(delsql, new { Number = containerModel.Id, Type = WayBillStatus.ContainerLoading }, transaction);
                         string sql = string.Format(@"insert T_BD_FILE(TABLEDATAID,FILEURL,TYPE,FORTABLE) values(@WaybillId,@ImageUri,@TYPE,@FORTABLE);");
@@ -113,10 +116,6 @@ namespace MIROVIA.Services.LY.DAL
 
                     #endregion
 
-                    // The connection must be open before BeginTransaction; Dapper opens it on its
-                    // own for the earlier calls only while they run.
-                    if (conn.State == ConnectionState.Closed) conn.Open();
-                    transaction = conn.BeginTransaction();
                     string sqlStr = $@"Update T_SAL_CONTAINER set {SearchForamte.UpdateField}
                                                                 where  {SearchForamte.PKField};";
                     conn.Execute(sqlStr, containerModel, transaction);
@@ -196,7 +195,7 @@ namespace MIROVIA.Services.LY.DAL
                     var waybillvalidList = conn.Query<dynamic>(sqlquery, new { ContainerId = containerModel.Id }, transaction, true).ToList();
                     if (waybillvalidList.Count > 0)
                     {
-                        // Throwing here rolls back the uncommitted link and container changes;
+                        // Throwing here rolls back the uncommitted photo, link and container changes;
                         // only the first offending waybill is reported.
                         throw new Exception($"运单{waybillvalidList[0].Number},件数超出{-waybillvalidList[0].sQTY}件，体积超出{-waybillvalidList[0].sVolume}m³");
                     }
