@@ -76,13 +76,11 @@ namespace MIROVIA.Services.LY.DAL
                     }
                     if (conn.State == ConnectionState.Closed)
                         conn.Open();
-                    // The transaction covers only the update; the operation log below is written
-                    // with a transaction that has already been committed.
+                    // The transaction covers the update and the operation log below.
                     tran = conn.BeginTransaction();
                     string sql = string.Format(@"Update T_SAL_DELIVERLINE set {0}
                                                                 where  {1};", model.UpdateField, model.PKField);
                     conn.Execute(sql, deliveryLineModel, tran);
-                    tran.Commit();
                     logger.Info("修改订单成功，参数：" + deliveryLineModel.JsonToString() + "操作人：" + userSession.JsonToString());
                     res = true;
                     List<OperationLogModel> operationLogModels = new List<OperationLogModel>();
@@ -101,6 +99,7 @@ namespace MIROVIA.Services.LY.DAL
                     // so a failed update leaves no log entry.
                     logger.Info("修改路线成功,参数：" + deliveryLineModel.JsonToString() + "路线信息" + deliveryLines.JsonToString());
                     CommonDALHelper.WriteOperateLog_D(operationLogModels, conn, tran);
+                    tran.Commit();
                 }
             }
             catch (Exception ex)
@@ -159,7 +158,6 @@ namespace MIROVIA.Services.LY.DAL
                     // The delete runs in the same transaction as the checks above, so the checks
                     // and the delete commit together.
                     int ret = conn.Execute(sql, new { Id = deliveryLineModel.Id }, tran);
-                    tran.Commit();
                     List<OperationLogModel> operationLogModels = new List<OperationLogModel>();
                     operationLogModels.Add(new OperationLogModel()
                     {
@@ -173,10 +171,10 @@ namespace MIROVIA.Services.LY.DAL
                         Remarks = ""
                     });
                     logger.Info("删除路线成功,参数：" + deliveryLineModel.JsonToString() + "路线信息" + deliveryLines.JsonToString());
-                    // The log is written after Commit, on a finished transaction; res is set only
-                    // after this call returns, so a failure here reports the delete as failed even
-                    // though it is already committed.
+                    // The log is written in the same transaction, so the delete and its log entry
+                    // commit together.
                     CommonDALHelper.WriteOperateLog_D(operationLogModels, conn, tran);
+                    tran.Commit();
                     res = true;
                 }
             }
