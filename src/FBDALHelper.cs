@@ -39,11 +39,12 @@ namespace MIROVIA.Services.LY.DAL
         {
             string _where = " 1=1 ";
             string username = "";
-            // A positive SalerId is moved into username and cleared on the model, so the caller's
-            // FBModel is changed by this method.
+            // A positive SalerId filters by that saler (waybills with no saler stay visible) and is
+            // cleared on the model, so the caller's FBModel is changed by this method.
             if (FBModel != null && FBModel.SalerId > 0)
             {
                 username = FBModel.SalerId.ToString();
+                _where += " and (a.SalerId=" + username + " or isnull(a.SalerId,0)=0)";
                 FBModel.SalerId = null;
             }
             // From here FBModel is used without a null check, so a null model throws here.

@@ -81,6 +81,7 @@ namespace MIROVIA.Services.LY.DAL
             if (ninjavanModel!=null&&ninjavanModel.SalerId!=null&&ninjavanModel.SalerId>0)
             {
                 channelSupplierCodeListStrs = ninjavanModel.SalerId.ToString();
+                StrFilter += " and (a.SalerId=" + channelSupplierCodeListStrs + " or isnull(a.SalerId,0)=0)";
                 ninjavanModel.SalerId = null;
             }
             if (ninjavanModel.Id!=null)

@@ -241,11 +241,12 @@ public static DataTable QueryWayBillInfo(WanLiFuModel WanLiFuModel, out int coun
 {
     var wheresql = " 1=1 ";
     var sellSql = "";
-    // The saler id is read and then cleared on the caller's model, so sellSql holds it but it
-    // never reaches the filter.
+    // The saler id filters by that saler (waybills with no saler stay visible) and is then
+    // cleared on the caller's model.
     if (WanLiFuModel != null && WanLiFuModel.SalerId > 0)
     {
         sellSql = WanLiFuModel.SalerId.ToString();
+        wheresql += " and (a.SalerId=" + sellSql + " or isnull(a.SalerId,0)=0)";
         WanLiFuModel.SalerId = null;
     }
     // WanLiFuModel is dereferenced here without a null check, so a null model throws even though

@@ -33,11 +33,12 @@ namespace MIROVIA.Services.LY.DAL
         { 
             string where = " 1=1 ";
             string ChannelTypeNumbers = "";
-            // SalerId is copied and then cleared on the model, so it does not act as a filter
-            // later on.
+            // A positive SalerId filters by that saler (waybills with no saler stay visible) and is
+            // then cleared on the model.
             if (YiCangModel != null && YiCangModel.SalerId != null && YiCangModel.SalerId > 0)
             {
                 ChannelTypeNumbers = YiCangModel.SalerId.ToString();
+                where += " and (a.SalerId=" + ChannelTypeNumbers + " or isnull(a.SalerId,0)=0)";
                 YiCangModel.SalerId = null;
             }
             // The model is dereferenced here, so despite the null check above, a null model throws
