@@ -248,9 +248,7 @@ namespace MIROVIA.Services.LY.DAL
                 postValues.Add("logistics_interface", logisticInterface);
                 postValues.Add("data_digest", stringforsign);
                 postValues.Add("msg_type", "TRACK");
-                // The company id sent here is fixed and not read from JTAPIIdentityConfig like the
-                // other credentials.
-                postValues.Add("eccompanyid", "TEST");
+                postValues.Add("eccompanyid", JTAPIIdentityConfig.eccompanyid);
                 byte[] byRemoteInfo = client.UploadValues(url, "POST", postValues);
                 string strRemoteInfo = Encoding.UTF8.GetString(byRemoteInfo);
                 var jsonResult = JObject.Parse(strRemoteInfo);

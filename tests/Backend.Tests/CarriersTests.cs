@@ -285,6 +285,14 @@ namespace Backend.Tests
             Assert.Equal("2026-01-07 10:00", track.CreateDate);
         }
 
+        [Fact]
+        public void JtTrackIsAskedForUnderTheConfiguredCompany()
+        {
+            var request = LocalService.Serve("http://127.0.0.1:18775/", "{\"responseitems\":{\"data\":[{\"details\":[{\"scanstatus\":\"Delivered\"}]}]}}");
+            Assert.Equal("[{\"scanstatus\":\"Delivered\"}]", JTAPIDALHelper.GetTrackingInfo(new UserSession(), "JT1"));
+            Assert.Equal("EC1", ReadForm(request.Result.body)["eccompanyid"]);
+        }
+
         /// <summary>The fields of a url-encoded form (System.Web's runtime started first: see MonoWebConfig).</summary>
         private static NameValueCollection ReadForm(string form)
         {

@@ -16,5 +16,6 @@ namespace MIROVIA.Services.LY.Model
         public static string gettrackinf_url => ConfigHelper.GetConfigValue("JTAPI_gettrackinf_url");
         public static string gettrackinginfo_key => ConfigHelper.GetConfigValue("JTAPI_gettrackinginfo_key");
         public static string labelpath => ConfigHelper.GetConfigValue("JTAPI_labelpath");
+        public static string eccompanyid => ConfigHelper.GetConfigValue("JTAPI_eccompanyid");
     }
 }
