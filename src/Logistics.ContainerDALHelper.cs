@@ -348,11 +348,12 @@ namespace MIROVIA.Services.LY.DAL
                     }
 
 
-                    // The first statement counts one piece out on every unloading row with this
-                    // number. The second counts one piece out on the waybill. For example, with
+                    // The first statement counts one piece out on one unloading row of this waybill
+                    // that still has a piece in (a single-piece unloading leaves one row per piece).
+                    // The second counts one piece out on the waybill. For example, with
                     // FCTN=3 and FOUTCTN=2 this makes 3 and sets OutOfWarehouse. Below that the
                     // status stays Routed, so the next piece can still go out.
-                    strSql = $@" update T_SAL_UNLOADINGCABINET set FOUTCTN=isnull(FOUTCTN,0)+1 where FWAYBILLNUMBER=@DONO;
+                    strSql = $@" update top (1) T_SAL_UNLOADINGCABINET set FOUTCTN=isnull(FOUTCTN,0)+1 where FWAYBILLNUMBER=@DONO and FCONTAINERID=@Id and isnull(FCTN,0)>isnull(FOUTCTN,0);
                                             update T_SAL_CABINETWAYBILL set FMODIFYDATE=getdate(),FMODIFIERID=@ModifierId,FOUTCTN=isnull(FOUTCTN,0)+1
                                                         ,FSTATUS=(case when isnull(FCTN,0)=isnull(FOUTCTN,0)+1 then @OutOfWarehouse else @Routed end)
                                                         ,FCHECKOUTDATE=getdate(),FCHECKOUTOPERAERID=@ModifierId where FID = @Id;";
