@@ -152,7 +152,20 @@ namespace MIROVIA.Services.LY.DAL
                 if (receiptModel.platform == "count")
                 {
                     ReceiptModel ret = new ReceiptModel();
-                    ret.platform = string.Format(@"select '{1}' as FormNumber, count(1) as CountStatus from V_AR_Receipt a left join T_BD_CUSTOMER b on a.CustomerId=b.FId  where {0} ", query, SqlText(receiptModel.FormNO));
+                    //统计语句须以select开头（不能带WITH），ad按下面列表的AggregatedDetails逐条收款记录算出
+                    string receiptDetails = @"(SELECT MAX(CASE WHEN sw1.Fmarks IS NOT NULL THEN sw1.Fmarks ELSE sw4.FMARKS END) AS SampleMark,
+                                                    MAX(CASE WHEN sw1.FNUMBER IS NOT NULL THEN sw1.FNUMBER ELSE sw4.FNUMBER END) AS SampleNumber,
+                                                    MAX(CASE WHEN sc1.FINSIDENO IS NOT NULL THEN sc1.FINSIDENO ELSE sd.FINSIDENO END) AS SampleInsideNo,
+                                                    MAX(CASE WHEN sc1.FEXTERNALNO IS NOT NULL THEN sc1.FEXTERNALNO ELSE sd.FEXTERNALNO END) AS SampleExternalNo
+                                                FROM T_AR_RECEIVABLE_R rr LEFT JOIN T_AR_RECEIVABLE ar ON ar.FID = rr.FRECEIVABLEID
+                                                LEFT JOIN T_SAL_WAYBILL sw1 ON ar.FWAYBILLID = sw1.FId LEFT JOIN T_SAL_CONTAINER_W b ON ar.FWAYBILLID = b.FWAYBILLID
+                                                LEFT JOIN T_SAL_CONTAINER sc1 ON b.FCONTAINERID = sc1.FID LEFT JOIN T_SAL_CONTAINER sd ON ar.FCONTAINERID = sd.FID
+                                                LEFT JOIN T_SAL_CONTAINER_W b1 ON ar.FCONTAINERID = b1.FCONTAINERID LEFT JOIN T_SAL_WAYBILL sw4 ON b1.FWAYBILLID = sw4.FId
+                                                WHERE rr.FRECEIPTID = a.Id GROUP BY ar.FID) rd2";
+                    string joined = "STUFF((SELECT DISTINCT ',' + rd2.Sample{0} FROM " + receiptDetails + " WHERE rd2.Sample{0} IS NOT NULL FOR XML PATH(''), TYPE).value('.', 'NVARCHAR(MAX)'), 1, 1, '') AS {1}";
+                    ret.platform = string.Format(@"select '{1}' as FormNumber, count(1) as CountStatus from V_AR_Receipt a left join T_BD_CUSTOMER b on a.CustomerId=b.FId
+                                                OUTER APPLY (SELECT {2}, {3}, {4}, {5}) ad  where {0} ", query, SqlText(receiptModel.FormNO),
+                        string.Format(joined, "Mark", "Marks"), string.Format(joined, "Number", "WaybillNumber"), string.Format(joined, "InsideNo", "InsideNo"), string.Format(joined, "ExternalNo", "ExternalNo"));
                     ret.platform = ret.platform.Replace("@CancelStatus", SqlLiteral(receiptModel.CancelStatus));
                     ret.platform = ret.platform.Replace("@AuditStatus", SqlLiteral(receiptModel.AuditStatus));
                     list.Add(ret);

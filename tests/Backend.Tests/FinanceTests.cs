@@ -105,6 +105,16 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void ReceiptV2CountDefinesTheDetailsThatItsMarksAndInsideNumberFiltersName()
+        {
+            string sql = Assert.Single(ReceiptDALHelper.QueryReceiptV2(Session, new ReceiptModel { platform = "count", Marks = "M1", InsideNo = "C1" })).platform;
+            Assert.StartsWith("select ", sql);
+            Assert.Contains("ad.Marks like '%M1%'", sql);
+            Assert.Contains("ad.InsideNo like '%C1%'", sql);
+            Assert.Matches(@"\) ad\s", sql);
+        }
+
+        [Fact]
         public void ReceiptCountIsBuiltWithTheStatusesAsLiterals()
         {
             var result = ReceiptDALHelper.QueryReceiptReceivable(Session, new ReceiptModel { platform = "count", CancelStatus = "0", AuditStatus = "it's" });
