@@ -219,9 +219,8 @@ ORDER BY
                     {
                         returnValue.ForEach(x =>
                         {
-                            // ProfitTotal is not selected, so it holds whatever the model defaults
-                            // it to before this subtraction.
-                            x.ProfitTotal = x.VolumeUnitPrice - x.ProfitTotal;
+                            // Profit is the volume unit price less the payable (YDYF) unit price.
+                            x.ProfitTotal = x.VolumeUnitPrice - x.Pay_UnitPrice;
                         });
                     }
 

@@ -13,5 +13,9 @@ namespace MIROVIA.Services.LY.Model
         /// 体积单价
         /// </summary>
         public decimal? VolumeUnitPrice { get; set; }
+        /// <summary>
+        /// 应付单价
+        /// </summary>
+        public decimal? Pay_UnitPrice { get; set; }
     }
 }
