@@ -231,12 +231,12 @@ namespace MIROVIA.Services.LY.DAL
                         "IF OBJECT_ID('tempdb..#Agg')  IS NOT NULL DROP TABLE #Agg;\r\n" +
                         candidateSql + "\r\n" +
                         "CREATE CLUSTERED INDEX IX_WIds ON #WIds(WaybillId, ContainerId);\r\n\r\n" +
-                        "-- 运单主数据（原 #WaybillContainerData）：只对候选运单关联维表\r\n" +
+                        "-- 运单主数据（原 #WaybillContainerData）：只对候选运单关联维表，每个运单一行（多柜时柜号、外部柜号逗号拼接，其余柜信息取第一个柜）\r\n" +
                         "SELECT w.WaybillId                                                                     AS WaybillId,           -- 运单id\r\n" +
                         "       w.ContainerId                                                                   AS ContainerId,\r\n" +
                         "       t1.FNUMBER                                                                      AS Number,              -- 收货单号\r\n" +
-                        "       tg1.FINSIDENO                                                                   AS InsideNo,            -- 柜号\r\n" +
-                        "       ISNULL(tg1.FEXTERNALNO, '_')                                                    AS ExternalNo,          -- 外部柜号\r\n" +
+                        "       STUFF((SELECT ',' + c.FINSIDENO FROM #WIds x INNER JOIN T_SAL_CONTAINER c ON c.FID = x.ContainerId WHERE x.WaybillId = w.WaybillId GROUP BY c.FINSIDENO FOR XML PATH('')), 1, 1, '') AS InsideNo, -- 柜号\r\n" +
+                        "       ISNULL(STUFF((SELECT ',' + c.FEXTERNALNO FROM #WIds x INNER JOIN T_SAL_CONTAINER c ON c.FID = x.ContainerId WHERE x.WaybillId = w.WaybillId GROUP BY c.FEXTERNALNO FOR XML PATH('')), 1, 1, ''), '_') AS ExternalNo, -- 外部柜号\r\n" +
                         "       ISNULL(t1.FTRACKNO, '_')                                                        AS TrackNo,             -- 国际单号\r\n" +
                         "       ISNULL(CONVERT(VARCHAR(10), ISNULL(tg1.FLOADINGDATE, t1.FSTORAGEDATE), 120),'_') AS LoadingDate,         -- 装柜日期\r\n" +
                         "       ISNULL(CONVERT(VARCHAR(10), t1.FCREATEDATE, 120), '_')                          AS CreatedDate,         -- 入库日期\r\n" +
@@ -263,7 +263,7 @@ namespace MIROVIA.Services.LY.DAL
                         "       ISNULL(cTax.ConsumptionTax, 0)                                                  AS ConsumptionTax,      -- 消费税\r\n" +
                         "       ISNULL(dff.Advance, 0)                                                          AS Advance              -- 垫付费\r\n" +
                         "INTO #WD\r\n" +
-                        "FROM #WIds w\r\n" +
+                        "FROM (SELECT WaybillId, MIN(ContainerId) AS ContainerId FROM #WIds GROUP BY WaybillId) w\r\n" +
                         "     INNER JOIN T_SAL_WAYBILL   t1  ON t1.FID  = w.WaybillId\r\n" +
                         "     LEFT JOIN T_SAL_CONTAINER  tg1 ON tg1.FID = w.ContainerId\r\n" +
                         "     LEFT JOIN T_BD_CUSTOMER    cus      ON cus.FID      = t1.FCUSTOMERID\r\n" +
@@ -323,7 +323,7 @@ namespace MIROVIA.Services.LY.DAL
                         "     LEFT JOIN T_AR_STATEMENTRECEIVABLE stadetail ON stadetail.FRECEIVABLEID = rece.fid\r\n" +
                         "     LEFT JOIN T_AR_STATEMENT   sta   ON sta.fid  = stadetail.FSTATEMENTID;\r\n\r\n" +
                         "CREATE CLUSTERED INDEX IX_R ON #R(receWaybillId, rrn);\r\n\r\n" +
-                        "-- 应付明细：保持原来由 #WD 驱动的写法（含一运单多柜时的行为）\r\n" +
+                        "-- 应付明细：由 #WD 驱动（每个运单一行）\r\n" +
                         "SELECT pay.FWAYBILLID                                           AS pWaybillId,\r\n" +
                         "       server.FNAME                                             AS ServerName,       -- 服务商 应付\r\n" +
                         "       pay.FExpenseTypeId                                       AS PayExpensiveTypeId,\r\n" +
