@@ -32,6 +32,16 @@ namespace Backend.Tests
             return Path.Combine(dir, fileName);
         }
 
+        /// <summary>A workbook with one empty sheet, for an export that ships no template.</summary>
+        private static string BlankTemplate(string fileName)
+        {
+            string path = NewExportPath(fileName);
+            var book = new XSSFWorkbook();
+            book.CreateSheet("Sheet1");
+            using (var fs = File.Create(path)) book.Write(fs);
+            return path;
+        }
+
         private static Func<int, int, string> Sheet(string path, int index = 0)
         {
             using (var fs = File.OpenRead(path))
@@ -277,10 +287,7 @@ namespace Backend.Tests
         [Fact]
         public void LeiXinStatementLeavesTheDateOfAnUnloadedWaybillBlank()
         {
-            string template = NewExportPath("LX_账单.xlsx");
-            var book = new XSSFWorkbook();
-            book.CreateSheet("Sheet1");
-            using (var fs = File.Create(template)) book.Write(fs);
+            string template = BlankTemplate("LX_账单.xlsx");
             Func<string, string, V_WayBillModel> waybill = (insideNo, loadingDate) => new V_WayBillModel { InsideNO = insideNo, LoadingDate = loadingDate, Freight = 80m, PayCharge = 0m,
                 InsuranceCost = 0m, CustomsClearanceFee = 0m, SpecialOperationFee = 0m, PackingCharge = 0m, FumigationCost = 0m, TotalAmount = 100m };
             var model = new AccountStatementModel { v_WayBillModels = new List<V_WayBillModel> { waybill("IN1", "2026-11-02 09:00:00"), waybill("IN2", null) } };
@@ -440,10 +447,7 @@ namespace Backend.Tests
         [Fact]
         public void CabinetReportConvertsTheFreightAtTheContainerRateAndEachFeeAtItsOwn()
         {
-            string template = NewExportPath("cabinet-template.xlsx");
-            var book = new XSSFWorkbook();
-            book.CreateSheet("Sheet1");
-            using (var fs = File.Create(template)) book.Write(fs);
+            string template = BlankTemplate("cabinet-template.xlsx");
             var container = new V_ContainerModel
             {
                 ExchangeRate = 5m,
