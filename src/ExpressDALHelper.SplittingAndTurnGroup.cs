@@ -151,9 +151,10 @@ namespace MIROVIA.Services.LY.DAL
                     string sSql = "";
                     // For each parcel, this finds the customer's open groups on the same shipping
                     // channel that end later than the current group, and takes the smallest FID
-                    // per end date. Rows come back ordered by that end date, earliest first. Left
-                    // joins keep parcels with no group or no candidate, and those are rejected
-                    // below with a NGroupId that is null.
+                    // per end date. Rows come back ordered by that end date, earliest first, and
+                    // each parcel keeps only its first row, the next group to end. Left joins keep
+                    // parcels with no group or no candidate, and those are rejected below with a
+                    // NGroupId that is null.
                     sSql = $@"select  FISDELAY IsDelay,FGROUPId as GroupId,FEXPRESSNO AS ExpressNO, min(t4.FId) as NGroupId,t1.FId as ExpressId from T_SAL_DELIVERYEXPRESS t1 
                                         left join T_SAL_GROUP t2 on t2.FID=t1.FGROUPID 
                                         left join T_BD_SHIPPINGCHANNELENTRY t3 on t3.FID=t2.FSHIPPINGCHANNELID
@@ -162,7 +163,7 @@ namespace MIROVIA.Services.LY.DAL
 
 
                     //加载出拼团数据
-                    List<ExpressTurnGroupModel> express = conn.Query<ExpressTurnGroupModel>(sSql, new { Ids = expressIdModel.ExpressIds }, transaction, true).ToList();
+                    List<ExpressTurnGroupModel> express = conn.Query<ExpressTurnGroupModel>(sSql, new { Ids = expressIdModel.ExpressIds }, transaction, true).GroupBy(i => i.ExpressId).Select(g => g.First()).ToList();
                     // An empty result means none of the given ids exist.
                     if (express == null || !(express.Count>0))
                     {
