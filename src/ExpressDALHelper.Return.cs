@@ -113,9 +113,9 @@ namespace MIROVIA.Services.LY.DAL
                                 dynamic row = conn.Query<dynamic>(sqlExSel, null, transaction, true).FirstOrDefault();
                                 string wayBillShipStatus = "";
                                 string wayBillShipId = row.ShippingMethodNumber;
-                                // For ship method "XB" the protected status is WaitCabinet, except
+                                // For ship method "XB" the status written is WaitCabinet, except
                                 // for three login companies where it is WaitSip; other methods
-                                // protect WaitSip, or WaitMeasured for three other companies.
+                                // get WaitSip, or WaitMeasured for three other companies.
                                 if (wayBillShipId == "XB")
                                 {
                                     wayBillShipStatus = WayBillStatus.WaitCabinet;
@@ -134,10 +134,9 @@ namespace MIROVIA.Services.LY.DAL
                                 }
                                
                                 sql = string.Format(@"update T_SAL_WAYBILL set FSTATUS=@Status where FId=@WayBillId and FSTATUS<>@Shipped");
-                                // The status written is always WaitSip; the per-ship-method value
-                                // computed above is used only as the status the update must not
-                                // overwrite, so a waybill already at that status keeps it.
-                                conn.Execute(sql, new { Status = WayBillStatus.WaitSip, WayBillId = wayBillList[0].WayBillId, Shipped = wayBillShipStatus }, transaction);
+                                // The per-ship-method status computed above is written; a shipped
+                                // waybill is left unchanged.
+                                conn.Execute(sql, new { Status = wayBillShipStatus, WayBillId = wayBillList[0].WayBillId, Shipped = WayBillStatus.Shipped }, transaction);
 
                             }
                         }
