@@ -132,20 +132,17 @@ namespace MIROVIA.Services.LY.DAL
                     if (conn.State == ConnectionState.Closed) conn.Open();
                     dbTransaction = conn.BeginTransaction();
                     string sqlcommand = "";
-                    // The audit check runs only when the caller leaves AuditStatus null. Any
-                    // non-null value skips it, so an audited receipt can then be deleted.
-                    if (receiptModel.AuditStatus == null)
+                    // The stored audit status decides, whatever AuditStatus the caller sends:
+                    // an audited receipt is never deleted.
+                    sqlcommand = string.Format(@"select FID as Id from T_AR_RECEIPT where FId=@Id and FAuditStatus='1';");
+                    // If no audited row matches, QueryFirstOrDefault<long> returns 0. The
+                    // check therefore tests for a positive id instead of testing for null.
+                    var s = conn.QueryFirstOrDefault<long>(sqlcommand, new { Id = receiptModel.Id }, dbTransaction);
+                    if (s > 0)
                     {
-                        sqlcommand = string.Format(@"select FID as Id from T_AR_RECEIPT where FId=@Id and FAuditStatus='1';");
-                        // If no audited row matches, QueryFirstOrDefault<long> returns 0. The
-                        // check therefore tests for a positive id instead of testing for null.
-                        var s = conn.QueryFirstOrDefault<long>(sqlcommand, new { Id = receiptModel.Id }, dbTransaction);
-                        if (s > 0)
-                        {
-                            throw new Exception("收款记录已审核不可删除,如需修改请联系客户。");
-                        }
-
+                        throw new Exception("收款记录已审核不可删除,如需修改请联系客户。");
                     }
+
                     sqlcommand = string.Format(@"delete T_AR_RECEIPT  where FId=@Id ;");
                     var a = conn.Execute(sqlcommand, new { Id = receiptModel.Id }, dbTransaction);
                     // The waybill links are removed only when the receipt row itself was deleted.
