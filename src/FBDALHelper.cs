@@ -160,6 +160,16 @@ namespace MIROVIA.Services.LY.DAL
             bool result = false;
             // ToIdList lets only numeric ids into the SQL and throws on anything else.
             string idList = ToIdList(FBModel.ids);
+            // The request below carries one waybill with its declared goods, so several ids are
+            // pushed one at a time.
+            if (idList.Contains(","))
+            {
+                foreach (string id in idList.Split(',').Distinct())
+                {
+                    result = FBPush(new FBModel { ids = id });
+                }
+                return result;
+            }
             string sql = @" select b.FACCOUNT,a.id,a.Number, a.GoodsNatureId,a.GoodsNatureName,a.PortNumber,a.PortName ,a.WEIGHT ,a.QTY ,GoodsName,ActualDeclaredValue ";
             sql += @",'' hs_code,Address,Consignees,Tel,Postcode,City,Area,State,b.FACCOUNT,a.CHANNELSUPPLIERID,b.FCHANNELNAME";
 
@@ -171,8 +181,7 @@ namespace MIROVIA.Services.LY.DAL
             // One batch returns three result sets in order: the waybill, its volumes and its
             // declared goods.
             var ds = SqlHelper.Query(sql);
-            // Only the first waybill row is sent, but the goods list is built from the declared
-            // rows of every id in the list.
+            // idList holds one id here, so the first row is that waybill and the goods are its own.
             DataRow wb = ds.Tables[0].Rows[0];
             DataTable wayBillVT = ds.Tables[1];//取得运单体积
             DataTable DeclareInfoDT= ds.Tables[2];//获取申报信息
