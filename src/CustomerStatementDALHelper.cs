@@ -161,11 +161,28 @@ namespace MIROVIA.Services.LY.DAL
                     {
                         throw new Exception("客户充值流水记录不可修改。");
                     }
+                    if (oDapper.State == ConnectionState.Closed) oDapper.Open();
+                    IDbTransaction odbTransaction = oDapper.BeginTransaction();
+                    // The entry as stored, if it is not deleted, so that its effect on its
+                    // customer's balance can be taken back below.
+                    sqlBalance = $"select FCUSTOMERID CustomerId,FSTATEMENTID StatementId,FAMOUNT Amount from T_BD_CUSTOMERSTATEMENT with (updlock, rowlock) where FID=@Id and isnull(FISDELETE,0)=0";
+                    CustomerStatementModel oldModel = oDapper.QueryFirstOrDefault<CustomerStatementModel>(sqlBalance, new { accountStatementModel.Id }, odbTransaction);
                     sqlBalance = $@"Update T_BD_CUSTOMERSTATEMENT set {ofieldModel.UpdateField}
                                                                 where  {ofieldModel.PKField};";
 
-                    int i = oDapper.Execute(sqlBalance, accountStatementModel);
+                    int i = oDapper.Execute(sqlBalance, accountStatementModel, odbTransaction);
                     flag = i > 0 ? true : false;
+                    // As in AddCustomerStatement, IsDefault "1" entry types lower the balance and
+                    // all others raise it: the old entry's effect is taken back from its customer
+                    // and the new one applied, so a changed amount, type or customer keeps
+                    // FBalance in step with the entries.
+                    if (flag && oldModel != null)
+                    {
+                        sqlBalance = $@"update T_BD_Customer set FBalance=isnull(FBalance,0)-@OldAmount where FID=@OldCustomerId;
+                                        update T_BD_Customer set FBalance=isnull(FBalance,0)+@Amount where FID=@CustomerId;";
+                        oDapper.Execute(sqlBalance, new { OldAmount = (CommonCache.GetSupportInfoById(Convert.ToInt64(oldModel.StatementId)).IsDefault == "1" ? -1 : 1) * Convert.ToDecimal(oldModel.Amount), OldCustomerId = oldModel.CustomerId, Amount = (CommonCache.GetSupportInfoById(Convert.ToInt64(accountStatementModel.StatementId)).IsDefault == "1" ? -1 : 1) * Convert.ToDecimal(accountStatementModel.Amount), accountStatementModel.CustomerId }, odbTransaction);
+                    }
+                    odbTransaction.Commit();
                 }
             }
             catch (Exception ex)
