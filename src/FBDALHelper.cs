@@ -222,8 +222,9 @@ namespace MIROVIA.Services.LY.DAL
             // The sign is the lowercase 32-character MD5 hex digest of the JSON body followed by
             // the account password, so the JSON must be serialized only once.
             var sign = Md5.md5(jsondata + FBAPIMM, 32).ToLower();
-            // The JSON travels in the query string, and the POST body is empty.
-            string url = FBPostUrl + "FeiBeiOrderInterface/recieve.do?custNo=YOUR_FB_ACCOUNT&method=order&sign=" + sign + "&version=1.0&data=" + jsondata;
+            // The JSON travels in the query string, escaped so that '+', '&' or '#' in it arrive
+            // as signed, and the POST body is empty.
+            string url = FBPostUrl + "FeiBeiOrderInterface/recieve.do?custNo=" + FBAPIZH + "&method=order&sign=" + sign + "&version=1.0&data=" + Uri.EscapeDataString(jsondata);
             var res= WayBillDALHelper.HttpPostData(url, "", Encoding.UTF8, "application/json");
             JObject jo = res.ToJObject();
 
