@@ -160,6 +160,16 @@ namespace MIROVIA.Services.LY.DAL
             bool result = false;
             // ToIdList lets only numeric ids into the SQL and throws on anything else.
             string idList = ToIdList(FBModel.ids);
+            // The request below carries one waybill with its declared goods, so several ids are
+            // pushed one at a time.
+            if (idList.Contains(","))
+            {
+                foreach (string id in idList.Split(',').Distinct())
+                {
+                    result = FBPush(new FBModel { ids = id });
+                }
+                return result;
+            }
             string sql = @" select b.FACCOUNT,a.id,a.Number, a.GoodsNatureId,a.GoodsNatureName,a.PortNumber,a.PortName ,a.WEIGHT ,a.QTY ,GoodsName,ActualDeclaredValue ";
             sql += @",'' hs_code,Address,Consignees,Tel,Postcode,City,Area,State,b.FACCOUNT,a.CHANNELSUPPLIERID,b.FCHANNELNAME";
 
@@ -171,8 +181,7 @@ namespace MIROVIA.Services.LY.DAL
             // One batch returns three result sets in order: the waybill, its volumes and its
             // declared goods.
             var ds = SqlHelper.Query(sql);
-            // Only the first waybill row is sent, but the goods list is built from the declared
-            // rows of every id in the list.
+            // idList holds one id here, so the first row is that waybill and the goods are its own.
             DataRow wb = ds.Tables[0].Rows[0];
             DataTable wayBillVT = ds.Tables[1];//取得运单体积
             DataTable DeclareInfoDT= ds.Tables[2];//获取申报信息
@@ -213,8 +222,9 @@ namespace MIROVIA.Services.LY.DAL
             // The sign is the lowercase 32-character MD5 hex digest of the JSON body followed by
             // the account password, so the JSON must be serialized only once.
             var sign = Md5.md5(jsondata + FBAPIMM, 32).ToLower();
-            // The JSON travels in the query string, and the POST body is empty.
-            string url = FBPostUrl + "FeiBeiOrderInterface/recieve.do?custNo=YOUR_FB_ACCOUNT&method=order&sign=" + sign + "&version=1.0&data=" + jsondata;
+            // The JSON travels in the query string, escaped so that '+', '&' or '#' in it arrive
+            // as signed, and the POST body is empty.
+            string url = FBPostUrl + "FeiBeiOrderInterface/recieve.do?custNo=" + FBAPIZH + "&method=order&sign=" + sign + "&version=1.0&data=" + Uri.EscapeDataString(jsondata);
             var res= WayBillDALHelper.HttpPostData(url, "", Encoding.UTF8, "application/json");
             JObject jo = res.ToJObject();
 
