@@ -260,11 +260,11 @@ namespace MIROVIA.Services.LY.DAL
                         throw new Exception($@"对应的快递单号未入库或已拣货，请核查！传入的ExpressNO:{batchSearchById.ExpressNO},运单id ：{batchSearchById.Id}");
                     }
 
-                    // The update matches on the express number alone. Every delivery-express row
-                    // with that number is marked finished, including rows outside this waybill.
+                    // The update matches the express number within this waybill only, so rows with
+                    // the same number under other waybills keep their status.
                     var affectedCount = connection.Execute(@"update T_SAL_DELIVERYEXPRESS set FSTATUS=@Status,FPACKINGUSERID=@UserId,FPACKINGDATE=GETDATE()
                                                 , FMODIFIERID =@UserId, FMODIFYDATE = GETDATE()
-                                                where FExpressNO=@ExpressNO;", new { Status = Model.ExpressStatus.FinishPacking, UserId = userSession.UserId, ExpressNO = batchSearchById.ExpressNO }, transaction);
+                                                where FExpressNO=@ExpressNO and FID in (select FEXPRESSID from T_SAL_WAYBILL_E where FWAYBILLID =@Id);", new { Status = Model.ExpressStatus.FinishPacking, UserId = userSession.UserId, ExpressNO = batchSearchById.ExpressNO, Id = batchSearchById.Id }, transaction);
                       
                     #region 写操作日志表
                     CommonDALHelper.WriteOperateLog(new OperationLogModel()
