@@ -68,6 +68,7 @@ namespace MIROVIA.Services.LY.DAL
                         cn.Open();
                     //小包打印
                     model = cn.Query<HySmallLABELModel>(SQLSTR, new { WayBillId }).FirstOrDefault();
+                    if (model == null) return null;
                     // When the waybill has no tracking number, the waybill number is printed in
                     // its place, so the label always carries an identifier.
                     if (String.IsNullOrEmpty(model.TrackNo))
