@@ -249,6 +249,7 @@ namespace MIROVIA.Services.LY.DAL
                         cn.Open();
                     //可瑞小包打印
                     model = cn.Query<KECHySmallLABELModel>(SQLSTR, new { WayBillId }).FirstOrDefault();
+                    if (model == null) return null;
                     // As in the ordinary small-parcel print, the waybill number takes the place of
                     // an empty tracking number. This method does not change the waybill status.
                     if (String.IsNullOrEmpty(model.TrackNo))
