@@ -102,17 +102,18 @@ namespace MIROVIA.Services.LY.DAL
                             default:
                                 throw new Exception("找不快递修改的状态");
                         }
+                        conn.Open();
+                        var transaction = conn.BeginTransaction();
                         //修改快递状态
                         if (fexpressno.Any())
                         {
-                            // The parcel update and the waybill update run on one connection with
-                            // no transaction, so a failure in the second leaves the parcels
-                            // changed.
+                            // The parcel update and the waybill update run in one transaction, so
+                            // a failure in the second leaves the parcels unchanged.
                             var sqldeli = @"
                                 UPDATE T_SAL_DELIVERYEXPRESS 
                                 SET FSTATUS = @Status 
                                 WHERE FEXPRESSNO IN @FEXPRESSNO";
-                            conn.Execute(sqldeli, new { Status = expressStatus, FEXPRESSNO = fexpressno });
+                            conn.Execute(sqldeli, new { Status = expressStatus, FEXPRESSNO = fexpressno }, transaction);
                         }
 
                         //根据拼团ID信息查询对应的运单编号
@@ -124,7 +125,7 @@ namespace MIROVIA.Services.LY.DAL
                         // Collects the customer waybills combined under each successful order's
                         // waybill, then adds the group waybills themselves, so both levels get the
                         // new status.
-                        var list2 = conn.Query(sql, new { Ids = successIds }).ToList();
+                        var list2 = conn.Query(sql, new { Ids = successIds }, transaction).ToList();
                         var zydh = list2.Select(r => (string)r.ZYDH).GroupBy(g => g).Select(g => g.Key).ToList();
                         zydh.AddRange(successZydh);
                         //更新运单状态
@@ -132,7 +133,8 @@ namespace MIROVIA.Services.LY.DAL
                                 UPDATE T_SAL_WAYBILL 
                                 SET FSTATUS = @Status 
                                 WHERE FNUMBER IN @FNUMBER";
-                        conn.Execute(sqlway, new { Status = wayBillModel.Status, FNUMBER = zydh });
+                        conn.Execute(sqlway, new { Status = wayBillModel.Status, FNUMBER = zydh }, transaction);
+                        transaction.Commit();
 
                         // Code 206 means only part of the orders moved; the message lists the
                         // failing waybill numbers, which skip orders without a waybill.
