@@ -160,6 +160,7 @@ namespace MIROVIA.Services.LY.DAL
                     sql = sql + " INSERT INTO [dbo].[T_SAL_WAYBILL_E]([FWAYBILLID],[FEXPRESSID]) VALUES (" + waybillnumber.ToString() + "," + expressid + " ) ;";
                     continue;
                 }
+                if (query.Count() == 0) throw new Exception("该快递单号：" + oldexpressno + "，包裹数据未找到");
                 DataRow Expressno = query[0];
                 if (Expressno["FPAYMENTSTATUS"].ToString() != "待更新运费") throw new Exception("该快递单号：" + oldexpressno + "，已算好运费，不能再刷新了");
                 
