@@ -55,7 +55,7 @@ namespace MIROVIA.Services.LY.DAL
 
                 //根据拼团ID信息查询对应的快递单信息
                 var sql = $@"
-                SELECT t8.FEXPRESSNO, t8.FSTATUS AS KDZT ,t5.FSTATUS FJZT , t5.FNUMBER TDDH,t0.FID as Id
+                SELECT t8.FEXPRESSNO, t8.FID AS FEXPRESSID, t8.FSTATUS AS KDZT ,t5.FSTATUS FJZT , t5.FNUMBER TDDH,t0.FID as Id
                 FROM  T_SAL_GROUPBUYING t0
                 LEFT JOIN  T_SAL_GROUPCUSTOMER t01 ON t01.FGROUPID = t0.FID
                 LEFT JOIN  T_SAL_WAYBILL t5 ON t0.FWAYBILLID = t5.FID
@@ -112,8 +112,8 @@ namespace MIROVIA.Services.LY.DAL
                             var sqldeli = @"
                                 UPDATE T_SAL_DELIVERYEXPRESS 
                                 SET FSTATUS = @Status 
-                                WHERE FEXPRESSNO IN @FEXPRESSNO";
-                            conn.Execute(sqldeli, new { Status = expressStatus, FEXPRESSNO = fexpressno }, transaction);
+                                WHERE FID IN @FEXPRESSID";
+                            conn.Execute(sqldeli, new { Status = expressStatus, FEXPRESSID = list.Select(x => x.FEXPRESSID).ToList() }, transaction);
                         }
 
                         //根据拼团ID信息查询对应的运单编号
