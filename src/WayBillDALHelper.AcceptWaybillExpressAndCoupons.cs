@@ -235,7 +235,6 @@ namespace MIROVIA.Services.LY.DAL
                     }
                 }
             }
-            int re = ToolClass.SqlHelper.ExecuteSQL(sql, null);
             if (waybillid == null || waybillid.Count==0)
             {
                 throw new Exception("运单号必须传入值");
@@ -244,6 +243,7 @@ namespace MIROVIA.Services.LY.DAL
             {
                 throw new Exception("一次只能刷新一个运单");
             }
+            int re = ToolClass.SqlHelper.ExecuteSQL(sql, null);
             sql = "INSERT INTO T_SAL_WAYBILL_FEE (FWAYBILLID, FCUSTOMERID,fcompanyid,FPAYMENTSTATUS,fCustomerType)\r\n" +
             "select a.FID,a.FCUSTOMERID,a.fcompanyid,'待更新运费','customer' from  T_SAL_WAYBILL a left join   T_SAL_WAYBILL_FEE b on a.fid=b.FWAYBILLID " +
             "where b.FWAYBILLID is null and FSTATUS<>'已取消'and a.FID=" + waybillid[0].ToString() + ";";
