@@ -61,6 +61,11 @@ namespace MIROVIA.Services.LY.DAL
                         case 'W':
                             len += 50;
                             break;
+                        default:
+                            // A space or punctuation takes a digit's width, a full-width (e.g.
+                            // Chinese) character the 40-point em.
+                            len += c > 255 ? 54 : 29;
+                            break;
                     }
                 }
             }
@@ -132,6 +137,9 @@ namespace MIROVIA.Services.LY.DAL
                             case 'M':
                             case 'W':
                                 len += 50;
+                                break;
+                            default:
+                                len += c > 255 ? 54 : 29;
                                 break;
                         }
                     }

@@ -117,5 +117,21 @@ namespace Backend.Tests
             var track = Assert.Single(tracks);
             Assert.Equal(new[] { "5", "M1", "KL 到达", "KL Arrived", "2026-01-02 10:00" }, new[] { track.Number, track.Marks, track.TrackName, track.TrackEnName, track.CreateDate });
         }
+
+        [Fact]
+        public void TextImageMakesRoomForSpacesAndChineseCharacters()
+        {
+            MonoWebConfig.Keep();
+            System.Web.HttpContext.Current = new System.Web.HttpContext(new System.Web.HttpRequest("", "http://localhost/", ""), new System.Web.HttpResponse(TextWriter.Null));
+            try
+            {
+                using (var image = new System.Drawing.Bitmap(ImageDALHelper.SaveImageByStr("A 中", "text-image", "SimSun")))
+                    Assert.Equal(38 + 29 + 54 + 20, image.Width);
+            }
+            finally
+            {
+                System.Web.HttpContext.Current = null;
+            }
+        }
     }
 }
