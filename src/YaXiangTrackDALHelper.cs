@@ -49,7 +49,7 @@ namespace MIROVIA.Services.LY.DAL
 
                 foreach (var item in PushResult_List)
                 {
-                    foreach (var track_item in item.TrackResponses)
+                    foreach (var track_item in item.TrackResponses ?? new List<TrackResponse>())
                     {
                         V_SupportTrackModel trackModel = new V_SupportTrackModel();
                         trackModel.InsideNO = wayBillModel.CombineNO;

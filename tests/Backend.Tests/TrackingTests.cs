@@ -57,6 +57,14 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void YaXiangOrderWithAnErrorAndNoEntriesGivesNoTrackRows()
+        {
+            var objJson = "[{\"orderNo\":\"T1\",\"status\":\"0\",\"errorMsg\":\"no track\",\"trackResponses\":null}]";
+            LocalService.Serve("http://127.0.0.1:18729/", new JObject { ["IsSucceed"] = true, ["Entity"] = new JObject { ["Obj_Json"] = objJson }.ToString() }.ToString());
+            Assert.Empty(YaXiangTrackDALHelper.GetTrack_YaXiang(new WayBillModel { TrackNO = "T1" }));
+        }
+
+        [Fact]
         public void SignForReportsFailureWhenTheDatabaseIsDown()
         {
             var model = new V_WayBillModel_SignFor { Ids = "C001_M1", ImageUri = new List<string> { "a.jpg" } };
