@@ -77,7 +77,7 @@ namespace MIROVIA.Services.LY.DAL
             using (SqlConnection oDapper = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
             {
                 string sql = string.Format(@"select p.FID as Id, s.FNAME as PortName,p.FNUMBER as Number,p.FNAME as Name,
-p.FENNAME as EnName,p.FSEQ as Seq,p.FREMARKS as Remarks, p.FCREATERID as CreateDate 
+p.FENNAME as EnName,p.FSEQ as Seq,p.FREMARKS as Remarks, p.FCREATEDATE as CreateDate 
 from T_BD_PORTINFO p,T_BD_SUPPORTINFO s where p.FPORTID=s.FID and p.FPORTID={0} order by p.FSEQ ",FPORTID);
                 return oDapper.Query<PortInfoModel>(sql).ToList();
             }
