@@ -158,9 +158,14 @@ namespace MIROVIA.Services.LY.DAL
                     string appId = "", appKey = "";
                     using (SqlConnection sqlConnection = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                     {
-                        // Unlike subscribe, this lookup uses LoginCompany as it stands, without
-                        // the "正奇欧美" or "quamerix" remapping.
-                        var model = sqlConnection.QueryFirst<V_CompanyInfoModel>("select FGZHAPPID as GzhAppid, FGZHAPPKEY as GzhAppKey from T_BD_COMPANY where FSHORTNAME = @ShortName", new { ShortName = userSession.LoginCompany });
+                        // As on subscribe, the lookup maps "正奇欧美" to "obmedor" and "quamerix"
+                        // to "CYVARIO".
+                        string shortName = userSession.LoginCompany == "正奇欧美" ? "obmedor" : userSession.LoginCompany;
+                        if (shortName == "quamerix")
+                        {
+                            shortName = "CYVARIO";
+                        }
+                        var model = sqlConnection.QueryFirst<V_CompanyInfoModel>("select FGZHAPPID as GzhAppid, FGZHAPPKEY as GzhAppKey from T_BD_COMPANY where FSHORTNAME = @ShortName", new { ShortName = shortName });
                         appId = model.GzhAppid;
                         appKey = model.GzhAppKey;
                     }
