@@ -100,7 +100,7 @@ order by t.FCREATEDATE desc, t.FID desc", new { WaybillNumber = waybillNumber })
                       where   a.FWAYBILLID in @lstOrder 
  
                      union all 
-                    select a.FId as Id, c.FID as Number,c.FMARKS as Marks,'' as InsideNO,a.FCREATEDATE as CreateDate,a.FTrackName TrackName,isnull(a.FTrackEnName,a.FTrackName) TrackEnName,
+                    select a.FId as Id, c.FID as Number,c.FMARKS as Marks,'' as InsideNO,a.FCREATEDATE as CreateDate,isnull(a.FTrackEnName,a.FTrackName) TrackEnName,a.FTrackName TrackName,
                      a.FLocation as Location,'y' as TrackType  ,a.FTRackId TrackId 
                      from T_SAL_WAYBILL_T a  inner join T_SAL_WAYBILL c on a.FWAYBILLID=c.FID  where a.FWAYBILLID in @lstOrder and a.FREMARKS='17Track'
                      union all

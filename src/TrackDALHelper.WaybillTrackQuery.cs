@@ -234,7 +234,7 @@ Request: {httpContext.Request.HttpMethod} {httpContext.Request.RawUrl};
                       left join T_BD_STAFF w on w.FID=a.FCREATERID
                       where   a.FWAYBILLID in @lstOrder 
                       union all 
-                      select a.FREMARKS TrackCode, a.FId as Id, c.FNUMBER as Number,c.FMARKS as Marks,f.FInsideNO as InsideNO,'' FAVIATIONMAINNO,a.FCREATEDATE as CreateDate,a.FTrackName TrackName,isnull(h.FCODE,a.FTrackName) TrackEnName,
+                      select a.FREMARKS TrackCode, a.FId as Id, c.FNUMBER as Number,c.FMARKS as Marks,f.FInsideNO as InsideNO,'' FAVIATIONMAINNO,a.FCREATEDATE as CreateDate,isnull(h.FCODE,a.FTrackName) TrackEnName,a.FTrackName TrackName,
                       a.FLocation as Location,'y' as TrackType  ,a.FTRackId TrackId ,'' WaybillId,c.FQTY as QTY,w.FNAME CreaterName,c.FGOODSNAME as GoodsName
                         ,'' Code,h.FTYPE as ThTrackName
                       from T_SAL_WAYBILL_T a  inner join T_SAL_WAYBILL c on a.FWAYBILLID=c.FID 
@@ -244,7 +244,7 @@ Request: {httpContext.Request.HttpMethod} {httpContext.Request.RawUrl};
                       left join T_BD_SUPPORTINFO h on  a.FTRACKID=h.FID
                       where a.FWAYBILLID in @lstOrder and (a.FREMARKS='17Track' or a.FREMARKS='DGJLX')
                       union all 
-                      select ''TrackCode, a.FId as Id, c.FNUMBER as Number,c.FMARKS as Marks,f.FInsideNO as InsideNO,'' FAVIATIONMAINNO,a.FCREATEDATE as CreateDate,a.FTrackName TrackName,isnull(h.FCODE,a.FTrackName) TrackEnName,
+                      select ''TrackCode, a.FId as Id, c.FNUMBER as Number,c.FMARKS as Marks,f.FInsideNO as InsideNO,'' FAVIATIONMAINNO,a.FCREATEDATE as CreateDate,isnull(h.FCODE,a.FTrackName) TrackEnName,a.FTrackName TrackName,
                       a.FLocation as Location,'y' as TrackType  ,a.FTRackId TrackId ,'' WaybillId,c.FQTY as QTY,w.FNAME CreaterName,c.FGOODSNAME as GoodsName
                         ,'' Code,h.FTYPE as ThTrackName
                       from T_SAL_WAYBILL_T a  inner join T_SAL_WAYBILL c on a.FWAYBILLID=c.FID 
@@ -311,7 +311,7 @@ Request: {httpContext.Request.HttpMethod} {httpContext.Request.RawUrl};
                       left join T_BD_STAFF w on w.FID=a.FCREATERID
                       where   a.FWAYBILLID in @lstOrder {which_test_condition_datetime}
                       union all 
-                      select a.FREMARKS TrackCode, a.FId as Id, c.FNUMBER as Number,c.FMARKS as Marks,f.FInsideNO as InsideNO,'' FAVIATIONMAINNO,a.FCREATEDATE as CreateDate,a.FTrackName TrackName,isnull(a.FTrackEnName,a.FTrackName) TrackEnName,
+                      select a.FREMARKS TrackCode, a.FId as Id, c.FNUMBER as Number,c.FMARKS as Marks,f.FInsideNO as InsideNO,'' FAVIATIONMAINNO,a.FCREATEDATE as CreateDate,isnull(a.FTrackEnName,a.FTrackName) TrackEnName,a.FTrackName TrackName,
                       a.FLocation as Location,'y' as TrackType  ,a.FTRackId TrackId ,c.FID WaybillId,c.FQTY as QTY,w.FNAME CreaterName,c.FGOODSNAME as GoodsName
                         ,'' Code,c.FDELIVERYEXPRESSNO ExpressNO
                       from T_SAL_WAYBILL_T a  inner join T_SAL_WAYBILL c on a.FWAYBILLID=c.FID 
@@ -323,7 +323,7 @@ Request: {httpContext.Request.HttpMethod} {httpContext.Request.RawUrl};
                       left join T_BD_SUPPORTINFO h on  a.FTRACKID=h.FID
                       where a.FWAYBILLID in @lstOrder and (a.FREMARKS='17Track' or a.FREMARKS='DGJLX')
                       union all 
-                      select ''TrackCode, a.FId as Id, c.FNUMBER as Number,c.FMARKS as Marks,f.FInsideNO as InsideNO,'' FAVIATIONMAINNO,a.FCREATEDATE as CreateDate,a.FTrackName TrackName,isnull(a.FTrackEnName,a.FTrackName) TrackEnName,
+                      select ''TrackCode, a.FId as Id, c.FNUMBER as Number,c.FMARKS as Marks,f.FInsideNO as InsideNO,'' FAVIATIONMAINNO,a.FCREATEDATE as CreateDate,isnull(a.FTrackEnName,a.FTrackName) TrackEnName,a.FTrackName TrackName,
                       a.FLocation as Location,'y' as TrackType  ,a.FTRackId TrackId ,c.FID WaybillId,c.FQTY as QTY,w.FNAME CreaterName,c.FGOODSNAME as GoodsName
                         ,'' Code,c.FDELIVERYEXPRESSNO ExpressNO
                       from T_SAL_WAYBILL_T a  inner join T_SAL_WAYBILL c on a.FWAYBILLID=c.FID 
