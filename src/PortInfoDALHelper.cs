@@ -30,9 +30,10 @@ namespace MIROVIA.Services.LY.DAL
                     else
                     {
                         SearchFormateModel searchFormate = CommonFunctionHelper.GetSearchFormate(portInfo);
-                        // The column and value lists come from GetSearchFormate. Dapper binds the
-                        // parameters by name from the properties of portInfo.
-                        string sql = string.Format(@"insert T_DB_PORTINFO({0}) Values({1})", searchFormate.InsertField, searchFormate.InsertValue);
+                        // The column and value lists come from GetSearchFormate, each already in
+                        // parentheses. Dapper binds the parameters by name from the properties of
+                        // portInfo.
+                        string sql = string.Format(@"insert T_DB_PORTINFO {0} Values {1}", searchFormate.InsertField, searchFormate.InsertValue);
                         int result = oDapper.Execute(sql, portInfo);
                         if (result > 0)
                         {
