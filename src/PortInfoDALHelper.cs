@@ -33,7 +33,7 @@ namespace MIROVIA.Services.LY.DAL
                         // The column and value lists come from GetSearchFormate, each already in
                         // parentheses. Dapper binds the parameters by name from the properties of
                         // portInfo.
-                        string sql = string.Format(@"insert T_DB_PORTINFO {0} Values {1}", searchFormate.InsertField, searchFormate.InsertValue);
+                        string sql = string.Format(@"insert T_BD_PORTINFO {0} Values {1}", searchFormate.InsertField, searchFormate.InsertValue);
                         int result = oDapper.Execute(sql, portInfo);
                         if (result > 0)
                         {
@@ -59,7 +59,7 @@ namespace MIROVIA.Services.LY.DAL
         /// </summary>
         private static bool IsHave(PortInfoModel portInfo, SqlConnection oDapper)
         {
-            string strSql = @"select * from T_DB_PORTINFO where FENNAME=@EnName AND FNAME=@Name and FNUMBER=@Number";
+            string strSql = @"select * from T_BD_PORTINFO where FENNAME=@EnName AND FNAME=@Name and FNUMBER=@Number";
             PortInfoModel forRemain = oDapper.Query<PortInfoModel>(strSql, portInfo).FirstOrDefault();
             if (forRemain == null)
             {
@@ -107,7 +107,7 @@ from T_BD_PORTINFO p,T_BD_SUPPORTINFO s where p.FPORTID=s.FID and p.FPORTID={0} 
                         throw new Exception("更新内容不能为空！");
                     if (string.IsNullOrWhiteSpace(searchFormate.PKField))
                         throw new Exception("更新时不能没有主键！");
-                    string sql = string.Format(@"update T_DB_PORTINFO set {0} where {1}", searchFormate.UpdateField, searchFormate.PKField);
+                    string sql = string.Format(@"update T_BD_PORTINFO set {0} where {1}", searchFormate.UpdateField, searchFormate.PKField);
                     int result = oDapper.Execute(sql, portInfo);
                     if (result > 0)
                     {
@@ -139,7 +139,7 @@ from T_BD_PORTINFO p,T_BD_SUPPORTINFO s where p.FPORTID=s.FID and p.FPORTID={0} 
                     IdCollection = portInfo.IdList,
                     Status = portInfo.ForbidStatus
                 };
-                if (CommonFunctionDALHelper.Forbidden(us, "T_DB_PORTINFO", fmodel))
+                if (CommonFunctionDALHelper.Forbidden(us, "T_BD_PORTINFO", fmodel))
                 {
                     msg = "禁用成功";
                     return true;
