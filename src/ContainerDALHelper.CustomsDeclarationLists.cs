@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.IO.Compression;
 using MIROVIA.Services.LY.Library;
 using MIROVIA.Services.LY.Model;
 using System.Linq;
@@ -59,6 +60,7 @@ namespace MIROVIA.Services.LY.DAL
                         // The export folder is cleared through FileHelper before new files are
                         // written.
                         FileHelper.DeleteSpecialDirectoryData(exportPath, 5);
+                        List<string> fileNames = new List<string>();
                         for (int i = 0; i < ContainerList.Count; i++)
                         {
                             // The goods name column depends on the logged-in company. These three
@@ -111,10 +113,9 @@ namespace MIROVIA.Services.LY.DAL
                             ContainerList[i].SendWayBillCollection = Connection.Query<SendWaybillModel>(strSql, new { InsideNO = ContainerList[i].InsideNO }).ToList();
                             if (ContainerList[i].SendWayBillCollection.Count > 0)
                             {
-                                // One file is written per container. Each loop pass overwrites
-                                // result, so the caller gets only the last container's file name.
-                                // The name carries a timestamp in seconds, e.g.
-                                // ABC-01_DSD_20210820153000.xlsx.
+                                // One file is written per container; with several containers
+                                // they are zipped together after the loop. The name carries a
+                                // timestamp in seconds, e.g. ABC-01_DSD_20210820153000.xlsx.
                                 result = ExcelHeper.RemoveSpecialCharacter(ContainerList[i].InsideNO, "-") + "_DSD_" + String.Format("{0}.xlsx", DateTime.Now.ToString("yyyyMMddHHmmss"));
                                 string path = "";
                                 // The template is the same for every company, but the export
@@ -128,6 +129,7 @@ namespace MIROVIA.Services.LY.DAL
                                 {
                                     path = ExcelHeper.PrintCountingCabinetList_ZT(userSession, templateFile, string.Format(@"{0}\{1}", exportPath, result), ContainerList[i]);
                                 }
+                                fileNames.Add(result);
 
                             }
                             else
@@ -135,6 +137,17 @@ namespace MIROVIA.Services.LY.DAL
                                 // Stopping here leaves the files already written for earlier
                                 // containers in the export folder.
                                 throw new Exception($"{ContainerList[i].InsideNO}柜未选择任何运单，不能打印清单！！");
+                            }
+                        }
+                        if (fileNames.Count > 1)
+                        {
+                            result = ExcelHeper.RemoveSpecialCharacter(InsideNOString, "-") + "_DSD_" + String.Format("{0}.zip", DateTime.Now.ToString("yyyyMMddHHmmss"));
+                            using (ZipArchive archive = ZipFile.Open(string.Format(@"{0}\{1}", exportPath, result), ZipArchiveMode.Create))
+                            {
+                                foreach (string fileName in fileNames)
+                                {
+                                    archive.CreateEntryFromFile(string.Format(@"{0}\{1}", exportPath, fileName), fileName);
+                                }
                             }
                         }
                         #endregion
