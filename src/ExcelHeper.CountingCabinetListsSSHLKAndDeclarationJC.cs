@@ -449,10 +449,8 @@ namespace MIROVIA.Services.LY.DAL
                             dr["QTY"] = "";
                             dr["UnitWeight"] = wayBillModel[i].UnitWeight;
                             dr["TotalAmount"] = "";
-                            // The null check is made on the waybill's value, but the rounded value
-                            // comes from the detail. A null detail value then converts to 0.
-                            dr["ActualDeclaredValue"] = wayBillModel[i].ActualDeclaredValue != null ? Math.Round(Convert.ToDecimal(wayBillDetailModel.ActualDeclaredValue), 3) : 0;
-                            dr["ActualPayment"] = wayBillModel[i].ActualPayment != null ? Math.Round(Convert.ToDecimal(wayBillDetailModel.ActualPayment), 3) : 0;
+                            dr["ActualDeclaredValue"] = wayBillDetailModel.ActualDeclaredValue != null ? Math.Round(Convert.ToDecimal(wayBillDetailModel.ActualDeclaredValue), 3) : 0;
+                            dr["ActualPayment"] = wayBillDetailModel.ActualPayment != null ? Math.Round(Convert.ToDecimal(wayBillDetailModel.ActualPayment), 3) : 0;
                             dr["Weight"] = wayBillDetailModel.Weight != null ? Math.Round(Convert.ToDecimal(wayBillDetailModel.Weight), 3) : 0;
                             // Dimensions are divided by 100 and rounded to 2 places, for example
                             // 120 becomes 1.2.

@@ -445,6 +445,17 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void JcCustomsDeclarationListTakesTheLinesValueWhenTheWaybillHasNone()
+        {
+            var waybill = new JCWayBillModel { Number = "WB1", waybillPhotoModel = new List<WaybillPhotoModel>(),
+                wayBillDetailModel = new List<JCWayBillDetailModel> { new JCWayBillDetailModel { QTY_V = 1, ActualDeclaredValue = 12.5m, ActualPayment = 7m } } };
+
+            var cell = Sheet(ExcelHeper.PrintCustomsDeclarationList_JC(null, Template("JCCustomsDeclarationListTemplate.xlsx"), NewExportPath("jc.xls"), new List<JCWayBillModel> { waybill }));
+
+            Assert.Equal(new[] { "WB1", "12.5", "7" }, new[] { cell(1, 1), cell(1, 14), cell(1, 18) });
+        }
+
+        [Fact]
         public void CabinetReportConvertsTheFreightAtTheContainerRateAndEachFeeAtItsOwn()
         {
             string template = BlankTemplate("cabinet-template.xlsx");
