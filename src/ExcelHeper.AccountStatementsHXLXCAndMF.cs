@@ -207,10 +207,14 @@ namespace MIROVIA.Services.LY.DAL
                         dataTable.Rows.Add(dataRow);
                     }
                 }
-                // These companies' templates have their data area starting at B12 instead of A7.
+                // These companies' templates have their data area starting at B12 instead of A7,
+                // so the totals row and columns move with it.
+                int StartRow = 6;
                 if (userSession.LoginCompany == "骐盛" || userSession.LoginCompany == "志通" || userSession.LoginCompany == "六象")
                 {
                     sheet.Cells.ImportDataTable(dataTable, false, "B12");//数据从B12开始
+                    StartRow = 11;
+                    RowType += 1;
                 }
                 else
                 {
@@ -226,8 +230,8 @@ namespace MIROVIA.Services.LY.DAL
                     ReceiveCompanyIndex = 1;//金额汇总添加承兑公司时整体打印下移
                 }
                 //货币简称及总金额
-                sheet.Cells[6 + ReceiveCompanyIndex + accountStatementModel.v_WayBillModels.Count, RowType + 11].PutValue(accountStatementModel.v_WayBillModels[0].CurrencyNumber);
-                sheet.Cells[6 + ReceiveCompanyIndex + accountStatementModel.v_WayBillModels.Count, RowType + 12].PutValue(TotalAmount);
+                sheet.Cells[StartRow + ReceiveCompanyIndex + accountStatementModel.v_WayBillModels.Count, RowType + 11].PutValue(accountStatementModel.v_WayBillModels[0].CurrencyNumber);
+                sheet.Cells[StartRow + ReceiveCompanyIndex + accountStatementModel.v_WayBillModels.Count, RowType + 12].PutValue(TotalAmount);
                 string FileName = Path.GetFileName(ExportPath);
                 string XLSorPDF = Path.GetExtension(ExportPath);
                 // The output is always written as .xlsx, whatever extension ExportPath has.
