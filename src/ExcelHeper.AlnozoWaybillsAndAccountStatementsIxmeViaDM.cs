@@ -545,12 +545,14 @@ namespace MIROVIA.Services.LY.DAL
                         dt.Rows.Add(newRow);
                     }
                 }
-                // These companies' templates put the table at B12 instead of A7, but the footer
-                // row is still computed from row 6, so their footer is not placed under their
-                // table.
+                // These companies' templates put the table at B12 instead of A7, so the footer
+                // row and columns move with it.
+                int startRow = 6;
                 if (userSession.LoginCompany == "骐盛" || userSession.LoginCompany == "志通" || userSession.LoginCompany == "六象")
                 {
                     sheet1.Cells.ImportDataTable(dt, false, "B12");
+                    startRow = 11;
+                    colsIndex = colsIndex + 1;
                 }
                 else
                 {
@@ -562,13 +564,13 @@ namespace MIROVIA.Services.LY.DAL
                 {
                     index = 1;
                 }
-                // The footer row sits right under the imported rows: the table starts at row index
-                // 6 (A7), so with 3 waybills the footer is row index 9, or 10 when index is 1;
+                // The footer row sits right under the imported rows: when the table starts at row
+                // index 6 (A7), with 3 waybills the footer is row index 9, or 10 when index is 1;
                 // colsIndex moves the currency and total cells right by as many columns as were
                 // added for the login company.
-                sheet1.Cells[6 + index + accountStatementModel.v_WayBillModels.Count, colsIndex + 11]
+                sheet1.Cells[startRow + index + accountStatementModel.v_WayBillModels.Count, colsIndex + 11]
                    .PutValue(accountStatementModel.v_WayBillModels[0].CurrencyNumber);
-                sheet1.Cells[6 + index + accountStatementModel.v_WayBillModels.Count, colsIndex + 12]
+                sheet1.Cells[startRow + index + accountStatementModel.v_WayBillModels.Count, colsIndex + 12]
                    .PutValue(setFrontValue);
 
                 string exportPath = Path.GetFileName(ExportPath); //返回 MyExcel.xls 带格式
