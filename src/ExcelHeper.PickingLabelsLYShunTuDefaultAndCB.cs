@@ -623,11 +623,12 @@ namespace MIROVIA.Services.LY.DAL
                     barCode.Placement = Aspose.Cells.Drawing.PlacementType.MoveAndSize;
                     barCode.LeftCM = index1;
 
-                    if (waybillPickingModels[i].ExpressCollection.Count > 0)
+                    if (waybillPickingModels[i].ExpressCollection.Count > 0 && waybillPickingModels[i].ExpressCollection.All(x => !string.IsNullOrWhiteSpace(x.StorageDate)))
                     {
-                        // Every StorageDate must match "MM/dd/yyyy HH:mm:ss" exactly, in invariant
-                        // culture. A null or differently formatted value throws and aborts the
-                        // export. The latest date is taken as the arrival time.
+                        // Printed only when every parcel has a StorageDate, which must match
+                        // "MM/dd/yyyy HH:mm:ss" exactly, in invariant culture. A differently
+                        // formatted value throws and aborts the export. The latest date is taken
+                        // as the arrival time.
                         var last= waybillPickingModels[i].ExpressCollection.Select(x => DateTime.ParseExact(x.StorageDate, "MM/dd/yyyy HH:mm:ss",System.Globalization.CultureInfo.InvariantCulture)).OrderByDescending(d => d).First();
                         // The arrival time is printed back in the same format it was parsed from.
                         sheet.Cells[7, 0].PutValue("到齐时间：" + last .ToString("MM/dd/yyyy HH:mm:ss"));

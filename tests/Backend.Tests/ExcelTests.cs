@@ -460,6 +460,22 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void CbPickingLabelListsAParcelNotYetStoredAndPrintsNoArrivalTime()
+        {
+            var waybill = new WaybillPickingModel { CompanyName = "ACME", Number = "WB1", Remarks = "", ExpressCollection = new List<WayBillExpressModel>
+            {
+                new WayBillExpressModel { ExpressNO = "E1", StorageDate = "11/30/2026 10:00:00" },
+                new WayBillExpressModel { ExpressNO = "E2" },
+            } };
+            string path = NewExportPath("cb.pdf");
+
+            ExcelHeper.ExportPickingLabel_CB(null, Template("PickingLabelTemplate.xlsx"), path, new List<WaybillPickingModel> { waybill });
+
+            var cell = Sheet(Path.ChangeExtension(path, ".xlsx"));
+            Assert.Equal(new[] { "", "E1", "11/30/2026", "E2", "" }, new[] { cell(7, 0) ?? "", cell(10, 1), cell(10, 4), cell(11, 1), cell(11, 4) ?? "" });
+        }
+
+        [Fact]
         public void CustomsDeclarationListSumsAWholeLineThatHasNoWeight()
         {
             var lines = new List<WayBillVolumeModel>
