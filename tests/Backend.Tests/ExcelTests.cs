@@ -285,6 +285,36 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void SharedStatementOfQiShengPutsTheTotalsUnderItsTableAtB12()
+        {
+            var model = new AccountStatementModel { v_WayBillModels = new List<V_WayBillModel>
+            {
+                new V_WayBillModel { CompanyName = "ACME Logistics", CustomerName = "ACME", CreateDate = "2026-11-02", Number = "WB1", Weight = 5m, ChargeVolume = "1", UnitPrice = "100", CurrencyNumber = "MYR", Freight = 100m },
+            } };
+            string path = NewExportPath("statement.xlsx");
+
+            ExcelHeper.ExportAccountStatement(new UserSession { LoginCompany = "骐盛" }, Template("AccountStatementTemplate.xlsx"), path, model);
+
+            var cell = Sheet(path);
+            Assert.Equal(new[] { "WB1", "100", "MYR", "100" }, new[] { cell(11, 2), cell(11, 13), cell(12, 12), cell(12, 13) });
+        }
+
+        [Fact]
+        public void HaoXianLuStatementOfQiShengPutsTheTotalsUnderItsTableAtB12()
+        {
+            var model = new AccountStatementModel { v_WayBillModels = new List<V_WayBillModel>
+            {
+                new V_WayBillModel { CompanyName = "ACME Logistics", CustomerName = "ACME", CreateDate = "2026-11-02", Number = "WB1", Weight = 5m, ChargeVolume = "1", UnitPrice = "100", CurrencyNumber = "MYR", Freight = 100m },
+            } };
+            string path = NewExportPath("statement.xlsx");
+
+            ExcelHeper.ExportAccountStatement_HXL(new UserSession { LoginCompany = "骐盛" }, Template("AccountStatementTemplate.xlsx"), path, model);
+
+            var cell = Sheet(path);
+            Assert.Equal(new[] { "WB1", "100", "MYR", "100" }, new[] { cell(11, 2), cell(11, 13), cell(12, 12), cell(12, 13) });
+        }
+
+        [Fact]
         public void LeiXinStatementLeavesTheDateOfAnUnloadedWaybillBlank()
         {
             string template = BlankTemplate("LX_账单.xlsx");
@@ -430,6 +460,22 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void CbPickingLabelListsAParcelNotYetStoredAndPrintsNoArrivalTime()
+        {
+            var waybill = new WaybillPickingModel { CompanyName = "ACME", Number = "WB1", Remarks = "", ExpressCollection = new List<WayBillExpressModel>
+            {
+                new WayBillExpressModel { ExpressNO = "E1", StorageDate = "11/30/2026 10:00:00" },
+                new WayBillExpressModel { ExpressNO = "E2" },
+            } };
+            string path = NewExportPath("cb.pdf");
+
+            ExcelHeper.ExportPickingLabel_CB(null, Template("PickingLabelTemplate.xlsx"), path, new List<WaybillPickingModel> { waybill });
+
+            var cell = Sheet(Path.ChangeExtension(path, ".xlsx"));
+            Assert.Equal(new[] { "", "E1", "11/30/2026", "E2", "" }, new[] { cell(7, 0) ?? "", cell(10, 1), cell(10, 4), cell(11, 1), cell(11, 4) ?? "" });
+        }
+
+        [Fact]
         public void CustomsDeclarationListSumsAWholeLineThatHasNoWeight()
         {
             var lines = new List<WayBillVolumeModel>
@@ -442,6 +488,17 @@ namespace Backend.Tests
 
             Assert.Equal(new[] { "", "6" }, new[] { cell(2, 7) ?? "", cell(3, 7) });
             Assert.Equal(new[] { "5", "6", "0.8" }, new[] { cell(4, 5), cell(4, 7), cell(4, 12) });
+        }
+
+        [Fact]
+        public void JcCustomsDeclarationListTakesTheLinesValueWhenTheWaybillHasNone()
+        {
+            var waybill = new JCWayBillModel { Number = "WB1", waybillPhotoModel = new List<WaybillPhotoModel>(),
+                wayBillDetailModel = new List<JCWayBillDetailModel> { new JCWayBillDetailModel { QTY_V = 1, ActualDeclaredValue = 12.5m, ActualPayment = 7m } } };
+
+            var cell = Sheet(ExcelHeper.PrintCustomsDeclarationList_JC(null, Template("JCCustomsDeclarationListTemplate.xlsx"), NewExportPath("jc.xls"), new List<JCWayBillModel> { waybill }));
+
+            Assert.Equal(new[] { "WB1", "12.5", "7" }, new[] { cell(1, 1), cell(1, 14), cell(1, 18) });
         }
 
         [Fact]
