@@ -285,33 +285,22 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void SharedStatementOfQiShengPutsTheTotalsUnderItsTableAtB12()
+        public void StatementsOfQiShengPutTheTotalsUnderTheirTableAtB12()
         {
             var model = new AccountStatementModel { v_WayBillModels = new List<V_WayBillModel>
             {
                 new V_WayBillModel { CompanyName = "ACME Logistics", CustomerName = "ACME", CreateDate = "2026-11-02", Number = "WB1", Weight = 5m, ChargeVolume = "1", UnitPrice = "100", CurrencyNumber = "MYR", Freight = 100m },
             } };
-            string path = NewExportPath("statement.xlsx");
-
-            ExcelHeper.ExportAccountStatement(new UserSession { LoginCompany = "骐盛" }, Template("AccountStatementTemplate.xlsx"), path, model);
-
-            var cell = Sheet(path);
-            Assert.Equal(new[] { "WB1", "100", "MYR", "100" }, new[] { cell(11, 2), cell(11, 13), cell(12, 12), cell(12, 13) });
-        }
-
-        [Fact]
-        public void HaoXianLuStatementOfQiShengPutsTheTotalsUnderItsTableAtB12()
-        {
-            var model = new AccountStatementModel { v_WayBillModels = new List<V_WayBillModel>
+            // The shared statement and the HaoXianLu one each place their own totals row.
+            foreach (Action<UserSession, string, string, AccountStatementModel> export in new Action<UserSession, string, string, AccountStatementModel>[] { ExcelHeper.ExportAccountStatement, ExcelHeper.ExportAccountStatement_HXL })
             {
-                new V_WayBillModel { CompanyName = "ACME Logistics", CustomerName = "ACME", CreateDate = "2026-11-02", Number = "WB1", Weight = 5m, ChargeVolume = "1", UnitPrice = "100", CurrencyNumber = "MYR", Freight = 100m },
-            } };
-            string path = NewExportPath("statement.xlsx");
+                string path = NewExportPath("statement.xlsx");
 
-            ExcelHeper.ExportAccountStatement_HXL(new UserSession { LoginCompany = "骐盛" }, Template("AccountStatementTemplate.xlsx"), path, model);
+                export(new UserSession { LoginCompany = "骐盛" }, Template("AccountStatementTemplate.xlsx"), path, model);
 
-            var cell = Sheet(path);
-            Assert.Equal(new[] { "WB1", "100", "MYR", "100" }, new[] { cell(11, 2), cell(11, 13), cell(12, 12), cell(12, 13) });
+                var cell = Sheet(path);
+                Assert.Equal(new[] { "WB1", "100", "MYR", "100" }, new[] { cell(11, 2), cell(11, 13), cell(12, 12), cell(12, 13) });
+            }
         }
 
         [Fact]
