@@ -305,7 +305,7 @@ namespace MIROVIA.Services.LY.DAL
             try
             {
 
-                SQLSTR = string.Format(@"select t1.FTRACKNO as TrackNo,t1.FNUMBER as WayBillNumber, 
+                SQLSTR = string.Format(@"select t1.FID as WayBillId,t1.FTRACKNO as TrackNo,t1.FNUMBER as WayBillNumber, 
                 t1.FConsignees as ShipToContact,t2.FNAME AS PortName,t1.FACTUALDECLAREDVALUE as ActualDeclaredValue,
                 t1.FAddress as ShipToAddress,t1.FWEIGHT as Weight,t1.FVolume as Volume,
                 '' as ShipToCity,'' as ShipToState,t3.FNAME as CustomerName,t3.FNUMBER as CustomerNumber,
@@ -334,10 +334,8 @@ namespace MIROVIA.Services.LY.DAL
 
 
                     // Only waybills still in Arrived status are collected here, so a reprint of a
-                    // waybill that has already moved on leaves its status unchanged. Each id is
-                    // built from WayBillNumber with Convert.ToInt32, which throws on any value
-                    // that is not purely numeric.
-                    List<int> wayBillIds = (from s in hySmallLABELModels where s.Status == WayBillStatus.Arrived select Convert.ToInt32(s.WayBillNumber)).ToList();
+                    // waybill that has already moved on leaves its status unchanged.
+                    List<long> wayBillIds = (from s in hySmallLABELModels where s.Status == WayBillStatus.Arrived select s.WayBillId.GetValueOrDefault()).ToList();
 
                     // Dapper expands the "in @Ids" list into one parameter per element. An empty
                     // list still runs the statement and updates no rows.
