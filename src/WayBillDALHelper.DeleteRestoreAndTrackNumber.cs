@@ -39,7 +39,7 @@ namespace MIROVIA.Services.LY.DAL
 
                     #region 删除前先获取运单状态
                     //删除运单需要过滤应收、核销单、费用审批单
-                    var strsql = string.Format(@"select t1.FId Id,t1.FStatus Status from T_SAL_WAYBILL t1 
+                    var strsql = string.Format(@"select t1.FId Id,t1.FStatus Status,t1.FSPLITWAYBILLID SplitWaybillId from T_SAL_WAYBILL t1 
                                                 left join T_SAL_CONTAINER_W t3 on t3.FWAYBILLID = t1.FID
                                                 left join T_BD_CUSTOMERCREDIT_W t4 on t4.FWAYBILLID = t1.FID
                                                 left join T_AR_RECEIVABLE t6  on t6.FWAYBILLID=t1.FID
@@ -65,8 +65,6 @@ namespace MIROVIA.Services.LY.DAL
                         throw new Exception("删除运单前请先撤销出货");
                     }
 
-                    // The status-gate query selects only Id and Status, so SplitWaybillId is not
-                    // filled from that row here.
                     if (wayBillInfo.SplitWaybillId.HasValue && wayBillInfo.SplitWaybillId > 0) {
                         throw new Exception("这个运单已经拆分过了，不能删除。");
                     }

@@ -324,7 +324,7 @@ namespace MIROVIA.Services.LY.DAL
 					// A waybill qualifies only when it has no container row, no receivable, no
 					// customer credit row and no active write-off of source type 运单. If any of
 					// these exist, the left joins leave a match and no row comes back.
-					string sql = string.Format(@"select t1.FId Id,t1.FStatus Status from T_SAL_WAYBILL t1 
+					string sql = string.Format(@"select t1.FId Id,t1.FStatus Status,t1.FSPLITWAYBILLID SplitWaybillId from T_SAL_WAYBILL t1 
                                                 left join T_SAL_CONTAINER_W t3 on t3.FWAYBILLID = t1.FID
                                                 left join T_BD_CUSTOMERCREDIT_W t4 on t4.FWAYBILLID = t1.FID
                                                 left join T_AR_RECEIVABLE t6  on t6.FWAYBILLID=t1.FID
