@@ -60,8 +60,7 @@ namespace MIROVIA.Services.LY.DAL
 					{
 						remarkStr = string.Format("扣货原因:{0}", wayBillModel.Remarks);
 					}
-					// If FREMARKS is NULL, concatenating onto it leaves it NULL.
-					sql = string.Format(@"update  T_SAL_WAYBILL set FStatus=@Status,FREMARKS=FREMARKS+@Remarks where FID IN @IdList;");
+					sql = string.Format(@"update  T_SAL_WAYBILL set FStatus=@Status,FREMARKS=isnull(FREMARKS,'')+@Remarks where FID IN @IdList;");
 					int i = conn.Execute(sql, new { Status = WayBillStatus.Withholded, IdList = wayBillModel.IdList, Remarks = remarkStr });
 					result = i > 0;
 					 
@@ -131,7 +130,7 @@ namespace MIROVIA.Services.LY.DAL
 						// FREMARKS.
 						remarkStr = string.Format(" 放货原因:{0}", wayBillModel.Remarks);
 					}
-					sql = string.Format(@"update  T_SAL_WAYBILL set FStatus=@Status,FREMARKS=FREMARKS+@Remarks where FID  in @IdList;");
+					sql = string.Format(@"update  T_SAL_WAYBILL set FStatus=@Status,FREMARKS=isnull(FREMARKS,'')+@Remarks where FID  in @IdList;");
 					int i = conn.Execute(sql, new { Status = WayBillStatus.WaitSip, IdList= wayBillModel.IdList, Remarks = remarkStr });
 					result = i > 0;
 					 
@@ -267,7 +266,7 @@ namespace MIROVIA.Services.LY.DAL
 						// Parcels linked to the order are put back to Instock, and a remark naming
 						// the order is appended. This must run before their link rows are deleted
 						// just below.
-						sql = string.Format(@"update T_SAL_DELIVERYEXPRESS set FSTATUS=@Status,FREMARKS=FREMARKS+'从订单【'+CONVERT(varchar(20),@Id)+'】取消'where FID in (select FEXPRESSID  from T_SAL_WAYBILL_E where  FWAYBILLID=@Id);");
+						sql = string.Format(@"update T_SAL_DELIVERYEXPRESS set FSTATUS=@Status,FREMARKS=isnull(FREMARKS,'')+'从订单【'+CONVERT(varchar(20),@Id)+'】取消'where FID in (select FEXPRESSID  from T_SAL_WAYBILL_E where  FWAYBILLID=@Id);");
 						conn.Execute(sql, new { Id = wayBillModel.Id, Status= ExpressStatus.Instock }, trans);
 						sql = string.Format(@"delete from T_SAL_WAYBILL_E where  FWAYBILLID=@Id;");
 						i= conn.Execute(sql, new {Id = wayBillModel.Id }, trans);
