@@ -287,17 +287,17 @@ namespace MIROVIA.Services.LY.DAL
                         };
 
                         #region 检查运单是否已存在
-                        sql = "SELECT FID, FSTATUS FROM T_SAL_WAYBILL WHERE FNUMBER=@Number";
+                        sql = "SELECT FID, FNUMBER, FSTATUS FROM T_SAL_WAYBILL WHERE FEXPRESSITEMNUMBER=@ExpressItemNumber";
                         // Runs inside the transaction, before any insert of this import.
-                        dynamic queryWayBill = conn.QueryFirstOrDefault(sql, new { Number = waybill.Number }, tran);
+                        dynamic queryWayBill = conn.QueryFirstOrDefault(sql, new { ExpressItemNumber = waybill.ExpressItemNumber }, tran);
 
-                        // If this number already exists, an export-status waybill stops the whole
-                        // import. Any other existing one adds nothing to the list, so it is not
-                        // inserted again.
+                        // If a waybill with this express item number already exists, an
+                        // export-status waybill stops the whole import. Any other existing one
+                        // adds nothing to the list, so it is not inserted again.
                         if (queryWayBill != null)
                         {
                             if (queryWayBill.FSTATUS == "已出库")
-                                throw new Exception("运单" + waybill.Number + "已出库，不可再导入数据");
+                                throw new Exception("运单" + queryWayBill.FNUMBER + "已出库，不可再导入数据");
                         }
                         else
                         {
