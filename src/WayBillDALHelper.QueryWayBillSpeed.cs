@@ -665,8 +665,8 @@ namespace MIROVIA.Services.LY.DAL
 
                 #region 统计业务份数
                 // Count mode returns only the SQL text in platform and runs nothing. It uses the
-                // view alias "a" before the column rewrites below, so the conditions must keep
-                // their a./bare column names.
+                // view alias "a" before the column rewrites below, joined to the tables that the
+                // t1, t2, t4, t16 and e conditions name.
                 if (v_WayBillModel.platform == "count")
                 {
                     if (string.IsNullOrEmpty(defaultSqlWhereIn))
@@ -676,7 +676,9 @@ namespace MIROVIA.Services.LY.DAL
                         queryIn += " and 1=0  ";
                     }
                     var v_WayBill = new V_WayBillModel();
-                    v_WayBill.platform = $"select '{EscapeSql(v_WayBillModel.FormNO)}' as FormNumber, count(1) as CountStatus from V_SAL_WayBill a where {queryIn} ";
+                    v_WayBill.platform = $@"select '{EscapeSql(v_WayBillModel.FormNO)}' as FormNumber, count(1) as CountStatus from V_SAL_WayBill a left join T_SAL_WAYBILL t1 on t1.FID=a.Id
+                    left join T_BD_CUSTOMER t2 on t1.FCUSTOMERID=t2.FId left join T_BD_SUPPORTINFO t4 on t1.FSHIPPINGMETHODID=t4.FID left join T_SAL_WAYBILL_FEE t16 on t16.FID=a.FeeId
+                    left join T_SAL_WAYBILL_STATISTICS e on e.FWAYBILLID = COALESCE(NULLIF(t1.FCombineNO, ''), t1.FID) where {queryIn} ";
                     dataAllList.Add(v_WayBill);
                     return dataAllList;
                 }

@@ -289,5 +289,17 @@ namespace Backend.Tests
             Assert.Equal(0, count);
             Assert.Throws<SqlException>(() => WayBillDALHelper.QueryWayBillbyH5NewOptimize(new V_WayBillModel { Marks = "M1" }, ref count, session));
         }
+
+        [Fact]
+        public void WaybillCountSqlDeclaresEveryTableItsFiltersName()
+        {
+            // a warehouse list in the session, shipping, customer, container and payment filters
+            var session = new UserSession { UserId = 1, LoginCompany = "T", Stock = "3" };
+            var filter = new V_WayBillModel { platform = "count", ShippingMethodId = 2, ShippingMethodName = "Air", CustomerId = "7", InsideNO = "C1", PaymentStatus = "已付款" };
+            int count = 0;
+            var sql = WayBillDALHelper.QueryWayBillSpeed(session, filter, ref count)[0].platform;
+            foreach (System.Text.RegularExpressions.Match used in System.Text.RegularExpressions.Regex.Matches(sql, @"\b(t\d+|e)\."))
+                Assert.Matches($@"\s{used.Groups[1].Value}\s+on\s", sql);
+        }
     }
 }
