@@ -703,11 +703,11 @@ namespace MIROVIA.Services.LY.DAL
                 dt.Columns.Add("Volume", typeof(string));
                 dt.Columns.Add("Weight", typeof(string));
                 // These checks are substring tests against a comma-joined list, not exact name
-                // matches.
-                if(!"蓝翼,大马物流,诚邦".Contains(userSession.LoginCompany))
+                // matches. Without a session the general layout is used.
+                if(userSession == null || !"蓝翼,大马物流,诚邦".Contains(userSession.LoginCompany))
                     dt.Columns.Add("ExpressNo", typeof(string));
                 dt.Columns.Add("Remarks", typeof(string));
-                if (!"诚邦".Contains(userSession.LoginCompany))
+                if (userSession == null || !"诚邦".Contains(userSession.LoginCompany))
                     dt.Columns.Add("Size", typeof(string));
 
                 //给DataTable填充数据
@@ -730,7 +730,7 @@ namespace MIROVIA.Services.LY.DAL
                     }
                     // Here the quantities come from the Total* fields instead of the per-row QTY,
                     // Volume and Weight fields.
-                    if ("中运".Contains(userSession.LoginCompany))
+                    if (userSession != null && "中运".Contains(userSession.LoginCompany))
                     {
                         dr["InsideNO"] = model.InsideNO;
                         dr["Volume"] = model.TotalVolume;
@@ -740,7 +740,7 @@ namespace MIROVIA.Services.LY.DAL
                         TotalWeight += StringHelper.ToDecimall(model.TotalWeight);
                         TotalVolume += StringHelper.ToDecimall(model.TotalVolume);
                     }
-                    else if ("诚邦".Contains(userSession.LoginCompany))
+                    else if (userSession != null && "诚邦".Contains(userSession.LoginCompany))
                     {
                         // Null totals show as blank. The "0.###" format drops trailing zeros and
                         // keeps up to 3 decimals, so 1.500 shows as 1.5.
@@ -762,9 +762,9 @@ namespace MIROVIA.Services.LY.DAL
                     }
 
                     dr["Remarks"] = model.Remarks;
-                    if (!"蓝翼,大马物流,诚邦".Contains(userSession.LoginCompany))
+                    if (userSession == null || !"蓝翼,大马物流,诚邦".Contains(userSession.LoginCompany))
                         dr["ExpressNo"] = model.ExpressNo;
-                    if (!"大马物流,闽菲,诚邦".Contains(userSession.LoginCompany))
+                    if (userSession == null || !"大马物流,闽菲,诚邦".Contains(userSession.LoginCompany))
                     {
                         // Commas are removed from Size before it is printed.
                         if(!string.IsNullOrEmpty(model.Size))

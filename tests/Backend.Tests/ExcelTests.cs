@@ -449,6 +449,21 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void StockListWithoutASessionUsesTheGeneralLayout()
+        {
+            var waybills = new List<V_WayBillModel>
+            {
+                new V_WayBillModel { Number = "WB1", Marks = "M1", StorageDate = "2026-11-30 10:00:00", QTY = 2, Volume = 0.5m, Weight = 3m, ExpressNo = "E1", Size = "50*40*30*2，" },
+                new V_WayBillModel { Number = "WB2", Marks = "M2", StorageDate = "2026-11-29", QTY = 1, Volume = 0.25m, Weight = 1m },
+            };
+
+            var cell = Sheet(ExcelHeper.PrintStockList(null, Template("WaitShipTemplate.xlsx"), NewExportPath("stock.xls"), waybills, null));
+
+            Assert.Equal(new[] { "WB1", "M1", "2026-11-30", "2", "E1", "50*40*30*2，" }, new[] { 1, 2, 3, 5, 8, 10 }.Select(c => cell(1, c)));
+            Assert.Equal(new[] { "3", "0.75", "4" }, new[] { cell(3, 5), cell(3, 6), cell(3, 7) });
+        }
+
+        [Fact]
         public void CbPickingLabelListsAParcelNotYetStoredAndPrintsNoArrivalTime()
         {
             var waybill = new WaybillPickingModel { CompanyName = "ACME", Number = "WB1", Remarks = "", ExpressCollection = new List<WayBillExpressModel>
