@@ -388,9 +388,9 @@ namespace MIROVIA.Services.LY.DAL
                                 row["Freight"] = waybillReceivables[j].Amount;
                                 // Amount must be non-null here; .Value throws otherwise.
                                 decimal Freight = waybillReceivables[j].Amount.Value;
-                                // This takes the first model anywhere in the input with the same
-                                // ReceivableId, and that can be the current row itself.
-                                var payCharge = waybillReceivableModels.Where(f => f.ReceivableId == waybillReceivables[j].ReceivableId).FirstOrDefault();
+                                // This takes the first other model anywhere in the input with the
+                                // same ReceivableId; the current row's own amount is its Freight.
+                                var payCharge = waybillReceivableModels.Where(f => f != waybillReceivables[j] && f.ReceivableId == waybillReceivables[j].ReceivableId).FirstOrDefault();
                                 decimal PayCharge = 0;
                                 if (payCharge != null)
                                     PayCharge = payCharge.Amount.Value;

@@ -185,7 +185,7 @@ namespace MIROVIA.Services.LY.DAL
 											,sw.FQTY QTY,sw.FWEIGHT Weight,sw.FVOLUME Volume,sw.FGOODSNAME GoodsName,sw.FNUMBER Number
 											,sw.FID WaybillId,sw.FMARKS Marks,CONVERT(nvarchar,sw.FSTORAGEDATE,23) as StorageDate
 											,bsp.FNAME PortName,sw.FPORTID PortId,bsp.FNUMBER PortNumber,bss.FNAME as ShippingChannelName,sc.FINSIDENO InsideNO
-											,ar.FUNITPRICE UnitPrice,ar.FAMOUNT Amount,bse.FNUMBER ExpenseTypeNumber,bse.FNAME ExpenseTypeName
+											,ar.FID ReceivableId,ar.FUNITPRICE UnitPrice,ar.FAMOUNT Amount,bse.FNUMBER ExpenseTypeNumber,bse.FNAME ExpenseTypeName
                                             from T_AR_STATEMENT t1  left join T_BD_CUSTOMER t4 on t1.FCUSTOMERID=t4.FID
                                             left join T_BD_CURRENCY t5 on t1.FCURRENCYID = t5.FID
 											left join T_AR_STATEMENTRECEIVABLE asr on asr.FSTATEMENTID=t1.FID

@@ -336,7 +336,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void XlStatementTotalsOnlyTheRmbRowsUnderTheGrandTotal()
+        public void XlStatementCountsEachChargeOnceAndTotalsTheRmbRowsUnderTheGrandTotal()
         {
             var rows = new List<WaybillReceivableModel>
             {
@@ -348,8 +348,8 @@ namespace Backend.Tests
             ExcelHeper.ExportAccountStatement_XL_ML(null, Template("AccountStatementTemplate_XL_ML.xlsx"), path, rows);
 
             var cell = Sheet(path);
-            Assert.Equal(new[] { "WB1", "WB2" }, new[] { cell(6, 3), cell(7, 3) });
-            Assert.Equal(new[] { "300", "200" }, new[] { cell(9, 10), cell(10, 10) });
+            Assert.Equal(new[] { "WB1", "50", "0", "WB2", "100", "0" }, new[] { cell(6, 3), cell(6, 10), cell(6, 11), cell(7, 3), cell(7, 10), cell(7, 11) });
+            Assert.Equal(new[] { "150", "100" }, new[] { cell(9, 10), cell(10, 10) });
         }
 
         [Fact]
