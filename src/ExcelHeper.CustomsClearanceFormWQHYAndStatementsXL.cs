@@ -511,7 +511,8 @@ namespace MIROVIA.Services.LY.DAL
                                 row["UnitPrice"] = waybillReceivables[j].UnitPrice;
                                 row["Freight"] = waybillReceivables[j].Amount;
                                 decimal Freight = waybillReceivables[j].Amount.Value;
-                                var payCharge = waybillReceivableModels.Where(f => f.ReceivableId == waybillReceivables[j].ReceivableId).FirstOrDefault();
+                                // As above, the current row itself is not its own pay charge.
+                                var payCharge = waybillReceivableModels.Where(f => f != waybillReceivables[j] && f.ReceivableId == waybillReceivables[j].ReceivableId).FirstOrDefault();
                                 decimal PayCharge = 0;
                                 if (payCharge != null)
                                     PayCharge = payCharge.Amount.Value;

@@ -336,20 +336,25 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void XlStatementCountsEachChargeOnceAndTotalsTheRmbRowsUnderTheGrandTotal()
+        public void XlStatementsCountEachChargeOnceAndTotalTheRmbRowsUnderTheGrandTotal()
         {
             var rows = new List<WaybillReceivableModel>
             {
                 new WaybillReceivableModel { CustomerNumber = "C1", ReceivableId = 1, Number = "WB1", Weight = 5m, Volume = 1m, UnitPrice = 50m, CurrencyNumber = "MYR", Amount = 50m },
                 new WaybillReceivableModel { CustomerNumber = "C1", ReceivableId = 2, Number = "WB2", Weight = 8m, Volume = 2m, UnitPrice = 50m, CurrencyNumber = "RMB", Amount = 100m },
             };
-            string path = NewExportPath("xl.xlsx");
+            // The Malaysian layout puts its rows at A7, the Indonesian one at A9.
+            foreach (int top in new[] { 6, 8 })
+            {
+                string path = NewExportPath("xl.xlsx");
 
-            ExcelHeper.ExportAccountStatement_XL_ML(null, Template("AccountStatementTemplate_XL_ML.xlsx"), path, rows);
+                if (top == 6) ExcelHeper.ExportAccountStatement_XL_ML(null, Template("AccountStatementTemplate_XL_ML.xlsx"), path, rows);
+                else ExcelHeper.ExportAccountStatement_XL_YN(null, Template("AccountStatementTemplate_XL_YN.xlsx"), path, rows);
 
-            var cell = Sheet(path);
-            Assert.Equal(new[] { "WB1", "50", "0", "WB2", "100", "0" }, new[] { cell(6, 3), cell(6, 10), cell(6, 11), cell(7, 3), cell(7, 10), cell(7, 11) });
-            Assert.Equal(new[] { "150", "100" }, new[] { cell(9, 10), cell(10, 10) });
+                var cell = Sheet(path);
+                Assert.Equal(new[] { "WB1", "50", "0", "WB2", "100", "0" }, new[] { cell(top, 3), cell(top, 10), cell(top, 11), cell(top + 1, 3), cell(top + 1, 10), cell(top + 1, 11) });
+                Assert.Equal(new[] { "150", "100" }, new[] { cell(top + 3, 10), cell(top + 4, 10) });
+            }
         }
 
         [Fact]
