@@ -423,7 +423,8 @@ namespace MIROVIA.Services.LY.DAL
                             dr["QTY"] = accountStatementModel.v_WayBillModels[m].QTY;
                             dr["Volume"] = accountStatementModel.v_WayBillModels[m].Volume;
                             dr["Weight"] = accountStatementModel.v_WayBillModels[m].Weight;
-                            // The total adds amounts of every currency together as plain numbers.
+                            // The total adds the amounts as plain numbers. It is written as such
+                            // only when every charge is in one currency.
                             TotalAmount += Convert.ToDecimal(model.Amount);
                             dt.Rows.Add(dr);
                         }
@@ -452,8 +453,11 @@ namespace MIROVIA.Services.LY.DAL
                             sheet.Cells["F" + index.ToString()].PutValue("总计");
                         }
 
-                        // The total is written as a number, without a currency prefix.
-                        sheet.Cells["G" + index.ToString()].PutValue(TotalAmount);
+                        // Charges in one currency total as a number, without a currency prefix.
+                        // Charges in several currencies get a total per currency, each with its
+                        // code in front, for example "MYR100 USD5".
+                        var currencyTotals = models.GroupBy(g => g.CurrencyNumber).Select(g => g.Key + g.Sum(s => Convert.ToDecimal(s.Amount))).ToList();
+                        sheet.Cells["G" + index.ToString()].PutValue(currencyTotals.Count > 1 ? (object)string.Join(" ", currencyTotals) : TotalAmount);
 
                     }
 

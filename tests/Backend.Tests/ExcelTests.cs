@@ -157,7 +157,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void JiaJiaTicketStatementGivesEachWaybillASheetOfItsCharges()
+        public void JiaJiaTicketStatementGivesEachWaybillASheetOfItsChargesTotalledPerCurrency()
         {
             var model = new AccountStatementModel
             {
@@ -167,6 +167,7 @@ namespace Backend.Tests
                     new WaybillReceivableModel { Number = "WB1", ExpenseTypeName = "Freight", CurrencyNumber = "MYR", UnitPrice = 50m, Amount = 100m },
                     new WaybillReceivableModel { Number = "WB1", ExpenseTypeName = "Insurance", CurrencyNumber = "MYR", Amount = 20m },
                     new WaybillReceivableModel { Number = "WB2", ExpenseTypeName = "Freight", CurrencyNumber = "MYR", Amount = 30m },
+                    new WaybillReceivableModel { Number = "WB2", ExpenseTypeName = "Tax", CurrencyNumber = "USD", Amount = 5m },
                 }
             };
             string path = NewExportPath("jiajia.xlsx");
@@ -177,7 +178,7 @@ namespace Backend.Tests
             Assert.Equal(new[] { "C9", "WB1", "Freight", "MYR", "2", "100", "Insurance" }, new[] { first(5, 1), first(7, 1), first(14, 0), first(14, 1), first(14, 2), first(14, 6), first(15, 0) });
             Assert.Equal(new[] { "TOTAL", "120" }, new[] { first(16, 5), first(16, 6) });
             var second = Sheet(path, 1);
-            Assert.Equal(new[] { "WB2", "30", "TOTAL", "30" }, new[] { second(7, 1), second(14, 6), second(15, 5), second(15, 6) });
+            Assert.Equal(new[] { "WB2", "30", "5", "TOTAL", "MYR30 USD5" }, new[] { second(7, 1), second(14, 6), second(15, 6), second(16, 5), second(16, 6) });
         }
 
         [Fact]
