@@ -527,16 +527,14 @@ namespace MIROVIA.Services.LY.DAL
                 decimal totalVolume = 0;
                 decimal totalWeight = 0;
 
-                // For this combination of type and company, the volume and weight totals are built
-                // from values rounded to whole numbers. For example, 1.4 and 1.4 add up to 2, not
-                // 2.8.
+                // For this combination of type and company, a null volume or weight counts as 0.
                 if (insideNOCollectionModel.type != "集运PC客户端" && userSession.LoginCompany != "Quasadex")
                 {
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {
                         totalQty = totalQty + ConvertDBNull<int>(dt.Rows[i]["FQTY"], 0);//==数量加起来==
-                        totalVolume = totalVolume + Convert.ToDecimal(ConvertDBNull<int>(dt.Rows[i]["FVOLUME"], 0));//==体积加起来==
-                        totalWeight = totalWeight + Convert.ToDecimal(ConvertDBNull<int>(dt.Rows[i]["FWEIGHT"], 0));//==重量加起来==
+                        totalVolume = totalVolume + ConvertDBNull<decimal>(dt.Rows[i]["FVOLUME"], 0);//==体积加起来==
+                        totalWeight = totalWeight + ConvertDBNull<decimal>(dt.Rows[i]["FWEIGHT"], 0);//==重量加起来==
                     }
                 }
                 else
@@ -562,15 +560,12 @@ namespace MIROVIA.Services.LY.DAL
                     // the last data row and the totals. For example, with 3 rows the data fills
                     // indexes 6 to 8 (Excel 7 to 9) and the totals fill index 11 (Excel row 12).
                     headerSheet.Cells[(8 + rowsCount), 0].PutValue(ConvertDBNull<int>(totalQty, 0));
-                    // Passing the decimal total through ConvertDBNull<int> rounds it to a whole
-                    // number before it is written.
-                    headerSheet.Cells[(8 + rowsCount), 1].PutValue(ConvertDBNull<int>(totalVolume, 0));
-                    headerSheet.Cells[(8 + rowsCount), 2].PutValue(ConvertDBNull<int>(totalWeight, 0));
+                    headerSheet.Cells[(8 + rowsCount), 1].PutValue(totalVolume);
+                    headerSheet.Cells[(8 + rowsCount), 2].PutValue(totalWeight);
                 }
                 else
                 {
                     headerSheet.Cells[(8 + rowsCount), 0].PutValue(ConvertDBNull<int>(totalQty, 0));
-                    // These totals keep their decimals.
                     headerSheet.Cells[(8 + rowsCount), 1].PutValue(totalVolume);
                     headerSheet.Cells[(8 + rowsCount), 2].PutValue(totalWeight);
                 }
@@ -624,16 +619,15 @@ namespace MIROVIA.Services.LY.DAL
                 decimal totalVolume = 0;
                 decimal totalWeight = 0;
 
-                // This works like PrintCountingCabinetList_WD, but one more company gets the
-                // decimal totals. The volume and weight totals are rounded to whole numbers only
-                // outside these cases.
+                // This works like PrintCountingCabinetList_WD, with one more company in the
+                // branch that takes the volume and weight without the null check.
                 if (insideNOCollectionModel.type != "集运PC客户端" && userSession.LoginCompany != "Quasadex" && userSession.LoginCompany != "alrania")
                 {
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {
                         totalQty = totalQty + ConvertDBNull<int>(dt.Rows[i]["FQTY"], 0);//==数量加起来==
-                        totalVolume = totalVolume + Convert.ToDecimal(ConvertDBNull<int>(dt.Rows[i]["FVOLUME"], 0));//==体积加起来==
-                        totalWeight = totalWeight + Convert.ToDecimal(ConvertDBNull<int>(dt.Rows[i]["FWEIGHT"], 0));//==重量加起来==
+                        totalVolume = totalVolume + ConvertDBNull<decimal>(dt.Rows[i]["FVOLUME"], 0);//==体积加起来==
+                        totalWeight = totalWeight + ConvertDBNull<decimal>(dt.Rows[i]["FWEIGHT"], 0);//==重量加起来==
                     }
                 }
                 else
@@ -659,8 +653,8 @@ namespace MIROVIA.Services.LY.DAL
                     // the data. For example, with 5 rows the data ends at index 10 and the totals
                     // go at index 13.
                     headerSheet.Cells[(8 + rowsCount), 0].PutValue(ConvertDBNull<int>(totalQty, 0));
-                    headerSheet.Cells[(8 + rowsCount), 1].PutValue(ConvertDBNull<int>(totalVolume, 0));
-                    headerSheet.Cells[(8 + rowsCount), 2].PutValue(ConvertDBNull<int>(totalWeight, 0));
+                    headerSheet.Cells[(8 + rowsCount), 1].PutValue(totalVolume);
+                    headerSheet.Cells[(8 + rowsCount), 2].PutValue(totalWeight);
                 }
                 else
                 {

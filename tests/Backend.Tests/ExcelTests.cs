@@ -470,6 +470,29 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void WdCountingCabinetListsTotalFractionalVolumesAndWeights()
+        {
+            var lines = new DataTable();
+            foreach (string column in new[] { "FQTY", "FVOLUME", "FWEIGHT" }) lines.Columns.Add(column, typeof(decimal));
+            for (int i = 0; i < 3; i++) lines.Rows.Add(1m, 0.3m, 1.5m);
+            var session = new UserSession { LoginCompany = "威达" };
+            var model = new InsideNOCollectionModel();
+            // The first list reads its lines from the second table of the set, the new one from a set of their own.
+            var withLines = new DataSet();
+            withLines.Tables.Add(new DataTable());
+            withLines.Tables.Add(lines.Copy());
+            var linesOnly = new DataSet();
+            linesOnly.Tables.Add(lines);
+
+            foreach (string saved in new[] { ExcelHeper.PrintCountingCabinetList_WD(session, Template("CountingCabinetListTemplate.xlsx"), NewExportPath("wd.xls"), withLines, model),
+                ExcelHeper.PrintCountingCabinetList_WDNEW(session, Template("CountingCabinetListTemplate.xlsx"), NewExportPath("wdnew.xls"), withLines, model, linesOnly) })
+            {
+                var cell = Sheet(saved);
+                Assert.Equal(new[] { "3", "0.9", "4.5" }, new[] { cell(11, 0), cell(11, 1), cell(11, 2) });
+            }
+        }
+
+        [Fact]
         public void CbPickingLabelListsAParcelNotYetStoredAndPrintsNoArrivalTime()
         {
             var waybill = new WaybillPickingModel { CompanyName = "ACME", Number = "WB1", Remarks = "", ExpressCollection = new List<WayBillExpressModel>
