@@ -157,7 +157,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void JiaJiaTicketStatementGivesEachWaybillASheetOfItsCharges()
+        public void JiaJiaTicketStatementGivesEachWaybillASheetOfItsChargesTotalledPerCurrency()
         {
             var model = new AccountStatementModel
             {
@@ -167,6 +167,7 @@ namespace Backend.Tests
                     new WaybillReceivableModel { Number = "WB1", ExpenseTypeName = "Freight", CurrencyNumber = "MYR", UnitPrice = 50m, Amount = 100m },
                     new WaybillReceivableModel { Number = "WB1", ExpenseTypeName = "Insurance", CurrencyNumber = "MYR", Amount = 20m },
                     new WaybillReceivableModel { Number = "WB2", ExpenseTypeName = "Freight", CurrencyNumber = "MYR", Amount = 30m },
+                    new WaybillReceivableModel { Number = "WB2", ExpenseTypeName = "Tax", CurrencyNumber = "USD", Amount = 5m },
                 }
             };
             string path = NewExportPath("jiajia.xlsx");
@@ -177,7 +178,7 @@ namespace Backend.Tests
             Assert.Equal(new[] { "C9", "WB1", "Freight", "MYR", "2", "100", "Insurance" }, new[] { first(5, 1), first(7, 1), first(14, 0), first(14, 1), first(14, 2), first(14, 6), first(15, 0) });
             Assert.Equal(new[] { "TOTAL", "120" }, new[] { first(16, 5), first(16, 6) });
             var second = Sheet(path, 1);
-            Assert.Equal(new[] { "WB2", "30", "TOTAL", "30" }, new[] { second(7, 1), second(14, 6), second(15, 5), second(15, 6) });
+            Assert.Equal(new[] { "WB2", "30", "5", "TOTAL", "MYR30 USD5" }, new[] { second(7, 1), second(14, 6), second(15, 6), second(16, 5), second(16, 6) });
         }
 
         [Fact]
@@ -336,20 +337,25 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void XlStatementTotalsOnlyTheRmbRowsUnderTheGrandTotal()
+        public void XlStatementsCountEachChargeOnceAndTotalTheRmbRowsUnderTheGrandTotal()
         {
             var rows = new List<WaybillReceivableModel>
             {
                 new WaybillReceivableModel { CustomerNumber = "C1", ReceivableId = 1, Number = "WB1", Weight = 5m, Volume = 1m, UnitPrice = 50m, CurrencyNumber = "MYR", Amount = 50m },
                 new WaybillReceivableModel { CustomerNumber = "C1", ReceivableId = 2, Number = "WB2", Weight = 8m, Volume = 2m, UnitPrice = 50m, CurrencyNumber = "RMB", Amount = 100m },
             };
-            string path = NewExportPath("xl.xlsx");
+            // The Malaysian layout puts its rows at A7, the Indonesian one at A9.
+            foreach (int top in new[] { 6, 8 })
+            {
+                string path = NewExportPath("xl.xlsx");
 
-            ExcelHeper.ExportAccountStatement_XL_ML(null, Template("AccountStatementTemplate_XL_ML.xlsx"), path, rows);
+                if (top == 6) ExcelHeper.ExportAccountStatement_XL_ML(null, Template("AccountStatementTemplate_XL_ML.xlsx"), path, rows);
+                else ExcelHeper.ExportAccountStatement_XL_YN(null, Template("AccountStatementTemplate_XL_YN.xlsx"), path, rows);
 
-            var cell = Sheet(path);
-            Assert.Equal(new[] { "WB1", "WB2" }, new[] { cell(6, 3), cell(7, 3) });
-            Assert.Equal(new[] { "300", "200" }, new[] { cell(9, 10), cell(10, 10) });
+                var cell = Sheet(path);
+                Assert.Equal(new[] { "WB1", "50", "0", "WB2", "100", "0" }, new[] { cell(top, 3), cell(top, 10), cell(top, 11), cell(top + 1, 3), cell(top + 1, 10), cell(top + 1, 11) });
+                Assert.Equal(new[] { "150", "100" }, new[] { cell(top + 3, 10), cell(top + 4, 10) });
+            }
         }
 
         [Fact]
@@ -446,6 +452,44 @@ namespace Backend.Tests
             Assert.Equal(new[] { "M1", "WB1", "2026-11-30" }, new[] { cell(1, 1), cell(1, 2), cell(1, 4) });
             Assert.Equal(new[] { "M2", "WB2", "" }, new[] { cell(2, 1), cell(2, 2), cell(2, 4) ?? "" });
             Assert.Equal("3", cell(3, 7));
+        }
+
+        [Fact]
+        public void StockListWithoutASessionUsesTheGeneralLayout()
+        {
+            var waybills = new List<V_WayBillModel>
+            {
+                new V_WayBillModel { Number = "WB1", Marks = "M1", StorageDate = "2026-11-30 10:00:00", QTY = 2, Volume = 0.5m, Weight = 3m, ExpressNo = "E1", Size = "50*40*30*2，" },
+                new V_WayBillModel { Number = "WB2", Marks = "M2", StorageDate = "2026-11-29", QTY = 1, Volume = 0.25m, Weight = 1m },
+            };
+
+            var cell = Sheet(ExcelHeper.PrintStockList(null, Template("WaitShipTemplate.xlsx"), NewExportPath("stock.xls"), waybills, null));
+
+            Assert.Equal(new[] { "WB1", "M1", "2026-11-30", "2", "E1", "50*40*30*2，" }, new[] { 1, 2, 3, 5, 8, 10 }.Select(c => cell(1, c)));
+            Assert.Equal(new[] { "3", "0.75", "4" }, new[] { cell(3, 5), cell(3, 6), cell(3, 7) });
+        }
+
+        [Fact]
+        public void WdCountingCabinetListsTotalFractionalVolumesAndWeights()
+        {
+            var lines = new DataTable();
+            foreach (string column in new[] { "FQTY", "FVOLUME", "FWEIGHT" }) lines.Columns.Add(column, typeof(decimal));
+            for (int i = 0; i < 3; i++) lines.Rows.Add(1m, 0.3m, 1.5m);
+            var session = new UserSession { LoginCompany = "威达" };
+            var model = new InsideNOCollectionModel();
+            // The first list reads its lines from the second table of the set, the new one from a set of their own.
+            var withLines = new DataSet();
+            withLines.Tables.Add(new DataTable());
+            withLines.Tables.Add(lines.Copy());
+            var linesOnly = new DataSet();
+            linesOnly.Tables.Add(lines);
+
+            foreach (string saved in new[] { ExcelHeper.PrintCountingCabinetList_WD(session, Template("CountingCabinetListTemplate.xlsx"), NewExportPath("wd.xls"), withLines, model),
+                ExcelHeper.PrintCountingCabinetList_WDNEW(session, Template("CountingCabinetListTemplate.xlsx"), NewExportPath("wdnew.xls"), withLines, model, linesOnly) })
+            {
+                var cell = Sheet(saved);
+                Assert.Equal(new[] { "3", "0.9", "4.5" }, new[] { cell(11, 0), cell(11, 1), cell(11, 2) });
+            }
         }
 
         [Fact]
