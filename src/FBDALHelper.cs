@@ -280,8 +280,9 @@ namespace MIROVIA.Services.LY.DAL
             push.UserNo = FBAPIZH;
             push.Logo = false;
             List<FBWayBillData> fwb = new List<FBWayBillData>();
-            // The waybill data is sent as an empty FBWayBillData object.
+            // The label is asked for by the waybill's tracking number.
             FBWayBillData wbd = new FBWayBillData();
+            wbd.WayBillNo = FBModel.FTRACKNO;
 
             fwb.Add((wbd));
             push.WayBillData = fwb;

@@ -276,6 +276,22 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void FbLabelIsAskedForTheWaybillsTrackingNumber()
+        {
+            var (url, login) = Serve("{\"token\":\"TK\"}");
+            var label = LocalService.Serve(url + "/getWaybillPdfService.php/", "{\"result\":[{\"code\":1,\"url\":\"http://127.0.0.1/f.pdf\"}]}");
+            string postUrl = FBDALHelper.FBPostUrl;
+            FBDALHelper.FBPostUrl = url + "/";
+            try
+            {
+                Assert.ThrowsAny<SqlException>(() => FBDALHelper.Print(new FBModel { FTRACKNO = "FB1" }));
+            }
+            finally { FBDALHelper.FBPostUrl = postUrl; }
+            Assert.Equal("/LoginService.php", login.Result.pathAndQuery);
+            Assert.Equal("FB1", (string)JObject.Parse(label.Result.body)["WayBillData"][0]["WayBillNo"]);
+        }
+
+        [Fact]
         public void DpeTrackKeepsTheStatusAndTimeOfEachTrack()
         {
             var request = LocalService.Serve("http://127.0.0.1:18761/", "<TRACKS><TRACK><AWB>DP1</AWB><Location>HK</Location><TrackDateTime>2026-01-07 10:00</TrackDateTime><TrackStatus>Departed</TrackStatus></TRACK></TRACKS>");

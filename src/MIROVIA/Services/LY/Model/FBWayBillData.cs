@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 namespace MIROVIA.Services.LY.Model
 {
@@ -19,5 +20,10 @@ namespace MIROVIA.Services.LY.Model
         public List<GoodsItem> goods { get; set; }
         public string orderId { get; set; }
         public int? pieceNumber { get; set; }
+        /// <summary>
+        /// 运单号（取面单用，推送时不发送）
+        /// </summary>
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
+        public string WayBillNo { get; set; }
     }
 }
