@@ -182,6 +182,10 @@ namespace MIROVIA.Services.LY.DAL
             // declared goods.
             var ds = SqlHelper.Query(sql);
             // idList holds one id here, so the first row is that waybill and the goods are its own.
+            if (ds.Tables[0].Rows.Count == 0)
+            {
+                throw new Exception("推送失败：找不到需要推送的运单");
+            }
             DataRow wb = ds.Tables[0].Rows[0];
             DataTable wayBillVT = ds.Tables[1];//取得运单体积
             DataTable DeclareInfoDT= ds.Tables[2];//获取申报信息

@@ -59,6 +59,18 @@ public static Root WanLiFuPush(WanLiFuModel WanLiFuModel)
     // Non-numeric parts are dropped before the ids are spliced into SQL, e.g. "12, 3x,45" becomes
     // "12,45".
     var ids = SafeIds(WanLiFuModel.ids);
+    // The order below carries one waybill, so several ids are pushed one at a time; the first
+    // refused answer is returned, else the last one.
+    if (ids.Contains(","))
+    {
+        Root answer = null;
+        foreach (string id in ids.Split(',').Distinct())
+        {
+            answer = WanLiFuPush(new WanLiFuModel { ids = id });
+            if (answer.result_code != 0) break;
+        }
+        return answer;
+    }
     string queryPostSql = $@" select b.FACCOUNT,a.id,a.Number, a.PortNumber ,a.WEIGHT ,a.QTY ,GoodsName,ActualDeclaredValue ";
     queryPostSql += ",'' hs_code";
     queryPostSql += $@",Address,Consignees,Tel,Postcode,City,Area,State,b.FACCOUNT,b.FFULLNAME,a.CHANNELSUPPLIERID";
@@ -70,9 +82,10 @@ public static Root WanLiFuPush(WanLiFuModel WanLiFuModel)
     // package rows second.
     queryPostSql += $@" select  FWAYBILLID,FLENGTH,FWIDTH,FHEIGHT ,FWEIGHT  from T_SAL_WayBill_V where FWAYBILLID in({ids})";
     DataSet ds = SqlHelper.Query(queryPostSql);
-    // Only the first row of the first result set is pushed, even when several ids are passed; the
-    // second result set (package dimensions) is read but not used. An id list with no valid
-    // numbers yields "in()" and the query fails before any request is sent.
+    // ids holds one id here; the second result set (package dimensions) is read but not used. An
+    // id list with no valid numbers yields "in()" and the query fails before any request is sent.
+    if (ds.Tables[0].Rows.Count == 0)
+        throw new Exception("推送失败：找不到需要推送的运单");
     DataRow dr = ds.Tables[0].Rows[0];
     //首先创建ZmRequest类的实例
     MIROVIA.Services.LY.DAL.ZmRequest req = new MIROVIA.Services.LY.DAL.ZmRequest(WanLiFuAPIZH, WanLiFuAPIMM, "slnkda", "1.0");
