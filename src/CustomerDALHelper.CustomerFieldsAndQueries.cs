@@ -326,10 +326,9 @@ namespace MIROVIA.Services.LY.DAL
                         union 
                         select distinct b.ID,a.FNUMBER as MARK,b.Name,b.SaleerId from T_BD_SHIPPINGMARKS a inner join V_BD_Customer b on a.FCUSTOMERID=b.ID  where isnull(ForbidStatus,0)=0  
                         ) as tb  where 1=1 ");
-                        // userSession must not be null on this path even though it is optional.
-                        // "Exteam" logins match on customer number only. All other logins also
-                        // match on ID.
-                        if (userSession.LoginCompany == "Exteam")
+                        // "Exteam" logins match on customer number only. All other logins, and
+                        // calls without a session, also match on ID.
+                        if (userSession != null && userSession.LoginCompany == "Exteam")
                         {
                             strDsSql += " and Number like '%'+@Keywords+'%' ";
                         }

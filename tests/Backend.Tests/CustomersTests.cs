@@ -101,9 +101,10 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void Staff_list_without_a_session_goes_to_the_database()
+        public void Staff_and_customer_lists_without_a_session_go_to_the_database()
         {
             Assert.Throws<SqlException>(() => UserDALHelper.QueryStaffList(new StaffModel { Name = "A" }));
+            Assert.Throws<SqlException>(() => CustomerDALHelper.QueryCustomer_CheckIn(new CustomerModel { Keywords = "C1" }));
         }
 
         [Fact]
