@@ -239,9 +239,9 @@ namespace MIROVIA.Services.LY.DAL
                             var waybill = sqlConnection.Query<WayBillModel>(@"select  FCOMPANYID CompanyId,a.FNUMBER Number,b.FCURRENCYID CurrencyId from T_SAL_WAYBILL a
                                   left join T_BD_CUSTOMER b on a.FCUSTOMERID=b.FID where a.FID=@SrcId",
                                 new { SrcId = item.SrcId }, dbTransaction).FirstOrDefault();
-                            receiptModel.CurrencyId = StringHelper.ToLong(waybill.CurrencyId);
-                            receiptModel.CompanyId = waybill.CompanyId;
-                            receiptModel.WaybillNumber = waybill.Number;
+                            receiptModel.CurrencyId = StringHelper.ToLong(waybill?.CurrencyId);
+                            receiptModel.CompanyId = waybill?.CompanyId;
+                            receiptModel.WaybillNumber = waybill?.Number;
                             receiptModel.Id = item.Id;
                             receipts.Add(receiptModel);
                         }
