@@ -199,8 +199,8 @@ namespace MIROVIA.Services.LY.DAL
                                     else
                                     {
                                         // A non-YH customer with no matching entry leaves null
-                                        // here; unless the CompanyId branch below replaces it,
-                                        // reading CompanyName fails.
+                                        // here; the CompanyId branch or the default address
+                                        // below replaces it.
                                         peersInfoHead = lstResult1
                                                    .Where(x => x.CustomerId == lstResult[i].CustomerId.ToString())
                                                    .FirstOrDefault();
@@ -236,7 +236,8 @@ namespace MIROVIA.Services.LY.DAL
                                 }
                                 logger.Info("lstResult.Count：" + StringUtils.JsonToString(lstResult1));
                                 // A positive CompanyId maps to an entry whose Remarks equal the
-                                // company's short name, then falls back to the default address.
+                                // company's short name; a row still without an entry falls back
+                                // to the default address.
                                 if (lstResult[i].CompanyId != null && lstResult[i].CompanyId > 0)
                                 {
                                     V_CompanyInfoModel ModelVcompany = CommonCache.GetCompanyInfo(lstResult[i].CompanyId.ToString());
@@ -246,19 +247,19 @@ namespace MIROVIA.Services.LY.DAL
                                                         .Where(x => x.Remarks == ModelVcompany.ShortName)
                                                         .FirstOrDefault();
                                     }
-                                    if (peersInfoHead == null)
+                                }
+                                if (peersInfoHead == null)
+                                {
+                                    PeersInfoModel ModelDefault = lstResult1
+                                           .Where(x => x.Remarks == "默认地址")
+                                           .FirstOrDefault();
+                                    if (ModelDefault != null)
                                     {
-                                        PeersInfoModel ModelDefault = lstResult1
-                                               .Where(x => x.Remarks == "默认地址")
-                                               .FirstOrDefault();
-                                        if (ModelDefault != null)
-                                        {
-                                            peersInfoHead = ModelDefault;
-                                        }
-                                        else
-                                        {
-                                            throw new Exception("没有找到公司信息！！！");
-                                        }
+                                        peersInfoHead = ModelDefault;
+                                    }
+                                    else
+                                    {
+                                        throw new Exception("没有找到公司信息！！！");
                                     }
                                 }
                                 // Whichever entry was chosen supplies name, logo, address, phone
