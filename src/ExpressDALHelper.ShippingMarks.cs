@@ -88,13 +88,14 @@ namespace MIROVIA.Services.LY.DAL
                 } 
 
                 //更新快递客户或唛头
-                sql = $@"update T_SAL_DELIVERYEXPRESS set FCUSTOMERID=@CustomerId,FSHIPPINGMARKSID=@ShippingMarksId 
+                sql = $@"update T_SAL_DELIVERYEXPRESS set FCUSTOMERID=case when isnull(FCUSTOMERID,0)<1 then @CustomerId else FCUSTOMERID end
+                                                    ,FSHIPPINGMARKSID=case when isnull(FSHIPPINGMARKSID,0)<1 then @ShippingMarksId else FSHIPPINGMARKSID end 
                                                     ,FMODIFYDATE=getdate(),FMODIFIERID=@ModifierId 
                                                     where FEXPRESSNO in @ExpressNO and (isnull(FCUSTOMERID,0)<1 or isnull(FShippingMarksId,0)<1) ;";
 
                 // The update only touches a row whose customer or mark is still missing or below
-                // 1, so already-linked parcels keep their values. A parcel missing only one of
-                // them gets both overwritten.
+                // 1, and fills only the missing one, so a parcel's existing customer or mark is
+                // kept.
                 using (var connection = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
                     // Dapper expands the list into an IN parameter list, so one statement updates
