@@ -1196,7 +1196,8 @@ namespace MIROVIA.Services.LY.DAL
             try
             {
                 // The customer and saler filters are taken off the model so the generic filter
-                // builder does not turn them into view columns.
+                // builder does not turn them into view columns; they match the quotation scheme
+                // of the customer, or of the saler's customers.
                 long? customerId = 0;
                 if (airPriceListModel.CustomerId != null && airPriceListModel.CustomerId > 0)
                 {
@@ -1223,6 +1224,17 @@ namespace MIROVIA.Services.LY.DAL
                     airPriceListModel.Keywords = string.Format("%{0}%", airPriceListModel.Keywords);
                     string orSql = CommonFunctionDALHelper.GetKeywordsSearchCondition(FormNumber.QueryPriceList, ref condition);
                 }
+                DynamicParameters parameters = new DynamicParameters(airPriceListModel);
+                if (customerId > 0)
+                {
+                    condition += " and SchemeId in (select FSCHEMEID from T_BD_CUSTOMER where FID=@FilterCustomerId)";
+                    parameters.Add("FilterCustomerId", customerId);
+                }
+                if (salerId > 0)
+                {
+                    condition += " and SchemeId in (select FSCHEMEID from T_BD_CUSTOMER where FSALEERID=@FilterSalerId)";
+                    parameters.Add("FilterSalerId", salerId);
+                }
                 using (var conn = new SqlConnection(ConfigHelper.GetDBConnectionValue()))
                 {
                     string strSql = string.Format(@"select Id,ShippingChannelId,shippingChannelName,ShippingMethodName
@@ -1230,7 +1242,7 @@ namespace MIROVIA.Services.LY.DAL
                                                                 ,CurrencyId,CurrencyName,Sysmbol
                                                                 from V_SAL_AirPriceList 
                                                                 where {0};", condition);
-                    lstResult = conn.Query<V_AirPriceListModel>(strSql, airPriceListModel).ToList();
+                    lstResult = conn.Query<V_AirPriceListModel>(strSql, parameters).ToList();
                 }
             }
             catch (Exception ex)
