@@ -463,15 +463,17 @@ namespace MIROVIA.Services.LY.DAL
 
 
 
-                //1.从数据库中查询出这个月的订单数量，存在一个就加一，最后操作个符串格式返回。
-                string sql = $"SELECT * from T_SAL_DELIVERLINE where FCREATEDATE > '{DateTime.Parse(startmonth).ToString("yyyy-MM-dd")}' and FCREATEDATE<'{DateTime.Parse(endmonth).ToString("yyyy-MM-dd")}'";
-                // The number comes from a count of existing lines, not a reservation. Two calls
-                // before a new line is saved return the same number.
+                //1.从数据库中查询出这个月最大的ENT总单号，流水号加一，最后操作个符串格式返回。
+                string sql = $"SELECT top 1 FNUMBER from T_SAL_DELIVERLINE where FNUMBER like 'ENT___-__-%' and FCREATEDATE > '{DateTime.Parse(startmonth).ToString("yyyy-MM-dd")}' and FCREATEDATE<'{DateTime.Parse(endmonth).ToString("yyyy-MM-dd")}' order by len(FNUMBER) desc,FNUMBER desc";
+                // The number follows the highest one this month's lines hold, so deleting a line
+                // does not issue a held number again. It is not a reservation: two calls before a
+                // new line is saved return the same number.
                 var dt = MIROVIA.Services.LY.DAL.ToolClass.SqlHelper.Query(sql);
 
-                // The sequence is the row count plus one, padded to three digits. For example, 41
-                // lines this month gives "042"; from 999 rows on it grows to four digits.
-                string count= (dt.Tables[0].Rows.Count+1).ToString("D3");
+                // The sequence is the last number's tail plus one, padded to three digits. For
+                // example, "ENTJan-24-041" gives "042"; from 999 on it grows to four digits.
+                string last = dt.Tables[0].Rows.Count > 0 ? dt.Tables[0].Rows[0][0].ToString() : "";
+                string count= (Transformation.ToInt(last.Substring(last.LastIndexOf('-') + 1)) + 1).ToString("D3");
 
                 string enDmonth = "";
 
