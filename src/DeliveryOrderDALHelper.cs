@@ -450,8 +450,9 @@ namespace MIROVIA.Services.LY.DAL
 
                 DateTime utcTime = DateTime.UtcNow;
                 // The month boundary follows China Standard Time rather than server local time.
-                // This id is the Windows time zone name.
-                TimeZoneInfo timeZoneInfo = TimeZoneInfo.FindSystemTimeZoneById("China Standard Time"); ;
+                // Windows names the zone "China Standard Time"; Mono on Linux knows only the tz
+                // database name "Asia/Shanghai".
+                TimeZoneInfo timeZoneInfo = TimeZoneInfo.FindSystemTimeZoneById(Environment.OSVersion.Platform == PlatformID.Win32NT ? "China Standard Time" : "Asia/Shanghai"); ;
                 DateTime beijingTime = TimeZoneInfo.ConvertTimeFromUtc(utcTime, timeZoneInfo);
 
                 int month = beijingTime.Month;

@@ -29,6 +29,7 @@ namespace Backend.Tests
         {
             Assert.Throws<SqlException>(() => DeliveryOrderDALHelper.AddDeliveryOrder(new DeliveryOrderModel { Number = "D1" }, Session));
             Assert.Throws<SqlException>(() => DeliveryOrderDALHelper.ModifyDeliveryLine(new DeliveryLineModel { Id = 1, Number = "L1", UnitPrice = 12.5m, Volume = 3.2m }, Session));
+            Assert.StartsWith(Database.ConnectFailure(), Assert.Throws<Exception>(() => DeliveryOrderDALHelper.GetENTTotalNumber()).Message);
         }
 
         [Fact]
