@@ -554,21 +554,12 @@ namespace MIROVIA.Services.LY.DAL
                 // column order of dt decides which template column each value lands in.
                 headerSheet.Cells.ImportDataTable(dt, false, "A7");
 
-                if (insideNOCollectionModel.type != "集运PC客户端" && userSession.LoginCompany != "Quasadex")
-                {
-                    // The totals go at zero-based row 8 + rowsCount, which leaves two rows between
-                    // the last data row and the totals. For example, with 3 rows the data fills
-                    // indexes 6 to 8 (Excel 7 to 9) and the totals fill index 11 (Excel row 12).
-                    headerSheet.Cells[(8 + rowsCount), 0].PutValue(ConvertDBNull<int>(totalQty, 0));
-                    headerSheet.Cells[(8 + rowsCount), 1].PutValue(totalVolume);
-                    headerSheet.Cells[(8 + rowsCount), 2].PutValue(totalWeight);
-                }
-                else
-                {
-                    headerSheet.Cells[(8 + rowsCount), 0].PutValue(ConvertDBNull<int>(totalQty, 0));
-                    headerSheet.Cells[(8 + rowsCount), 1].PutValue(totalVolume);
-                    headerSheet.Cells[(8 + rowsCount), 2].PutValue(totalWeight);
-                }
+                // The totals go at zero-based row 8 + rowsCount, which leaves two rows between
+                // the last data row and the totals. For example, with 3 rows the data fills
+                // indexes 6 to 8 (Excel 7 to 9) and the totals fill index 11 (Excel row 12).
+                headerSheet.Cells[(8 + rowsCount), 0].PutValue(ConvertDBNull<int>(totalQty, 0));
+                headerSheet.Cells[(8 + rowsCount), 1].PutValue(totalVolume);
+                headerSheet.Cells[(8 + rowsCount), 2].PutValue(totalWeight);
 
                 string FileName = Path.GetFileName(ExportPath);
                 string extensionURL = Path.GetExtension(ExportPath);
@@ -647,21 +638,12 @@ namespace MIROVIA.Services.LY.DAL
                 // decides where each value lands.
                 headerSheet.Cells.ImportDataTable(dt, false, "A7");
 
-                if (insideNOCollectionModel.type != "集运PC客户端" && userSession.LoginCompany != "Quasadex" && userSession.LoginCompany != "alrania")
-                {
-                    // The totals go at zero-based row 8 + rowsCount, which leaves two rows after
-                    // the data. For example, with 5 rows the data ends at index 10 and the totals
-                    // go at index 13.
-                    headerSheet.Cells[(8 + rowsCount), 0].PutValue(ConvertDBNull<int>(totalQty, 0));
-                    headerSheet.Cells[(8 + rowsCount), 1].PutValue(totalVolume);
-                    headerSheet.Cells[(8 + rowsCount), 2].PutValue(totalWeight);
-                }
-                else
-                {
-                    headerSheet.Cells[(8 + rowsCount), 0].PutValue(ConvertDBNull<int>(totalQty, 0));
-                    headerSheet.Cells[(8 + rowsCount), 1].PutValue(totalVolume);
-                    headerSheet.Cells[(8 + rowsCount), 2].PutValue(totalWeight);
-                }
+                // The totals go at zero-based row 8 + rowsCount, which leaves two rows after
+                // the data. For example, with 5 rows the data ends at index 10 and the totals
+                // go at index 13.
+                headerSheet.Cells[(8 + rowsCount), 0].PutValue(ConvertDBNull<int>(totalQty, 0));
+                headerSheet.Cells[(8 + rowsCount), 1].PutValue(totalVolume);
+                headerSheet.Cells[(8 + rowsCount), 2].PutValue(totalWeight);
 
                 string FileName = Path.GetFileName(ExportPath);
                 string extensionURL = Path.GetExtension(ExportPath);
